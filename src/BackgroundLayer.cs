@@ -1,0 +1,135 @@
+using System;
+using Microsoft.Xna.Framework;
+using fenvivik;
+using fenvivik.Graphics;
+using fenvivik.Graphics.Skinning;
+using fenvivik_common;
+using fenvivik_common.Helpers;
+
+internal sealed partial class BackgroundLayer : fenvivik.Framework.DrawableGameComponent
+{
+    internal pTexture Background;
+    internal Sprite Logo;
+    private SpriteCallback spriteCallback;
+    private bool isLoading;
+    private int loadTime;
+    private VoidDelegate onLoaded;
+    private Permissions permissions;
+    private SpriteManager2 backgroundSprites = new SpriteManager2() { ClampToBounds = true };
+    private SpriteManager2 parallaxSprites = new SpriteManager2(true) { ClampToBounds = true };
+    private SpriteManager2 foregroundSprites = new SpriteManager2(true);
+    internal bool IsHovering = true;
+    internal SpectrumBackground cursorLayer = new SpectrumBackground();
+    internal SpectrumBackground veilLayer = new SpectrumBackground() { adjustBrightness = false, adaptDimming = false, lowFrameRateSpawn = false, useSpectrumBoost = false };
+    internal float Scale = 1f;
+    private BackgroundMode mode = BackgroundMode.Skin;
+
+    public BackgroundLayer() : base(GameBase.Instance)
+    {
+        Initialize();
+        GameBase.AddSkinChangedHandler(new VoidDelegate(OnSkinChanged));
+        GameBase.AddResizeHandler(new VoidDelegate(OnResize));
+        // Reapplies the skin background unless the current one came from a beatmap, which is left
+        // in place.
+        if (Background != null && Background.Source != SkinSource.Beatmap)
+            ChangeBackground(BackgroundMode.Skin, null);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        backgroundSprites.Dispose();
+        parallaxSprites.Dispose();
+        foregroundSprites.Dispose();
+        cursorLayer.Dispose();
+        veilLayer.Dispose();
+        base.Dispose(disposing);
+    }
+
+    public override void Initialize()
+    {
+        base.Initialize();
+    }
+
+    public override void Draw()
+    {
+        // Background layers are skipped once parallax alpha reaches 0.99 or more; the cursor layer
+        // still draws.
+        if (parallaxSprites.Alpha < 0.99)
+        {
+            backgroundSprites.Draw();
+            parallaxSprites.Draw();
+        }
+        cursorLayer.Draw();
+        base.Draw();
+    }
+
+    public override void Update()
+    {
+        // Eases parallax alpha toward 1 - Scale. With Scale 0.5 and alpha 0, a frame at ratio 1
+        // adds 0.5 * 0.04 = 0.02, or 0.05 while auto-paused; the frame ratio is capped at 1 so
+        // long frames cannot overshoot.
+        float alphaDiff = 1f - Scale - parallaxSprites.Alpha;
+        if (Math.Abs(alphaDiff) > 0.001f)
+            parallaxSprites.Alpha += alphaDiff * (float)Math.Min(1d, GameBase.FrameRatio) * (Player.IsAutoPaused ? 0.1f : 0.04f);
+        else
+            parallaxSprites.Alpha = 1f - Scale;
+
+        // Everything after the alpha easing waits until game time passes this threshold.
+        if (GameBase.Time < BeatPulseBackdrop.ResolutionId)
+            return;
+
+        if (IsHovering && (bool)ConfigBindings.EnableLowPerformance && !GameBase.IsMinimized)
+        {
+            float x = InputState.mouseDelta.X - GameBase.Resolution.Width / 2;
+            float y = InputState.mouseDelta.Y - GameBase.Resolution.Height / 2;
+            // Offset from screen centre, divided by the resolution ratio and 180, gives a small
+            // drift per pixel of mouse offset.
+            parallaxSprites.Velocity = new Vector2(x, y) / GameBase.Resolution.Ratio() / 180f;
+            if (Logo != null)
+                Logo.Size = new Vector2(1.01f, 1.01f);
+        }
+        else
+        {
+            parallaxSprites.Velocity = Vector2.Zero;
+            if (Logo != null)
+                Logo.Size = Vector2.One;
+        }
+
+        if (GameBase.FadeState != FadeState.FadeOut)
+            veilLayer.intensity = 100f;
+
+        // The veil overlay shows only outside Exit, and only when not fading or when the fade
+        // level is past 80.
+        veilLayer.showSpectrumOverlay = GameBase.Mode != fenvivik.FenvivikModes.Exit && (GameBase.FadeState == FadeState.None || GameBase.FadeLevel > 80d);
+
+        if (GameBase.Mode == fenvivik.FenvivikModes.Exit)
+        {
+            cursorLayer.showSpectrumOverlay = false;
+            // During exit the cursor layer fades with progress: at Progress 40, intensity is (100
+            // - 40) * 0.5 = 30.
+            cursorLayer.intensity = (100 - TimingHelper.Progress) * 0.5f;
+        }
+        else if ((int)GameBase.QueuedMode == 0)
+        {
+            cursorLayer.showSpectrumOverlay = true;
+        }
+        else
+        {
+            cursorLayer.showSpectrumOverlay = false;
+            cursorLayer.intensity = 100f;
+        }
+
+        cursorLayer.useSpectrumBoost = GameBase.QueuedMode == fenvivik.FenvivikModes.Menu;
+        cursorLayer.Update();
+        veilLayer.Update();
+
+        // The background layer copies parallax alpha and velocity after they are computed, so both
+        // layers move together within the same frame.
+        backgroundSprites.Alpha = parallaxSprites.Alpha;
+        backgroundSprites.Velocity = parallaxSprites.Velocity;
+
+        base.Update();
+    }
+
+    internal delegate void SpriteCallback(Sprite sprite);
+}

@@ -1,0 +1,121 @@
+/// <summary>
+/// Beatmap selector for use during editor.
+/// </summary>
+internal sealed partial class BeatmapPickerForm : fenvivik_common.Helpers.pForm
+{
+    /// <summary>
+    /// Lists the difficulty files of the current beatmap so one can be opened, or a new one made.
+    /// </summary>
+    private EditorMode2 editor;
+
+    private System.Collections.Generic.List<BeatmapEntry2> entries;
+
+    private bool isNewBeatmap;
+
+    private System.ComponentModel.IContainer components;
+
+    private System.Windows.Forms.ListBox beatmapList;
+
+    private System.Windows.Forms.Label infoLabel;
+
+    private System.Windows.Forms.CheckBox checkBox;
+
+    private System.Windows.Forms.Panel buttonPanel;
+
+    /// <param name="isNewBeatmap">Creating a new beatmap or opening an existing one?</param>
+    internal BeatmapPickerForm(bool isNewBeatmap) : base()
+    {
+        editor = EditorMode2.Instance;
+        InitializeComponent();
+        // A new beatmap hides the checkbox, which only matters when opening an existing
+        // difficulty.
+        this.isNewBeatmap = isNewBeatmap;
+        if (isNewBeatmap)
+        {
+            ((System.Windows.Forms.Control)checkBox).Visible = false;
+        }
+        base.TopLevel = true;
+        entries = new System.Collections.Generic.List<BeatmapEntry2>();
+        BeatmapEntry2 entry;
+        fenvivik.GameplayElements.Beatmaps.Beatmap beatmap;
+        int i;
+        // Packaged beatmaps list files from the package; folder beatmaps search the folder with a
+        // file pattern.
+        System.Collections.Generic.List<string> files = new System.Collections.Generic.List<string>((System.Collections.Generic.IEnumerable<string>)(BeatmapManager.GetCurrentBeatmap().isOsz2Package ? BeatmapManager.GetCurrentBeatmap().GetMapPackage().MapFiles : System.IO.Directory.GetFiles(BeatmapManager.GetCurrentBeatmap().GetFolderPath(), StringTable.Lookup(1402479084))));
+        BeatmapEntry2 newEntry;
+        if (BeatmapManager.GetCurrentBeatmap().GetLocalFolder() != null)
+        {
+            string[] localFiles = System.IO.Directory.GetFiles(BeatmapManager.GetCurrentBeatmap().GetLocalFolder(), StringTable.Lookup(1402479084));
+            for (i = 0; i < localFiles.Length; i++)
+            {
+                string localFile = localFiles[i];
+                // Local files already in the list by match are skipped, so each difficulty appears
+                // once.
+                if (!files.Exists(file => MatchesFile(file, localFile)))
+                {
+                    files.Add(localFile);
+                }
+            }
+        }
+        if (BeatmapManager.GetCurrentBeatmap().GetLocalFolder() != null)
+        {
+            // The local folder is processed before lookups by file name, so its files can be
+            // found.
+            BeatmapManager.ProcessFolder(BeatmapManager.GetCurrentBeatmap().GetLocalFolder());
+        }
+        foreach (string file in files)
+        {
+            entry = new BeatmapEntry2();
+            beatmap = BeatmapManager.GetBeatmapByFileName(System.IO.Path.GetFileName(file));
+            if (beatmap == null)
+            {
+                entry.Title = StringTable.Lookup(1402479072) + System.IO.Path.GetFileName(file);
+                entry.FileName = System.IO.Path.GetFileName(file);
+                // Files with no loaded beatmap get sort key 10, placing them after typical star
+                // ratings when sorted.
+                entry.SortKey = 10d;
+            }
+            else
+            {
+                entry.Beatmap = beatmap;
+                entry.FileName = beatmap.fileName;
+                entry.Title = string.Format(StringTable.Lookup(1402478995), beatmap.difficultyName);
+                entry.SortKey = beatmap.GetStarRatingForMode();
+            }
+            // Inserted in sorted order, so the list box ends up sorted by star rating.
+            System.ExtensionMethods.AddInPlace<BeatmapEntry2>(entries, entry);
+        }
+        foreach (BeatmapEntry2 item in entries)
+        {
+            beatmapList.Items.Add(item);
+        }
+        if (isNewBeatmap)
+        {
+            newEntry = new BeatmapEntry2();
+            newEntry.Title = StringTable.Lookup(1402488374);
+            // The new-difficulty entry always goes first, in both the entry list and the list box,
+            // so their indices line up.
+            entries.Insert(0, newEntry);
+            beatmapList.Items.Insert(0, newEntry);
+            // With no current item the new entry is selected; otherwise the current item's beatmap
+            // is selected.
+            if (editor.ModeLayer.CurrentItem == null)
+            {
+                ((System.Windows.Forms.ListBox)beatmapList).SelectedIndex = 0;
+                return;
+            }
+            SelectBeatmap(editor.ModeLayer.CurrentItem.Beatmap);
+            return;
+        }
+        SelectBeatmap(BeatmapManager.GetCurrentBeatmap());
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && components != null)
+        {
+            components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+}

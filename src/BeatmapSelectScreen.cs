@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using fenvivik;
+using fenvivik.Graphics.Skinning;
+
+internal sealed partial class BeatmapSelectScreen : ContainerComponent
+{
+    private readonly CheckBox2 checkbox;
+    private readonly CollapsibleSection modeDropdown;
+    private readonly CollapsibleSection filterDropdown;
+    private readonly Sprite loadingSprite;
+    private readonly TextSprite statusText;
+    private readonly SlidingPanel scrollPanel;
+    private readonly TextSprite headerText;
+    private readonly EmptyTextSprite searchBox;
+    private readonly SpriteManager2 spriteManager;
+    private readonly SpriteManager2 overlaySpriteManager;
+    private string currentQuery;
+    private bool resultsReady;
+    private readonly bool wasPlaying;
+    private BackOverlay backButton;
+    private int searchTime;
+    private bool isSearching;
+    private string lastQuery;
+    private string lastFilter;
+    private int page;
+    private bool hasMorePages;
+    private readonly List<BeatmapEntry> beatmapItems = new List<BeatmapEntry>();
+
+    public BeatmapSelectScreen(fenvivik.Framework.Game game) : base(game)
+    {
+        // Pauses music while open; Dispose resumes it only if it was playing here.
+        if (TimingHelper.State == AudioState.Playing)
+        {
+            wasPlaying = true;
+            TimingHelper.TogglePause();
+        }
+
+        spriteManager = new SpriteManager2(true);
+        scrollPanel = new SlidingPanel(new Rectangle(0, 82, GameBase.WindowSize.ScaledWidth() - 4 - 120, 350), Vector2.Zero, true, 0f, MatrixElement.Vertical);
+        overlaySpriteManager = new SpriteManager2(true);
+
+        headerText = new TextSprite(StringTable.Lookup(1402508057), 11f, new Vector2(20f, 40f), 1f, true, Color.YellowGreen);
+        headerText.SetBold(true);
+        spriteManager.Add(headerText);
+
+        statusText = new TextSprite(string.Empty, 16f, new Vector2(20f, 80f), 1f, true, Color.White);
+        spriteManager.Add(statusText);
+
+        searchBox = new EmptyTextSprite(18, new Vector2(20f, 20f), 300f, false, 1.1f);
+        searchBox.AddFocusChangedHandler(new TextBox2.FocusChangedHandler(refreshSearch));
+        overlaySpriteManager.Add<Sprite>(searchBox.Children);
+
+        loadingSprite = new Sprite(TextureLoader.Load(StringTable.Lookup(1402508091), SkinSource.Fenvivik, null), new Vector2(320f, 240f), 1f, true, Color.TransparentWhite);
+        loadingSprite.Origin = Anchor.Centre;
+        loadingSprite.UpdateOriginPosition();
+        GameBase.OverlaySpriteManager.Add(loadingSprite);
+
+        backButton = new BackOverlay(onMenuClicked, true, false);
+        overlaySpriteManager.Add<Sprite>(backButton.Elements);
+
+        int x = 330;
+        ArrowSelector button = new ArrowSelector(StringTable.Lookup(1402508075), new Vector2(x, 20f), new Vector2(100f, 20f), 1f, Color.Orange, new EventHandler(onFirstButtonClicked), true, false, null, true);
+        spriteManager.Add<Sprite>(button.Sprites);
+        x += 105;
+        button = new ArrowSelector(StringTable.Lookup(1402508505), new Vector2(x, 20f), new Vector2(100f, 20f), 1f, Color.OrangeRed, new EventHandler(onSecondButtonClicked), true, false, null, true);
+        spriteManager.Add<Sprite>(button.Sprites);
+        x += 105;
+        button = new ArrowSelector(StringTable.Lookup(1402508489), new Vector2(x, 20f), new Vector2(100f, 20f), 1f, Color.SkyBlue, new EventHandler(onThirdButtonClicked), true, false, null, true);
+        spriteManager.Add<Sprite>(button.Sprites);
+
+        TextSprite label = new TextSprite(StringTable.Lookup(1402508535), 11f, new Vector2(5f, 55f), 1f, true, Color.White);
+        label.SetBold(true);
+        spriteManager.Add(label);
+
+        checkbox = new CheckBox2(StringTable.Lookup(1402508520), 0.88f, new Vector2(320f, 54f), 1f, false, 0f);
+        spriteManager.Add<Sprite>(checkbox.Sprites);
+        checkbox.AddCheckedHandler(new ObjectFlagCallback(refreshSearch));
+
+        modeDropdown = new CollapsibleSection(overlaySpriteManager, string.Empty, new Vector2(50f, 54f));
+        modeDropdown.Add(StringTable.Lookup(1402502034), 4);
+        modeDropdown.Add(StringTable.Lookup(1402508421), 0);
+        modeDropdown.Add(StringTable.Lookup(1402508472), 7);
+        modeDropdown.Add(StringTable.Lookup(1402508450), 3);
+        modeDropdown.Add(StringTable.Lookup(1402508370), 8);
+        modeDropdown.Add(StringTable.Lookup(1402508358), 2);
+        modeDropdown.Add(StringTable.Lookup(1402508403), 5);
+        // The default selection is applied here and changed again in Initialize.
+        modeDropdown.SetSelected(4, true);
+        modeDropdown.Add(new EventHandler(refreshSearch));
+
+        label = new TextSprite(StringTable.Lookup(1402508387), 11f, new Vector2(180f, 55f), 1f, true, Color.White);
+        label.SetBold(true);
+        spriteManager.Add(label);
+
+        filterDropdown = new CollapsibleSection(overlaySpriteManager, string.Empty, new Vector2(220f, 54f), 85f, 1f);
+        filterDropdown.Add(StringTable.Lookup(1402502034), -1);
+        filterDropdown.Add(StringTable.Lookup(1402495784), 0);
+        filterDropdown.Add(StringTable.Lookup(1402523095), 1);
+        filterDropdown.Add(StringTable.Lookup(1402523083), 2);
+        filterDropdown.Add(StringTable.Lookup(1402523126), 3);
+        filterDropdown.SetSelected(-1, true);
+        filterDropdown.Add(new EventHandler(onFilterChanged));
+
+        // Dispose removes the key handler with an equal delegate, which matches the same target
+        // and method.
+        KeyboardHandler.AddKeyHandler(new KeyboardHandler.KeyStateFilter(refreshSearch));
+    }
+
+    public override void Initialize()
+    {
+        modeDropdown.SetSelected(0, false);
+        base.Initialize();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        beatmapItems.ForEach(onDisposeItem);
+        KeyboardHandler.RemoveKeyHandler(new KeyboardHandler.KeyStateFilter(refreshSearch));
+        spriteManager.Dispose();
+        overlaySpriteManager.Dispose();
+        scrollPanel.Dispose();
+        searchBox.Dispose();
+        GameBase.OverlaySpriteManager.Remove(loadingSprite);
+        base.Dispose(disposing);
+        // Resumes after disposal so the screen is gone before audio restarts.
+        if (wasPlaying)
+            TimingHelper.TogglePause();
+    }
+
+    public override void Draw()
+    {
+        spriteManager.Draw();
+        scrollPanel.Draw();
+        overlaySpriteManager.Draw();
+        base.Draw();
+    }
+
+    public override void Update()
+    {
+        searchBox.SetAcceptsInput(!PlayfieldState.IsDialogOpen());
+
+        bool checkQuery;
+        // First update starts the default search once the screen is live.
+        if (currentQuery == null)
+        {
+            currentQuery = StringTable.Lookup(1402508311);
+            isSearching = false;
+            refreshSearch(true);
+            checkQuery = false;
+        }
+        else
+        {
+            // Polls the box only when a search time is set and already reached; -1 disables
+            // polling.
+            checkQuery = searchTime >= 0 && !(searchTime > GameBase.Time);
+        }
+
+        if (checkQuery)
+        {
+            bool changed = searchBox.GetText() != currentQuery;
+            if (searchBox.GetText().Length == 0)
+            {
+                // Clearing the box returns to the default list unless a button query is active, so
+                // button results stay put.
+                if (changed && currentQuery != StringTable.Lookup(1402508311) && currentQuery != StringTable.Lookup(1402508505) && currentQuery != StringTable.Lookup(1402508489))
+                {
+                    currentQuery = StringTable.Lookup(1402508311);
+                    refreshSearch(true);
+                }
+            }
+            else if (!isSearching & changed)
+            {
+                currentQuery = searchBox.GetText();
+                refreshSearch(true);
+                searchTime = -1;
+            }
+        }
+
+        scrollPanel.Update();
+
+        // Loads the next page when scrolled near the bottom, once per finished search.
+        if (scrollPanel.ScrollPosition.Y > scrollPanel.Offset.Y - scrollPanel.ClipRectangle.Height && hasMorePages && !isSearching)
+        {
+            page++;
+            refreshSearch(false);
+        }
+
+        // Results arrive elsewhere; layout happens here on the update thread under the list lock.
+        if (resultsReady)
+        {
+            loadingSprite.FadeOut(200, EasingType.None, 0);
+
+            int y = 0;
+            lock (beatmapItems)
+            {
+                foreach (BeatmapEntry item in beatmapItems)
+                {
+                    // Rows are 30 pixels apart; sprites are added only when Layout reports true.
+                    if (item.Layout(new Vector2(10f, y)))
+                        scrollPanel.FrontBuffer.Add<Sprite>(item.Sprites);
+                    y += 30;
+                }
+            }
+
+            scrollPanel.SetContentSize(new Vector2(640f, y + 30));
+            isSearching = false;
+            resultsReady = false;
+        }
+
+        base.Update();
+    }
+}

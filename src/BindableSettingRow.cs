@@ -1,0 +1,51 @@
+internal sealed partial class BindableSettingRow : DisposableNode
+{
+    internal ProgressIndicator Slider;
+    private TextSprite label;
+    private fenvivik.Helpers.BindableDouble bindable;
+    private double initialValue;
+    private string extraText;
+    private string tooltip;
+    private bool allowReset;
+    private bool notifyChanges = true;
+
+    /// <summary>
+    /// The starting value is kept as initialValue, which allowReset refers to.
+    /// </summary>
+    public BindableSettingRow(fenvivik_common.Helpers.FenvivikString text, fenvivik.Helpers.BindableDouble bindable, string extraText = null, bool allowReset = true, string tooltip = null)
+    {
+        this.bindable = bindable;
+        this.initialValue = bindable.Value;
+        this.extraText = extraText;
+        this.allowReset = allowReset;
+        this.tooltip = tooltip;
+        bindable.ValueChanged += new System.EventHandler(this.OnValueChanged);
+        string localised = fenvivik_common.Helpers.LocalisationManager.GetString(text);
+        this.label = new TextSprite(localised, 12f, Microsoft.Xna.Framework.Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        this.label.haf = tooltip ?? localised;
+        this.Sprite.gej(this.label);
+        this.SetContentSize(this.label.__n86b52175172e617469e0d7a0());
+        // The slider starts 5 px to the right of the label, is vertically centred, and takes up
+        // the rest of the 244 px row width.
+        this.Slider = new ProgressIndicator(this.Sprite, bindable.MinLimit, bindable.MaxLimit, bindable.Value, new Microsoft.Xna.Framework.Vector2(this.GetContentSize().X + 5f, this.GetContentSize().Y / 2f),
+            (int)(244f - this.GetContentSize().X - 5f));
+        this.Slider.ChangedHandler += new ProgressIndicator.VisibilityHandler(this.OnValueChanged);
+        this.Slider.IsActive = true;
+        // Integer bindables step by 1 and others by 0.01.
+        this.Slider.Scale = (bindable is fenvivik.Helpers.BindableInt) ? 1.0 : 0.01;
+        this.AddKeyword(localised);
+        this.AddKeyword(text.ToString());
+        this.FinishLayout();
+    }
+
+    /// <summary>
+    /// The handler is detached so the bindable, which may outlive this row, no longer holds a
+    /// reference to it.
+    /// </summary>
+    public override void Dispose()
+    {
+        base.Dispose();
+        this.Slider.Dispose();
+        this.bindable.ValueChanged -= new System.EventHandler(this.OnValueChanged);
+    }
+}

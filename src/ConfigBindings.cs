@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using fenvivik.Helpers;
+using fenvivik.GameModes.Play.Components;
+using fenvivik.GameModes.Select;
+using fenvivik.GameModes.Options;
+using fenvivik.GameplayElements.Beatmaps;
+using fenvivik.Online.Social;
+using fenvivik.Input;
+using fenvivik.Dormelia.Cheats;
+using fenvivik_common.Updater;
+
+internal static partial class ConfigBindings
+{
+    /// <summary>
+    /// Static fields are initialised before the static constructor body runs, so this registry
+    /// already exists when Load is called.
+    /// </summary>
+    internal static readonly Dictionary<String, Object> Registry = new();
+
+    internal static BindableBool ShowHitErrorMeter;
+    internal static Bindable<ProgressBarTypes> ProgressBarStyle;
+
+    internal static Bindable<String> SelectedSkinName;
+
+    internal static BindableBool EnableMusicPreview;
+    internal static BindableBool EnableBackgroundDim;
+    internal static BindableBool EnableStoryboards;
+    internal static BindableBool EnableVideo;
+    internal static BindableBool EnableHitSounds;
+    internal static BindableBool EnableCursorRipple;
+    internal static BindableBool EnableComboBurst;
+    internal static BindableBool EnableFollowPoints;
+    internal static BindableBool EnableSnakingSliders;
+    internal static Bindable<WindowResolutionMode> ResolutionMode;
+    internal static BindableBool EnableVsync;
+    internal static BindableBool EnableFullscreen;
+    internal static BindableBool EnableFpsCounter;
+    internal static BindableBool EnableKeyOverlay;
+    internal static BindableBool EnableScoreMeter;
+    internal static BindableBool EnableLetterboxing;
+    internal static BindableBool EnableHudScaling;
+    internal static BindableBool EnableSampleOverrides;
+    internal static BindableBool EnableUnicodeNames;
+    internal static BindableBool EnableCustomCursor;
+    internal static BindableBool EnableHighResolutionAudio;
+    internal static BindableBool EnableDistanceSnap;
+    internal static BindableBool EnableGridSnap;
+    internal static BindableBool EnableAutoplayMode;
+    internal static BindableBool EnableSpectatorMode;
+    internal static BindableBool EnableBreakOverlay;
+    internal static BindableBool EnableReplayRecording;
+    internal static BindableBool EnableMouseWheel;
+    internal static BindableBool EnableTouchInput;
+    internal static BindableBool EnableCursorRotation;
+    internal static BindableBool EnableParticleEffects;
+    internal static BindableBool EnableDebugOverlay;
+    internal static BindableBool EnableTooltips;
+    internal static BindableBool EnableSliderBallFlip;
+    internal static BindableBool EnableHitLighting;
+    internal static BindableBool EnableSongPreviewLoop;
+    internal static BindableBool EnableUpdateChecks;
+    internal static BindableBool EnableAnnouncements;
+    internal static BindableBool EnableRankingAnimations;
+    internal static BindableBool EnableMenuMusic;
+    internal static BindableBool EnableKeyboardNavigation;
+    internal static BindableBool EnableSmoothScrolling;
+    internal static BindableBool EnableIgnoreBeatmapSkins;
+    internal static BindableBool EnableSkinBlending;
+    internal static BindableBool EnableIconTransitions;
+    internal static BindableBool EnableBlurEffects;
+    internal static BindableBool EnableSeekPreview;
+    internal static BindableBool EnableConfirmExit;
+    internal static BindableBool EnableSoundEffects;
+    internal static BindableBool EnableDetailedTimings;
+    internal static BindableBool EnableScoreNotifications;
+    internal static BindableBool EnableNameTags;
+    internal static BindableBool EnableRetryAnimation;
+    internal static BindableBool EnableWarnings;
+    internal static BindableBool EnableBgVideo;
+    internal static BindableBool EnableEnhancedSliders;
+    internal static BindableBool EnableCatchUp;
+    internal static BindableBool EnableFadeTransitions;
+    internal static BindableBool EnableStarRatings;
+    internal static BindableBool EnableLowPerformance;
+    internal static BindableBool EnableFrameStabilizer;
+    internal static BindableBool EnableMultiplayerChat;
+    internal static BindableBool EnableSkipIntro;
+    internal static BindableBool EnableAutoSave;
+    internal static BindableBool EnableLegacyScoring;
+    internal static BindableBool EnableCompactMode;
+    internal static BindableBool EnableSafeMode;
+    internal static BindableBool EnableTouchpadScroll;
+    internal static BindableBool EnableDownloadNotifications;
+    internal static BindableBool EnableQuickRetry;
+    internal static BindableDouble MasterVolume;
+    internal static BindableBool EnableMusicDucking;
+    internal static BindableBool EnableSubtitles;
+    internal static BindableBool EnableReplayPlayback;
+    internal static BindableBool EnableRawInput;
+    internal static BindableDouble MusicVolume;
+    internal static BindableDouble EffectsVolume;
+    internal static BindableDouble BackgroundDim;
+    internal static BindableDouble CursorScale;
+    internal static Bindable<String> UserName;
+    internal static Bindable<String> ServerUrl;
+    internal static BindableInt WindowWidth;
+    internal static BindableInt WindowHeight;
+    internal static BindableInt MaxFrameRate;
+    internal static BindableInt ScreenOffsetX;
+    internal static BindableInt ScreenOffsetY;
+    internal static BindableInt ScoreboardLimit;
+    internal static BindableInt LeaderboardRows;
+    internal static BindableInt CacheSizeMb;
+    internal static BindableInt ThreadCount;
+    internal static BindableInt AvatarSize;
+    internal static BindableBool EnableAvatars;
+    internal static BindableBool EnableAutoDownload;
+    internal static BindableInt BeatmapSortIndex;
+    internal static BindableInt PreviewDelayMs;
+    internal static BindableInt ChatHistoryLength;
+    internal static BindableBool EnableChatTimestamps;
+    internal static BindableInt LastPlayedPage;
+    internal static BindableInt ScrollSpeed;
+    internal static Bindable<fenvivik_common.ImageFileFormat> ScreenshotFormat;
+    internal static BindableInt ScreenshotQuality;
+    internal static BindableInt NotificationDuration;
+    internal static BindableInt BufferSize;
+    internal static BindableInt LatencyOffset;
+    internal static Bindable<RankingType> RankingView;
+    internal static Bindable<fenvivik_common.ScaleMode> ScaleModeSetting;
+    internal static Bindable<ScoreMeterType> ScoreMeterStyle;
+    internal static BindableBool EnableLegacyMods;
+    internal static BindableBool EnableAutoRetry;
+    internal static BindableBool EnableSongSelectPreview;
+    internal static BindableBool EnableTabbedMenus;
+    internal static BindableBool EnableRotateMenu;
+    internal static BindableBool EnableNightMode;
+    internal static BindableBool EnableLargeCursor;
+    internal static BindableBool EnableSimpleUi;
+    internal static Bindable<String> ProfileName;
+    internal static Bindable<String> ProfileAvatarUrl;
+    internal static Bindable<String> SkinFolder;
+    internal static Bindable<String> BeatmapFolder;
+    internal static Bindable<String> ReplayFolder;
+    internal static Bindable<String> ScreenshotFolder;
+    internal static Bindable<String> LogFolder;
+    internal static Bindable<String> CacheFolder;
+    internal static Bindable<String> LanguageCode;
+    internal static Bindable<String> ProxyHost;
+    internal static Bindable<String> ProxyUser;
+    internal static Bindable<String> ProxyPassKey;
+    internal static Bindable<String> ServerRegion;
+    internal static Bindable<String> ThemeName;
+    internal static Bindable<String> FontName;
+    internal static String CurrentPlayerName;
+    internal static Bindable<String> LastBeatmapHash;
+    internal static Bindable<UserFilterType> UserFilter;
+    internal static Bindable<UserSortMode> UserSortOrder;
+    internal static BindableBool EnableFriendsOnly;
+    internal static Bindable<ConfineMouseMode> MouseConfineMode;
+    internal static Bindable<TreeGroupMode> TreeGroupSetting;
+    internal static Bindable<TreeSortMode> TreeSortSetting;
+    internal static BindableDouble ZoomLevel;
+    internal static BindableBool EnableDrawGrid;
+    internal static BindableBool EnableSmoothCursor;
+    public static Bindable<ReleaseStream> ReleaseChannel;
+    public static BindableBool EnableAutoUpdate;
+    public static BindableBool EnablePrereleaseUpdates;
+    internal static BindableInt UpdateCheckInterval;
+    public static BindableBool EnableUpdateNotifications;
+    internal static Bindable<fenvivik.FrameSync> FrameSyncMode;
+    internal static BindableBool EnableFrameLimiter;
+    internal static BindableDouble ParallaxStrength;
+    internal static BindableDouble HudOpacity;
+    internal static BindableBool EnableComboColors;
+    internal static BindableInt ComboColorCount;
+    internal static BindableInt StoryboardDetail;
+    internal static BindableBool EnableBackgroundBlur;
+    internal static Bindable<String> SkinRootPath;
+    internal static Bindable<String> DownloadFolder;
+    internal static BindableBool EnableHitCircleNumbers;
+    internal static BindableBool EnableSliderTicks;
+    internal static Bindable<DebugSelector> DebugSelectorMode;
+    internal static BindableBool DebugShowHitboxes;
+    internal static BindableBool DebugShowFrameGraph;
+    internal static BindableBool DebugLogInput;
+    internal static BindableBool DebugShowTimingBars;
+    internal static BindableBool DebugDrawBorders;
+    internal static BindableBool DebugShowObjectIds;
+    internal static BindableBool DebugSkipLoading;
+    internal static BindableBool DebugForceLowDetail;
+    internal static BindableBool DebugHideHud;
+    internal static BindableBool DebugRecordFrames;
+    internal static BindableBool DebugLogNetwork;
+    internal static BindableBool DebugTraceAudio;
+    internal static BindableBool DebugShowBoundingBoxes;
+    internal static BindableBool DebugDisableCulling;
+    internal static BindableBool DebugShowProfiler;
+    internal static BindableBool DebugLogRendering;
+    internal static BindableBool DebugShowMemory;
+    internal static BindableBool DebugFreezeTime;
+    internal static BindableBool DebugShowCursorTrail;
+    internal static BindableBool DebugInvertMouse;
+    internal static BindableBool DebugSimulateLag;
+    internal static Bindable<fenvivik.GameModes.Options.TriangleColorStyle> TriangleColorStyle;
+    internal static BindableBool EnableTriangleBackground;
+    internal static BindableBool EnableTriangleParallax;
+    internal static BindableBool EnableTriangleAnimation;
+    internal static BindableBool EnableTriangleGlow;
+    internal static BindableBool EnableTrianglePulse;
+    internal static BindableBool EnableTriangleShadow;
+    internal static BindableBool EnableTriangleFade;
+    internal static BindableBool EnableTriangleBorders;
+    internal static BindableBool EnableTriangleDebug;
+    internal static Bindable<Shade> BackgroundShade;
+    internal static Bindable<Shade> ForegroundShade;
+    internal static Bindable<CursorTrail> CursorTrailStyle;
+    internal static BindableBool EnableCursorSmoothing;
+    internal static BindableBool EnableCursorShadow;
+    internal static BindableBool EnableCursorTrailFade;
+    internal static BindableDouble CursorSizeFactor;
+    internal static Bindable<InputPollingRate> PollingRate;
+    internal static BindableBool EnableRawMouse;
+    /// <summary>
+    /// Shares the same array instance as ScreenManager.MenuKeys, so changes to its elements show up
+    /// in both places.
+    /// </summary>
+    internal static string[] SupportedLanguages = ScreenManager.MenuKeys;
+    internal static Bindable<FrameProfiler.GameScreen> ActiveLayout;
+    /// <summary>
+    /// Created by its initialiser before Load runs, like the registry above.
+    /// </summary>
+    internal static List<Object> PendingSettings = new();
+
+    /// <summary>
+    /// Every setting above starts null until Load assigns it, so nothing here may be read before
+    /// this constructor has run; the first touch of any member triggers it.
+    /// </summary>
+    static ConfigBindings()
+    {
+        Load();
+    }
+}

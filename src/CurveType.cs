@@ -1,0 +1,10 @@
+/// <summary>
+/// Ways of interpolating a curve between control points.
+/// </summary>
+internal enum CurveType
+{
+    Catmull,
+    Bezier,
+    Linear,
+    PerfectCurve
+}

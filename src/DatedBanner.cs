@@ -1,0 +1,112 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using fenvivik;
+using fenvivik.Framework;
+using fenvivik.Framework.Graphics.Backgrounds;
+using fenvivik.Graphics;
+using fenvivik.Graphics.Drawables;
+using fenvivik.Graphics.Notifications;
+using fenvivik.Graphics.Sprites;
+using fenvivik.Graphics.UserInterface;
+using fenvivik.Helpers;
+using fenvivik_common;
+using fenvivik_common.Helpers;
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+internal sealed partial class DatedBanner : DrawableGameComponent
+{
+	private struct DateParts
+	{
+		private string text;
+
+		private string link;
+
+		private string date;
+	}
+
+	private SlidingPanel panel;
+
+	private int width = 300;
+
+	private int height = 150;
+
+	private int headerHeight = 16;
+
+	public DatedBanner(fenvivik.Framework.Game c, bool IsFenvivikSelector = false)
+		: base(c)
+	{
+		// In selector mode the panel spans the full width with no header.
+		if (IsFenvivikSelector)
+		{
+			width = GameBase.oiy.dfs();
+			height = 226;
+			headerHeight = 0;
+		}
+		panel = new SlidingPanel(new Rectangle(0, GameBase.oiy.dft() - height, width, height), Vector2.Zero, subtractive: true, 0f, MatrixElement.Debounce);
+		panel.emf(headerHeight);
+		string text = ConfigBindings.CacheFolder.Value;
+		// A non-numeric setting is replaced by a fixed value. Either way the text is sliced as
+		// four digits of year, two of month, then the day, so a shorter numeric value throws here.
+		if (!int.TryParse(text, out _))
+		{
+			text = StringTable.Lookup(1402524410);
+		}
+		string text2 = text.Substring(0, 4);
+		string text3 = text.Substring(4, 2);
+		string text4 = text.Substring(6);
+		DateTime dateTime = new DateTime(int.Parse(text2), int.Parse(text3), int.Parse(text4));
+		// The request is sent from the constructor, and its result arrives later through
+		// OnRequestFinished.
+		pWebRequest request = new pWebRequest(StringTable.Lookup(1402524395) + ((DateTimeOffset)dateTime).ToUnixTimeSeconds(), Array.Empty<object>());
+		request.Finished += OnRequestFinished;
+		request.Perform();
+		Sprite background = new Sprite(GameBase.oha, Vector2.Zero, 0.5f, subtractive: true, new Color(50, 50, 50))
+		{
+			Scale = 1.6f,
+			hah = true,
+			Size = new Vector2(width, height)
+		};
+		panel.FrontBuffer.gej(background);
+		if (!IsFenvivikSelector)
+		{
+			TextSprite header = new TextSprite(LocalisationManager.GetString(FenvivikString.Menu_Online), 10f, new Vector2(3f, 3f), Vector2.Zero, 0.9992f, subtractive: true, Color.White, false)
+			{
+				hah = true
+			};
+			header.mrm(true);
+			panel.FrontBuffer.gej(header);
+			background = new Sprite(GameBase.oha, Vector2.Zero, 0.9991f, subtractive: true, new Color(70, 70, 70))
+			{
+				Scale = 1.6f,
+				hah = true,
+				Size = new Vector2(width, headerHeight),
+				Opacity = 0.8f,
+				IsClickable = true,
+				gzv = new Transformation(new Color(70, 70, 70), new Color(80, 80, 80), 0L, 50L)
+			};
+			// Clicking the header runs the same handler again.
+			background.nia(OnRequestFinished);
+			panel.FrontBuffer.gej(background);
+		}
+	}
+
+	protected override void Dispose(bool c)
+	{
+		panel.Dispose();
+		base.Dispose(c);
+	}
+
+	public override void Draw()
+	{
+		panel.eml();
+		base.Draw();
+	}
+
+	public override void Update()
+	{
+		panel.Update();
+		base.Update();
+	}
+}

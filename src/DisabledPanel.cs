@@ -1,0 +1,10 @@
+/// <summary>
+/// Disabled as soon as it is built.
+/// </summary>
+internal sealed class DisabledPanel : MetaAiRuleset
+{
+    public DisabledPanel()
+    {
+        Enabled = false;
+    }
+}

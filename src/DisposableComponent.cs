@@ -1,0 +1,22 @@
+internal abstract class DisposableComponent : System.IDisposable
+{
+    protected readonly MultiplayerMode ownerHost;
+
+    internal DisposableComponent(MultiplayerMode host)
+    {
+        ownerHost = host;
+    }
+
+    internal static bool wasEnabled = true;
+
+    /// <summary>
+    /// Saves the player's current flag so it can be restored the next time a component uses it.
+    /// </summary>
+    public virtual void Dispose()
+    {
+        if (Player.epg != null)
+        {
+            wasEnabled = Player.epg.azb;
+        }
+    }
+}

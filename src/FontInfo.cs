@@ -1,0 +1,10 @@
+using System.Drawing;
+
+/// <summary>
+/// Font family paired with a style.
+/// </summary>
+internal struct FontInfo
+{
+    internal FontFamily Family;
+    internal FontStyle Style;
+}

@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObjects.HitObjectBase, IDisposable, IComparable<HitObject2>, IComparable<int>
+{
+    internal bool IsHidden;
+
+    private bool disposed;
+
+    internal double ScaleFactor;
+
+    internal HitResult HitWindow;
+
+    internal bool HasHitSound;
+
+    internal int StackIndex;
+
+    internal int Index;
+
+    public Vector2 BasePosition;
+
+    internal HitObjectManager Game;
+
+    internal bool IsEndless;
+
+    internal bool IsReversed;
+
+    internal string SampleName;
+
+    internal int Repeats;
+
+    internal HitObjectItem HeadSprite;
+
+    internal HitObjectItem TailSprite;
+
+    internal CustomSet Judgement;
+
+    internal bool IsHit;
+
+    public int ColumnIndex;
+
+    public int Lane;
+
+    protected List<Sprite> Sprites;
+
+    internal abstract HitResult GetHitResult();
+    internal abstract HitObject2 getClassThis();
+    internal abstract void ResetState();
+    internal abstract void Process();
+    internal abstract void ApplyOffset(int offset);
+    internal abstract bool IsInside();
+    internal abstract HitResult CheckHit(Vector2 position);
+    internal abstract void AdjustTime(int time);
+
+    protected internal List<Sprite> Overlays = new List<Sprite>();
+
+    internal List<Sprite> Decorations = new List<Sprite>();
+
+    internal int LastHitIndex = -1;
+
+    public bool IsEnabled = true;
+
+    protected HitObject2(HitObjectManager manager)
+    {
+        this.Game = manager;
+    }
+
+    /// <summary>
+    /// The finalizer passes false so only unmanaged cleanup runs when the collector reaches this
+    /// object.
+    /// </summary>
+    ~HitObject2()
+    {
+        this.Dispose(false);
+    }
+
+    public void Dispose()
+    {
+        this.Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+
+    /// <summary>
+    /// Tail objects are ordered by end time so they sort by when they finish; any other pair is
+    /// ordered by start time.
+    /// </summary>
+    public int CompareTo(HitObject2 other)
+    {
+        if (this is TailHitObject || other is TailHitObject)
+        {
+            return this.EndTime.CompareTo(other.EndTime);
+        }
+        if (this.StartTime == other.StartTime)
+        {
+            // At equal start times a new-combo object sorts first, because a true NewCombo makes
+            // the reversed comparison negative.
+            return other.NewCombo.CompareTo(this.NewCombo);
+        }
+        return this.StartTime.CompareTo(other.StartTime);
+    }
+
+    /// <summary>
+    /// Compares against a time by end time, so a binary search over sorted objects finds the first
+    /// one not yet finished at that time.
+    /// </summary>
+    public int CompareTo(int time)
+    {
+        return this.EndTime.CompareTo(time);
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Passes through whether sprites are loaded.
+/// </summary>
+internal class HitObjectWrapper : HitObjectManager
+{
+    internal HitObjectWrapper(bool loadSprites = true) : base(loadSprites)
+    {
+    }
+}

@@ -1,0 +1,196 @@
+/// <summary>
+/// Reads and stores info about all posibble input events (mouse, keyboard, joystick...)
+/// </summary>
+internal static class InputState
+{
+    internal static bool isMouseCaptured = false;
+
+    internal static Microsoft.Xna.Framework.Point mousePosition;
+
+    internal static Microsoft.Xna.Framework.Vector2 mouseDelta = Microsoft.Xna.Framework.Vector2.Zero;
+
+    internal static int mouseWheelValue = 0;
+
+    private static string pendingText = null;
+
+    private static bool textChanged = false;
+
+    internal static string compositionText;
+
+    /// <summary>
+    /// Read once when the type is first used, so it records the cursor clip in force at that time.
+    /// </summary>
+    internal static readonly System.Drawing.Rectangle originalCursorClip = System.Windows.Forms.Cursor.Clip;
+
+    private static bool suppressKeyboard = false;
+
+    private static bool suppressMouse = false;
+
+    internal static bool mouseInWindow;
+
+    /// <summary>
+    /// Registered providers are polled for input; handlersByType gives lookup of one by its type.
+    /// </summary>
+    internal static readonly System.Collections.Generic.List<IStateProvider> inputHandlers = new System.Collections.Generic.List<IStateProvider>();
+
+    /// <summary>
+    /// Delegates queued here are run later instead of immediately.
+    /// </summary>
+    private static readonly System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate> scheduledActions = new System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate>();
+
+    internal static Microsoft.Xna.Framework.Input.KeyboardState keyboardState;
+
+    private static Microsoft.Xna.Framework.Input.KeyboardState lastKeyboardState;
+
+    internal static fenvivik_common.Bancho.Objects.pButtonState buttonState;
+
+    internal static Microsoft.Xna.Framework.Input.ButtonState leftButton;
+
+    /// <summary>
+    /// Pressed and Released hold only for the frame of the change; Held lasts while the button
+    /// stays down; the last button states are kept to detect these edges.
+    /// </summary>
+    internal static bool leftButtonPressed;
+
+    internal static bool leftButtonReleased;
+
+    internal static bool leftButtonHeld;
+
+    internal static bool leftButtonClicked;
+
+    internal static Microsoft.Xna.Framework.Input.ButtonState rightButton;
+
+    internal static bool rightButtonPressed;
+
+    internal static bool rightButtonReleased;
+
+    internal static bool rightButtonHeld;
+
+    internal static bool handleInput = true;
+
+    /// <summary>
+    /// When true, the left and right button roles are exchanged.
+    /// </summary>
+    private static bool mouseButtonsSwapped = false;
+
+    internal static bool middleButtonPressed;
+
+    private static Microsoft.Xna.Framework.Input.ButtonState lastLeftButton;
+
+    private static Microsoft.Xna.Framework.Input.ButtonState lastRightButton;
+
+    private static Microsoft.Xna.Framework.Input.ButtonState lastMiddleButton;
+
+    internal static System.Collections.Generic.List<Microsoft.Xna.Framework.Input.Keys> pressedKeys = new System.Collections.Generic.List<Microsoft.Xna.Framework.Input.Keys>();
+
+    private static double mouseSensitivity;
+
+    private static double mouseSensitivityScale;
+
+    internal static int mouseMoveCount;
+
+    internal static Microsoft.Xna.Framework.Vector2 cursorOffset;
+
+    internal static bool mouseEnabled = true;
+
+    internal static bool keyboardEnabled = true;
+
+    private static bool rawInputActive = false;
+
+    /// <summary>
+    /// While replay mode is set, input comes from the replay reader and frame index rather than
+    /// live devices.
+    /// </summary>
+    internal static ReplayReader replayReader = null;
+
+    internal static bool replayMode;
+
+    internal static Score replayScore;
+
+    internal static bool replayStarted;
+
+    internal static int replayFrameIndex;
+
+    /// <summary>
+    /// Keyboard keys can act as left and right clicks; these mirror the mouse button flags with the
+    /// same frame rules.
+    /// </summary>
+    internal static bool keyboardLeftPressed;
+
+    internal static Microsoft.Xna.Framework.Input.ButtonState keyboardLeftState;
+
+    internal static bool keyboardLeftReleased;
+
+    internal static bool keyboardLeftHeld;
+
+    internal static bool keyboardRightPressed;
+
+    internal static bool keyboardRightReleased;
+
+    internal static Microsoft.Xna.Framework.Input.ButtonState keyboardRightState;
+
+    internal static bool keyboardRightHeld;
+
+    internal static bool keyboardClicked;
+
+    internal static bool keyboardRightClicked;
+
+    internal static Sprite cursorSprite;
+
+    internal static fenvivik.Input.ImeTextBox imeTextBox;
+
+    internal static EmptyTextSprite activeTextInput;
+
+    internal static fenvivik.Input.TextInputControl focusedTextInput = null;
+
+    public static float CursorScale = 0f;
+
+    private static bool cursorVisible = false;
+
+    internal static bool isDragging = false;
+
+    internal static bool dragStarted = false;
+
+    private static bool dragMoved = false;
+
+    internal static int dragStartTime = 0;
+
+    internal static IMouseSource mouseSource;
+
+    private static int lastClickTime = 0;
+
+    internal static int clickCount;
+
+    /// <summary>
+    /// Starts at (-1,-1), so the first real position always counts as a move.
+    /// </summary>
+    private static Microsoft.Xna.Framework.Vector2 lastMousePosition = -Microsoft.Xna.Framework.Vector2.One;
+
+    internal static Sprite dragSprite;
+
+    private static int lastFrameTime = 0;
+
+    private static readonly System.Collections.Generic.Dictionary<System.Type, IStateProvider> handlersByType = new System.Collections.Generic.Dictionary<System.Type, IStateProvider>();
+
+    internal static System.Collections.Generic.List<fenvivik.Input.TextInputControl> textInputControls = new System.Collections.Generic.List<fenvivik.Input.TextInputControl>();
+
+    public static bool IgnoreInput = false;
+
+    public static int InputFrame = 0;
+
+    public static bool ReplayFrameReady = false;
+
+    internal static fenvivik_common.Bancho.Objects.bReplayFrame currentFrame;
+
+    private static bool frameProcessed = false;
+
+    internal static Microsoft.Xna.Framework.Vector2 gamefieldPosition;
+
+    internal static Microsoft.Xna.Framework.Vector2 lastGamefieldPosition;
+
+    private static System.Collections.Generic.List<Microsoft.Xna.Framework.Input.Keys> previousKeys = new System.Collections.Generic.List<Microsoft.Xna.Framework.Input.Keys>();
+
+    private static System.Collections.Generic.List<InputHandlerRegistry> registries = new System.Collections.Generic.List<InputHandlerRegistry>();
+
+    private static System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate> pendingActions = new System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate>();
+}

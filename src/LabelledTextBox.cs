@@ -1,0 +1,47 @@
+internal sealed partial class LabelledTextBox : DisposableNode
+{
+	internal TextBox2 TextBox;
+	private fenvivik.Helpers.Bindable<string> bindable;
+	private TextSprite label;
+	public LabelledTextBox(string nylabel, bool tall = false)
+	{
+		label = new TextSprite(nylabel, 12, Microsoft.Xna.Framework.Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+		Sprite.gej(label);
+		// Placed 5 units below the label's bottom so the two never overlap.
+		TextBox = new TextBox2(string.Empty, 12, new Microsoft.Xna.Framework.Vector2(0f, label.__n86b52175172e617469e0d7a0().Y + 5f), 239, 1f, tall);
+		TextBox.gib(eng);
+		TextBox.ghz(enh);
+		Sprite.gej(TextBox.Children);
+		jll(nylabel);
+		// Runs the change handler once so the initial state is applied before any edit.
+		eng();
+	}
+
+	public LabelledTextBox(string label, fenvivik.Helpers.Bindable<string> nyvalue, bool tall = false) : this(label, tall)
+	{
+		bindable = nyvalue;
+		bindable.ValueChanged += eng;
+		// Starts the box with the bound value; later edits write RawValue back through the
+		// handler.
+		TextBox.__n74d8e56a79b2e45e0a867754(bindable.Value);
+		TextBox.ghz(val => bindable.RawValue = val);
+	}
+
+	public LabelledTextBox(fenvivik_common.Helpers.FenvivikString label, fenvivik.Helpers.Bindable<string> nyvalue, bool tall = false) : this(fenvivik_common.Helpers.LocalisationManager.GetString(label), nyvalue, tall)
+	{
+		// Calls jll again with the key text after the base constructor used the localised string.
+		jll(label.ToString());
+	}
+
+	public LabelledTextBox(fenvivik_common.Helpers.FenvivikString label, bool tall = false) : this(fenvivik_common.Helpers.LocalisationManager.GetString(label), tall)
+	{
+		jll(label.ToString());
+	}
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		// The base is disposed first and the text box after it.
+		TextBox.Dispose();
+	}
+}

@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using fenvivik.Graphics.Skinning;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
+
+internal sealed partial class LinkedText
+{
+    private TextSprite contentText;
+    private TextSprite senderText;
+    private Color senderColour;
+    private float textSize;
+    internal readonly List<Sprite> sprites = new List<Sprite>();
+    private Color linkColour = new Color((byte)104, (byte)137, (byte)255);
+
+    public LinkedText(Vector2 position, float depth, float size, float width, ChatMessage message, arl style)
+    {
+        textSize = size;
+        senderText = new TextSprite(string.Empty, size, position, new Vector2(width, 0f), depth, true, Color.White, true);
+        contentText = new TextSprite(string.Empty, size, position, new Vector2(width, 0f), depth, true, Color.White, true);
+        senderText.mrm(style);
+        contentText.mrm(style);
+
+        int lineIndex;
+        int lastChar;
+        float x;
+        System.Drawing.RectangleF[] characterRects;
+        TextSprite target;
+        List<int> lineStarts;
+        int lineEnd;
+
+        // An action message is taken to be a sender longer than 8 characters with '*' at index 7
+        // and empty content; its text is then the sender line.
+        bool isAction = message.Sender.Length > 8 && message.Sender[7] == '*' && message.Content.Length == 0;
+        senderColour = message.TextColor;
+        contentText.__n7afbaa3b12fb82fa972bfbd4(message.Content);
+        senderText.__n7afbaa3b12fb82fa972bfbd4(message.Sender);
+        senderText.Tint = senderColour;
+        senderText.IsClickable = !isAction && message.Author != null;
+        senderText.Parent = message.Author;
+        senderText.hau(new System.EventHandler(feg));
+        senderText.haw(new System.EventHandler(feh));
+        senderText.nia(new System.EventHandler(PlayfieldState.qjr));
+        senderText.IsHidden = true;
+
+        // Content starts at least 50 px in, or after the sender name if that is wider, and its
+        // wrap width shrinks by the same amount.
+        x = System.Math.Max(50f, senderText.__n86b52175172e617469e0d7a0().X);
+        contentText.Velocity.X += x;
+        contentText.Offset.X += x;
+        contentText.maxSize.X -= x;
+
+        target = isAction ? senderText : contentText;
+
+        // A sender colour with alpha 0 leaves the sender line out of the sprites.
+        if (message.TextColor.A != 0)
+        {
+            sprites.Add(senderText);
+        }
+        sprites.Add(contentText);
+
+        try
+        {
+            if (target.__n7afbaa3b12fb82fa972bfbd4().Length > 0 && message.Links != null && message.Links.Links.Count > 0)
+            {
+                characterRects = target.rhp();
+                lineStarts = target.mrm(characterRects);
+                List<Sprite> segments;
+                int segmentStart;
+                float emojiX;
+                string codeText;
+                Sprite emoji;
+                float segmentWidth;
+
+                foreach (fenvivik_common.Helpers.Link link in message.Links.Links)
+                {
+                    // A two-char link starting with the surrogate 0xD83D is drawn as an emoji
+                    // sprite, and its texture name comes from the second char code.
+                    if (link.Url.IndexOf('\uD83D') == 0 && link.Url.Length == 2)
+                    {
+                        // Nudged 4 px left at the start of the text, otherwise 1 px.
+                        emojiX = (int)(x + target.mrs(0, link.Index).X - (link.Index == 0 ? 4 : 1));
+                        int code = link.Url[1];
+                        codeText = code.ToString();
+                        emoji = new Sprite(TextureLoader.iah(StringTable.Lookup(1402550683) + codeText, SkinSource.All, null), SpriteType.Stage, Anchor.TopLeft, Origin2.Default, senderText.Velocity + new Vector2(emojiX, 0f), 0.975f, true, Color.White, null);
+                        sprites.Add(emoji);
+                    }
+                    else
+                    {
+                        // When BinarySearch misses, it returns the complement of the insertion
+                        // point; minus one gives the line that holds the index.
+                        lineIndex = lineStarts.BinarySearch(link.Index);
+                        if (lineIndex < 0)
+                        {
+                            lineIndex = ~lineIndex - 1;
+                        }
+                        segments = new List<Sprite>();
+                        lineEnd = link.Index;
+                        // A link that wraps gets one clickable segment per line it spans.
+                        while (lineEnd < link.Index + link.Length)
+                        {
+                            lineEnd = System.Math.Min(lineIndex >= lineStarts.Count - 1 ? target.__n7afbaa3b12fb82fa972bfbd4().Length : lineStarts[lineIndex + 1], link.Index + link.Length);
+                            segmentStart = System.Math.Max(lineStarts[lineIndex], link.Index);
+                            lastChar = lineEnd - 1;
+                            // Trailing characters with all-zero rects have no glyph box, so they
+                            // are trimmed to keep the segment from stretching to x=0.
+                            while (lastChar > segmentStart && characterRects[lastChar].Width == 0f && characterRects[lastChar].Height == 0f && characterRects[lastChar].X == 0f && characterRects[lastChar].Y == 0f)
+                            {
+                                lastChar--;
+                            }
+                            x = characterRects[segmentStart].X - 1f;
+                            System.Drawing.RectangleF lastRect = characterRects[lastChar];
+                            segmentWidth = lastRect.X + lastRect.Width - x + 1f;
+                            segments.Add(fei(link, segments, new Vector2(x, size * lineIndex + 1f), new Vector2(segmentWidth, size)));
+                            lineIndex++;
+                        }
+                    }
+                }
+            }
+        }
+        catch
+        {
+        }
+    }
+}

@@ -1,0 +1,269 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using fenvivik;
+using fenvivik.GameModes.Options;
+using fenvivik.Online.Drawable;
+using fenvivik_common;
+using fenvivik_common.Helpers;
+
+internal sealed partial class LobbyScreen : ContainerComponent
+{
+    /// <summary>
+    /// Set when matches must be relaid out; Update clears it after one pass.
+    /// </summary>
+    internal static bool loaded;
+    internal static LobbyStatus lobbyState;
+    private SpriteManager2 spriteManager;
+    internal static bool isFiltering;
+    private TextSprite noMatchesText;
+    private string statusNoMatches;
+    private string statusConnecting;
+    private bool hasFocus;
+    /// <summary>
+    /// Static, so it outlives a single lobby instance.
+    /// </summary>
+    private static bool joinPending;
+    private SelectableGroup modeSelector;
+    private CheckBox2 keyboardNavigationCheckBox;
+    private CheckBox2 ignoreBeatmapSkinsCheckBox;
+    private CheckBox2 rankingAnimationsCheckBox;
+    private TextSprite matchCountText;
+    private SpriteManager2 filterSpriteManager;
+    private CheckBox2 menuMusicCheckBox;
+    private CheckBox2 smoothScrollingCheckBox;
+    private TextBox2 filterTextBox;
+    private ArrowSelector selector;
+    /// <summary>
+    /// The match list spans the full window width, 216 high, beginning 75 down, under the filter
+    /// strip.
+    /// </summary>
+    private readonly SlidingPanel matchList = new SlidingPanel(new Rectangle(0, 75, GameBase.Window.GetWidth(), 216), Vector2.Zero, true, 0f, MatrixElement.Vertical);
+
+    public LobbyScreen(fenvivik.Framework.Game game) : base(game)
+    {
+    }
+
+    internal static List<LobbyMatch> matches = new List<LobbyMatch>();
+    private static List<int> hiddenMatchIds = new List<int>();
+
+    public override void Initialize()
+    {
+        LobbyMode.CurrentRoom = null;
+        ReplayRecorder.Reset(false);
+
+        statusNoMatches = LocalisationManager.GetString(FenvivikString.Lobby_NoMatches);
+        statusConnecting = LocalisationManager.GetString(FenvivikString.Lobby_Connecting);
+
+        spriteManager = new SpriteManager2(true);
+        filterSpriteManager = new SpriteManager2(true);
+        // Clips the filter checkboxes to the 35-unit strip beneath the title.
+        filterSpriteManager.SetClipRectangle(new fenvivik.Graphics.Primitives.RectangleF(0f, 40f, 640f, 35f));
+
+        BanchoSession.RegisterStatusHandler(onConnectionChanged);
+        KeyboardHandler.Register(new KeyboardHandler.KeyStateFilter(onKey));
+
+        TextSprite title = new TextSprite(LocalisationManager.GetString(FenvivikString.Lobby_Title), 24f, new Vector2(0f, 0f), 0.955f, true, new Color(255, 255, 255, 255));
+        spriteManager.Add(title);
+
+        matchCountText = new TextSprite(statusConnecting, 12f, new Vector2(170f, 8f), 0.955f, true, new Color(255, 255, 255, 255));
+        spriteManager.Add(matchCountText);
+
+        GameBase.ModeChangeHandlers.Add(onLeave, false);
+
+        // Background setup failures are swallowed so the lobby still opens without triangles.
+        try
+        {
+            if ((bool)ConfigBindings.EnableTriangleBackground)
+                GameBase.Background.ShowTriangles();
+
+            if (ConfigBindings.TriangleColorStyle.Value == TriangleColorStyle.Background)
+            {
+                GameBase.Background.TrianglesA.SetUseBackgroundColour(true);
+                GameBase.Background.TrianglesB.SetUseBackgroundColour(true);
+            }
+        }
+        catch
+        {
+        }
+
+        Sprite background = new Sprite(GameBase.WhitePixel, SpriteType.Background, Anchor.TopLeft, Origin2.Default, new Vector2(0f, 40f), 0.1f, true, new Color(0, 0, 0, 180), null);
+        background.Scale = 1.6f;
+        background.Size = new Vector2(GameBase.Window.GetWidth(), 281f);
+        spriteManager.Add(background);
+
+        // Shared row height for the three buttons, centred horizontally with 210-unit spacing.
+        int buttonY = 293;
+
+        ArrowSelector button = new ArrowSelector(LocalisationManager.GetString(FenvivikString.Lobby_NewGame), new Vector2(GameBase.Window.GetWidth() / 2 - 100, buttonY), new Vector2(200f, 25f), 0.92f, new Color(99, 139, 228), onCreateMatch, true, false, null, true);
+        spriteManager.Add(button.Sprites);
+
+        button = new ArrowSelector(LocalisationManager.GetString(FenvivikString.Lobby_QuickJoin), new Vector2(GameBase.Window.GetWidth() / 2 + 110, buttonY), new Vector2(200f, 25f), 0.92f, Color.YellowGreen, onQuickJoin, true, false, null, true);
+        spriteManager.Add(button.Sprites);
+
+        button = new ArrowSelector(LocalisationManager.GetString(FenvivikString.Lobby_BackToMenu), new Vector2(GameBase.Window.GetWidth() / 2 - 310, buttonY), new Vector2(200f, 25f), 0.92f, new Color(235, 160, 62), onBack, true, false, null, true);
+        spriteManager.Add(button.Sprites);
+
+        noMatchesText = new TextSprite(statusConnecting, 18f, new Vector2(GameBase.Window.GetWidth() / 2, 180f), new Vector2(400f, 0f), 1f, true, Color.White, false);
+        noMatchesText.SetShadow(true);
+        noMatchesText.Opacity = 0f;
+        noMatchesText.Alignment = DrawLayer.Centre;
+        noMatchesText.Origin = Anchor.Centre;
+        spriteManager.Add(noMatchesText);
+
+        modeSelector = new SelectableGroup(spriteManager, 6, new Vector2(50f, 40f), 0.98f, false, Color.Crimson, 0, false);
+        modeSelector.AddOption(LocalisationManager.GetString(FenvivikString.Lobby_AllModes), -1, false);
+        modeSelector.AddOption(FenvivikCommon.PlayModeString(PlayModes.Fenvivik), 0, false);
+        modeSelector.AddOption(FenvivikCommon.PlayModeString(PlayModes.Taiko), 1, false);
+        modeSelector.AddOption(FenvivikCommon.PlayModeString(PlayModes.CatchTheBeat), 2, false);
+        modeSelector.AddOption(FenvivikCommon.PlayModeString(PlayModes.FenvivikMania), 3, false);
+        // The initial mode selection comes from the NotificationDuration setting, as written.
+        modeSelector.SetSelected(ConfigBindings.NotificationDuration.Value, true, false);
+        modeSelector.OnSelectionChanged += onModeChanged;
+
+        rankingAnimationsCheckBox = new CheckBox2(LocalisationManager.GetString(FenvivikString.Lobby_RankingAnimations), 0.8f, new Vector2(5f, 2f), 1f, (bool)ConfigBindings.EnableRankingAnimations, 0f);
+        filterSpriteManager.Add(rankingAnimationsCheckBox.Sprites);
+        rankingAnimationsCheckBox.OnCheckChanged += onRankingAnimationsChanged;
+
+        menuMusicCheckBox = new CheckBox2(LocalisationManager.GetString(FenvivikString.Lobby_MenuMusic), 0.8f, new Vector2(5f, 19f), 1f, (bool)ConfigBindings.EnableMenuMusic, 0f);
+        filterSpriteManager.Add(menuMusicCheckBox.Sprites);
+        menuMusicCheckBox.OnCheckChanged += onMenuMusicChanged;
+
+        smoothScrollingCheckBox = new CheckBox2(LocalisationManager.GetString(FenvivikString.Lobby_SmoothScrolling), 0.8f, new Vector2(360f, 19f), 1f, (bool)ConfigBindings.EnableSmoothScrolling, 0f);
+        filterSpriteManager.Add(smoothScrollingCheckBox.Sprites);
+        smoothScrollingCheckBox.OnCheckChanged += onSmoothScrollingChanged;
+
+        keyboardNavigationCheckBox = new CheckBox2(LocalisationManager.GetString(FenvivikString.Lobby_KeyboardNavigation), 0.8f, new Vector2(180f, 2f), 1f, (bool)ConfigBindings.EnableKeyboardNavigation, 0f);
+        filterSpriteManager.Add(keyboardNavigationCheckBox.Sprites);
+        keyboardNavigationCheckBox.OnCheckChanged += onKeyboardNavigationChanged;
+
+        ignoreBeatmapSkinsCheckBox = new CheckBox2(LocalisationManager.GetString(FenvivikString.Lobby_IgnoreBeatmapSkins), 0.8f, new Vector2(180f, 19f), 1f, (bool)ConfigBindings.EnableIgnoreBeatmapSkins, 0f);
+        filterSpriteManager.Add(ignoreBeatmapSkinsCheckBox.Sprites);
+        ignoreBeatmapSkinsCheckBox.OnCheckChanged += onIgnoreBeatmapSkinsChanged;
+
+        TextSprite filterLabel = new TextSprite(LocalisationManager.GetString(FenvivikString.Lobby_Filter), 14f, new Vector2(360f, 2f), 1f, true, Color.White);
+        filterSpriteManager.Add(filterLabel);
+
+        // The text box begins right after the measured label width so both sit on one line.
+        filterTextBox = new TextBox2(string.Empty, 14f, new Vector2(360f + filterLabel.MeasureText().X, 2f), 134f, 1f, false);
+        filterTextBox.Index = 20;
+        filterTextBox.OnFocusChanged += new TextBox2.FocusChangedHandler(onFilterChanged);
+        filterSpriteManager.Add(filterTextBox.Children);
+
+        base.Initialize();
+
+        Beatmap current = BeatmapManager.GetCurrent();
+        // With no playable current beatmap the progress bar is toggled.
+        if (current == null || string.IsNullOrEmpty(current.folderName) || !current.hasStream)
+            ProgressBarComponent.Toggle(true, false);
+
+        refreshMatches();
+
+        // Forces the first Update to lay out the match list.
+        loaded = true;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        // A new delegate is built for unregistering; removal depends on delegate equality, which
+        // holds for the same method and target.
+        KeyboardHandler.Unregister(new KeyboardHandler.KeyStateFilter(onKey));
+        BanchoSession.UnregisterStatusHandler(onConnectionChanged);
+        // Clears filter focus state before the controls are disposed.
+        onFilterChanged(false);
+
+        spriteManager.Dispose();
+        filterSpriteManager.Dispose();
+        matchList.Dispose();
+        // matches is static, so it is emptied here or the next lobby would show stale entries.
+        matches.Clear();
+        filterTextBox.Dispose();
+
+        base.Dispose(disposing);
+    }
+
+    public override void Draw()
+    {
+        spriteManager.Draw();
+        filterSpriteManager.Draw();
+        matchList.Draw();
+        base.Draw();
+    }
+
+    public override void Update()
+    {
+        // Losing the server while online sends the player to the menu with a notice.
+        if (!BanchoSession.IsReady && GameBase.Status == GameStatus.Online)
+        {
+            GameBase.ChangeMode(FenvivikModes.Menu, false);
+            NotificationHub.Show(LocalisationManager.GetString(FenvivikString.Lobby_ConnectionLost));
+        }
+
+        spriteManager.Alpha = lobbyState != LobbyStatus.Hidden ? 0.6f : 0f;
+
+        if (loaded)
+        {
+            int y = 0;
+
+            // The list is locked because it may be filled from another thread; sorting and layout
+            // must see a stable list.
+            lock (matches)
+            {
+                matches.Sort();
+
+                int visibleCount = 0;
+
+                foreach (LobbyMatch match in matches)
+                {
+                    if (matchesFilter(match))
+                    {
+                        visibleCount++;
+
+                        // Each visible match takes a 49-unit row; new drawables are added to the
+                        // front buffer once.
+                        bool added = match.DrawAt(new Vector2(3f, y));
+                        if (added || match.isHighlighted)
+                            match.drawables.ForEach(showSprite);
+
+                        if (added)
+                            matchList.FrontBuffer.Add(match.drawables);
+
+                        // For visible matches isHighlighted is reset; for hidden ones it marks
+                        // sprites already hidden so they are not hidden every frame.
+                        match.isHighlighted = false;
+                        y += 49;
+                    }
+                    else if (!match.isHighlighted)
+                    {
+                        if (match.drawables != null)
+                            match.drawables.ForEach(hideSprite);
+
+                        match.isHighlighted = true;
+                    }
+                }
+
+                // Shows visible count against the total, so filtering is apparent.
+                matchCountText.SetText(string.Format(LocalisationManager.GetString(FenvivikString.Lobby_MatchCount), visibleCount, matches.Count));
+
+                if (visibleCount > 0)
+                {
+                    noMatchesText.FadeOut(50, EasingType.None, 0);
+                }
+                else
+                {
+                    // With nothing shown, the text tells apart an empty lobby from a connection
+                    // still being made.
+                    noMatchesText.SetText(BanchoSession.IsRunning ? statusNoMatches : statusConnecting);
+                    noMatchesText.FadeIn(50, EasingType.None, 0);
+                }
+            }
+
+            // Content height is the rows plus 50 units of padding.
+            matchList.SetContentSize(new Vector2(640f, y + 50));
+            loaded = false;
+        }
+
+        matchList.Update();
+        base.Update();
+    }
+}

@@ -1,0 +1,281 @@
+using System.Collections.Generic;
+using fenvivik.Graphics.Skinning;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
+
+internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisposable
+{
+    private int startColumn;
+    private int stageNumber;
+    private ManiaStage nextStage;
+    internal SkinMania skin;
+    internal SpriteManager2 backgroundSprites;
+    internal SpriteManager2 overlaySprites;
+    internal SpriteManager2 effectSprites;
+    internal SpriteManager2 hitAreaSprites;
+    internal ArrowPairIntro hitLighting;
+    private Sprite stageRight;
+    private Sprite stageHint;
+    private AnimatedSprite2 stageBottom;
+    private Sprite judgementLine;
+    private Sprite warningRight;
+    private AnimatedSprite2 hitBurst;
+    private Sprite hiddenCover;
+    private Sprite hiddenFade;
+    internal float stageWidth;
+    private float widthScale;
+    private bool pendingRefresh;
+    private bool hiddenActive;
+    private bool warningVisible;
+    private float scrollOffset;
+    private float heightScale;
+    private float lastTop;
+    private static System.Nullable<fenvivik_common.Mods>[] modsCache;
+    private Dictionary<string, fenvivik.Graphics.pTexture[]> noteTextures = new Dictionary<string, fenvivik.Graphics.pTexture[]>(6);
+    internal List<ManiaColumn> columns = new List<ManiaColumn>();
+
+    /// <summary>
+    /// Headless stages skip every sprite and sprite manager, so only column layout and the chained
+    /// next stage are built.
+    /// </summary>
+    internal ManiaStage(SkinMania skin, bool headless = false, float offset = 0f, float height = 480f, float left = float.NaN, float widthScale = 1f, int stageIndex = 0, int firstColumn = 0)
+    {
+        this.SetOriginX(headless);
+        this.SetAlignment(height);
+        this.skin = skin;
+        stageNumber = stageIndex;
+        this.SetAlignment(firstColumn);
+
+        Sprite border;
+        bool hidden;
+        float totalWidth;
+        int column;
+        int columnIndex;
+
+        // Everything in this block draws; a headless stage (used to lay out columns for a hit
+        // object manager) never touches these fields.
+        if (!headless)
+        {
+            backgroundSprites = new SpriteManager2(true);
+            overlaySprites = new SpriteManager2(true);
+            effectSprites = new SpriteManager2(true);
+            hitAreaSprites = new SpriteManager2(true);
+
+            stageHint = new Sprite(skin.pox(StringTable.Lookup(1402506413), StringTable.Lookup(1402506333), GetSkinTarget()), SpriteType.Stage, Anchor.CentreLeft, Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, Color.White, null);
+            stageHint.Opacity = 0.9f;
+            stageHint.Size = new Vector2(0f, 0.9f);
+            stageHint.Scale = 1.6026f;
+            stageHint.hav(IsFlipped());
+            backgroundSprites.gej(stageHint);
+
+            border = new Sprite(skin.pox(StringTable.Lookup(1402506310), StringTable.Lookup(1402506358), GetSkinTarget()), SpriteType.Stage, Anchor.TopRight, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
+            // Height is divided by the texture's own dimension and multiplied by 1.6 so the border
+            // spans the stage height whatever the texture size.
+            border.Size = new Vector2(GetPanelWidth(), GetHeight() / border.gzr * 1.6f);
+            overlaySprites.gej(border);
+
+            stageRight = new Sprite(skin.pox(StringTable.Lookup(1402506271), StringTable.Lookup(1402506254), GetSkinTarget()), SpriteType.Stage, Anchor.TopLeft, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
+            stageRight.Size = new Vector2(GetPanelWidth(), GetHeight() / stageRight.gzr * 1.6f);
+            overlaySprites.gej(stageRight);
+
+            fenvivik.Graphics.pTexture[] bottomTextures = skin.rrv(StringTable.Lookup(1402506294), StringTable.Lookup(1402506276), GetSkinTarget());
+            // The bottom animation is optional: a skin with no frames leaves stageBottom null, and
+            // later steps check for that.
+            if (bottomTextures != null && bottomTextures.Length != 0)
+            {
+                stageBottom = new AnimatedSprite2(bottomTextures, SpriteType.Stage, this.SetAlignment(Anchor.BottomCentre), Origin2.Gameplay, new Vector2(0f, GetBottomOffset()), 0.94f, true, Color.White);
+                stageBottom.cvo(16.66666603088379);
+                stageBottom.Scale = 1.6f;
+                effectSprites.gej(stageBottom);
+            }
+
+            if (skin.JudgementLine)
+            {
+                judgementLine = new Sprite(fenvivik.GameBase.oha, SpriteType.Stage, this.SetAlignment(Anchor.TopLeft), Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, skin.poz(StringTable.Lookup(1402506699)), null);
+                judgementLine.Opacity = 0.9f;
+                judgementLine.Size = new Vector2(0f, 0.7f);
+                judgementLine.Scale = 1.6026f;
+                backgroundSprites.gej(judgementLine);
+            }
+
+            border = new Sprite(TextureLoader.iah(StringTable.Lookup(1402506125), SkinSource.Fenvivik, null), SpriteType.Stage, Anchor.BottomRight, Origin2.Gameplay, new Vector2(0f, GetTop()), 0.5f, true, Color.TransparentWhite, null);
+            // The same warning texture is turned a quarter turn each way, -π/2 here and +π/2 for
+            // the right side, so the two arrows face opposite directions.
+            border.Rotation = -1.5707964f;
+            border.Size = new Vector2(GetHeight() / border.gzs, 0.27f) * 1.6f;
+            overlaySprites.gej(border);
+
+            warningRight = new Sprite(TextureLoader.iah(StringTable.Lookup(1402506125), SkinSource.Fenvivik, null), SpriteType.Stage, Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, GetTop()), 0.5f, true, Color.TransparentWhite, null);
+            warningRight.Rotation = 1.5707964f;
+            warningRight.Size = new Vector2(GetHeight() / warningRight.gzs, 0.27f) * 1.6f;
+            overlaySprites.gej(warningRight);
+
+            hitBurst = new AnimatedSprite2((fenvivik.Graphics.pTexture[])null, SpriteType.Stage, Anchor.Centre, Origin2.Gameplay, new Vector2(0f, GetScorePosition(skin.ScorePosition)), 0.998f, true, Color.White);
+            hitBurst.cvo(50d);
+            effectSprites.gej(hitBurst);
+
+            // One texture array is cached per note key, and each lookup uses the key both as a
+            // suffix on the skin name and on the fallback name.
+            foreach (string key in new string[] { StringTable.Lookup(1402489514), StringTable.Lookup(1402532432), StringTable.Lookup(1402532442), StringTable.Lookup(1402532476), StringTable.Lookup(1402532516), StringTable.Lookup(1402532423) })
+            {
+                noteTextures.Add(key, skin.rrv(StringTable.Lookup(1402520975) + key, StringTable.Lookup(1402532376) + key, GetSkinTarget()));
+            }
+
+            if (HasAutoPlayMod())
+            {
+                hidden = ModState.nrh((fenvivik_common.Mods)Player.ery.cmj, fenvivik_common.Mods.Hidden);
+                fenvivik.Graphics.pTexture fadeTexture = TextureLoader.iah(StringTable.Lookup(1402506743), SkinSource.Fenvivik, null);
+                // With no fade texture the game returns to the menu instead of building the cover
+                // sprites.
+                if (fadeTexture == null)
+                {
+                    fenvivik.GameBase.olh(fenvivik.FenvivikModes.Menu, false);
+                }
+                // The cover and fade anchor to opposite ends depending on whether the stage is
+                // flipped and the Hidden mod is on, so the covered side follows scroll direction.
+                if (IsFlipped())
+                {
+                    hiddenCover = new Sprite(fenvivik.GameBase.oha, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 480f), 0.81f, true, Color.Black, null);
+                    hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() + 100f : 200f), 0.81f, true, Color.TransparentWhite, null);
+                }
+                else
+                {
+                    hiddenCover = new Sprite(fenvivik.GameBase.oha, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 0f), 0.81f, true, Color.Black, null);
+                    hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() - 100f : 100f), 0.81f, true, Color.TransparentWhite, null);
+                }
+                effectSprites.gej(hiddenCover);
+                effectSprites.gej(hiddenFade);
+            }
+        }
+
+        // A NaN left means "use the skin's column start"; chained stages pass an explicit left
+        // instead.
+        this.SetWidth(float.IsNaN(left) ? skin.ColumnStart : left);
+        this.SetOriginX(offset);
+
+        // Width scaling is worked out only once, on the first stage, and handed down to later
+        // stages through the widthScale parameter.
+        if (!headless && firstColumn == 0)
+        {
+            float leftSpace = System.Math.Min(GetLeft(), fenvivik.GameBase.oiy.dfs() - skin.ColumnRight);
+            float rightSpace = System.Math.Min(skin.ColumnRight, fenvivik.GameBase.oiy.dfs() - GetLeft());
+            this.SetWidth(leftSpace);
+            totalWidth = 0f;
+            for (column = 0; column < skin.Columns; column++)
+            {
+                // Width is the column widths plus the spacing between them, e.g. columns 30,30,30
+                // with spacings 2,2 give 94.
+                totalWidth += skin.ColumnWidth[column] + (column > 0 ? skin.ColumnSpacing[column - 1] : 0f);
+            }
+            totalWidth += skin.pox() && GetStageIndex() != -1 ? skin.StageSeparation : 0f;
+            float rightEdge = GetLeft() + totalWidth + rightSpace;
+            float overflow = System.Math.Max(0f, rightEdge - fenvivik.GameBase.oiy.dfs());
+            // The scale shrinks the stage just enough to fit on screen: total 100 with 20 overflow
+            // gives 0.8. With no overflow it stays 1.
+            widthScale = (totalWidth - overflow) / totalWidth;
+        }
+        this.widthScale = widthScale;
+
+        // Column indices continue from firstColumn, so stages further along the chain number their
+        // columns after the earlier ones.
+        for (columnIndex = firstColumn; columnIndex < firstColumn + GetColumnCount(); columnIndex++)
+        {
+            columns.Add(new ManiaColumn(this, columnIndex, widthScale));
+        }
+
+        if (!headless)
+        {
+            hitAreaSprites.gej(new fenvivik.Graphics.Primitives.RectangleF(GetLeft(), GetTop(), stageWidth, GetHeight()));
+            hitAreaSprites.IsBusy = true;
+        }
+
+        // Widths are applied only now, because stageWidth is known only once the columns exist.
+        if (!headless)
+        {
+            stageHint.Size.X = stageWidth / stageHint.gzs;
+            stageRight.Velocity.X += stageWidth;
+            if (stageBottom != null)
+            {
+                stageBottom.Velocity.X += stageWidth / 2f;
+            }
+            if (judgementLine != null)
+            {
+                judgementLine.Size.X = stageWidth;
+            }
+            warningRight.Velocity.X += stageWidth;
+            hitBurst.Velocity.X += stageWidth / 2f;
+            if (SkinResources.DefaultSkin.Version >= 2.4 || GetPanelWidth() < 1f)
+            {
+                hitBurst.Size = Vector2.One * GetScale();
+            }
+            if (HasAutoPlayMod())
+            {
+                bool hiddenMod = ModState.nrh((fenvivik_common.Mods)Player.ery.cmj, fenvivik_common.Mods.Hidden);
+                hiddenCover.Size = new Vector2(stageWidth * 1.6f, 160f);
+                hiddenCover.Opacity = 0f;
+                hiddenFade.Size = new Vector2(stageWidth * 1.6f, 0.72f);
+                // The fade is flipped when exactly one of Hidden and flipped is true, matching the
+                // opposite anchors chosen above.
+                if (!hiddenMod && !IsFlipped() || hiddenMod && IsFlipped())
+                {
+                    hiddenFade.hav(true);
+                }
+                hiddenFade.Opacity = 0f;
+            }
+            if (GetStageIndex() == -1)
+            {
+                hitLighting = new ArrowPairIntro(this);
+            }
+        }
+
+        // Stages form a linked chain: each creates the next one to its right, separated by the
+        // scaled stage gap, and takes that stage's columns and hit lighting.
+        if (GetStageIndex() != -1)
+        {
+            left = GetLeft() + stageWidth + skin.StageSeparation * widthScale;
+            this.SetAlignment(new ManiaStage(skin, headless, offset, height, left, widthScale, stageIndex + 1, firstColumn + GetColumnCount()));
+            columns.AddRange(GetNextStage().columns);
+            hitLighting = GetNextStage().hitLighting;
+        }
+        // Layout is refreshed last, after the whole chain below this stage exists.
+        RefreshLayout();
+    }
+
+    /// <summary>
+    /// This builds a headless stage whose skin comes from the beatmap and active mods, for column
+    /// layout only.
+    /// </summary>
+    internal ManiaStage(HitObjectManager hitObjectManager)
+        : this(new SkinMania(SetWidth(hitObjectManager.Beatmap, (fenvivik_common.Mods)hitObjectManager.ActiveMods)), true, 0f, 480f, float.NaN, 1f, 0, 0)
+    {
+    }
+
+    static ManiaStage()
+    {
+        InitializeStatics();
+    }
+
+    public void Dispose()
+    {
+        DisposeResources(true);
+        System.GC.SuppressFinalize(this);
+    }
+
+    /// <summary>
+    /// Enumerates this stage and then every stage chained after it.
+    /// </summary>
+    public IEnumerator<ManiaStage> GetEnumerator()
+    {
+        ManiaStage stage = this;
+        while (stage != null)
+        {
+            yield return stage;
+            stage = stage.GetNextStage();
+        }
+    }
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+    {
+        return GetEnumerator();
+    }
+}

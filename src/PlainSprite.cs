@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds no members to its base class.
+/// </summary>
+internal sealed class PlainSprite : AiComposeRuleset
+{
+}

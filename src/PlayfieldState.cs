@@ -1,0 +1,466 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using fenvivik;
+using fenvivik.Graphics.Skinning;
+using fenvivik.Online.Social;
+using fenvivik_common.Helpers;
+using Rectangle = Microsoft.Xna.Framework.Rectangle;
+
+internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
+{
+    /// <summary>
+    /// Decides whether a user, given by name and id plus an optional message, passes the current
+    /// filter.
+    /// </summary>
+    internal delegate bool UserMatcher(string name, int id, ChatMessage message);
+
+    internal static UserMatcher Settings2;
+    internal static ChatChannel CurrentChannel;
+    internal static List<ChatMessage> Channels;
+    private static Sprite discussionToggle;
+    private static Sprite dimToggle;
+    private static Sprite compactToggle;
+
+    internal static ButtonRow ChannelTabs;
+    internal static CheckBox2 ChannelList;
+    private static UserSortMode sortMode;
+    private static int lastChannelCount;
+    private static int pendingCount;
+    private static int selectedIndex;
+    private static int visibleCount;
+    private static int lastTabRefreshTime;
+    internal static arl UserFilter;
+    private static SlidingPanel userScroller;
+    private static SlidingPanel channelScroller;
+    private static int visibleRows;
+    private static string filterText;
+    private static ChatMessage lastMessage;
+    private static bool scrolledToBottom;
+    private static string lastChannelName;
+    internal static TextSprite StatusLabel;
+    internal static SpriteManager2 OverlayGroup;
+    internal static TextSprite FooterLabel;
+    private static SlidingPanel messageScroller;
+
+    private float scrollOffset;
+    private int lastScrollTime;
+
+    private bool worldMapShown;
+    private System.Comparison<LobbyMatchData> matchComparison;
+    private int matchIndex;
+    private int matchCount;
+    private static int refreshCounter;
+    private readonly CheckBox2 channelSettingsToggle;
+    private static bool needsRefresh;
+    private static HitFeedbackOverlay feedbackOverlay;
+    private static Sprite warningsToggle;
+    private static Sprite chatBackground;
+    internal static Sprite Divider;
+
+    private readonly TextSprite serverLabel;
+    private static Sprite loginBar;
+    private readonly SelectableGroup tabGroup;
+
+    private readonly Microsoft.Xna.Framework.Vector2 statusPosition = new Microsoft.Xna.Framework.Vector2(0, 447);
+    private readonly Microsoft.Xna.Framework.Vector2 footerPosition = new Microsoft.Xna.Framework.Vector2(0, 467);
+
+    private static SpriteManager2 userSprites;
+    private static Sprite headerBar;
+    private bool isDirty;
+    private string pendingText;
+
+    private static TextInputOverlay textInput;
+    private CollapsibleSection filterSection;
+    private static Sprite highlightSprite;
+
+    private static readonly System.Collections.Generic.List<string> highlightWords = new List<string>();
+    private static List<Sprite> slidingSprites = new List<Sprite>();
+    private static readonly System.Collections.Generic.List<string> blockedWords = new List<string>();
+    private static readonly System.Collections.Generic.List<string> mutedUsers = new List<string>();
+    private static readonly System.Collections.Generic.List<string> recentNames = new List<string>();
+    private static System.Collections.Generic.List<Sprite> tabSprites = new List<Sprite>();
+    private static List<Sprite> fadingSprites = new List<Sprite>();
+    private static int[] specialCharacterCodes = new int[] { 56397, 56398, 56444, 56832, 56835, 56838, 56840, 56842, 56845, 56846, 56847, 56849, 56854, 56855, 56859, 56864, 56865, 56869, 56876, 56877, 56878, 56879 };
+    internal static bool IsInitialized;
+    private static int spacingSteps = 2;
+    internal static bool IsLoaded = false;
+    /// <summary>
+    /// One visibility flag per chat tab; all four start visible.
+    /// </summary>
+    private static bool[] tabVisibility = new bool[] { true, true, true, true };
+    private static Queue<fenvivik_common.Helpers.VoidDelegate> pendingActions = new Queue<fenvivik_common.Helpers.VoidDelegate>();
+    private int elapsedSinceRefresh;
+    private bool isRefreshing;
+    private fenvivik_common.bReceiveUpdates updateMode;
+    private bool hasPendingUpdate;
+    internal static string[] StatusNames;
+    internal readonly static List<string> ChannelNames = new List<string>();
+    private TextBox2 highlightBox;
+
+    private static Sprite dimOverlay;
+    private static int frameCounter;
+    private static Sprite thirdStatusIcon;
+    private static Sprite secondStatusIcon;
+    private static Sprite firstStatusIcon;
+    private static Sprite fourthStatusIcon;
+    private static int notificationDuration = 5000;
+    private static float fadeStep = 0.01f;
+
+    internal static readonly int MaxTitleLength = 80;
+    private static int defaultTab = 1;
+    internal static List<ChatChannel> Channels2 = new List<ChatChannel>();
+    private static List<string> ignoredNames = new List<string>();
+    private static List<string> knownChannelNames = new List<string>();
+    internal static List<int> IdList = new List<int>();
+    private static ControlMode lastMode = ControlMode.None;
+    private static ControlMode currentMode = ControlMode.None;
+    internal static List<string> FriendNames = new List<string>();
+    internal static List<string> CountryNames = new List<string>();
+    private static List<LobbyMatchData> matches = new List<LobbyMatchData>();
+    private static List<LobbyMatchData> filteredMatches = new List<LobbyMatchData>();
+
+    internal PlayfieldState(fenvivik.Framework.Game c)
+        : base(c)
+    {
+        feedbackOverlay = new HitFeedbackOverlay(c);
+
+        // Chat
+
+        OverlayGroup = GameBase.ogu;
+        OverlayGroup.gej(InputState.activeTextInput.Placeholder);
+
+        // The message area starts at (10, 60) and is 15 units narrower than the screen.
+        messageScroller = new SlidingPanel(new Rectangle(10, 60, GameBase.oiy.dfs() - 15, 259), new Vector2(630, 600), true, 0, MatrixElement.Vertical);
+        messageScroller.emf(qjc);
+        messageScroller.FrontBuffer.IsLazy = false;
+        messageScroller.FrontBuffer.IsTransparent = true;
+        messageScroller.qqo();
+
+        userSprites = new SpriteManager2(true);
+        userSprites.IsTransparent = true;
+
+        // ChatTabs
+        tabGroup = new SelectableGroup(GameBase.ogu, 7, new Vector2(50, 60), 0.98f, false, Color.Crimson, 0, false);
+        // The ids are not in row order. Staff has id 3 but is added after Multiplayer, which has
+        // id 4. Code that selects a tab by id uses these numbers, not the position in the row.
+        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabCalling), 0, false);
+        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabSpectating), 1, false);
+        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabTag), 2, false);
+        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabMultiplayer), 4, false);
+        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabStaff), 3, false);
+        tabGroup.ekl(bmw);
+
+
+        TextSprite FastNotice;
+        FastNotice = new TextSprite(LocalisationManager.GetString(FenvivikString.TextUserFilter), 12, new Vector2(220, 5), 0.97f, true, Color.White);
+        FastNotice.hac = Anchor.TopRight;
+        FastNotice.Parent = StringTable.Lookup(1402550315);
+        FastNotice.Opacity = 0;
+
+        OverlayGroup.gej(FastNotice);
+
+        filterSection = new CollapsibleSection(userSprites, string.Empty, new Vector2(220, 5), 98, 0.995f);
+        // Filter ids are also out of order: Near is 3 and Country is 2. The saved UserFilter value
+        // is matched against these ids.
+        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterAll), fenvivik.Online.Social.UserFilterType.All, 0, Color.Black, true);
+        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterFriends), fenvivik.Online.Social.UserFilterType.Friends, 1, Color.Black, true);
+        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterNear), fenvivik.Online.Social.UserFilterType.Near, 3, Color.Black, true);
+        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterCountry), fenvivik.Online.Social.UserFilterType.Country, 2, Color.Black, true);
+
+        // Applies the filter stored in the config so the panel opens on the last choice.
+        filterSection.rhh(ConfigBindings.UserFilter.Value, true);
+        filterSection.mop(bmr);
+
+        channelSettingsToggle = new CheckBox2(LocalisationManager.GetString(FenvivikString.ButtonSettingsChannel), 0.8f, new Vector2(330, 5), 0.98f, false, 0);
+        channelSettingsToggle.iba(bmo);
+
+        OverlayGroup.gej(channelSettingsToggle.iar);
+
+        foreach (Sprite s in channelSettingsToggle.iar)
+        {
+            s.Opacity = 0;
+            s.haf = LocalisationManager.GetString(FenvivikString.ButtonSettingsChat);
+            s.Parent = StringTable.Lookup(1402550315);
+        }
+
+        TextSprite TextToggleHighlights = new TextSprite(LocalisationManager.GetString(FenvivikString.TextHighlights), 12, new Vector2(220, 25), 0.97f, true, Color.White);
+        TextToggleHighlights.hac = Anchor.TopRight;
+        TextToggleHighlights.Parent = StringTable.Lookup(1402550315);
+        TextToggleHighlights.Opacity = 0;
+
+        OverlayGroup.gej(TextToggleHighlights);
+
+        highlightBox = new TextBox2(string.Empty, 12, new Vector2(220, 25), 100, 0.98f, false);
+        highlightBox.Index = 14;
+        highlightBox.gib(onHighlightFocusChanged);
+        highlightBox.Children.ForEach(configureHighlightSprite);
+        OverlayGroup.gej(highlightBox.Children);
+
+        // There are four status icons 30 units apart, at x 340, 370, 400 and 430. Each has its own
+        // Variant, 0 to 3, and they share the same click and hover handlers.
+        firstStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530159), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(340, 32)) { IsStatic = true };
+        firstStatusIcon.Opacity = 0;
+        firstStatusIcon.IsClickable = true;
+        firstStatusIcon.hau(bmo);
+        firstStatusIcon.nia(bms);
+        firstStatusIcon.Parent = StringTable.Lookup(1402550315);
+        firstStatusIcon.Variant = 0;
+        secondStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530141), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(370, 32)) { IsStatic = true };
+        secondStatusIcon.Opacity = 0;
+        secondStatusIcon.IsClickable = true;
+        secondStatusIcon.hau(bmo);
+        secondStatusIcon.nia(bms);
+        secondStatusIcon.Parent = StringTable.Lookup(1402550315);
+        secondStatusIcon.Variant = 1;
+        thirdStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530229), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(400, 32)) { IsStatic = true };
+        thirdStatusIcon.Opacity = 0;
+        thirdStatusIcon.hau(bmo);
+        thirdStatusIcon.IsClickable = true;
+        thirdStatusIcon.nia(bms);
+        thirdStatusIcon.Parent = StringTable.Lookup(1402550315);
+        thirdStatusIcon.Variant = 2;
+        fourthStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530118), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(430, 32)) { IsStatic = true };
+        fourthStatusIcon.Opacity = 0;
+        fourthStatusIcon.hau(bmo);
+        fourthStatusIcon.IsClickable = true;
+        fourthStatusIcon.nia(bms);
+        fourthStatusIcon.Parent = StringTable.Lookup(1402550315);
+        fourthStatusIcon.Variant = 3;
+
+        OverlayGroup.gej(firstStatusIcon);
+        OverlayGroup.gej(secondStatusIcon);
+        OverlayGroup.gej(thirdStatusIcon);
+        OverlayGroup.gej(fourthStatusIcon);
+
+        // If the saved sort order has no matching tab, tab 1 is selected instead, so one tab is
+        // always selected.
+        if (tabGroup.ekl(((int)ConfigBindings.UserSortOrder.Value)) == null) tabGroup.ekl(1);
+
+        foreach (Sprite s in tabGroup.ekd)
+        {
+            s.Opacity = 0;
+            s.Parent = StringTable.Lookup(1402550315);
+        }
+
+        if (ConfigBindings.EnableFpsCounter)
+        {
+            UpdateState.qoi();
+        }
+
+        // Chat
+
+        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.ekl(bmv); ChannelTabs.nxm(bmt); ChannelTabs.nxk(bmu);
+        CurrentChannel = bmo(StringTable.Lookup(1402550670), true, false);
+        ChannelTabs.ekl(CurrentChannel);
+
+        // There are 6 rows by default, or 11 when GameBase.ohp is false.
+        visibleRows = 6;
+
+        if (!GameBase.ohp)
+            visibleRows += 5;
+
+        int xOffset = 0;
+        StatusLabel = new TextSprite(string.Empty, 12, new Vector2(3 + xOffset, 465), 0.97f, true, Color.White);
+        slidingSprites.Add(StatusLabel);
+        OverlayGroup.gej(StatusLabel);
+        StatusLabel.Opacity = 0;
+        StatusLabel.__n7afbaa3b12fb82fa972bfbd4(StringTable.Lookup(1402550659));
+
+        float widthBefore = StatusLabel.__n86b52175172e617469e0d7a0().X;
+        StatusLabel.__n7afbaa3b12fb82fa972bfbd4(StringTable.Lookup(1402550714));
+        float widthAfter = StatusLabel.__n86b52175172e617469e0d7a0().X;
+
+        // Measures how much wider the label gets between two texts, then turns that into a step
+        // count for a 10-unit span. Example: widths 20 and 23.5 give ceil(10 / 3.5) = 3. A gap
+        // under 1, or a negative one, is clamped to 1, giving 10 steps.
+        spacingSteps = (int)Math.Ceiling(10d / Math.Max(1f, widthAfter - widthBefore));
+
+        StatusLabel.__n7afbaa3b12fb82fa972bfbd4(string.Empty);
+
+        headerBar = new Sprite(GameBase.oha, new Vector2(0, 480 - qja()), 0.961f, true, new Color(200, 200, 200, 50)); slidingSprites.Add(headerBar); headerBar.Size = new Vector2(GameBase.oiy.dfp, 22); OverlayGroup.gej(headerBar);
+        headerBar.Opacity = 0;
+
+        qjb();
+
+        Divider = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(11 + xOffset, 466), 0.974f, true, Color.White, null); slidingSprites.Add(Divider); Divider.Size = new Vector2(2, 18); Divider.Opacity = 0; OverlayGroup.gej(Divider);
+        loginBar = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 320), 0.974f, true, new Color(255, 255, 255, 210), null); slidingSprites.Add(loginBar); loginBar.Size = new Vector2(0, 32); OverlayGroup.gej(loginBar);
+        // The size is the screen width by qja(), scaled by 1.6.
+        chatBackground = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 480 - qja()), 0.96f, true, new Color(26, 29, 36, 245), null); slidingSprites.Add(chatBackground); chatBackground.Opacity = 0; chatBackground.IsClickable = true; chatBackground.Size = new Vector2(GameBase.oiy.dfs(), qja()) * 1.6f;
+        OverlayGroup.gej(chatBackground);
+
+        userScroller = new SlidingPanel(qiz(), Vector2.Zero, true, 0, MatrixElement.Vertical);
+        userScroller.emh(onUserScrollerRefresh);
+        userScroller.FrontBuffer.IsTransparent = true;
+        userScroller.elx = 0.36f;
+        userScroller.emb.Y = 1;
+        userScroller.qqo();
+
+        channelScroller = new SlidingPanel(qjf(), Vector2.Zero, true, 0, MatrixElement.Horizontal);
+        channelScroller.FrontBuffer.IsTransparent = true;
+        channelScroller.elx = 0.36f;
+        channelScroller.emb.Y = 1;
+        channelScroller.qqo();
+
+        // This thin bar sits at 80% of the screen width. Its height is qja() * 1.5 - 30.
+        Sprite sa = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.oiy.dfs() * 0.8f + 5, 480 - qja() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, qja() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.gej(sa);
+        slidingSprites.Add(sa);
+
+        // The dim overlay covers the top 320 units, scaled by 1.6. It is clickable, so it catches
+        // clicks on the area behind the chat.
+        dimOverlay = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 0), 0.95f, true, new Color(0, 0, 0, 210), StringTable.Lookup(1402550315)); dimOverlay.Opacity = 0; OverlayGroup.gej(dimOverlay); dimOverlay.Variant = 12; dimOverlay.IsClickable = true; dimOverlay.Size = new Vector2(GameBase.oiy.dfs(), 320) * 1.6f;
+
+        Transformation hover = new Transformation(Color.White, Color.Pink, 0, 100);
+
+        discussionToggle = new Sprite(TextureLoader.iah(StringTable.Lookup(1402550703), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(30, 474), 0.98f, true, Color.White, null);
+        discussionToggle.Opacity = 0;
+        discussionToggle.gzv = hover;
+        discussionToggle.Variant = 14;
+        discussionToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonBeatmapDiscusser);
+        discussionToggle.IsClickable = true;
+        discussionToggle.hau(bmo);
+        discussionToggle.nia(qjp);
+        OverlayGroup.gej(discussionToggle);
+
+        // The warnings toggle is drawn white only when the control mode is Playing; otherwise it
+        // is gray.
+        warningsToggle = new Sprite(TextureLoader.iah(StringTable.Lookup(1402550620), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(90, 474), 0.98f, true, qix() == ControlMode.Playing ? Color.White : Color.Gray, null);
+        warningsToggle.Opacity = 0;
+        warningsToggle.gzv = hover;
+        warningsToggle.Variant = 12;
+        warningsToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonToggleWarnings);
+        warningsToggle.IsClickable = true;
+        warningsToggle.hau(bmo);
+        warningsToggle.nia(bmx);
+        OverlayGroup.gej(warningsToggle);
+
+        // The hover colours follow the compact setting. When it is on, the icon stays white on
+        // hover. When it is off, it goes from gray to pink.
+        hover = new Transformation(ConfigBindings.EnableCompactMode ? Color.White : Color.Gray, ConfigBindings.EnableCompactMode ? Color.White : Color.Pink, 0, 100);
+        compactToggle = new Sprite(TextureLoader.iah(ConfigBindings.EnableCompactMode ? StringTable.Lookup(1402550642) : StringTable.Lookup(1402550599), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(210, 474), 0.98f, true, ConfigBindings.EnableCompactMode ? Color.White : Color.Gray, null);
+        slidingSprites.Add(compactToggle);
+        compactToggle.Opacity = 0;
+        compactToggle.gzv = hover;
+        compactToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonPM);
+        compactToggle.Variant = 12;
+        compactToggle.IsClickable = true;
+        compactToggle.hau(bmo);
+        compactToggle.nia(qjo);
+        OverlayGroup.gej(compactToggle);
+
+        // Same pattern as the compact toggle, but driven by EnableBackgroundDim, which also picks
+        // the texture.
+        hover = new Transformation(ConfigBindings.EnableBackgroundDim ? Color.White : Color.Gray, ConfigBindings.EnableBackgroundDim ? Color.White : Color.Pink, 0, 100);
+        dimToggle = new Sprite(TextureLoader.iah(ConfigBindings.EnableBackgroundDim ? StringTable.Lookup(1402550533) : StringTable.Lookup(1402550556), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(150, 474), 0.98f, true, ConfigBindings.EnableBackgroundDim ? Color.White : Color.Gray, null);
+        slidingSprites.Add(dimToggle);
+        dimToggle.Opacity = 0;
+        dimToggle.gzv = hover;
+        dimToggle.Variant = 12;
+        dimToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonLocalSE);
+        dimToggle.IsClickable = true;
+        dimToggle.hau(bmo);
+        dimToggle.nia(qjn);
+        OverlayGroup.gej(dimToggle);
+
+        // Each sprite in slidingSprites gets a Velocity of its current Offset moved 80 units down.
+        // This runs after every sprite that slides has been added, so any sprite added later is
+        // left out.
+        foreach (Sprite s in slidingSprites)
+            s.Velocity = s.Offset + new Vector2(0, 80);
+
+        // Title line: a prefix from the table followed by the current server name, at size 30.
+        serverLabel = new TextSprite(StringTable.Lookup(1402495784) + PelmerelHelper.CurrentServer.ServerName, 30, new Vector2(0, 0), 0.955f, true, new Color(255, 255, 255, 255));
+        serverLabel.Parent = StringTable.Lookup(1402550315);
+        serverLabel.Opacity = 0;
+        serverLabel.Variant = 12;
+        OverlayGroup.gej(serverLabel);
+
+        // Subtitle line placed under the title.
+        serverLabel = new TextSprite(LocalisationManager.GetString(FenvivikString.BanchoMenuSubtitle), 16, new Vector2(4, 26), 0.955f, true, new Color(255, 255, 255, 255));
+        serverLabel.Parent = StringTable.Lookup(1402550315);
+        serverLabel.Opacity = 0;
+        serverLabel.Variant = 12;
+        OverlayGroup.gej(serverLabel);
+
+
+        FooterLabel = new TextSprite(string.Empty, 12, footerPosition, 0.975f, true, Color.White);
+        FooterLabel.maxSize = new Vector2(GameBase.oiy.dfs(), 13.5f);
+        FooterLabel.Parent = StringTable.Lookup(1402550573);
+        FooterLabel.Alignment = DrawLayer.Foreground;
+        FooterLabel.mro(Color.Black);
+        FooterLabel.Opacity = 0;
+        OverlayGroup.gej(FooterLabel);
+
+
+        textInput = new TextInputOverlay(OverlayGroup, new Vector2(2, 466), InputState.lcm)
+        {
+            IsInteractive = false
+        };
+        // bnj runs once now to set the starting state, then is registered with GameBase.olq so it
+        // runs again later.
+        bnj();
+        GameBase.olq(bnj);
+
+        // Set last, so IsLoaded is only true once every sprite, scroller and the text input exist.
+        IsLoaded = true;
+    }
+
+    public override void Update()
+    {
+        if (!qjk(qix()))
+        {
+            bmu();
+        }
+
+        qka();
+        bmz();
+
+        // In world map sort mode the feedback overlay is updated instead of the message scroller;
+        // only one of them updates each frame.
+        if (ConfigBindings.UserSortOrder.Value != fenvivik.Online.Social.UserSortMode.WorldMap)
+            messageScroller.Update();
+        else
+            feedbackOverlay.Update();
+
+        qkb();
+        bmy();
+
+        channelScroller.Update();
+        // The bounds and opacity are taken again after Update, so the scroller follows the chat
+        // background's current size and fade.
+        channelScroller.emf(qjf());
+        channelScroller.emg(chatBackground.Opacity);
+
+        userScroller.Update();
+        userScroller.emf(qiz());
+        userScroller.emg(chatBackground.Opacity);
+
+        qjz();
+
+        if (bmq())
+        {
+            // Tabs are rebuilt only when more than 400 units of GameBase.ogz have passed since
+            // lastTabRefreshTime. This keeps the rebuild from running every frame.
+            if (GameBase.ogz - lastTabRefreshTime > 400)
+            {
+                qjj();
+                ChannelTabs.rle();
+            }
+
+            qjm();
+        }
+
+        qkc();
+
+        base.Update();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        // The scrollers are released before the base component is disposed.
+        userScroller.Dispose();
+        messageScroller.Dispose();
+        base.Dispose(disposing);
+    }
+}

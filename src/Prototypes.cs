@@ -1,0 +1,1024 @@
+using System;
+using System.Collections.Generic;
+
+internal sealed partial class MatchInfoPanel
+{
+    private StartupScreen screen;
+
+    private SpriteManager2 spriteManager;
+
+    private List<MatchInfoPanel.MatchEntry> entries = new List<MatchInfoPanel.MatchEntry>();
+
+    private fenvivik.Online.Drawable.LobbyMatch selectedMatch;
+
+    private SlidingPanel listPanel;
+
+    /// <summary>
+    /// Read once, when the type is first used; a later change to the config value is not picked up
+    /// by this field.
+    /// </summary>
+    private static string displayName = StartupScreen.Config.GetValue<string>(StringTable.Lookup(1402534994), StringTable.Lookup(1402534980));
+
+    internal MatchInfoPanel(StartupScreen c, SpriteManager2 e, float h)
+    {
+        this.screen = c;
+        Microsoft.Xna.Framework.Vector2 vector = c.OverlayPosition;
+        TextSprite titleText = new TextSprite(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)1188), 10f, new Microsoft.Xna.Framework.Vector2(0f, vector.Y), h, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        e.Add(titleText);
+        // Each line of text moves the cursor down by its measured height, so the next sprite
+        // starts just below it.
+        vector.Y += (int)titleText.MeasureText().Y;
+        TextSprite nameText = new TextSprite(MatchInfoPanel.displayName + StringTable.Lookup(1402535097), 10f, new Microsoft.Xna.Framework.Vector2(0f, vector.Y), h, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        nameText.SetTextShadow(true);
+        e.Add(nameText);
+        vector.Y += (int)nameText.MeasureText().Y;
+        e.Add(new Sprite(fenvivik.GameBase.WhitePixel, (SpriteType)6, Anchor.TopLeft, (Origin2)0, new Microsoft.Xna.Framework.Vector2(0f, vector.Y), h, true, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 127), null)
+        {
+            Size = new Microsoft.Xna.Framework.Vector2(480f, 1f)
+        });
+        // A 3-pixel gap sits below the 1-pixel divider before the list begins.
+        vector.Y += 3f;
+        // The list fills the rest of a 480-pixel-tall area. For example, if the text ends at y=40,
+        // the list is 440 pixels high.
+        this.listPanel = new SlidingPanel(new Microsoft.Xna.Framework.Rectangle(0, (int)vector.Y, 300, (int)(480f - vector.Y)), Microsoft.Xna.Framework.Vector2.Zero, true, 0f, (MatrixElement)2);
+        // The content height starts at zero. It is expected to grow as LoadMatches adds entries.
+        this.listPanel.SetContentDimensions(new Microsoft.Xna.Framework.Vector2(300f, 0f));
+        // Matches are loaded before the layout pass, so UpdateLayout sees the entries.
+        this.LoadMatches();
+        this.UpdateLayout();
+    }
+
+    private sealed class MatchEntry : TextSprite
+    {
+        public fenvivik.Online.Drawable.LobbyMatch Match;
+
+        public MatchEntry(fenvivik.Online.Drawable.LobbyMatch c, EventHandler e) : base(string.Empty, 7f, Microsoft.Xna.Framework.Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White)
+        {
+            this.Match = c;
+            this.IsClickable = true;
+            this.AddClickHandler(e);
+        }
+    }
+}
+
+internal sealed class ScrollOffsetPanel : ScoreDisplay
+{
+    internal ScrollOffsetPanel(SpriteManager2 c) : base(c)
+    {
+        // Moves the accuracy sprite down by 80% of the score height, so the two do not overlap.
+        this.accuracySprite.Velocity.Y = this.accuracySprite.Velocity.Y + this.ScoreSize.Y * 0.8f;
+    }
+}
+
+internal partial class MatchSlot : IComparable<MatchSlot>
+{
+    internal readonly TextSprite Title;
+
+    private static int instanceCounter;
+
+    private int instanceId;
+
+    internal string Name;
+
+    internal int SlotNumber;
+
+    internal int Score;
+
+    internal Sprite Background;
+
+    internal List<Sprite> Sprites;
+
+    protected DigitSprite LeftLabel;
+
+    protected DigitSprite RightLabel;
+
+    protected DigitSprite ScoreLabel;
+
+    internal fenvivik_common.PlayModes Mode;
+
+    internal fenvivik_common.Mods Mods;
+
+    internal bool IsReady;
+
+    internal fenvivik_common.MatchScoringTypes ScoringType;
+
+    private fenvivik_common.SlotTeams team;
+
+    private bool? passState;
+
+    internal Score Player;
+
+    internal bool IsHost;
+
+    private bool isLocked;
+
+    internal MenuSection Avatar;
+
+    protected Microsoft.Xna.Framework.Vector2 Position;
+
+    /// <summary>
+    /// This constructor builds the slot from a score. It marks the slot as host and then refreshes
+    /// it from that score, in that order, after the base constructor has finished.
+    /// </summary>
+    internal MatchSlot(int c, Score e, fenvivik_common.PlayModes h) : this(c, e.BeatmapHash, h)
+    {
+        this.IsHost = true;
+        this.Refresh(e, null);
+    }
+
+    private bool isEnabled = true;
+
+    internal bool isActive = true;
+
+    internal float scale = 1f;
+
+    internal MatchSlot(int c, string e, fenvivik_common.PlayModes h)
+    {
+        this.SlotNumber = c;
+        this.Mode = h;
+        // Name falls back to a fixed lookup string when no name is given, so CompareTo never
+        // compares a null Name. Title below still receives the raw argument, which may be null.
+        this.Name = (e ?? StringTable.Lookup(1402489724));
+        // Every slot gets a distinct, increasing id from this static counter; CompareTo uses it as
+        // the last tie-break. The counter is not guarded against concurrent construction.
+        this.instanceId = MatchSlot.instanceCounter++;
+        float depth = 0.92f;
+        this.Background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402532605), fenvivik.Graphics.Skinning.SkinSource.All, null), (SpriteType)6, Anchor.Custom, (Origin2)0, Microsoft.Xna.Framework.Vector2.Zero, depth, true, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 150), null)
+        {
+            Opacity = 0f,
+            Scale = 0.62f
+        };
+        // The small depth offsets above Background (3E-06 for the text, 2E-06 for the large score)
+        // keep the labels in front of the background, with the large score number drawn just under
+        // the other text.
+        this.Title = new TextSprite(e, 14f, new Microsoft.Xna.Framework.Vector2(0f, -2f), Microsoft.Xna.Framework.Vector2.Zero, depth + 3E-06f, true, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 0), true);
+        this.LeftLabel = new DigitSprite(string.Empty, StringTable.Lookup(1402532576), 2.5f, (SpriteType)6, Anchor.TopLeft, (Origin2)0, new Microsoft.Xna.Framework.Vector2(2f, 18f), depth + 3E-06f, true, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 0), true, fenvivik.Graphics.Skinning.SkinSource.All)
+        {
+            FixedWidth = true
+        };
+        this.RightLabel = new DigitSprite(string.Empty, StringTable.Lookup(1402532576), 2.5f, (SpriteType)6, Anchor.TopRight, (Origin2)0, new Microsoft.Xna.Framework.Vector2(82f, 18f), depth + 3E-06f, true, new Microsoft.Xna.Framework.Graphics.Color(153, 251, 255, 0), true, fenvivik.Graphics.Skinning.SkinSource.All)
+        {
+            FixedWidth = true
+        };
+        // Slot numbers of zero or below show no number.
+        this.ScoreLabel = new DigitSprite((c <= 0) ? string.Empty : c.ToString(), StringTable.Lookup(1402532576), 3f, (SpriteType)6, Anchor.TopRight, (Origin2)0, new Microsoft.Xna.Framework.Vector2(82f, -2f), depth + 2E-06f, true, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 80), true, fenvivik.Graphics.Skinning.SkinSource.All)
+        {
+            Scale = 2.2f,
+            Opacity = 0f
+        };
+        // Every sprite of the slot is collected here, so callers can add, move or fade the slot as
+        // a single group.
+        this.Sprites = new List<Sprite>
+        {
+            this.Background,
+            this.Title,
+            this.LeftLabel,
+            this.RightLabel,
+            this.ScoreLabel
+        };
+        // Refresh runs only after all the sprites exist, because it may touch any of them.
+        this.Refresh();
+    }
+
+    /// <summary>
+    /// Orders slots by team first, then occupied slots before empty ones, then by the match's
+    /// scoring type (highest first), then by name.
+    /// </summary>
+    public int CompareTo(MatchSlot c)
+    {
+        // A slot compared with itself must return zero, because the instanceId tie-break below
+        // never returns zero.
+        if ((object)c == this)
+        {
+            return 0;
+        }
+        // Team outranks score, so slots of one team always stay grouped together whatever their
+        // scores are.
+        if (this.team != c.team)
+        {
+            return this.team.CompareTo(c.team);
+        }
+        if (this.IsOccupied() != c.IsOccupied())
+        {
+            // Occupied slots sort ahead of empty ones, whatever either slot's score is.
+            return this.IsOccupied() ? -1 : 1;
+        }
+        int num;
+        // Accuracy and combo are read from Player, so they are used only when both slots have one;
+        // otherwise the stored Score decides.
+        if (this.Player != null && c.Player != null)
+        {
+            switch (this.ScoringType)
+            {
+            case (fenvivik_common.MatchScoringTypes)1:
+                // The argument order is reversed (other slot first) so the higher accuracy sorts
+                // earlier, giving a descending order.
+                num = c.Player.GetAccuracy().CompareTo(this.Player.GetAccuracy());
+                break;
+            case (fenvivik_common.MatchScoringTypes)2:
+                // Descending by current combo, so a slot with combo 300 sorts above one with 120.
+                num = c.Player.CurrentCombo.CompareTo(this.Player.CurrentCombo);
+                break;
+            default:
+                // Any scoring type other than 1 or 2 falls back to the descending total score.
+                num = c.Score.CompareTo(this.Score);
+                break;
+            }
+        }
+        else
+        {
+            num = c.Score.CompareTo(this.Score);
+        }
+        if (num != 0)
+        {
+            return num;
+        }
+        // Equal scores fall back to an ascending comparison of names.
+        num = this.Name.CompareTo(c.Name);
+        if (num == 0)
+        {
+            // Two distinct slots with the same name never compare equal: the one created first,
+            // with the lower instanceId, sorts earlier. This keeps the order stable across
+            // repeated sorts.
+            return (this.instanceId > c.instanceId) ? 1 : -1;
+        }
+        return num;
+    }
+}
+
+internal sealed class ReplayOverlay : GameplayModeBase
+{
+    private AnimatedSprite2 animatedSprite;
+
+    private readonly List<IndicatorObject> indicators = new List<IndicatorObject>();
+
+    private readonly List<Sprite> effectSprites = new List<Sprite>();
+
+    private float fadeTarget;
+
+    internal float fadeAmount;
+
+    private float fadeVelocity;
+
+    private float speedMultiplier = 1f;
+
+    private SpritePanel panel;
+
+    private fenvivik.Graphics.pTexture[] primaryTextures;
+
+    private fenvivik.Graphics.pTexture[] secondaryTextures;
+
+    private fenvivik.Graphics.pTexture[] tertiaryTextures;
+
+    internal float scaleAmount;
+
+    private int lastFrameTime;
+
+    private bool wasHit;
+
+    private int hitCount;
+
+    private HitObject2 lastHitObject;
+
+    private bool hasStarted;
+
+    internal bool m1Pressed;
+
+    private fenvivik.Helpers.Obfuscated<float> protectedPosition;
+
+    internal bool k1Pressed;
+
+    internal bool k2Pressed;
+
+    private bool dashPressed;
+
+    private Microsoft.Xna.Framework.Vector2 lastPosition;
+
+    private int lastTime;
+
+    internal ReplayOverlay(Player c) : base(c)
+    {
+    }
+}
+
+internal sealed partial class ModeButtonsOverlay : fenvivik.Framework.DrawableGameComponent
+{
+    private VolumeSlider masterSlider;
+
+    private VolumeSlider musicSlider;
+
+    private VolumeSlider effectsSlider;
+
+    private SpriteManager2 spriteManager = new SpriteManager2(true);
+
+    private List<VolumeSlider> sliders = new List<VolumeSlider>();
+
+    private VolumeSlider activeSlider;
+
+    private int lastChangeTime;
+
+    public ModeButtonsOverlay() : base(fenvivik.GameBase.Instance)
+    {
+        this.sliders.Add(this.musicSlider = new VolumeSlider(TimingHelper.MusicVolume, StringTable.Lookup(1402532766), new Microsoft.Xna.Framework.Vector2(54f, -110f), new Microsoft.Xna.Framework.Vector2(-5f, 0f), 1.1f, false, new EventHandler(this.OnValueChanged), new EventHandler(this.OnHover), new Microsoft.Xna.Framework.Graphics.Color(161, 206, 255)));
+        this.sliders.Add(this.masterSlider = new VolumeSlider(TimingHelper.MasterVolume, StringTable.Lookup(1402532753), new Microsoft.Xna.Framework.Vector2(65f, 0f), new Microsoft.Xna.Framework.Vector2(-5f, 0f), 1.5f, true, new EventHandler(this.OnValueChanged), new EventHandler(this.OnHover), new Microsoft.Xna.Framework.Graphics.Color(252, 158, 255)));
+        this.sliders.Add(this.effectsSlider = new VolumeSlider(TimingHelper.EffectsVolume, StringTable.Lookup(1402532740), new Microsoft.Xna.Framework.Vector2(54f, 110f), new Microsoft.Xna.Framework.Vector2(-5f, 0f), 1.1f, false, new EventHandler(this.OnValueChanged), new EventHandler(this.OnHover), new Microsoft.Xna.Framework.Graphics.Color(158, 255, 208)));
+        // The master slider starts out active.
+        this.activeSlider = this.masterSlider;
+        InputState.RegisterHandler((GameState)1, new fenvivik.Input.InputHandlerDelegate(this.OnPrimaryDown), (MatrixElement)1, (InputMode)1);
+        InputState.RegisterHandler((GameState)0, new fenvivik.Input.InputHandlerDelegate(this.OnPrimaryUp), (MatrixElement)1, (InputMode)1);
+        InputState.RegisterHandler((GameState)1, new fenvivik.Input.InputHandlerDelegate(this.OnSecondaryDown), (MatrixElement)7, (InputMode)1);
+        InputState.RegisterHandler((GameState)0, new fenvivik.Input.InputHandlerDelegate(this.OnSecondaryUp), (MatrixElement)7, (InputMode)1);
+        InputState.RegisterHandler((GameState)1, new fenvivik.Input.InputHandlerDelegate(this.OnTertiaryDown), (MatrixElement)8, (InputMode)1);
+        InputState.RegisterHandler((GameState)0, new fenvivik.Input.InputHandlerDelegate(this.OnTertiaryUp), (MatrixElement)8, (InputMode)1);
+    }
+
+    public override void Draw()
+    {
+        this.spriteManager.Draw();
+        this.masterSlider.Draw();
+        this.musicSlider.Draw();
+        this.effectsSlider.Draw();
+        base.Draw();
+    }
+
+    public override void Update()
+    {
+        this.masterSlider.Update();
+        this.musicSlider.Update();
+        this.effectsSlider.Update();
+        base.Update();
+    }
+
+    protected override void Dispose(bool c)
+    {
+        base.Dispose(c);
+        this.spriteManager.Dispose();
+        // Sliders are released after the base dispose and after the sprite manager.
+        this.masterSlider.Release();
+        this.musicSlider.Release();
+        this.effectsSlider.Release();
+    }
+}
+
+internal static class TimingValues
+{
+    private static bool initialised;
+
+    internal static double FirstTime = 0.0;
+
+    internal static double LastTime = 0.0;
+
+    private static double elapsed = 0.0;
+
+    internal static int Divisor = 12;
+}
+
+internal sealed partial class BottomBar
+{
+    private bool visible;
+
+    private StartupScreen screen;
+
+    private SpriteManager2 spriteManager;
+
+    private Sprite background;
+
+    private Sprite cornerSprite;
+
+    private SlidingPanel panel;
+
+    private Sprite panelBackground;
+
+    internal BottomBar(StartupScreen c, SpriteManager2 e, float h)
+    {
+        this.screen = c;
+        this.spriteManager = e;
+        // Places the bottom bar at the 1080-unit bottom edge, converted through the layout scale
+        // and the window ratio. For example, with scale 1 and ratio 1.5, num is 720.
+        float num = 1080f / (ScreenLayout.ScaleFactor * fenvivik.GameBase.Window.GetRatio());
+        e.Add(this.background = new Sprite(TextureLoader.Load(System.IO.Path.Combine(StartupScreen.GetSkinFolder(), StringTable.Lookup(1402534647)), fenvivik.Graphics.Skinning.SkinSource.Skin, null), (SpriteType)7, Anchor.BottomCentre, (Origin2)0, new Microsoft.Xna.Framework.Vector2(0f, num), h, true, Microsoft.Xna.Framework.Graphics.Color.White, null));
+        this.background.ConfigureFade(false, true);
+        e.Add(this.cornerSprite = new Sprite(TextureLoader.Load(System.IO.Path.Combine(StartupScreen.GetSkinFolder(), StringTable.Lookup(1402534627)), fenvivik.Graphics.Skinning.SkinSource.Skin, null), (SpriteType)8, Anchor.BottomRight, (Origin2)0, new Microsoft.Xna.Framework.Vector2(0f, num), h + 0.0001f, true, Microsoft.Xna.Framework.Graphics.Color.White, null)
+        {
+            Opacity = 0f
+        });
+        float top = ScreenLayout.GetContentRectangle().Bottom / fenvivik.GameBase.Window.GetRatio();
+        float left = (fenvivik.GameBase.Window.GetWidth() - 350) / 2f;
+        // The panel height is the space left between the bottom of the content rectangle and the
+        // bottom of the screen, in ratio-scaled units.
+        float num2 = ScreenLayout.ScreenHeight / fenvivik.GameBase.Window.GetRatio() - top;
+        float num3 = 5f;
+        // A 5-unit inset (num3) on every side. The panel is 350 wide, so the inner width is 340.
+        this.panel = new SlidingPanel(new fenvivik.Graphics.Primitives.RectangleF(left + num3, top + num3, 350f - 2f * num3, num2 - 2f * num3), new Microsoft.Xna.Framework.Vector2(350f - 2f * num3, 0f), true, 0f, (MatrixElement)2)
+        {
+            ShowScrollbar = false,
+            EnableDragging = false
+        };
+        // The backdrop's depth of h + 0.0002 puts it above the corner sprite, which sits at h +
+        // 0.0001. Its size is the panel size scaled by 1.6.
+        e.Add(this.panelBackground = new Sprite(fenvivik.GameBase.WhitePixel, (SpriteType)7, Anchor.BottomCentre, (Origin2)0, new Microsoft.Xna.Framework.Vector2(0f, num), h + 0.0002f, true, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 200), null)
+        {
+            Size = new Microsoft.Xna.Framework.Vector2(350f, num2) * 1.6f,
+            Opacity = 0f
+        });
+        // The handler subscribes to a static event and so stays attached after this bar is gone,
+        // unless it is removed elsewhere.
+        PlayfieldState.UserChanged += new PlayfieldState.UserMatcher(this.OnUserChanged);
+    }
+}
+
+internal sealed partial class OptionsScreen : FadeOverlay
+{
+    private int defaultLevel = 4;
+
+    private int selectedIndex;
+
+    private TextSprite[] labels;
+
+    private Sprite previewSprite;
+
+    private CollapsibleSection levelDropdown;
+
+    private CheckBox2 levelCheckBox;
+
+    private CheckBox2 firstCheckBox;
+
+    private CheckBox2 secondCheckBox;
+
+    private CollapsibleSection templateDropdown;
+
+    private CheckBox2 templateCheckBox;
+
+    private ManiaStage stage;
+
+    internal OptionsScreen() : base(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)341), false)
+    {
+        SkinResources.EnsureLoaded();
+        this.overlayContainer.IsTransparent = true;
+        BackOverlay backOverlay = new BackOverlay(new EventHandler(this.OnBack), false, true);
+        this.overlayContainer.Add(backOverlay.Elements);
+        int num = 225 + (int)fenvivik.GameBase.Window.GetXOffset();
+        int num2 = 80;
+        int num3 = 35;
+        this.levelDropdown = new CollapsibleSection(this.overlayContainer, string.Empty, new Microsoft.Xna.Framework.Vector2((float)(num + 10), (float)num2), 75f, 1f);
+        // Level options run from 1 to 18. NextLevel decides the step, so not every value in
+        // between has to appear.
+        int i = 1;
+        while (i <= 18)
+        {
+            // Levels of 10 and above are labelled differently through the second argument.
+            this.levelDropdown.AddOption(this.GetLevelLabel(i, i >= 10), i);
+            this.NextLevel(ref i);
+        }
+        this.levelDropdown.AddValueChangedHandler(new EventHandler(this.OnLevelChanged));
+        this.levelCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)1156), new Microsoft.Xna.Framework.Vector2((float)(num + 105), (float)num2), 0.8f, false);
+        this.levelCheckBox.SetCallback(new ObjectFlagCallback(this.OnLevelCheckChanged));
+        this.overlayContainer.Add(this.levelCheckBox.SpriteCollection);
+        // The template group starts at a fixed y of 300. Each checkbox below it moves down 35
+        // units (num3).
+        num2 = 300;
+        this.templateDropdown = new CollapsibleSection(this.overlayContainer, string.Empty, new Microsoft.Xna.Framework.Vector2((float)(num - 65), (float)num2), 150f, 0.8f, false, false);
+        this.templateDropdown.AddOption(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)405), (object)0);
+        this.templateDropdown.AddOption(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)406), (object)1);
+        this.templateDropdown.AddOption(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)407), (object)2);
+        this.templateDropdown.AddValueChangedHandler(new EventHandler(this.OnTemplateChanged));
+        this.templateCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)1157), new Microsoft.Xna.Framework.Vector2((float)(num + 105), (float)num2), 0.8f, false);
+        this.templateCheckBox.SetCallback(new ObjectFlagCallback(this.OnTemplateCheckChanged));
+        this.overlayContainer.Add(this.templateCheckBox.SpriteCollection);
+        num2 += num3;
+        this.firstCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)337), new Microsoft.Xna.Framework.Vector2((float)num, (float)num2), 0.8f, false);
+        this.firstCheckBox.SetCallback(new ObjectFlagCallback(this.OnFirstCheckChanged));
+        this.overlayContainer.Add(this.firstCheckBox.SpriteCollection);
+        num2 += num3;
+        this.secondCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)338), new Microsoft.Xna.Framework.Vector2((float)num, (float)num2), 0.8f, false);
+        this.secondCheckBox.SetCallback(new ObjectFlagCallback(this.OnSecondCheckChanged));
+        this.overlayContainer.Add(this.secondCheckBox.SpriteCollection);
+        // The default level is applied after all the handlers and checkboxes exist. Its false
+        // argument is passed to SetValue along with it.
+        this.levelDropdown.SetValue(this.defaultLevel, false);
+    }
+
+    protected override void Dispose(bool c)
+    {
+        // Settings are saved before the base dispose, while the controls still exist.
+        this.SaveSettings();
+        base.Dispose(c);
+    }
+}
+
+internal partial class OverlayBase
+{
+    protected readonly SpriteManager2 Container;
+
+    protected DigitSprite titleLabel;
+
+    protected DigitSprite subtitleLabel;
+
+    internal int itemCount;
+
+    private int scrollOffset;
+
+    internal int selected;
+
+    private fenvivik_common.Helpers.VoidDelegate onSelected;
+
+    public OverlayBase(SpriteManager2 c)
+    {
+        this.Container = c;
+        this.Initialise();
+    }
+}
+
+internal sealed class ArrowPairIntro : ScoreCounterView
+{
+    internal ArrowPairIntro(ManiaStage c) : base(c.overlaySprites)
+    {
+        this.Glow.SetAdditive(true);
+        // A rotation of -π/2 turns the icon and the animation a quarter turn counterclockwise.
+        this.Icon.Rotation = -1.5707964f;
+        this.Animation.Rotation = -1.5707964f;
+        this.Icon.Scale = 0.7f;
+        this.Animation.Scale = 0.7f;
+        this.Icon.Size = new Microsoft.Xna.Framework.Vector2(1f, c.GetScaleFactor());
+        this.Animation.Size = new Microsoft.Xna.Framework.Vector2(1f, c.GetScaleFactor());
+        this.Icon.Velocity = new Microsoft.Xna.Framework.Vector2(c.GetLeft() + c.stageWidth + 1f, c.GetTop() + c.GetHitPosition());
+        if (this.IsHit)
+        {
+            // The hit animation sits at 474.8 scaled units, while the idle one sits at 478 with a
+            // larger x offset (8 rather than 6.6).
+            this.Animation.Velocity = new Microsoft.Xna.Framework.Vector2(c.GetLeft() + c.stageWidth + 6.6f, c.GetTop() + 474.8f * c.GetScaleFactor());
+        }
+        else
+        {
+            this.Animation.Velocity = new Microsoft.Xna.Framework.Vector2(c.GetLeft() + c.stageWidth + 8f, c.GetTop() + 478f * c.GetScaleFactor());
+        }
+        this.IsVisible = false;
+        this.Layer.Add(this.Sprites);
+    }
+}
+
+internal partial class MetaAiRuleset : fenvivik.GameModes.Edit.AiMod.AiModRuleset
+{
+    public fenvivik.GameModes.Edit.AiMod.BeatmapDifficulty difficulty;
+
+    protected bool isActive;
+
+    public MetaAiRuleset()
+    {
+        this.isActive = true;
+    }
+
+    public override fenvivik.GameModes.Edit.AiMod.AiModType Type
+    {
+        get
+        {
+            return fenvivik.GameModes.Edit.AiMod.AiModType.Meta;
+        }
+    }
+
+    protected override void RunAllRules(fenvivik.GameplayElements.HitObjectManagerBase c)
+    {
+        // Difficulty info is applied only when the stored star rating is negative, that is, not
+        // yet computed, for the current play mode with no mods.
+        if (this.GetBeatmap().DifficultyTomStars(this.GetBeatmap().GetPlayMode(), (fenvivik_common.Mods)0) < 0.0)
+        {
+            this.GetBeatmap().ApplyDifficultyInfo(c as HitObjectManager);
+        }
+        // The difficulty label is captured before the rules run, because the rules may read it.
+        this.difficulty = this.GetBeatmap().GetDifficultyLabel();
+        this.RunRules();
+        this.CompleteRules();
+    }
+}
+
+internal sealed partial class MapsetAiRuleset : fenvivik.GameModes.Edit.AiMod.AiModRuleset
+{
+    protected List<fenvivik.GameplayElements.Beatmaps.Beatmap> mapsetBeatmaps;
+
+    private int lowestIndex;
+
+    private int highestIndex;
+
+    private int timingPointCount;
+
+    private int breakCount;
+
+    private double drainTime;
+
+    public MapsetAiRuleset()
+    {
+    }
+
+    public override fenvivik.GameModes.Edit.AiMod.AiModType Type
+    {
+        get
+        {
+            return fenvivik.GameModes.Edit.AiMod.AiModType.Mapset;
+        }
+    }
+
+    protected override void RunAllRules(fenvivik.GameplayElements.HitObjectManagerBase c)
+    {
+        MapsetAiRuleset.BeatmapHolder holder = new MapsetAiRuleset.BeatmapHolder();
+        holder.target = BeatmapManager.GetCurrent();
+        // Collects every loaded beatmap from the same set as the current one; the current one is
+        // included.
+        this.mapsetBeatmaps = BeatmapManager.loadedBeatmaps.FindAll(new Predicate<fenvivik.GameplayElements.Beatmaps.Beatmap>(holder.IsSameSet));
+        // The counters are reset before the loop, so results from an earlier run do not carry
+        // over.
+        this.ResetChecks();
+        for (int i = 0; i < this.mapsetBeatmaps.Count; i++)
+        {
+            fenvivik.GameplayElements.Beatmaps.Beatmap beatmap = this.mapsetBeatmaps[i];
+            this.CheckBeatmap(beatmap);
+            // Only the other difficulties are loaded from file and compared against the current
+            // one. The current map is checked but not compared with itself.
+            if (beatmap.fileHash != holder.target.fileHash)
+            {
+                beatmap.LoadFromFile();
+                this.CompareTimings(holder.target, beatmap);
+                this.CompareMetadata(holder.target, beatmap);
+            }
+        }
+        this.CheckMapset();
+        this.ReportResults();
+    }
+
+    private sealed partial class BeatmapHolder
+    {
+        public fenvivik.GameplayElements.Beatmaps.Beatmap target;
+    }
+}
+
+internal sealed partial class KeyCounterOverlay : fenvivik.Framework.DrawableGameComponent
+{
+    private enum KeyKind
+    {
+        Key1,
+
+        Key2,
+
+        Mouse1,
+
+        Mouse2
+    }
+
+    private sealed partial class KeyCounter
+    {
+        internal Sprite background;
+
+        internal Sprite nameText;
+
+        internal DigitSprite keyLabel;
+
+        internal int index;
+
+        internal KeyCounterOverlay.KeyKind key;
+
+        private Microsoft.Xna.Framework.Graphics.Color defaultColour = Microsoft.Xna.Framework.Graphics.Color.White;
+
+        private Microsoft.Xna.Framework.Graphics.Color keyColour = new Microsoft.Xna.Framework.Graphics.Color(255, 222, 0);
+
+        private Microsoft.Xna.Framework.Graphics.Color mouseColour = new Microsoft.Xna.Framework.Graphics.Color(248, 0, 158);
+
+        private bool isPressed;
+
+        internal List<Sprite> sprites = new List<Sprite>();
+
+        public KeyCounter(KeyCounterOverlay.KeyKind c, Microsoft.Xna.Framework.Vector2 e)
+        {
+            this.key = c;
+            this.background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402539540), fenvivik.Graphics.Skinning.SkinSource.All, null), (SpriteType)6, Anchor.Centre, (Origin2)0, e)
+            {
+                IsStatic = true,
+                Alpha = 0.98f
+            };
+            this.sprites.Add(this.background);
+            // In minimal mode only the background is created; nameText and keyLabel stay null.
+            if (fenvivik.GameBase.MinimalMode)
+            {
+                return;
+            }
+            // A key with no name gets a dimmed background and no text sprites, so nameText and
+            // keyLabel stay null for it.
+            if (string.IsNullOrEmpty(this.GetKeyName()))
+            {
+                this.background.Tint = Microsoft.Xna.Framework.Graphics.Color.LightGray;
+                this.background.Opacity = 0.5f;
+                return;
+            }
+            TextSprite text = new TextSprite(this.GetKeyName(), 12f, e, 1f, true, SkinResources.DefaultSkin.Colours[StringTable.Lookup(1402562643)]);
+            text.TextAnchor = Anchor.Centre;
+            this.nameText = text;
+            text.SetBorderColour(Microsoft.Xna.Framework.Graphics.Color.White);
+            this.sprites.Add(this.nameText);
+            this.keyLabel = new DigitSprite(string.Empty, StringTable.Lookup(1402532576), 1f, (SpriteType)6, Anchor.Centre, (Origin2)0, e, 1f, true, SkinResources.DefaultSkin.Colours[StringTable.Lookup(1402562643)], true, fenvivik.Graphics.Skinning.SkinSource.All);
+            this.keyLabel.Opacity = 0f;
+            this.sprites.Add(this.keyLabel);
+        }
+    }
+
+    private SpriteManager2 spriteManager;
+
+    private List<KeyCounterOverlay.KeyCounter> counters = new List<KeyCounterOverlay.KeyCounter>();
+
+    public KeyCounterOverlay() : base(fenvivik.GameBase.Instance)
+    {
+        this.spriteManager = new SpriteManager2(true);
+        this.Initialize();
+    }
+
+    protected override void Dispose(bool c)
+    {
+        this.spriteManager.Dispose();
+        base.Dispose(c);
+    }
+
+    public override void Initialize()
+    {
+        // The counter column is placed 40 units below the vertical centre for team match types 2
+        // and 3, and 40 units above it otherwise.
+        int num = fenvivik.GameBase.Window.GetHeight() / 2 + ((MultiplayerMode.lobbyData != null && (MultiplayerMode.lobbyData.matchTeamType == (fenvivik_common.MatchTeamTypes)3 || MultiplayerMode.lobbyData.matchTeamType == (fenvivik_common.MatchTeamTypes)2)) ? 40 : -40);
+        Sprite background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402539573), fenvivik.Graphics.Skinning.SkinSource.All, null), (SpriteType)6, Anchor.TopLeft, (Origin2)0, new Microsoft.Xna.Framework.Vector2((float)fenvivik.GameBase.Window.GetWidth(), (float)num))
+        {
+            // The background sprite is rotated a quarter turn so it runs vertically along the
+            // right edge.
+            Rotation = 1.5707964f,
+            Size = new Microsoft.Xna.Framework.Vector2(1.05f, 1f),
+            IsStatic = true,
+            Alpha = 0.9f
+        };
+        this.spriteManager.Add(background);
+        float num2 = 0f;
+        // One counter is made for each KeyKind value, in declaration order, stacked 29.5 units
+        // apart.
+        KeyCounterOverlay.KeyKind[] array = (KeyCounterOverlay.KeyKind[])Enum.GetValues(typeof(KeyCounterOverlay.KeyKind));
+        for (int i = 0; i < array.Length; i++)
+        {
+            KeyCounterOverlay.KeyKind c = array[i];
+            Microsoft.Xna.Framework.Vector2 vector = new Microsoft.Xna.Framework.Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 15), num + 19f + num2);
+            KeyCounterOverlay.KeyCounter counter = new KeyCounterOverlay.KeyCounter(c, vector);
+            this.counters.Add(counter);
+            this.spriteManager.Add(counter.sprites);
+            num2 += 29.5f;
+        }
+        base.Initialize();
+    }
+
+    public override void Draw()
+    {
+        this.spriteManager.Draw();
+        base.Draw();
+    }
+
+    public override void Update()
+    {
+        _ = InputState.ButtonState;
+        // Mouse counters light up only when mouse buttons are allowed, or when blur effects are
+        // turned off.
+        bool flag = InputState.MouseButtonsAllowed() || !ConfigBindings.EnableBlurEffects;
+        switch (Player.GetPlayMode())
+        {
+        case (fenvivik_common.PlayModes)0:
+            // In mode 0 a physical mouse click and a key mapped to a mouse button are told apart
+            // by the FromKey flags, so each press counts on exactly one counter.
+            this.SetPressed(KeyCounterOverlay.KeyKind.Mouse1, flag && InputState.LeftButton && !InputState.LeftButtonFromKey);
+            this.SetPressed(KeyCounterOverlay.KeyKind.Mouse2, flag && InputState.RightButton && !InputState.RightButtonFromKey);
+            this.SetPressed(KeyCounterOverlay.KeyKind.Key1, InputState.LeftButton && InputState.LeftButtonFromKey);
+            this.SetPressed(KeyCounterOverlay.KeyKind.Key2, InputState.RightButton && InputState.RightButtonFromKey);
+            break;
+        case (fenvivik_common.PlayModes)2:
+        {
+            // Mode 2 reads its presses from the playfield. The cast result is used without a null
+            // check, so the playfield must be a ReplayOverlay in this mode.
+            ReplayOverlay overlay = Player.Current.playfield as ReplayOverlay;
+            this.SetPressed(KeyCounterOverlay.KeyKind.Key1, overlay.k1Pressed);
+            this.SetPressed(KeyCounterOverlay.KeyKind.Key2, overlay.k2Pressed);
+            this.SetPressed(KeyCounterOverlay.KeyKind.Mouse1, overlay.m1Pressed);
+            break;
+        }
+        }
+        base.Update();
+    }
+}
+
+internal static class InviteState
+{
+    internal static bool isBusy = false;
+
+    public static List<TextSegment> Users = new List<TextSegment>();
+
+    internal static TextSegment activeChannel = null;
+
+    internal static List<fenvivik.Online.Invite> Invites = new List<fenvivik.Online.Invite>();
+
+    internal static bool hasNewInvites = false;
+}
+
+internal sealed partial class HitFeedbackOverlay : fenvivik.Framework.DrawableGameComponent
+{
+    internal SpriteManager2 spriteManager;
+
+    private Sprite cursor;
+
+    private bool initialised;
+
+    private int lastUpdateTime;
+
+    private List<PointWithIndex> points = new List<PointWithIndex>();
+
+    public HitFeedbackOverlay(fenvivik.Framework.Game c) : base(c)
+    {
+        this.spriteManager = new SpriteManager2(true);
+    }
+
+    protected override void Dispose(bool c)
+    {
+        this.spriteManager.Dispose();
+        base.Dispose(c);
+    }
+
+    public override void Draw()
+    {
+        if (!this.initialised)
+        {
+            this.Initialise();
+        }
+        // A manager scale of zero means the overlay is hidden, so nothing is drawn.
+        if (this.spriteManager.Scale == 0f)
+        {
+            return;
+        }
+        this.spriteManager.Draw();
+        fenvivik.GameBase.PrimitiveBatch.Begin();
+        foreach (PointWithIndex current in this.points)
+        {
+            // Alpha grows with the point index: the multiplier is 1 + 0.08·index, capped at 2. For
+            // example, at scale 1, index 5 gives 100·1.4 = 140, and index 13 or more gives 200.
+            fenvivik.GameBase.PrimitiveBatch.DrawPoint(current.position.X, current.position.Y, new Microsoft.Xna.Framework.Graphics.Color(255, 85, 204, (byte)(this.spriteManager.Scale * 100f * Math.Min(2f, 1f + 8 * current.index / 100f))));
+        }
+        fenvivik.GameBase.PrimitiveBatch.End();
+        base.Draw();
+    }
+
+    public override void Update()
+    {
+        if (this.spriteManager.Scale == 0f)
+        {
+            return;
+        }
+        // The points are rebuilt at most once every 5000 ms of game time.
+        if (fenvivik.GameBase.Time - this.lastUpdateTime > 5000)
+        {
+            this.Refresh();
+        }
+        base.Update();
+    }
+}
+
+internal static class UpdateState
+{
+    private static bool isChecking;
+
+    private static bool hasUpdate;
+
+    private static string[] files;
+
+    private static int retryCount;
+}
+
+internal sealed class ResolutionPreset
+{
+    internal int Width = 640;
+
+    internal int Height = 480;
+
+    internal int ExtendedHeight = 768;
+
+    internal ResolutionPreset()
+    {
+    }
+}
+
+internal sealed class KeyboardHandler : IStateProvider
+{
+    internal delegate bool KeyPressFilter(object sender, Microsoft.Xna.Framework.Input.Keys key);
+
+    internal delegate bool KeyStateFilter(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed);
+
+    public static bool isRecording;
+
+    public static bool isReplaying;
+
+    public static bool isSuspended;
+
+    private static KeyboardHandler.KeyPressFilter keyDownFilter;
+
+    private static KeyboardHandler.KeyPressFilter keyUpFilter;
+
+    private static KeyboardHandler.KeyStateFilter keyStateFilter;
+}
+
+internal sealed class PlaybackState
+{
+    private bool isEnabled = true;
+
+    private bool isPaused;
+
+    private int currentIndex;
+
+    private int nextIndex;
+
+    private HitObject2 currentObject;
+
+    private HitObject2 nextObject;
+
+    private HitObject2 previousObject;
+
+    private int startTime;
+
+    private int endTime;
+
+    private int lastTime;
+
+    private float progress;
+
+    private int frameCount;
+
+    private int skipCount;
+
+    private int lastFrameTime;
+
+    private bool isMoving;
+
+    private bool isHolding;
+
+    private bool wasHolding;
+
+    private bool isSpinning;
+
+    private int spinStartTime;
+
+    private int spinEndTime;
+
+    private bool keyDown;
+
+    private int keyDownTime;
+
+    private int keyUpTime;
+
+    private bool alternate;
+
+    private bool useSecondKey;
+
+    private bool finished;
+
+    public Player host;
+
+    public HitObjectManager objects;
+
+    private Microsoft.Xna.Framework.Vector2 currentPosition = Microsoft.Xna.Framework.Vector2.Zero;
+
+    private Microsoft.Xna.Framework.Vector2 targetPosition = Microsoft.Xna.Framework.Vector2.Zero;
+
+    private Microsoft.Xna.Framework.Vector2 previousPosition = Microsoft.Xna.Framework.Vector2.Zero;
+
+    private Microsoft.Xna.Framework.Vector2 cursorPosition;
+}
+
+internal class ContainerComponent : fenvivik.Framework.DrawableGameComponent
+{
+    internal SpriteManager2 container = new SpriteManager2(true);
+
+    /// <summary>
+    /// A null game falls back to the shared GameBase instance.
+    /// </summary>
+    public ContainerComponent(fenvivik.Framework.Game c = null) : base((c == null) ? fenvivik.GameBase.Instance : c)
+    {
+    }
+
+    public override void Initialize()
+    {
+        base.Initialize();
+        fenvivik.GameBase.OnComponentInitialized();
+    }
+
+    public override void Draw()
+    {
+        this.container.Draw();
+        base.Draw();
+    }
+
+    public override void Update()
+    {
+        base.Update();
+    }
+}
+
+internal sealed class ColourBookmarkAction : fenvivik.GameModes.Edit.Records.BookmarkAction
+{
+    internal ColourBookmarkAction(fenvivik.GameModes.Edit.Records.BookmarkRecord c, fenvivik.GameModes.Edit.Records.Modifier e) : base(c, e)
+    {
+        this.Type = fenvivik.GameModes.Edit.Records.ActionType.Colour;
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.Graphics;
+
+internal sealed partial class ReplayMode : DisposableComponent
+{
+    private int currentBreak;
+    private List<BreakPeriod> breaks;
+    private TeamWinnerBanner winnerBanner;
+    private List<int> skipTimes;
+    private int lastFrameTime;
+    private Score currentScore;
+    private readonly Score score = new Score();
+    /// <summary>
+    /// The countdown starts at -3.
+    /// </summary>
+    private int countdown = -3;
+
+    internal ReplayMode(MultiplayerMode mode) : base(mode)
+    {
+        // Live input is turned off for playback, and Dispose turns it back on.
+        InputState.AllowInput = false;
+        score.Reset();
+        score.Passed = true;
+    }
+
+    public override void Dispose()
+    {
+        InputState.Cursor.Tint = Color.White;
+        InputState.AllowInput = true;
+        InputState.SetOverride(false);
+        ClearSprites();
+        // Dispose assumes winnerBanner has been set, since it is used without a null check.
+        winnerBanner.SetSlot(null);
+        base.Dispose();
+    }
+}

@@ -1,0 +1,184 @@
+using System.Collections.Generic;
+using fenvivik.Graphics.Skinning;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
+
+internal sealed partial class ResultsScreen2 : ContainerComponent
+{
+    private SpriteManager2 spriteManager;
+    private TextSprite offsetText;
+    private CheckBox2 soundCheckbox;
+    private Sprite metronome;
+    private List<Sprite> markers;
+    private int travelDistance;
+    private Sprite marker;
+    private fenvivik.GameplayElements.Beatmaps.Beatmap beatmap;
+    private bool clearMarkers;
+    private bool waitingForRelease;
+    private bool listening;
+    private int lastHitTime;
+    private int lastBeat;
+    private int lastSpawnedBeat;
+    private CheckBox2 rightCheckbox;
+    private CheckBox2 leftCheckbox;
+    private int leadIn;
+    private double beatLength;
+    private BackOverlay backOverlay;
+
+    internal ResultsScreen2(fenvivik.Framework.Game game) : base(game)
+    {
+    }
+
+    /// <summary>
+    /// The key press handler is registered both as a key state filter and as an input handler;
+    /// Dispose removes only the filter.
+    /// </summary>
+    public override void Initialize()
+    {
+        KeyboardHandler.dgd(new KeyboardHandler.KeyStateFilter(fav));
+        InputState.ldm(GameState.KeyPress, new fenvivik.Input.InputHandlerDelegate(fav), MatrixElement.High, InputMode.Default);
+        InputState.ldm(GameState.Click, new fenvivik.Input.InputHandlerDelegate(faw), MatrixElement.High, InputMode.Default);
+
+        spriteManager = new SpriteManager2(true);
+        backOverlay = new BackOverlay(HandlerCache.cachedHandler ?? (HandlerCache.cachedHandler = new System.EventHandler(HandlerCache.Shared.fbb)), true, false);
+        spriteManager.gej<Sprite>(backOverlay.Elements);
+
+        TextSprite description = new TextSprite(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)420), 16f, new Vector2(fenvivik.GameBase.oiy.dfs() / 2, 400f), new Vector2(500f, 0f), 0.8f, true, Color.White, false);
+        description.Alignment = DrawLayer.Centre;
+        description.hac = Anchor.TopCentre;
+        spriteManager.gej(description);
+
+        metronome = new Sprite(TextureLoader.iah(StringTable.Lookup(1402529392), SkinSource.All, null), SpriteType.Stage, Anchor.Centre, Origin2.Default, new Vector2(fenvivik.GameBase.oiy.dfs() / 2, 240f), 0.8f, true, Color.White, null);
+        metronome.Size = new Vector2(0.1f, 2f);
+        spriteManager.gej(metronome);
+
+        offsetText = new TextSprite(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)421), 30f, new Vector2(50f, 20f), 0.8f, true, Color.White);
+        spriteManager.gej(offsetText);
+        // The label variable is reused for the value, placed just to the right of the measured
+        // label text.
+        offsetText = new TextSprite(ConfigBindings.PreviewDelayMs.ToString(), 30f, new Vector2(50f + offsetText.__n86b52175172e617469e0d7a0().X, 20f), 0.8f, true, Color.YellowGreen);
+        offsetText.mrm(true);
+        spriteManager.gej(offsetText);
+
+        soundCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)422), new Vector2(50f, 80f), 0.8f, false);
+        spriteManager.gej<Sprite>(soundCheckbox.iar);
+        soundCheckbox.iba(new ObjectFlagCallback(faw));
+
+        leftCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)423), new Vector2(50f, 60f), 0.8f, false);
+        spriteManager.gej<Sprite>(leftCheckbox.iar);
+        leftCheckbox.iba(new ObjectFlagCallback(fav));
+
+        rightCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)424), new Vector2(150f, 60f), 0.8f, false);
+        spriteManager.gej<Sprite>(rightCheckbox.iar);
+        rightCheckbox.iba(new ObjectFlagCallback(fax));
+
+        soundCheckbox.qyw();
+        markers = new List<Sprite>();
+
+        if (TimingHelper.idd?.__n8a4d7fd703c3f408bb174a78() ?? false)
+        {
+            TimingHelper.ier(BeatmapManager.qun(), false, false, true, false);
+            TimingHelper.ifc();
+            TimingHelper.ifd();
+        }
+
+        base.Initialize();
+        // Called once here so the display state is set before the first frame.
+        fav(false);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        KeyboardHandler.dge(new KeyboardHandler.KeyStateFilter(fav));
+        spriteManager.Dispose();
+        base.Dispose(disposing);
+    }
+
+    public override void Update()
+    {
+        fav(false);
+
+        // Each timing value is worked out lazily on the first Update that sees it at zero; a zero
+        // result is computed again next frame.
+        if (travelDistance == 0)
+        {
+            travelDistance = (int)((1120 - fenvivik.GameBase.oiy.dfs()) / 120f * TimingHelper.qzv());
+        }
+        if (leadIn == 0)
+        {
+            leadIn = (int)((560 - fenvivik.GameBase.oiy.dfs() / 2) / 120f * TimingHelper.qzv());
+        }
+        if (beatLength == 0d)
+        {
+            beatLength = TimingHelper.qzv() / 2d;
+        }
+
+        double time = TimingHelper.qzn();
+        // Markers spawn leadIn ahead of the beat so they arrive at the metronome on time.
+        int spawnBeat = (int)((time + leadIn) / beatLength);
+        if (spawnBeat > lastSpawnedBeat)
+        {
+            lastSpawnedBeat = spawnBeat;
+            if (qsl(lastSpawnedBeat))
+            {
+                fav();
+            }
+        }
+
+        int currentBeat = (int)(time / beatLength);
+        // Time going backwards, e.g. the track looping, resets state through fav(true).
+        if (currentBeat < lastBeat)
+        {
+            fav(true);
+        }
+        else if (currentBeat > lastBeat)
+        {
+            lastBeat = currentBeat;
+            if (listening && !waitingForRelease)
+            {
+                if (qsl(lastBeat))
+                {
+                    TimingHelper.ier(StringTable.Lookup(1402490214), 100, SkinSource.ExceptBeatmap);
+                    metronome.Transformations.Add(new Transformation(Color.White, Color.Black, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + 80));
+                }
+            }
+            else if (listening && time > lastHitTime + leadIn / 2)
+            {
+                waitingForRelease = false;
+            }
+        }
+
+        // RemoveAt inside the forward loop skips the element that moves into slot i, so that one
+        // is checked on the next frame.
+        for (int i = 0; i < markers.Count; i++)
+        {
+            if (markers[i].Velocity.X <= fenvivik.GameBase.oiy.dfs() - 560)
+            {
+                spriteManager.gel(markers[i]);
+                markers.RemoveAt(i);
+            }
+        }
+
+        if (clearMarkers)
+        {
+            markers.ForEach(HandlerCache.cachedAction ?? (HandlerCache.cachedAction = new System.Action<Sprite>(HandlerCache.Shared.fbb)));
+            clearMarkers = false;
+        }
+
+        base.Update();
+    }
+
+    public override void Draw()
+    {
+        spriteManager.qwb();
+        base.Draw();
+    }
+
+    [System.Serializable]
+    private sealed partial class HandlerCache
+    {
+        public static System.EventHandler cachedHandler;
+        public static System.Action<Sprite> cachedAction;
+        public static readonly HandlerCache Shared = new HandlerCache();
+    }
+}

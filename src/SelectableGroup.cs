@@ -1,0 +1,42 @@
+internal class SelectableGroup
+{
+	private readonly float width;
+	protected readonly Transformation NormalGradient;
+	private readonly Transformation hoverGradient;
+	internal Microsoft.Xna.Framework.Vector2 Position;
+	protected TruncatedLabel Label;
+	internal bool Selected;
+	internal TruncatedLabel SubLabel;
+	internal System.Collections.Generic.List<Sprite> Sprites = new System.Collections.Generic.List<Sprite>();
+	internal System.Collections.Generic.List<TruncatedLabel> Labels = new System.Collections.Generic.List<TruncatedLabel>();
+	protected int TextSize = 13;
+	internal int UserId;
+	protected int Depth;
+	internal bool Clickable;
+	internal SpriteManager2 Owner;
+	internal Microsoft.Xna.Framework.Graphics.Color BackgroundColour;
+	internal Microsoft.Xna.Framework.Graphics.Color HighlightColour;
+	internal bool OutlineOnly;
+	internal float Alpha = 1f;
+	private System.EventHandler onClick;
+	internal SelectableGroup(SpriteManager2 avatarOwner, int clickUserId, Microsoft.Xna.Framework.Vector2 position, float width, bool clickable, Microsoft.Xna.Framework.Graphics.Color backgroundColor, int depth = 0, bool outlineOnly = false)
+	{
+		Depth = depth;
+		Owner = avatarOwner;
+		this.width = width;
+		Clickable = clickable;
+		UserId = clickUserId;
+		Position = position;
+		OutlineOnly = outlineOnly;
+		BackgroundColour = backgroundColor;
+		// Brightens each channel by 1.8 and clamps at 255 before the byte cast so it cannot wrap;
+		// for example R 100 gives 180 and R 200 gives 255, not 104.
+		HighlightColour = new Microsoft.Xna.Framework.Graphics.Color((byte)System.Math.Min(255f, BackgroundColour.R * 1.8f), (byte)System.Math.Min(255f, BackgroundColour.G * 1.8f), (byte)System.Math.Min(255f, BackgroundColour.B * 1.8f));
+		// Adds 20 to red and 50 to green and blue, capped at 255; for example 30,40,240 fades to
+		// 50,90,255 between 0 and 80.
+		NormalGradient = new Transformation(BackgroundColour, new Microsoft.Xna.Framework.Graphics.Color((byte)System.Math.Min(255, BackgroundColour.R + 20), (byte)System.Math.Min(255, BackgroundColour.G + 50), (byte)System.Math.Min(255, BackgroundColour.B + 50)), 0, 80);
+		// Applies the same offsets to the highlight colour, so hover keeps the same tint shift as
+		// the normal state.
+		hoverGradient = new Transformation(HighlightColour, new Microsoft.Xna.Framework.Graphics.Color((byte)System.Math.Min(255, HighlightColour.R + 20), (byte)System.Math.Min(255, HighlightColour.G + 50), (byte)System.Math.Min(255, HighlightColour.B + 50)), 0, 80);
+	}
+}

@@ -1,0 +1,24 @@
+using System.ExtensionMethods;
+using Microsoft.Xna.Framework;
+using fenvivik_common;
+using System.Runtime.CompilerServices;
+/// <summary>
+/// Hit object manager for the editor timeline, which also tracks whether a selection is active.
+/// </summary>
+internal sealed class SelectableTimeline : HitObjectManager
+{
+    internal SelectableTimeline(bool doHitTestChecks = true) : base(doHitTestChecks)
+    {
+    }
+    private bool selectionActive;
+
+    private sealed class HitObjectHolder
+    {
+        public HitObject2 Target;
+    }
+
+    private sealed class AlternateHolder
+    {
+        public HitObject2 Target;
+    }
+}

@@ -1,0 +1,101 @@
+using System.Threading;
+using Microsoft.Xna.Framework;
+using fenvivik;
+using fenvivik.Helpers;
+using fenvivik_common.Helpers;
+
+internal sealed partial class StartupScreen : ContainerComponent
+{
+    internal static double LastSwitchTime;
+    internal VoidDelegate OnLoaded;
+    internal Vector2 OverlayPosition;
+    internal TeamSelectOverlay Background;
+    internal TeamSelectOverlay Foreground;
+    RoomState roomState;
+    SkinButtonLoader buttonLoader;
+    internal BottomBar SpriteLoader;
+    SampleCollection samples;
+    internal MatchInfoPanel BackgroundDrawer;
+    TextBox2 primaryInput;
+    TextBox2 secondaryInput;
+    TextSprite titleText;
+    GlyphSprite iconGlyph;
+    Sprite logoSprite;
+    TextSprite statusText;
+    float scrollPosition;
+    bool isStarting;
+    bool isReady;
+    double startTime;
+    bool hasStarted;
+
+    /// <summary>
+    /// The four timings come from config and fall back to these millisecond defaults.
+    /// </summary>
+    int startDelay = Config.GetValue<int>(StringTable.Lookup(1402534490), 3000);
+    int fadeDuration = Config.GetValue<int>(StringTable.Lookup(1402534468), 1000);
+    int longTimeout = Config.GetValue<int>(StringTable.Lookup(1402534509), 20000);
+    int shortTimeout = Config.GetValue<int>(StringTable.Lookup(1402534421), 15000);
+
+    SpriteManager2 spriteManager = new SpriteManager2(true);
+
+    public StartupScreen(GameBase game)
+        : base(game)
+    {
+    }
+
+    internal static pConfigManager Config = new pConfigManager(configFilename(), false);
+
+    protected override void Dispose(bool disposing)
+    {
+        // Sounds are stopped only when the game is exiting.
+        if (GameBase.Mode == FenvivikModes.Exit)
+            samples.StopAll();
+
+        spriteManager.Dispose();
+        base.Dispose(disposing);
+    }
+
+    public override void Initialize()
+    {
+        BeatmapManager.Initialize(false);
+        BeatmapManager.ProcessQueue();
+
+        // Both settings must be on; otherwise the process exits and nothing else initializes.
+        if (!(bool)ConfigBindings.EnableBgVideo || !(bool)ConfigBindings.EnableWarnings)
+        {
+            TopMostMessageBox.Show(LocalisationManager.GetString(FenvivikString.StartupScreen_SettingsRequired));
+            FenvivikMain.KillCurrentProcess();
+            return;
+        }
+
+        // Waits up to 10 s in 50 ms steps for the session, blocking this thread; it continues even
+        // if the session never becomes ready.
+        int timeout = 10000;
+        while (!BanchoSession.IsReady && (timeout -= 50) > 0)
+            Thread.Sleep(50);
+
+        initializeComponents();
+
+        // Built after initializeComponents and before base.Initialize, which may rely on them.
+        samples = new SampleCollection(this, spriteManager);
+        BackgroundDrawer = new MatchInfoPanel(this, spriteManager, 1.01f);
+
+        base.Initialize();
+
+        OnLoaded += onLoaded;
+        setState(RoomState.Idle);
+    }
+
+    public override void Draw()
+    {
+        // Draw order sets layering: base, sprites, info panel, then bottom bar on top.
+        base.Draw();
+        spriteManager.Draw();
+        BackgroundDrawer.Draw();
+        SpriteLoader.Draw();
+    }
+
+    public override void Update()
+    {
+    }
+}

@@ -1,0 +1,188 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using fenvivik_common;
+using fenvivik.Configuration;
+using fenvivik.Graphics;
+using fenvivik.Graphics.Primitives;
+using fenvivik.Graphics.Skinning;
+using fenvivik.Graphics.Sprites;
+using fenvivik.GameModes.Ranking;
+using System.Collections.Generic;
+using fenvivik.GameModes.Edit;
+using fenvivik.GameplayElements.HitObjects;
+using fenvivik.GameplayElements.Beatmaps;
+using fenvivik.Helpers;
+using fenvivik_common.Helpers;
+using fenvivik.GameModes.Play;
+internal sealed partial class TeamSlotScreen : ResultsScreen4
+{
+	internal TeamSlotScreen(fenvivik.Framework.Game d) : base(d)
+	{
+	}
+
+	public override void Initialize()
+	{
+		base.Initialize();
+		Player.epg.azf.IsHitTestable = true;
+		Player.epg.azf.Scale = 1f;
+		lock (ReplayRecorder.SyncRoot)
+		{
+			InputState.ldm(false);
+			InputState.lbz = false;
+			InputState.lca = 0;
+		}
+		TextSprite teamText = null;
+		int i;
+		SlotTeams slotTeams = MultiplayerMode.iow.mww();
+		if (MultiplayerMode.ipe(SlotTeams.Blue))
+		{
+			// Player-side team lookups (MultiplayerMode.ipe) take priority; the slot team from
+			// MultiplayerMode.iow is used only when neither Blue nor Red matches.
+			teamText = new TextSprite(StringTable.Lookup(1402511017), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
+		}
+		else if (MultiplayerMode.ipe(SlotTeams.Red))
+		{
+			teamText = new TextSprite(StringTable.Lookup(1402510929), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
+		}
+		else
+		{
+			switch (slotTeams)
+			{
+			case SlotTeams.Blue:
+				teamText = new TextSprite(StringTable.Lookup(1402510970), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
+				break;
+			case SlotTeams.Red:
+				teamText = new TextSprite(StringTable.Lookup(1402510948), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
+				break;
+			}
+		}
+		// teamText stays null if no branch above ran, for instance when slotTeams is neither Blue
+		// nor Red, and this call then throws.
+		teamText.mrm(true);
+		teamText.hac = Anchor.Centre;
+		HudSprites.gej(teamText);
+		// Shared vertical position so both teams' number groups line up.
+		const int difH = 113;
+		this.blueNumbers = new SelectableGroup(HudSprites, 3, new Vector2(56f, difH), 0.8f, true, Color.BlueViolet, 40, false);
+		// Mirrors the blue group: the red group sits 224 units in from the right edge of the width
+		// returned by dfs().
+		this.redNumbers = new SelectableGroup(HudSprites, 3, new Vector2((float)(fenvivik.GameBase.oiy.dfs() - 224), difH), 0.8f, true, Color.BlueViolet, 40, false);
+		// Both groups get the same header entry at index 0; player entries start at index 1.
+		this.blueNumbers.__n24524da7313aaf9946fd9df9(StringTable.Lookup(1402510863), 0, false);
+		this.redNumbers.__n24524da7313aaf9946fd9df9(StringTable.Lookup(1402510863), 0, false);
+		this.blueNumbers.ekl(0);
+		this.redNumbers.ekl(0);
+		this.blueNumbers.ekl(new EventHandler(this.jnu));
+		this.redNumbers.ekl(new EventHandler(this.jnv));
+		int count = MultiplayerMode.iol.Count;
+		for (i = 0; i < count; i++)
+		{
+			MatchSlot slot = MultiplayerMode.iol[i];
+			// Empty match slots are skipped, yet the index still advances, so a player's entry
+			// index is always their slot position plus one.
+			if (slot != null)
+			{
+				((slot.cyq() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).__n24524da7313aaf9946fd9df9(slot.Name, i + 1, false);
+			}
+		}
+		// The banner's Y offset depends on SkinResources.rgu(): 107 when it returns true,
+		// otherwise 97.
+		Sprite leftBanner = new Sprite(TextureLoader.iah(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(1f, (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		{
+			Opacity = 1f,
+			Size = new Vector2(0.715f, 0.77f)
+		};
+		// The right banner is placed 279 units in from the right edge of the width returned by
+		// dfs().
+		Sprite rightBanner = new Sprite(TextureLoader.iah(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2((float)(fenvivik.GameBase.oiy.dfs() - 279), (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		{
+			Opacity = 1f,
+			Size = new Vector2(0.715f, 0.77f)
+		};
+		HudSprites.gej(leftBanner);
+		HudSprites.gej(rightBanner);
+		this.jnu();
+		// The score counters are created only after the banners are added, then set to zero
+		// through jnv.
+		this.textCountBlue = this.jnu(SlotTeams.Blue);
+		this.textCountRed = this.jnu(SlotTeams.Red);
+		this.jnv(SlotTeams.Blue, 0, true);
+		this.jnv(SlotTeams.Red, 0, true);
+		this.lastGameMode = Player.qqs();
+	}
+
+	public override void Draw()
+	{
+		base.Draw();
+		Player.epg.qim();
+	}
+
+	public override void Update()
+	{
+		base.Update();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (Player.epg != null)
+		{
+			Player.epg.Dispose();
+		}
+		MultiplayerMode.rbb();
+		base.Dispose(disposing);
+	}
+
+	private readonly List<Sprite> bgs1 = new List<Sprite>();
+
+	private readonly List<Sprite> bgs2 = new List<Sprite>();
+
+	private readonly List<Sprite> bgsA = new List<Sprite>();
+
+	private PlayModes lastGameMode;
+
+	private CurveGraph barRed;
+
+	private Score textCountRed;
+
+	private SelectableGroup redNumbers;
+
+	private CurveGraph barBlue;
+
+	private Score textCountBlue;
+
+	private SelectableGroup blueNumbers;
+
+	protected Vector2 ContentOffset;
+}
+internal sealed class BeatmapItemComparer : IComparer<HitObjectDrawable>
+{
+	internal BeatmapItemComparer(Comparison<Beatmap> comp)
+	{
+		this.comp = comp;
+	}
+
+	public int Compare(HitObjectDrawable o1, HitObjectDrawable o2)
+	{
+		// Same reference gives 0 at once, so an item never sorts before itself.
+		if (ReferenceEquals(o1, o2))
+		{
+			return 0;
+		}
+		Beatmap beatmap = o1.SourceBeatmap;
+		Beatmap beatmap2 = o2.SourceBeatmap;
+		// An item with no source beatmap sorts first. If both are null, each call returns -1
+		// whatever the order, so the ordering is not consistent for that pair.
+		if (beatmap == null)
+		{
+			return -1;
+		}
+		if (beatmap2 == null)
+		{
+			return 1;
+		}
+		return this.comp(beatmap, beatmap2);
+	}
+
+	private readonly Comparison<Beatmap> comp;
+}

@@ -1,0 +1,18 @@
+using Microsoft.Xna.Framework.Graphics;
+using fenvivik_common.Helpers;
+
+internal sealed partial class ToolbarMenu : FadeOverlay
+{
+    private Score score;
+
+    /// <summary>
+    /// Two score actions plus a cancel option, which has no handler and only closes the menu.
+    /// </summary>
+    internal ToolbarMenu(Score score) : base(LocalisationManager.GetString(FenvivikString.ScoreMenu_Title), false)
+    {
+        this.score = score;
+        AddOption(LocalisationManager.GetString(FenvivikString.ScoreMenu_Primary), Color.YellowGreen, OnPrimaryOption, true, false, true);
+        AddOption(LocalisationManager.GetString(FenvivikString.ScoreMenu_Secondary), Color.LightBlue, OnSecondaryOption, true, false, true);
+        AddOption(LocalisationManager.GetString(FenvivikString.General_Cancel), Color.Gray, null, true, false, true);
+    }
+}

@@ -1,0 +1,698 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using fenvivik;
+
+/// <summary>
+/// Undoable editor action that records bookmark times added to the current beatmap's bookmark list.
+/// </summary>
+internal sealed class AddBookmarkAction : fenvivik.GameModes.Edit.Records.BookmarkAction {
+    internal AddBookmarkAction(fenvivik.GameModes.Edit.Records.BookmarkRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.Add;
+    }
+    /// <summary>
+    /// Nothing is captured up front; the added times are already held in addedObjects, so storage
+    /// always reports ready.
+    /// </summary>
+    internal override bool IsStorageEmpty()
+    {
+        return true;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        // The action only counts as worth keeping when at least one bookmark time was added.
+        return addedObjects.Count > 0;
+    }
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        // Undo removes each recorded time and redo re-adds it; any other state falls through and
+        // only re-sorts.
+        switch (state)
+        {
+        case fenvivik.GameModes.Edit.Records.State.Undo:
+            foreach (int time in addedObjects)
+            {
+                ActiveManager.HitObjectManager.Bookmarks.Remove(time);
+            }
+            break;
+        case fenvivik.GameModes.Edit.Records.State.Redo:
+            foreach (int time in addedObjects)
+            {
+                ActiveManager.HitObjectManager.Bookmarks.Add(time);
+            }
+            break;
+        }
+        // Re-adding appends at the end, so the list must be sorted again to stay in time order;
+        // undo sorts too so both paths leave it ordered.
+        ActiveManager.HitObjectManager.Bookmarks.Sort();
+    }
+}
+
+/// <summary>
+/// Records the velocity, scale and tint of the first changed storyboard item so a tween edit can be
+/// reverted.
+/// </summary>
+internal sealed class SpriteTweenAction : fenvivik.GameModes.Edit.Records.EventAction {
+    private Microsoft.Xna.Framework.Vector2 savedVelocity;
+    private float savedScale;
+    private Microsoft.Xna.Framework.Graphics.Color savedTint;
+
+    internal SpriteTweenAction(fenvivik.GameModes.Edit.Records.EventRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.Tween;
+    }
+    /// <summary>
+    /// Only the first changed object is snapshotted; the list must hold at least one TimelineItem
+    /// or the index and cast throw.
+    /// </summary>
+    internal override bool IsStorageEmpty()
+    {
+        TimelineItem first = (TimelineItem) changedObjects[0];
+
+        savedVelocity = first.Sprite.Velocity;
+        savedScale = first.Sprite.Scale;
+        savedTint = first.Sprite.Tint;
+
+        return true;
+    }
+    /// <summary>
+    /// Always reports backup data, even when the sprite values never changed.
+    /// </summary>
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        return true;
+    }
+    /// <summary>
+    /// Both undo and redo write back the same snapshot; the state argument is not consulted.
+    /// </summary>
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        TimelineItem item = (TimelineItem) changedObjects[0];
+        item.Sprite.Velocity = savedVelocity;
+        item.Sprite.Scale = savedScale;
+        item.Sprite.Tint = savedTint;
+        SelectStoryboardObject(item);
+    }
+}
+
+/// <summary>
+/// Rotation undo: fixed-step rotations replay the opposite step, while arbitrary rotations reuse
+/// the scale action's stored geometry.
+/// </summary>
+internal sealed class RotateHitObjectAction : ScaleHitObjectAction {
+    internal RotateHitObjectAction(fenvivik.GameModes.Edit.Records.HitObjectRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier = fenvivik.GameModes.Edit.Records.Modifier.None) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.Rotate;
+    }
+    /// <summary>
+    /// Fixed clockwise or anticlockwise rotations need no stored positions, so only the Arbitrary
+    /// modifier defers to the base storage.
+    /// </summary>
+    internal override bool IsStorageEmpty()
+    {
+        return !HasModifier(fenvivik.GameModes.Edit.Records.Modifier.Arbitrary) || base.IsStorageEmpty();
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        return !HasModifier(fenvivik.GameModes.Edit.Records.Modifier.Arbitrary) || base.HasBackupData();
+    }
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        EditorMode2 e = ActiveManager.Editor;
+        // Clockwise is checked first, so if both direction flags are set the clockwise pair wins
+        // and counter-clockwise is ignored.
+        if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.Clockwise))
+        {
+            switch (state)
+            {
+            case fenvivik.GameModes.Edit.Records.State.Undo:
+                // Undoing a clockwise step queues the inverse anticlockwise step; the rotation
+                // runs when the queued delegate is invoked, not here.
+                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateAntiClockwise));
+                break;
+            case fenvivik.GameModes.Edit.Records.State.Redo:
+                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateClockwise));
+                break;
+            }
+        }
+        else if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.CounterClockwise))
+        {
+            switch (state)
+            {
+            case fenvivik.GameModes.Edit.Records.State.Undo:
+                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateClockwise));
+                break;
+            case fenvivik.GameModes.Edit.Records.State.Redo:
+                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateAntiClockwise));
+                break;
+            }
+        }
+        else if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.Arbitrary)) {
+            base.ApplyState(state);
+        }
+    }
+}
+
+internal sealed partial class ChangeKiaiAction : fenvivik.GameModes.Edit.Records.TimingAction {
+    /// <summary>
+    /// One saved kiai flag per changed timing point, matched by position in changedObjects.
+    /// </summary>
+    private List<bool> kiaiStates;
+
+    internal ChangeKiaiAction(fenvivik.GameModes.Edit.Records.TimingRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.ChangeKiai;
+    }
+    internal override bool IsStorageEmpty()
+    {
+        // Throws when no new data was supplied, so an action cannot be recorded with nothing to
+        // track.
+        if (!hasNewData)
+            throw new fenvivik.GameModes.Edit.Records.Action.NotEnoughObjectsException(StringTable.Lookup(1402524154));
+
+        // Storage is only recreated on first use; later calls keep appending through the queued
+        // backup delegate.
+        if (initializeStorage)
+            kiaiStates = new List<bool>();
+
+        AddDelegate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(BackupKiai));
+        return true;
+    }
+    internal override void ReleaseStorage() {
+        // The list is handed over for removal before the base releases the rest of the storage.
+        removeList.Add(kiaiStates);
+
+        base.ReleaseStorage();
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        // True as soon as any point's current kiai differs from its saved flag; kiaiStates must be
+        // at least as long as changedObjects.
+        int ctr = 0;
+        foreach (TimingPoint point in changedObjects)
+        {
+            if (point.IsKiai() != kiaiStates[ctr])
+                return true;
+
+            ctr++;
+        }
+
+        return false;
+    }
+    /// <summary>
+    /// Swaps each point's kiai with the saved flag, so the same call serves both undo and redo.
+    /// Example: saved false, current true gives point false and saved true.
+    /// </summary>
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        int ctr = 0;
+        foreach (TimingPoint point in changedObjects)
+        {
+            bool d = point.IsKiai();
+            point.SetKiai(kiaiStates[ctr]);
+            kiaiStates[ctr] = d;
+            ctr++;
+        }
+    }
+}
+
+/// <summary>
+/// Circular spectrum display: bars radiate from Origin, and their lengths follow smoothed spectrum
+/// values.
+/// </summary>
+internal sealed class CircleVisualizer : SpectrumVisualizer
+{
+    float level;
+
+    internal Vector2 Origin;
+    internal float Spacing;
+
+    public CircleVisualizer()
+    {
+    }
+
+    SpriteManager2 spriteManager = new SpriteManager2(true) { IsInteractive = false };
+
+    List<Sprite> bars = new List<Sprite>();
+
+    internal float Amplitude = 1;
+
+    /// <summary>
+    /// Also scales bar opacity in Update, not only smoothing.
+    /// </summary>
+    internal float Smoothing = 0.7f;
+    /// <summary>
+    /// Multiplies the angular span: angle = PI * (-0.5 + i / FFT_SIZE * ArcLength). With ArcLength
+    /// 8 and FFT_SIZE 1024, bar 128 sits at PI * 0.5, a half turn from bar 0 at -PI/2.
+    /// </summary>
+    internal float ArcLength = 8;
+
+    static Microsoft.Xna.Framework.Graphics.Color barColour = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255);
+    public override void Initialize()
+    {
+        base.Initialize();
+
+        isEnabled = true;
+
+        // One bar per spectrum slot; bars start at zero width and grow in Update.
+        for (int i = 0; i < FFT_SIZE; i++)
+        {
+            float angle = (float)Math.PI * (-0.5f + (float)i / FFT_SIZE * ArcLength);
+            angles[i] = angle;
+            directions[i] = new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
+            // The sprite's velocity argument carries the bar index in Y.
+            Vector2 velocity = new Vector2(0, i);
+            Sprite textureDrawable = new Sprite(TextureLoader.Load(StringTable.Lookup(1402529897), fenvivik.Graphics.Skinning.SkinSource.All, (fenvivik.Graphics.TextureAtlas)null), SpriteType.Native, Anchor.CentreLeft, Origin2.Default, velocity)
+            {
+                Opacity = 0.2f,
+                Additive = true,
+                Size = new Vector2(0, 1),
+                IsStatic = true,
+                Tint = barColour
+            };
+
+            spriteManager.Add(textureDrawable);
+            bars.Add(textureDrawable);
+        }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        spriteManager.Dispose();
+        base.Dispose(disposing);
+    }
+
+    public override void Draw()
+    {
+        spriteManager.Draw();
+        base.Draw();
+    }
+
+    /// <summary>
+    /// 1024 bars; angles and directions are sized from this and must stay in step with bars.
+    /// </summary>
+    const int FFT_SIZE = 128 * 8;
+
+    float[] angles = new float[FFT_SIZE];
+    Vector2[] directions = new Vector2[FFT_SIZE];
+    internal float Pulse = 1;
+    /// <summary>
+    /// Updates only bars 0..127 and mirrors each onto bar 256 - i, so bar 128 is driven from both
+    /// sides and bars past 256 are never updated.
+    /// </summary>
+    public override void Update()
+    {
+        base.Update();
+
+        // Pulse drops to 0.5 while inactive. Otherwise it eases 3% per frame toward a target that
+        // is 1 at 16.67 ms frames and falls to 0 once frames reach about 1.19 times that
+        // (2^(1/4)).
+        if (GameBase.IsInactive)
+            Pulse = 0.5f;
+        else Pulse = Pulse*0.97f + 0.03f * (float)Math.Max(0, 1 - Math.Max(0, Math.Pow(GameBase.ElapsedMilliseconds / 16.6666666666666666, 4) - 1));
+
+        // Frame-rate adjusted decay: 0.9 per nominal frame, so at FrameRatio 2 bars shrink to 0.81
+        // of their length.
+        float avgF = (float)Math.Pow(0.9f, GameBase.FrameRatio);
+
+        for (int i = 0; i < 128; i++)
+        {
+            Sprite bar1 = bars[i];
+            Sprite bar2 = bars[256 - i];
+
+            // Bars fade in between widths 0.1 and 0.3, so short bars become invisible instead of
+            // flickering.
+            bar1.Opacity = Math.Max(0, Amplitude * Smoothing * Math.Min(1, (bar1.Size.X-0.1f) / 0.2f));
+            bar2.Opacity = bar1.Opacity;
+
+            float val = spectrumData[i] * Pulse * 4;
+
+            // Bars jump up to a louder value at once but only decay smoothly when the new value is
+            // lower.
+            if (val <= bar1.Size.X)
+                val = bar1.Size.X * avgF;
+
+            // Snaps tiny widths to zero so the decay ends instead of approaching zero forever.
+            if (val < 0.01f)
+                val = 0;
+
+            bar1.Size.X = val;
+            bar2.Size.X = bar1.Size.X;
+        }
+    }
+}
+
+/// <summary>
+/// Restores or re-removes timing points that were deleted in the editor.
+/// </summary>
+internal sealed class RemoveTimingPointAction : fenvivik.GameModes.Edit.Records.TimingAction {
+    internal RemoveTimingPointAction(fenvivik.GameModes.Edit.Records.TimingRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.Remove;
+    }
+
+    internal override bool IsStorageEmpty()
+    {
+        return true;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        return removedObjects.Count > 0;
+    }
+    /// <summary>
+    /// Undo re-inserts the removed points and redo removes them again; both re-sort because list
+    /// order drives timing lookups.
+    /// </summary>
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        switch (state)
+        {
+        case fenvivik.GameModes.Edit.Records.State.Undo:
+            foreach (TimingPoint point in removedObjects)
+                TimingHelper.GetTimingPoints().Add(point);
+            TimingHelper.SortTimingPoints();
+            // The refresh flag differs between undo (true) and redo (false).
+            TimingHelper.RefreshTimingPoints(true);
+            break;
+        case fenvivik.GameModes.Edit.Records.State.Redo:
+            foreach (TimingPoint point in removedObjects)
+                TimingHelper.GetTimingPoints().Remove(point);
+            TimingHelper.SortTimingPoints();
+            TimingHelper.RefreshTimingPoints(false);
+            break;
+        }
+    }
+}
+
+internal sealed class MultiplayerMatchPanel : FadeOverlay 
+{
+    readonly fenvivik_common.Bancho.Objects.bMatch match;
+
+    TextBox2 textBox;
+    readonly List<Sprite> sprites = new List<Sprite>();
+
+    internal MultiplayerMatchPanel(fenvivik_common.Bancho.Objects.bMatch match)
+        : base(StringTable.Lookup(1402530751), true)
+    {
+        this.match = match;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+    }
+}
+
+internal sealed class LocalisedLabel : DisposableNode {
+    internal LabelKind Kind;
+    internal string Text;
+
+    bool isSet;
+
+    private TextSprite textSprite;
+
+    /// <summary>
+    /// Label whose displayed text is the localised description, drawn upper-cased at 40% opacity.
+    /// </summary>
+    public LocalisedLabel(fenvivik_common.Helpers.FenvivikString description, LabelKind condition = LabelKind.circle) {
+        Kind = condition;
+
+        AddString(condition.ToString());
+        AddString(description.ToString());
+
+        Text = fenvivik_common.Helpers.LocalisationManager.GetString(description);
+
+        AddString(Text);
+
+        textSprite = new TextSprite(Text.ToUpper(),20,Vector2.Zero, 0f,true,SkinResources.PrimaryAccentColor){
+            Opacity = 0.4f,
+            Anchor = Anchor.TopLeft,
+            SpriteType = SpriteType.Native
+        };
+
+        textSprite.SetEdited(false);
+        Sprite.Add(this.textSprite);
+
+        // Adds 10 units of vertical space below the text.
+        AddSize(new Vector2(0, 10));
+
+        AddString(Text);
+    }
+}
+
+internal sealed partial class MoveGamefieldAction2 : SwapActionBase {
+    /// <summary>
+    /// Records a storyboard sprite's offset and its move transformations so a gamefield move can be
+    /// reverted.
+    /// </summary>
+    internal MoveGamefieldAction2(fenvivik.GameModes.Edit.Records.EventRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.MoveGamefield;
+    }
+    internal override bool IsStorageEmpty()
+    {
+        if (!hasNewData)
+            throw new fenvivik.GameModes.Edit.Records.Action.NotEnoughObjectsException(StringTable.Lookup(1402524154));
+
+        // Clearing only on first use keeps transformations stored from earlier calls in the same
+        // action.
+        if (initializeStorage)
+            ClearStorage();
+
+        TimelineItem first = (TimelineItem) changedObjects[0];
+        Offset  = first.Sprite.Velocity;
+
+        // The predicate is created once and cached in a static field, so later calls reuse it.
+        AddedObjects = first.Sprite.Transformations.FindAll(MovePredicateCache.MatchPredicate ?? (MovePredicateCache.MatchPredicate = new Predicate<Transformation>(MovePredicateCache.Instance.IsMatch)));
+        AddedObjects.ForEach(new Action<Transformation>(StoreTransformation));
+
+        return true;
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        return changedObjects.Count > 0;
+    }
+
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        // Base swap runs first, then the saved offset is reapplied and the item reselected.
+        base.ApplyState(state);
+
+        TimelineItem item = (TimelineItem) changedObjects[0];
+        item.Sprite.Velocity = Offset;
+        SelectStoryboardObject(item);
+    }
+
+    [Serializable]
+    private sealed partial class MovePredicateCache {
+        public static Predicate<Transformation> MatchPredicate;
+        public static readonly MovePredicateCache Instance = new MovePredicateCache();
+        public MovePredicateCache() {
+        }
+    }
+}
+
+/// <summary>
+/// Swaps start/end colours and times of each transformation with stored values, so one call serves
+/// undo and redo.
+/// </summary>
+internal abstract class ColorSwapAction : fenvivik.GameModes.Edit.Records.EventAction
+{
+    protected List<Microsoft.Xna.Framework.Graphics.Color> StartColors;
+    protected List<Microsoft.Xna.Framework.Graphics.Color> EndColors;
+
+    protected ColorSwapAction(fenvivik.GameModes.Edit.Records.EventRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier) : base(record, modifier) {
+    }
+
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        int i = 0;
+        // Stored lists are matched to AddedObjects by index; they must be at least as long as it.
+        foreach (Transformation t in AddedObjects) {
+            fenvivik.Helpers.ListHelper.Swap<Microsoft.Xna.Framework.Graphics.Color>(StartColors, i, ref t.StartColour);
+            fenvivik.Helpers.ListHelper.Swap<Microsoft.Xna.Framework.Graphics.Color>(EndColors, i, ref t.EndColour);
+
+            fenvivik.Helpers.ListHelper.Swap<int>(startOffsets, i, ref t.StartTime);
+            fenvivik.Helpers.ListHelper.Swap<int>(endOffsets, i, ref t.EndTime);
+
+            i++;
+        }
+    }
+}
+
+internal sealed partial class ChangeNewComboAction : HitObjectAction {
+
+    /// <summary>
+    /// One saved new-combo flag per changed hit object, matched by position in changedObjects.
+    /// </summary>
+    List<bool> newComboStates = new List<bool>();
+
+    internal ChangeNewComboAction(fenvivik.GameModes.Edit.Records.HitObjectRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier = fenvivik.GameModes.Edit.Records.Modifier.None) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.ChangeNewCombo;
+    }
+    internal override bool IsStorageEmpty()
+    {
+        if (!hasNewData)
+            throw new fenvivik.GameModes.Edit.Records.Action.NotEnoughObjectsException(StringTable.Lookup(1402524154));
+
+        if (initializeStorage)
+            newComboStates = new List<bool>();
+
+        AddDelegate(new HitObjectAction.HitObjectHandler(BackupNewCombo));
+        return true;
+    }
+    internal override void ReleaseStorage() {
+        removeList.Add(newComboStates);
+
+        base.ReleaseStorage();
+    }
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        int ctr = 0;
+        foreach (HitObject2 point in changedObjects)
+        {
+            if (point.NewCombo != newComboStates[ctr])
+                return true;
+
+            ctr++;
+        }
+
+        return false;
+    }
+    /// <summary>
+    /// Swaps each object's new-combo flag with the saved one; the same call serves undo and redo.
+    /// </summary>
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        int ctr = 0;
+        foreach (HitObject2 point in changedObjects)
+        {
+            bool d = point.NewCombo;
+            point.NewCombo = newComboStates[ctr];
+            newComboStates[ctr] = d;
+            ctr++;
+        }
+
+        // Combo numbering depends on every new-combo flag, so it is recomputed after the swap and
+        // the changed objects redrawn.
+        ActiveManager.HitObjectManager.UpdateCombos(false);
+        ActiveManager.Editor.ModeLayer.RefreshObjects(changedObjects);
+    }
+}
+
+internal sealed partial class MoveHitObjectAction : HitObjectAction {
+    private Vector2 position;
+    List<Vector2> positions = new List<Vector2>();
+
+    internal MoveHitObjectAction(fenvivik.GameModes.Edit.Records.HitObjectRecord record, fenvivik.GameModes.Edit.Records.Modifier modifier) : base(record, modifier) {
+        Type = fenvivik.GameModes.Edit.Records.ActionType.MoveGamefield;
+    }
+    internal override bool IsStorageEmpty()
+    {
+        if (!hasNewData)
+            throw new fenvivik.GameModes.Edit.Records.Action.NotEnoughObjectsException(StringTable.Lookup(1402524154));
+
+        // VariableChanges stores each object's own position through the backup delegate; otherwise
+        // only the selected object's position is kept.
+        if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.VariableChanges))
+        {
+            if (initializeStorage)
+                positions.Clear();
+
+            AddDelegate(new HitObjectAction.HitObjectHandler(BackupPositions));
+            return true;
+        }
+        else
+        {
+            HitObject2 first = changedObjects.Find(SelectionPredicateCache.FindSelectedObject ?? (SelectionPredicateCache.FindSelectedObject = new Predicate<object>(SelectionPredicateCache.Instance.IsSelected))) as HitObject2;
+
+            // No selected object means nothing to record, so the action reports empty storage.
+            if (first == null) return false;
+
+            position = first.BasePosition;
+        }
+
+        return true;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName]
+    internal override bool HasBackupData()
+    {
+        // Rotation spinners are skipped and take no slot in positions, so the counter only
+        // advances for other objects.
+        if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.VariableChanges)) {
+            int ctr = 0;
+            foreach (HitObject2 point in changedObjects) {
+                if (!(point is RotationSpinner)) {
+                    if (point.BasePosition != positions[ctr])
+                        return true;
+                    ctr++;
+                }
+            }
+        }
+        else
+        {
+            foreach (HitObject2 point in changedObjects) {
+                if (!(point is RotationSpinner) && point.BasePosition != position)
+                    return true;
+            }
+        }
+
+        return false;
+    }
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
+        if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.VariableChanges))
+        {
+            int ctr = 0;
+            foreach (HitObject2 point in changedObjects)
+            {
+                if (!(point is RotationSpinner))
+                {
+                    Vector2 d = point.BasePosition;
+                     point.SetPosition(positions[ctr], false);
+                    positions[ctr] = d;
+                    ctr++;
+                }
+            }
+
+            if (ctr > 0)
+                ActiveManager.HitObjectManager.UpdatePositions();
+        }
+        else
+        {
+            // Moves every changed object by the reference object's displacement since the stored
+            // position, then stores the current position so the next call reverses it.
+            HitObject2 first = changedObjects.Find(SelectionPredicateCache.FindReferenceObject ?? (SelectionPredicateCache.FindReferenceObject = new Predicate<object>(SelectionPredicateCache.Instance.IsReference))) as HitObject2;
+
+            // A missing reference object leaves no way to compute the offset.
+            if (first == null)
+                throw new Exception();
+
+            Vector2 d = first.BasePosition;
+
+            // Example: stored (100,100), reference now at (130,90) gives delta (30,-10), and every
+            // object shifts by (-30,+10).
+            float delta_x = d.X - position.X;
+            float delta_y = d.Y - position.Y;
+
+            position = d;
+
+            foreach (HitObject2 point in changedObjects)
+                point.SetPosition(new Vector2(point.BasePosition.X - delta_x, point.BasePosition.Y - delta_y), false);
+
+            ActiveManager.HitObjectManager.UpdatePositions();
+        }
+    }
+
+    [Serializable]
+    private sealed partial class SelectionPredicateCache {
+        public static Predicate<object> FindSelectedObject;
+        public static Predicate<object> FindReferenceObject;
+        public static readonly SelectionPredicateCache Instance = new SelectionPredicateCache();
+        public SelectionPredicateCache() {
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using OpenTK.Graphics.ES20;
+
+namespace fenvivik.Graphics.OpenGl
+{
+   //
+   // Сводка:
+   //     The vertex format for 2D vertices with texture coordinates the addition of a time
+   //     dependent X parameter.
+   public struct TimedTexturedVertex2d : IEquatable<TimedTexturedVertex2d>
+   {
+      //
+      // Сводка:
+      //     The position of the vertex.
+      public Vector2 Position;
+
+      //
+      // Сводка:
+      //     The Microsoft.Xna.Framework.Graphics.Color of the vertex.
+      public Color Colour;
+
+      //
+      // Сводка:
+      //     The texture coordinates of the vertex.
+      public Vector2 TexturePosition;
+
+      //
+      // Сводка:
+      //     A time dependent parameter in seconds.
+      public float Time;
+
+      /// <summary>
+      /// Offsets are read from the layout, so adding or reordering fields needs no hand-written
+      /// byte counts.
+      /// </summary>
+      private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559422));
+
+      private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559411));
+
+      private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559400));
+
+      /// <summary>
+      /// Time follows the texture coordinates in memory; its offset feeds location 3 in Bind.
+      /// </summary>
+      private static readonly IntPtr timeOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559325));
+
+      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<TimedTexturedVertex2d>(default);
+
+      /// <summary>
+      /// Time takes part in equality, so two vertices at the same place but with different times
+      /// differ.
+      /// </summary>
+      public bool Equals(TimedTexturedVertex2d other)
+      {
+         if (Position.Equals(other.Position) && TexturePosition.Equals(other.TexturePosition) && Colour.Equals(other.Colour))
+         {
+            return Time.Equals(other.Time);
+         }
+
+         return false;
+      }
+
+      /// <summary>
+      /// Enables locations 0 to 3 only. Location 3 is a single float, which the shader reads as a
+      /// float input.
+      /// </summary>
+      public static void Bind()
+      {
+         Vertex.EnableAttributes(4);
+         GL.VertexAttribPointer(0, 2, VertexAttribPointerType.Float, normalized: false, Stride, positionOffset);
+         GL.VertexAttribPointer(1, 4, VertexAttribPointerType.UnsignedByte, normalized: true, Stride, colourOffset);
+         GL.VertexAttribPointer(2, 2, VertexAttribPointerType.Float, normalized: false, Stride, texturePositionOffset);
+         GL.VertexAttribPointer(3, 1, VertexAttribPointerType.Float, normalized: false, Stride, timeOffset);
+      }
+   }
+}

@@ -1,0 +1,10 @@
+namespace fenvivik_.Properties {
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "17.12" +
+        ".0.0")]
+    internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase {
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        public static Settings GetInstance() {
+            return defaultInstance;
+        }
+    }
+}
