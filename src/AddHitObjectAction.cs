@@ -24,13 +24,13 @@ internal sealed class AddHitObjectAction : HitObjectAction
         return true;
     }
 
-    internal override bool HasBackupData => addedObjects.Count > 0;
+    internal override bool HasBackupData() => addedObjects.Count > 0;
 
     internal override void ApplyState(State newState)
     {
         // Sounds are suspended so the bulk add and remove do not play samples; they are readjusted
         // once afterwards.
-        ActiveManager.PrimaryManager.InteractiveSoundHandler.SuspendSounding();
+        ActiveManager.ComposeStore.InteractiveSoundHandler.SuspendSounding();
 
         switch (newState)
         {
@@ -54,7 +54,7 @@ internal sealed class AddHitObjectAction : HitObjectAction
                 break;
         }
 
-        ActiveManager.PrimaryManager.InteractiveSoundHandler.ReadjustHitObjectSounding();
+        ActiveManager.ComposeStore.InteractiveSoundHandler.ReadjustHitObjectSounding();
 
         // Combo numbers are rebuilt after either direction because the object set has changed.
         ActiveManager.Editor.ReadjustComboNumbering(true);

@@ -26,11 +26,11 @@ internal sealed class AddObjectsEvent : EventAction
             // Undo removes the same items that Redo adds back, so both directions use one list.
             case State.Undo:
                 foreach (TimelineItem h in addedObjects)
-                    ActiveManager.Events.Remove(h);
+                    ActiveManager.DesignStore.Remove(h);
                 break;
             case State.Redo:
                 foreach (TimelineItem h in addedObjects)
-                    ActiveManager.Events.Add(h);
+                    ActiveManager.DesignStore.Add(h);
                 break;
         }
 

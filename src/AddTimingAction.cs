@@ -16,7 +16,7 @@ internal sealed class AddTimingAction : TimingAction
         return true;
     }
 
-    internal override bool HasBackupData => addedObjects.Count > 0;
+    internal override bool HasBackupData() => addedObjects.Count > 0;
 
     internal override void ApplyState(State newState)
     {
@@ -29,7 +29,7 @@ internal sealed class AddTimingAction : TimingAction
                     TimingHelper.GetTimingPoints().Remove(point);
 
                 TimingHelper.SortTimingPoints();
-                TimingHelper.UpdateTimingPoints(false);
+                TimingHelper.RefreshTimingPoints(false);
                 break;
             case State.Redo:
                 foreach (TimingPoint point in addedObjects)
@@ -38,7 +38,7 @@ internal sealed class AddTimingAction : TimingAction
                 // Sorting is done before the update so that later logic sees timing points in time
                 // order.
                 TimingHelper.SortTimingPoints();
-                TimingHelper.UpdateTimingPoints(true);
+                TimingHelper.RefreshTimingPoints(true);
                 break;
         }
     }

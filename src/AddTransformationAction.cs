@@ -39,7 +39,7 @@ internal sealed class AddTransformationAction : fenvivik.GameModes.Edit.Records.
 				{
 					if (item.Sprite != null)
 					{
-						item.Sprite.nhc.Remove(current.Transformation);
+						item.Sprite.Transformations.Remove(current.Transformation);
 					}
 				}
 			}
@@ -55,13 +55,13 @@ internal sealed class AddTransformationAction : fenvivik.GameModes.Edit.Records.
 						// An Order past the end of the list is appended instead of inserted, so
 						// redo never throws when earlier entries are missing; for example Order 5
 						// in a list of 3 adds at index 3.
-						if (current2.Order >= item2.Sprite.nhc.Count)
+						if (current2.Order >= item2.Sprite.Transformations.Count)
 						{
-							item2.Sprite.nhc.Add(current2.Transformation);
+							item2.Sprite.Transformations.Add(current2.Transformation);
 						}
 						else
 						{
-							item2.Sprite.nhc.Insert(current2.Order, current2.Transformation);
+							item2.Sprite.Transformations.Insert(current2.Order, current2.Transformation);
 						}
 					}
 				}

@@ -28,7 +28,7 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 	/// <summary>
 	/// One height slot for each horizontal pixel, plus one.
 	/// </summary>
-	private int columnCount = GameBase.oiy.dfs() + 1;
+	private int columnCount = GameBase.Window.GetWidth() + 1;
 
 	private float[] columnHeights = null;
 
@@ -45,29 +45,29 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 		columnHeights = new float[columnCount];
 		base.Initialize();
 		DrawQueue drawQueue = new DrawQueue();
-		particleTexture = TextureLoader.iah(StringTable.Lookup(1402530181));
+		particleTexture = TextureLoader.Load(StringTable.Lookup(1402530181));
 		// When the skin has no particle texture, a default chosen by play mode is used.
 		if (particleTexture == null)
 		{
-			switch (Player.qqs())
+			switch (Player.GetCurrentMode())
 			{
 			case PlayModes.CatchTheBeat:
-				particleTexture = TextureLoader.iah(StringTable.Lookup(1402530229));
+				particleTexture = TextureLoader.Load(StringTable.Lookup(1402530229));
 				break;
 			case PlayModes.Taiko:
-				particleTexture = TextureLoader.iah(StringTable.Lookup(1402530141));
+				particleTexture = TextureLoader.Load(StringTable.Lookup(1402530141));
 				break;
 			case PlayModes.FenvivikMania:
-				particleTexture = TextureLoader.iah(StringTable.Lookup(1402530118));
+				particleTexture = TextureLoader.Load(StringTable.Lookup(1402530118));
 				break;
 			default:
-				particleTexture = TextureLoader.iah(StringTable.Lookup(1402530159));
+				particleTexture = TextureLoader.Load(StringTable.Lookup(1402530159));
 				break;
 			}
 		}
 		particleTemplate = new Sprite(particleTexture, Anchor.Centre, Vector2.Zero);
-		particleTemplate.hac = Anchor.Centre;
-		particleTemplate.gzh = true;
+		particleTemplate.Origin = Anchor.Centre;
+		particleTemplate.Additive = true;
 		particleTemplate.IsStatic = true;
 	}
 
@@ -79,7 +79,7 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 
 	public override void Draw()
 	{
-		particleLayer.qwb();
+		particleLayer.Draw();
 		base.Draw();
 	}
 
@@ -89,7 +89,7 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 		{
 			if (particleLayer.Items.Count > 0)
 			{
-				Vector2 offset = InputState.mouseDelta / (float)GameBase.oiy.qoj();
+				Vector2 offset = InputState.mouseDelta / (float)GameBase.Window.GetRatio();
 				// Particles drift against mouse movement, three times the change in offset; the
 				// first frame only records the offset.
 				if (lastOffset != Vector2.Zero && lastOffset != offset)
@@ -104,7 +104,7 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 				{
 					// Only columns with a height above zero and below the screen height keep
 					// rising.
-					if (columnHeights[i] > 0f && columnHeights[i] < GameBase.oiy.dft())
+					if (columnHeights[i] > 0f && columnHeights[i] < GameBase.Window.GetHeight())
 					{
 						columnHeights[i] += 0.05f;
 					}
@@ -117,9 +117,9 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 				{
 					// Errors from reading the channel level are ignored and the level stays 0,
 					// which gives the lowest spawn chance.
-					if (TimingHelper.idd?.gbm() != null)
+					if (TimingHelper.AudioTrack?.GetChannel() != null)
 					{
-						level = Bass.BASS_ChannelGetLevel(TimingHelper.idd.gbm());
+						level = Bass.BASS_ChannelGetLevel(TimingHelper.AudioTrack.GetChannel());
 					}
 				}
 				catch
@@ -132,15 +132,15 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 				// loudness from 0.04 to 0.2. Example: left+right of 47768 gives 0.5 times 0.4 =
 				// 0.2.
 				float chance = (TimingHelper.qzy() ? 0.5f : (Math.Min(0.5f, Math.Max(0.1f, (left + right - 30000) / 35536f)) * 0.4f));
-				if (RandomSource.rkw() > 1f - chance)
+				if (RandomSource.NextFloat() > 1f - chance)
 				{
-					Sprite particle = particleTemplate.__n5ac1ec043d21dd67c0b87eb9();
-					particle.Velocity = new Vector2(RandomSource.nwi((float)GameBase.oiy.dfs()), -50f);
-					particle.Opacity = RandomSource.nwi(0.7f);
-					particle.Scale = RandomSource.nwi(0.1f, 0.6f);
-					particle.Variant = RandomSource.nwi(-500, 500);
-					particle.Parent = RandomSource.nwi(-2, 2);
-					particleLayer.gej(particle);
+					Sprite particle = particleTemplate.Clone();
+					particle.Velocity = new Vector2(RandomSource.NextFloat((float)GameBase.Window.GetWidth()), -50f);
+					particle.Opacity = RandomSource.NextFloat(0.7f);
+					particle.Scale = RandomSource.NextFloat(0.1f, 0.6f);
+					particle.Variant = RandomSource.Next(-500, 500);
+					particle.Parent = RandomSource.Next(-2, 2);
+					particleLayer.Add(particle);
 				}
 			}
 		}

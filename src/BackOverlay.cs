@@ -40,12 +40,12 @@ internal sealed partial class BackOverlay
         fenvivik.Graphics.pTexture[] textures = null;
         if (useSkin)
         {
-            textures = TextureLoader.iah(StringTable.Lookup(1402564049), SkinSource.ExceptBeatmap, true);
+            textures = TextureLoader.LoadAnimation(StringTable.Lookup(1402564049), SkinSource.ExceptBeatmap, true);
         }
         if (textures != null && textures.Length > 0)
         {
             this.animation = new AnimatedSprite2(textures, SpriteType.Native, Anchor.BottomLeft, Origin2.Game, new Vector2(0f, 480f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-            this.animation.cvq();
+            this.animation.ResetAnimation();
             this.animation.hah = true;
             this.Elements.Add(this.animation);
             // The hover copy sits a little in front and is almost invisible, which keeps it
@@ -55,54 +55,54 @@ internal sealed partial class BackOverlay
             {
                 // With hidden set, the hover copy is faded to zero before its normal opacity is
                 // set.
-                this.hoverAnimation.nid(0f, 0, EasingType.None);
+                this.hoverAnimation.FadeTo(0f, 0, EasingType.None);
             }
             this.hoverAnimation.Opacity = 0.01f;
-            this.hoverAnimation.cvq();
-            this.hoverAnimation.nia(new EventHandler(this.Expand));
-            this.hoverAnimation.hau(new EventHandler(this.HandleClick));
+            this.hoverAnimation.ResetAnimation();
+            this.hoverAnimation.AddHoverHandler(new EventHandler(this.Expand));
+            this.hoverAnimation.AddClickHandler(new EventHandler(this.HandleClick));
             this.hoverAnimation.IsClickable = true;
             this.hoverAnimation.hah = true;
-            this.hoverAnimation.gzh = true;
+            this.hoverAnimation.Additive = true;
             // 0.003921569 is 1/255, the smallest non-zero alpha, so the fade starts just above
             // invisible.
-            this.hoverAnimation.gzv = new Transformation(TransformType.Fade, 0.003921569f, 0.4f, 0, 250, EasingType.None);
+            this.hoverAnimation.HoverEffect = new Transformation(TransformType.Fade, 0.003921569f, 0.4f, 0, 250, EasingType.None);
             this.Elements.Add(this.hoverAnimation);
             return;
         }
         this.Elements.Add(this.label = new TextSprite(LocalisationManager.GetString((FenvivikString)3).ToLower(), 15f, new Vector2(0f, 21f), 0.91f, true, Microsoft.Xna.Framework.Graphics.Color.White)
         {
-            gzu = SpriteType.NativeRight,
-            hac = Anchor.Centre,
+            Field = SpriteType.NativeRight,
+            Origin = Anchor.Centre,
             hah = true
         });
-        float width = this.label.__n86b52175172e617469e0d7a0().X;
+        float width = this.label.MeasureText().X;
         // Text wider than 38 shifts the button by the extra width; for example a width of 50 gives
         // an offset of 12.
         if (width > 38f)
         {
             this.textOffset = width - 38f;
         }
-        this.Elements.Add(this.background = new Sprite(TextureLoader.iah(StringTable.Lookup(1402529302), SkinSource.Fenvivik, null), SpriteType.NativeRight, Anchor.BottomRight, Origin2.Game, new Vector2(0f, 0f), 0.91f, true, this.buttonColour, null)
+        this.Elements.Add(this.background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402529302), SkinSource.Fenvivik, null), SpriteType.NativeRight, Anchor.BottomRight, Origin2.Game, new Vector2(0f, 0f), 0.91f, true, this.buttonColour, null)
         {
             hah = true
         });
-        this.Elements.Add(this.icon = new GlyphSprite(xk.chevron_circle_left, 18f, new Vector2(0f, 21f))
+        this.Elements.Add(this.icon = new GlyphSprite(IconType.chevron_circle_left, 18f, new Vector2(0f, 21f))
         {
             Alpha = 0.92f,
-            gzu = SpriteType.NativeRight
+            Field = SpriteType.NativeRight
         });
-        this.icon.hav(new VoidDelegate(this.Expand));
-        this.Elements.Add(this.hitArea = new Sprite(TextureLoader.iah(StringTable.Lookup(1402529302), SkinSource.Fenvivik, null), SpriteType.NativeRight, Anchor.BottomRight, Origin2.Game, new Vector2(0f, 0f), 0.9f, true, this.buttonColour, null)
+        this.icon.AddHoverHandler(new VoidDelegate(this.Expand));
+        this.Elements.Add(this.hitArea = new Sprite(TextureLoader.Load(StringTable.Lookup(1402529302), SkinSource.Fenvivik, null), SpriteType.NativeRight, Anchor.BottomRight, Origin2.Game, new Vector2(0f, 0f), 0.9f, true, this.buttonColour, null)
         {
             IsClickable = true,
             hah = true
         });
-        this.hitArea.nia(new EventHandler(this.HandleHover));
-        this.hitArea.hau(new EventHandler(this.HandlePress));
+        this.hitArea.AddHoverHandler(new EventHandler(this.HandleHover));
+        this.hitArea.AddClickHandler(new EventHandler(this.HandlePress));
         // Both the press and click handlers run on a click, press first.
-        this.hitArea.hau(new EventHandler(this.HandleClick));
-        this.hitArea.haw(new EventHandler(this.HandleRelease));
+        this.hitArea.AddClickHandler(new EventHandler(this.HandleClick));
+        this.hitArea.AddHoverLostHandler(new EventHandler(this.HandleRelease));
         // Lays the button out at once with no animation time.
         this.Expand(EasingType.OutBack, 0);
     }

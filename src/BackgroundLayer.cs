@@ -132,4 +132,64 @@ internal sealed partial class BackgroundLayer : fenvivik.Framework.DrawableGameC
     }
 
     internal delegate void SpriteCallback(Sprite sprite);
+
+    internal enum BackgroundMode
+    {
+        Skin,
+        Beatmap
+    }
+
+    internal SpectrumBackground Triangles
+    {
+        get { return cursorLayer; }
+    }
+
+    internal SpectrumBackground TrianglesSecondary
+    {
+        get { return veilLayer; }
+    }
+
+    internal void ShowTriangles()
+    {
+        cursorLayer.showSpectrumOverlay = true;
+        cursorLayer.intensity = 100f;
+        veilLayer.intensity = 100f;
+    }
+
+    /// <summary>
+    /// Puts the texture up as the background, or a dark plain fill when there is none, scaled to
+    /// cover the window.
+    /// </summary>
+    internal void ChangeBackground(BackgroundMode mode, pTexture texture)
+    {
+        this.mode = mode;
+        Background = texture;
+        if (Logo != null)
+        {
+            Logo.FadeOut(300, EasingType.None, 0);
+            parallaxSprites.Remove(Logo);
+        }
+        Logo = new Sprite(texture ?? GameBase.WhitePixel, SpriteType.Centre, Anchor.Centre, Origin2.Game, Vector2.Zero, 0f, true, texture == null ? new Microsoft.Xna.Framework.Graphics.Color(24, 24, 32) : Microsoft.Xna.Framework.Graphics.Color.White, null);
+        loadTime = GameBase.Time;
+        Logo.FadeIn(300, EasingType.None, 0);
+        parallaxSprites.Add(Logo);
+        OnResize();
+        if (onLoaded != null)
+            onLoaded();
+    }
+
+    private void OnSkinChanged()
+    {
+        if (mode == BackgroundMode.Skin)
+            ChangeBackground(BackgroundMode.Skin, null);
+    }
+
+    // The background covers the whole window whatever the texture's own size.
+    private void OnResize()
+    {
+        if (Logo == null)
+            return;
+        pTexture texture = Logo.GetTexture();
+        Logo.Scale = Math.Max(GameBase.WindowSize.Width / (float)Math.Max(1, texture.DisplayWidth), GameBase.WindowSize.Height / (float)Math.Max(1, texture.DisplayHeight));
+    }
 }

@@ -25,4 +25,30 @@ internal sealed partial class BackgroundTaskRunner : ComponentHost
         // source.
         loadTask = RunAsync(cancellationSource.Token);
     }
+
+    /// <summary>
+    /// Runs the load on a pool thread, then waits for the ready check; a failure is kept in
+    /// LoadError. The loading flag is cleared either way.
+    /// </summary>
+    private async Task RunAsync(CancellationToken token)
+    {
+        try
+        {
+            await Task.Run(() => loadAction(), token);
+            while (readyCheck != null && !readyCheck() && !token.IsCancellationRequested)
+                await Task.Delay(10, token);
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        catch (Exception e)
+        {
+            LoadError = e;
+        }
+        finally
+        {
+            IsFinished = true;
+            GameBase.BackgroundLoading = false;
+        }
+    }
 }

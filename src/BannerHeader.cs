@@ -17,7 +17,7 @@ internal sealed partial class BannerHeader : ComponentHost
         host.Add(icon = new GlyphSprite(Icons.gear, 18f, new Vector2(10f, 0f)) { Alpha = 0.92f, Field = SpriteType.Native, Origin = Anchor.Centre });
 
         background.IsClickable = true;
-        background.OnClick(delegate { onBackgroundClick(overlay); });
+        background.OnClick += delegate { onBackgroundClick(overlay); };
 
         // Clamps hosted sprites to the host bounds.
         host.ClampToBounds = true;

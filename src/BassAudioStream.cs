@@ -63,4 +63,88 @@ internal sealed partial class BassAudioStream : BeatmapBoundComponent
         frequency = initialFrequency;
         TimingHelper.Register(this);
     }
+
+    private void OnFileAccess(IntPtr user)
+    {
+    }
+
+    private long OnFileLength(IntPtr user) => streamWrapper.Length;
+
+    private int OnFileAccess(IntPtr buffer, int length, IntPtr user)
+    {
+        if (readBuffer.Length < length)
+            readBuffer = new byte[length];
+        int n = streamWrapper.Read(readBuffer, 0, length);
+        if (n > 0)
+            System.Runtime.InteropServices.Marshal.Copy(readBuffer, 0, buffer, n);
+        return n;
+    }
+
+    private bool OnFileAccess(long offset, IntPtr user)
+    {
+        streamWrapper.Position = offset;
+        return true;
+    }
+
+    /// <summary>Position in milliseconds.</summary>
+    internal double GetPosition() => Bass.BASS_ChannelBytes2Seconds(GetChannel(), Bass.BASS_ChannelGetPosition(GetChannel())) * 1000d;
+
+    internal void Play(bool restart)
+    {
+        IsPaused = false;
+        Bass.BASS_ChannelPlay(GetChannel(), restart);
+    }
+
+    internal void Pause()
+    {
+        IsPaused = true;
+        Bass.BASS_ChannelPause(GetChannel());
+    }
+
+    internal void SetVolume(float volume) => Bass.BASS_ChannelSetAttribute(GetChannel(), BASSAttribute.BASS_ATTRIB_VOL, volume);
+
+    /// <summary>Playback rate in percent; negative plays backwards through the reverse channel.</summary>
+    internal void SetRate(double rate)
+    {
+        playbackRate = rate;
+        if (IsSimpleMode())
+        {
+            frequency = initialFrequency * (float)Math.Abs(rate) / 100f;
+            Bass.BASS_ChannelSetAttribute(GetChannel(), BASSAttribute.BASS_ATTRIB_FREQ, frequency);
+            return;
+        }
+        bool reverse = rate < 0;
+        if (reverse != isReversed && reverseHandle != 0)
+        {
+            isReversed = reverse;
+            Bass.BASS_ChannelSetAttribute(reverseHandle, BASSAttribute.BASS_ATTRIB_REVERSE_DIR, reverse ? -1f : 1f);
+        }
+        Bass.BASS_ChannelSetAttribute(GetChannel(), BASSAttribute.BASS_ATTRIB_TEMPO, (float)(Math.Abs(rate) - 100d));
+    }
+
+    internal double GetRate() => playbackRate;
+
+    internal override void UpdateTime(float time) => UpdateTime((double)time);
+
+    internal double LastUpdateTime;
+
+    internal override void UpdateTime(double time)
+    {
+        LastUpdateTime = time;
+    }
+
+    public override void Seek(double time)
+    {
+        Bass.BASS_ChannelSetPosition(GetChannel(), Math.Max(0, time) / 1000d);
+    }
+
+    internal override void SetDisposed(bool disposing)
+    {
+        syncHandle?.Remove();
+        Bass.BASS_StreamFree(GetChannel());
+        if (reverseHandle != 0) Bass.BASS_StreamFree(reverseHandle);
+        if (sourceHandle != GetChannel()) Bass.BASS_StreamFree(sourceHandle);
+        if (disposing) streamWrapper?.Dispose();
+        TimingHelper.Unregister(this);
+    }
 }

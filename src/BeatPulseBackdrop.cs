@@ -34,6 +34,29 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         public DelegateCache()
         {
         }
+
+        // Resumes the menu music if it was left paused.
+        internal void HandleResume()
+        {
+            if (TimingHelper.IsPaused())
+                TimingHelper.TogglePause();
+        }
+
+        // The flash sprites only carry fades, so each filter clears the running fade.
+        internal bool MatchesFlash(Transformation t)
+        {
+            return t.Type == TransformType.Fade;
+        }
+
+        internal bool MatchesLeftFlash(Transformation t)
+        {
+            return t.Type == TransformType.Fade;
+        }
+
+        internal bool MatchesRightFlash(Transformation t)
+        {
+            return t.Type == TransformType.Fade;
+        }
     }
 
     private sealed class ColorState
@@ -313,9 +336,9 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         }
 
         ConfigBindings.EnableSliderTicks.ValueChanged += new System.EventHandler(this.OnSliderTicksChanged);
-        InputState.ldm(false);
-        KeyboardHandler.dgd(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
-        JoystickInputHandler.kwc(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
+        InputState.SetReplaying(false);
+        KeyboardHandler.AddFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
+        JoystickInputHandler.AddCallback(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
         fenvivik.GameBase.olm(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
 
         // The background manager clamps its drawing to bounds because Update moves it each frame
@@ -327,7 +350,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         this.foregroundManager = new SpriteManager2(true);
         // The resume handler is created once and cached in DelegateCache, so every instance adds
         // the same delegate instance.
-        fenvivik.GameBase.ojr.Add(BeatPulseBackdrop.DelegateCache.ResumeHandler ?? (BeatPulseBackdrop.DelegateCache.ResumeHandler = new fenvivik_common.Helpers.VoidDelegate(BeatPulseBackdrop.DelegateCache.Instance.HandleResume)), false);
+        fenvivik.GameBase.Scheduler.Add(BeatPulseBackdrop.DelegateCache.ResumeHandler ?? (BeatPulseBackdrop.DelegateCache.ResumeHandler = new fenvivik_common.Helpers.VoidDelegate(BeatPulseBackdrop.DelegateCache.Instance.HandleResume)), false);
 
         if (BeatPulseBackdrop.UseNewLayout)
         {
@@ -360,8 +383,8 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             fenvivik.GameBase.ole -= this.exitCallback;
         }
 
-        KeyboardHandler.dge(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
-        JoystickInputHandler.kwd(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
+        KeyboardHandler.RemoveFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
+        JoystickInputHandler.RemoveCallback(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
         fenvivik.GameBase.oli(new System.EventHandler(this.OnWindowEvent));
         fenvivik.GameBase.oln(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
         BanchoSession.gqk(new fenvivik_common.Helpers.VoidDelegate(this.OnSessionChanged));
@@ -415,9 +438,9 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     /// </summary>
     public override void Draw()
     {
-        this.backgroundManager.qwb();
+        this.backgroundManager.Draw();
         this.circleVisualizer.Draw();
-        this.foregroundManager.qwb();
+        this.foregroundManager.Draw();
         if (this.introProgress >= 0f)
         {
             this.visualizerOverlay.Draw();
@@ -429,7 +452,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
         if (this.overlayManager != null)
         {
-            this.overlayManager.qwb();
+            this.overlayManager.Draw();
         }
 
         base.Draw();
@@ -447,9 +470,9 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             {
                 // The mouse offset from the screen centre becomes a parallax velocity. It is
                 // divided by the scale factor and by 60 so the drift stays small.
-                float vector2X = InputState.mouseDelta.X - fenvivik.GameBase.oiy.dfp / 2;
-                float vector2Y = InputState.mouseDelta.Y - fenvivik.GameBase.oiy.dfq / 2;
-                this.backgroundManager.Velocity = new Microsoft.Xna.Framework.Vector2(vector2X, vector2Y) / fenvivik.GameBase.oiy.qoj() / 60f;
+                float vector2X = InputState.mouseDelta.X - fenvivik.GameBase.Window.Width / 2;
+                float vector2Y = InputState.mouseDelta.Y - fenvivik.GameBase.Window.Height / 2;
+                this.backgroundManager.Velocity = new Microsoft.Xna.Framework.Vector2(vector2X, vector2Y) / fenvivik.GameBase.Window.GetRatio() / 60f;
             }
             else
             {
@@ -463,18 +486,18 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         {
             if (this.introProgress >= 0f)
             {
-                if (fenvivik.GameBase.ogp && fenvivik.GameBase.ogz > 1000)
+                if (fenvivik.GameBase.ogp && fenvivik.GameBase.Time > 1000)
                 {
                     this.introProgress += 5f;
                 }
             }
         }
 
-        if (!fenvivik.GameBase.ogf.IsActive && TimingHelper.ieb > 40)
+        if (!fenvivik.GameBase.IsActive && TimingHelper.ieb > 40)
         {
             // The volume eases down by 5 per frame while the window is inactive, and stops once it
             // reaches 40. This only happens while the same beatmap is still playing.
-            if ((object)this.lastBeatmap == (object)TimingHelper.idd?.Beatmap)
+            if ((object)this.lastBeatmap == (object)TimingHelper.AudioTrack?.Beatmap)
             {
                 TimingHelper.ier(TimingHelper.ieb - 5, true);
             }
@@ -489,9 +512,9 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
             if (this.wasHighlighted)
             {
-                if (this.lastHighlightTime == 0 || fenvivik.GameBase.ogz - this.lastHighlightTime > 500)
+                if (this.lastHighlightTime == 0 || fenvivik.GameBase.Time - this.lastHighlightTime > 500)
                 {
-                    if (System.Math.Abs(TimingHelper.ico - TimingHelper.qzu().kki) < 500.0)
+                    if (System.Math.Abs(TimingHelper.CurrentTime - TimingHelper.qzu().kki) < 500.0)
                     {
                         this.OnHighlightStarted();
                     }
@@ -499,26 +522,26 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             }
         }
 
-        if (fenvivik.GameBase.ojf == fenvivik.FenvivikModes.Exit)
+        if (fenvivik.GameBase.QueuedMode == fenvivik.FenvivikModes.Exit)
         {
             // On exit the logo spins and fades according to the frame delta, and the scale boost
             // is set outright rather than eased.
-            this.scaleBoost = (float)(fenvivik.GameBase.oge * 0.0001);
-            this.mainPulse.Rotation += (float)(fenvivik.GameBase.oge * 0.001);
-            this.pulseGlow.Rotation += (float)(fenvivik.GameBase.oge * 0.001);
+            this.scaleBoost = (float)(fenvivik.GameBase.FrameRatio * 0.0001);
+            this.mainPulse.Rotation += (float)(fenvivik.GameBase.FrameRatio * 0.001);
+            this.pulseGlow.Rotation += (float)(fenvivik.GameBase.FrameRatio * 0.001);
 
-            this.mainPulse.Opacity -= (float)(fenvivik.GameBase.oge * 0.002);
-            this.pulseGlow.Opacity -= (float)(fenvivik.GameBase.oge * 0.002);
+            this.mainPulse.Opacity -= (float)(fenvivik.GameBase.FrameRatio * 0.002);
+            this.pulseGlow.Opacity -= (float)(fenvivik.GameBase.FrameRatio * 0.002);
         }
-        else if (this.mainPulse.__n1bdc83b54f5a7244f8952a99() || this.scaleBoost < 0f)
+        else if (this.mainPulse.IsHovered() || this.scaleBoost < 0f)
         {
             // The scale boost eases toward 0.1 by 0.012 per delta unit while hovered, or while it
             // is still negative, and otherwise eases back to 0.
-            this.scaleBoost = System.Math.Min(this.scaleBoost + (float)(0.012 * fenvivik.GameBase.oge), 0.1f);
+            this.scaleBoost = System.Math.Min(this.scaleBoost + (float)(0.012 * fenvivik.GameBase.FrameRatio), 0.1f);
         }
         else
         {
-            this.scaleBoost = System.Math.Max(this.scaleBoost - (float)(0.012 * fenvivik.GameBase.oge), 0f);
+            this.scaleBoost = System.Math.Max(this.scaleBoost - (float)(0.012 * fenvivik.GameBase.FrameRatio), 0f);
         }
 
         // The default of 32768 is half of the 65536 combined two-channel peak, so loudness reads
@@ -526,7 +549,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         int num = 32768;
         float left;
         float right;
-        if (TimingHelper.idd == null || TimingHelper.idd.__ne0754f509bc14780a4e024f9())
+        if (TimingHelper.AudioTrack == null || !TimingHelper.AudioTrack.IsPlaying())
         {
             left = 0.5f;
             right = 0.5f;
@@ -537,7 +560,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             {
                 // BASS packs the left level into the low word and the right into the high word,
                 // each in the range 0 to 32768.
-                int num2 = Un4seen.Bass.Bass.BASS_ChannelGetLevel(TimingHelper.idd.gbm());
+                int num2 = Un4seen.Bass.Bass.BASS_ChannelGetLevel(TimingHelper.AudioTrack.GetChannel());
                 int num3 = Un4seen.Bass.Utils.LowWord32(num2);
                 int num4 = Un4seen.Bass.Utils.HighWord32(num2);
                 num = num3 + num4;
@@ -555,33 +578,33 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
         this.UpdateSprites();
         bool flag = false;
-        if (TimingHelper.ies())
+        if (TimingHelper.IsPaused())
         {
-            this.leftFlash.nib(50, EasingType.None, 0);
-            this.rightFlash.nib(50, EasingType.None, 0);
+            this.leftFlash.FadeOut(50, EasingType.None, 0);
+            this.rightFlash.FadeOut(50, EasingType.None, 0);
         }
         else if (TimingHelper.iel)
         {
-            if (TimingHelper.qzy() || (TimingHelper.iej % (int)TimingHelper.qzj() == 0 && TimingHelper.iej > 0))
+            if (TimingHelper.qzy() || (TimingHelper.iej % (int)TimingHelper.GetTimeSignature() == 0 && TimingHelper.iej > 0))
             {
                 if (fenvivik.GameBase.oje == hq.Full)
                 {
                     // The flash fade-out lasts at least 300 ms, even when the beat length is
                     // shorter.
-                    int num5 = System.Math.Max(300, (int)TimingHelper.qzv());
-                    if (this.mainPulse.__n1bdc83b54f5a7244f8952a99() && fenvivik.GameBase.ogf.IsActive)
+                    int num5 = System.Math.Max(300, (int)TimingHelper.BeatLength());
+                    if (this.mainPulse.IsHovered() && fenvivik.GameBase.IsActive)
                     {
                         // Setting flag records that this beat already played the hover sound, so
                         // the beat handler further down does not play a second one.
-                        TimingHelper.ier(StringTable.Lookup(1402529953), TimingHelper.ieb, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
+                        TimingHelper.PlaySample(StringTable.Lookup(1402529953), TimingHelper.ieb, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
                         flag = true;
                     }
 
                     if (TimingHelper.qzy())
                     {
                         this.flashSprite.Transformations.RemoveAll(BeatPulseBackdrop.DelegateCache.FadeOutFilter ?? (BeatPulseBackdrop.DelegateCache.FadeOutFilter = new System.Predicate<Transformation>(BeatPulseBackdrop.DelegateCache.Instance.MatchesFlash)));
-                        this.flashSprite.Transformations.Add(new Transformation(TransformType.Fade, this.flashSprite.Opacity, 0.5f, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + 5, EasingType.None));
-                        this.flashSprite.Transformations.Add(new Transformation(TransformType.Fade, 0.5f, 0f, fenvivik.GameBase.ogz + 5, fenvivik.GameBase.ogz + num5, EasingType.In));
+                        this.flashSprite.Transformations.Add(new Transformation(TransformType.Fade, this.flashSprite.Opacity, 0.5f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 5, EasingType.None));
+                        this.flashSprite.Transformations.Add(new Transformation(TransformType.Fade, 0.5f, 0f, fenvivik.GameBase.Time + 5, fenvivik.GameBase.Time + num5, EasingType.In));
                     }
 
                     // While highlighted, the left flash fires only on even beats and the right
@@ -589,15 +612,15 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
                     if (!TimingHelper.qzy() || TimingHelper.iej % 2 == 0)
                     {
                         this.leftFlash.Transformations.RemoveAll(BeatPulseBackdrop.DelegateCache.FadeInFilter ?? (BeatPulseBackdrop.DelegateCache.FadeInFilter = new System.Predicate<Transformation>(BeatPulseBackdrop.DelegateCache.Instance.MatchesLeftFlash)));
-                        this.leftFlash.Transformations.Add(new Transformation(TransformType.Fade, this.leftFlash.Opacity, left, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + 64, EasingType.None));
-                        this.leftFlash.Transformations.Add(new Transformation(TransformType.Fade, left, 0f, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + num5, EasingType.In));
+                        this.leftFlash.Transformations.Add(new Transformation(TransformType.Fade, this.leftFlash.Opacity, left, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 64, EasingType.None));
+                        this.leftFlash.Transformations.Add(new Transformation(TransformType.Fade, left, 0f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + num5, EasingType.In));
                     }
 
                     if (!TimingHelper.qzy() || TimingHelper.iej % 2 == 1)
                     {
                         this.rightFlash.Transformations.RemoveAll(BeatPulseBackdrop.DelegateCache.HideFilter ?? (BeatPulseBackdrop.DelegateCache.HideFilter = new System.Predicate<Transformation>(BeatPulseBackdrop.DelegateCache.Instance.MatchesRightFlash)));
-                        this.rightFlash.Transformations.Add(new Transformation(TransformType.Fade, this.rightFlash.Opacity, right, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + 64, EasingType.None));
-                        this.rightFlash.Transformations.Add(new Transformation(TransformType.Fade, right, 0f, fenvivik.GameBase.ogz + 64, fenvivik.GameBase.ogz + num5, EasingType.In));
+                        this.rightFlash.Transformations.Add(new Transformation(TransformType.Fade, this.rightFlash.Opacity, right, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 64, EasingType.None));
+                        this.rightFlash.Transformations.Add(new Transformation(TransformType.Fade, right, 0f, fenvivik.GameBase.Time + 64, fenvivik.GameBase.Time + num5, EasingType.In));
                     }
                 }
             }
@@ -605,13 +628,13 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
         // The tick timestamps advance by fixed steps instead of being reset to now, so a slow
         // frame still keeps a steady 1 s and 30 s cadence.
-        if (fenvivik.GameBase.ogz - this.lastSecondTick >= 1000)
+        if (fenvivik.GameBase.Time - this.lastSecondTick >= 1000)
         {
             this.lastSecondTick += 1000;
             this.OnSecondElapsed();
         }
 
-        if (fenvivik.GameBase.ogz - this.lastRefreshTick >= 30000)
+        if (fenvivik.GameBase.Time - this.lastRefreshTick >= 30000)
         {
             this.lastRefreshTick += 30000;
             this.OnPeriodicRefresh();
@@ -638,16 +661,16 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
                 this.peakLevel = System.Math.Max(0f, this.peakLevel - 0.0007f);
             }
 
-            if (fenvivik.GameBase.olc == fenvivik_common.Updater.UpdateStates.Updating)
+            if (fenvivik.GameBase.UpdateState == fenvivik_common.Updater.UpdateStates.Updating)
             {
                 if (this.updateText != null)
                 {
-                    this.updateText.__n7afbaa3b12fb82fa972bfbd4(fenvivik_common.Updater.CommonUpdater.GetStatusString(true));
+                    this.updateText.SetText(fenvivik_common.Updater.CommonUpdater.GetStatusString(true));
                 }
             }
-            else if (this.updateText != null && this.updateText.__n7afbaa3b12fb82fa972bfbd4() != null)
+            else if (this.updateText != null && this.updateText.GetText() != null)
             {
-                this.updateText.__n7afbaa3b12fb82fa972bfbd4((string)null);
+                this.updateText.SetText((string)null);
             }
         }
 
@@ -659,29 +682,29 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         {
             if (this.introSprite != null)
             {
-                this.introLogo.Scale += (float)(0.0008 * fenvivik.GameBase.oge);
+                this.introLogo.Scale += (float)(0.0008 * fenvivik.GameBase.FrameRatio);
             }
         }
 
-        if (TimingHelper.ies())
+        if (TimingHelper.IsPaused())
         {
             // Without timing points there is a fixed 1000 ms pseudo-beat driven by the game clock.
-            num8 = fenvivik.GameBase.ogz % 1000;
+            num8 = fenvivik.GameBase.Time % 1000;
             num9 = 1000;
-            this.beatIndex = fenvivik.GameBase.ogz / 1000;
+            this.beatIndex = fenvivik.GameBase.Time / 1000;
         }
-        else if (BeatmapManager.qun() != null && !TimingHelper.ies() && TimingHelper.rad() && TimingHelper.qzn() > 0.0)
+        else if (BeatmapManager.GetCurrent() != null && !TimingHelper.IsPaused() && TimingHelper.HasTiming() && TimingHelper.BeatTime() > 0.0)
         {
             // Adding delta × 16.67 ms (one 60 fps frame per unit) looks slightly ahead of the
             // audio clock, so the pulse does not lag behind the beat.
-            num8 = (int)((TimingHelper.ico + fenvivik.GameBase.oge * 16.666666666666668 - TimingHelper.qzz()) % TimingHelper.qzv());
-            this.beatIndex = (int)((TimingHelper.ico + fenvivik.GameBase.oge * 16.666666666666668 - TimingHelper.qzz()) / TimingHelper.qzv());
-            num9 = (int)TimingHelper.qzv();
+            num8 = (int)((TimingHelper.CurrentTime + fenvivik.GameBase.FrameRatio * 16.666666666666668 - TimingHelper.FirstBeatOffset()) % TimingHelper.BeatLength());
+            this.beatIndex = (int)((TimingHelper.CurrentTime + fenvivik.GameBase.FrameRatio * 16.666666666666668 - TimingHelper.FirstBeatOffset()) / TimingHelper.BeatLength());
+            num9 = (int)TimingHelper.BeatLength();
         }
 
         if (num7 != this.beatIndex)
         {
-            if (this.mainPulse.__n1bdc83b54f5a7244f8952a99() && fenvivik.GameBase.ogf.IsActive)
+            if (this.mainPulse.IsHovered() && fenvivik.GameBase.IsActive)
             {
                 // The beat sound is skipped during the first 16 beats unless the other condition
                 // is positive; flag prevents it from doubling with the sound played earlier in
@@ -690,7 +713,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
                 {
                     if (!flag)
                     {
-                        TimingHelper.ier(StringTable.Lookup(1402529874), TimingHelper.ieb, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
+                        TimingHelper.PlaySample(StringTable.Lookup(1402529874), TimingHelper.ieb, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
                     }
                 }
             }
@@ -699,7 +722,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         }
 
         float f = this.baseScale / 1.05f;
-        bool flag2 = TimingHelper.qzy() && !TimingHelper.ies();
+        bool flag2 = TimingHelper.qzy() && !TimingHelper.IsPaused();
         if (TimingHelper.iel)
         {
             this.glowIntensity = this.smoothedLoudness;
@@ -712,19 +735,19 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         
         // The blend factor is 0.5 raised to the power of the delta, so smoothing halves the gap
         // per delta unit whatever the frame rate.
-        float num12 = (float)System.Math.Pow(0.5, fenvivik.GameBase.oge);
-        float value = this.smoothedPulse * num12 + (float)FactorialTable.ctj(1f - (num11 * 0.5f + num10 * 0.5f), 0f, 1f) * (1f - num12);
+        float num12 = (float)System.Math.Pow(0.5, fenvivik.GameBase.FrameRatio);
+        float value = this.smoothedPulse * num12 + (float)FactorialTable.Clamp(1f - (num11 * 0.5f + num10 * 0.5f), 0f, 1f) * (1f - num12);
         num9 = 1;
 
         this.smoothedPulse = value;
         this.mainPulse.Scale = FactorialTable.cti(value, this.baseScale + 0.1f * f + this.scaleBoost, this.baseScale + this.scaleBoost, (float)num9);
         this.pulseGlow.Opacity = FactorialTable.cti(value, flag2 ? 0.1f : 0.4f, 0f, (float)num9) * this.glowIntensity;
         this.pulseGlow.Scale = FactorialTable.cti(value, this.mainPulse.Scale, this.mainPulse.Scale + 0.15f * f, (float)num9);
-        this.pulseGlow.gzh = flag2;
+        this.pulseGlow.Additive = flag2;
 
         // The visualizer follows the logo's drift, minus the parallax offset, around the screen
         // centre.
-        this.circleVisualizer.Origin = -this.backgroundManager.Velocity + this.mainPulse.Velocity + new Microsoft.Xna.Framework.Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), (float)(fenvivik.GameBase.oiy.dft() / 2));
+        this.circleVisualizer.Origin = -this.backgroundManager.Velocity + this.mainPulse.Velocity + new Microsoft.Xna.Framework.Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), (float)(fenvivik.GameBase.Window.GetHeight() / 2));
         // 159 relates the visualizer radius to the logo scale.
         this.circleVisualizer.buu(this.mainPulse.Scale * 159f);
         this.circleVisualizer.Amplitude = flag2 ? 1f : 0.7f;
@@ -742,5 +765,258 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         }
 
         base.Update();
+    }
+
+    // The modes the menu buttons lead to, top to bottom; each also has a key in OnKeyPressed.
+    private static readonly fenvivik.FenvivikModes[] menuModes = new fenvivik.FenvivikModes[] { fenvivik.FenvivikModes.SelectPlay, fenvivik.FenvivikModes.SelectEdit, fenvivik.FenvivikModes.Lobby, fenvivik.FenvivikModes.OnlineSelection, fenvivik.FenvivikModes.Exit };
+
+    private int introStartTime;
+
+    private void LoadNewLayout()
+    {
+        this.overlayManager = new SpriteManager2(true);
+        this.LoadClassicLayout();
+        // The logo is turned a quarter so the square placeholder reads as a diamond.
+        this.mainPulse.Rotation = this.pulseGlow.Rotation = this.flashSprite.Rotation = (float)System.Math.PI / 4f;
+    }
+
+    /// <summary>
+    /// A half-clear veil over the background layer, the pulsing logo with its glow and beat flash,
+    /// and the two side flashes.
+    /// </summary>
+    private void LoadClassicLayout()
+    {
+        this.panelBackground = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0f, true, BeatPulseBackdrop.darkColour, null) { Opacity = 0.5f };
+        this.backgroundManager.Add(this.panelBackground);
+        this.backgroundSprites.Add(this.panelBackground);
+
+        this.mainPulse = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Centre, Anchor.Centre, Origin2.Game, new Microsoft.Xna.Framework.Vector2(-120f, 0f), 0.5f, true, new Microsoft.Xna.Framework.Graphics.Color(255, 102, 170), null) { Size = new Microsoft.Xna.Framework.Vector2(160f, 160f) };
+        this.mainPulse.IsClickable = true;
+        this.mainPulse.AddClickHandler(new System.EventHandler(this.OnLogoClicked));
+        this.pulseGlow = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Centre, Anchor.Centre, Origin2.Game, this.mainPulse.Velocity, 0.49f, true, Microsoft.Xna.Framework.Graphics.Color.White, null) { Size = this.mainPulse.Size, Opacity = 0f };
+        this.flashSprite = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Centre, Anchor.Centre, Origin2.Game, this.mainPulse.Velocity, 0.51f, true, Microsoft.Xna.Framework.Graphics.Color.White, null) { Size = this.mainPulse.Size, Opacity = 0f };
+        this.foregroundManager.Add(this.pulseGlow);
+        this.foregroundManager.Add(this.mainPulse);
+        this.foregroundManager.Add(this.flashSprite);
+
+        this.leftFlash = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.3f, true, Microsoft.Xna.Framework.Graphics.Color.White, null) { Opacity = 0f };
+        this.rightFlash = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopRight, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.3f, true, Microsoft.Xna.Framework.Graphics.Color.White, null) { Opacity = 0f };
+        this.backgroundManager.Add(this.leftFlash);
+        this.backgroundManager.Add(this.rightFlash);
+        this.OnWindowEvent(null, null);
+    }
+
+    /// <summary>
+    /// One button per menu mode, stacked beside the logo; clicking one changes to its mode.
+    /// </summary>
+    private void InitializeButtons()
+    {
+        float y = -(BeatPulseBackdrop.menuModes.Length - 1) * 25f;
+        foreach (fenvivik.FenvivikModes mode in BeatPulseBackdrop.menuModes)
+        {
+            fenvivik.FenvivikModes target = mode;
+            Sprite button = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Centre, Anchor.CentreLeft, Origin2.Game, new Microsoft.Xna.Framework.Vector2(20f, y), 0.8f, true, BeatPulseBackdrop.mediumColour, target) { Size = new Microsoft.Xna.Framework.Vector2(220f, 40f) };
+            button.IsClickable = true;
+            button.HoverEffect = new Transformation(BeatPulseBackdrop.mediumColour, new Microsoft.Xna.Framework.Graphics.Color(100, 100, 100), 0, 100);
+            button.AddClickHandler(new System.EventHandler(delegate { this.SelectMode(target); }));
+            TextSprite label = new TextSprite(target.ToString(), 16f, new Microsoft.Xna.Framework.Vector2(32f, y), 0.81f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Field = SpriteType.Centre, Origin = Anchor.CentreLeft };
+            this.foregroundManager.Add(button);
+            this.foregroundManager.Add(label);
+            y += 50f;
+        }
+    }
+
+    private void InitializeLabels()
+    {
+        this.statusText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Field = SpriteType.TopRight, Origin = Anchor.TopRight };
+        this.statusText.IsStatic = true;
+        this.updateText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray) { Field = SpriteType.BottomRight, Origin = Anchor.BottomRight };
+        this.footerText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Field = SpriteType.TopLeft, Origin = Anchor.TopLeft };
+        this.foregroundManager.Add(this.statusText);
+        this.foregroundManager.Add(this.updateText);
+        this.foregroundManager.Add(this.footerText);
+        this.OnGameStateChanged();
+    }
+
+    /// <summary>
+    /// The first menu of a run starts behind a black intro with the logo growing in its middle;
+    /// OnSecondElapsed lifts it after two seconds.
+    /// </summary>
+    private void InitializeSprites()
+    {
+        if (BeatPulseBackdrop.hasStarted || !BeatPulseBackdrop.UseNewLayout)
+        {
+            if (this.introProgress < 0f)
+                this.introProgress = 0f;
+            return;
+        }
+
+        BeatPulseBackdrop.hasStarted = true;
+        this.introStartTime = fenvivik.GameBase.Time;
+        this.introBackground = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.98f, true, Microsoft.Xna.Framework.Graphics.Color.Black, null) { Size = new Microsoft.Xna.Framework.Vector2(fenvivik.GameBase.WindowSize.Width, fenvivik.GameBase.WindowSize.Height) };
+        this.introLogo = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Centre, Anchor.Centre, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.99f, true, this.mainPulse.Tint, null) { Size = this.mainPulse.Size, Rotation = this.mainPulse.Rotation, Scale = 0.6f };
+        this.introSprite = this.introLogo;
+        this.introSprites.Add(this.introBackground);
+        this.introSprites.Add(this.introLogo);
+        this.overlayManager.Add(this.introBackground);
+        this.overlayManager.Add(this.introLogo);
+        this.introLogo.FadeIn(500, EasingType.None, 0);
+    }
+
+    private void InitializeFlashes()
+    {
+        this.auxiliarySprite = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.31f, true, Microsoft.Xna.Framework.Graphics.Color.White, null) { Opacity = 0f };
+        this.backgroundManager.Add(this.auxiliarySprite);
+        this.OnWindowEvent(null, null);
+    }
+
+    private void InitializeOverlays()
+    {
+        if (this.overlayManager == null)
+            this.overlayManager = new SpriteManager2(true);
+        this.glowIntensity = 1f;
+    }
+
+    private void InitializeEvents()
+    {
+        this.lastSecondTick = fenvivik.GameBase.Time;
+        this.lastRefreshTick = fenvivik.GameBase.Time;
+        this.lastBeatmap = TimingHelper.AudioTrack?.Beatmap;
+        this.isReady = true;
+    }
+
+    /// <summary>
+    /// Exit asks first; every other mode is changed to straight away.
+    /// </summary>
+    private void SelectMode(fenvivik.FenvivikModes mode)
+    {
+        if (FadeOverlay.Open.Count > 0)
+            return;
+        if (mode == fenvivik.FenvivikModes.Exit)
+            new ConfirmDialog(mode.ToString(), delegate { fenvivik.GameBase.ChangeMode(fenvivik.FenvivikModes.Exit, false); }, null);
+        else
+            fenvivik.GameBase.ChangeMode(mode, false);
+    }
+
+    private void OnLogoClicked(object sender, System.EventArgs e)
+    {
+        this.SelectMode(fenvivik.FenvivikModes.SelectPlay);
+    }
+
+    /// <summary>
+    /// P, E, M and D pick the first four menu modes; Escape and Q ask to exit.
+    /// </summary>
+    private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (!this.isReady || FadeOverlay.Open.Count > 0)
+            return false;
+        switch (key)
+        {
+            case Microsoft.Xna.Framework.Input.Keys.P:
+                this.SelectMode(BeatPulseBackdrop.menuModes[0]);
+                return true;
+            case Microsoft.Xna.Framework.Input.Keys.E:
+                this.SelectMode(BeatPulseBackdrop.menuModes[1]);
+                return true;
+            case Microsoft.Xna.Framework.Input.Keys.M:
+                this.SelectMode(BeatPulseBackdrop.menuModes[2]);
+                return true;
+            case Microsoft.Xna.Framework.Input.Keys.D:
+                this.SelectMode(BeatPulseBackdrop.menuModes[3]);
+                return true;
+            case Microsoft.Xna.Framework.Input.Keys.Escape:
+            case Microsoft.Xna.Framework.Input.Keys.Q:
+                this.SelectMode(fenvivik.FenvivikModes.Exit);
+                return true;
+        }
+        return false;
+    }
+
+    private void OnJoystickKey(object sender, System.Collections.Generic.List<Microsoft.Xna.Framework.Input.Keys> keys)
+    {
+        foreach (Microsoft.Xna.Framework.Input.Keys key in keys)
+            this.OnKeyPressed(sender, key);
+    }
+
+    private void OnGameStateChanged()
+    {
+        if (this.statusText != null)
+            this.statusText.Text = BanchoSession.IsReady ? string.Empty : fenvivik_common.Helpers.LocalisationManager.GetString(fenvivik_common.Helpers.FenvivikString.Lobby_ConnectionLost);
+        if (this.footerText != null)
+            this.footerText.Text = BeatPulseBackdrop.LastSongTitle ?? string.Empty;
+    }
+
+    private void OnSessionChanged()
+    {
+        this.OnGameStateChanged();
+    }
+
+    private void OnSliderTicksChanged(object sender, System.EventArgs e)
+    {
+        this.OnGameStateChanged();
+    }
+
+    // Backdrop, beat flash and side flashes follow the window size.
+    private void OnWindowEvent(object sender, System.EventArgs e)
+    {
+        Microsoft.Xna.Framework.Vector2 size = new Microsoft.Xna.Framework.Vector2(fenvivik.GameBase.WindowSize.Width, fenvivik.GameBase.WindowSize.Height);
+        if (this.panelBackground != null)
+            this.panelBackground.Size = size;
+        if (this.auxiliarySprite != null)
+            this.auxiliarySprite.Size = size;
+        if (this.leftFlash != null)
+        {
+            this.leftFlash.Size = new Microsoft.Xna.Framework.Vector2(size.X / 8f, size.Y);
+            this.rightFlash.Size = this.leftFlash.Size;
+        }
+    }
+
+    /// <summary>
+    /// Ends the intro two seconds after it began and refreshes the labels.
+    /// </summary>
+    private void OnSecondElapsed()
+    {
+        if (this.introProgress < 0f && fenvivik.GameBase.Time - this.introStartTime >= 2000)
+        {
+            foreach (Sprite s in this.introSprites)
+                s.FadeOut(500, EasingType.None, 0);
+            this.introProgress = 0f;
+        }
+        this.OnGameStateChanged();
+    }
+
+    private void OnPeriodicRefresh()
+    {
+        this.lastBeatmap = TimingHelper.AudioTrack?.Beatmap;
+        this.OnGameStateChanged();
+    }
+
+    // Each beat flashes the whole backdrop faintly.
+    private void OnBeat()
+    {
+        this.auxiliarySprite.Transformations.Clear();
+        this.auxiliarySprite.Transformations.Add(new Transformation(TransformType.Fade, 0.06f, 0f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 300, EasingType.Out));
+    }
+
+    private void OnHighlightStarted()
+    {
+        this.lastHighlightTime = fenvivik.GameBase.Time;
+        this.flashSprite.Transformations.Clear();
+        this.flashSprite.Transformations.Add(new Transformation(TransformType.Fade, 0.6f, 0f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 500, EasingType.Out));
+    }
+
+    // The glow and beat flash stay on the logo, and the foreground fades in as the intro ends.
+    private void UpdateSprites()
+    {
+        this.pulseGlow.Velocity = this.mainPulse.Velocity;
+        this.pulseGlow.Rotation = this.mainPulse.Rotation;
+        this.flashSprite.Rotation = this.mainPulse.Rotation;
+        this.foregroundManager.Alpha = this.introProgress < 0f ? 0f : System.Math.Min(1f, this.foregroundManager.Alpha + 0.05f);
+    }
+
+    // The main menu is the screen while the game is in Menu mode.
+    internal static bool IsActive()
+    {
+        return fenvivik.GameBase.Mode == fenvivik.FenvivikModes.Menu;
     }
 }

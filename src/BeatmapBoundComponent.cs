@@ -37,4 +37,17 @@ internal abstract class BeatmapBoundComponent : IDisposable
         IsDisposed = true;
         SetDisposed(true);
     }
+
+    private int channel;
+    private bool simpleMode;
+
+    internal int GetChannel() => channel;
+
+    internal bool IsPlaying() => Un4seen.Bass.Bass.BASS_ChannelIsActive(channel) == Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING;
+
+    internal void SetChannel(int handle) => channel = handle;
+
+    internal bool IsSimpleMode() => simpleMode;
+
+    internal void SetSimpleMode(bool value) => simpleMode = value;
 }

@@ -103,7 +103,7 @@ internal sealed partial class BeatmapBrowser : FadeOverlay
                         // The whole sequence spans two beats of the current timing point, or 500
                         // ms per frame when there is none. For example, a 500 ms beat with 4
                         // frames gives 250 ms per frame.
-                        tile.AnimationTime = (int)(TimingHelper.CurrentTimingPoint() != null ? TimingHelper.CurrentTimingPoint().BeatLength * 2d / textures.Count : 500d);
+                        tile.AnimationTime = (int)(TimingHelper.GetActiveTimingPoint() != null ? TimingHelper.GetActiveTimingPoint().beatLength * 2d / textures.Count : 500d);
                         animation.SetFrameDelay(tile.AnimationTime);
                     }
                 }
@@ -127,7 +127,7 @@ internal sealed partial class BeatmapBrowser : FadeOverlay
                 TextSprite label = new TextSprite(tile.SongPath, 8f, new Vector2(tileX - 39f, tileY - 50f), new Vector2(100f, 100f), 1f, true, Color.White, true);
                 label.isCentered = false;
                 label.isDefaultSized = false;
-                label.SetWordWrap(true);
+                label.SetWrap(true);
                 panel.FrontBuffer.Add((Drawable2)label);
 
                 // The current file is removed only after its tile is built; frames found earlier

@@ -64,7 +64,7 @@ internal sealed partial class BeatmapEntry
             SubmissionStatus = SubmissionStatus.Pending;
 
         // A bad rating leaves UserRating at zero, since TryParse writes zero on failure.
-        float.TryParse(dataSplit[splitIndex++], System.Globalization.NumberStyles.Any, GameBase.nfi, out UserRating);
+        float.TryParse(dataSplit[splitIndex++], System.Globalization.NumberStyles.Any, GameBase.NumberFormat, out UserRating);
         // An unparsable date falls back to the current local time instead of rejecting the entry.
         try
         {

@@ -41,11 +41,11 @@ internal sealed partial class BeatmapPickerForm : fenvivik_common.Helpers.pForm
         int i;
         // Packaged beatmaps list files from the package; folder beatmaps search the folder with a
         // file pattern.
-        System.Collections.Generic.List<string> files = new System.Collections.Generic.List<string>((System.Collections.Generic.IEnumerable<string>)(BeatmapManager.GetCurrentBeatmap().isOsz2Package ? BeatmapManager.GetCurrentBeatmap().GetMapPackage().MapFiles : System.IO.Directory.GetFiles(BeatmapManager.GetCurrentBeatmap().GetFolderPath(), StringTable.Lookup(1402479084))));
+        System.Collections.Generic.List<string> files = new System.Collections.Generic.List<string>((System.Collections.Generic.IEnumerable<string>)(BeatmapManager.GetCurrent().isOsz2Package ? BeatmapManager.GetCurrent().GetMapPackage().MapFiles : System.IO.Directory.GetFiles(BeatmapManager.GetCurrent().GetFolderPath(), StringTable.Lookup(1402479084))));
         BeatmapEntry2 newEntry;
-        if (BeatmapManager.GetCurrentBeatmap().GetLocalFolder() != null)
+        if (BeatmapManager.GetCurrent().GetLocalFolder() != null)
         {
-            string[] localFiles = System.IO.Directory.GetFiles(BeatmapManager.GetCurrentBeatmap().GetLocalFolder(), StringTable.Lookup(1402479084));
+            string[] localFiles = System.IO.Directory.GetFiles(BeatmapManager.GetCurrent().GetLocalFolder(), StringTable.Lookup(1402479084));
             for (i = 0; i < localFiles.Length; i++)
             {
                 string localFile = localFiles[i];
@@ -57,11 +57,11 @@ internal sealed partial class BeatmapPickerForm : fenvivik_common.Helpers.pForm
                 }
             }
         }
-        if (BeatmapManager.GetCurrentBeatmap().GetLocalFolder() != null)
+        if (BeatmapManager.GetCurrent().GetLocalFolder() != null)
         {
             // The local folder is processed before lookups by file name, so its files can be
             // found.
-            BeatmapManager.ProcessFolder(BeatmapManager.GetCurrentBeatmap().GetLocalFolder());
+            BeatmapManager.ProcessFolder(BeatmapManager.GetCurrent().GetLocalFolder());
         }
         foreach (string file in files)
         {
@@ -83,7 +83,7 @@ internal sealed partial class BeatmapPickerForm : fenvivik_common.Helpers.pForm
                 entry.SortKey = beatmap.GetStarRatingForMode();
             }
             // Inserted in sorted order, so the list box ends up sorted by star rating.
-            System.ExtensionMethods.AddInPlace<BeatmapEntry2>(entries, entry);
+            System.ExtensionMethods.GeneralExtensions.AddInPlace<BeatmapEntry2>(entries, entry);
         }
         foreach (BeatmapEntry2 item in entries)
         {
@@ -107,7 +107,7 @@ internal sealed partial class BeatmapPickerForm : fenvivik_common.Helpers.pForm
             SelectBeatmap(editor.ModeLayer.CurrentItem.Beatmap);
             return;
         }
-        SelectBeatmap(BeatmapManager.GetCurrentBeatmap());
+        SelectBeatmap(BeatmapManager.GetCurrent());
     }
 
     protected override void Dispose(bool disposing)

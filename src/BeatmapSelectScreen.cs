@@ -32,7 +32,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
     public BeatmapSelectScreen(fenvivik.Framework.Game game) : base(game)
     {
         // Pauses music while open; Dispose resumes it only if it was playing here.
-        if (TimingHelper.State == AudioState.Playing)
+        if (TimingHelper.Status == AudioStatus.Playing)
         {
             wasPlaying = true;
             TimingHelper.TogglePause();
@@ -106,7 +106,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
 
         // Dispose removes the key handler with an equal delegate, which matches the same target
         // and method.
-        KeyboardHandler.AddKeyHandler(new KeyboardHandler.KeyStateFilter(refreshSearch));
+        KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(refreshSearch));
     }
 
     public override void Initialize()
@@ -118,7 +118,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
     protected override void Dispose(bool disposing)
     {
         beatmapItems.ForEach(onDisposeItem);
-        KeyboardHandler.RemoveKeyHandler(new KeyboardHandler.KeyStateFilter(refreshSearch));
+        KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(refreshSearch));
         spriteManager.Dispose();
         overlaySpriteManager.Dispose();
         scrollPanel.Dispose();

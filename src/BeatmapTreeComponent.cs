@@ -74,10 +74,10 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 		sTPStartInfo.ThreadPriority = System.Threading.ThreadPriority.Normal;
 		workerPool = new SmartThreadPool(sTPStartInfo);
 		BeatmapManager.Subscribe(new EventHandler(OnBeatmapsChanged));
-		InputState.Bind(GameState.Next, new InputHandlerDelegate(OnNextPressed), MatrixElement.Normal, InputMode.Default);
-		InputState.Bind(GameState.Previous, new InputHandlerDelegate(OnPreviousPressed), MatrixElement.Normal, InputMode.Default);
-		InputState.Bind(GameState.Confirm, new InputHandlerDelegate(OnConfirmPressed), MatrixElement.Normal, InputMode.Default);
-		InputState.Bind(GameState.Random, new InputHandlerDelegate(OnRandomPressed), MatrixElement.Normal, InputMode.Default);
+		InputState.RegisterHandler(GameState.Next, new InputHandlerDelegate(OnNextPressed), MatrixElement.Normal, InputMode.Default);
+		InputState.RegisterHandler(GameState.Previous, new InputHandlerDelegate(OnPreviousPressed), MatrixElement.Normal, InputMode.Default);
+		InputState.RegisterHandler(GameState.Confirm, new InputHandlerDelegate(OnConfirmPressed), MatrixElement.Normal, InputMode.Default);
+		InputState.RegisterHandler(GameState.Random, new InputHandlerDelegate(OnRandomPressed), MatrixElement.Normal, InputMode.Default);
 		KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(OnKeyState));
 		JoystickInputHandler.AddCallback(new JoystickInputHandler.KeyInputCallback(OnJoystickInput));
 		BeatmapManager.Subscribe(new BeatmapManager.BeatmapListChangedHandler(OnBeatmapListChanged));

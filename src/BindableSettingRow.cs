@@ -22,9 +22,9 @@ internal sealed partial class BindableSettingRow : DisposableNode
         bindable.ValueChanged += new System.EventHandler(this.OnValueChanged);
         string localised = fenvivik_common.Helpers.LocalisationManager.GetString(text);
         this.label = new TextSprite(localised, 12f, Microsoft.Xna.Framework.Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-        this.label.haf = tooltip ?? localised;
-        this.Sprite.gej(this.label);
-        this.SetContentSize(this.label.__n86b52175172e617469e0d7a0());
+        this.label.HoverText = tooltip ?? localised;
+        this.Sprite.Add(this.label);
+        this.SetContentSize(this.label.MeasureText());
         // The slider starts 5 px to the right of the label, is vertically centred, and takes up
         // the rest of the 244 px row width.
         this.Slider = new ProgressIndicator(this.Sprite, bindable.MinLimit, bindable.MaxLimit, bindable.Value, new Microsoft.Xna.Framework.Vector2(this.GetContentSize().X + 5f, this.GetContentSize().Y / 2f),

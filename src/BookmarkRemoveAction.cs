@@ -39,5 +39,5 @@ internal sealed class BookmarkRemoveAction : BookmarkAction
         return true;
     }
 
-    internal override bool HasBackupData => removedObjects.Count > 0;
+    internal override bool HasBackupData() => removedObjects.Count > 0;
 }

@@ -44,4 +44,18 @@ internal static class BuildInfo
             }
         }
     }
+
+    /// <summary>
+    /// The web server's base address, ending in a slash, from the ServerUrl setting; a local
+    /// server when the setting is empty.
+    /// </summary>
+    internal static string GetWebUrl()
+    {
+        string url = ConfigBindings.ServerUrl?.Value;
+        if (string.IsNullOrEmpty(url))
+            url = "http://127.0.0.1:13380/";
+        return url.EndsWith("/") ? url : url + "/";
+    }
+
+    internal static string GetApiEndpoint() => GetWebUrl();
 }

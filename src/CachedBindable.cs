@@ -24,7 +24,7 @@ internal sealed class CachedBindable<T0> : Bindable<T0>, IDisposable where T0 : 
         this.Refresh();
         if (repeat)
         {
-            this.scheduled = GameBase.ojs.AddDelayed(new VoidDelegate(this.Refresh), interval, true);
+            this.scheduled = GameBase.Scheduler.AddDelayed(new VoidDelegate(this.Refresh), interval, true);
         }
     }
 
@@ -36,14 +36,14 @@ internal sealed class CachedBindable<T0> : Bindable<T0>, IDisposable where T0 : 
     internal void Refresh()
     {
         base.Value = this.getter();
-        this.lastRefresh = GameBase.ogz;
+        this.lastRefresh = GameBase.Time;
     }
 
     private bool IsStale()
     {
         // A value counts as stale before its first refresh, or once more than Interval
         // milliseconds have passed.
-        return this.lastRefresh < 0 || GameBase.ogz > this.lastRefresh + this.Interval;
+        return this.lastRefresh < 0 || GameBase.Time > this.lastRefresh + this.Interval;
     }
 
     public override T0 Value
@@ -56,7 +56,7 @@ internal sealed class CachedBindable<T0> : Bindable<T0>, IDisposable where T0 : 
                 {
                     // Without a schedule, the refresh is queued rather than run here, on the
                     // reading thread.
-                    GameBase.ojr.Add(new VoidDelegate(this.Refresh), false);
+                    GameBase.Scheduler.Add(new VoidDelegate(this.Refresh), false);
                 }
                 // When Blocking is false, the reader waits, sleeping 1 ms at a time, until the
                 // refresh lands or the holder is disposed.

@@ -4,7 +4,7 @@
 internal class CallbackSprite : Sprite
 {
 	private fenvivik_common.Helpers.VoidDelegate onClick;
-	internal aep Tooltip;
+	internal LoadState Tooltip;
 	internal CallbackSprite(fenvivik.Graphics.pTexture nump, SpriteType rect, Anchor origin, Origin2 pos, Microsoft.Xna.Framework.Vector2 norm_pos) : base(nump, rect, origin, pos, norm_pos)
 	{
 	}

@@ -19,7 +19,7 @@ internal sealed partial class ChangeComboColourAction : HitObjectAction
 		{
 			this.storedStackIndices = new System.Collections.Generic.List<int>();
 		}
-		this.fkx(new HitObjectAction.HitObjectHandler(this.jea));
+		this.Mutate(new HitObjectAction.HitObjectHandler(this.jea));
 		return true;
 	}
 
@@ -60,6 +60,11 @@ internal sealed partial class ChangeComboColourAction : HitObjectAction
 			num++;
 		}
 		// Runs after every swap so the new combo values take effect at once.
-		fenvivik.Audio.ActiveManager.ozq.jpp(false);
+		ActiveManager.ComposeStore.UpdateCombos(false);
+	}
+
+	private void jea(HitObject2 hitObject)
+	{
+		this.storedStackIndices.Add(hitObject.StackIndex);
 	}
 }

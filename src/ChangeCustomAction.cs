@@ -18,7 +18,7 @@ internal sealed partial class ChangeCustomAction : fenvivik.GameModes.Edit.Recor
 		{
 			this.storedSampleSets = new System.Collections.Generic.List<CustomSet>();
 		}
-		this.pcu(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.jec));
+		this.Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.jec));
 		return true;
 	}
 
@@ -56,5 +56,10 @@ internal sealed partial class ChangeCustomAction : fenvivik.GameModes.Edit.Recor
 			fenvivik.Helpers.ListHelper.Swap<CustomSet>(this.storedSampleSets, num, ref current.CustomSampleSet);
 			num++;
 		}
+	}
+
+	private void jec(TimingPoint point)
+	{
+		this.storedSampleSets.Add(point.CustomSampleSet);
 	}
 }

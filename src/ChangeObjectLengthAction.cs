@@ -37,7 +37,7 @@ internal sealed partial class ChangeObjectLengthAction : HitObjectAction
                 spatialLengths = new System.Collections.Generic.List<double>();
                 timeOffsets = new System.Collections.Generic.List<double>();
             }
-            ProcessChangedObjects(new HitObjectAction.HitObjectHandler(StoreObjectLength));
+            Mutate(new HitObjectAction.HitObjectHandler(StoreObjectLength));
             return true;
         }
         bool sliderFound = false;
@@ -172,7 +172,7 @@ internal sealed partial class ChangeObjectLengthAction : HitObjectAction
                     lengthIndex++;
                 }
             }
-            ActiveManager.Timeline.Refresh();
+            ActiveManager.Editor.ModeLayer.Refresh();
             return;
         }
         double spatialLength = -1d;
@@ -211,6 +211,21 @@ internal sealed partial class ChangeObjectLengthAction : HitObjectAction
             }
         }
         // The timeline is refreshed after every change, so drawn lengths match the objects.
-        ActiveManager.Timeline.Refresh();
+        ActiveManager.Editor.ModeLayer.Refresh();
+    }
+
+    private void StoreObjectLength(HitObject2 hitObject)
+    {
+        // Sliders keep their path length and time offset, the others their duration.
+        SliderObject slider = hitObject as SliderObject;
+        if (slider != null)
+        {
+            spatialLengths.Add(slider.SpatialLength);
+            timeOffsets.Add(slider.TimeOffset);
+        }
+        else
+        {
+            lengths.Add(hitObject.Length);
+        }
     }
 }

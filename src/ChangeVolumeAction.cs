@@ -18,7 +18,7 @@ internal sealed partial class ChangeVolumeAction : fenvivik.GameModes.Edit.Recor
 		{
 			this.storedVolumes = new System.Collections.Generic.List<int>();
 		}
-		this.pcu(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.jee));
+		this.Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.jee));
 		return true;
 	}
 
@@ -56,5 +56,10 @@ internal sealed partial class ChangeVolumeAction : fenvivik.GameModes.Edit.Recor
 			fenvivik.Helpers.ListHelper.Swap<int>(this.storedVolumes, num, ref current.Volume);
 			num++;
 		}
+	}
+
+	private void jee(TimingPoint point)
+	{
+		this.storedVolumes.Add(point.Volume);
 	}
 }

@@ -10,6 +10,6 @@ internal sealed class CircleHitObject : HitCircle
         : base(manager, position, startTime, newCombo, soundType, comboOffset)
     {
         // The combo number is shown for every circle of this type.
-        ComboText.SetVisible(true);
+        ComboText.Visible = true;
     }
 }

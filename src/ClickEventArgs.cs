@@ -12,4 +12,13 @@ internal sealed class ClickEventArgs : EventArgs
         this.action = action;
         this.position = position;
     }
+
+    /// <summary>
+    /// The hit-test answer; a handler may replace it.
+    /// </summary>
+    internal DialogAction HitResult
+    {
+        get => action;
+        set => action = value;
+    }
 }

@@ -12,4 +12,9 @@ internal sealed class ColoredQuad : PathSegment
     {
         Tint = tint;
     }
+
+    internal float GetLength()
+    {
+        return Vector2.Distance(Start, End);
+    }
 }

@@ -47,4 +47,19 @@ internal sealed class ColourChangeAction : ColorSwapAction
         firstHit.Sprite.Tint = _comboColour;
         SelectStoryboardObject(firstHit);
     }
+
+    private void InitializeAddedStorage()
+    {
+        StartColors = new System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.Color>();
+        EndColors = new System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.Color>();
+        Initialize();
+    }
+
+    private void AddedStorage(Transformation t)
+    {
+        StartColors.Add(t.StartColour);
+        EndColors.Add(t.EndColour);
+        startOffsets.Add(t.StartTime);
+        endOffsets.Add(t.EndTime);
+    }
 }

@@ -73,7 +73,7 @@ internal sealed partial class ColourCycleBar : fenvivik.Framework.DrawableGameCo
         {
             // Position in the bar measured in beats, e.g. 4/4 at 500 ms per beat and 1250 ms into
             // the bar gives 2.5.
-            progress = TimingHelper.BeatTime() % (TimingHelper.BeatLength() * (int)TimingHelper.Meter()) / TimingHelper.BeatLength();
+            progress = TimingHelper.BeatTime() % (TimingHelper.BeatLength() * (int)TimingHelper.GetTimeSignature()) / TimingHelper.BeatLength();
             if (progress < 1d)
             {
                 // The first beat of a bar fades the green-tinted sprite from full to black over

@@ -19,16 +19,16 @@ internal partial class ColourFadeComponent : fenvivik.Framework.GameComponent
 	{
 		// Fades out once the game is paused or past the start time, or when the play mode is
 		// neither Normal nor Control.
-		if (Player.eoj || TimingHelper.ico > FadeStartTime || Player.Current.erp != ann.Normal && Player.Current.erp != ann.Control)
+		if (Player.eoj || TimingHelper.CurrentTime > FadeStartTime || Player.Current.erp != ann.Normal && Player.Current.erp != ann.Control)
 		{
 			if (FadeSprite.Scale > 0f)
 			{
 				// Alpha is taken from the scale before it shrinks; Math.Max keeps both at zero or
 				// above.
-				FadeSprite.Alpha = (float)System.Math.Max(0, 1f - 4f * FadeSprite.Scale - 0.04f * fenvivik.GameBase.oge);
+				FadeSprite.Alpha = (float)System.Math.Max(0, 1f - 4f * FadeSprite.Scale - 0.04f * fenvivik.GameBase.FrameRatio);
 				// Shrinks by 0.04 per frame unit, so a scale of 1 reaches zero after about 25
 				// units.
-				FadeSprite.Scale = (float)System.Math.Max(0, FadeSprite.Scale - 0.04f * fenvivik.GameBase.oge);
+				FadeSprite.Scale = (float)System.Math.Max(0, FadeSprite.Scale - 0.04f * fenvivik.GameBase.FrameRatio);
 			}
 		}
 	}

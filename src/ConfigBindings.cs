@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
 using fenvivik.Helpers;
 using fenvivik.GameModes.Play.Components;
 using fenvivik.GameModes.Select;
@@ -7,7 +10,7 @@ using fenvivik.GameModes.Options;
 using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.Online.Social;
 using fenvivik.Input;
-using fenvivik.Dormelia.Cheats;
+using fenvivik_common.Helpers;
 using fenvivik_common.Updater;
 
 internal static partial class ConfigBindings
@@ -240,5 +243,132 @@ internal static partial class ConfigBindings
     static ConfigBindings()
     {
         Load();
+    }
+
+    internal static string ConfigFilename => Path.Combine(ConfigManagerCompact.BaseDirectory ?? string.Empty, @"fenvivik.cfg");
+
+    static readonly Dictionary<String, Object> defaults = new()
+    {
+        [nameof(EnableBgVideo)] = true, [nameof(EnableWarnings)] = true, [nameof(EnableHitSounds)] = true,
+        [nameof(EnableMusicPreview)] = true, [nameof(EnableStoryboards)] = true, [nameof(EnableVideo)] = true,
+        [nameof(EnableMenuMusic)] = true, [nameof(EnableSoundEffects)] = true, [nameof(EnableUpdateChecks)] = true,
+        [nameof(EnableCustomCursor)] = true, [nameof(EnableTooltips)] = true, [nameof(EnableMouseWheel)] = true,
+        [nameof(MasterVolume)] = 80d, [nameof(MusicVolume)] = 80d, [nameof(EffectsVolume)] = 80d,
+        [nameof(BackgroundDim)] = 30d, [nameof(CursorScale)] = 1d, [nameof(CursorSizeFactor)] = 1d,
+        [nameof(ZoomLevel)] = 1d, [nameof(HudOpacity)] = 1d, [nameof(ParallaxStrength)] = 1d,
+        [nameof(LastPlayedPage)] = 1024, [nameof(CacheSizeMb)] = 768, [nameof(ScrollSpeed)] = 1920, [nameof(ThreadCount)] = 1080,
+        [nameof(WindowWidth)] = 1024, [nameof(WindowHeight)] = 768, [nameof(MaxFrameRate)] = 240,
+        [nameof(ScoreboardLimit)] = 50, [nameof(ScreenshotQuality)] = 90, [nameof(NotificationDuration)] = 5000,
+        [nameof(PreviewDelayMs)] = 500, [nameof(ChatHistoryLength)] = 100, [nameof(BufferSize)] = 1024,
+        [nameof(ReleaseChannel)] = ReleaseStream.Stable, [nameof(FrameSyncMode)] = fenvivik.FrameSync.Limit120,
+        [nameof(ServerUrl)] = @"http://127.0.0.1:13380", [nameof(ServerRegion)] = @"127.0.0.1:13381",
+    };
+
+    /// <summary>
+    /// Creates every binding with its default, reads the config file over it, and saves again after
+    /// each change.
+    /// </summary>
+    internal static void Load()
+    {
+        foreach (FieldInfo f in typeof(ConfigBindings).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+        {
+            if (!typeof(fenvivik.Helpers.ValueChangedObservable).IsAssignableFrom(f.FieldType))
+                continue;
+            Type t = f.FieldType;
+            if (!defaults.TryGetValue(f.Name, out object def))
+                def = t == typeof(BindableBool) ? false : t == typeof(BindableInt) ? 0 : t == typeof(BindableDouble) ? 0d : t == typeof(Bindable<string>) ? string.Empty : null;
+            object b = def == null ? Activator.CreateInstance(t) : Activator.CreateInstance(t, def);
+            SetDefault(b, GetValue(b));
+            f.SetValue(null, b);
+            Registry[f.Name] = b;
+        }
+
+        if (File.Exists(ConfigFilename))
+            foreach (string line in File.ReadAllLines(ConfigFilename))
+            {
+                int eq = line.IndexOf('=');
+                if (eq < 0 || line.StartsWith(@"#"))
+                    continue;
+                string key = line.Substring(0, eq).Trim(), value = line.Substring(eq + 1).Trim();
+                if (Registry.TryGetValue(key, out object b))
+                    SetFromString(b, value);
+                else
+                    PendingSettings.Add(new KeyValuePair<string, string>(key, value));
+            }
+
+        foreach (object b in Registry.Values)
+            Watch(b);
+    }
+
+    /// <summary>
+    /// Registers a binding made elsewhere (e.g. a key binding) so that it is read from and saved to
+    /// the config file under this name.
+    /// </summary>
+    internal static void Register(string name, object binding)
+    {
+        Registry[name] = binding;
+        int i = PendingSettings.FindIndex(p => ((KeyValuePair<string, string>)p).Key == name);
+        if (i >= 0)
+        {
+            SetFromString(binding, ((KeyValuePair<string, string>)PendingSettings[i]).Value);
+            PendingSettings.RemoveAt(i);
+        }
+        Watch(binding);
+    }
+
+    static void Watch(object b) => ((fenvivik.Helpers.ValueChangedObservable)b).ValueChanged += (s, e) => Save();
+
+    static readonly object saveLock = new object();
+
+    internal static void Save()
+    {
+        lock (saveLock)
+        {
+            List<string> lines = new List<string>();
+            foreach (KeyValuePair<string, object> kv in Registry)
+                lines.Add(kv.Key + @" = " + ToConfigString(GetValue(kv.Value)));
+            foreach (KeyValuePair<string, string> kv in PendingSettings)
+                lines.Add(kv.Key + @" = " + kv.Value);
+            File.WriteAllLines(ConfigFilename, lines.ToArray());
+        }
+    }
+
+    /// <summary>
+    /// Stores the settings chosen in the Configuration form before the game is (re)started.
+    /// </summary>
+    internal static void CreateConfigRegistryKey()
+    {
+        Save();
+    }
+
+    static object GetValue(object b) => b.GetType().GetProperty(@"Value", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)?.GetValue(b) ?? b.GetType().GetProperty(@"Value").GetValue(b);
+
+    static void SetDefault(object b, object value)
+    {
+        FieldInfo f = b.GetType().GetField(@"Default");
+        if (f != null && f.DeclaringType == b.GetType()) f.SetValue(b, value);
+        else b.GetType().GetProperty(@"Default", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)?.SetValue(b, value);
+    }
+
+    static string ToConfigString(object v) => v is bool x ? (x ? @"1" : @"0") : v is IFormattable f && !(v is Enum) ? f.ToString(null, CultureInfo.InvariantCulture) : v?.ToString() ?? string.Empty;
+
+    /// <summary>
+    /// A value that does not parse for the binding's type leaves the binding unchanged.
+    /// </summary>
+    internal static void SetFromString(object b, string value)
+    {
+        PropertyInfo p = b.GetType().GetProperty(@"Value", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly) ?? b.GetType().GetProperty(@"Value");
+        Type t = p.PropertyType;
+        try
+        {
+            object v = t == typeof(string) ? value
+                : t == typeof(bool) ? (value == @"1" || value.Equals(bool.TrueString, StringComparison.OrdinalIgnoreCase))
+                : t.IsEnum ? Enum.Parse(t, value, true)
+                : Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
+            p.SetValue(b, v);
+        }
+        catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+        {
+        }
     }
 }

@@ -28,9 +28,11 @@ internal sealed partial class CursorTrail3
 
     private Queue<Vector2> positions;
 
+    private QuadVertexBuffer<TimedTexturedVertex2d> vertexBuffer;
+
     static CursorTrail3()
     {
-        CursorTrail3.texture = TextureCache.eec("CursorTrail", TextureGl.Texture, false);
+        CursorTrail3.texture = TextureCache.GetShader(RenderResourceKind.CursorTrail, PostEffect.Texture, false);
     }
 
     /// <summary>

@@ -40,11 +40,11 @@ internal sealed partial class DatedBanner : DrawableGameComponent
 		// In selector mode the panel spans the full width with no header.
 		if (IsFenvivikSelector)
 		{
-			width = GameBase.oiy.dfs();
+			width = GameBase.Window.GetWidth();
 			height = 226;
 			headerHeight = 0;
 		}
-		panel = new SlidingPanel(new Rectangle(0, GameBase.oiy.dft() - height, width, height), Vector2.Zero, subtractive: true, 0f, MatrixElement.Debounce);
+		panel = new SlidingPanel(new Rectangle(0, GameBase.Window.GetHeight() - height, width, height), Vector2.Zero, true, 0f, MatrixElement.Debounce);
 		panel.emf(headerHeight);
 		string text = ConfigBindings.CacheFolder.Value;
 		// A non-numeric setting is replaced by a fixed value. Either way the text is sliced as
@@ -62,33 +62,33 @@ internal sealed partial class DatedBanner : DrawableGameComponent
 		pWebRequest request = new pWebRequest(StringTable.Lookup(1402524395) + ((DateTimeOffset)dateTime).ToUnixTimeSeconds(), Array.Empty<object>());
 		request.Finished += OnRequestFinished;
 		request.Perform();
-		Sprite background = new Sprite(GameBase.oha, Vector2.Zero, 0.5f, subtractive: true, new Color(50, 50, 50))
+		Sprite background = new Sprite(GameBase.WhitePixel, Vector2.Zero, 0.5f, true, new Color(50, 50, 50))
 		{
 			Scale = 1.6f,
 			hah = true,
 			Size = new Vector2(width, height)
 		};
-		panel.FrontBuffer.gej(background);
+		panel.FrontBuffer.Add(background);
 		if (!IsFenvivikSelector)
 		{
-			TextSprite header = new TextSprite(LocalisationManager.GetString(FenvivikString.Menu_Online), 10f, new Vector2(3f, 3f), Vector2.Zero, 0.9992f, subtractive: true, Color.White, false)
+			TextSprite header = new TextSprite(LocalisationManager.GetString(FenvivikString.Menu_Online), 10f, new Vector2(3f, 3f), Vector2.Zero, 0.9992f, true, Color.White, false)
 			{
 				hah = true
 			};
-			header.mrm(true);
-			panel.FrontBuffer.gej(header);
-			background = new Sprite(GameBase.oha, Vector2.Zero, 0.9991f, subtractive: true, new Color(70, 70, 70))
+			header.SetBold(true);
+			panel.FrontBuffer.Add(header);
+			background = new Sprite(GameBase.WhitePixel, Vector2.Zero, 0.9991f, true, new Color(70, 70, 70))
 			{
 				Scale = 1.6f,
 				hah = true,
 				Size = new Vector2(width, headerHeight),
 				Opacity = 0.8f,
 				IsClickable = true,
-				gzv = new Transformation(new Color(70, 70, 70), new Color(80, 80, 80), 0L, 50L)
+				HoverEffect = new Transformation(new Color(70, 70, 70), new Color(80, 80, 80), 0L, 50L)
 			};
 			// Clicking the header runs the same handler again.
-			background.nia(OnRequestFinished);
-			panel.FrontBuffer.gej(background);
+			background.AddHoverHandler(OnRequestFinished);
+			panel.FrontBuffer.Add(background);
 		}
 	}
 

@@ -19,4 +19,11 @@ internal sealed class DifficultyRestoringPlayer : HitObjectManager
         Beatmap.DifficultySliderMultiplier = savedSliderMultiplier;
         base.Dispose();
     }
+
+    internal override HitObjectFactory CreatePlayfield()
+    {
+        savedCircleSize = Beatmap.DifficultyCircleSize;
+        savedSliderMultiplier = Beatmap.DifficultySliderMultiplier;
+        return new PlayfieldStage(this);
+    }
 }

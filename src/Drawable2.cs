@@ -69,4 +69,125 @@ internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
         GC.SuppressFinalize(this);
         Dispose(false);
     }
+
+    protected virtual void Dispose(bool isFinalizing)
+    {
+    }
+
+    /// <summary>
+    /// Current time of the clock this drawable runs on.
+    /// </summary>
+    internal int ClockTime
+    {
+        get
+        {
+            switch (Layer)
+            {
+                case Origin2.Audio:
+                case Origin2.Gameplay:
+                case Origin2.Repeat:
+                    return TimingHelper.CurrentTime;
+            }
+            return fenvivik.GameBase.Time;
+        }
+    }
+
+    /// <summary>
+    /// True once every transformation has ended, so a non-static drawable can be dropped.
+    /// </summary>
+    internal bool IsExpired
+    {
+        get
+        {
+            if (IsStatic || Transformations.Count == 0)
+                return false;
+            int now = ClockTime;
+            foreach (Transformation t in Transformations)
+                if (t.EndTime >= now || t.IsLooped)
+                    return false;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Applies the transformations at the current clock time: per type the one started last wins,
+    /// and before any has started the earliest one gives its start value.
+    /// </summary>
+    internal virtual void Update()
+    {
+        int count = Transformations.Count;
+        if (count == 0)
+            return;
+        int now = ClockTime;
+        Transformation[] current = new Transformation[16];
+        for (int i = 0; i < count; i++)
+        {
+            Transformation t = Transformations[i];
+            int slot = TypeSlot(t.Type);
+            Transformation best = current[slot];
+            bool started = t.StartTime <= now;
+            if (best == null)
+                current[slot] = t;
+            else if (started && (best.StartTime > now || t.StartTime >= best.StartTime))
+                current[slot] = t;
+            else if (!started && best.StartTime > now && t.StartTime < best.StartTime)
+                current[slot] = t;
+        }
+        foreach (Transformation t in current)
+        {
+            if (t == null)
+                continue;
+            int time = now;
+            if (t.IsLooped && t.EndTime > t.StartTime && now > t.EndTime)
+                time = t.StartTime + (now - t.StartTime) % (t.EndTime - t.StartTime);
+            float progress = t.EndTime <= t.StartTime ? (time >= t.StartTime ? 1f : 0f) : Math.Max(0f, Math.Min(1f, (float)(time - t.StartTime) / (t.EndTime - t.StartTime)));
+            if ((t.Type & (TransformType.ParameterAdditive | TransformType.ParameterFlipHorizontal | TransformType.ParameterFlipVertical)) != 0 && (time < t.StartTime || (time > t.EndTime && t.EndTime > t.StartTime)))
+                continue;
+            ApplyTransformation(t, Transformation.Ease(t.Easing, progress));
+        }
+    }
+
+    private static int TypeSlot(TransformType type)
+    {
+        int slot = 0;
+        for (int v = (int)type; v > 1; v >>= 1)
+            slot++;
+        return slot;
+    }
+
+    protected virtual void ApplyTransformation(Transformation t, float progress)
+    {
+        switch (t.Type)
+        {
+            case TransformType.Fade:
+                Opacity = t.Value + (t.EndValue - t.Value) * progress;
+                break;
+            case TransformType.Scale:
+                Scale = t.Value + (t.EndValue - t.Value) * progress;
+                break;
+            case TransformType.Rotation:
+                Rotation = t.Value + (t.EndValue - t.Value) * progress;
+                break;
+            case TransformType.Movement:
+                Velocity = t.StartPosition + (t.EndPosition - t.StartPosition) * progress;
+                break;
+            case TransformType.MovementX:
+                Velocity.X = t.Value + (t.EndValue - t.Value) * progress;
+                break;
+            case TransformType.MovementY:
+                Velocity.Y = t.Value + (t.EndValue - t.Value) * progress;
+                break;
+            case TransformType.VectorScale:
+                Size = t.StartPosition + (t.EndPosition - t.StartPosition) * progress;
+                break;
+            case TransformType.Colour:
+                Color a = t.StartColour, b = t.EndColour;
+                Tint = new Color((byte)(a.R + (b.R - a.R) * progress), (byte)(a.G + (b.G - a.G) * progress), (byte)(a.B + (b.B - a.B) * progress), Tint.A);
+                break;
+        }
+    }
+
+    internal virtual void Draw(SpriteManager2 manager)
+    {
+    }
 }

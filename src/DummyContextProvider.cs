@@ -10,6 +10,16 @@ internal sealed class DummyContextProvider : GraphicsContextBase
     {
     }
 
+    public IGraphicsContext CreateContext(int major, int minor, GraphicsContextFlags flags)
+    {
+        return new DummyGraphicsContext();
+    }
+
+    public IWindowInfo Info
+    {
+        get { return Utilities.CreateDummyWindowInfo(); }
+    }
+
     /// <summary>
     /// A context that draws nothing, for running without a graphics device.
     /// </summary>

@@ -38,4 +38,11 @@ internal sealed partial class EasingChangeAction : EventAction
         oldEasing = current;
         SelectStoryboardObject(item);
     }
+
+    private void storeEasing(Transformation t)
+    {
+        // Only the first transformation's easing is swapped in ApplyState, so it is the one kept.
+        if (t == AddedObjects[0])
+            oldEasing = t.Easing;
+    }
 }

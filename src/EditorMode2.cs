@@ -54,7 +54,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	internal int GridSpacing = 10;
 
-	internal int PlayfieldWidth = GameBase.oiy.dfs() - 220;
+	internal int PlayfieldWidth = GameBase.Window.GetWidth() - 220;
 
 	internal Overlay Canvas;
 
@@ -230,19 +230,19 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	public override void Initialize()
 	{
-		GameBase.ogf.ohg.kjm(this, 20);
-		GameBase.ogf.ohh.kjm(this, 20);
+		GameBase.Instance.ohg.kjm(this, 20);
+		GameBase.Instance.ohh.kjm(this, 20);
 		ReplayRecorder.bil(HUD: false);
-		Beatmap beatmap = BeatmapManager.qun();
+		Beatmap beatmap = BeatmapManager.GetCurrent();
 		// With no current beatmap there is nothing to edit, so the editor exits before any layer
 		// or handler is set up.
 		if (beatmap == null)
 		{
-			NotificationHub.huh(LocalisationManager.GetString(FenvivikString.Editor_NoBeatmapFolderOrFenvivikFile), Color.Red);
+			NotificationHub.ShowMessage(LocalisationManager.GetString(FenvivikString.Editor_NoBeatmapFolderOrFenvivikFile), Color.Red);
 			ExitEditor(success: false);
 			return;
 		}
-		BeatmapManager.fqx(beatmap);
+		BeatmapManager.SetCurrent(beatmap);
 		global::Overlay.eam = 30;
 		ContentLayer = new SpriteManager2(subtractive: true);
 		Tracker = new SelectableTimeline(oldStyle: true);
@@ -261,7 +261,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			// while that name is taken, and title and artist are then read from the track's tags.
 			if (!beatmap.hasStream)
 			{
-				TimingHelper.iff();
+				TimingHelper.ExportSnapshotLabels();
 				string text = Path.GetExtension(beatmap.audioPath);
 				if (string.IsNullOrEmpty(text))
 				{
@@ -285,7 +285,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 						beatmap.audioPath = text2;
 					}
 				}
-				TimingHelper.ier(beatmap, honorOffset: true, toggle: false, setFirstPlayedTime: true, original: false);
+				TimingHelper.Play(beatmap, honorOffset: true, toggle: false, setFirstPlayedTime: true, original: false);
 				// Title and Artist keep an ASCII-only form while the Unicode fields keep the tag
 				// text unchanged.
 				beatmap.Title = fenvivik_common.Helpers.GeneralHelper.AsciiOnly(TimingHelper.idf);
@@ -295,12 +295,12 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			}
 			else
 			{
-				TimingHelper.ier(beatmap, honorOffset: false, toggle: false, setFirstPlayedTime: true, original: false);
+				TimingHelper.Play(beatmap, honorOffset: false, toggle: false, setFirstPlayedTime: true, original: false);
 			}
 		}
 		catch (ConfigurationException)
 		{
-			NotificationHub.huh(LocalisationManager.GetString(FenvivikString.Editor_MusicFileNotFound), Color.Red);
+			NotificationHub.ShowMessage(LocalisationManager.GetString(FenvivikString.Editor_MusicFileNotFound), Color.Red);
 			ExitEditor(success: false);
 			return;
 		}
@@ -310,7 +310,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			return;
 		}
 		// Playback rate is clamped to the range 0.1 to 8 before being applied.
-		this.LoadBeatmap(FactorialTable.ctj(beatmap.playbackRate, 0.1f, 8f));
+		this.LoadBeatmap(FactorialTable.Clamp(beatmap.playbackRate, 0.1f, 8f));
 		SetupLayers();
 		// The mode-specific layer is chosen from the play mode, and every mode not listed falls
 		// back to the standard slider editor.
@@ -340,18 +340,18 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		PlayMode = beatmap.GetPlayMode();
 		ToolbarLayerInstance = new TimingEditor(this);
 		Composer = new EditorComposer(this);
-		InputState.ldm(GameState.KeyDown, HandleKeyDown, MatrixElement.Debounce, InputMode.Take);
-		InputState.ldm(GameState.Drag, LoadBeatmap, MatrixElement.Debounce, InputMode.Take);
-		InputState.ldm(GameState.MouseUp, HandleMouseUp, MatrixElement.Debounce, InputMode.Take);
-		InputState.ldm(GameState.MouseDown, HandleMouseDown, MatrixElement.Debounce, InputMode.Take);
-		KeyboardHandler.dgd(LoadBeatmap);
-		InputState.ldm(GameState.MouseWheel, HandleMouseWheel, MatrixElement.Debounce, InputMode.Take);
-		InputState.ldm(GameState.KeyPress, HandleKeyPress, MatrixElement.Debounce, InputMode.Take);
-		InputState.ldm(GameState.KeyRelease, HandleKeyRelease, MatrixElement.Debounce, InputMode.Take);
+		InputState.RegisterHandler(GameState.KeyDown, HandleKeyDown, MatrixElement.Debounce, InputMode.Take);
+		InputState.RegisterHandler(GameState.Drag, LoadBeatmap, MatrixElement.Debounce, InputMode.Take);
+		InputState.RegisterHandler(GameState.MouseUp, HandleMouseUp, MatrixElement.Debounce, InputMode.Take);
+		InputState.RegisterHandler(GameState.MouseDown, HandleMouseDown, MatrixElement.Debounce, InputMode.Take);
+		KeyboardHandler.AddFilter(LoadBeatmap);
+		InputState.RegisterHandler(GameState.MouseWheel, HandleMouseWheel, MatrixElement.Debounce, InputMode.Take);
+		InputState.RegisterHandler(GameState.KeyPress, HandleKeyPress, MatrixElement.Debounce, InputMode.Take);
+		InputState.RegisterHandler(GameState.KeyRelease, HandleKeyRelease, MatrixElement.Debounce, InputMode.Take);
 		// These two bindings use Block rather than Debounce so drag start and end see every key
 		// press and release.
-		InputState.ldm(GameState.KeyPress, HandleDragStart, MatrixElement.Block, InputMode.Take);
-		InputState.ldm(GameState.KeyRelease, HandleDragEnd, MatrixElement.Block, InputMode.Take);
+		InputState.RegisterHandler(GameState.KeyPress, HandleDragStart, MatrixElement.Block, InputMode.Take);
+		InputState.RegisterHandler(GameState.KeyRelease, HandleDragEnd, MatrixElement.Block, InputMode.Take);
 		// This subscription is undone in Dispose; leaving it in place would keep calling into a
 		// disposed editor.
 		TimingHelper.iet(new TimingHelper.aap(this.LoadBeatmap));
@@ -361,44 +361,44 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		GameBase.ogc.jab(100.0);
 		GameBase.ogc.jac(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
 		base.Initialize();
-		TimingHelper.ier(100, toggle: false);
+		TimingHelper.Seek(100, toggle: false);
 		// A chart with no timing points opens on the Timing stage, since notes cannot be placed
 		// without timing; otherwise the last stage is reused, defaulting to HitObject.
-		if (TimingHelper.qzi().Count == 0)
+		if (TimingHelper.GetTimingPoints().Count == 0)
 		{
 			this.LoadBeatmap(EditStage.Timing);
 		}
 		else
 		{
-			this.LoadBeatmap((lastEditMode == EditStage.Nothing) ? EditStage.HitObject : lastEditMode);
+			this.LoadBeatmap((lastEditMode == EditStage.None) ? EditStage.Compose : lastEditMode);
 		}
 		GameBase.ogc.jab(EditMode);
 		// A pending seek request has priority and is consumed here, then a stored index, and
 		// otherwise playback starts at zero.
 		if (GameBase.ojm || GameBase.ojn > 0)
 		{
-			TimingHelper.ier(GameBase.ojn, honorOffset: false, toggle: false);
+			TimingHelper.Seek(GameBase.ojn, honorOffset: false, toggle: false);
 			GameBase.ojn = 0;
 			GameBase.ojm = false;
 		}
 		else if (beatmap.collectionIndex > 0)
 		{
-			TimingHelper.ier(beatmap.collectionIndex, honorOffset: false, toggle: false);
+			TimingHelper.Seek(beatmap.collectionIndex, honorOffset: false, toggle: false);
 		}
 		else
 		{
-			TimingHelper.ier(0, honorOffset: false, toggle: false);
+			TimingHelper.Seek(0, honorOffset: false, toggle: false);
 		}
-		SeekTo(TimingHelper.qze());
-		GameBase.ogc.jab(TimingHelper.qzj());
-		NotificationHub.hui();
+		SeekTo(TimingHelper.CurrentTime);
+		GameBase.ogc.jab(TimingHelper.GetTimeSignature());
+		NotificationHub.Refresh();
 		GameBase.ohx.fzi = false;
 	}
 
 	protected override void Dispose(bool c)
 	{
-		GameBase.ogf.ohg.kjm(this, 0);
-		GameBase.ogf.ohh.kjm(this, 0);
+		GameBase.Instance.ohg.kjm(this, 0);
+		GameBase.Instance.ohh.kjm(this, 0);
 		TimingHelper.ifc();
 		Beatmap currentBeatmap = Tracker.Beatmap;
 		// Sibling beatmaps are marked unparsed before reloading from file and reset afterwards, so
@@ -462,7 +462,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ConfigBindings.ScreenOffsetX.Value = SavedVolume;
 		ReleaseResources();
 		TimingHelper.ieu(new TimingHelper.aap(this.LoadBeatmap));
-		KeyboardHandler.dge(LoadBeatmap);
+		KeyboardHandler.RemoveFilter(LoadBeatmap);
 		base.Dispose(c);
 	}
 
@@ -476,7 +476,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		base.Update();
 		Canvas.ebc();
-		if (!GameBase.ogf.IsActive)
+		if (!GameBase.IsActive)
 		{
 			HasFocus = false;
 		}
@@ -493,9 +493,9 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		// Scrubbing seeks about once every 125 ms, or whenever the value is zero, rather than
 		// every frame. Example: mouse at 300 px in a 600 px bar of a 120000 ms track gives a seek
 		// to 60000.
-		if (ActiveTool == co.Scrub && !PlayfieldState.bmq() && (GameBase.ogz % 125 < 16 || TimingHelper.ide == 0))
+		if (ActiveTool == co.Scrub && !PlayfieldState.bmq() && (GameBase.Time % 125 < 16 || TimingHelper.ide == 0))
 		{
-			TimingHelper.ier((int)(TimingHelper.qza() * ((float)(InputState.mousePosition.X - progressBounds.Left) / (float)progressBounds.Width)), false, false);
+			TimingHelper.Seek((int)(TimingHelper.GetLength() * ((float)(InputState.mousePosition.X - progressBounds.Left) / (float)progressBounds.Width)), false, false);
 		}
 		// The overlay and clock accept input only while the toolbar is active or the editor
 		// reports false from this check.
@@ -517,7 +517,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		if (GameBase.ogp)
 		{
-			bool flag = TimingHelper.qzy();
+			bool flag = TimingHelper.IsPlaying();
 			// Slide animations run only when the play state changes, so they are not restarted
 			// every frame.
 			if (flag != wasPlaying)
@@ -525,21 +525,21 @@ internal sealed partial class EditorMode2 : ContainerComponent
 				wasPlaying = flag;
 				if (flag)
 				{
-					playingIndicator.Transformations.RemoveAll((Transformation t) => t.Action == TransformType.Fade);
-					playingIndicator.Transformations.Add(new Transformation(TransformType.Fade, 0f, 0.9f, GameBase.ogz, GameBase.ogz + 160, EasingType.Out));
-					playingIndicator.Transformations.Add(new Transformation(TransformType.MovementX, -40f, 0f, GameBase.ogz, GameBase.ogz + 160, EasingType.Out));
-					playingGlow.nid(0.4f, 100);
-					playingGlow.Transformations.RemoveAll((Transformation t) => t.Action == TransformType.Fade);
-					playingGlow.Transformations.Add(new Transformation(TransformType.MovementX, -40f, 0f, GameBase.ogz, GameBase.ogz + 160, EasingType.Out));
+					playingIndicator.Transformations.RemoveAll((Transformation t) => t.Type == TransformType.Fade);
+					playingIndicator.Transformations.Add(new Transformation(TransformType.Fade, 0f, 0.9f, GameBase.Time, GameBase.Time + 160, EasingType.Out));
+					playingIndicator.Transformations.Add(new Transformation(TransformType.MovementX, -40f, 0f, GameBase.Time, GameBase.Time + 160, EasingType.Out));
+					playingGlow.FadeTo(0.4f, 100);
+					playingGlow.Transformations.RemoveAll((Transformation t) => t.Type == TransformType.Fade);
+					playingGlow.Transformations.Add(new Transformation(TransformType.MovementX, -40f, 0f, GameBase.Time, GameBase.Time + 160, EasingType.Out));
 				}
 				else
 				{
-					playingIndicator.nib(100, 0);
-					playingIndicator.Transformations.RemoveAll((Transformation t) => t.Action == TransformType.Fade);
-					playingIndicator.Transformations.Add(new Transformation(TransformType.MovementX, 0f, -40f, GameBase.ogz, GameBase.ogz + 160, EasingType.Out));
-					playingGlow.nib(100, 0);
-					playingGlow.Transformations.RemoveAll((Transformation t) => t.Action == TransformType.Fade);
-					playingGlow.Transformations.Add(new Transformation(TransformType.MovementX, 0f, -40f, GameBase.ogz, GameBase.ogz + 160, EasingType.Out));
+					playingIndicator.FadeOut(100, 0);
+					playingIndicator.Transformations.RemoveAll((Transformation t) => t.Type == TransformType.Fade);
+					playingIndicator.Transformations.Add(new Transformation(TransformType.MovementX, 0f, -40f, GameBase.Time, GameBase.Time + 160, EasingType.Out));
+					playingGlow.FadeOut(100, 0);
+					playingGlow.Transformations.RemoveAll((Transformation t) => t.Type == TransformType.Fade);
+					playingGlow.Transformations.Add(new Transformation(TransformType.MovementX, 0f, -40f, GameBase.Time, GameBase.Time + 160, EasingType.Out));
 				}
 			}
 			// While playing, once its animations finish the glow opacity follows the level value,
@@ -555,21 +555,21 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			// it.
 			if (toolbarBackground.Transformations.Count == 0)
 			{
-				toolbarBackground.nia(200, 0);
-				toolbarIcon4.nia(200, 0);
-				toolbarIcon2.nia(200, 0);
-				toolbarIcon1.nia(200, 0);
-				toolbarIcon3.nia(200, 0);
+				toolbarBackground.FadeIn(200, 0);
+				toolbarIcon4.FadeIn(200, 0);
+				toolbarIcon2.FadeIn(200, 0);
+				toolbarIcon1.FadeIn(200, 0);
+				toolbarIcon3.FadeIn(200, 0);
 			}
 			toolbarActive = false;
 		}
 		else if (!toolbarArea.Contains(InputState.mousePosition) && toolbarBackground.Opacity == 1f)
 		{
-			toolbarBackground.nib(200, 0);
-			toolbarIcon4.nib(200, 0);
-			toolbarIcon2.nib(200, 0);
-			toolbarIcon1.nib(200, 0);
-			toolbarIcon3.nib(200, 0);
+			toolbarBackground.FadeOut(200, 0);
+			toolbarIcon4.FadeOut(200, 0);
+			toolbarIcon2.FadeOut(200, 0);
+			toolbarIcon1.FadeOut(200, 0);
+			toolbarIcon3.FadeOut(200, 0);
 			toolbarActive = false;
 		}
 		else if (toolbarBackground.IsLoopable)
@@ -583,34 +583,34 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		if (GameBase.ogp)
 		{
-			if (TimingHelper.ico >= 0)
+			if (TimingHelper.CurrentTime >= 0)
 			{
 				// Time is split as minutes, seconds and milliseconds. Example: 83456 ms gives 1,
 				// 23 and 456.
-				timeText.__n7afbaa3b12fb82fa972bfbd4(string.Format(StringTable.Lookup(1402501723), TimingHelper.ico / 60000, TimingHelper.ico % 60000 / 1000, Math.Max(0, TimingHelper.ico) % 1000));
+				timeText.SetText(string.Format(StringTable.Lookup(1402501723), TimingHelper.CurrentTime / 60000, TimingHelper.CurrentTime % 60000 / 1000, Math.Max(0, TimingHelper.CurrentTime) % 1000));
 			}
 			else
 			{
 				// A negative time is formatted from its absolute value with a separate format.
-				timeText.__n7afbaa3b12fb82fa972bfbd4(string.Format(StringTable.Lookup(1402499306), -TimingHelper.ico / 60000, -TimingHelper.ico % 60000 / 1000, Math.Max(0, -TimingHelper.ico) % 1000));
-				percentText.__n7afbaa3b12fb82fa972bfbd4(StringTable.Lookup(1402499213));
+				timeText.SetText(string.Format(StringTable.Lookup(1402499306), -TimingHelper.CurrentTime / 60000, -TimingHelper.CurrentTime % 60000 / 1000, Math.Max(0, -TimingHelper.CurrentTime) % 1000));
+				percentText.SetText(StringTable.Lookup(1402499213));
 			}
-			if (TimingHelper.ico < 0)
+			if (TimingHelper.CurrentTime < 0)
 			{
-				percentText.__n7afbaa3b12fb82fa972bfbd4(StringTable.Lookup(1402499213));
+				percentText.SetText(StringTable.Lookup(1402499213));
 			}
-			else if (TimingHelper.ico > TimingHelper.qza())
+			else if (TimingHelper.CurrentTime > TimingHelper.GetLength())
 			{
-				percentText.__n7afbaa3b12fb82fa972bfbd4(StringTable.Lookup(1402499201));
+				percentText.SetText(StringTable.Lookup(1402499201));
 			}
 			else
 			{
-				percentText.__n7afbaa3b12fb82fa972bfbd4(string.Format(StringTable.Lookup(1402499253), (float)TimingHelper.ico / (float)TimingHelper.qza() * 100f));
+				percentText.SetText(string.Format(StringTable.Lookup(1402499253), (float)TimingHelper.CurrentTime / (float)TimingHelper.GetLength() * 100f));
 			}
 		}
 		// The marker is placed in proportion to time over track length and can move past the bar's
 		// ends when time falls outside that range.
-		progressMarker.Velocity = new Vector2((float)progressBounds.Left + (float)TimingHelper.ico / (float)TimingHelper.qza() * (float)progressBounds.Width, progressBounds.Top + progressBounds.Height / 2);
+		progressMarker.Velocity = new Vector2((float)progressBounds.Left + (float)TimingHelper.CurrentTime / (float)TimingHelper.GetLength() * (float)progressBounds.Width, progressBounds.Top + progressBounds.Height / 2);
 	}
 
 	public override void Draw()
@@ -631,11 +631,430 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			Cursor.hxh();
 		}
-		HudLayer.qwb();
+		HudLayer.Draw();
 		DrawOverlays();
 		DrawMarkers();
-		FooterLayer.qwb();
+		FooterLayer.Draw();
 		activeEditor.__nf942738f800a3fef22254bb1();
-		Overlay.qwb();
+		Overlay.Draw();
+	}
+
+	internal List<int> BookmarkList => Tracker.Bookmarks;
+
+	internal EditorComposer layerControl => Composer;
+
+	/// <summary>
+	/// The mode change from the stage buttons, keys and menu: the tool of the stage becomes the
+	/// active one.
+	/// </summary>
+	internal void LoadBeatmap(EditStage stage)
+	{
+		if (activeEditor != null)
+		{
+			activeEditor.Deactivate();
+		}
+		ChangeHistory?.CommitChange(false, false);
+		EditMode = stage;
+		lastEditMode = stage;
+		switch (stage)
+		{
+		case EditStage.Timing:
+			activeEditor = ToolbarLayerInstance;
+			break;
+		case EditStage.Design:
+			activeEditor = Composer;
+			break;
+		default:
+			activeEditor = ModeLayer;
+			break;
+		}
+		activeEditor.Activate();
+		GameBase.ogc?.jab(stage);
+	}
+
+	/// <summary>
+	/// Puts the beatmap's objects, bookmarks and storyboard into the editor's tracker; false when
+	/// it cannot be read, after leaving the editor.
+	/// </summary>
+	internal bool LoadBeatmap(Beatmap beatmap, bool keepHistory, bool keepTime)
+	{
+		try
+		{
+			Tracker.Load(beatmap);
+			Canvas = new global::Overlay(Tracker);
+			Tracker.Storyboard = Canvas;
+			if (ChangeHistory != null)
+			{
+				ChangeHistory.BindEditorLayers();
+				if (!keepHistory)
+				{
+					ChangeHistory.ClearHistory();
+				}
+			}
+			if (!keepTime)
+			{
+				SeekTo(0);
+			}
+			isLoaded = true;
+			return true;
+		}
+		catch (Exception e)
+		{
+			NotificationHub.ShowMessage(e.Message, Color.Red);
+			ExitEditor(success: false);
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// The playback rate, from the beatmap and from the audio's rate changes.
+	/// </summary>
+	internal void LoadBeatmap(float rate)
+	{
+		zoomFactor = rate;
+		TimingHelper.UpdateRate(rate);
+	}
+
+	/// <summary>
+	/// Dragging on the progress bar scrubs through the song.
+	/// </summary>
+	internal bool LoadBeatmap(object sender, EventArgs e)
+	{
+		if (activeEditor == null)
+		{
+			return false;
+		}
+		if (IsOverToolbar)
+		{
+			ActiveTool = co.Scrub;
+			return true;
+		}
+		IsDragging = true;
+		return false;
+	}
+
+	/// <summary>
+	/// Editor keys: undo and redo, save, stages, play and pause; the others go to the active tool.
+	/// </summary>
+	internal bool LoadBeatmap(object sender, Keys key)
+	{
+		if (activeEditor == null || formOpen || !HasFocus && GameBase.Mode != FenvivikModes.Edit)
+		{
+			return false;
+		}
+		bool control = KeyboardHandler.ControlPressed;
+		switch (key)
+		{
+		case Keys.Z:
+			if (!control) return false;
+			Undo();
+			return true;
+		case Keys.Y:
+			if (!control) return false;
+			Redo();
+			return true;
+		case Keys.S:
+			if (!control) return false;
+			Save();
+			return true;
+		case Keys.F1:
+			LoadBeatmap(EditStage.Compose);
+			return true;
+		case Keys.F2:
+			LoadBeatmap(EditStage.Design);
+			return true;
+		case Keys.F3:
+			LoadBeatmap(EditStage.Timing);
+			return true;
+		case Keys.Space:
+			SetMusic(!TimingHelper.IsPlaying());
+			return true;
+		case Keys.Escape:
+			ExitEditor(success: true);
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Slider velocity from a distance spacing: the spacing times the velocity per beat.
+	/// </summary>
+	internal static double LoadBeatmap(double spacing, double sliderVelocity, double beatLength)
+	{
+		return spacing * sliderVelocity * beatLength / 1000.0;
+	}
+
+	/// <summary>
+	/// The inverse of the spacing conversion above.
+	/// </summary>
+	internal static double fjn(double distance, double sliderVelocity, double beatLength)
+	{
+		return sliderVelocity * beatLength == 0 ? 0 : distance * 1000.0 / (sliderVelocity * beatLength);
+	}
+
+	internal void Undo()
+	{
+		ChangeHistory.Undo();
+		ModeLayer?.Refresh();
+	}
+
+	internal void Redo()
+	{
+		ChangeHistory.Redo();
+		ModeLayer?.Refresh();
+	}
+
+	/// <summary>
+	/// Writes the edited objects, timing, bookmarks and events back to the .osu file.
+	/// </summary>
+	internal void Save()
+	{
+		ChangeHistory.CommitChange(false, false);
+		Beatmap beatmap = Tracker.Beatmap;
+		Tracker.Save(beatmap);
+		IsDirty = false;
+	}
+
+	internal void DoAutosave(bool quiet)
+	{
+		if (IsDirty && Tracker?.Beatmap != null)
+		{
+			Tracker.Save(Tracker.Beatmap);
+		}
+	}
+
+	internal void SetMusic(bool play)
+	{
+		if (play)
+			TimingHelper.ifd();
+		else
+			TimingHelper.Pause();
+	}
+
+	internal void stopPlaying()
+	{
+		SetMusic(false);
+	}
+
+	/// <summary>
+	/// A dialog is about to edit the selection: playback stops and the input goes to the form.
+	/// </summary>
+	internal void fkb()
+	{
+		stopPlaying();
+		formOpen = true;
+	}
+
+	internal void Lock()
+	{
+		fkb();
+	}
+
+	internal void qtw(bool release)
+	{
+		formOpen = !release;
+		IsSnapping = !release && IsSnapping;
+	}
+
+	/// <summary>
+	/// The beat length at the current time, in milliseconds.
+	/// </summary>
+	internal int qto()
+	{
+		return (int)TimingHelper.BeatLength();
+	}
+
+	internal void RecalculateFormSize(bool width, bool height)
+	{
+		Tracker.UpdatePositions();
+	}
+
+	internal void AddHitObject(HitObject2 hitObject, bool record, bool sort)
+	{
+		if (record)
+		{
+			ChangeHistory.RecordObjectAction(ChangeType.HitObject, ActionType.Add, hitObject);
+		}
+		Tracker.Add(hitObject, false, sort);
+		IsDirty = true;
+	}
+
+	internal void RemoveHitObject(HitObject2 hitObject, bool record)
+	{
+		if (record)
+		{
+			ChangeHistory.RecordObjectAction(ChangeType.HitObject, ActionType.Remove, hitObject);
+		}
+		ModeLayer?.SelectedObjects.Remove(hitObject);
+		Tracker.Remove(hitObject, false);
+		IsDirty = true;
+	}
+
+	internal void ReadjustComboNumbering(bool all)
+	{
+		Tracker.Sort(all);
+		Tracker.UpdateCombos(false);
+	}
+
+	internal void updateCombo()
+	{
+		Tracker.UpdateStacking();
+		IsDirty = true;
+	}
+
+	internal void ApplyModsToRateAdjust(bool mods, bool objects)
+	{
+		Tracker.UpdateVariables();
+		if (objects)
+		{
+			Tracker.UpdatePositions();
+		}
+		IsDirty = true;
+	}
+
+	internal void ChangedCommand()
+	{
+		Composer.objectListNeedsRefresh = true;
+	}
+
+	private void HandleUndoAllowChanged(bool allowed)
+	{
+		GameBase.ogc?.jac(allowed);
+	}
+
+	private void HandleRedoAllowChanged(bool allowed)
+	{
+		GameBase.ogc?.jad(allowed);
+	}
+
+	internal void ExitEditor(bool success)
+	{
+		if (exiting)
+		{
+			return;
+		}
+		exiting = true;
+		if (success && IsDirty)
+		{
+			DoAutosave(false);
+		}
+		GameBase.ChangeMode(FenvivikModes.SelectEdit);
+	}
+
+	private void InitializePanels()
+	{
+		Overlay = new SpriteManager2(true);
+		HudLayer = new SpriteManager2(true);
+		FooterLayer = new SpriteManager2(true);
+		Sprite Bar(float x) => new Sprite(GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, new Vector2(x, 0f), 0.9f, true, whiteFaint, null) { Size = new Vector2(ButtonSize, ButtonSize) };
+		toolbarBackground = Bar(0f);
+		toolbarIcon1 = Bar(ButtonSize);
+		toolbarIcon2 = Bar(ButtonSize * 2);
+		toolbarIcon3 = Bar(ButtonSize * 3);
+		toolbarIcon4 = Bar(ButtonSize * 4);
+		playingIndicator = Bar(0f);
+		playingGlow = Bar(0f);
+		progressBackground = Bar(0f);
+		progressMarker = Bar(0f);
+		progressBar = Bar(0f);
+		toolbarArea = new Rectangle(0, 0, ButtonSize * 5, ButtonSize);
+		progressBounds = new Rectangle(SmallSpacing, GameBase.Window.Height - LargeSpacing, PlayfieldWidth, SmallSpacing);
+		TimelineBounds = new Rectangle(0, 0, GameBase.Window.GetWidth(), 80);
+		timeText = new TextSprite(string.Empty, 12, new Vector2(2, GameBase.Window.Height - 40), 1f, true, WhiteOpaque);
+		percentText = new TextSprite(string.Empty, 12, new Vector2(2, GameBase.Window.Height - 28), 1f, true, WhiteOpaque);
+		foreach (Sprite s in new[] { toolbarBackground, toolbarIcon1, toolbarIcon2, toolbarIcon3, toolbarIcon4, playingIndicator, playingGlow })
+			HudLayer.Add(s);
+		foreach (Drawable2 s in new Drawable2[] { progressBackground, progressBar, progressMarker, timeText, percentText })
+			FooterLayer.Add(s);
+	}
+
+	private void SetupLayers()
+	{
+		SavedVolume = ConfigBindings.ScreenOffsetX.Value;
+		HasFocus = true;
+	}
+
+	internal void SeekTo(int time)
+	{
+		TimingHelper.Seek(time);
+	}
+
+	private void ReleaseResources()
+	{
+		Canvas?.Dispose();
+		Canvas = null;
+		gotoTimeForm?.Dispose();
+		rotateForm?.Dispose();
+		scaleForm?.Dispose();
+		polygonForm?.Dispose();
+		convertToStreamForm?.Dispose();
+		sampleImportForm?.Dispose();
+	}
+
+	private void UpdateToolbars()
+	{
+		progressBar.Size = new Vector2(progressBounds.Width * Math.Max(0f, Math.Min(1f, (float)TimingHelper.CurrentTime / Math.Max(1, TimingHelper.GetLength()))), progressBounds.Height);
+	}
+
+	private bool IsBlockingInput()
+	{
+		return formOpen || IsDragging || IsSelecting;
+	}
+
+	private void DrawOverlays()
+	{
+		ContentLayer.Draw();
+	}
+
+	private void DrawMarkers()
+	{
+		// Bookmarks are drawn on the progress bar at their share of the song.
+		foreach (int time in BookmarkList)
+		{
+			progressMarker.Velocity = new Vector2(progressBounds.Left + (float)time / Math.Max(1, TimingHelper.GetLength()) * progressBounds.Width, progressBounds.Top);
+		}
+	}
+
+	private bool HandleKeyDown(object sender, EventArgs e) => activeEditor != null && HasFocus;
+
+	private bool HandleKeyPress(object sender, EventArgs e) => activeEditor != null && HasFocus;
+
+	private bool HandleKeyRelease(object sender, EventArgs e) => activeEditor != null && HasFocus;
+
+	private bool HandleMouseDown(object sender, EventArgs e)
+	{
+		HasFocus = true;
+		if (IsOverToolbar)
+		{
+			ActiveTool = co.Scrub;
+			return true;
+		}
+		return activeEditor != null && activeEditor.MouseDown();
+	}
+
+	private bool HandleMouseUp(object sender, EventArgs e)
+	{
+		ActiveTool = co.None;
+		IsDragging = false;
+		return activeEditor != null && activeEditor.MouseUp();
+	}
+
+	private bool HandleMouseWheel(object sender, EventArgs e)
+	{
+		// The wheel steps through the song a beat at a time.
+		SeekTo(TimingHelper.CurrentTime + (InputState.mouseWheelValue > 0 ? -1 : 1) * Math.Max(1, qto()));
+		return true;
+	}
+
+	private bool HandleDragStart(object sender, EventArgs e)
+	{
+		IsSelecting = true;
+		return false;
+	}
+
+	private bool HandleDragEnd(object sender, EventArgs e)
+	{
+		IsSelecting = false;
+		return false;
 	}
 }

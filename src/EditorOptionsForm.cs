@@ -108,7 +108,7 @@ internal sealed partial class EditorOptionsForm : pForm
                             : TimingHelper.ClosestIndex(TimingHelper.CurrentTime + 50, false);
         }
         // Records a song change in the history, then re-enables change tracking for later edits.
-        m.ChangeHistory.ChangeObject(ChangeType.SongChange, null);
+        m.ChangeHistory.BeginChange(ChangeType.Timing, null);
         m.ChangeHistory.ignoreChanges = false;
     }
 

@@ -39,7 +39,7 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 		System.Collections.Generic.List<fenvivik.GameplayElements.HitObjects.HitObjectBase> list = new System.Collections.Generic.List<fenvivik.GameplayElements.HitObjects.HitObjectBase>();
 		foreach (HitObject2 current in this.HitObjects)
 		{
-			list.Add((fenvivik.GameplayElements.HitObjects.HitObjectBase)current.__n04698a05959a304c2664cbed());
+			list.Add((fenvivik.GameplayElements.HitObjects.HitObjectBase)current.Clone());
 		}
 		return list;
 	}
@@ -62,14 +62,14 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 	{
 		// Moves the mod-adjusted value (jpr with factor 1.3) from 0..10 onto -1..1, centred on 5.
 		// For example, 7.5 maps to 0.5.
-		return (this.jpr(d, 1.3, (fenvivik_common.Mods)this.ActiveMods) - 5.0) / 5.0;
+		return (ApplyModsToDifficulty(d, 1.3, (fenvivik_common.Mods)this.ActiveMods) - 5.0) / 5.0;
 	}
 
 	public override double MapDifficultyRange(double val, double min, double mid, double max)
 	{
 		// Adjusts by mods first, using factor 1.4, then maps 0..10 piecewise-linearly onto
 		// min..mid..max. For example, 7.5 with min 0, mid 10, max 20 gives 15.
-		val = this.jpr(val, 1.4, (fenvivik_common.Mods)this.ActiveMods);
+		val = ApplyModsToDifficulty(val, 1.4, (fenvivik_common.Mods)this.ActiveMods);
 		if (val > 5.0)
 		{
 			return mid + (max - mid) * (val - 5.0) / 5.0;
@@ -187,14 +187,14 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 			{
 				IsInteractive = false
 			};
-			this.Renderer.gen();
+			this.Renderer.Reset();
 			lock (HitObjectManager.Instances)
 			{
 				HitObjectManager.Instances.Add(this);
 			}
 		}
 		// The renderer is marked busy everywhere except in edit mode.
-		if (this.Renderer != null && fenvivik.GameBase.ojg != fenvivik.FenvivikModes.Edit)
+		if (this.Renderer != null && fenvivik.GameBase.Mode != fenvivik.FenvivikModes.Edit)
 		{
 			this.Renderer.IsBusy = true;
 		}

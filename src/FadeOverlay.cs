@@ -80,4 +80,129 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
 
         base.Dispose(disposing);
     }
+
+    /// <summary>
+    /// Overlays currently shown; the game loop updates and draws them above the screen.
+    /// </summary>
+    internal static readonly List<FadeOverlay> Open = new List<FadeOverlay>();
+    private static float savedDimAmount;
+    private static bool savedSmoothing;
+    private static bool savedAnimations = true;
+    private static bool savedDepthTest;
+
+    internal event EventHandler Closed
+    {
+        add { closedHandler += value; }
+        remove { closedHandler -= value; }
+    }
+
+    private void initializeOverlay()
+    {
+        background.Opacity = 0f;
+        background.FadeIn(200, EasingType.None, 0);
+        isVisible = true;
+        hasFocus = true;
+        setDimmed(true);
+        Open.Add(this);
+    }
+
+    private void setDimmed(bool dimmed)
+    {
+        if (dimmed == isDimmed)
+            return;
+        isDimmed = dimmed;
+        if (dimmed)
+        {
+            savedDimAmount = RenderSettings.DimAmount;
+            savedSmoothing = RenderSettings.EnableSmoothing;
+            savedAnimations = RenderSettings.EnableAnimations;
+            savedDepthTest = RenderSettings.EnableDepthTest;
+        }
+        else
+        {
+            RenderSettings.DimAmount = savedDimAmount;
+            RenderSettings.EnableSmoothing = savedSmoothing;
+            RenderSettings.EnableAnimations = savedAnimations;
+            RenderSettings.EnableDepthTest = savedDepthTest;
+        }
+    }
+
+    /// <summary>
+    /// Adds a full-width button at bottomOffset and moves bottomOffset below it. A dismissing
+    /// button closes the overlay before its handler runs.
+    /// </summary>
+    internal void AddButton(string text, Color colour, EventHandler onClick, bool dismiss = true, bool compact = false, bool fadeIn = true)
+    {
+        float height = compact ? 30f : 50f;
+        float width = GameBase.WindowSize.ScaledWidth() * 0.6f;
+        ArrowSelector button = new ArrowSelector(text, new Vector2((GameBase.WindowSize.ScaledWidth() - width) / 2f, bottomOffset), new Vector2(width, height), 0.92f, colour,
+            delegate(object sender, EventArgs e)
+            {
+                if (!isInteractive && !dismiss)
+                    return;
+                if (dismiss)
+                    Close();
+                if (onClick != null)
+                    onClick(this, e);
+            });
+        foreach (Sprite s in button.Sprites)
+        {
+            if (fadeIn)
+            {
+                s.Opacity = 0f;
+                s.FadeIn(200, EasingType.None, 0);
+            }
+            sprites.Add(s);
+        }
+        overlayContainer.Add(button.Sprites);
+        bottomOffset += height + 10f;
+    }
+
+    internal void SetVisible(bool visible)
+    {
+        isVisible = visible;
+        overlayContainer.Alpha = visible ? 1f : 0f;
+    }
+
+    /// <summary>
+    /// Fades everything out, then removes and disposes the overlay; Closed fires once.
+    /// </summary>
+    internal void Close()
+    {
+        if (isClosing)
+            return;
+        isClosing = true;
+        hasFocus = false;
+        background.FadeOut(200, EasingType.None, 0);
+        foreach (Sprite s in sprites)
+            s.FadeOut(200, EasingType.None, 0);
+        GameBase.Scheduler.AddDelayed(new fenvivik_common.Helpers.VoidDelegate(finishClose), 200, false);
+    }
+
+    private void finishClose()
+    {
+        Open.Remove(this);
+        if (closedHandler != null)
+            closedHandler(this, EventArgs.Empty);
+        Dispose();
+    }
+
+    internal virtual void Draw()
+    {
+        if (isVisible)
+            overlayContainer.Draw();
+    }
+
+    // The game loop calls these every frame, after the current screen.
+    internal static void UpdateAll()
+    {
+        foreach (FadeOverlay o in Open.ToArray())
+            o.Update();
+    }
+
+    internal static void DrawAll()
+    {
+        foreach (FadeOverlay o in Open.ToArray())
+            o.Draw();
+    }
 }

@@ -22,7 +22,7 @@ internal sealed partial class FadingLabel
         int textOffset = SkinResources.UseCompactLayout() ? -16 : -25;
 
         // Starts transparent; the fade below brings it to full opacity.
-        sprite = new Sprite(TextureLoader.LoadAnimation(textureName, SkinSource.All, true), SpriteType.Gamefield, origin, Origin2.Game, position, large ? 0.91f : 0.9f, true, Color.TransparentWhite, null);
+        sprite = new AnimatedSprite2(TextureLoader.LoadAnimation(textureName, SkinSource.All, true), SpriteType.Gamefield, origin, Origin2.Game, position, large ? 0.91f : 0.9f, true, Color.TransparentWhite, null);
         sprite.Opacity = 0f;
 
         // Scale and fade run together over 300 ms after the delay, both easing out.

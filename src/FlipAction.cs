@@ -19,13 +19,13 @@ internal sealed class FlipAction : fenvivik.GameModes.Edit.Records.EventAction
         {
             // The horizontal value is stored with hax and restored with haw, and the vertical
             // value with haw and hav.
-            this.flipHorizontal = item.Sprite.hax();
+            this.flipHorizontal = item.Sprite.FlipHorizontal;
         }
         else
         {
             if (this.HasModifier(fenvivik.GameModes.Edit.Records.Modifier.Vertical))
             {
-                this.flipVertical = item.Sprite.haw();
+                this.flipVertical = item.Sprite.IsFlippedVertical();
             }
             else
             {
@@ -48,13 +48,13 @@ internal sealed class FlipAction : fenvivik.GameModes.Edit.Records.EventAction
 
         if (this.HasModifier(fenvivik.GameModes.Edit.Records.Modifier.Horizontal))
         {
-            item.Sprite.haw(this.flipHorizontal);
+            item.Sprite.FlipHorizontal = this.flipHorizontal;
         }
         else
         {
             if (this.HasModifier(fenvivik.GameModes.Edit.Records.Modifier.Vertical))
             {
-                item.Sprite.hav(this.flipVertical);
+                item.Sprite.SetFlipVertical(this.flipVertical);
             }
         }
 

@@ -89,6 +89,103 @@ internal sealed partial class FrameProfiler
 		_ = fenvivik.GameBase.ohp;
 	}
 
+	private void OnFrameLimitChanged(object sender, System.EventArgs e = null)
+	{
+		frameLimitEnabled = frameLimit > 0 && ConfigBindings.EnableCursorRotation.Value;
+	}
+
+	private void OnHostFrameLimitChanged(object sender, System.EventArgs e)
+	{
+		frameLimitEnabled = ConfigBindings.EnableCursorRotation.Value;
+	}
+
+	private void InitializeSamples()
+	{
+		Samples.Clear();
+		accumulatedFrames = 0;
+		accumulatedUpdateTime = 0;
+		accumulatedDrawTime = 0;
+		lastResetTime = Now();
+	}
+
+	private static double Now() => System.Diagnostics.Stopwatch.GetTimestamp() * 1000.0 / System.Diagnostics.Stopwatch.Frequency;
+
+	/// <summary>
+	/// The callback runs at the end of every frame.
+	/// </summary>
+	internal void Add(Callback frameCallback) => callback += frameCallback;
+
+	internal void Add(Counter counter) => SceneCounts.GetOrAdd(counter, _ => new fenvivik.Helpers.AtomicValue<int>(0)).Update(v => v + 1);
+
+	internal void Begin(LoopStage stage)
+	{
+		int depth = stageDepths.AddOrUpdate(stage, 1, (_, d) => d + 1);
+		if (depth == 1)
+			stageStartTimes[stage] = Now();
+	}
+
+	internal void End(LoopStage stage)
+	{
+		if (stageDepths.AddOrUpdate(stage, 0, (_, d) => System.Math.Max(0, d - 1)) != 0 || !stageStartTimes.TryRemove(stage, out double start))
+			return;
+
+		double elapsed = Now() - start;
+		SceneTimes.GetOrAdd(stage, _ => new fenvivik.Helpers.AtomicValue<double>(0)).Update(v => v + elapsed);
+		stageHistory.GetOrAdd(stage, _ => new fenvivik.Helpers.HighPerformanceCircularBuffer<double>(120)).Add(elapsed);
+		stageAverages.GetOrAdd(stage, _ => new fenvivik.Helpers.ThreadSafeRunningAverage(120)).Add(elapsed);
+
+		switch (stage)
+		{
+			case LoopStage.Update:
+				LastUpdateMs = elapsed;
+				accumulatedUpdateTime += elapsed;
+				TotalUpdates++;
+				break;
+			case LoopStage.Draw:
+				LastDrawMs = elapsed;
+				accumulatedDrawTime += elapsed;
+				TotalDraws++;
+				EndFrame();
+				break;
+			case LoopStage.SwapBuffer:
+				LastSwapMs = elapsed;
+				break;
+		}
+	}
+
+	/// <summary>
+	/// Records the frame time since the previous frame and refreshes the per-second figures once a
+	/// second.
+	/// </summary>
+	private void EndFrame()
+	{
+		double now = Now();
+		if (LastTimestamp > 0)
+		{
+			LastFrameMs = now - LastTimestamp;
+			frameTimes.Add(LastFrameMs);
+			frameHistory.Add((now, LastFrameMs));
+			MinFrameMs = TotalFrames == 0 ? LastFrameMs : System.Math.Min(MinFrameMs, LastFrameMs);
+			MaxFrameMs = System.Math.Max(MaxFrameMs, LastFrameMs);
+			AverageFrameMs = System.Linq.Enumerable.Average(frameTimes);
+			if (frameLimitEnabled && frameLimit > 0 && LastFrameMs > 2000 / frameLimit)
+				LongFrames++;
+		}
+		LastTimestamp = now;
+		TotalFrames++;
+		accumulatedFrames++;
+
+		if (now - lastResetTime >= 1000)
+		{
+			double seconds = (now - lastResetTime) / 1000;
+			UpdatesPerSecond = accumulatedFrames / seconds;
+			DrawsPerSecond = accumulatedFrames / seconds;
+			InitializeSamples();
+		}
+
+		callback?.Invoke();
+	}
+
 	/// <summary>
 	/// Values are explicit, so renumbering would change any stored or sent screen codes.
 	/// </summary>

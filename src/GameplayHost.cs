@@ -5,6 +5,11 @@ internal sealed class GameplayHost : HitObjectManager
 		// Rendering is switched on only when a renderer exists; with none, the host still runs
 		// without drawing.
 		if (Renderer != null)
-			Renderer.SetEnabled(true, null);
+			Renderer.Setup(true, null);
+	}
+
+	internal override HitObjectFactory CreatePlayfield()
+	{
+		return new ParticleEmitter(this);
 	}
 }

@@ -66,4 +66,22 @@ internal abstract partial class GameplayModeBase : IDisposable
         if (ForegroundLayer != null)
             ForegroundLayer.Dispose();
     }
+
+    /// <summary>
+    /// The manager for the mode being played: standard, taiko, catch or mania.
+    /// </summary>
+    internal virtual HitObjectManager CreateHitObjectManager()
+    {
+        switch (Player.GetCurrentMode())
+        {
+            case fenvivik_common.PlayModes.Taiko:
+                return new DifficultyRestoringPlayer();
+            case fenvivik_common.PlayModes.CatchTheBeat:
+                return new GameplayHost();
+            case fenvivik_common.PlayModes.FenvivikMania:
+                return new PlayfieldState2();
+            default:
+                return new HitObjectWrapper();
+        }
+    }
 }

@@ -68,7 +68,7 @@ internal partial class HitCircle : HitObjectBase2
             return;
 
         pTexture circleTexture;
-        bool hidden = ModState.CheckActive((Mods)Game.ActiveMods, Mods.Hidden);
+        bool hidden = ModState.HasMod((Mods)Game.ActiveMods, Mods.Hidden);
         Color colour;
         // Under Hidden the approach sprite is shown only when there are no hit objects yet and the
         // config flag is set; otherwise it follows ShowApproachCircle alone.
@@ -80,7 +80,7 @@ internal partial class HitCircle : HitObjectBase2
         circleTexture = TextureLoader.Load(new string[] { GetCircleTextureName(), StringTable.Lookup(1402502909) }, SkinSource.All);
         // The overlay frames are looked up by the resolved circle texture's asset name, falling
         // back to the default name when no circle texture loaded.
-        pTexture[] overlayTextures = TextureLoader.Load((circleTexture != null ? circleTexture.AssetName : StringTable.Lookup(1402502909)) + StringTable.Lookup(1402554955), SkinSource.All, true);
+        pTexture[] overlayTextures = TextureLoader.LoadAnimation((circleTexture != null ? circleTexture.AssetName : StringTable.Lookup(1402502909)) + StringTable.Lookup(1402554955), SkinSource.All, true);
 
         CircleSprite = new Sprite(approachTexture, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Position, SpriteManager2.GetApproachDepth(StartTime - preEmpt), false, colour, null);
         if (showApproach)
@@ -176,5 +176,49 @@ internal partial class HitCircle : HitObjectBase2
         set
         {
         }
+    }
+
+    internal override HitResult GetHitResult()
+    {
+        return JudgeAt(TimingHelper.CurrentTime);
+    }
+
+    internal override HitObject2 getClassThis()
+    {
+        return this;
+    }
+
+    internal override void ResetState()
+    {
+        ResetDefault();
+    }
+
+    internal override void Process()
+    {
+        ProcessDefault();
+    }
+
+    internal override void ApplyOffset(int offset)
+    {
+        StartTime += offset;
+        EndTime += offset;
+    }
+
+    internal override bool IsInside()
+    {
+        return IsInsideDefault();
+    }
+
+    internal override HitResult CheckHit(Vector2 position)
+    {
+        return CheckHitDefault(position);
+    }
+
+    /// <summary>
+    /// Moves the object to start at a time, keeping its length.
+    /// </summary>
+    internal override void AdjustTime(int time)
+    {
+        ApplyOffset(time - StartTime);
     }
 }

@@ -26,10 +26,10 @@ internal sealed class HitCircleCountdown : RotationSpinner
 
         // DoubleTime scales the count by 0.75 and HalfTime by 1.5, and each result is floored at
         // 1; 16 becomes 12 or 24.
-        if (ModState.Contains((Mods)Game.ActiveMods, Mods.DoubleTime))
+        if (ModState.HasMod((Mods)Game.ActiveMods, Mods.DoubleTime))
             Repeat = Math.Max(1, (int)(Repeat * 0.75f));
 
-        if (ModState.Contains((Mods)Game.ActiveMods, Mods.HalfTime))
+        if (ModState.HasMod((Mods)Game.ActiveMods, Mods.HalfTime))
             Repeat = Math.Max(1, (int)(Repeat * 1.5f));
 
         // Sprites are only built when a renderer exists, so a headless run keeps the timing values

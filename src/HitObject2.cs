@@ -108,4 +108,79 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
     {
         return this.EndTime.CompareTo(time);
     }
+
+    /// <summary>
+    /// Judges a hit made at a time against the manager's windows; outside the widest window nothing happens.
+    /// </summary>
+    internal HitResult JudgeAt(int time)
+    {
+        int offset = System.Math.Abs(time - StartTime);
+        if (offset <= Game.HitWindow300)
+            return HitResult.Hit300;
+        if (offset <= Game.HitWindow100)
+            return HitResult.Hit100;
+        if (offset <= Game.HitWindow50)
+            return HitResult.Hit50;
+        return time < StartTime ? HitResult.None : HitResult.Miss;
+    }
+
+    /// <summary>
+    /// Records the judgement once; later hits on the same object are ignored.
+    /// </summary>
+    internal HitResult Judge(HitResult result)
+    {
+        if (IsHit || result == HitResult.None)
+            return HitResult.None;
+        IsHit = true;
+        HitWindow = result;
+        return result;
+    }
+
+    /// <summary>
+    /// Shared per-frame step: an object not hit by the end of its last window is a miss.
+    /// </summary>
+    protected void ProcessDefault()
+    {
+        if (!IsHit && TimingHelper.CurrentTime > EndTime + Game.HitWindow50)
+            Judge(HitResult.Miss);
+    }
+
+    protected void ResetDefault()
+    {
+        IsHit = false;
+        HitWindow = HitResult.None;
+        LastHitIndex = -1;
+    }
+
+    protected bool IsInsideDefault()
+    {
+        int now = TimingHelper.CurrentTime;
+        return now >= StartTime - Game.PreEmpt && now <= EndTime + Game.HitWindow50;
+    }
+
+    protected HitResult CheckHitDefault(Vector2 position)
+    {
+        if (IsHit || Vector2.Distance(position, Position) > Game.HitObjectRadius)
+            return HitResult.None;
+        return Judge(JudgeAt(TimingHelper.CurrentTime));
+    }
+
+    internal virtual void SetPosition(Vector2 position, bool moveBase)
+    {
+        Position = position;
+        if (moveBase)
+            BasePosition = position;
+    }
+
+    internal virtual void SetEndTime(int time, bool keepLength = false)
+    {
+        if (keepLength)
+            StartTime += time - EndTime;
+        EndTime = time;
+    }
+
+    internal HitObject2 Clone()
+    {
+        return (HitObject2)MemberwiseClone();
+    }
 }

@@ -15,4 +15,55 @@ internal abstract class HitObjectAction : Action
 		: base(r, m)
 	{
 	}
+
+	/// <summary>
+	/// Runs the handler on the objects stored since the last snapshot.
+	/// </summary>
+	internal void Mutate(HitObjectHandler handler)
+	{
+		for (int i = storageIndex; i >= 0 && i < changedObjects.Count; i++)
+		{
+			handler((HitObject2)changedObjects[i]);
+		}
+	}
+
+	/// <summary>
+	/// Keeps the editor's selected slider points, so applying the action can select them again.
+	/// </summary>
+	internal void fkx(bool keepExisting)
+	{
+		if (keepExisting && StoredIndices != null)
+		{
+			return;
+		}
+		SliderEditor layer = ActiveManager.Editor?.ModeLayer;
+		StoredIndices = layer == null ? new List<int>() : new List<int>(layer.SelectedPoints);
+	}
+
+	/// <summary>
+	/// Selects the recorded objects in the editor and runs the tool operation on that selection.
+	/// </summary>
+	internal void fkx(VoidDelegate operation)
+	{
+		SliderEditor layer = ActiveManager.Editor.ModeLayer;
+		layer.cip(changedObjects);
+		operation();
+	}
+
+	/// <summary>
+	/// Pads or trims a slider's per-point sample list to one entry per repeat end.
+	/// </summary>
+	internal void fna<T>(SliderObject slider, List<T> samples)
+	{
+		int count = slider.Repeats + 1;
+		T fill = samples.Count > 0 ? samples[samples.Count - 1] : default(T);
+		while (samples.Count < count)
+		{
+			samples.Add(fill);
+		}
+		if (samples.Count > count)
+		{
+			samples.RemoveRange(count, samples.Count - count);
+		}
+	}
 }

@@ -25,4 +25,16 @@ internal abstract class HitObjectFactory
     {
         Context = manager;
     }
+
+    /// <summary>
+    /// Copies the sample settings every kind shares onto a new object.
+    /// </summary>
+    protected T ApplySamples<T>(T hitObject, HitObjectItem sampleSet, HitObjectItem additionSet, CustomSet customSet, string sampleFile) where T : HitObject2
+    {
+        hitObject.HeadSprite = sampleSet;
+        hitObject.TailSprite = additionSet;
+        hitObject.Judgement = customSet;
+        hitObject.SampleName = sampleFile;
+        return hitObject;
+    }
 }

@@ -6,4 +6,9 @@ internal class HitObjectWrapper : HitObjectManager
     internal HitObjectWrapper(bool loadSprites = true) : base(loadSprites)
     {
     }
+
+    internal override HitObjectFactory CreatePlayfield()
+    {
+        return new PlayfieldStage(this);
+    }
 }

@@ -50,24 +50,24 @@ internal class HoldNote : LaneMarker
         // The extra label and number sprites are built only when this scoring check is false.
         if (!manager.Scoring.eyt())
         {
-            this.NumberLabel.cvo(this.byu(string.Format(StringTable.Lookup(1402555015), column), this.ComboTexture.mss() + StringTable.Lookup(1402516218)));
-            this.NumberLabel.hav(manager.Scoring.exr.pox(column, StringTable.Lookup(1402516218), this.NumberLabel.haw()));
+            this.NumberLabel.SetFrames(this.byu(string.Format(StringTable.Lookup(1402555015), column), this.ComboTexture.mss() + StringTable.Lookup(1402516218)));
+            this.NumberLabel.SetFlipVertical(manager.Scoring.exr.pox(column, StringTable.Lookup(1402516218), this.NumberLabel.IsFlippedVertical()));
             this.byu(this.NumberLabel);
 
             // When the lookup finds no label texture, the number label's texture is used instead.
-            this.LabelSprite = new AnimatedSprite2(this.byu(string.Format(StringTable.Lookup(1402555059), column), this.ComboTexture.mss() + StringTable.Lookup(1402475308)) ?? this.NumberLabel.qns(), SpriteType.Native, this.NumberLabel.hac, Origin2.Audio, this.Position, 0.7975f, false, Microsoft.Xna.Framework.Graphics.Color.White);
+            this.LabelSprite = new AnimatedSprite2(this.byu(string.Format(StringTable.Lookup(1402555059), column), this.ComboTexture.mss() + StringTable.Lookup(1402475308)) ?? this.NumberLabel.Frames, SpriteType.Native, this.NumberLabel.Origin, Origin2.Audio, this.Position, 0.7975f, false, Microsoft.Xna.Framework.Graphics.Color.White);
             this.LabelSprite.Opacity = this.NumberLabel.Opacity;
             // Its visibility is the inverse of the number sprite's setting for the same column.
-            this.LabelSprite.hav(!manager.Scoring.exr.pox(column, StringTable.Lookup(1402475308), true));
+            this.LabelSprite.SetFlipVertical(!manager.Scoring.exr.pox(column, StringTable.Lookup(1402475308), true));
             this.byu(this.LabelSprite);
             this.Decorations.Add(this.LabelSprite);
 
-            this.NumberSprite = new AnimatedSprite2(this.byu(string.Format(StringTable.Lookup(1402554975), column), this.ComboTexture.mss() + StringTable.Lookup(1402516180)), SpriteType.Native, this.NumberLabel.hac, Origin2.Audio, this.Position, 0.795f, false, Microsoft.Xna.Framework.Graphics.Color.White);
+            this.NumberSprite = new AnimatedSprite2(this.byu(string.Format(StringTable.Lookup(1402554975), column), this.ComboTexture.mss() + StringTable.Lookup(1402516180)), SpriteType.Native, this.NumberLabel.Origin, Origin2.Audio, this.Position, 0.795f, false, Microsoft.Xna.Framework.Graphics.Color.White);
             this.NumberSprite.Opacity = this.NumberLabel.Opacity;
             // The number sprite is built at 30 and does not advance its frames on its own.
-            this.NumberSprite.cvo(30d);
+            this.NumberSprite.SetFrameDelay(30d);
             this.NumberSprite.AutoAdvance = false;
-            this.NumberSprite.hav(manager.Scoring.exr.pox(column, StringTable.Lookup(1402516180), true));
+            this.NumberSprite.SetFlipVertical(manager.Scoring.exr.pox(column, StringTable.Lookup(1402516180), true));
             this.byu(this.NumberSprite);
             this.Decorations.Add(this.NumberSprite);
         }

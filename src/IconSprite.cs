@@ -21,10 +21,25 @@ internal sealed partial class IconSprite
                             depth, true, Color.TransparentWhite)
                  {
                      Size = ScreenLayout.KeySize,
-                     SpriteType = SpriteType.Native
+                     Field = SpriteType.Native
                  };
 
         spriteManager.Add(sprite);
         SetColour(Color.White);
+    }
+
+    /// <summary>
+    /// Back to the idle state: not active and white.
+    /// </summary>
+    internal void Reset()
+    {
+        isActive = false;
+        if (sprite != null)
+            SetColour(Color.White);
+    }
+
+    internal void SetColour(Color colour)
+    {
+        sprite.Tint = colour;
     }
 }

@@ -23,7 +23,7 @@ internal partial class IndicatorObject : HitObjectBase2
     public IndicatorObject(HitObjectManager manager, Vector2 position, int startTime, bool newCombo, HitObjectSoundType type, string currentComboColour) : base(manager)
     {
         // X is clamped to 0–512 and Y is fixed at 340, so all of these objects sit on one line.
-        Position = new Vector2(FactorialTable.ctj(position.X, 0f, 512f), 340f);
+        Position = new Vector2(FactorialTable.Clamp(position.X, 0f, 512f), 340f);
         BasePosition = Position;
         StartTime = startTime;
         EndTime = startTime;
@@ -33,17 +33,17 @@ internal partial class IndicatorObject : HitObjectBase2
         if (manager.Renderer != null)
         {
             ApproachData approach = new ApproachData();
-            circleSprite = new Sprite(TextureLoader.iah("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.gel((float)StartTime), false, Color.White, null);
+            circleSprite = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)StartTime), false, Color.White, null);
             Decorations.Add(circleSprite);
             Overlays.Add(circleSprite);
             circleSprite.Variant = 1;
             // The larger sprite sits one depth step before StartTime and the overlay one step
             // after, which keeps the three layers in order.
-            circleSpriteLarge = new Sprite(TextureLoader.iah("spinner-circle" + currentComboColour + "@2x", SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.gel((float)(StartTime - 1)), false, Color.White, null);
+            circleSpriteLarge = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour + "@2x", SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)(StartTime - 1)), false, Color.White, null);
             Decorations.Add(circleSpriteLarge);
             Overlays.Add(circleSpriteLarge);
-            overlaySprite = new Sprite(TextureLoader.iah("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.gel((float)(StartTime + 1)), false, Color.TransparentBlack, null);
-            overlaySprite.gzh = true;
+            overlaySprite = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)(StartTime + 1)), false, Color.TransparentBlack, null);
+            overlaySprite.Additive = true;
             Decorations.Add(overlaySprite);
             Overlays.Add(overlaySprite);
             // The object falls from y -100 to 340 across the preempt window.
@@ -51,12 +51,12 @@ internal partial class IndicatorObject : HitObjectBase2
             // The fall continues a further 20% past the line, in both distance and time, so the
             // speed stays the same. For example, a 440 drop reaches 428 at 1.2 times the duration.
             approach.Transform.EndPosition.Y += (approach.Transform.EndPosition.Y - approach.Transform.StartPosition.Y) * 0.2f;
-            approach.Transform.EndTime += (int)(approach.Transform.nuk() * 0.2f);
-            approach.Scale = RandomSource.nwi(-0.2f, 0.2f);
+            approach.Transform.EndTime += (int)(approach.Transform.Duration() * 0.2f);
+            approach.Scale = RandomSource.NextFloat(-0.2f, 0.2f);
             Decorations.ForEach(approach.lnw);
             // With Hidden active, the sprites fade out between 60% and 44% of the preempt before
             // the start.
-            if (ModState.nrh(Game.ActiveMods, Mods.Hidden))
+            if (ModState.HasMod(Game.ActiveMods, Mods.Hidden))
             {
                 FadeStep fade = new FadeStep();
                 fade.Fade = new Transformation(TransformType.Fade, 1f, 0f, startTime - (int)(Game.PreEmpt * 0.6), startTime - (int)(Game.PreEmpt * 0.44), EasingType.None);
@@ -119,5 +119,49 @@ internal partial class IndicatorObject : HitObjectBase2
     private sealed class AnchorHolder
     {
         public Vector2 Point;
+    }
+
+    internal override HitResult GetHitResult()
+    {
+        return JudgeAt(TimingHelper.CurrentTime);
+    }
+
+    internal override HitObject2 getClassThis()
+    {
+        return this;
+    }
+
+    internal override void ResetState()
+    {
+        ResetDefault();
+    }
+
+    internal override void Process()
+    {
+        ProcessDefault();
+    }
+
+    internal override void ApplyOffset(int offset)
+    {
+        StartTime += offset;
+        EndTime += offset;
+    }
+
+    internal override bool IsInside()
+    {
+        return IsInsideDefault();
+    }
+
+    internal override HitResult CheckHit(Vector2 position)
+    {
+        return CheckHitDefault(position);
+    }
+
+    /// <summary>
+    /// Moves the object to start at a time, keeping its length.
+    /// </summary>
+    internal override void AdjustTime(int time)
+    {
+        ApplyOffset(time - StartTime);
     }
 }

@@ -107,6 +107,37 @@ internal static class KeyBindings
     public static readonly Keys[] ShiftKeys = { Keys.LeftShift, Keys.RightShift };
 
     public static readonly Keys[] ControlKeys = { Keys.LeftControl, Keys.RightControl };
+
+    static readonly Dictionary<InputAction, Keys> defaults = new Dictionary<InputAction, Keys>
+    {
+        [InputAction.Skip] = Keys.Space, [InputAction.Pause] = Keys.Escape, [InputAction.QuickRetry] = Keys.OemTilde,
+        [InputAction.ToggleChat] = Keys.F8, [InputAction.Screenshot] = Keys.F12, [InputAction.VolumeUp] = Keys.Up, [InputAction.VolumeDown] = Keys.Down,
+    };
+
+    /// <summary>
+    /// The key bound to an action; the binding is kept in the config file under the action's name.
+    /// </summary>
+    internal static Keys nwt(InputAction action)
+    {
+        lock (binding_lookup)
+        {
+            if (!binding_lookup.TryGetValue(action, out Keys key))
+            {
+                Bindable<Keys> b = new Bindable<Keys>(defaults.TryGetValue(action, out key) ? key : Keys.None);
+                b.Default = b.Value;
+                ConfigBindings.Register(@"Key" + action, b);
+                b.ValueChanged += (s, e) => { lock (binding_lookup) binding_lookup[action] = b.Value; };
+                binding_lookup[action] = key = b.Value;
+            }
+            return key;
+        }
+    }
+
+    internal static void Set(InputAction action, Keys key)
+    {
+        nwt(action);
+        ((Bindable<Keys>)ConfigBindings.Registry[@"Key" + action]).Value = key;
+    }
 }
 
 internal sealed partial class VideoSprite : Sprite
@@ -126,7 +157,7 @@ internal sealed partial class VideoSprite : Sprite
 
         // The game clock ogz is added to the delay only for StandardSnapTopLeft. Other field types
         // use the delay alone.
-        nxf((fieldType == Origin2.StandardSnapTopLeft ? GameBase.ogz : 0) + delay);
+        nxf((fieldType == Origin2.StandardSnapTopLeft ? GameBase.Time : 0) + delay);
 
         // This reads the offset set just above, so the two lines must keep this order.
         StartOffset = nxf() + Video.pmx;
@@ -170,7 +201,7 @@ internal sealed partial class ButtonRow : InputSprite
         checkbox = new ButtonGroup(checkboxPos, 1f, false, false);
         checkbox.mmb(new EventHandler(nxl));
         ekd.AddRange(checkbox.children);
-        tex.gej(checkbox.children);
+        tex.Add(checkbox.children);
         // The position above was computed from the count before this insert, so this insert must
         // stay after it. Inserting at index 0 puts the checkbox ahead of every existing entry.
         ekh.Insert(0, checkbox);
@@ -189,10 +220,10 @@ internal class EmptyTextSprite : TextBox2
         {
             // With the click handler, the frame and both colours are made transparent, so the box
             // is invisible but still takes input.
-            Frame.mqr = 0;
+            Frame.Opacity = 0;
             gid(Color.TransparentWhite);
             gic(Color.TransparentWhite);
-            Frame.mrm(true);
+            Frame.SetBold(true);
         }
     }
 }
@@ -318,11 +349,13 @@ internal static partial class Input2
 
     internal static void HookWindowEvents()
     {
-        GameBase.qic.Deactivate += deactivate;
-        GameBase.qic.MouseWheel += mouseWheel;
-        GameBase.qic.MouseDown += mouseDown;
-        GameBase.qic.MouseUp += mouseUp;
-        GameBase.qic.MouseWheel += mouseWheel;
+        GameBase.Form.Deactivate += deactivate;
+        GameBase.Form.MouseWheel += mouseWheel;
+        GameBase.Form.MouseDown += mouseDown;
+        GameBase.Form.MouseUp += mouseUp;
+        GameBase.Form.MouseWheel += mouseWheel;
+        GameBase.Form.KeyDown += (s, e) => KeyboardHandler.dgd(KeyboardHandler.FromWindowKey(e.KeyCode));
+        GameBase.Form.KeyUp += (s, e) => KeyboardHandler.OnKeyUp(KeyboardHandler.FromWindowKey(e.KeyCode));
     }
 
     internal static void ApplyInputSnapshot(IMouseSource source)
@@ -384,7 +417,7 @@ internal static partial class Input2
             SetRawMousePosition(state);
             // Scaled position = (raw + (0, rmq)) / qoj. For raw (100, 50), rmq 10 and qoj 2, this
             // gives (50, 30).
-            SetScaledMousePosition((GetRawMousePosition() + new Vector2(0f, GameBase.rmq())) / GameBase.oiy.qoj());
+            SetScaledMousePosition((GetRawMousePosition() + new Vector2(0f, GameBase.rmq())) / GameBase.Window.GetRatio());
 
             // Math.Round uses banker's rounding by default, so 2.5 becomes 2 and 3.5 becomes 4.
             SetMouseClientPoint(new Point((int)Math.Round(state.X), (int)Math.Round(state.Y)));
@@ -416,20 +449,20 @@ internal static partial class Input2
         act.TargetPoint = position;
 
         // Nothing moves unless now is set or the game is active.
-        if (now || GameBase.ogf.IsActive)
+        if (now || GameBase.IsActive)
         {
             // Called off the UI thread, the move is queued with BeginInvoke and this call returns
             // at once.
-            if (GameBase.qic.InvokeRequired)
+            if (GameBase.Form.InvokeRequired)
             {
-                GameBase.qic.BeginInvoke((MethodInvoker)act.oar);
+                GameBase.Form.BeginInvoke((MethodInvoker)act.oar);
                 return;
             }
 
             Point gameWindowLocation = GameBase.ols();
             // The game-area offset is added before converting to screen coordinates.
             // GetClientMousePosition undoes this.
-            Cursor.Position = GameBase.qic.PointToScreen(new System.Drawing.Point(act.TargetPoint.X + gameWindowLocation.X, act.TargetPoint.Y + gameWindowLocation.Y));
+            Cursor.Position = GameBase.Form.PointToScreen(new System.Drawing.Point(act.TargetPoint.X + gameWindowLocation.X, act.TargetPoint.Y + gameWindowLocation.Y));
         }
     }
 
@@ -438,7 +471,7 @@ internal static partial class Input2
     /// </summary>
     internal static Point GetClientMousePosition()
     {
-        System.Drawing.Point client = GameBase.qic.PointToClient(Cursor.Position);
+        System.Drawing.Point client = GameBase.Form.PointToClient(Cursor.Position);
         Point gWL = GameBase.ols();
 
         // The result is relative to the game area, not the window client area, so it can be
@@ -495,7 +528,7 @@ internal static partial class Input2
     {
         // Lower bounds are inclusive and upper bounds exclusive, each pulled in by border. With
         // border 0 and dfp 800, x runs from 0 to 799.
-        return mouseState.X >= border && mouseState.X < GameBase.oiy.dfp - border && mouseState.Y >= border & mouseState.Y < GameBase.oiy.dfq - border;
+        return mouseState.X >= border && mouseState.X < GameBase.Window.Width - border && mouseState.Y >= border & mouseState.Y < GameBase.Window.Height - border;
     }
 
     internal static void SetDefaultCursor()
@@ -506,8 +539,8 @@ internal static partial class Input2
     internal static void SetCursor(Cursor cursor)
     {
         // Reassigning only on change avoids setting the window cursor again every frame.
-        if (GameBase.qic.Cursor != cursor)
-            GameBase.qic.Cursor = cursor;
+        if (GameBase.Form.Cursor != cursor)
+            GameBase.Form.Cursor = cursor;
     }
 
     internal static void UpdateCursorState()
@@ -516,19 +549,19 @@ internal static partial class Input2
         // in Play when ldm() holds.
         if (GameBase.ohp)
         {
-            CursorAllowed = GameBase.ojg == FenvivikModes.Play && InputState.ldm();
+            CursorAllowed = GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying();
             ForceCursor = true;
             ShowCursor = true;
         }
         else
         {
-            CursorAllowed = InputState.lbr && GameBase.ojg != FenvivikModes.Edit && (InputState.ldm() || PlayfieldState.qix() != ControlMode.Chat);
-            CursorAllowed &= GameBase.ojg != FenvivikModes.Play || Player.Current == null || !Player.Current.__n6c2252695667ca0b57f7f270();
+            CursorAllowed = InputState.lbr && GameBase.Mode != FenvivikModes.Edit && (InputState.IsReplaying() || PlayfieldState.qix() != ControlMode.Chat);
+            CursorAllowed &= GameBase.Mode != FenvivikModes.Play || Player.Current == null || !Player.Current.__n6c2252695667ca0b57f7f270();
             // On the menu, with the window active, the cursor is allowed only while IdleTime is
             // under 5000.
-            CursorAllowed &= !GameBase.ogf.IsActive || GameBase.ojg != FenvivikModes.Menu || GameBase.IdleTime < 5000;
-            CursorAllowed &= GameBase.ojg != FenvivikModes.Exit;
-            ForceCursor = PlayfieldState.qix() == ControlMode.Chat || GameBase.ojg == FenvivikModes.Edit || GameBase.ojg == FenvivikModes.Play && InputState.ldm() && InputState.lbq || GameBase.ojf == FenvivikModes.Exit || GameBase.rna();
+            CursorAllowed &= !GameBase.IsActive || GameBase.Mode != FenvivikModes.Menu || GameBase.IdleTime < 5000;
+            CursorAllowed &= GameBase.Mode != FenvivikModes.Exit;
+            ForceCursor = PlayfieldState.qix() == ControlMode.Chat || GameBase.Mode == FenvivikModes.Edit || GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying() && InputState.lbq || GameBase.QueuedMode == FenvivikModes.Exit || GameBase.rna();
             // Outside forced cases, the system cursor shows only when the cursor lies outside the
             // game area by both the stored client point and a live query.
             ShowCursor = ForceCursor || !IsMouseInBounds() && !IsPointInsideBounds(GetClientMousePosition(), 0);
@@ -545,25 +578,25 @@ internal static partial class Input2
                 Cursor.Hide();
         }
 
-        if (InputState.lcl == null)
+        if (InputState.cursorSprite == null)
             return;
         // Nothing to do once the in-game cursor already sits at its target opacity, 1 when allowed
         // and 0 when not.
-        if (CursorAllowed && InputState.lcl.Opacity == 1f || !CursorAllowed && InputState.lcl.Opacity == 0f)
+        if (CursorAllowed && InputState.cursorSprite.Opacity == 1f || !CursorAllowed && InputState.cursorSprite.Opacity == 0f)
             return;
         // A transformation matching the cached predicate is still running, so a new fade is not
         // stacked on top of it.
-        if (InputState.lcl.Transformations.Find(PredicateCache.Predicate ?? (PredicateCache.Predicate = new Predicate<Transformation>(PredicateCache.Instance.oap))) != null)
+        if (InputState.cursorSprite.Transformations.Find(PredicateCache.Predicate ?? (PredicateCache.Predicate = new Predicate<Transformation>(PredicateCache.Instance.oap))) != null)
             return;
 
         if (CursorAllowed)
         {
             // The in-game cursor fades in over 100 and fades out over 300.
-            InputState.lcl.nia(100, EasingType.None, 0);
+            InputState.cursorSprite.FadeIn(100, EasingType.None, 0);
             return;
         }
 
-        InputState.lcl.nib(300, EasingType.None, 0);
+        InputState.cursorSprite.FadeOut(300, EasingType.None, 0);
     }
 
     internal static IMouseSource UpdateHandleMouseEvents(List<IStateProvider> handlers)
@@ -612,7 +645,7 @@ internal static partial class Input2
             return;
         }
 
-        if (GameBase.ogf.IsActive && GameBase.ojg != FenvivikModes.Edit && GameBase.ojg != FenvivikModes.Menu)
+        if (GameBase.IsActive && GameBase.Mode != FenvivikModes.Edit && GameBase.Mode != FenvivikModes.Menu)
         {
             // This is edge-triggered: escape fires once per press, not every frame while X1 is
             // held. The previous state is refreshed only inside this branch, so it is stale after
@@ -634,13 +667,13 @@ internal static partial class Input2
 
     internal static void EnterPlayState()
     {
-        InputState.ldd = GameBase.ogz;
+        InputState.ldd = GameBase.Time;
         InputState.ldm(GameState.Playing);
     }
 
     internal static void EnterPauseState()
     {
-        InputState.ldd = GameBase.ogz;
+        InputState.ldd = GameBase.Time;
         InputState.ldm(GameState.Paused);
     }
 
@@ -657,24 +690,24 @@ internal static partial class Input2
         {
             // The sprite is skipped in Play with Cinema active. The state still changes to Overlay
             // in every case.
-            if (GameBase.ojg != FenvivikModes.Play || !ModState.nrf(Mods.Cinema))
+            if (GameBase.Mode != FenvivikModes.Play || !ModState.IsActive(Mods.Cinema))
             {
                 if (Player.Current == null || !Player.Current.__n6c2252695667ca0b57f7f270())
                 {
-                    pTexture texture = TextureLoader.iah(StringTable.Lookup(1402539876), SkinSource.All, null);
+                    pTexture texture = TextureLoader.Load(StringTable.Lookup(1402539876), SkinSource.All, null);
                     // If the first lookup across all skin sources finds nothing, a second texture
                     // is taken from the Fenvivik source.
                     if (texture == null)
-                        texture = TextureLoader.iah(StringTable.Lookup(1402529858), SkinSource.Fenvivik, null);
+                        texture = TextureLoader.Load(StringTable.Lookup(1402529858), SkinSource.Fenvivik, null);
 
                     Sprite sprite = new Sprite(texture, SpriteType.Effect, Anchor.Centre, Origin2.StandardSnapTopLeft, InputState.mouseDelta, 0.2f, false, Color.White, null);
-                    sprite.gzh = true;
+                    sprite.Additive = true;
                     sprite.Opacity = 0.2f;
-                    sprite.nib(700, EasingType.None, 0);
+                    sprite.FadeOut(700, EasingType.None, 0);
                     // The scale rises from 0.05 to 0.5 over the same 700 as the fade-out, starting
                     // at the current game time.
-                    sprite.Transformations.Add(new Transformation(TransformType.Scale, 0.05f, 0.5f, GameBase.ogz, GameBase.ogz + 700, EasingType.Out));
-                    GameBase.ogu.gej(sprite);
+                    sprite.Transformations.Add(new Transformation(TransformType.Scale, 0.05f, 0.5f, GameBase.Time, GameBase.Time + 700, EasingType.Out));
+                    GameBase.ogu.Add(sprite);
                 }
             }
         }
@@ -859,10 +892,14 @@ internal static partial class Input2
     {
         public static Predicate<Transformation> Predicate;
         public static readonly PredicateCache Instance = new PredicateCache();
+
+        internal bool oap(Transformation t) => t.Type == TransformType.Fade;
     }
 
     private sealed partial class PointCapture
     {
         public Point TargetPoint;
+
+        internal void oar() => SetCursorScreenPosition(TargetPoint, true);
     }
 }

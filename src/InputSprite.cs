@@ -14,7 +14,7 @@ internal partial class InputSprite : SelectableGroup
     {
         // Mouse down and up are both registered at medium priority, so drag handling needs both
         // handlers.
-        InputState.AddHandler(GameState.MouseDown, new fenvivik.Input.InputHandlerDelegate(OnMouseDown), MatrixElement.Medium, InputMode.Mouse);
-        InputState.AddHandler(GameState.MouseUp, new fenvivik.Input.InputHandlerDelegate(OnMouseUp), MatrixElement.Medium, InputMode.Mouse);
+        InputState.RegisterHandler(GameState.MouseDown, new fenvivik.Input.InputHandlerDelegate(OnMouseDown), MatrixElement.Medium, InputMode.Mouse);
+        InputState.RegisterHandler(GameState.MouseUp, new fenvivik.Input.InputHandlerDelegate(OnMouseUp), MatrixElement.Medium, InputMode.Mouse);
     }
 }

@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using fenvivik_common.Bancho.Objects;
+using XButtonState = Microsoft.Xna.Framework.Input.ButtonState;
+
 /// <summary>
 /// Reads and stores info about all posibble input events (mouse, keyboard, joystick...)
 /// </summary>
@@ -193,4 +197,146 @@ internal static class InputState
     private static System.Collections.Generic.List<InputHandlerRegistry> registries = new System.Collections.Generic.List<InputHandlerRegistry>();
 
     private static System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate> pendingActions = new System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate>();
+
+    internal static bool lau;
+    internal static bool lbq;
+    internal static bool lbr = true;
+    internal static int ldd;
+    internal static bool AllowInput = true;
+    internal static bool IsRecording;
+    internal static bool IsKeyPressed => pressedKeys.Count > 0;
+    internal static bool ReplaySeen { get => replayStarted; set => replayStarted = value; }
+    internal static int ReplayFrame { get => replayFrameIndex; set => replayFrameIndex = value; }
+    internal static Score ReplayScore { get => replayScore; set => replayScore = value; }
+    internal static Score CurrentScore => replayScore;
+    internal static pButtonState ButtonState => buttonState;
+    internal static bool LeftButton => leftButtonHeld || keyboardLeftHeld;
+    internal static bool RightButton => rightButtonHeld || keyboardRightHeld;
+    internal static bool LeftButtonFromKey => keyboardLeftHeld && !leftButtonHeld;
+    internal static bool RightButtonFromKey => keyboardRightHeld && !rightButtonHeld;
+    internal static Microsoft.Xna.Framework.Vector2 CursorVelocity => mouseDelta - lastGamefieldPosition;
+
+    internal static bool IsReplaying() => replayMode;
+    internal static bool IsReplayMode() => replayMode;
+    internal static void SetReplaying(bool value) => replayMode = value;
+    internal static void SetRecording(bool value) => KeyboardHandler.isRecording = value;
+    internal static bool IsCapturing() => handleInput && !IgnoreInput;
+    internal static bool IsInputBlocked() => !AllowInput || suppressKeyboard || suppressMouse;
+    internal static void SetOverride(bool value) => suppressKeyboard = suppressMouse = value;
+    internal static bool MouseButtonsAllowed() => mouseEnabled && !mouseButtonsSwapped;
+
+    /// <summary>
+    /// Reads and clears the pending volume-check flag; passing false only clears it.
+    /// </summary>
+    internal static bool CheckVolume(bool read = true)
+    {
+        bool changed = textChanged && read;
+        textChanged = false;
+        return changed;
+    }
+
+    /// <summary>
+    /// Takes the new cursor position in window coordinates.
+    /// </summary>
+    internal static void ldq(Microsoft.Xna.Framework.Vector2 position)
+    {
+        lastGamefieldPosition = mouseDelta;
+        mouseDelta = position;
+        mousePosition = new Microsoft.Xna.Framework.Point((int)System.Math.Round(position.X), (int)System.Math.Round(position.Y));
+        if (position != lastMousePosition)
+            mouseMoveCount++;
+        lastMousePosition = position;
+    }
+
+    /// <summary>
+    /// Adds a handler for one kind of event. Handlers run by priority (the later MatrixElement
+    /// first) and, within one priority, newest first.
+    /// </summary>
+    internal static void RegisterHandler(GameState kind, fenvivik.Input.InputHandlerDelegate handler, MatrixElement priority, InputMode mode)
+    {
+        bool blocking = mode == InputMode.Take || mode == InputMode.Exclusive;
+        lock (registries)
+        {
+            InputHandlerRegistry registry = registries.Find(r => r.Source == priority && r.IsBlocking == blocking);
+            if (registry == null)
+            {
+                registries.Add(registry = new InputHandlerRegistry(priority, blocking));
+                registries.Sort((a, b) => b.Source.CompareTo(a.Source));
+            }
+            InputHandlerRegistry.HandlerEntry entry = registry.Handlers.Find(h => h.Binding == kind);
+            if (entry == null)
+                registry.Handlers.Add(entry = new InputHandlerRegistry.HandlerEntry(kind));
+            entry.Callbacks.Add(handler);
+        }
+    }
+
+    internal static void UnregisterHandler(fenvivik.Input.InputHandlerDelegate handler)
+    {
+        lock (registries)
+            foreach (InputHandlerRegistry r in registries)
+                foreach (InputHandlerRegistry.HandlerEntry e in r.Handlers)
+                    e.Callbacks.RemoveAll(c => c == handler);
+    }
+
+    /// <summary>
+    /// Raises an event to the registered handlers; returns true once one took it.
+    /// </summary>
+    internal static bool ldm(GameState kind)
+    {
+        if (!AllowInput)
+            return false;
+        List<KeyValuePair<bool, fenvivik.Input.InputHandlerDelegate>> calls = new List<KeyValuePair<bool, fenvivik.Input.InputHandlerDelegate>>();
+        lock (registries)
+            foreach (InputHandlerRegistry r in registries)
+                foreach (InputHandlerRegistry.HandlerEntry e in r.Handlers)
+                    if (e.Binding == kind)
+                        for (int i = e.Callbacks.Count - 1; i >= 0; i--)
+                            calls.Add(new KeyValuePair<bool, fenvivik.Input.InputHandlerDelegate>(r.IsBlocking, e.Callbacks[i]));
+        foreach (KeyValuePair<bool, fenvivik.Input.InputHandlerDelegate> c in calls)
+            if (c.Value(null, System.EventArgs.Empty) || c.Key)
+                return true;
+        return false;
+    }
+
+    /// <summary>
+    /// Once a frame: polls the input providers, turns button edges into events and runs queued work.
+    /// </summary>
+    internal static void Update()
+    {
+        if (Input2.UpdateHandleMouseEvents(inputHandlers) == null && fenvivik.GameBase.Form != null)
+            Input2.SetMousePointPosition(Input2.GetClientMousePosition());
+        Input2.HandleEscapeAndSkipKeys();
+
+        leftButton = Input2.GetLeftButtonState();
+        rightButton = Input2.GetRightButtonState();
+        XButtonState middle = Input2.GetMiddleButtonState();
+        leftButtonPressed = leftButton == XButtonState.Pressed && lastLeftButton == XButtonState.Released;
+        leftButtonReleased = leftButton == XButtonState.Released && lastLeftButton == XButtonState.Pressed;
+        rightButtonPressed = rightButton == XButtonState.Pressed && lastRightButton == XButtonState.Released;
+        rightButtonReleased = rightButton == XButtonState.Released && lastRightButton == XButtonState.Pressed;
+        middleButtonPressed = middle == XButtonState.Pressed && lastMiddleButton == XButtonState.Released;
+        leftButtonHeld = leftButton == XButtonState.Pressed;
+        rightButtonHeld = rightButton == XButtonState.Pressed;
+        buttonState = Input2.BuildButtonFlags(leftButtonHeld, keyboardLeftHeld, rightButtonHeld, keyboardRightHeld, false);
+        lastLeftButton = leftButton;
+        lastRightButton = rightButton;
+        lastMiddleButton = middle;
+
+        if (leftButtonPressed || rightButtonPressed)
+        {
+            dragStartTime = fenvivik.GameBase.Time;
+            ldm(GameState.MouseDown);
+        }
+        leftButtonClicked = leftButtonReleased;
+        if (leftButtonReleased || rightButtonReleased)
+        {
+            ldm(GameState.MouseUp);
+            ldm(GameState.Click);
+        }
+        Input2.ApplyMouseWheel();
+
+        lock (pendingActions)
+            while (pendingActions.Count > 0)
+                pendingActions.Dequeue()();
+    }
 }

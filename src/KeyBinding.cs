@@ -50,4 +50,19 @@ internal sealed partial class KeyBinding
         // The trailing separator is trimmed away.
         return result.TrimEnd();
     }
+
+    internal int GetExtraKeyCount() => (int)layout;
+
+    /// <summary>
+    /// Current is the bound key; Default is the key a new layout gets for that slot.
+    /// </summary>
+    internal Keys this[int index, BindingVariant variant]
+    {
+        get => variant == BindingVariant.Current ? keys[index] : index < KeyBindings.PrimaryKeys.Length ? KeyBindings.PrimaryKeys[index] : Keys.None;
+        set
+        {
+            if (variant == BindingVariant.Current)
+                keys[index] = value;
+        }
+    }
 }

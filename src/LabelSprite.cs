@@ -20,4 +20,9 @@ internal sealed partial class LabelSprite : DisposableNode
         SetSize(GetSize() + new Vector2(0f, height));
         SetTooltip(StringTable.Lookup(1402485540));
     }
+
+    private void OnLabelClicked(object sender, EventArgs e)
+    {
+        label.SetHighlighted(true);
+    }
 }

@@ -6,12 +6,12 @@ internal sealed partial class LabelledTextBox : DisposableNode
 	public LabelledTextBox(string nylabel, bool tall = false)
 	{
 		label = new TextSprite(nylabel, 12, Microsoft.Xna.Framework.Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-		Sprite.gej(label);
+		Sprite.Add(label);
 		// Placed 5 units below the label's bottom so the two never overlap.
-		TextBox = new TextBox2(string.Empty, 12, new Microsoft.Xna.Framework.Vector2(0f, label.__n86b52175172e617469e0d7a0().Y + 5f), 239, 1f, tall);
-		TextBox.gib(eng);
+		TextBox = new TextBox2(string.Empty, 12, new Microsoft.Xna.Framework.Vector2(0f, label.MeasureText().Y + 5f), 239, 1f, tall);
+		TextBox.AddChangeHandler(eng);
 		TextBox.ghz(enh);
-		Sprite.gej(TextBox.Children);
+		Sprite.Add(TextBox.Children);
 		jll(nylabel);
 		// Runs the change handler once so the initial state is applied before any edit.
 		eng();
@@ -23,7 +23,7 @@ internal sealed partial class LabelledTextBox : DisposableNode
 		bindable.ValueChanged += eng;
 		// Starts the box with the bound value; later edits write RawValue back through the
 		// handler.
-		TextBox.__n74d8e56a79b2e45e0a867754(bindable.Value);
+		TextBox.SetText(bindable.Value);
 		TextBox.ghz(val => bindable.RawValue = val);
 	}
 

@@ -12,13 +12,13 @@ internal sealed partial class LinkedText
     internal readonly List<Sprite> sprites = new List<Sprite>();
     private Color linkColour = new Color((byte)104, (byte)137, (byte)255);
 
-    public LinkedText(Vector2 position, float depth, float size, float width, ChatMessage message, arl style)
+    public LinkedText(Vector2 position, float depth, float size, float width, ChatMessage message, FontFace style)
     {
         textSize = size;
         senderText = new TextSprite(string.Empty, size, position, new Vector2(width, 0f), depth, true, Color.White, true);
         contentText = new TextSprite(string.Empty, size, position, new Vector2(width, 0f), depth, true, Color.White, true);
-        senderText.mrm(style);
-        contentText.mrm(style);
+        senderText.SetFont(style);
+        contentText.SetFont(style);
 
         int lineIndex;
         int lastChar;
@@ -32,19 +32,19 @@ internal sealed partial class LinkedText
         // and empty content; its text is then the sender line.
         bool isAction = message.Sender.Length > 8 && message.Sender[7] == '*' && message.Content.Length == 0;
         senderColour = message.TextColor;
-        contentText.__n7afbaa3b12fb82fa972bfbd4(message.Content);
-        senderText.__n7afbaa3b12fb82fa972bfbd4(message.Sender);
+        contentText.SetText(message.Content);
+        senderText.SetText(message.Sender);
         senderText.Tint = senderColour;
         senderText.IsClickable = !isAction && message.Author != null;
         senderText.Parent = message.Author;
-        senderText.hau(new System.EventHandler(feg));
-        senderText.haw(new System.EventHandler(feh));
-        senderText.nia(new System.EventHandler(PlayfieldState.qjr));
+        senderText.AddClickHandler(new System.EventHandler(feg));
+        senderText.AddHoverLostHandler(new System.EventHandler(feh));
+        senderText.AddHoverHandler(new System.EventHandler(PlayfieldState.qjr));
         senderText.IsHidden = true;
 
         // Content starts at least 50 px in, or after the sender name if that is wider, and its
         // wrap width shrinks by the same amount.
-        x = System.Math.Max(50f, senderText.__n86b52175172e617469e0d7a0().X);
+        x = System.Math.Max(50f, senderText.MeasureText().X);
         contentText.Velocity.X += x;
         contentText.Offset.X += x;
         contentText.maxSize.X -= x;
@@ -60,7 +60,7 @@ internal sealed partial class LinkedText
 
         try
         {
-            if (target.__n7afbaa3b12fb82fa972bfbd4().Length > 0 && message.Links != null && message.Links.Links.Count > 0)
+            if (target.GetText().Length > 0 && message.Links != null && message.Links.Links.Count > 0)
             {
                 characterRects = target.rhp();
                 lineStarts = target.mrm(characterRects);
@@ -81,7 +81,7 @@ internal sealed partial class LinkedText
                         emojiX = (int)(x + target.mrs(0, link.Index).X - (link.Index == 0 ? 4 : 1));
                         int code = link.Url[1];
                         codeText = code.ToString();
-                        emoji = new Sprite(TextureLoader.iah(StringTable.Lookup(1402550683) + codeText, SkinSource.All, null), SpriteType.Stage, Anchor.TopLeft, Origin2.Default, senderText.Velocity + new Vector2(emojiX, 0f), 0.975f, true, Color.White, null);
+                        emoji = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550683) + codeText, SkinSource.All, null), SpriteType.Stage, Anchor.TopLeft, Origin2.Default, senderText.Velocity + new Vector2(emojiX, 0f), 0.975f, true, Color.White, null);
                         sprites.Add(emoji);
                     }
                     else
@@ -98,7 +98,7 @@ internal sealed partial class LinkedText
                         // A link that wraps gets one clickable segment per line it spans.
                         while (lineEnd < link.Index + link.Length)
                         {
-                            lineEnd = System.Math.Min(lineIndex >= lineStarts.Count - 1 ? target.__n7afbaa3b12fb82fa972bfbd4().Length : lineStarts[lineIndex + 1], link.Index + link.Length);
+                            lineEnd = System.Math.Min(lineIndex >= lineStarts.Count - 1 ? target.GetText().Length : lineStarts[lineIndex + 1], link.Index + link.Length);
                             segmentStart = System.Math.Max(lineStarts[lineIndex], link.Index);
                             lastChar = lineEnd - 1;
                             // Trailing characters with all-zero rects have no glyph box, so they

@@ -100,7 +100,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             new Vector2(GameBase.Window.GetWidth() - 115, 220),
             0.955f, true, Color.White);
         label.SetShadow(true);
-        label.AnchorPoint = Anchor.TopRight;
+        label.Origin = Anchor.TopRight;
         pageMultiLobby.AddControl(label);
 
         GameBase.Scheduler.Add(ScheduledRefresh, false);
@@ -120,7 +120,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             new Vector2(GameBase.Window.GetWidth() - 115, 240),
             0.955f, true, Color.White);
         label.SetShadow(true);
-        label.AnchorPoint = Anchor.TopRight;
+        label.Origin = Anchor.TopRight;
         pageMultiLobby.AddControl(label);
 
         dropdownMatchScoring = new CollapsibleSection(pageMultiLobby, string.Empty,
@@ -133,7 +133,7 @@ internal sealed partial class LobbyMode : ContainerComponent
 
         labelModeType = new TextSprite(LocalisationManager.GetString(FenvivikString.MpSetup_LabelModeType), 12,
             new Vector2(GameBase.Window.GetWidth() - 115, 260), 0.955f, true, Color.TransparentWhite);
-        labelModeType.AnchorPoint = Anchor.TopRight;
+        labelModeType.Origin = Anchor.TopRight;
         labelModeType.SetShadow(true);
         pageMultiLobby.AddControl(labelModeType);
 
@@ -228,7 +228,7 @@ internal sealed partial class LobbyMode : ContainerComponent
         // or later. Show and Hide on older protocols affect a control that is never drawn.
         if (FenvivikCommon.ProtocolVersion >= 17)
         {
-            pageMultiLobby.AddControl(checkFreeMod.SpriteList);
+            pageMultiLobby.AddControl(checkFreeMod.Sprites);
         }
         #endregion
 
@@ -271,7 +271,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             pTrianglesReadyBgs[i].Size = new Vector2(230*GameBase.Window.GetRatio(), 20);
             pTrianglesReadyBgs[i].Scale = 1.6f;
             pTrianglesReadyBgs[i].HoverText = LocalisationManager.GetString(FenvivikString.MpSetup_MoveToSlot);
-            pTrianglesReadyBgs[i].HoverTransform = new Transformation(TransformType.Fade, 0.2f, 0.4f, 0, 60, EasingType.Single);
+            pTrianglesReadyBgs[i].HoverEffect = new Transformation(TransformType.Fade, 0.2f, 0.4f, 0, 60, EasingType.Single);
             pTrianglesReadyBgs[i].AddClickHandler(Slot_Click);
             pTrianglesReadyBgs[i].IsHidden = true;
             pTrianglesReadyBgs[i].Variant = i;
@@ -280,7 +280,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             pTrianglesKickBtn[i] = new Sprite(TextureLoader.Load(StringTable.Lookup(1402531032), SkinSource.Fenvivik, null), Anchor.Centre,
                 new Vector2(21*GameBase.Window.GetRatio(), 10 + i*25), 1, true, Color.LightGray);
             pTrianglesKickBtn[i].AddClickHandler(SlotLock_Click);
-            pTrianglesKickBtn[i].HoverTransform = new Transformation(TransformType.Rotation, 0, 0.1f, 0, 100, EasingType.Single);
+            pTrianglesKickBtn[i].HoverEffect = new Transformation(TransformType.Rotation, 0, 0.1f, 0, 100, EasingType.Single);
             pTrianglesKickBtn[i].ActiveTransform = new Transformation(TransformType.Scale, 2, 1, 0, 200, EasingType.Single);
             pTrianglesKickBtn[i].HoverText = LocalisationManager.GetString(FenvivikString.MpSetup_Lock);
             pTrianglesKickBtn[i].IsHidden = true;
@@ -314,7 +314,7 @@ internal sealed partial class LobbyMode : ContainerComponent
         buttonSkipNext.IsClickable = true;
         buttonSkipNext.HoverText = LocalisationManager.GetString(FenvivikString.ShowFullChatLog);
         buttonSkipNext.ActiveTransform = activePulse;
-        buttonSkipNext.HoverTransform = hoverPulse;
+        buttonSkipNext.HoverEffect = hoverPulse;
         buttonSkipNext.AddClickHandler(buttonSkipNext_Click);
 
         pageMultiLobby.AddControl(buttonSkipNext);
@@ -443,7 +443,7 @@ internal sealed partial class LobbyMode : ContainerComponent
         // A failed preview sets previewFailed for the life of this screen, so a bad track is not
         // retried on every frame.
         if (!previewFailed &&
-            TimingHelper.PreviewState == PlaybackStatus.Stopped && GameBase.State == ModeState.Active &&
+            TimingHelper.Status == AudioStatus.Stopped && GameBase.State == ModeState.Active &&
             BeatmapManager.GetCurrent() != null)
         {
             try
@@ -464,7 +464,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             // A negative result means the local user is no longer in any slot, for example after a
             // kick. The screen leaves at once and skips the rest of the refresh, which indexes
             // slotStatus with myId.
-            int myId = CurrentRoom.findPlayerFromId(GameBase.LocalUser.UserId);
+            int myId = CurrentRoom.findPlayerFromId(GameBase.User.UserId);
             if (myId < 0)
             {
                 LeaveMatch(true);
@@ -476,9 +476,9 @@ internal sealed partial class LobbyMode : ContainerComponent
 
             // When the room's play mode differs from the local one, it is switched and modeChanged
             // is set, so UpdateModeDisplay runs after the slot loop.
-            if (Player.GetMode() != CurrentRoom.playMode)
+            if (Player.GetCurrentMode() != CurrentRoom.playMode)
             {
-                Player.SetMode(CurrentRoom.playMode);
+                Player.SetPlayMode(CurrentRoom.playMode);
                 modeChanged = true;
             }
 
@@ -510,7 +510,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             {
                 allReady = CurrentRoom.slotReadyCount == CurrentRoom.slotUsedCount;
                 if (allReady)
-                    TimingHelper.Play(StringTable.Lookup(1402531046), 100, SkinSource.ExceptBeatmap);
+                    TimingHelper.PlaySample(StringTable.Lookup(1402531046), 100, SkinSource.ExceptBeatmap);
             }
 
             // The start label is shown only when the host is ready, more than one slot is ready
@@ -532,13 +532,13 @@ internal sealed partial class LobbyMode : ContainerComponent
                 if (buttonStart.Label.Text != LocalisationManager.GetString(FenvivikString.MpSetup_Ready))
                 {
                     buttonStart.Label.Text = LocalisationManager.GetString(FenvivikString.MpSetup_Ready);
-                    TimingHelper.Play(StringTable.Lookup(1402530962), 100, SkinSource.ExceptBeatmap);
+                    TimingHelper.PlaySample(StringTable.Lookup(1402530962), 100, SkinSource.ExceptBeatmap);
                 }
             }
             else if (buttonStart.Label.Text != LocalisationManager.GetString(FenvivikString.MpSetup_NotReady))
             {
                 buttonStart.Label.Text = LocalisationManager.GetString(FenvivikString.MpSetup_NotReady);
-                TimingHelper.Play(StringTable.Lookup(1402531005), 100, SkinSource.ExceptBeatmap);
+                TimingHelper.PlaySample(StringTable.Lookup(1402531005), 100, SkinSource.ExceptBeatmap);
             }
 
             for (int i = 0; i < bMatch.MAX_PLAYERS; i++)
@@ -553,7 +553,7 @@ internal sealed partial class LobbyMode : ContainerComponent
                     if (player == null)
                         continue;
 
-                    playerIdIsMyId = player.UserId == GameBase.LocalUser.UserId;
+                    playerIdIsMyId = player.UserId == GameBase.User.UserId;
                     pTextPlayerNames[i].Text = player.GetDisplayName();
                     // Scores show only outside an active play and only when positive, so a zero
                     // score leaves the previous text in place. Only empty slots clear the score
@@ -641,8 +641,8 @@ internal sealed partial class LobbyMode : ContainerComponent
                         // Accumulates rather than assigns, so a host change seen earlier in this
                         // refresh is not cleared. The controls are rebuilt below only when the
                         // local user's host status actually flips.
-                        hostChanged |= isLocalHost != (player.UserId == GameBase.LocalUser.UserId);
-                        isLocalHost = player.UserId == GameBase.LocalUser.UserId;
+                        hostChanged |= isLocalHost != (player.UserId == GameBase.User.UserId);
+                        isLocalHost = player.UserId == GameBase.User.UserId;
                     }
 
                     pTrianglesKickBtn[i].Texture = TextureLoader.Load(StringTable.Lookup(1402530942), SkinSource.Fenvivik, null);

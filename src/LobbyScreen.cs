@@ -60,8 +60,8 @@ internal sealed partial class LobbyScreen : ContainerComponent
         // Clips the filter checkboxes to the 35-unit strip beneath the title.
         filterSpriteManager.SetClipRectangle(new fenvivik.Graphics.Primitives.RectangleF(0f, 40f, 640f, 35f));
 
-        BanchoSession.RegisterStatusHandler(onConnectionChanged);
-        KeyboardHandler.Register(new KeyboardHandler.KeyStateFilter(onKey));
+        BanchoSession.AddStatusHandler(onConnectionChanged);
+        KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(onKey));
 
         TextSprite title = new TextSprite(LocalisationManager.GetString(FenvivikString.Lobby_Title), 24f, new Vector2(0f, 0f), 0.955f, true, new Color(255, 255, 255, 255));
         spriteManager.Add(title);
@@ -79,8 +79,8 @@ internal sealed partial class LobbyScreen : ContainerComponent
 
             if (ConfigBindings.TriangleColorStyle.Value == TriangleColorStyle.Background)
             {
-                GameBase.Background.TrianglesA.SetUseBackgroundColour(true);
-                GameBase.Background.TrianglesB.SetUseBackgroundColour(true);
+                GameBase.Background.Triangles.SetUseBackgroundColour(true);
+                GameBase.Background.TrianglesSecondary.SetUseBackgroundColour(true);
             }
         }
         catch
@@ -167,8 +167,8 @@ internal sealed partial class LobbyScreen : ContainerComponent
     {
         // A new delegate is built for unregistering; removal depends on delegate equality, which
         // holds for the same method and target.
-        KeyboardHandler.Unregister(new KeyboardHandler.KeyStateFilter(onKey));
-        BanchoSession.UnregisterStatusHandler(onConnectionChanged);
+        KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(onKey));
+        BanchoSession.RemoveStatusHandler(onConnectionChanged);
         // Clears filter focus state before the controls are disposed.
         onFilterChanged(false);
 

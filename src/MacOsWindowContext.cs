@@ -17,4 +17,16 @@ internal sealed class MacOsWindowContext : GraphicsContextBase
         // already exist when this runs.
         windowInfo = Utilities.CreateMacOSCarbonWindowInfo(this.control.Handle, false, true);
     }
+
+    public IGraphicsContext CreateContext(int major, int minor, GraphicsContextFlags flags)
+    {
+        GraphicsContext context = new GraphicsContext(mode, windowInfo, major, minor, flags);
+        mode = context.GraphicsMode;
+        return context;
+    }
+
+    public IWindowInfo Info
+    {
+        get { return windowInfo; }
+    }
 }

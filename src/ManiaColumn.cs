@@ -83,15 +83,15 @@ internal sealed partial class ManiaColumn
             // layer.
             SpriteManager2 keyManager = stage.skin.KeysUnderNotes ? stage.backgroundSprites : stage.effectSprites;
 
-            texture = stage.skin.LoadTexture(StringTable.Lookup(1402506221) + index, GetKeyTextureName(), stage.GetSkinSource());
+            texture = stage.skin.GetTexture(StringTable.Lookup(1402506221) + index, GetKeyTextureName(), stage.GetSkinSource());
             keySprite = new Sprite(texture, SpriteType.Standard, stage.FlipAnchor(Anchor.BottomCentre), Origin2.Audio, new Vector2(GetWidth() / 2f, stage.GetKeyPosition()), 0.92f, true, Color.White, null)
             {
                 Size = new Vector2(GetWidth() * 1.6f / texture.DisplayWidth, stage.GetScale())
             };
-            keySprite.SetFlipVertical(stage.skin.GetColumnFlag(StringTable.Lookup(1402473134), index, string.Empty, true));
+            keySprite.SetFlipVertical(stage.skin.IsFlippedKey(StringTable.Lookup(1402473134), index, string.Empty, true));
             AddSprite(keySprite, keyManager);
 
-            texture = stage.skin.LoadTexture(StringTable.Lookup(1402506221) + index + StringTable.Lookup(1402523544), GetKeyTextureName() + StringTable.Lookup(1402523544), stage.GetSkinSource());
+            texture = stage.skin.GetTexture(StringTable.Lookup(1402506221) + index + StringTable.Lookup(1402523544), GetKeyTextureName() + StringTable.Lookup(1402523544), stage.GetSkinSource());
             keyPressedSprite = new Sprite(texture, SpriteType.Standard, stage.FlipAnchor(Anchor.BottomCentre), Origin2.Audio, new Vector2(GetWidth() / 2f, stage.GetKeyPosition()), 0.925f, true, Color.White, null)
             {
                 Size = new Vector2(GetWidth() * 1.6f / texture.DisplayWidth, stage.GetScale())
@@ -101,7 +101,7 @@ internal sealed partial class ManiaColumn
             keyPressedSprite.Opacity = 0f;
             AddSprite(keyPressedSprite, keyManager);
 
-            lightSprite = new AnimatedSprite2(stage.skin.LoadAnimation(StringTable.Lookup(1402506142), StringTable.Lookup(1402506125), stage.GetSkinSource()), SpriteType.Standard, stage.FlipAnchor(Anchor.BottomLeft), Origin2.Audio, new Vector2(0f, stage.ScaleY(GetStage().skin.LightPosition)), 0.72f, true, stage.skin.GetColour(StringTable.Lookup(1402506165) + (index + 1)));
+            lightSprite = new AnimatedSprite2(stage.skin.GetTextures(StringTable.Lookup(1402506142), StringTable.Lookup(1402506125), stage.GetSkinSource()), SpriteType.Standard, stage.FlipAnchor(Anchor.BottomLeft), Origin2.Audio, new Vector2(0f, stage.ScaleY(GetStage().skin.LightPosition)), 0.72f, true, stage.skin.GetColour(StringTable.Lookup(1402506165) + (index + 1)));
             lightSprite.Opacity = 0f;
             // LightFramePerSecond must be non-zero, or the frame delay becomes infinite.
             lightSprite.SetFrameDelay(1000f / stage.skin.LightFramePerSecond);
@@ -118,8 +118,8 @@ internal sealed partial class ManiaColumn
             keyLabel.Scale = stage.GetScale();
             AddSprite(keyLabel, stage.effectSprites);
 
-            hitTextures = stage.skin.LoadAnimation(StringTable.Lookup(1402506072), StringTable.Lookup(1402506056), stage.GetSkinSource());
-            hitFrames = stage.skin.LoadAnimation(StringTable.Lookup(1402506104), StringTable.Lookup(1402506088), stage.GetSkinSource());
+            hitTextures = stage.skin.GetTextures(StringTable.Lookup(1402506072), StringTable.Lookup(1402506056), stage.GetSkinSource());
+            hitFrames = stage.skin.GetTextures(StringTable.Lookup(1402506104), StringTable.Lookup(1402506088), stage.GetSkinSource());
 
             // A missing or empty hit animation falls back to a copy of hitTextures, which must
             // then be non-null.
@@ -132,7 +132,7 @@ internal sealed partial class ManiaColumn
             hitSprite = new AnimatedSprite2(hitFrames, SpriteType.Standard, Anchor.Centre, Origin2.Audio, new Vector2(GetWidth() / 2f, stage.GetHitPosition()), 0.98f, true, Color.White);
             hitSprite.Scale = GetStage().skin.GetHitScale(index) * scale;
             hitSprite.Opacity = 0f;
-            hitSprite.IsAdditive = true;
+            hitSprite.Additive = true;
 
             // Hit animations play over 170 ms in total but never faster than 60 fps. For example,
             // 10 frames would give 17 ms, which is raised to about 16.7.

@@ -61,90 +61,90 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
             effectSprites = new SpriteManager2(true);
             hitAreaSprites = new SpriteManager2(true);
 
-            stageHint = new Sprite(skin.pox(StringTable.Lookup(1402506413), StringTable.Lookup(1402506333), GetSkinTarget()), SpriteType.Stage, Anchor.CentreLeft, Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, Color.White, null);
+            stageHint = new Sprite(skin.GetTexture(StringTable.Lookup(1402506413), StringTable.Lookup(1402506333), GetSkinTarget()), SpriteType.Stage, Anchor.CentreLeft, Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, Color.White, null);
             stageHint.Opacity = 0.9f;
             stageHint.Size = new Vector2(0f, 0.9f);
             stageHint.Scale = 1.6026f;
-            stageHint.hav(IsFlipped());
-            backgroundSprites.gej(stageHint);
+            stageHint.SetFlipVertical(IsFlipped());
+            backgroundSprites.Add(stageHint);
 
-            border = new Sprite(skin.pox(StringTable.Lookup(1402506310), StringTable.Lookup(1402506358), GetSkinTarget()), SpriteType.Stage, Anchor.TopRight, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
+            border = new Sprite(skin.GetTexture(StringTable.Lookup(1402506310), StringTable.Lookup(1402506358), GetSkinTarget()), SpriteType.Stage, Anchor.TopRight, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
             // Height is divided by the texture's own dimension and multiplied by 1.6 so the border
             // spans the stage height whatever the texture size.
-            border.Size = new Vector2(GetPanelWidth(), GetHeight() / border.gzr * 1.6f);
-            overlaySprites.gej(border);
+            border.Size = new Vector2(GetPanelWidth(), GetHeight() / border.TextureHeight * 1.6f);
+            overlaySprites.Add(border);
 
-            stageRight = new Sprite(skin.pox(StringTable.Lookup(1402506271), StringTable.Lookup(1402506254), GetSkinTarget()), SpriteType.Stage, Anchor.TopLeft, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
-            stageRight.Size = new Vector2(GetPanelWidth(), GetHeight() / stageRight.gzr * 1.6f);
-            overlaySprites.gej(stageRight);
+            stageRight = new Sprite(skin.GetTexture(StringTable.Lookup(1402506271), StringTable.Lookup(1402506254), GetSkinTarget()), SpriteType.Stage, Anchor.TopLeft, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
+            stageRight.Size = new Vector2(GetPanelWidth(), GetHeight() / stageRight.TextureHeight * 1.6f);
+            overlaySprites.Add(stageRight);
 
-            fenvivik.Graphics.pTexture[] bottomTextures = skin.rrv(StringTable.Lookup(1402506294), StringTable.Lookup(1402506276), GetSkinTarget());
+            fenvivik.Graphics.pTexture[] bottomTextures = skin.GetTextures(StringTable.Lookup(1402506294), StringTable.Lookup(1402506276), GetSkinTarget());
             // The bottom animation is optional: a skin with no frames leaves stageBottom null, and
             // later steps check for that.
             if (bottomTextures != null && bottomTextures.Length != 0)
             {
                 stageBottom = new AnimatedSprite2(bottomTextures, SpriteType.Stage, this.SetAlignment(Anchor.BottomCentre), Origin2.Gameplay, new Vector2(0f, GetBottomOffset()), 0.94f, true, Color.White);
-                stageBottom.cvo(16.66666603088379);
+                stageBottom.SetFrameDelay(16.66666603088379);
                 stageBottom.Scale = 1.6f;
-                effectSprites.gej(stageBottom);
+                effectSprites.Add(stageBottom);
             }
 
             if (skin.JudgementLine)
             {
-                judgementLine = new Sprite(fenvivik.GameBase.oha, SpriteType.Stage, this.SetAlignment(Anchor.TopLeft), Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, skin.poz(StringTable.Lookup(1402506699)), null);
+                judgementLine = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, this.SetAlignment(Anchor.TopLeft), Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, skin.GetColour(StringTable.Lookup(1402506699)), null);
                 judgementLine.Opacity = 0.9f;
                 judgementLine.Size = new Vector2(0f, 0.7f);
                 judgementLine.Scale = 1.6026f;
-                backgroundSprites.gej(judgementLine);
+                backgroundSprites.Add(judgementLine);
             }
 
-            border = new Sprite(TextureLoader.iah(StringTable.Lookup(1402506125), SkinSource.Fenvivik, null), SpriteType.Stage, Anchor.BottomRight, Origin2.Gameplay, new Vector2(0f, GetTop()), 0.5f, true, Color.TransparentWhite, null);
+            border = new Sprite(TextureLoader.Load(StringTable.Lookup(1402506125), SkinSource.Fenvivik, null), SpriteType.Stage, Anchor.BottomRight, Origin2.Gameplay, new Vector2(0f, GetTop()), 0.5f, true, Color.TransparentWhite, null);
             // The same warning texture is turned a quarter turn each way, -π/2 here and +π/2 for
             // the right side, so the two arrows face opposite directions.
             border.Rotation = -1.5707964f;
-            border.Size = new Vector2(GetHeight() / border.gzs, 0.27f) * 1.6f;
-            overlaySprites.gej(border);
+            border.Size = new Vector2(GetHeight() / border.TextureWidth, 0.27f) * 1.6f;
+            overlaySprites.Add(border);
 
-            warningRight = new Sprite(TextureLoader.iah(StringTable.Lookup(1402506125), SkinSource.Fenvivik, null), SpriteType.Stage, Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, GetTop()), 0.5f, true, Color.TransparentWhite, null);
+            warningRight = new Sprite(TextureLoader.Load(StringTable.Lookup(1402506125), SkinSource.Fenvivik, null), SpriteType.Stage, Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, GetTop()), 0.5f, true, Color.TransparentWhite, null);
             warningRight.Rotation = 1.5707964f;
-            warningRight.Size = new Vector2(GetHeight() / warningRight.gzs, 0.27f) * 1.6f;
-            overlaySprites.gej(warningRight);
+            warningRight.Size = new Vector2(GetHeight() / warningRight.TextureWidth, 0.27f) * 1.6f;
+            overlaySprites.Add(warningRight);
 
             hitBurst = new AnimatedSprite2((fenvivik.Graphics.pTexture[])null, SpriteType.Stage, Anchor.Centre, Origin2.Gameplay, new Vector2(0f, GetScorePosition(skin.ScorePosition)), 0.998f, true, Color.White);
-            hitBurst.cvo(50d);
-            effectSprites.gej(hitBurst);
+            hitBurst.SetFrameDelay(50d);
+            effectSprites.Add(hitBurst);
 
             // One texture array is cached per note key, and each lookup uses the key both as a
             // suffix on the skin name and on the fallback name.
             foreach (string key in new string[] { StringTable.Lookup(1402489514), StringTable.Lookup(1402532432), StringTable.Lookup(1402532442), StringTable.Lookup(1402532476), StringTable.Lookup(1402532516), StringTable.Lookup(1402532423) })
             {
-                noteTextures.Add(key, skin.rrv(StringTable.Lookup(1402520975) + key, StringTable.Lookup(1402532376) + key, GetSkinTarget()));
+                noteTextures.Add(key, skin.GetTextures(StringTable.Lookup(1402520975) + key, StringTable.Lookup(1402532376) + key, GetSkinTarget()));
             }
 
             if (HasAutoPlayMod())
             {
-                hidden = ModState.nrh((fenvivik_common.Mods)Player.ery.cmj, fenvivik_common.Mods.Hidden);
-                fenvivik.Graphics.pTexture fadeTexture = TextureLoader.iah(StringTable.Lookup(1402506743), SkinSource.Fenvivik, null);
+                hidden = ModState.HasMod((fenvivik_common.Mods)Player.ery.ActiveMods, fenvivik_common.Mods.Hidden);
+                fenvivik.Graphics.pTexture fadeTexture = TextureLoader.Load(StringTable.Lookup(1402506743), SkinSource.Fenvivik, null);
                 // With no fade texture the game returns to the menu instead of building the cover
                 // sprites.
                 if (fadeTexture == null)
                 {
-                    fenvivik.GameBase.olh(fenvivik.FenvivikModes.Menu, false);
+                    fenvivik.GameBase.ChangeMode(fenvivik.FenvivikModes.Menu, false);
                 }
                 // The cover and fade anchor to opposite ends depending on whether the stage is
                 // flipped and the Hidden mod is on, so the covered side follows scroll direction.
                 if (IsFlipped())
                 {
-                    hiddenCover = new Sprite(fenvivik.GameBase.oha, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 480f), 0.81f, true, Color.Black, null);
+                    hiddenCover = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 480f), 0.81f, true, Color.Black, null);
                     hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() + 100f : 200f), 0.81f, true, Color.TransparentWhite, null);
                 }
                 else
                 {
-                    hiddenCover = new Sprite(fenvivik.GameBase.oha, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 0f), 0.81f, true, Color.Black, null);
+                    hiddenCover = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 0f), 0.81f, true, Color.Black, null);
                     hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() - 100f : 100f), 0.81f, true, Color.TransparentWhite, null);
                 }
-                effectSprites.gej(hiddenCover);
-                effectSprites.gej(hiddenFade);
+                effectSprites.Add(hiddenCover);
+                effectSprites.Add(hiddenFade);
             }
         }
 
@@ -157,8 +157,8 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
         // stages through the widthScale parameter.
         if (!headless && firstColumn == 0)
         {
-            float leftSpace = System.Math.Min(GetLeft(), fenvivik.GameBase.oiy.dfs() - skin.ColumnRight);
-            float rightSpace = System.Math.Min(skin.ColumnRight, fenvivik.GameBase.oiy.dfs() - GetLeft());
+            float leftSpace = System.Math.Min(GetLeft(), fenvivik.GameBase.Window.GetWidth() - skin.ColumnRight);
+            float rightSpace = System.Math.Min(skin.ColumnRight, fenvivik.GameBase.Window.GetWidth() - GetLeft());
             this.SetWidth(leftSpace);
             totalWidth = 0f;
             for (column = 0; column < skin.Columns; column++)
@@ -167,9 +167,9 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
                 // with spacings 2,2 give 94.
                 totalWidth += skin.ColumnWidth[column] + (column > 0 ? skin.ColumnSpacing[column - 1] : 0f);
             }
-            totalWidth += skin.pox() && GetStageIndex() != -1 ? skin.StageSeparation : 0f;
+            totalWidth += skin.ResolveSplitStages() && GetStageIndex() != -1 ? skin.StageSeparation : 0f;
             float rightEdge = GetLeft() + totalWidth + rightSpace;
-            float overflow = System.Math.Max(0f, rightEdge - fenvivik.GameBase.oiy.dfs());
+            float overflow = System.Math.Max(0f, rightEdge - fenvivik.GameBase.Window.GetWidth());
             // The scale shrinks the stage just enough to fit on screen: total 100 with 20 overflow
             // gives 0.8. With no overflow it stays 1.
             widthScale = (totalWidth - overflow) / totalWidth;
@@ -185,14 +185,14 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
 
         if (!headless)
         {
-            hitAreaSprites.gej(new fenvivik.Graphics.Primitives.RectangleF(GetLeft(), GetTop(), stageWidth, GetHeight()));
+            hitAreaSprites.Add(new fenvivik.Graphics.Primitives.RectangleF(GetLeft(), GetTop(), stageWidth, GetHeight()));
             hitAreaSprites.IsBusy = true;
         }
 
         // Widths are applied only now, because stageWidth is known only once the columns exist.
         if (!headless)
         {
-            stageHint.Size.X = stageWidth / stageHint.gzs;
+            stageHint.Size.X = stageWidth / stageHint.TextureWidth;
             stageRight.Velocity.X += stageWidth;
             if (stageBottom != null)
             {
@@ -210,7 +210,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
             }
             if (HasAutoPlayMod())
             {
-                bool hiddenMod = ModState.nrh((fenvivik_common.Mods)Player.ery.cmj, fenvivik_common.Mods.Hidden);
+                bool hiddenMod = ModState.HasMod((fenvivik_common.Mods)Player.ery.ActiveMods, fenvivik_common.Mods.Hidden);
                 hiddenCover.Size = new Vector2(stageWidth * 1.6f, 160f);
                 hiddenCover.Opacity = 0f;
                 hiddenFade.Size = new Vector2(stageWidth * 1.6f, 0.72f);
@@ -218,7 +218,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
                 // opposite anchors chosen above.
                 if (!hiddenMod && !IsFlipped() || hiddenMod && IsFlipped())
                 {
-                    hiddenFade.hav(true);
+                    hiddenFade.SetFlipVertical(true);
                 }
                 hiddenFade.Opacity = 0f;
             }

@@ -11,5 +11,17 @@ internal enum MatrixElement
     M23,
     M31,
     M32,
-    M33
+    M33,
+    Normal,
+    Medium,
+    High,
+    Overlay,
+    Block,
+    Debounce,
+    Standard,
+    Centre,
+    Horizontal,
+    Vertical,
+    PanelPane,
+    SlidingWindow
 }

@@ -20,7 +20,7 @@ internal sealed class MessageButton : DisposableNode
         jlm(new Vector2(244f, 20f));
         arrowSelector = new ArrowSelector(message, new Vector2(0f, 0f), jll(), 1f, colour, handler, false, false, new float?(12f), true);
         // Adds the selector's sprites to this node, so they are drawn with it.
-        Sprite.gej<Sprite>(arrowSelector.Sprites);
+        Sprite.Add<Sprite>(arrowSelector.Sprites);
         jll(message);
     }
     private ArrowSelector arrowSelector;

@@ -5,12 +5,12 @@ internal sealed class MetronomeComponent : fenvivik.Framework.GameComponent
 {
     private int lastBeat = -1;
     private bool playTicks = true;
-    private ScaleTracker downbeatSample = new ScaleTracker(TimingHelper.ier(StringTable.Lookup(1402490811), false, true, SkinSource.ExceptBeatmap));
-    private ScaleTracker barSample = new ScaleTracker(TimingHelper.ier(StringTable.Lookup(1402490790), false, true, SkinSource.ExceptBeatmap));
-    private ScaleTracker offbeatSample = new ScaleTracker(TimingHelper.ier(StringTable.Lookup(1402490703), false, true, SkinSource.ExceptBeatmap));
-    private ScaleTracker tickSample = new ScaleTracker(TimingHelper.ier(StringTable.Lookup(1402490746), false, true, SkinSource.ExceptBeatmap));
+    private ScaleTracker downbeatSample = new ScaleTracker(TimingHelper.LoadSample(StringTable.Lookup(1402490811), false, true, SkinSource.ExceptBeatmap));
+    private ScaleTracker barSample = new ScaleTracker(TimingHelper.LoadSample(StringTable.Lookup(1402490790), false, true, SkinSource.ExceptBeatmap));
+    private ScaleTracker offbeatSample = new ScaleTracker(TimingHelper.LoadSample(StringTable.Lookup(1402490703), false, true, SkinSource.ExceptBeatmap));
+    private ScaleTracker tickSample = new ScaleTracker(TimingHelper.LoadSample(StringTable.Lookup(1402490746), false, true, SkinSource.ExceptBeatmap));
 
-    public MetronomeComponent() : base(GameBase.ogf)
+    public MetronomeComponent() : base(GameBase.Instance)
     {
     }
 
@@ -19,38 +19,38 @@ internal sealed class MetronomeComponent : fenvivik.Framework.GameComponent
     /// </summary>
     public override void Update()
     {
-        if (!TimingHelper.rad() || !TimingHelper.idl || TimingHelper.ico < TimingHelper.qzz())
+        if (!TimingHelper.HasTiming() || !TimingHelper.IsPlaying() || TimingHelper.CurrentTime < TimingHelper.FirstBeatOffset())
         {
             return;
         }
         // Counts half-beats: the position times 2 divided by the beat length, so a 500 ms beat at
         // 1250 ms gives 5.
-        int beat = (int)(TimingHelper.qzn() * 2.0 / TimingHelper.qzv());
+        int beat = (int)(TimingHelper.BeatTime() * 2.0 / TimingHelper.BeatLength());
         // Update runs every frame, so each half-beat is sounded once only.
         if (beat == this.lastBeat)
         {
             return;
         }
         this.lastBeat = beat;
-        int beatInBar = beat % (int)TimingHelper.qzj();
+        int beatInBar = beat % (int)TimingHelper.GetTimeSignature();
         // Once every eight bars' worth of half-beats, the downbeat plays, and a bar sound plays
         // too unless the first barline is left out.
-        if (beat % (8 * (int)TimingHelper.qzj()) == 0)
+        if (beat % (8 * (int)TimingHelper.GetTimeSignature()) == 0)
         {
-            this.downbeatSample.cqw(true, true);
+            this.downbeatSample.Play(true, true);
             bool playBar = false;
             // The timing point lookup may be out of range; any failure leaves playBar false, so
             // only the downbeat is heard.
             try
             {
-                playBar = (beat > 0 || (TimingHelper.qzi()[TimingHelper.iem].Effects & ModFlags.OmitFirstBarLine) == 0);
+                playBar = (beat > 0 || (TimingHelper.GetTimingPoints()[TimingHelper.iem].Effects & ModFlags.OmitFirstBarLine) == 0);
             }
             catch
             {
             }
             if (playBar)
             {
-                this.barSample.cqw(true, true);
+                this.barSample.Play(true, true);
                 return;
             }
         }
@@ -60,17 +60,17 @@ internal sealed class MetronomeComponent : fenvivik.Framework.GameComponent
             // are offbeats; the rest are ticks, and ticks play only when enabled.
             if (beatInBar % 4 == 0)
             {
-                this.downbeatSample.cqw(true, true);
+                this.downbeatSample.Play(true, true);
                 return;
             }
             if (beatInBar % 4 == 2)
             {
-                this.offbeatSample.cqw(true, true);
+                this.offbeatSample.Play(true, true);
                 return;
             }
             if (this.playTicks)
             {
-                this.tickSample.cqw(true, true);
+                this.tickSample.Play(true, true);
             }
         }
     }

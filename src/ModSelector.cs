@@ -17,28 +17,28 @@ internal sealed partial class ModSelector
         {
             // The icon texture name is the mod name in lower case after "selection-". Each
             // sprite's Variant keeps its mod value.
-            Sprite mSprite = new Sprite(TextureLoader.iah("selection-" + mTemp.ToString().ToLower(), SkinSource.All, null), SpriteType.Back, Anchor.Centre, 0, position, 0.94f, true, Color.TransparentWhite, null);
+            Sprite mSprite = new Sprite(TextureLoader.Load("selection-" + mTemp.ToString().ToLower(), SkinSource.All, null), SpriteType.Back, Anchor.Centre, 0, position, 0.94f, true, Color.TransparentWhite, null);
             mSprite.Variant = (int)mTemp;
-            mSprite.hau(ModCache.ClickHandler ?? (ModCache.ClickHandler = new EventHandler(ModCache.Instance.lsf)));
-            mSprite.nia(lsa);
+            mSprite.AddClickHandler(ModCache.ClickHandler ?? (ModCache.ClickHandler = new EventHandler(ModCache.Instance.lsf)));
+            mSprite.AddHoverHandler(lsa);
             mSprite.IsClickable = true;
             // Outside Fenvivik mode, the mode-specific text is tried first. When that key is missing,
             // the parse throws, the text stays null, and the generic key is tried instead.
-            if (Player.qqs() != PlayModes.Fenvivik)
+            if (Player.GetCurrentMode() != PlayModes.Fenvivik)
             {
                 try
                 {
-                    mSprite.haf = LocalisationManager.GetString((FenvivikString)Enum.Parse(typeof(FenvivikString), "mod_" + mTemp.ToString() + "_m" + Player.qqs().ToString()));
+                    mSprite.HoverText = LocalisationManager.GetString((FenvivikString)Enum.Parse(typeof(FenvivikString), "mod_" + mTemp.ToString() + "_m" + Player.GetCurrentMode().ToString()));
                 }
                 catch
                 {
                 }
             }
-            if (mSprite.haf == null)
+            if (mSprite.HoverText == null)
             {
                 try
                 {
-                    mSprite.haf = LocalisationManager.GetString((FenvivikString)Enum.Parse(typeof(FenvivikString), "mod_" + mTemp.ToString()));
+                    mSprite.HoverText = LocalisationManager.GetString((FenvivikString)Enum.Parse(typeof(FenvivikString), "mod_" + mTemp.ToString()));
                 }
                 catch
                 {
@@ -47,9 +47,9 @@ internal sealed partial class ModSelector
             ModSprites.Add(mSprite);
         }
         // The star is added last and starts hidden, so it is drawn above the mod icons.
-        starSprite = new Sprite(TextureLoader.iah("star", SkinSource.Fenvivik, null), Anchor.Centre, position, 0.99f, true, Color.SkyBlue);
+        starSprite = new Sprite(TextureLoader.Load("star", SkinSource.Fenvivik, null), Anchor.Centre, position, 0.99f, true, Color.SkyBlue);
         starSprite.Opacity = 0;
-        starSprite.gzh = true;
+        starSprite.Additive = true;
         ModSprites.Add(starSprite);
     }
     private Sprite starSprite;

@@ -1,3 +1,4 @@
+using System;
 using fenvivik_common;
 
 internal static class ModState
@@ -11,4 +12,22 @@ internal static class ModState
     internal delegate void ModChangedHandler(object sender, Mods mods);
 
     private delegate void LogHandler(string message, string details = null);
+
+    internal static bool HasMod(Mods mods, Mods mod) => (mods & mod) > 0;
+
+    internal static bool IsActive(Mods mod) => HasMod((Mods)CurrentMods, mod);
+
+    /// <summary>
+    /// Mania key count: a key mod wins, else the beatmap's circle size for mania maps, else 7.
+    /// </summary>
+    internal static float GetKeyCount(Mods mods, PlayModes mode, fenvivik.GameplayElements.Beatmaps.Beatmap beatmap)
+    {
+        Mods[] keys = { Mods.Key1, Mods.Key2, Mods.Key3, Mods.Key4, Mods.Key5, Mods.Key6, Mods.Key7, Mods.Key8, Mods.Key9 };
+        for (int i = 0; i < keys.Length; i++)
+            if (HasMod(mods, keys[i]))
+                return (i + 1) * (HasMod(mods, Mods.KeyCoop) ? 2 : 1);
+        if (beatmap != null && beatmap.GetPlayMode() == PlayModes.FenvivikMania)
+            return Math.Max(1, (int)Math.Round(beatmap.DifficultyCircleSize));
+        return 7;
+    }
 }

@@ -19,7 +19,7 @@ internal sealed partial class MoveGamefieldAction : fenvivik.GameModes.Edit.Reco
             // to the existing one.
             storedEffects = new System.Collections.Generic.List<ModFlags>();
         }
-        ProcessChangedObjects(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(StoreEffects));
+        Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(StoreEffects));
         return true;
     }
 
@@ -55,5 +55,10 @@ internal sealed partial class MoveGamefieldAction : fenvivik.GameModes.Edit.Reco
             fenvivik.Helpers.ListHelper.Swap<ModFlags>(storedEffects, index, ref point.Effects);
             index++;
         }
+    }
+
+    private void StoreEffects(TimingPoint point)
+    {
+        storedEffects.Add(point.Effects);
     }
 }

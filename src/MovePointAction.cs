@@ -127,7 +127,7 @@ internal sealed class MovePointAction : HitObjectAction
                 Vector2 newPosition = slider.BasePosition - rapid_tempVector;
                 slider.BasePosition = newPosition;
                 slider.Position = newPosition;
-                slider.ComboInfo.PointReference(slider.Position, false);
+                slider.ComboInfo.SetPosition(slider.Position, false);
             }
 
             CurveType currentCurve = slider.CurveType;

@@ -20,13 +20,13 @@ internal sealed class MovePreviewPointAction : PreviewPointAction
 	/// </summary>
 	internal override bool HasBackupData()
 	{
-		int offset = BeatmapManager.qun().trackStartOffset;
+		int offset = BeatmapManager.GetCurrent().trackStartOffset;
 		return offset != (int)changedObjects[0];
 	}
 
 	internal override void ApplyState(State s)
 	{
-		Beatmap beatmap = BeatmapManager.qun();
+		Beatmap beatmap = BeatmapManager.GetCurrent();
 		int offset = beatmap.trackStartOffset;
 		// The old and stored offsets are swapped, so applying twice restores the first state.
 		beatmap.trackStartOffset = (int)changedObjects[0];

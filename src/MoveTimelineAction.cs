@@ -20,7 +20,7 @@ internal sealed partial class MoveTimelineAction : fenvivik.GameModes.Edit.Recor
         {
             storedTimes = new System.Collections.Generic.List<double>();
         }
-        ProcessChangedObjects(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(StoreTime));
+        Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(StoreTime));
         return true;
     }
 
@@ -57,6 +57,11 @@ internal sealed partial class MoveTimelineAction : fenvivik.GameModes.Edit.Recor
         // Timing is reset and then rebuilt after times move, so derived timing matches the new
         // order.
         TimingHelper.ResetTiming();
-        TimingHelper.UpdateTiming(true);
+        TimingHelper.RefreshTimingPoints(true);
+    }
+
+    private void StoreTime(TimingPoint point)
+    {
+        storedTimes.Add(point.time);
     }
 }

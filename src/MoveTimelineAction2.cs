@@ -107,7 +107,8 @@ sealed class MoveTimelineAction2 : EventAction
         return true;
     }
 
-    internal override bool HasBackupData
+    internal override bool HasBackupData() => backupDataPresent;
+    private bool backupDataPresent
     {
         get
         {

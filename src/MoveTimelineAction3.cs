@@ -31,9 +31,9 @@ internal sealed partial class MoveTimelineAction3 : HitObjectAction
             }
 
             if (HasModifier(Modifier.MoveBoth))
-                ForEachObject(new HitObjectAction.HitObjectHandler(storeStartAndEndTimes));
+                Mutate(new HitObjectAction.HitObjectHandler(storeStartAndEndTimes));
             else
-                ForEachObject(new HitObjectAction.HitObjectHandler(storeStartTimes));
+                Mutate(new HitObjectAction.HitObjectHandler(storeStartTimes));
         }
         else
         {
@@ -109,7 +109,19 @@ internal sealed partial class MoveTimelineAction3 : HitObjectAction
         // Moved objects may be out of time order, so the list is resorted and derived values
         // refreshed after the layout refresh.
         ActiveManager.Editor.ModeLayer.Refresh();
-        ActiveManager.HitObjectManager.Sort(true);
-        ActiveManager.HitObjectManager.UpdateVariables();
+        ActiveManager.ComposeStore.Sort(true);
+        ActiveManager.ComposeStore.UpdateVariables();
+    }
+
+    private void storeStartAndEndTimes(HitObject2 hitObject)
+    {
+        startTimes.Add(hitObject.StartTime);
+        endTimes.Add(hitObject.EndTime);
+    }
+
+    private void storeStartTimes(HitObject2 hitObject)
+    {
+        startTimes.Add(hitObject.StartTime);
+        endTimes.Add(hitObject.EndTime);
     }
 }

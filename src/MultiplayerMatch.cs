@@ -28,7 +28,7 @@ internal sealed class MultiplayerMatch : fenvivik_common.Bancho.Objects.bMatch
 			// A slot id of -1 marks an empty slot, which always gets a null entry.
 			if (base.slotId[i] != -1)
 			{
-				LobbyMatchData player = BanchoSession.gqh(base.slotId[i], true);
+				LobbyMatchData player = BanchoSession.GetUserStats(base.slotId[i], true);
 				// When the session cannot resolve a player, the entry keeps its previous value,
 				// which is null in a new array.
 				if (player != null)

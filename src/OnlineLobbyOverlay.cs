@@ -66,13 +66,13 @@ internal sealed partial class OnlineLobbyOverlay : fenvivik.Framework.GameCompon
         spriteManager.Add((Drawable2)background);
         spriteManager.Add((Drawable2)accentBar);
         TextSprite title = new TextSprite(StringTable.Lookup(1402544906), 14f, new Microsoft.Xna.Framework.Vector2(2f, 50f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.YellowGreen);
-        title.Type = SpriteType.PlaySongSelection;
+        title.Field = SpriteType.PlaySongSelection;
         title.MeasureText(true);
         TextSprite
         titleText = title;
         spriteManager.Add((Drawable2)titleText);
         TextSprite subtitle = new TextSprite(StringTable.Lookup(1402544953), 12f, new Microsoft.Xna.Framework.Vector2(-38f, 58f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-        subtitle.Type = SpriteType.PlaySongSelection;
+        subtitle.Field = SpriteType.PlaySongSelection;
         subtitle.MeasureText(true);
         spriteManager.Add((Drawable2)subtitle);
         // Set after all sprites are added, so the manager no longer treats them lazily.
@@ -90,7 +90,7 @@ internal sealed partial class OnlineLobbyOverlay : fenvivik.Framework.GameCompon
             if (previewAudio.IsPlaying() && !IsPreviewBlocked())
             {
                 // The current time is divided by 100 before being passed on as the preview time.
-                previewAudio.UpdateTime(TimingHelper.GetCurrentTime() / 100f);
+                previewAudio.UpdateTime(TimingHelper.CurrentTime / 100f);
                 if (!TimingHelper.IsPaused())
                 {
                     // The main track is paused while the preview plays, and a refresh is flagged.
@@ -167,7 +167,7 @@ internal sealed partial class OnlineLobbyOverlay : fenvivik.Framework.GameCompon
                             {
                                 panel.FrontBuffer.Remove((Drawable2)sprite);
                                 fenvivik.GameBase.SpriteManagerOverlay.Add((Drawable2)sprite);
-                                sprite.Type = SpriteType.PlaySongSelection;
+                                sprite.Field = SpriteType.PlaySongSelection;
                                 sprite.Velocity = new Microsoft.Xna.Framework.Vector2(2f, sprite.Velocity.Y + 50f + 20f);
                                 sprite.FadeOut(2500, EasingType.None, 0);
                                 sprite.MoveTo(new Microsoft.Xna.Framework.Vector2(120f, sprite.Velocity.Y), 800, EasingType.Out);

@@ -75,17 +75,17 @@ internal sealed partial class Overlay : IDisposable
         AccentColour = new Microsoft.Xna.Framework.Graphics.Color(163, 162, 255);
         // The top and bottom bars each cover one eighth of the screen height and start fully
         // transparent.
-        this.topBar = new Sprite(GameBase.oha, SpriteType.Native, Anchor.TopLeft, Origin2.Game, new Vector2(0f, 0f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack, null)
+        this.topBar = new Sprite(GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, new Vector2(0f, 0f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack, null)
         {
             hat = false,
-            Size = new Vector2((float)GameBase.oiy.dfp, GameBase.oiy.dfq * 0.125f)
+            Size = new Vector2((float)GameBase.Window.Width, GameBase.Window.Height * 0.125f)
         };
-        this.bottomBar = new Sprite(GameBase.oha, SpriteType.Native, Anchor.TopLeft, Origin2.Game, new Vector2(0f, 420f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack, null)
+        this.bottomBar = new Sprite(GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, new Vector2(0f, 420f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack, null)
         {
             hat = false,
-            Size = new Vector2((float)GameBase.oiy.dfp, GameBase.oiy.dfq * 0.125f)
+            Size = new Vector2((float)GameBase.Window.Width, GameBase.Window.Height * 0.125f)
         };
-        this.ContentLayer.gej(new Sprite(TextureLoader.iah(StringTable.Lookup(1402519373), SkinSource.ExceptBeatmap, null), SpriteType.NativeScaled, Anchor.TopRight, Origin2.Game, new Vector2(-319.5f, 0f))
+        this.ContentLayer.Add(new Sprite(TextureLoader.Load(StringTable.Lookup(1402519373), SkinSource.ExceptBeatmap, null), SpriteType.NativeScaled, Anchor.TopRight, Origin2.Game, new Vector2(-319.5f, 0f))
         {
             IsStatic = true,
             gzt = true
@@ -93,14 +93,14 @@ internal sealed partial class Overlay : IDisposable
         SpriteManager2 layer = this.ContentLayer;
         // A mirrored copy of the same texture sits on the left, at 319.5 to match the right one at
         // -319.5.
-        Sprite arrow = new Sprite(TextureLoader.iah(StringTable.Lookup(1402519373), SkinSource.ExceptBeatmap, null), SpriteType.NativeScaled, Anchor.TopLeft, Origin2.Game, new Vector2(319.5f, 0f));
-        arrow.haw(true);
+        Sprite arrow = new Sprite(TextureLoader.Load(StringTable.Lookup(1402519373), SkinSource.ExceptBeatmap, null), SpriteType.NativeScaled, Anchor.TopLeft, Origin2.Game, new Vector2(319.5f, 0f));
+        arrow.FlipHorizontal = true;
         arrow.IsStatic = true;
         arrow.gzt = true;
-        layer.gej(arrow);
+        layer.Add(arrow);
         // Arrows grow only once half of 1.6 times the width passes 684; for example at a width of
         // 1000 the scale is 1 + (800 - 684) / 170, about 1.68.
-        float arrowScale = 1f + Math.Max(0f, GameBase.oiy.dfs() * 1.6f / 2f - 172f - 512f) / 170f;
+        float arrowScale = 1f + Math.Max(0f, GameBase.Window.GetWidth() * 1.6f / 2f - 172f - 512f) / 170f;
         this.ContentLayer.Items.ForEach(delegate (Drawable2 spr)
         {
             ApplyArrowScale(spr, arrowScale);

@@ -33,4 +33,28 @@ internal sealed partial class PasswordInputControl : fenvivik.Input.TextInputCon
             StoreText(value);
         }
     }
+
+    private void StoreText(string text)
+    {
+        actualText = text;
+    }
+
+    private static string MaskText(char mask, int length)
+    {
+        return new string(mask, length);
+    }
+
+    private void OnTextChanged()
+    {
+        StoreText(((System.Windows.Forms.Control)InnerTextBox).Text);
+    }
+
+    /// <summary>
+    /// A password can't be copied or cut out of the box.
+    /// </summary>
+    private void OnKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+    {
+        if (e.Control && (e.KeyCode == System.Windows.Forms.Keys.C || e.KeyCode == System.Windows.Forms.Keys.X))
+            e.Handled = e.SuppressKeyPress = true;
+    }
 }

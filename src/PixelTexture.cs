@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using OpenTK.Graphics.ES20;
 using fenvivik.Graphics.Batches;
+using fenvivik;
 using fenvivik.Graphics.OpenGl;
 using Color = Microsoft.Xna.Framework.Graphics.Color;
 using PixelFormat = OpenTK.Graphics.ES20.PixelFormat;
@@ -261,5 +262,41 @@ internal sealed partial class PixelTexture : TextureGl
                 pendingData = null;
             }
         }
+    }
+
+    /// <summary>
+    /// Queues pixels for the given area; they reach the card at the next bind or upload.
+    /// </summary>
+    internal void UpdateData(byte[] data, Rectangle bounds, int level = 0, PixelFormat format = PixelFormat.Rgba)
+    {
+        lock (this)
+        {
+            pendingData = data;
+            uploadBounds = bounds;
+            this.level = level;
+            this.format = format;
+        }
+    }
+
+    private void ApplyWrapMode()
+    {
+        currentWrapMode = WrapMode;
+        GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)WrapMode);
+        GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)WrapMode);
+    }
+
+    private void Unload()
+    {
+        if (textureId > 0)
+        {
+            int id = textureId;
+            textureId = 0;
+            GameBase.Scheduler.Add(delegate { GL.DeleteTextures(1, new int[] { id }); }, false);
+        }
+    }
+
+    private static void RotateVector(ref Vector2 v, float sin, float cos)
+    {
+        v = new Vector2(v.X * cos - v.Y * sin, v.X * sin + v.Y * cos);
     }
 }

@@ -31,7 +31,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     private static int selectedIndex;
     private static int visibleCount;
     private static int lastTabRefreshTime;
-    internal static arl UserFilter;
+    internal static FontFace UserFilter;
     private static SlidingPanel userScroller;
     private static SlidingPanel channelScroller;
     private static int visibleRows;
@@ -129,10 +129,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         // Chat
 
         OverlayGroup = GameBase.ogu;
-        OverlayGroup.gej(InputState.activeTextInput.Placeholder);
+        OverlayGroup.Add(InputState.activeTextInput.Placeholder);
 
         // The message area starts at (10, 60) and is 15 units narrower than the screen.
-        messageScroller = new SlidingPanel(new Rectangle(10, 60, GameBase.oiy.dfs() - 15, 259), new Vector2(630, 600), true, 0, MatrixElement.Vertical);
+        messageScroller = new SlidingPanel(new Rectangle(10, 60, GameBase.Window.GetWidth() - 15, 259), new Vector2(630, 600), true, 0, MatrixElement.Vertical);
         messageScroller.emf(qjc);
         messageScroller.FrontBuffer.IsLazy = false;
         messageScroller.FrontBuffer.IsTransparent = true;
@@ -155,11 +155,11 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         TextSprite FastNotice;
         FastNotice = new TextSprite(LocalisationManager.GetString(FenvivikString.TextUserFilter), 12, new Vector2(220, 5), 0.97f, true, Color.White);
-        FastNotice.hac = Anchor.TopRight;
+        FastNotice.Origin = Anchor.TopRight;
         FastNotice.Parent = StringTable.Lookup(1402550315);
         FastNotice.Opacity = 0;
 
-        OverlayGroup.gej(FastNotice);
+        OverlayGroup.Add(FastNotice);
 
         filterSection = new CollapsibleSection(userSprites, string.Empty, new Vector2(220, 5), 98, 0.995f);
         // Filter ids are also out of order: Near is 3 and Country is 2. The saved UserFilter value
@@ -174,65 +174,65 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         filterSection.mop(bmr);
 
         channelSettingsToggle = new CheckBox2(LocalisationManager.GetString(FenvivikString.ButtonSettingsChannel), 0.8f, new Vector2(330, 5), 0.98f, false, 0);
-        channelSettingsToggle.iba(bmo);
+        channelSettingsToggle.AddCheckedHandler(bmo);
 
-        OverlayGroup.gej(channelSettingsToggle.iar);
+        OverlayGroup.Add(channelSettingsToggle.Sprites);
 
-        foreach (Sprite s in channelSettingsToggle.iar)
+        foreach (Sprite s in channelSettingsToggle.Sprites)
         {
             s.Opacity = 0;
-            s.haf = LocalisationManager.GetString(FenvivikString.ButtonSettingsChat);
+            s.HoverText = LocalisationManager.GetString(FenvivikString.ButtonSettingsChat);
             s.Parent = StringTable.Lookup(1402550315);
         }
 
         TextSprite TextToggleHighlights = new TextSprite(LocalisationManager.GetString(FenvivikString.TextHighlights), 12, new Vector2(220, 25), 0.97f, true, Color.White);
-        TextToggleHighlights.hac = Anchor.TopRight;
+        TextToggleHighlights.Origin = Anchor.TopRight;
         TextToggleHighlights.Parent = StringTable.Lookup(1402550315);
         TextToggleHighlights.Opacity = 0;
 
-        OverlayGroup.gej(TextToggleHighlights);
+        OverlayGroup.Add(TextToggleHighlights);
 
         highlightBox = new TextBox2(string.Empty, 12, new Vector2(220, 25), 100, 0.98f, false);
         highlightBox.Index = 14;
-        highlightBox.gib(onHighlightFocusChanged);
+        highlightBox.AddChangeHandler(onHighlightFocusChanged);
         highlightBox.Children.ForEach(configureHighlightSprite);
-        OverlayGroup.gej(highlightBox.Children);
+        OverlayGroup.Add(highlightBox.Children);
 
         // There are four status icons 30 units apart, at x 340, 370, 400 and 430. Each has its own
         // Variant, 0 to 3, and they share the same click and hover handlers.
-        firstStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530159), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(340, 32)) { IsStatic = true };
+        firstStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530159), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(340, 32)) { IsStatic = true };
         firstStatusIcon.Opacity = 0;
         firstStatusIcon.IsClickable = true;
-        firstStatusIcon.hau(bmo);
-        firstStatusIcon.nia(bms);
+        firstStatusIcon.AddClickHandler(bmo);
+        firstStatusIcon.AddHoverHandler(bms);
         firstStatusIcon.Parent = StringTable.Lookup(1402550315);
         firstStatusIcon.Variant = 0;
-        secondStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530141), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(370, 32)) { IsStatic = true };
+        secondStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530141), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(370, 32)) { IsStatic = true };
         secondStatusIcon.Opacity = 0;
         secondStatusIcon.IsClickable = true;
-        secondStatusIcon.hau(bmo);
-        secondStatusIcon.nia(bms);
+        secondStatusIcon.AddClickHandler(bmo);
+        secondStatusIcon.AddHoverHandler(bms);
         secondStatusIcon.Parent = StringTable.Lookup(1402550315);
         secondStatusIcon.Variant = 1;
-        thirdStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530229), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(400, 32)) { IsStatic = true };
+        thirdStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530229), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(400, 32)) { IsStatic = true };
         thirdStatusIcon.Opacity = 0;
-        thirdStatusIcon.hau(bmo);
+        thirdStatusIcon.AddClickHandler(bmo);
         thirdStatusIcon.IsClickable = true;
-        thirdStatusIcon.nia(bms);
+        thirdStatusIcon.AddHoverHandler(bms);
         thirdStatusIcon.Parent = StringTable.Lookup(1402550315);
         thirdStatusIcon.Variant = 2;
-        fourthStatusIcon = new Sprite(TextureLoader.iah(StringTable.Lookup(1402530118), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(430, 32)) { IsStatic = true };
+        fourthStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530118), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(430, 32)) { IsStatic = true };
         fourthStatusIcon.Opacity = 0;
-        fourthStatusIcon.hau(bmo);
+        fourthStatusIcon.AddClickHandler(bmo);
         fourthStatusIcon.IsClickable = true;
-        fourthStatusIcon.nia(bms);
+        fourthStatusIcon.AddHoverHandler(bms);
         fourthStatusIcon.Parent = StringTable.Lookup(1402550315);
         fourthStatusIcon.Variant = 3;
 
-        OverlayGroup.gej(firstStatusIcon);
-        OverlayGroup.gej(secondStatusIcon);
-        OverlayGroup.gej(thirdStatusIcon);
-        OverlayGroup.gej(fourthStatusIcon);
+        OverlayGroup.Add(firstStatusIcon);
+        OverlayGroup.Add(secondStatusIcon);
+        OverlayGroup.Add(thirdStatusIcon);
+        OverlayGroup.Add(fourthStatusIcon);
 
         // If the saved sort order has no matching tab, tab 1 is selected instead, so one tab is
         // always selected.
@@ -264,31 +264,31 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         int xOffset = 0;
         StatusLabel = new TextSprite(string.Empty, 12, new Vector2(3 + xOffset, 465), 0.97f, true, Color.White);
         slidingSprites.Add(StatusLabel);
-        OverlayGroup.gej(StatusLabel);
+        OverlayGroup.Add(StatusLabel);
         StatusLabel.Opacity = 0;
-        StatusLabel.__n7afbaa3b12fb82fa972bfbd4(StringTable.Lookup(1402550659));
+        StatusLabel.SetText(StringTable.Lookup(1402550659));
 
-        float widthBefore = StatusLabel.__n86b52175172e617469e0d7a0().X;
-        StatusLabel.__n7afbaa3b12fb82fa972bfbd4(StringTable.Lookup(1402550714));
-        float widthAfter = StatusLabel.__n86b52175172e617469e0d7a0().X;
+        float widthBefore = StatusLabel.MeasureText().X;
+        StatusLabel.SetText(StringTable.Lookup(1402550714));
+        float widthAfter = StatusLabel.MeasureText().X;
 
         // Measures how much wider the label gets between two texts, then turns that into a step
         // count for a 10-unit span. Example: widths 20 and 23.5 give ceil(10 / 3.5) = 3. A gap
         // under 1, or a negative one, is clamped to 1, giving 10 steps.
         spacingSteps = (int)Math.Ceiling(10d / Math.Max(1f, widthAfter - widthBefore));
 
-        StatusLabel.__n7afbaa3b12fb82fa972bfbd4(string.Empty);
+        StatusLabel.SetText(string.Empty);
 
-        headerBar = new Sprite(GameBase.oha, new Vector2(0, 480 - qja()), 0.961f, true, new Color(200, 200, 200, 50)); slidingSprites.Add(headerBar); headerBar.Size = new Vector2(GameBase.oiy.dfp, 22); OverlayGroup.gej(headerBar);
+        headerBar = new Sprite(GameBase.WhitePixel, new Vector2(0, 480 - qja()), 0.961f, true, new Color(200, 200, 200, 50)); slidingSprites.Add(headerBar); headerBar.Size = new Vector2(GameBase.Window.Width, 22); OverlayGroup.Add(headerBar);
         headerBar.Opacity = 0;
 
         qjb();
 
-        Divider = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(11 + xOffset, 466), 0.974f, true, Color.White, null); slidingSprites.Add(Divider); Divider.Size = new Vector2(2, 18); Divider.Opacity = 0; OverlayGroup.gej(Divider);
-        loginBar = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 320), 0.974f, true, new Color(255, 255, 255, 210), null); slidingSprites.Add(loginBar); loginBar.Size = new Vector2(0, 32); OverlayGroup.gej(loginBar);
+        Divider = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(11 + xOffset, 466), 0.974f, true, Color.White, null); slidingSprites.Add(Divider); Divider.Size = new Vector2(2, 18); Divider.Opacity = 0; OverlayGroup.Add(Divider);
+        loginBar = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 320), 0.974f, true, new Color(255, 255, 255, 210), null); slidingSprites.Add(loginBar); loginBar.Size = new Vector2(0, 32); OverlayGroup.Add(loginBar);
         // The size is the screen width by qja(), scaled by 1.6.
-        chatBackground = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 480 - qja()), 0.96f, true, new Color(26, 29, 36, 245), null); slidingSprites.Add(chatBackground); chatBackground.Opacity = 0; chatBackground.IsClickable = true; chatBackground.Size = new Vector2(GameBase.oiy.dfs(), qja()) * 1.6f;
-        OverlayGroup.gej(chatBackground);
+        chatBackground = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 480 - qja()), 0.96f, true, new Color(26, 29, 36, 245), null); slidingSprites.Add(chatBackground); chatBackground.Opacity = 0; chatBackground.IsClickable = true; chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), qja()) * 1.6f;
+        OverlayGroup.Add(chatBackground);
 
         userScroller = new SlidingPanel(qiz(), Vector2.Zero, true, 0, MatrixElement.Vertical);
         userScroller.emh(onUserScrollerRefresh);
@@ -304,64 +304,64 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         channelScroller.qqo();
 
         // This thin bar sits at 80% of the screen width. Its height is qja() * 1.5 - 30.
-        Sprite sa = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.oiy.dfs() * 0.8f + 5, 480 - qja() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, qja() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.gej(sa);
+        Sprite sa = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.Window.GetWidth() * 0.8f + 5, 480 - qja() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, qja() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.Add(sa);
         slidingSprites.Add(sa);
 
         // The dim overlay covers the top 320 units, scaled by 1.6. It is clickable, so it catches
         // clicks on the area behind the chat.
-        dimOverlay = new Sprite(GameBase.oha, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 0), 0.95f, true, new Color(0, 0, 0, 210), StringTable.Lookup(1402550315)); dimOverlay.Opacity = 0; OverlayGroup.gej(dimOverlay); dimOverlay.Variant = 12; dimOverlay.IsClickable = true; dimOverlay.Size = new Vector2(GameBase.oiy.dfs(), 320) * 1.6f;
+        dimOverlay = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 0), 0.95f, true, new Color(0, 0, 0, 210), StringTable.Lookup(1402550315)); dimOverlay.Opacity = 0; OverlayGroup.Add(dimOverlay); dimOverlay.Variant = 12; dimOverlay.IsClickable = true; dimOverlay.Size = new Vector2(GameBase.Window.GetWidth(), 320) * 1.6f;
 
         Transformation hover = new Transformation(Color.White, Color.Pink, 0, 100);
 
-        discussionToggle = new Sprite(TextureLoader.iah(StringTable.Lookup(1402550703), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(30, 474), 0.98f, true, Color.White, null);
+        discussionToggle = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550703), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(30, 474), 0.98f, true, Color.White, null);
         discussionToggle.Opacity = 0;
-        discussionToggle.gzv = hover;
+        discussionToggle.HoverEffect = hover;
         discussionToggle.Variant = 14;
-        discussionToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonBeatmapDiscusser);
+        discussionToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonBeatmapDiscusser);
         discussionToggle.IsClickable = true;
-        discussionToggle.hau(bmo);
-        discussionToggle.nia(qjp);
-        OverlayGroup.gej(discussionToggle);
+        discussionToggle.AddClickHandler(bmo);
+        discussionToggle.AddHoverHandler(qjp);
+        OverlayGroup.Add(discussionToggle);
 
         // The warnings toggle is drawn white only when the control mode is Playing; otherwise it
         // is gray.
-        warningsToggle = new Sprite(TextureLoader.iah(StringTable.Lookup(1402550620), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(90, 474), 0.98f, true, qix() == ControlMode.Playing ? Color.White : Color.Gray, null);
+        warningsToggle = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550620), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(90, 474), 0.98f, true, qix() == ControlMode.Playing ? Color.White : Color.Gray, null);
         warningsToggle.Opacity = 0;
-        warningsToggle.gzv = hover;
+        warningsToggle.HoverEffect = hover;
         warningsToggle.Variant = 12;
-        warningsToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonToggleWarnings);
+        warningsToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonToggleWarnings);
         warningsToggle.IsClickable = true;
-        warningsToggle.hau(bmo);
-        warningsToggle.nia(bmx);
-        OverlayGroup.gej(warningsToggle);
+        warningsToggle.AddClickHandler(bmo);
+        warningsToggle.AddHoverHandler(bmx);
+        OverlayGroup.Add(warningsToggle);
 
         // The hover colours follow the compact setting. When it is on, the icon stays white on
         // hover. When it is off, it goes from gray to pink.
         hover = new Transformation(ConfigBindings.EnableCompactMode ? Color.White : Color.Gray, ConfigBindings.EnableCompactMode ? Color.White : Color.Pink, 0, 100);
-        compactToggle = new Sprite(TextureLoader.iah(ConfigBindings.EnableCompactMode ? StringTable.Lookup(1402550642) : StringTable.Lookup(1402550599), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(210, 474), 0.98f, true, ConfigBindings.EnableCompactMode ? Color.White : Color.Gray, null);
+        compactToggle = new Sprite(TextureLoader.Load(ConfigBindings.EnableCompactMode ? StringTable.Lookup(1402550642) : StringTable.Lookup(1402550599), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(210, 474), 0.98f, true, ConfigBindings.EnableCompactMode ? Color.White : Color.Gray, null);
         slidingSprites.Add(compactToggle);
         compactToggle.Opacity = 0;
-        compactToggle.gzv = hover;
-        compactToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonPM);
+        compactToggle.HoverEffect = hover;
+        compactToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonPM);
         compactToggle.Variant = 12;
         compactToggle.IsClickable = true;
-        compactToggle.hau(bmo);
-        compactToggle.nia(qjo);
-        OverlayGroup.gej(compactToggle);
+        compactToggle.AddClickHandler(bmo);
+        compactToggle.AddHoverHandler(qjo);
+        OverlayGroup.Add(compactToggle);
 
         // Same pattern as the compact toggle, but driven by EnableBackgroundDim, which also picks
         // the texture.
         hover = new Transformation(ConfigBindings.EnableBackgroundDim ? Color.White : Color.Gray, ConfigBindings.EnableBackgroundDim ? Color.White : Color.Pink, 0, 100);
-        dimToggle = new Sprite(TextureLoader.iah(ConfigBindings.EnableBackgroundDim ? StringTable.Lookup(1402550533) : StringTable.Lookup(1402550556), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(150, 474), 0.98f, true, ConfigBindings.EnableBackgroundDim ? Color.White : Color.Gray, null);
+        dimToggle = new Sprite(TextureLoader.Load(ConfigBindings.EnableBackgroundDim ? StringTable.Lookup(1402550533) : StringTable.Lookup(1402550556), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(150, 474), 0.98f, true, ConfigBindings.EnableBackgroundDim ? Color.White : Color.Gray, null);
         slidingSprites.Add(dimToggle);
         dimToggle.Opacity = 0;
-        dimToggle.gzv = hover;
+        dimToggle.HoverEffect = hover;
         dimToggle.Variant = 12;
-        dimToggle.haf = LocalisationManager.GetString(FenvivikString.ButtonLocalSE);
+        dimToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonLocalSE);
         dimToggle.IsClickable = true;
-        dimToggle.hau(bmo);
-        dimToggle.nia(qjn);
-        OverlayGroup.gej(dimToggle);
+        dimToggle.AddClickHandler(bmo);
+        dimToggle.AddHoverHandler(qjn);
+        OverlayGroup.Add(dimToggle);
 
         // Each sprite in slidingSprites gets a Velocity of its current Offset moved 80 units down.
         // This runs after every sprite that slides has been added, so any sprite added later is
@@ -374,33 +374,33 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         serverLabel.Parent = StringTable.Lookup(1402550315);
         serverLabel.Opacity = 0;
         serverLabel.Variant = 12;
-        OverlayGroup.gej(serverLabel);
+        OverlayGroup.Add(serverLabel);
 
         // Subtitle line placed under the title.
         serverLabel = new TextSprite(LocalisationManager.GetString(FenvivikString.BanchoMenuSubtitle), 16, new Vector2(4, 26), 0.955f, true, new Color(255, 255, 255, 255));
         serverLabel.Parent = StringTable.Lookup(1402550315);
         serverLabel.Opacity = 0;
         serverLabel.Variant = 12;
-        OverlayGroup.gej(serverLabel);
+        OverlayGroup.Add(serverLabel);
 
 
         FooterLabel = new TextSprite(string.Empty, 12, footerPosition, 0.975f, true, Color.White);
-        FooterLabel.maxSize = new Vector2(GameBase.oiy.dfs(), 13.5f);
+        FooterLabel.maxSize = new Vector2(GameBase.Window.GetWidth(), 13.5f);
         FooterLabel.Parent = StringTable.Lookup(1402550573);
         FooterLabel.Alignment = DrawLayer.Foreground;
-        FooterLabel.mro(Color.Black);
+        FooterLabel.SetBackgroundColour(Color.Black);
         FooterLabel.Opacity = 0;
-        OverlayGroup.gej(FooterLabel);
+        OverlayGroup.Add(FooterLabel);
 
 
-        textInput = new TextInputOverlay(OverlayGroup, new Vector2(2, 466), InputState.lcm)
+        textInput = new TextInputOverlay(OverlayGroup, new Vector2(2, 466), InputState.imeTextBox)
         {
             IsInteractive = false
         };
         // bnj runs once now to set the starting state, then is registered with GameBase.olq so it
         // runs again later.
         bnj();
-        GameBase.olq(bnj);
+        GameBase.AddResizeHandler(bnj);
 
         // Set last, so IsLoaded is only true once every sprite, scroller and the text input exist.
         IsLoaded = true;
@@ -442,7 +442,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         {
             // Tabs are rebuilt only when more than 400 units of GameBase.ogz have passed since
             // lastTabRefreshTime. This keeps the rebuild from running every frame.
-            if (GameBase.ogz - lastTabRefreshTime > 400)
+            if (GameBase.Time - lastTabRefreshTime > 400)
             {
                 qjj();
                 ChannelTabs.rle();

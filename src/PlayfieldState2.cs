@@ -60,4 +60,17 @@ internal sealed class PlayfieldState2 : HitObjectManager
         }
         base.Dispose();
     }
+
+    internal override HitObjectFactory CreatePlayfield()
+    {
+        return new PatternGenerator(this);
+    }
+
+    /// <summary>
+    /// The stage column a beatmap column plays in.
+    /// </summary>
+    internal int GetColumn(int column)
+    {
+        return ColumnCount > 0 ? System.Math.Min(column, ColumnCount - 1) : column;
+    }
 }

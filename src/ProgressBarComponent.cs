@@ -35,19 +35,19 @@ internal sealed partial class ProgressBarComponent : fenvivik.Framework.GameComp
         ProgressBar.Size = new Vector2(150f, 3f);
         ProgressBar.HoverEffect = new Transformation(new Color(40, 40, 40), new Color(60, 60, 60), 0, 100);
         ProgressBar.IsClickable = true;
-        ProgressBar.ToolTip = StringTable.Lookup(1402529818);
+        ProgressBar.HoverText = StringTable.Lookup(1402529818);
         ProgressBar.OnClick += onProgressBarClick;
-        ProgressBar.AlwaysDraw = false;
+        ProgressBar.IsStatic = false;
         // Both start invisible and are shown by a toggle elsewhere.
         ProgressBar.Opacity = 0f;
 
         ProgressFill = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(-75f, 21f), 0.97f, true, Color.White, StringTable.Lookup(1402473541));
         ProgressFill.Scale = 1.6f;
         ProgressFill.Size = new Vector2(0f, 3f);
-        ProgressFill.AlwaysDraw = false;
+        ProgressFill.IsStatic = false;
         ProgressFill.Opacity = 0f;
 
-        KeyboardHandler.Register(new KeyboardHandler.KeyPressFilter(onKeyPressed));
+        KeyboardHandler.AddFilter(new KeyboardHandler.KeyPressFilter(onKeyPressed));
     }
 
     public override void Update()
@@ -66,8 +66,65 @@ internal sealed partial class ProgressBarComponent : fenvivik.Framework.GameComp
         // gives 0.25 × 150 = 37.5 units of fill, before the 1.6 scale. Negative positions are
         // clamped to an empty fill.
         if (TimingHelper.GetLength() > 0)
-            ProgressFill.Size = new Vector2(Math.Max(0f, (float)TimingHelper.Position / TimingHelper.GetLength()) * 150f, 3f);
+            ProgressFill.Size = new Vector2(Math.Max(0f, (float)TimingHelper.CurrentTime / TimingHelper.GetLength()) * 150f, 3f);
 
         base.Update();
+    }
+
+    private static bool visible;
+
+    /// <summary>
+    /// Shows or hides the bar, at once or with a 200 ms fade.
+    /// </summary>
+    internal static void Toggle(bool show, bool instant)
+    {
+        visible = show;
+        if (ProgressBar == null)
+            return;
+        int duration = instant ? 0 : 200;
+        foreach (Sprite s in new Sprite[] { ProgressBar, ProgressFill })
+        {
+            if (show)
+                s.FadeIn(duration, EasingType.None, 0);
+            else
+                s.FadeOut(duration, EasingType.None, 0);
+        }
+    }
+
+    private static bool isVisible()
+    {
+        return visible && ProgressBar != null;
+    }
+
+    // Puts the bar and fill in the overlay layer and starts the fill from the current position.
+    private static void refresh()
+    {
+        initialized = true;
+        if (!OverlayTweenA.Items.Contains(ProgressBar))
+        {
+            OverlayTweenA.Add(ProgressBar);
+            OverlayTweenA.Add(ProgressFill);
+        }
+        ProgressFill.Size = new Vector2(0f, 3f);
+    }
+
+    private static void onProgressBarClick(object sender, EventArgs e)
+    {
+        TimingHelper.TogglePause();
+    }
+
+    private static bool onKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key != Microsoft.Xna.Framework.Input.Keys.MediaPlayPause || !isVisible())
+            return false;
+        TimingHelper.TogglePause();
+        return true;
+    }
+
+    // The game loop draws the bar above the screen.
+    internal static void Draw()
+    {
+        OverlayTweenA.Draw();
+        OverlayTweenB.Draw();
     }
 }

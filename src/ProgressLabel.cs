@@ -17,14 +17,14 @@ internal sealed partial class ProgressLabel : IDisposable
     public ProgressLabel(string message)
     {
         // The text starts empty and is centred on the screen at height 240.
-        this.text = new TextSprite(string.Empty, 14f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 240f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-        this.text.hac = Anchor.Centre;
-        this.backgroundManager.gej(new Sprite(TextureLoader.iah(StringTable.Lookup(1402560588), SkinSource.Fenvivik, null), Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White));
+        this.text = new TextSprite(string.Empty, 14f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 240f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        this.text.Origin = Anchor.Centre;
+        this.backgroundManager.Add(new Sprite(TextureLoader.Load(StringTable.Lookup(1402560588), SkinSource.Fenvivik, null), Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White));
         this.indicator = this.AddLabel(new Microsoft.Xna.Framework.Graphics.Color(255, 96, 171));
-        this.indicator.nia(2000);
+        this.indicator.FadeIn(2000);
         // Adds 70 to the indicator's vertical velocity so it drifts down over time.
         this.indicator.Velocity.Y = this.indicator.Velocity.Y + 70f;
-        this.backgroundManager.gej(this.indicator);
+        this.backgroundManager.Add(this.indicator);
         this.AddLabel(message);
     }
 

@@ -29,7 +29,7 @@ internal sealed partial class MatchInfoPanel
         // starts just below it.
         vector.Y += (int)titleText.MeasureText().Y;
         TextSprite nameText = new TextSprite(MatchInfoPanel.displayName + StringTable.Lookup(1402535097), 10f, new Microsoft.Xna.Framework.Vector2(0f, vector.Y), h, true, Microsoft.Xna.Framework.Graphics.Color.White);
-        nameText.SetTextShadow(true);
+        nameText.SetShadow(true);
         e.Add(nameText);
         vector.Y += (int)nameText.MeasureText().Y;
         e.Add(new Sprite(fenvivik.GameBase.WhitePixel, (SpriteType)6, Anchor.TopLeft, (Origin2)0, new Microsoft.Xna.Framework.Vector2(0f, vector.Y), h, true, new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, 127), null)
@@ -358,6 +358,68 @@ internal sealed partial class ModeButtonsOverlay : fenvivik.Framework.DrawableGa
         this.musicSlider.Release();
         this.effectsSlider.Release();
     }
+
+    // A slider's click makes it the one that changes.
+    private void OnValueChanged(object sender, EventArgs e)
+    {
+        VolumeSlider slider = sender as VolumeSlider;
+        if (slider != null)
+            this.activeSlider = slider;
+        this.showAll();
+    }
+
+    private void OnHover(object sender, EventArgs e)
+    {
+        this.showAll();
+    }
+
+    private void showAll()
+    {
+        this.lastChangeTime = fenvivik.GameBase.Time;
+        foreach (VolumeSlider slider in this.sliders)
+            slider.SetActive(true);
+    }
+
+    /// <summary>
+    /// Changes the active slider's volume by the amount and shows the overlay; input (the wheel or
+    /// the volume keys) calls this.
+    /// </summary>
+    internal void ChangeVolume(int amount)
+    {
+        this.showAll();
+        this.activeSlider.Change(amount);
+    }
+
+    // While the sliders show, mouse presses and releases go to them instead of the screen below.
+    private bool OnPrimaryDown(object sender, EventArgs e)
+    {
+        return this.activeSlider.IsActive();
+    }
+
+    private bool OnPrimaryUp(object sender, EventArgs e)
+    {
+        return this.activeSlider.IsActive();
+    }
+
+    private bool OnSecondaryDown(object sender, EventArgs e)
+    {
+        return this.activeSlider.IsActive();
+    }
+
+    private bool OnSecondaryUp(object sender, EventArgs e)
+    {
+        return this.activeSlider.IsActive();
+    }
+
+    private bool OnTertiaryDown(object sender, EventArgs e)
+    {
+        return this.activeSlider.IsActive();
+    }
+
+    private bool OnTertiaryUp(object sender, EventArgs e)
+    {
+        return this.activeSlider.IsActive();
+    }
 }
 
 internal static class TimingValues
@@ -397,7 +459,7 @@ internal sealed partial class BottomBar
         // and the window ratio. For example, with scale 1 and ratio 1.5, num is 720.
         float num = 1080f / (ScreenLayout.ScaleFactor * fenvivik.GameBase.Window.GetRatio());
         e.Add(this.background = new Sprite(TextureLoader.Load(System.IO.Path.Combine(StartupScreen.GetSkinFolder(), StringTable.Lookup(1402534647)), fenvivik.Graphics.Skinning.SkinSource.Skin, null), (SpriteType)7, Anchor.BottomCentre, (Origin2)0, new Microsoft.Xna.Framework.Vector2(0f, num), h, true, Microsoft.Xna.Framework.Graphics.Color.White, null));
-        this.background.ConfigureFade(false, true);
+        this.background.SetVisibleState(false, true);
         e.Add(this.cornerSprite = new Sprite(TextureLoader.Load(System.IO.Path.Combine(StartupScreen.GetSkinFolder(), StringTable.Lookup(1402534627)), fenvivik.Graphics.Skinning.SkinSource.Skin, null), (SpriteType)8, Anchor.BottomRight, (Origin2)0, new Microsoft.Xna.Framework.Vector2(0f, num), h + 0.0001f, true, Microsoft.Xna.Framework.Graphics.Color.White, null)
         {
             Opacity = 0f
@@ -472,8 +534,8 @@ internal sealed partial class OptionsScreen : FadeOverlay
         }
         this.levelDropdown.AddValueChangedHandler(new EventHandler(this.OnLevelChanged));
         this.levelCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)1156), new Microsoft.Xna.Framework.Vector2((float)(num + 105), (float)num2), 0.8f, false);
-        this.levelCheckBox.SetCallback(new ObjectFlagCallback(this.OnLevelCheckChanged));
-        this.overlayContainer.Add(this.levelCheckBox.SpriteCollection);
+        this.levelCheckBox.AddCheckedHandler(new ObjectFlagCallback(this.OnLevelCheckChanged));
+        this.overlayContainer.Add(this.levelCheckBox.Sprites);
         // The template group starts at a fixed y of 300. Each checkbox below it moves down 35
         // units (num3).
         num2 = 300;
@@ -483,16 +545,16 @@ internal sealed partial class OptionsScreen : FadeOverlay
         this.templateDropdown.AddOption(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)407), (object)2);
         this.templateDropdown.AddValueChangedHandler(new EventHandler(this.OnTemplateChanged));
         this.templateCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)1157), new Microsoft.Xna.Framework.Vector2((float)(num + 105), (float)num2), 0.8f, false);
-        this.templateCheckBox.SetCallback(new ObjectFlagCallback(this.OnTemplateCheckChanged));
-        this.overlayContainer.Add(this.templateCheckBox.SpriteCollection);
+        this.templateCheckBox.AddCheckedHandler(new ObjectFlagCallback(this.OnTemplateCheckChanged));
+        this.overlayContainer.Add(this.templateCheckBox.Sprites);
         num2 += num3;
         this.firstCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)337), new Microsoft.Xna.Framework.Vector2((float)num, (float)num2), 0.8f, false);
-        this.firstCheckBox.SetCallback(new ObjectFlagCallback(this.OnFirstCheckChanged));
-        this.overlayContainer.Add(this.firstCheckBox.SpriteCollection);
+        this.firstCheckBox.AddCheckedHandler(new ObjectFlagCallback(this.OnFirstCheckChanged));
+        this.overlayContainer.Add(this.firstCheckBox.Sprites);
         num2 += num3;
         this.secondCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)338), new Microsoft.Xna.Framework.Vector2((float)num, (float)num2), 0.8f, false);
-        this.secondCheckBox.SetCallback(new ObjectFlagCallback(this.OnSecondCheckChanged));
-        this.overlayContainer.Add(this.secondCheckBox.SpriteCollection);
+        this.secondCheckBox.AddCheckedHandler(new ObjectFlagCallback(this.OnSecondCheckChanged));
+        this.overlayContainer.Add(this.secondCheckBox.Sprites);
         // The default level is applied after all the handlers and checkboxes exist. Its false
         // argument is passed to SetValue along with it.
         this.levelDropdown.SetValue(this.defaultLevel, false);
@@ -708,7 +770,7 @@ internal sealed partial class KeyCounterOverlay : fenvivik.Framework.DrawableGam
                 return;
             }
             TextSprite text = new TextSprite(this.GetKeyName(), 12f, e, 1f, true, SkinResources.DefaultSkin.Colours[StringTable.Lookup(1402562643)]);
-            text.TextAnchor = Anchor.Centre;
+            text.Origin = Anchor.Centre;
             this.nameText = text;
             text.SetBorderColour(Microsoft.Xna.Framework.Graphics.Color.White);
             this.sprites.Add(this.nameText);
@@ -777,7 +839,7 @@ internal sealed partial class KeyCounterOverlay : fenvivik.Framework.DrawableGam
         // Mouse counters light up only when mouse buttons are allowed, or when blur effects are
         // turned off.
         bool flag = InputState.MouseButtonsAllowed() || !ConfigBindings.EnableBlurEffects;
-        switch (Player.GetPlayMode())
+        switch (Player.GetCurrentMode())
         {
         case (fenvivik_common.PlayModes)0:
             // In mode 0 a physical mouse click and a key mapped to a mouse button are told apart
@@ -917,6 +979,68 @@ internal sealed class KeyboardHandler : IStateProvider
     private static KeyboardHandler.KeyPressFilter keyUpFilter;
 
     private static KeyboardHandler.KeyStateFilter keyStateFilter;
+
+    internal static bool ControlPressed => InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.LeftControl) || InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.RightControl);
+
+    internal static void AddFilter(KeyboardHandler.KeyPressFilter filter) => keyDownFilter += filter;
+    internal static void RemoveFilter(KeyboardHandler.KeyPressFilter filter) => keyDownFilter -= filter;
+    internal static void AddStateFilter(KeyboardHandler.KeyStateFilter filter) => keyStateFilter += filter;
+    internal static void RemoveStateFilter(KeyboardHandler.KeyStateFilter filter) => keyStateFilter -= filter;
+
+    /// <summary>
+    /// A key went down (from the window, or sent by the game itself): the newest filter sees it
+    /// first and one that returns true stops the rest.
+    /// </summary>
+    internal static bool dgd(Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (isSuspended || key == Microsoft.Xna.Framework.Input.Keys.None)
+            return false;
+        if (!InputState.pressedKeys.Contains(key))
+            InputState.pressedKeys.Add(key);
+        bool handled = Raise(keyStateFilter, f => f(null, key, true)) || Raise(keyDownFilter, f => f(null, key));
+        handled |= InputState.ldm(GameState.KeyPress);
+        return handled;
+    }
+
+    internal static void OnKeyUp(Microsoft.Xna.Framework.Input.Keys key)
+    {
+        InputState.pressedKeys.Remove(key);
+        Raise(keyStateFilter, f => f(null, key, false));
+        Raise(keyUpFilter, f => f(null, key));
+        InputState.ldm(GameState.KeyRelease);
+    }
+
+    static bool Raise<T>(T chain, System.Func<T, bool> call) where T : System.Delegate
+    {
+        if (chain == null)
+            return false;
+        System.Delegate[] list = chain.GetInvocationList();
+        for (int i = list.Length - 1; i >= 0; i--)
+            if (call((T)list[i]))
+                return true;
+        return false;
+    }
+
+    /// <summary>
+    /// Maps a window key code to the game's key, telling the left and right modifier keys apart.
+    /// </summary>
+    internal static Microsoft.Xna.Framework.Input.Keys FromWindowKey(System.Windows.Forms.Keys code)
+    {
+        switch (code)
+        {
+            case System.Windows.Forms.Keys.ShiftKey: return Microsoft.Xna.Framework.Input.Keys.LeftShift;
+            case System.Windows.Forms.Keys.ControlKey: return Microsoft.Xna.Framework.Input.Keys.LeftControl;
+            case System.Windows.Forms.Keys.Menu: return Microsoft.Xna.Framework.Input.Keys.LeftAlt;
+            case System.Windows.Forms.Keys.Return: return Microsoft.Xna.Framework.Input.Keys.Enter;
+            default: return (Microsoft.Xna.Framework.Input.Keys)(int)(code & System.Windows.Forms.Keys.KeyCode);
+        }
+    }
+
+    internal override bool IsRunning() => !isSuspended;
+    internal override void Process() { }
+    internal override void SetActive(bool active) { }
+    internal override bool IsComplete() => false;
+    internal override int GetProgress() => InputState.pressedKeys.Count;
 }
 
 internal sealed class PlaybackState

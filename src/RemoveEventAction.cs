@@ -32,11 +32,11 @@ internal sealed class RemoveEventAction : EventAction
         {
             case State.Undo:
                 foreach (TimelineItem item in removedObjects)
-                    ActiveManager.EventManager.AddEvent(item);
+                    ActiveManager.DesignStore.AddEvent(item);
                 break;
             case State.Redo:
                 foreach (TimelineItem item in removedObjects)
-                    ActiveManager.EventManager.RemoveEvent(item);
+                    ActiveManager.DesignStore.RemoveEvent(item);
                 break;
         }
         RefreshEventList();

@@ -33,15 +33,15 @@ internal sealed class RemoveHitObjectsAction : HitObjectAction
         {
             case State.Undo:
                 foreach (HitObject2 hitObject in removedObjects)
-                    ActiveManager.HitObjectManager.Add(hitObject, false, true);
+                    ActiveManager.ComposeStore.Add(hitObject, false, true);
                 break;
             case State.Redo:
                 foreach (HitObject2 hitObject in removedObjects)
-                    ActiveManager.HitObjectManager.Remove(hitObject, false);
+                    ActiveManager.ComposeStore.Remove(hitObject, false);
                 break;
         }
-        ActiveManager.Editor.Timeline.Invalidate();
-        ActiveManager.HitObjectManager.Sort(true);
-        ActiveManager.HitObjectManager.UpdateStacking();
+        ActiveManager.Editor.ModeLayer.Refresh();
+        ActiveManager.ComposeStore.Sort(true);
+        ActiveManager.ComposeStore.UpdateStacking();
     }
 }

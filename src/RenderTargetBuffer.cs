@@ -85,4 +85,56 @@ internal sealed partial class RenderTargetBuffer : IDisposable
         Dispose(true);
         GC.SuppressFinalize(this);
     }
+
+    private void SetTexture(PixelTexture pixelTexture) => texture = pixelTexture;
+
+    internal TextureGl GetTexture() => texture;
+
+    internal int GetWidth() => texture.Width;
+
+    internal int GetHeight() => texture.Height;
+
+    internal static int GetFramebufferTotal() => framebufferTotal;
+
+    private static void SetFramebufferTotal(int total) => framebufferTotal = total;
+
+    internal static int GetRenderbufferTotal() => renderbufferTotal;
+
+    private static void SetRenderbufferTotal(int total) => renderbufferTotal = total;
+
+    /// <summary>
+    /// The part of the texture drawn into (all of it when null) and the offset of what is drawn.
+    /// </summary>
+    internal void Prepare(Rectangle? bounds, Vector2? drawOffset)
+    {
+        drawBounds = bounds ?? textureBounds;
+        offset = drawOffset ?? Vector2.Zero;
+    }
+
+    private void Dispose(bool disposing)
+    {
+        if (disposed)
+            return;
+        disposed = true;
+        int oldFrame = frameBuffer;
+        int oldRender = renderBuffer;
+        TextureGl oldTexture = texture;
+        // GL objects are freed on the game thread, which owns the context.
+        fenvivik.GameBase.Scheduler.Add(delegate
+        {
+            if (oldFrame >= 0)
+            {
+                GL.DeleteFramebuffer(oldFrame);
+                SetFramebufferTotal(GetFramebufferTotal() - 1);
+            }
+
+            if (oldRender >= 0)
+            {
+                GL.DeleteRenderbuffer(oldRender);
+                SetRenderbufferTotal(GetRenderbufferTotal() - 1);
+            }
+
+            oldTexture.Dispose();
+        }, false);
+    }
 }

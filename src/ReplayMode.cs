@@ -25,7 +25,7 @@ internal sealed partial class ReplayMode : DisposableComponent
 
     public override void Dispose()
     {
-        InputState.Cursor.Tint = Color.White;
+        InputState.cursorSprite.Tint = Color.White;
         InputState.AllowInput = true;
         InputState.SetOverride(false);
         ClearSprites();

@@ -53,7 +53,7 @@ internal sealed partial class ResultsScreen : FadeOverlay
         bool hasRank = _rank > -1;
 
         TextSprite text = new TextSprite(hasRank ? StringTable.Lookup(1402504274) + _rank.ToString() + StringTable.Lookup(1402504313) : StringTable.Lookup(1402504421), hasRank ? 22 : 18, new Vector2(x, _offsetY), 0.95f, true, hasRank ? new Color(255, 203, 33) : new Color(64, 51, 8));
-        text.Anchor = Anchor.Centre;
+        text.Origin = Anchor.Centre;
         Transformation fadeIn = new Transformation(TransformType.Fade, 0f, 1f, 0, 400, EasingType.None);
         text.Transformations.Add(fadeIn);
         AddSprite(text);
@@ -109,7 +109,7 @@ internal sealed partial class ResultsScreen : FadeOverlay
                 _onlineRankText.Transformations.Add(new Transformation(TransformType.Scale, 1.1f, 1f, 2400, 3600, EasingType.In));
                 _onlineRankText.Transformations[_onlineRankText.Transformations.Count - 1].IsLooped = true;
                 _onlineRankText.Transformations[_onlineRankText.Transformations.Count - 1].Sequence = 1200;
-                _onlineRankText.Anchor = Anchor.Centre;
+                _onlineRankText.Origin = Anchor.Centre;
                 overlayContainer.Add(_onlineRankText);
             }
             else
@@ -136,8 +136,8 @@ internal sealed partial class ResultsScreen : FadeOverlay
         AddSprite(scoreOverlay);
 
         _statusText = new TextSprite(StringTable.Lookup(1402504526), 16f, new Vector2(width / 2, 355f), 0.98f, true, Color.White);
-        _statusText.Anchor = Anchor.Centre;
-        _statusText.SetDefaultColour(Color.OrangeRed);
+        _statusText.Origin = Anchor.Centre;
+        _statusText.SetTextColour(Color.OrangeRed);
         overlayContainer.Add(_statusText);
 
         int offset = 25;
@@ -178,7 +178,7 @@ internal sealed partial class ResultsScreen : FadeOverlay
                 _onlineRankText.SetText(StringTable.Lookup(1402510081) + _score.Position.ToString() + StringTable.Lookup(1402510542));
                 _onlineRankText.Transformations.Add(new Transformation(TransformType.Scale, 1f, 1.1f, GameBase.Time, GameBase.Time + 100, EasingType.Out));
                 _onlineRankText.Transformations.Add(new Transformation(TransformType.Scale, 1.1f, 1f, GameBase.Time + 100, GameBase.Time + 200, EasingType.In));
-                _onlineRankText.SetDefaultColour(Color.YellowGreen);
+                _onlineRankText.SetTextColour(Color.YellowGreen);
             }
             else
             {
@@ -211,7 +211,7 @@ internal sealed partial class ResultsScreen : FadeOverlay
 
             for (int i = 0; i < 10; i++)
             {
-                _stars[i].TransitionColour(i <= track ? Color.White : _stars[i].Parent == null ? new Color(35, 162, 255) : (Color)_stars[i].Parent, 100, false, EasingType.None);
+                _stars[i].FadeColour(i <= track ? Color.White : _stars[i].Parent == null ? new Color(35, 162, 255) : (Color)_stars[i].Parent, 100, false, EasingType.None);
             }
         }
     }

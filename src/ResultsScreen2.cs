@@ -35,49 +35,49 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     /// </summary>
     public override void Initialize()
     {
-        KeyboardHandler.dgd(new KeyboardHandler.KeyStateFilter(fav));
-        InputState.ldm(GameState.KeyPress, new fenvivik.Input.InputHandlerDelegate(fav), MatrixElement.High, InputMode.Default);
-        InputState.ldm(GameState.Click, new fenvivik.Input.InputHandlerDelegate(faw), MatrixElement.High, InputMode.Default);
+        KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(fav));
+        InputState.RegisterHandler(GameState.KeyPress, new fenvivik.Input.InputHandlerDelegate(fav), MatrixElement.High, InputMode.Default);
+        InputState.RegisterHandler(GameState.Click, new fenvivik.Input.InputHandlerDelegate(faw), MatrixElement.High, InputMode.Default);
 
         spriteManager = new SpriteManager2(true);
         backOverlay = new BackOverlay(HandlerCache.cachedHandler ?? (HandlerCache.cachedHandler = new System.EventHandler(HandlerCache.Shared.fbb)), true, false);
-        spriteManager.gej<Sprite>(backOverlay.Elements);
+        spriteManager.Add<Sprite>(backOverlay.Elements);
 
-        TextSprite description = new TextSprite(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)420), 16f, new Vector2(fenvivik.GameBase.oiy.dfs() / 2, 400f), new Vector2(500f, 0f), 0.8f, true, Color.White, false);
+        TextSprite description = new TextSprite(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)420), 16f, new Vector2(fenvivik.GameBase.Window.GetWidth() / 2, 400f), new Vector2(500f, 0f), 0.8f, true, Color.White, false);
         description.Alignment = DrawLayer.Centre;
-        description.hac = Anchor.TopCentre;
-        spriteManager.gej(description);
+        description.Origin = Anchor.TopCentre;
+        spriteManager.Add(description);
 
-        metronome = new Sprite(TextureLoader.iah(StringTable.Lookup(1402529392), SkinSource.All, null), SpriteType.Stage, Anchor.Centre, Origin2.Default, new Vector2(fenvivik.GameBase.oiy.dfs() / 2, 240f), 0.8f, true, Color.White, null);
+        metronome = new Sprite(TextureLoader.Load(StringTable.Lookup(1402529392), SkinSource.All, null), SpriteType.Stage, Anchor.Centre, Origin2.Default, new Vector2(fenvivik.GameBase.Window.GetWidth() / 2, 240f), 0.8f, true, Color.White, null);
         metronome.Size = new Vector2(0.1f, 2f);
-        spriteManager.gej(metronome);
+        spriteManager.Add(metronome);
 
         offsetText = new TextSprite(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)421), 30f, new Vector2(50f, 20f), 0.8f, true, Color.White);
-        spriteManager.gej(offsetText);
+        spriteManager.Add(offsetText);
         // The label variable is reused for the value, placed just to the right of the measured
         // label text.
-        offsetText = new TextSprite(ConfigBindings.PreviewDelayMs.ToString(), 30f, new Vector2(50f + offsetText.__n86b52175172e617469e0d7a0().X, 20f), 0.8f, true, Color.YellowGreen);
-        offsetText.mrm(true);
-        spriteManager.gej(offsetText);
+        offsetText = new TextSprite(ConfigBindings.PreviewDelayMs.ToString(), 30f, new Vector2(50f + offsetText.MeasureText().X, 20f), 0.8f, true, Color.YellowGreen);
+        offsetText.SetBold(true);
+        spriteManager.Add(offsetText);
 
         soundCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)422), new Vector2(50f, 80f), 0.8f, false);
-        spriteManager.gej<Sprite>(soundCheckbox.iar);
-        soundCheckbox.iba(new ObjectFlagCallback(faw));
+        spriteManager.Add<Sprite>(soundCheckbox.Sprites);
+        soundCheckbox.AddCheckedHandler(new ObjectFlagCallback(faw));
 
         leftCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)423), new Vector2(50f, 60f), 0.8f, false);
-        spriteManager.gej<Sprite>(leftCheckbox.iar);
-        leftCheckbox.iba(new ObjectFlagCallback(fav));
+        spriteManager.Add<Sprite>(leftCheckbox.Sprites);
+        leftCheckbox.AddCheckedHandler(new ObjectFlagCallback(fav));
 
         rightCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)424), new Vector2(150f, 60f), 0.8f, false);
-        spriteManager.gej<Sprite>(rightCheckbox.iar);
-        rightCheckbox.iba(new ObjectFlagCallback(fax));
+        spriteManager.Add<Sprite>(rightCheckbox.Sprites);
+        rightCheckbox.AddCheckedHandler(new ObjectFlagCallback(fax));
 
         soundCheckbox.qyw();
         markers = new List<Sprite>();
 
-        if (TimingHelper.idd?.__n8a4d7fd703c3f408bb174a78() ?? false)
+        if (TimingHelper.AudioTrack?.IsPlaying() == false)
         {
-            TimingHelper.ier(BeatmapManager.qun(), false, false, true, false);
+            TimingHelper.Play(BeatmapManager.GetCurrent(), false, false, true, false);
             TimingHelper.ifc();
             TimingHelper.ifd();
         }
@@ -89,7 +89,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
 
     protected override void Dispose(bool disposing)
     {
-        KeyboardHandler.dge(new KeyboardHandler.KeyStateFilter(fav));
+        KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(fav));
         spriteManager.Dispose();
         base.Dispose(disposing);
     }
@@ -102,18 +102,18 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         // result is computed again next frame.
         if (travelDistance == 0)
         {
-            travelDistance = (int)((1120 - fenvivik.GameBase.oiy.dfs()) / 120f * TimingHelper.qzv());
+            travelDistance = (int)((1120 - fenvivik.GameBase.Window.GetWidth()) / 120f * TimingHelper.BeatLength());
         }
         if (leadIn == 0)
         {
-            leadIn = (int)((560 - fenvivik.GameBase.oiy.dfs() / 2) / 120f * TimingHelper.qzv());
+            leadIn = (int)((560 - fenvivik.GameBase.Window.GetWidth() / 2) / 120f * TimingHelper.BeatLength());
         }
         if (beatLength == 0d)
         {
-            beatLength = TimingHelper.qzv() / 2d;
+            beatLength = TimingHelper.BeatLength() / 2d;
         }
 
-        double time = TimingHelper.qzn();
+        double time = TimingHelper.BeatTime();
         // Markers spawn leadIn ahead of the beat so they arrive at the metronome on time.
         int spawnBeat = (int)((time + leadIn) / beatLength);
         if (spawnBeat > lastSpawnedBeat)
@@ -138,8 +138,8 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
             {
                 if (qsl(lastBeat))
                 {
-                    TimingHelper.ier(StringTable.Lookup(1402490214), 100, SkinSource.ExceptBeatmap);
-                    metronome.Transformations.Add(new Transformation(Color.White, Color.Black, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + 80));
+                    TimingHelper.PlaySample(StringTable.Lookup(1402490214), 100, SkinSource.ExceptBeatmap);
+                    metronome.Transformations.Add(new Transformation(Color.White, Color.Black, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 80));
                 }
             }
             else if (listening && time > lastHitTime + leadIn / 2)
@@ -152,9 +152,9 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         // is checked on the next frame.
         for (int i = 0; i < markers.Count; i++)
         {
-            if (markers[i].Velocity.X <= fenvivik.GameBase.oiy.dfs() - 560)
+            if (markers[i].Velocity.X <= fenvivik.GameBase.Window.GetWidth() - 560)
             {
-                spriteManager.gel(markers[i]);
+                spriteManager.Remove(markers[i]);
                 markers.RemoveAt(i);
             }
         }
@@ -170,7 +170,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
 
     public override void Draw()
     {
-        spriteManager.qwb();
+        spriteManager.Draw();
         base.Draw();
     }
 

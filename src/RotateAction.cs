@@ -59,4 +59,27 @@ internal sealed partial class RotateAction : ValueSwapAction
         {
         }
     }
+
+    private void ngs()
+    {
+        this.oldStartValues = new System.Collections.Generic.List<float>();
+        this.oldEndValues = new System.Collections.Generic.List<float>();
+        this.Initialize();
+    }
+
+    private void ngs(Transformation t)
+    {
+        this.oldStartValues.Add(t.Value);
+        this.oldEndValues.Add(t.EndValue);
+        this.startOffsets.Add(t.StartTime);
+        this.endOffsets.Add(t.EndTime);
+    }
+
+    private sealed partial class SelectionFilterCache
+    {
+        internal bool IsRotation(Transformation t)
+        {
+            return t.Type == TransformType.Rotation;
+        }
+    }
 }

@@ -32,7 +32,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                 this.newStates = new System.Collections.Generic.List<fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch>();
             }
 
-            this.fkx(new HitObjectAction.HitObjectHandler(this.StoreAllSamples));
+            this.Mutate(new HitObjectAction.HitObjectHandler(this.StoreAllSamples));
         }
         else
         {
@@ -44,7 +44,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                     this.oldStates = new System.Collections.Generic.List<fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch>();
                 }
 
-                this.fkx(new HitObjectAction.HitObjectHandler(this.StoreSampleSets));
+                this.Mutate(new HitObjectAction.HitObjectHandler(this.StoreSampleSets));
             }
             else
             {
@@ -56,7 +56,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                         this.newStates = new System.Collections.Generic.List<fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch>();
                     }
 
-                    this.fkx(new HitObjectAction.HitObjectHandler(this.StoreAdditionSets));
+                    this.Mutate(new HitObjectAction.HitObjectHandler(this.StoreAdditionSets));
                 }
             }
         }
@@ -282,14 +282,52 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
             }
         }
 
-        ActiveManager.ozk.ModeLayer.cip(this.changedObjects);
+        ActiveManager.Editor.ModeLayer.cip(this.changedObjects);
         // Stored indices reselect the slider's sample points and apply only to the first changed
         // object.
         if (this.StoredIndices != null && this.StoredIndices.Count > 0)
         {
-            ActiveManager.ozk.ModeLayer.cip((SliderObject)this.changedObjects[0], this.StoredIndices, 0);
+            ActiveManager.Editor.ModeLayer.cip((SliderObject)this.changedObjects[0], this.StoredIndices, 0);
         }
 
-        ActiveManager.ozk.ModeLayer.cjs();
+        ActiveManager.Editor.ModeLayer.cjs();
+    }
+
+    private void StoreAllSamples(HitObject2 hitObject)
+    {
+        StoreSampleSets(hitObject);
+        StoreAdditionSets(hitObject);
+    }
+
+    private void StoreSampleSets(HitObject2 hitObject)
+    {
+        this.addedObjects2.Add(new fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch(hitObject.HeadSprite));
+        SliderObject slider = hitObject as SliderObject;
+        if (slider != null)
+        {
+            this.oldStates.Add(new fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch(slider.SegmentSamples));
+        }
+    }
+
+    private void StoreAdditionSets(HitObject2 hitObject)
+    {
+        this.removedObjects2.Add(new fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch(hitObject.TailSprite));
+        SliderObject slider = hitObject as SliderObject;
+        if (slider != null)
+        {
+            this.newStates.Add(new fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch(slider.RepeatSamples));
+        }
+    }
+
+    private bool SamplesDiffer(System.Collections.Generic.List<HitObjectItem> samples, fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch batch)
+    {
+        for (int i = 0; i < samples.Count; i++)
+        {
+            if (samples[i] != batch.pci(i))
+            {
+                return true;
+            }
+        }
+        return false;
     }
 }

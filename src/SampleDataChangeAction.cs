@@ -36,7 +36,7 @@ internal sealed partial class SampleDataChangeAction : HitObjectAction2
                 hitIndices = new List<int>();
                 customSets = new List<CustomSet>();
             }
-            ProcessObjects(new HitObjectAction.HitObjectHandler(StoreAllData));
+            Mutate(new HitObjectAction.HitObjectHandler(StoreAllData));
         }
         else if (HasModifier(Modifier.IncludeSpecial))
         {
@@ -45,13 +45,13 @@ internal sealed partial class SampleDataChangeAction : HitObjectAction2
                 sampleNames = new List<string>();
                 hitIndices = new List<int>();
             }
-            ProcessObjects(new HitObjectAction.HitObjectHandler(StoreSampleData));
+            Mutate(new HitObjectAction.HitObjectHandler(StoreSampleData));
         }
         else
         {
             if (initializeStorage)
                 customSets = new List<CustomSet>();
-            ProcessObjects(new HitObjectAction.HitObjectHandler(StoreCustomSetData));
+            Mutate(new HitObjectAction.HitObjectHandler(StoreCustomSetData));
         }
         return true;
     }
@@ -132,5 +132,24 @@ internal sealed partial class SampleDataChangeAction : HitObjectAction2
             ListHelper.Swap<CustomSet>(customSets, index, ref hitObject.Judgement);
             index++;
         }
+    }
+
+    private void StoreAllData(HitObject2 hitObject)
+    {
+        StoreSampleData(hitObject);
+        customSets.Add(hitObject.Judgement);
+    }
+
+    private void StoreSampleData(HitObject2 hitObject)
+    {
+        repeatCounts.Add(hitObject.Repeats);
+        sampleNames.Add(hitObject.SampleName);
+        hitIndices.Add(hitObject.LastHitIndex);
+    }
+
+    private void StoreCustomSetData(HitObject2 hitObject)
+    {
+        repeatCounts.Add(hitObject.Repeats);
+        customSets.Add(hitObject.Judgement);
     }
 }

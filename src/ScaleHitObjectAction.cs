@@ -63,7 +63,7 @@ internal partial class ScaleHitObjectAction : HitObjectAction
             controlPoints = new List<Vector2>();
             lengths = new List<double>();
         }
-        fkx(new HitObjectHandler(lia));
+        Mutate(new HitObjectHandler(lia));
         return true;
     }
     /// <summary>
@@ -91,7 +91,7 @@ internal partial class ScaleHitObjectAction : HitObjectAction
                 previous = sliderTemp.BasePosition;
                 // Moves the combo circle before the slider's own position is set, and the path is
                 // rebuilt after the length swap.
-                sliderTemp.ComboInfo.__n7ffb0ffda802c5149a3984f5(positions[objectIndex], false);
+                sliderTemp.ComboInfo.SetPosition(positions[objectIndex], false);
                 sliderTemp.Position = sliderTemp.BasePosition = positions[objectIndex];
                 ListHelper.Swap(lengths, sliderIndex, ref sliderTemp.SpatialLength);
                 sliderTemp.__ndbb8aba5cf1ab5e83c029f9b(true);
@@ -100,14 +100,14 @@ internal partial class ScaleHitObjectAction : HitObjectAction
             else
             {
                 previous = objectTemp.BasePosition;
-                objectTemp.__n7ffb0ffda802c5149a3984f5(positions[objectIndex], false);
+                objectTemp.SetPosition(positions[objectIndex], false);
             }
             // Keeps the position that was just replaced, so the next call restores it.
             positions[objectIndex] = previous;
             objectIndex++;
         }
         // Refreshes the compose view once, after every object has changed.
-        ActiveManager.ComposeStore.jpr();
+        ActiveManager.ComposeStore.UpdatePositions();
     }
     internal override void ReleaseStorage()
     {
@@ -116,5 +116,17 @@ internal partial class ScaleHitObjectAction : HitObjectAction
         removeList.Add(controlPoints);
         removeList.Add(lengths);
         base.ReleaseStorage();
+    }
+
+    private void lia(HitObject2 objectTemp)
+    {
+        // Every object keeps its position; sliders also keep their points and length.
+        positions.Add(objectTemp.BasePosition);
+        SliderObject sliderTemp = objectTemp as SliderObject;
+        if (sliderTemp != null)
+        {
+            controlPoints.AddRange(sliderTemp.ControlPoints);
+            lengths.Add(sliderTemp.SpatialLength);
+        }
     }
 }

@@ -58,4 +58,27 @@ internal sealed partial class ScaleObjectsAction : ValueSwapAction
         public static Predicate<Transformation> Filter;
         public static readonly FilterCache Instance = new FilterCache();
     }
+
+    private void ngs()
+    {
+        oldStartValues = new System.Collections.Generic.List<float>();
+        oldEndValues = new System.Collections.Generic.List<float>();
+        Initialize();
+    }
+
+    private void ngs(Transformation t)
+    {
+        oldStartValues.Add(t.Value);
+        oldEndValues.Add(t.EndValue);
+        startOffsets.Add(t.StartTime);
+        endOffsets.Add(t.EndTime);
+    }
+
+    private sealed partial class FilterCache
+    {
+        internal bool lhs(Transformation t)
+        {
+            return t.Type == TransformType.Scale;
+        }
+    }
 }

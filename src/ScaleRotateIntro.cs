@@ -14,8 +14,8 @@ internal sealed class ScaleRotateIntro : ScoreCounterView
     {
         IsVisible = false;
         // The glow is placed at the right edge of the animation, using the display scale factor.
-        Glow.Velocity = new Vector2(Animation.Velocity.X + Animation.gzs * fenvivik.GameBase.oiy.dfw(), Glow.Velocity.Y);
-        Glow.Transformations.Add(new Transformation(TransformType.Scale, 0f, 1f, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + 1000, EasingType.Out));
-        Glow.Transformations.Add(new Transformation(TransformType.Rotation, -4f, 0f, fenvivik.GameBase.ogz, fenvivik.GameBase.ogz + 1000, EasingType.Out));
+        Glow.Velocity = new Vector2(Animation.Velocity.X + Animation.TextureWidth * fenvivik.GameBase.Window.GetRatio(), Glow.Velocity.Y);
+        Glow.Transformations.Add(new Transformation(TransformType.Scale, 0f, 1f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 1000, EasingType.Out));
+        Glow.Transformations.Add(new Transformation(TransformType.Rotation, -4f, 0f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 1000, EasingType.Out));
     }
 }

@@ -52,7 +52,7 @@ internal partial class ScoreCounterView
             Animation = new AnimatedSprite2(frames, SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(7.5f, 7.8f), 0.965f, true, Color.White, null);
             // Additive glow so it brightens what lies beneath.
             Glow = new Sprite(ActiveTexture, SpriteType.Native, Anchor.Centre, Origin2.Game, new Vector2(GetGlowX(), 10.625f * GameBase.Window.GetRatio()), 0.97f, true, Color.White, null);
-            Glow.IsAdditive = true;
+            Glow.Additive = true;
         }
         else
         {

@@ -26,7 +26,7 @@ internal sealed class ScoreDisplayNode : OverlayBase
         if (SkinResources.DefaultSkin.Version >= 2.4 || stage.GetWidthRatio() < 1f)
             titleLabel.Scale = stage.GetScale();
 
-        titleLabel.AlwaysDraw = true;
+        titleLabel.IsStatic = true;
 
         primaryColour = stage.skin.GetColour(StringTable.Lookup(1402535025));
         secondaryColour = stage.skin.GetColour(StringTable.Lookup(1402526735));

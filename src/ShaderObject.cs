@@ -41,4 +41,43 @@ internal sealed partial class ShaderObject : IDisposable
         Dispose(true);
         GC.SuppressFinalize(this);
     }
+
+    private static string Decode(byte[] data)
+    {
+        return data == null ? string.Empty : Encoding.UTF8.GetString(data);
+    }
+
+    private static bool IsBlank(string part)
+    {
+        return string.IsNullOrWhiteSpace(part);
+    }
+
+    /// <summary>
+    /// Compiles once, on the thread with the current context; the driver's log is kept in Log.
+    /// </summary>
+    internal bool Compile()
+    {
+        if (IsCompiled)
+            return !HasErrors;
+        handle = GL.CreateShader(Kind);
+        GL.ShaderSource(handle, string.Join("\n", sourceParts));
+        GL.CompileShader(handle);
+        int status;
+        GL.GetShader(handle, ShaderParameter.CompileStatus, out status);
+        Log.Append(GL.GetShaderInfoLog(handle));
+        HasErrors = status == 0;
+        IsCompiled = true;
+        return !HasErrors;
+    }
+
+    private void Dispose(bool disposing)
+    {
+        if (handle < 0)
+            return;
+        // The finalizer thread has no context, so the deletion waits for the game thread.
+        int old = handle;
+        handle = -1;
+        IsCompiled = false;
+        fenvivik.GameBase.Scheduler.Add(delegate { GL.DeleteShader(old); }, false);
+    }
 }

@@ -155,7 +155,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         titleText.HasShadow = true;
         titleText.ShadowOffset = 90;
         titleText.Alignment = Anchor.TopCentre;
-        titleText.SpriteType = SpriteType.TopCentre;
+        titleText.Field = SpriteType.TopCentre;
         mainLayer.Add(titleText);
 
         subtitleText = new TextSprite(string.Empty, 14, new Vector2(0, 60), 1, true, SkinResources.PrimaryAccentColor);
@@ -163,7 +163,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         subtitleText.SetBold(true);
         subtitleText.ShadowOffset = 90;
         subtitleText.Alignment = Anchor.TopCentre;
-        subtitleText.SpriteType = SpriteType.TopCentre;
+        subtitleText.Field = SpriteType.TopCentre;
         mainLayer.Add(subtitleText);
 
         InitializeOptions();
@@ -179,7 +179,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             HasShadow = true,
             IsClickable = true,
         };
-        backgroundSprite.Apply(new EventHandler(OnBackgroundClicked));
+        backgroundSprite.AddClickHandler(new EventHandler(OnBackgroundClicked));
         backgroundLayer.Add(backgroundSprite);
 
         sideBackgroundSprite = new Sprite(GameBase.WhitePixel, SpriteType.TopLeft, Anchor.TopLeft, Origin2.Default, Vector2.Zero, 0.951f, true, new Color((byte)8, (byte)8, (byte)8), null)
@@ -354,7 +354,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
                                 break;
 
                             found = true;
-                            backgroundSprite.Colour = node.GetColour();
+                            backgroundSprite.Tint = node.GetColour();
 
                             // The highlight is already on this row, so there is no sound and no
                             // animation restart on every frame.
@@ -364,7 +364,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
 
                             hoverHighlight.Parent = node;
                             hoverHighlight.Transformations.Clear();
-                            hoverHighlight.Apply(100, EasingType.None, 0);
+                            hoverHighlight.FadeIn(100, EasingType.None, 0);
                             hoverHighlight.MoveTo(new Vector2(0, node.Sprite.Acceleration.Y - 5), 140, EasingType.OutQuint);
                             // The highlight grows to the row height plus 10, matching the padding
                             // in the hit rectangle, over 140 ms.

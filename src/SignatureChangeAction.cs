@@ -17,7 +17,7 @@ sealed partial class SignatureChangeAction : TimingAction
 
         // One meter per changed timing point is stored, in the same order as changedObjects.
         if (initializeStorage) signatures = new List<TimeSignature>();
-        perform(Sign);
+        Mutate(Sign);
         return true;
     }
 
@@ -28,7 +28,8 @@ sealed partial class SignatureChangeAction : TimingAction
         base.ReleaseStorage();
     }
 
-    internal override bool HasBackupData
+    internal override bool HasBackupData() => backupDataPresent;
+    private bool backupDataPresent
     {
         get
         {
@@ -56,5 +57,10 @@ sealed partial class SignatureChangeAction : TimingAction
             ListHelper.Swap(signatures, index, ref t.Meter);
             ++index;
         }
+    }
+
+    private void Sign(TimingPoint t)
+    {
+        signatures.Add(t.Meter);
     }
 }

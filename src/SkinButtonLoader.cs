@@ -44,7 +44,7 @@ internal sealed partial class SkinButtonLoader
         foreach (string name in names)
         {
             // A missing texture just skips the sprite; that name then has no still image.
-            pTexture texture = TextureLoader.Load(Path.Combine(StartupScreen.GetSkinDirectory(), name), SkinSource.All, null);
+            pTexture texture = TextureLoader.Load(Path.Combine(StartupScreen.GetSkinFolder(), name), SkinSource.All, null);
             if (texture != null)
             {
                 Sprite sprite = new Sprite(texture, SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, Vector2.Zero, depth, true, Color.White, null) { Opacity = 0f };
@@ -53,7 +53,7 @@ internal sealed partial class SkinButtonLoader
                 spriteManager.Add(sprite);
             }
 
-            VideoSprite video = new VideoSprite(Path.Combine(StartupScreen.GetSkinDirectory(), name), SkinSource.Skin, Origin2.Game, 0);
+            VideoSprite video = new VideoSprite(Path.Combine(StartupScreen.GetSkinFolder(), name), SkinSource.Skin, Origin2.Game, 0);
             // A video is kept only when one actually loads, and starts paused and hidden.
             if (video.GetVideo() != null)
             {
@@ -79,5 +79,39 @@ internal sealed partial class SkinButtonLoader
 
         // Selects the first entry at start.
         SwitchTo(StringTable.Lookup(1402534239));
+    }
+
+    /// <summary>
+    /// Fades the named image (and its video) in and the one shown before out.
+    /// </summary>
+    internal void SwitchTo(string name)
+    {
+        Sprite sprite;
+        VideoSprite video;
+        sprites.TryGetValue(name, out sprite);
+        videos.TryGetValue(name, out video);
+        if (sprite == activeSprite && video == activeVideo)
+            return;
+
+        previousSprite = activeSprite;
+        previousVideo = activeVideo;
+        previousSprite?.FadeOut(200);
+        if (previousVideo != null)
+        {
+            previousVideo.FadeOut(200);
+            previousVideo.Pause();
+        }
+
+        activeSprite = sprite;
+        activeVideo = nextVideo = video;
+        activeSprite?.FadeIn(200);
+        activeVideo?.FadeIn(200);
+    }
+
+    private void OnButtonLoaded(DownloadSprite button)
+    {
+        // The downloaded button shows at once when it is the current image.
+        if (activeSprite == button)
+            button.FadeIn(200);
     }
 }

@@ -51,4 +51,101 @@ internal static class SkinResources
     public static Color PrimaryAccentColor = new Color(255, 145, 0);
     public static Color SecondaryAccentColor = new Color(176, 102, 5);
     public static Color HighlightColor = new Color(255, 145, 0);
+
+    /// <summary>
+    /// The folder holding one folder per skin; SkinFolderPath moves to the chosen skin's folder.
+    /// </summary>
+    internal static readonly string SkinsRoot = SkinFolderPath;
+
+    static SkinResources()
+    {
+        LoadSkin(ConfigBindings.SelectedSkinName.Value);
+        ConfigBindings.SelectedSkinName.ValueChanged += (s, e) =>
+        {
+            LoadSkin(ConfigBindings.SelectedSkinName.Value);
+            fenvivik.GameBase.OnSkinChanged();
+        };
+    }
+
+    internal static void EnsureLoaded()
+    {
+        if (DefaultSkin == null)
+            LoadSkin(ConfigBindings.SelectedSkinName.Value);
+    }
+
+    /// <summary>
+    /// The names of the skin folders, sorted.
+    /// </summary>
+    internal static List<string> GetSkinNames()
+    {
+        SkinNames = new List<string>();
+        if (Directory.Exists(SkinsRoot))
+            foreach (string folder in Directory.GetDirectories(SkinsRoot))
+                SkinNames.Add(Path.GetFileName(folder));
+        SkinNames.Sort(System.StringComparer.OrdinalIgnoreCase);
+        return SkinNames;
+    }
+
+    /// <summary>
+    /// Reads the named skin's skin.ini (no name or no file gives the built-in settings) and points
+    /// texture loading at its folder.
+    /// </summary>
+    internal static void LoadSkin(string name)
+    {
+        SkinFenvivik skin = new SkinFenvivik { Version = SkinFenvivik.LatestVersion };
+        string folder = string.IsNullOrEmpty(name) ? SkinsRoot : Path.Combine(SkinsRoot, name);
+        string ini = Path.Combine(folder, "skin.ini");
+        if (folder != SkinsRoot && File.Exists(ini))
+        {
+            try
+            {
+                skin = new SkinFenvivik();
+                skin.LoadFile(ini);
+            }
+            catch (IOException e)
+            {
+                Logger.Log("Skin " + name + " could not be read: " + e.Message, LoggingTarget.Runtime, LogLevel.Important);
+            }
+        }
+        DefaultSkin = ActiveSkin = skin;
+        SkinFolderPath = folder;
+        for (int i = 0; i < ComboColors.Length; i++)
+        {
+            Color c;
+            if (skin.Colours.TryGetValue("Combo" + (i + 1), out c))
+                ComboColors[i] = c;
+        }
+        TextureLoader.Reload(false);
+        onSkinLoaded?.Invoke();
+    }
+
+    internal static bool IsWidescreen() => DefaultSkin.Version >= 2;
+
+    internal static bool NeedsScoreOffset() => DefaultSkin.Version < 2;
+
+    internal static bool UseCompactLayout() => DefaultSkin.Version < 2;
+
+    internal static bool HasFixedArrowRotation() => DefaultSkin.Version < 2;
+
+    internal static bool UseNewLayout() => DefaultSkin.Version >= 2;
+
+    internal static bool rgu() => DefaultSkin.Version >= 2;
+
+    /// <summary>
+    /// The skin's accent colour, when it sets one.
+    /// </summary>
+    internal static Color rgv()
+    {
+        Color c;
+        return DefaultSkin.Colours.TryGetValue("Accent", out c) ? c : PrimaryAccentColor;
+    }
+
+    /// <summary>
+    /// A colour of the skin by name, white when the skin leaves it out or it is not wanted.
+    /// </summary>
+    internal static Color mde(string name, bool fromSkin)
+    {
+        Color c;
+        return fromSkin && DefaultSkin.Colours.TryGetValue(name, out c) ? c : Color.White;
+    }
 }

@@ -32,7 +32,8 @@ sealed class SliderBatchAction : HitObjectAction
         base.ReleaseStorage();
     }
 
-    internal override bool HasBackupData
+    internal override bool HasBackupData() => backupDataPresent;
+    private bool backupDataPresent
     {
         get
         {
@@ -103,7 +104,7 @@ sealed class SliderBatchAction : HitObjectAction
         // Spline points are rebuilt after all swaps so the curve matches the restored control
         // points and length.
         s.UseSplinePoints(true);
-        ActiveManager.Editor.Compose.AddNewObject();
-        ActiveManager.Editor.Compose.SwitchObjects();
+        ActiveManager.Editor.ModeLayer.Refresh();
+        ActiveManager.Editor.ModeLayer.RefreshSelection(false);
     }
 }

@@ -164,7 +164,7 @@ internal partial class SliderEditor : EditorToolBase
 		isTaikoMode = mode.PlayMode == PlayModes.Taiko;
 		// The key filter is added here and holds a reference to this editor for as long as it
 		// stays registered.
-		KeyboardHandler.AddPressFilter(new KeyboardHandler.KeyPressFilter(OnKeyPressed));
+		KeyboardHandler.AddFilter(new KeyboardHandler.KeyPressFilter(OnKeyPressed));
 		SelectedIndex = -1;
 	}
 }

@@ -114,9 +114,9 @@ internal partial class SliderObject : TimedHitObject
         if (Timer != null)
         {
             __naad534e1cfd7d1063063539f();
-            BodySprite = new AnimatedSprite2(TextureLoader.iah("sliderb0", SkinSource.All, true), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 0.99f, false, Color.TransparentWhite, this);
-            BodySprite.cvq();
-            pTexture[] temp = TextureLoader.iah("sliderfollowcircle", SkinSource.All, false);
+            BodySprite = new AnimatedSprite2(TextureLoader.LoadAnimation("sliderb0", SkinSource.All, true), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 0.99f, false, Color.TransparentWhite, this);
+            BodySprite.ResetAnimation();
+            pTexture[] temp = TextureLoader.LoadAnimation("sliderfollowcircle", SkinSource.All, false);
             // The follow circle takes its skin colour and extra sprites only when the texture
             // comes from the Fenvivik skin.
             bool isFenvivikSkin = temp[0].Source == SkinSource.Fenvivik;
@@ -124,16 +124,16 @@ internal partial class SliderObject : TimedHitObject
             HeadSprite2.hag = true;
             if (isFenvivikSkin)
             {
-                HeadOverlay = new Sprite(TextureLoader.iah("hit200-0", SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 1f, false, Color.White, null)
+                HeadOverlay = new Sprite(TextureLoader.Load("hit200-0", SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 1f, false, Color.White, null)
                 {
-                    gzh = true
+                    Additive = true
                 };
-                HeadGlow = new Sprite(TextureLoader.iah("sliderfollowcircle-fg", SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 0.98f, false, new Color(5, 5, 5), null);
+                HeadGlow = new Sprite(TextureLoader.Load("sliderfollowcircle-fg", SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 0.98f, false, new Color(5, 5, 5), null);
             }
 
             // The end marker is placed at the depth for EndTime+10, so it sits apart from the
             // slider's other sprites.
-            EndMarker = new Sprite(null, SpriteType.TopLeft, Anchor.TopLeft, Origin2.Repeat, Position, SpriteManager2.gel((float)(EndTime + 10)), false, Color.White, null)
+            EndMarker = new Sprite(null, SpriteType.TopLeft, Anchor.TopLeft, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)(EndTime + 10)), false, Color.White, null)
             {
                 IsSelected = false
             };
@@ -148,7 +148,7 @@ internal partial class SliderObject : TimedHitObject
     {
         bufferPool = new Stack<RenderTargetBuffer>();
         rfv();
-        GameBase.olq(rfv);
+        GameBase.AddResizeHandler(rfv);
     }
 
     public override Vector2 EndPosition
@@ -272,4 +272,48 @@ internal partial class SliderObject : TimedHitObject
     internal CurveType OriginalCurve;
     private float snakeProgress;
     internal bool HasNoSoundTypes = true;
+
+    internal override HitResult GetHitResult()
+    {
+        return JudgeAt(TimingHelper.CurrentTime);
+    }
+
+    internal override HitObject2 getClassThis()
+    {
+        return this;
+    }
+
+    internal override void ResetState()
+    {
+        ResetDefault();
+    }
+
+    internal override void Process()
+    {
+        ProcessDefault();
+    }
+
+    internal override void ApplyOffset(int offset)
+    {
+        StartTime += offset;
+        EndTime += offset;
+    }
+
+    internal override bool IsInside()
+    {
+        return IsInsideDefault();
+    }
+
+    internal override HitResult CheckHit(Vector2 position)
+    {
+        return CheckHitDefault(position);
+    }
+
+    /// <summary>
+    /// Moves the object to start at a time, keeping its length.
+    /// </summary>
+    internal override void AdjustTime(int time)
+    {
+        ApplyOffset(time - StartTime);
+    }
 }

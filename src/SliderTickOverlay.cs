@@ -106,7 +106,7 @@ internal sealed class SliderTickOverlay : fenvivik.Framework.DrawableGameCompone
         if (!TimingHelper.IsPlaying())
             return;
 
-        double currBeat = TimingHelper.GetBeatTime() / TimingHelper.GetBeatLength();
+        double currBeat = TimingHelper.BeatTime() / TimingHelper.BeatLength();
 
         int currDuration = (int) TimingHelper.GetTimeSignature();
 
@@ -125,12 +125,12 @@ internal sealed class SliderTickOverlay : fenvivik.Framework.DrawableGameCompone
         
         // Before the timing offset, the modulo is negative, so the index is shifted and the bar
         // number stepped back.
-        if (TimingHelper.GetBeatTime() < 0) {
+        if (TimingHelper.BeatTime() < 0) {
             BeatIndex += 3;
             BarNumber--;
         }
 
-        if (Enabled && TimingHelper.CurrentState == EditorState.Compose)
+        if (Enabled && TimingHelper.CurrentState == EditStage.Compose)
         {
             // Ticks once per new beat, and also after a backward seek when the beat number drops.
             if (lastBeatNumber == BeatNumber - 1 || lastBeatNumber > BeatNumber) {

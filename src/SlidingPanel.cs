@@ -42,7 +42,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 	{
 	}
 
-	internal SlidingPanel(fenvivik.Graphics.Primitives.RectangleF rectangleF, Microsoft.Xna.Framework.Vector2 offset, bool lossless, float depth = 0, MatrixElement dt = MatrixElement.SlidingWindow) : base(fenvivik.GameBase.ogf)
+	internal SlidingPanel(fenvivik.Graphics.Primitives.RectangleF rectangleF, Microsoft.Xna.Framework.Vector2 offset, bool lossless, float depth = 0, MatrixElement dt = MatrixElement.SlidingWindow) : base(fenvivik.GameBase.Instance)
 	{
 		mode = dt;
 		qqj();
@@ -50,8 +50,8 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		BackBuffer = new SpriteManager2(lossless);
 		// A transparent clickable sprite placed in the front buffer, so it takes clicks without
 		// being seen.
-		hitArea = new Sprite(fenvivik.GameBase.oha, SpriteType.Default, Anchor.TopLeft, Origin2.Default, Microsoft.Xna.Framework.Vector2.Zero, 1.1f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite) { IsClickable = true, gzv = new Transformation(Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.YellowGreen, 0, 0), hah = true, Scale = 1.6f };
-		FrontBuffer.gej(hitArea);
+		hitArea = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Default, Anchor.TopLeft, Origin2.Default, Microsoft.Xna.Framework.Vector2.Zero, 1.1f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentWhite) { IsClickable = true, HoverEffect = new Transformation(Microsoft.Xna.Framework.Graphics.Color.White, Microsoft.Xna.Framework.Graphics.Color.YellowGreen, 0, 0), hah = true, Scale = 1.6f };
+		FrontBuffer.Add(hitArea);
 		// Depth, offset and area are applied after the buffers exist, since they may reach into
 		// them.
 		emf(depth);
@@ -95,11 +95,11 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		if (System.Math.Abs(Velocity) <= 0.01f && qqq() == TargetPosition)
 			return;
 
-		LastUpdateTime = fenvivik.GameBase.ogz;
+		LastUpdateTime = fenvivik.GameBase.Time;
 		float step = qqn();
 		// The step is scaled by the frame time factor, so movement follows elapsed time rather
 		// than frame count.
-		emk(new Microsoft.Xna.Framework.Vector2(TargetPosition.X, TargetPosition.Y + step * (float)fenvivik.GameBase.ojk), 0f);
+		emk(new Microsoft.Xna.Framework.Vector2(TargetPosition.X, TargetPosition.Y + step * (float)fenvivik.GameBase.FrameRatio), 0f);
 
 		// onStopped fires only after a settled, non-dragging frame and only when a handler is set.
 		if (System.Math.Abs(step) <= 0.01f && !__n0df7ef46aebb3fb55ce64f9d() && qqq() == TargetPosition && onStopped != null)

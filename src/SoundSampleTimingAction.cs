@@ -26,7 +26,7 @@ internal sealed partial class SoundSampleTimingAction : TimingAction
 		{
 			storedSampleSets = new List<HitObjectItem>();
 		}
-		pcu(new TimingAction.ChangedObjectHandler(StoreSampleSet));
+		Mutate(new TimingAction.ChangedObjectHandler(StoreSampleSet));
 		return true;
 	}
 
@@ -63,5 +63,10 @@ internal sealed partial class SoundSampleTimingAction : TimingAction
 			ListHelper.Swap(storedSampleSets, num, ref changedObject.SampleSet);
 			num++;
 		}
+	}
+
+	private void StoreSampleSet(TimingPoint point)
+	{
+		storedSampleSets.Add(point.SampleSet);
 	}
 }

@@ -34,7 +34,7 @@ internal class SpectrumVisualizer : fenvivik.Framework.DrawableGameComponent
             {
                 // An FFT of 2048 samples yields 1024 bins, filling the array exactly; errors leave
                 // the previous data.
-                Un4seen.Bass.Bass.BASS_ChannelGetData(audioSource != null ? audioSource.GetHandle() : TimingHelper.AudioTrack.GetHandle(), spectrumData, (int)Un4seen.Bass.BASSData.BASS_DATA_FFT2048);
+                Un4seen.Bass.Bass.BASS_ChannelGetData(audioSource != null ? audioSource.GetChannel() : TimingHelper.AudioTrack.GetChannel(), spectrumData, (int)Un4seen.Bass.BASSData.BASS_DATA_FFT2048);
             }
             catch
             {

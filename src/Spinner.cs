@@ -34,7 +34,7 @@ internal sealed partial class Spinner : HitCircle
 
         // Under Hidden, fade-in ends at 60% of preempt before the slider start, and fade-out runs
         // from 60% to 30%; with a preempt of 1000 that is 400 to 700 ms before the start.
-        bool hidden = ModState.CheckActive(Game.ActiveMods, Mods.Hidden);
+        bool hidden = ModState.HasMod(Game.ActiveMods, Mods.Hidden);
         int hiddenFadeStart = slider.StartTime - (int)(Game.PreEmpt * 0.6);
         int hiddenFadeEnd = slider.StartTime - (int)(Game.PreEmpt * 0.3);
 

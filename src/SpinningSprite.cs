@@ -13,10 +13,21 @@ internal sealed partial class SpinningSprite : IndicatorObject
         Transformation transform = new Transformation(TransformType.Rotation, rotation, 0f, this.StartTime - this.Game.PreEmpt, this.StartTime + 2000, EasingType.None);
         // The end angle is the start angle plus a rate scaled down by 200, so each spinner turns
         // from its own random phase.
-        transform.EndValue = transform.nuk() / 200f + rotation;
+        transform.EndValue = transform.Duration() / 200f + rotation;
         this.Decorations.ForEach(delegate (Sprite sprite)
         {
             ApplyRotation(sprite, transform);
         });
+    }
+
+    private static void ResetDecoration(Sprite sprite)
+    {
+        sprite.Transformations.RemoveAll(t => t.Type == TransformType.Rotation);
+        sprite.Rotation = 0f;
+    }
+
+    private static void ApplyRotation(Sprite sprite, Transformation rotation)
+    {
+        sprite.Transformations.Add(rotation.Clone());
     }
 }

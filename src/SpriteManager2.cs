@@ -4,6 +4,10 @@ using Microsoft.Xna.Framework;
 using fenvivik;
 using fenvivik.Graphics.Primitives;
 using fenvivik_common.Helpers;
+using fenvivik.Graphics.Batches;
+using fenvivik.Graphics.OpenGl;
+using OpenTK.Graphics.ES20;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
 
 internal sealed partial class SpriteManager2 : IDisposable
 {
@@ -95,5 +99,236 @@ internal sealed partial class SpriteManager2 : IDisposable
     {
         Dispose(true);
         GC.SuppressFinalize(this);
+    }
+
+    private static QuadBatch<TexturedVertex2d> batch;
+    private static Sprite clickTarget;
+    private static int clickFrameTime = -1;
+    private static bool inputLocked;
+
+    /// <summary>
+    /// Widescreen managers lay out across the whole window; an area replaces the screen area.
+    /// </summary>
+    internal void Setup(bool widescreen, RectangleF? area)
+    {
+        IsExpanded = widescreen;
+        if (area.HasValue)
+            ScreenArea = area.Value;
+    }
+
+    /// <summary>
+    /// Shows a background texture filling the window behind everything else in this manager.
+    /// </summary>
+    internal void Load(fenvivik.Graphics.pTexture background)
+    {
+        if (background == null || background.Width == 0 || background.Height == 0)
+            return;
+        Sprite sprite = new Sprite(background, SpriteType.Centre, Anchor.Centre, Origin2.Game, new Vector2(0f, 240f), 0f, true, Color.White);
+        float fill = Math.Max(GameBase.Window.GetWidth() * 1.6f / background.Width, 768f / background.Height);
+        sprite.Scale = fill;
+        Add(sprite);
+    }
+
+    private void OnResize()
+    {
+        foreach (Drawable2 d in Items)
+            if (d is Sprite)
+                ((Sprite)d).UpdateOriginPosition();
+    }
+
+    private void Cleanup()
+    {
+        Reset();
+    }
+
+    private void Dispose(bool disposing)
+    {
+        if (isDisposed)
+            return;
+        isDisposed = true;
+        lock (Instances)
+            Instances.Remove(this);
+        if (disposing)
+            Reset();
+    }
+
+    /// <summary>
+    /// Inserts by depth (Alpha); equal depths keep the order they were added in.
+    /// </summary>
+    internal void Add(Drawable2 drawable)
+    {
+        if (drawable == null)
+            return;
+        lock (SyncRoot)
+        {
+            int i = Items.Count;
+            while (i > 0 && Items[i - 1].Alpha > drawable.Alpha)
+                i--;
+            Items.Insert(i, drawable);
+        }
+    }
+
+    internal void Add<T>(IEnumerable<T> drawables) where T : Drawable2
+    {
+        foreach (T d in drawables)
+            Add(d);
+    }
+
+    internal void AddControl(Drawable2 drawable)
+    {
+        Add(drawable);
+    }
+
+    internal void Remove(Drawable2 drawable)
+    {
+        lock (SyncRoot)
+            Items.Remove(drawable);
+    }
+
+    internal void Reset(bool dispose = true)
+    {
+        lock (SyncRoot)
+        {
+            if (dispose)
+                foreach (Drawable2 d in Items)
+                    if (d is Sprite && ((Sprite)d).Texture != null && ((Sprite)d).Texture.AssetName == null)
+                        ((Sprite)d).Texture.Dispose();
+            Items.Clear();
+        }
+    }
+
+    internal void SetClipRectangle(RectangleF area)
+    {
+        Area = area;
+        useMask = true;
+    }
+
+    /// <summary>
+    /// Depth for a hit object at the given time: earlier objects lie above later ones.
+    /// </summary>
+    internal static float GetDepth(float time)
+    {
+        return 0.8f - time / 100000000f;
+    }
+
+    /// <summary>
+    /// The clip area (640x480 field units, centred in the window) in GL window pixels, whose
+    /// origin is the bottom left.
+    /// </summary>
+    private Rectangle GetClipRectangle()
+    {
+        float ratio = GameBase.Window.GetRatio();
+        float x = (Area.X + (IsExpanded ? 0f : GameBase.Window.GetXOffset())) * ratio, y = Area.Y * ratio;
+        Rectangle viewport = FenvivikGlControl.ViewportRect;
+        return new Rectangle(viewport.X + (int)x, viewport.Y + viewport.Height - (int)(y + Area.Height * ratio), (int)(Area.Width * ratio), (int)(Area.Height * ratio));
+    }
+
+    internal static float GetApproachDepth(float time)
+    {
+        return GetDepth(time) + 0.01f;
+    }
+
+    internal static void qvy(bool locked)
+    {
+        inputLocked = locked;
+    }
+
+    internal static void qwa()
+    {
+        inputLocked = false;
+    }
+
+    internal QuadBatch<TexturedVertex2d> GetBatch()
+    {
+        if (batch == null)
+            batch = new QuadBatch<TexturedVertex2d>(1000, 100);
+        return batch;
+    }
+
+    internal Vector2 ToScreenOffset()
+    {
+        return (Velocity + Offset) * GameBase.Window.GetRatio();
+    }
+
+    internal void DrawTexture(TextureGl texture, Vector2 position, Vector2 origin, Color colour, Vector2 scale, float rotation, Rectangle? source, bool additive)
+    {
+        if (additive != blending)
+        {
+            GetBatch().Draw();
+            blending = additive;
+            FenvivikGlControl.SetBlendFunction(BlendingFactorSrc.SrcAlpha, additive ? BlendingFactorDest.One : BlendingFactorDest.OneMinusSrcAlpha);
+        }
+        texture.Draw(position, origin, colour, scale, rotation, source, GetBatch());
+    }
+
+    /// <summary>
+    /// Runs the transformations of every item and drops expired ones, without drawing.
+    /// </summary>
+    internal void PreProcess()
+    {
+        lock (SyncRoot)
+        {
+            for (int i = 0; i < Items.Count; i++)
+            {
+                Items[i].Update();
+                if (Items[i].IsExpired)
+                    Items.RemoveAt(i--);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Draws back to front by depth and routes the mouse to the topmost clickable sprite; a click
+    /// is delivered on the next frame so the topmost manager wins.
+    /// </summary>
+    internal void Draw()
+    {
+        if (clickTarget != null && clickFrameTime != GameBase.Time)
+        {
+            Sprite target = clickTarget;
+            clickTarget = null;
+            target.Click();
+        }
+        PreProcess();
+        Latest = this;
+        blending = false;
+        FenvivikGlControl.SetBlendFunction(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
+        Drawable2[] items;
+        lock (SyncRoot)
+            items = Items.ToArray();
+        if (useMask)
+            FenvivikGlControl.SetScissor(GetClipRectangle());
+        foreach (Drawable2 d in items)
+            d.Draw(this);
+        GetBatch().Draw();
+        if (useMask)
+            FenvivikGlControl.SetScissor(null);
+        if (blending)
+            FenvivikGlControl.SetBlendFunction(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
+        blending = false;
+        if (IsInteractive && !inputLocked)
+            HandleMouse(items);
+    }
+
+    private void HandleMouse(Drawable2[] items)
+    {
+        Vector2 mouse = new Vector2(InputState.mousePosition.X, InputState.mousePosition.Y);
+        Sprite top = null;
+        for (int i = items.Length - 1; i >= 0; i--)
+        {
+            Sprite s = items[i] as Sprite;
+            if (s != null && top == null && (s.IsClickable || s.HoverEffect != null) && s.Opacity > 0f && s.Visible && s.HitTest(mouse) && (!useMask || Area.Contains(mouse.X / GameBase.Window.GetRatio() - (IsExpanded ? 0f : GameBase.Window.GetXOffset()), mouse.Y / GameBase.Window.GetRatio())))
+                top = s;
+            else if (s != null)
+                s.SetHovered(false);
+        }
+        if (top == null)
+            return;
+        top.SetHovered(true);
+        if (InputState.leftButtonPressed && top.IsClickable)
+        {
+            clickTarget = top;
+            clickFrameTime = GameBase.Time;
+        }
     }
 }

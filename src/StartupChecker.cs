@@ -65,4 +65,24 @@ internal sealed partial class StartupChecker : ContainerComponent
         treeView.Draw();
         spriteManager.Draw();
     }
+
+    /// <summary>
+    /// The drawings screen's config file; its presence starts the drawings screen.
+    /// </summary>
+    internal static string GetDrawingsFlagPath() => Path.Combine(fenvivik_common.Helpers.ConfigManagerCompact.BaseDirectory ?? string.Empty, @"drawings.cfg");
+
+    static string Prepare() => GetDrawingsFlagPath();
+
+    /// <summary>
+    /// The names to draw, one a line.
+    /// </summary>
+    static string GetDataPath() => Path.Combine(fenvivik_common.Helpers.ConfigManagerCompact.BaseDirectory ?? string.Empty, @"drawings.txt");
+
+    void LoadData()
+    {
+        names.Clear();
+        foreach (string line in File.ReadAllLines(GetDataPath()))
+            if (line.Trim().Length > 0)
+                names.Add(line.Trim());
+    }
 }

@@ -98,4 +98,16 @@ internal sealed partial class StartupScreen : ContainerComponent
     public override void Update()
     {
     }
+
+    /// <summary>
+    /// The tournament client's config file; its presence turns the tournament client on.
+    /// </summary>
+    internal static string GetTourneyFlagPath() => System.IO.Path.Combine(ConfigManagerCompact.BaseDirectory ?? string.Empty, @"tournament.cfg");
+
+    static string configFilename() => GetTourneyFlagPath();
+
+    /// <summary>
+    /// The tournament skin: a folder next to the config file.
+    /// </summary>
+    internal static string GetSkinFolder() => System.IO.Path.Combine(ConfigManagerCompact.BaseDirectory ?? string.Empty, @"tournament");
 }

@@ -75,7 +75,7 @@ internal sealed partial class StatisticsOverlay : Player
             // Stores the bucket index, not milliseconds: 4350 ms gives bucket 21.
             lastNoteMapTime = TimingHelper.CurrentTime / 200;
 
-            if (Player.CurrentMode() == PlayModes.FenvivikMania)
+            if (Player.GetCurrentMode() == PlayModes.FenvivikMania)
                 stats.SetText(
                     string.Format(StringTable.Lookup(1402505422), Player.CurrentScore.CountGeki, Player.CurrentScore.Count300, Player.CurrentScore.CountKatu, Player.CurrentScore.Count100, Player.CurrentScore.Count50,
                         Player.CurrentScore.CountMiss, JudgedTotal > 0 ? (float)accurateHits / JudgedTotal * 100f : 0f, offsetCount > 0 ? (int)Math.Round(Math.Abs(offsetSum / offsetCount)) : 0,

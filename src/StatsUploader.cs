@@ -39,11 +39,63 @@ internal static partial class StatsUploader
         flushTimer = new Timer(OnFlushTimer, null, 5000, 5000);
     }
 
+    /// <summary>
+    /// Queues the report under its category until the next flush.
+    /// </summary>
+    internal static void ReportError(ExceptionFeedback feedback, string category)
+    {
+        if (statsByName.TryGetValue(category, out UserStatsBase stats))
+            stats.Add(feedback);
+    }
+
+    private static void OnFlushTimer(object state)
+    {
+        foreach (KeyValuePair<string, UserStatsBase> pair in statsByName)
+        {
+            Dictionary<string, ExceptionFeedback> taken = pair.Value.Take();
+            if (taken.Count > 0)
+                submissionBatcher.Add(new StatsSubmission { Username = ConfigBindings.UserName?.Value, SubmissionTypes = { pair.Key }, Stack = taken });
+        }
+    }
+
+    /// <summary>
+    /// Posts the submission as JSON to the web server's error report endpoint.
+    /// </summary>
+    private static void Submit(StatsSubmission submission)
+    {
+        using (System.Net.WebClient client = new System.Net.WebClient())
+        {
+            client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
+            client.UploadString(BuildInfo.GetWebUrl() + "web/fenvivik-error.php", Newtonsoft.Json.JsonConvert.SerializeObject(submission));
+        }
+    }
+
     private class UserStatsBase
     {
         private Dictionary<string, ExceptionFeedback> entries = new Dictionary<string, ExceptionFeedback>();
         private AtomicValue<int> primaryCount = new AtomicValue<int>(0);
         private AtomicValue<int> secondaryCount = new AtomicValue<int>(0);
+
+        /// <summary>
+        /// Reports with the same exception text are kept once; the count of all reports grows.
+        /// </summary>
+        internal void Add(ExceptionFeedback feedback)
+        {
+            lock (entries)
+                entries[feedback.Exception + feedback.Feedback] = feedback;
+            primaryCount.Update(v => v + 1);
+        }
+
+        internal Dictionary<string, ExceptionFeedback> Take()
+        {
+            lock (entries)
+            {
+                Dictionary<string, ExceptionFeedback> taken = new Dictionary<string, ExceptionFeedback>(entries);
+                entries.Clear();
+                secondaryCount.Update(v => v + taken.Count);
+                return taken;
+            }
+        }
     }
 
     private sealed class TimedUserStats : UserStatsBase

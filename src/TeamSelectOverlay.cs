@@ -113,6 +113,6 @@ internal sealed partial class TeamSelectOverlay
         UpdateDisplay();
 
         // Input during match setup is taken exclusively by this overlay until it is unregistered.
-        InputState.Register(GameState.MatchSetup, new InputHandlerDelegate(HandleInput), MatrixElement.Overlay, InputMode.Exclusive);
+        InputState.RegisterHandler(GameState.MatchSetup, new InputHandlerDelegate(HandleInput), MatrixElement.Overlay, InputMode.Exclusive);
     }
 }

@@ -28,9 +28,9 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		Player.epg.azf.Scale = 1f;
 		lock (ReplayRecorder.SyncRoot)
 		{
-			InputState.ldm(false);
-			InputState.lbz = false;
-			InputState.lca = 0;
+			InputState.SetReplaying(false);
+			InputState.ReplaySeen = false;
+			InputState.ReplayFrame = 0;
 		}
 		TextSprite teamText = null;
 		int i;
@@ -39,35 +39,35 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		{
 			// Player-side team lookups (MultiplayerMode.ipe) take priority; the slot team from
 			// MultiplayerMode.iow is used only when neither Blue nor Red matches.
-			teamText = new TextSprite(StringTable.Lookup(1402511017), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
+			teamText = new TextSprite(StringTable.Lookup(1402511017), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
 		}
 		else if (MultiplayerMode.ipe(SlotTeams.Red))
 		{
-			teamText = new TextSprite(StringTable.Lookup(1402510929), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
+			teamText = new TextSprite(StringTable.Lookup(1402510929), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
 		}
 		else
 		{
 			switch (slotTeams)
 			{
 			case SlotTeams.Blue:
-				teamText = new TextSprite(StringTable.Lookup(1402510970), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
+				teamText = new TextSprite(StringTable.Lookup(1402510970), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
 				break;
 			case SlotTeams.Red:
-				teamText = new TextSprite(StringTable.Lookup(1402510948), 20f, new Vector2((float)(fenvivik.GameBase.oiy.dfs() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
+				teamText = new TextSprite(StringTable.Lookup(1402510948), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
 				break;
 			}
 		}
 		// teamText stays null if no branch above ran, for instance when slotTeams is neither Blue
 		// nor Red, and this call then throws.
-		teamText.mrm(true);
-		teamText.hac = Anchor.Centre;
-		HudSprites.gej(teamText);
+		teamText.SetBold(true);
+		teamText.Origin = Anchor.Centre;
+		HudSprites.Add(teamText);
 		// Shared vertical position so both teams' number groups line up.
 		const int difH = 113;
 		this.blueNumbers = new SelectableGroup(HudSprites, 3, new Vector2(56f, difH), 0.8f, true, Color.BlueViolet, 40, false);
 		// Mirrors the blue group: the red group sits 224 units in from the right edge of the width
 		// returned by dfs().
-		this.redNumbers = new SelectableGroup(HudSprites, 3, new Vector2((float)(fenvivik.GameBase.oiy.dfs() - 224), difH), 0.8f, true, Color.BlueViolet, 40, false);
+		this.redNumbers = new SelectableGroup(HudSprites, 3, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 224), difH), 0.8f, true, Color.BlueViolet, 40, false);
 		// Both groups get the same header entry at index 0; player entries start at index 1.
 		this.blueNumbers.__n24524da7313aaf9946fd9df9(StringTable.Lookup(1402510863), 0, false);
 		this.redNumbers.__n24524da7313aaf9946fd9df9(StringTable.Lookup(1402510863), 0, false);
@@ -88,20 +88,20 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		}
 		// The banner's Y offset depends on SkinResources.rgu(): 107 when it returns true,
 		// otherwise 97.
-		Sprite leftBanner = new Sprite(TextureLoader.iah(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(1f, (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		Sprite leftBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(1f, (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
 		{
 			Opacity = 1f,
 			Size = new Vector2(0.715f, 0.77f)
 		};
 		// The right banner is placed 279 units in from the right edge of the width returned by
 		// dfs().
-		Sprite rightBanner = new Sprite(TextureLoader.iah(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2((float)(fenvivik.GameBase.oiy.dfs() - 279), (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		Sprite rightBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 279), (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
 		{
 			Opacity = 1f,
 			Size = new Vector2(0.715f, 0.77f)
 		};
-		HudSprites.gej(leftBanner);
-		HudSprites.gej(rightBanner);
+		HudSprites.Add(leftBanner);
+		HudSprites.Add(rightBanner);
 		this.jnu();
 		// The score counters are created only after the banners are added, then set to zero
 		// through jnv.
@@ -109,7 +109,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		this.textCountRed = this.jnu(SlotTeams.Red);
 		this.jnv(SlotTeams.Blue, 0, true);
 		this.jnv(SlotTeams.Red, 0, true);
-		this.lastGameMode = Player.qqs();
+		this.lastGameMode = Player.GetCurrentMode();
 	}
 
 	public override void Draw()

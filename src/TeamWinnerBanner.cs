@@ -33,7 +33,7 @@ internal sealed class TeamWinnerBanner : MenuSection
         banner.Transformations.Add(moveOut);
 
         if (!isRed)
-            banner.FlipHorizontal(true);
+            banner.FlipHorizontal = true;
 
         // The banner draws at half size.
         banner.Scale = 0.5f;

@@ -79,7 +79,7 @@ internal partial class TextBox2 : IDisposable
         Input.Owner = this;
 
         Frame.AddClickHandler(new EventHandler(OnFrameClicked));
-        InputState.AddHandler(GameState.KeyPress, new fenvivik.Input.InputHandlerDelegate(OnKeyInput), MatrixElement.High, InputMode.Keyboard);
+        InputState.RegisterHandler(GameState.KeyPress, new fenvivik.Input.InputHandlerDelegate(OnKeyInput), MatrixElement.High, InputMode.Keyboard);
 
         Input.AddTextChangedHandler(new EventHandler(OnInputEvent));
         Input.OnKey += new System.Windows.Forms.KeyEventHandler(OnInputEvent);
@@ -112,4 +112,153 @@ internal partial class TextBox2 : IDisposable
     }
 
     internal delegate void FocusChangedHandler(TextBox2 sender, bool focused);
+
+    private float textSize;
+    private StringDelegate onText;
+
+    internal event FocusChangedHandler OnFocusChanged
+    {
+        add => onFocus += value;
+        remove => onFocus -= value;
+    }
+
+    internal void AddFocusChangedHandler(FocusChangedHandler handler) => onFocus += handler;
+
+    internal void AddChangeHandler(FocusChangedHandler handler) => onChange += handler;
+
+    /// <summary>
+    /// Handlers given the (unmasked) text after every change.
+    /// </summary>
+    internal void ghz(StringDelegate handler) => onText += handler;
+
+    internal string GetText() => Text;
+
+    internal bool IsActive() => IsFocused;
+
+    internal void SetActive(bool active) => SetFocus(active);
+
+    internal void SetAcceptsInput(bool accepts)
+    {
+        IsEnabled = accepts;
+        if (!accepts)
+            SetFocus(false);
+    }
+
+    internal void gid(Color colour)
+    {
+        focusedBackground = colour;
+        if (IsFocused) Frame.SetBackgroundColour(colour);
+    }
+
+    internal void gic(Color colour)
+    {
+        idleBackground = colour;
+        if (!IsFocused) Frame.SetBackgroundColour(colour);
+    }
+
+    private void SetTextSize(float size)
+    {
+        textSize = size;
+        Frame?.SetTextSize(size);
+    }
+
+    internal void SetText(string text)
+    {
+        text = text ?? string.Empty;
+        if (Input.InnerTextBox.Text != text)
+            Input.Text = text;
+        else
+            OnTextChanged(Input.Text);
+    }
+
+    /// <summary>
+    /// Takes the keyboard (the hidden window box gets the typing) or gives it back.
+    /// </summary>
+    internal void SetFocus(bool focused)
+    {
+        if (IsFocused == focused || (focused && (!IsEnabled || isReadOnly)))
+            return;
+        IsFocused = focused;
+        if (focused)
+        {
+            foreach (fenvivik.Input.TextInputControl other in InputState.textInputControls.ToArray())
+                if (other != Input && other.Owner != null && other.Owner.IsFocused)
+                    other.Owner.SetFocus(false);
+            Input.Focus();
+        }
+        else
+            Input.Unfocus();
+        Frame.SetBackgroundColour(focused ? focusedBackground : idleBackground);
+        cursorSprite.Tint = focused ? Tint : Color.TransparentWhite;
+        onFocus?.Invoke(this, focused);
+    }
+
+    private void OnTextChanged(string shown)
+    {
+        Text = Input.InnerTextBox.Text;
+        hasChanged = true;
+        Frame.SetText(shown);
+        Frame.IsHidden = false;
+        UpdateCursor();
+        onChange?.Invoke(this, false);
+        onText?.Invoke(Text);
+    }
+
+    private void UpdateCursor()
+    {
+        if (!initialized)
+            return;
+        cursorSprite.Velocity.X = Frame.Velocity.X + Padding + Math.Min(Frame.MeasureText(true).X, maxWidth - 2);
+    }
+
+    /// <summary>
+    /// Enter: handlers see the text as confirmed; a box that is not kept open gives up the keyboard.
+    /// </summary>
+    private void OnCommit()
+    {
+        onCommit?.Invoke(this, true);
+        if (!IsOpen)
+            SetFocus(false);
+    }
+
+    private void OnCancel()
+    {
+        if (!IsOpen)
+            SetFocus(false);
+    }
+
+    private void OnFrameClicked(object sender, EventArgs e)
+    {
+        SetFocus(true);
+    }
+
+    /// <summary>
+    /// While the box has the keyboard, key presses are its own and not the game's.
+    /// </summary>
+    private bool OnKeyInput(object sender, EventArgs e)
+    {
+        return IsFocused;
+    }
+
+    private void OnInputEvent(object sender, EventArgs e)
+    {
+        UpdateCursor();
+    }
+
+    private void Release(bool isFinalizing)
+    {
+        InputState.UnregisterHandler(new fenvivik.Input.InputHandlerDelegate(OnKeyInput));
+        if (!isFinalizing)
+        {
+            if (IsFocused)
+                SetFocus(false);
+            Input.Dispose();
+        }
+    }
+
+    private void Cleanup()
+    {
+        foreach (Sprite sprite in Children)
+            sprite.Dispose();
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using fenvivik;
+using fenvivik.Graphics;
 
 internal partial class TextSprite : CallbackSprite
 {
@@ -68,5 +69,274 @@ internal partial class TextSprite : CallbackSprite
     public override string ToString()
     {
         return StringTable.Lookup(1402563699) + GetText() + StringTable.Lookup(1402501388) + Velocity.X + StringTable.Lookup(1402473702) + Velocity.Y + StringTable.Lookup(1402563686) + textSize + StringTable.Lookup(1402563611) + Math.Round(Opacity * 100f, 1) + StringTable.Lookup(1402523636);
+    }
+
+    internal string Text
+    {
+        get { return text; }
+        set { SetText(value); }
+    }
+
+    internal void SetText(string value)
+    {
+        if (text == value)
+            return;
+        text = value;
+        if (ConstructionString == null)
+            ConstructionString = value;
+        isDirty = true;
+        if (onTextChanged != null)
+            onTextChanged(this, EventArgs.Empty);
+    }
+
+    internal string GetText()
+    {
+        return text;
+    }
+
+    internal void SetTextSize(float size)
+    {
+        textSize = size;
+        isDirty = true;
+    }
+
+    internal void SetBold(bool bold)
+    {
+        font = bold ? FontFace.Bold : FontFace.Default;
+        isDirty = true;
+    }
+
+    internal void SetFont(FontFace face)
+    {
+        font = face;
+        isDirty = true;
+    }
+
+    internal void SetShadow(bool shadow)
+    {
+        hasBorder = shadow;
+        isDirty = true;
+    }
+
+    internal void SetBorderColour(Color colour)
+    {
+        borderColour = colour;
+        isDirty = true;
+    }
+
+    internal void SetBackgroundColour(Color colour)
+    {
+        backgroundColour = colour;
+        hasBackground = true;
+        isDirty = true;
+    }
+
+    private bool wrapText = true;
+    private bool highlighted;
+    private TextStyle textStyle = TextStyle.Normal;
+    private Color textColour = Color.White;
+    internal object ConstructionString;
+
+    internal void Align(DrawLayer alignment)
+    {
+        Alignment = alignment;
+        isDirty = true;
+    }
+
+    internal void Align(bool centre)
+    {
+        Align(centre ? DrawLayer.Centre : DrawLayer.Left);
+    }
+
+    internal void SetWrap(bool wrap)
+    {
+        wrapText = wrap;
+        isDirty = true;
+    }
+
+    internal void SetTextStyle(TextStyle style)
+    {
+        textStyle = style;
+        isDirty = true;
+    }
+
+    internal void SetTextColour(Color colour)
+    {
+        textColour = colour;
+        isDirty = true;
+    }
+
+    internal void SetHighlighted(bool highlighted)
+    {
+        if (this.highlighted == highlighted)
+            return;
+        this.highlighted = highlighted;
+        isDirty = true;
+    }
+
+    /// <summary>
+    /// Marks the text as changed (to be drawn again) or as up to date.
+    /// </summary>
+    internal void SetEdited(bool edited)
+    {
+        isDirty = edited;
+    }
+
+    internal void SetBackgroundEnabled(bool enabled)
+    {
+        hasBackground = enabled;
+        isDirty = true;
+    }
+
+    internal void UpdateLayout()
+    {
+        isDirty = true;
+        GetTexture();
+    }
+
+    internal bool TextBold
+    {
+        get { return font == FontFace.Bold; }
+        set { SetBold(value); }
+    }
+
+    internal string GetDisplayName()
+    {
+        return GetText();
+    }
+
+    internal Vector2 GetDisplaySize()
+    {
+        return MeasureText() * Scale;
+    }
+
+    private int WrapWidth()
+    {
+        return wrapText && maxSize.X > 0 ? (int)(maxSize.X * 1.6f) : 8192;
+    }
+
+    private System.Drawing.Font CreateFont()
+    {
+        System.Drawing.FontStyle style = font == FontFace.Bold || highlighted ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular;
+        return new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, Math.Max(1f, textSize * 1.6f), style, System.Drawing.GraphicsUnit.Pixel);
+    }
+
+    /// <summary>
+    /// Box of each character of the text as drawn, in field units; characters without a glyph box
+    /// (spaces, line breaks) are empty.
+    /// </summary>
+    internal System.Drawing.RectangleF[] rhp()
+    {
+        string value = text ?? string.Empty;
+        System.Drawing.RectangleF[] rects = new System.Drawing.RectangleF[value.Length];
+        using (System.Drawing.Font drawFont = CreateFont())
+        using (System.Drawing.Bitmap measure = new System.Drawing.Bitmap(1, 1))
+        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(measure))
+        {
+            System.Drawing.RectangleF box = new System.Drawing.RectangleF(0, 0, WrapWidth(), 8192);
+            for (int start = 0; start < value.Length; start += 32)
+            {
+                int count = Math.Min(32, value.Length - start);
+                System.Drawing.CharacterRange[] ranges = new System.Drawing.CharacterRange[count];
+                for (int i = 0; i < count; i++)
+                    ranges[i] = new System.Drawing.CharacterRange(start + i, 1);
+                System.Drawing.StringFormat format = new System.Drawing.StringFormat(wrapText ? 0 : System.Drawing.StringFormatFlags.NoWrap);
+                format.SetMeasurableCharacterRanges(ranges);
+                System.Drawing.Region[] regions = g.MeasureCharacterRanges(value, drawFont, box, format);
+                for (int i = 0; i < count; i++)
+                {
+                    System.Drawing.RectangleF r = regions[i].GetBounds(g);
+                    rects[start + i] = new System.Drawing.RectangleF(r.X / 1.6f, r.Y / 1.6f, r.Width / 1.6f, r.Height / 1.6f);
+                    regions[i].Dispose();
+                }
+            }
+        }
+        return rects;
+    }
+
+    /// <summary>
+    /// Index of the first character of each drawn line, from the character boxes of rhp.
+    /// </summary>
+    internal System.Collections.Generic.List<int> mrm(System.Drawing.RectangleF[] rects)
+    {
+        System.Collections.Generic.List<int> starts = new System.Collections.Generic.List<int> { 0 };
+        float lineTop = rects.Length > 0 ? rects[0].Y : 0f;
+        for (int i = 1; i < rects.Length; i++)
+        {
+            if (rects[i].IsEmpty || rects[i].Y <= lineTop + 0.5f)
+                continue;
+            starts.Add(i);
+            lineTop = rects[i].Y;
+        }
+        return starts;
+    }
+
+    /// <summary>
+    /// Size in field units of the part of the text from start, length characters long.
+    /// </summary>
+    internal Vector2 mrs(int start, int length)
+    {
+        string part = (text ?? string.Empty).Substring(start, length);
+        if (part.Length == 0)
+            return Vector2.Zero;
+        using (System.Drawing.Font drawFont = CreateFont())
+        using (System.Drawing.Bitmap measure = new System.Drawing.Bitmap(1, 1))
+        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(measure))
+        {
+            System.Drawing.SizeF size = g.MeasureString(part, drawFont, WrapWidth(), System.Drawing.StringFormat.GenericTypographic);
+            return new Vector2(size.Width, size.Height) / 1.6f;
+        }
+    }
+
+    /// <summary>
+    /// Size of the rendered text in field units (texture pixels / 1.6).
+    /// </summary>
+    internal Vector2 MeasureText(bool refresh = false)
+    {
+        pTexture texture = GetTexture();
+        return texture == null ? Vector2.Zero : new Vector2(texture.Width, texture.Height) / 1.6f;
+    }
+
+    internal override pTexture GetTexture()
+    {
+        if (isDirty || (Texture == null && !string.IsNullOrEmpty(text)))
+        {
+            isDirty = false;
+            pTexture old = Texture;
+            Texture = string.IsNullOrEmpty(text) ? null : RenderText();
+            if (old != null)
+                old.Dispose();
+            UpdateOriginPosition();
+        }
+        return Texture;
+    }
+
+    /// <summary>
+    /// Draws the text in white with System.Drawing (the sprite's tint colours it), with an
+    /// optional shadow and background, wrapped at maxSize.X when set.
+    /// </summary>
+    private pTexture RenderText()
+    {
+        using (System.Drawing.Font drawFont = CreateFont())
+        using (System.Drawing.Bitmap measure = new System.Drawing.Bitmap(1, 1))
+        using (System.Drawing.Graphics mg = System.Drawing.Graphics.FromImage(measure))
+        {
+            int wrap = WrapWidth();
+            System.Drawing.SizeF measured = mg.MeasureString(text, drawFont, wrap);
+            int width = Math.Max(1, (int)Math.Ceiling(measured.Width) + 2), height = Math.Max(1, (int)Math.Ceiling(measured.Height) + 2);
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height))
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+            {
+                g.TextRenderingHint = textStyle == TextStyle.Small ? System.Drawing.Text.TextRenderingHint.AntiAliasGridFit : System.Drawing.Text.TextRenderingHint.AntiAlias;
+                g.Clear(hasBackground ? System.Drawing.Color.FromArgb(backgroundColour.A, backgroundColour.R, backgroundColour.G, backgroundColour.B) : System.Drawing.Color.Transparent);
+                System.Drawing.StringFormat format = new System.Drawing.StringFormat(wrapText ? 0 : System.Drawing.StringFormatFlags.NoWrap) { Alignment = Alignment == DrawLayer.Centre ? System.Drawing.StringAlignment.Center : Alignment == DrawLayer.Right ? System.Drawing.StringAlignment.Far : System.Drawing.StringAlignment.Near };
+                System.Drawing.RectangleF box = new System.Drawing.RectangleF(0, 0, width, height);
+                if (hasBorder)
+                    g.DrawString(text, drawFont, new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(128, 0, 0, 0)), new System.Drawing.RectangleF(1, 1, width, height), format);
+                using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(textColour.A, textColour.R, textColour.G, textColour.B)))
+                    g.DrawString(text, drawFont, brush, box, format);
+                return TextureLoader.FromBitmap(bitmap);
+            }
+        }
     }
 }

@@ -115,7 +115,7 @@ internal sealed class TextureRegion : TextureGl
         {
             if (uploadPixels != null)
             {
-                wrapped.DataPut(uploadPixels, clipRectangle, uploadIndex, uploadFormat);
+                wrapped.UpdateData(uploadPixels, clipRectangle, uploadIndex, uploadFormat);
                 wrapped.Upload();
                 uploadPixels = null;
                 return true;

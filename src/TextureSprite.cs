@@ -21,7 +21,7 @@ internal sealed partial class TextureSprite : TimelineItem
 
         // Stores the file name relative to the current beatmap folder by stripping the folder path
         // plus separator; a path outside that folder stays unchanged.
-        this.FileName = filename.PathSanitise().Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
+        this.FileName = GeneralHelper.PathSanitise(filename).Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
     }
 
     internal TextureSprite(string filename, Vector2 textCoords, Anchor textAlign, LayerType layer)
@@ -42,12 +42,17 @@ internal sealed partial class TextureSprite : TimelineItem
         MediaType = StoryboardLayerType.Sprite;
         depth = Overlay.GetDepth(Group);
 
-        FileName = filename.PathSanitise().Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
+        FileName = GeneralHelper.PathSanitise(filename).Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
         // The texture is preloaded by its relative name before the sprite exists, and the sprite
         // is created without a texture and filled in through OnLoad.
         TextureLoader.Preload(FileName);
 
         Sprite = new Sprite(null, SpriteType.Storyboard, textAlign, Origin2.Audio, textCoords, depth, false, Color.White, null);
         Sprite.OnLoad += OnLoad;
+    }
+
+    private void OnLoad()
+    {
+        Sprite.SetTexture(TextureLoader.Load(FileName, fenvivik.Graphics.Skinning.SkinSource.Beatmap));
     }
 }

@@ -11,7 +11,7 @@ internal sealed class ThreadRunner
     private readonly IEnumerable<System.Type> ignoredExceptions;
     private long startTime;
     private System.Action<System.Exception> exceptionHandler;
-    private aov scheduler;
+    private fenvivik.Helpers.Scheduler scheduler;
     private bool isRunning;
     private readonly List<System.Exception> exceptions = new List<System.Exception>();
     private readonly List<(System.Diagnostics.StackTrace, long, string)> traces = new List<(System.Diagnostics.StackTrace, long, string)>();
@@ -29,5 +29,56 @@ internal sealed class ThreadRunner
         action = threadAction;
         profiler = new FrameProfiler(this);
         ErrorLog.gfq().Add(this);
+    }
+
+    internal System.Threading.Thread Thread => thread;
+
+    internal FrameProfiler Timings() => profiler;
+
+    internal FrameProfiler GetStatistics() => profiler;
+
+    /// <summary>
+    /// Runs the action on the calling thread; an exception is recorded and passed on to the
+    /// handler, or rethrown to the process's error handlers when there is none.
+    /// </summary>
+    internal void Run()
+    {
+        thread = System.Threading.Thread.CurrentThread;
+        if (thread.Name == null)
+            thread.Name = name;
+        startTime = System.Diagnostics.Stopwatch.GetTimestamp();
+        isRunning = true;
+        try
+        {
+            action();
+        }
+        catch (System.Exception e) when (!IsIgnored(e))
+        {
+            lastException = e;
+            lock (exceptions)
+                exceptions.Add(e);
+            if (exceptionHandler == null)
+                throw;
+            exceptionHandler(e);
+        }
+        finally
+        {
+            isRunning = false;
+        }
+    }
+
+    internal void SetPriority(System.Threading.ThreadPriority priority)
+    {
+        if (thread != null && thread.IsAlive)
+            thread.Priority = priority;
+    }
+
+    private bool IsIgnored(System.Exception e)
+    {
+        if (ignoredExceptions != null)
+            foreach (System.Type type in ignoredExceptions)
+                if (type.IsInstanceOfType(e))
+                    return true;
+        return false;
     }
 }

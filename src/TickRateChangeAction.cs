@@ -29,7 +29,8 @@ internal sealed class TickRateChangeAction : TimingAction
         base.ReleaseStorage();
     }
 
-    internal override bool HasBackupData
+    internal override bool HasBackupData() => backupDataPresent;
+    private bool backupDataPresent
     {
         // There is backup data only when the stored rate differs from the current one.
         get { return TickRate != BeatmapManager.GetCurrent().DifficultySliderTickRate; }

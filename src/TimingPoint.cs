@@ -19,7 +19,7 @@ internal sealed partial class TimingPoint : IComparable<TimingPoint>, ICloneable
     /// beatmap loaded.
     /// </summary>
     internal TimingPoint(double time, double beatLength)
-        : this(time, beatLength, TimeSignature.SimpleQuadruple, TimingHelper.CurrentSampleSet != 0 ? TimingHelper.CurrentSampleSet : BeatmapManager.Current().SampleSet, TimingHelper.CurrentCustomSet(), BeatmapManager.Current() != null ? BeatmapManager.Current().SampleVolume : 100, true, ModFlags.None)
+        : this(time, beatLength, TimeSignature.SimpleQuadruple, TimingHelper.CurrentSampleSet != 0 ? TimingHelper.CurrentSampleSet : BeatmapManager.GetCurrent().sampleSet, TimingHelper.CurrentCustomSet(), BeatmapManager.GetCurrent() != null ? BeatmapManager.GetCurrent().defaultVolume : 100, true, ModFlags.None)
     {
     }
 
@@ -114,4 +114,20 @@ internal sealed partial class TimingPoint : IComparable<TimingPoint>, ICloneable
         ((BinaryWriter)writer).Write(time);
         ((BinaryWriter)writer).Write(IsTimingChange());
     }
+
+    internal bool IsTimingChange() => timingChange;
+
+    internal void SetTimingChange(bool value) => timingChange = value;
+
+    internal bool IsKiai() => (Effects & ModFlags.Kiai) > 0;
+
+    internal void SetKiai(bool value) => Effects = value ? Effects | ModFlags.Kiai : Effects & ~ModFlags.Kiai;
+
+    /// <summary>Slider velocity multiplier, 1 for timing changes.</summary>
+    internal float GetSliderVelocity() => 1f / GetTransformerSpeed();
+
+    /// <summary>
+    /// Inherited points store -100 / multiplier; this is the factor applied to the beat length.
+    /// </summary>
+    internal float GetTransformerSpeed() => beatLength < 0 ? (float)Math.Max(10, Math.Min(1000, -beatLength)) / 100f : 1f;
 }

@@ -11,8 +11,8 @@ internal sealed partial class ToolbarMenu : FadeOverlay
     internal ToolbarMenu(Score score) : base(LocalisationManager.GetString(FenvivikString.ScoreMenu_Title), false)
     {
         this.score = score;
-        AddOption(LocalisationManager.GetString(FenvivikString.ScoreMenu_Primary), Color.YellowGreen, OnPrimaryOption, true, false, true);
-        AddOption(LocalisationManager.GetString(FenvivikString.ScoreMenu_Secondary), Color.LightBlue, OnSecondaryOption, true, false, true);
-        AddOption(LocalisationManager.GetString(FenvivikString.General_Cancel), Color.Gray, null, true, false, true);
+        AddButton(LocalisationManager.GetString(FenvivikString.ScoreMenu_Primary), Color.YellowGreen, OnPrimaryOption, true, false, true);
+        AddButton(LocalisationManager.GetString(FenvivikString.ScoreMenu_Secondary), Color.LightBlue, OnSecondaryOption, true, false, true);
+        AddButton(LocalisationManager.GetString(FenvivikString.General_Cancel), Color.Gray, null, true, false, true);
     }
 }

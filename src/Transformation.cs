@@ -138,4 +138,40 @@ internal sealed class Transformation : IComparable<Transformation>
 
         return string.Format(StringTable.Lookup(1402563791), StartTime, EndTime, Type, Value, EndValue);
     }
+
+    internal Transformation Clone()
+    {
+        return (Transformation)MemberwiseClone();
+    }
+
+    internal int Duration()
+    {
+        return EndTime - StartTime;
+    }
+
+    internal bool IsColourPoint
+    {
+        get { return Type == TransformType.Colour; }
+    }
+
+    /// <summary>
+    /// Maps linear progress 0..1 through the easing curve; 0 and 1 stay fixed.
+    /// </summary>
+    internal static float Ease(EasingType easing, float p)
+    {
+        switch (easing)
+        {
+            case EasingType.In:
+                return p * p;
+            case EasingType.Out:
+                return p * (2f - p);
+            case EasingType.OutQuint:
+                float q = 1f - p;
+                return 1f - q * q * q * q * q;
+            case EasingType.OutBack:
+                float r = p - 1f;
+                return r * r * (2.70158f * r + 1.70158f) + 1f;
+        }
+        return p;
+    }
 }

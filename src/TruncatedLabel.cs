@@ -56,4 +56,30 @@ internal partial class TruncatedLabel
         children.Add(Sprite);
         children.Add(TextLabel);
     }
+
+    internal void mmb(EventHandler handler)
+    {
+        clicked += handler;
+    }
+
+    private void OnClick(object sender, EventArgs e)
+    {
+        if (clicked != null)
+            clicked(this, e);
+    }
+
+    /// <summary>
+    /// The text is drawn highlighted while the pointer is over the label.
+    /// </summary>
+    private void OnSpriteHover(object sender, EventArgs e)
+    {
+        TextLabel.SetHighlighted(true);
+        Sprite.AddHoverLostHandler(OnSpriteHoverLost);
+    }
+
+    private void OnSpriteHoverLost(object sender, EventArgs e)
+    {
+        TextLabel.SetHighlighted(false);
+        Sprite.OnHoverLost -= OnSpriteHoverLost;
+    }
 }

@@ -31,7 +31,8 @@ sealed partial class VectorScaleAction : SwapActionBase
         return true;
     }
 
-    internal override bool HasBackupData
+    internal override bool HasBackupData() => backupDataPresent;
+    private bool backupDataPresent
     {
         get
         {
@@ -49,5 +50,25 @@ sealed partial class VectorScaleAction : SwapActionBase
         item.Sprite.Velocity = Offset;
         item.Sprite.Size = startScale;
         SelectStoryboardObject(item);
+    }
+
+    private void PrepareStorage()
+    {
+        StartPoints = new System.Collections.Generic.List<Vector2>();
+        EndPoints = new System.Collections.Generic.List<Vector2>();
+        Initialize();
+    }
+
+    private void PrepareStorage(Transformation t)
+    {
+        StartPoints.Add(t.StartPosition);
+        EndPoints.Add(t.EndPosition);
+        startOffsets.Add(t.StartTime);
+        endOffsets.Add(t.EndTime);
+    }
+
+    private static bool MatchesTransformation(Transformation t)
+    {
+        return t.Type == TransformType.VectorScale;
     }
 }

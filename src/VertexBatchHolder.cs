@@ -26,4 +26,19 @@ internal sealed partial class VertexBatchHolder : IDisposable
         Dispose(true);
         GC.SuppressFinalize(this);
     }
+
+    private LinearBatch<Vertex2d> batch;
+
+    private void ReleaseBatch()
+    {
+        batch?.Dispose();
+        batch = null;
+    }
+
+    private void Dispose(bool disposing)
+    {
+        // Dispose runs on the game thread, which owns the context, so the release is made at once.
+        if (disposing)
+            ReleaseBatch();
+    }
 }

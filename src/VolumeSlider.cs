@@ -66,7 +66,7 @@ internal sealed partial class VolumeSlider : DrawableGameComponent
         buttonLayer.Add(ring);
 
         valueText = new TextSprite(string.Empty, 20f, position, 0.991f, true, colour) { Field = SpriteType.BottomRight, Origin = Anchor.Centre };
-        valueText.SetTextShadow(true);
+        valueText.SetShadow(true);
         valueLayer.Add(valueText);
 
         TextSprite labelText = new TextSprite(label, 20f, new Vector2(position.X + 36f * scale, position.Y) - labelOffset, 0.991f, true, Color.White)
@@ -141,5 +141,95 @@ internal sealed partial class VolumeSlider : DrawableGameComponent
         labelLayer.Draw();
 
         base.Draw();
+    }
+
+    private bool active;
+
+    internal bool IsActive()
+    {
+        return active;
+    }
+
+    /// <summary>
+    /// Shows the slider (fading its layers in) and restarts the idle timer, or fades it out.
+    /// </summary>
+    internal void SetActive(bool active)
+    {
+        if (active)
+            lastActivityTime = GameBase.Time;
+        if (this.active == active)
+            return;
+        this.active = active;
+        fadeLayer(buttonLayer, active);
+        fadeLayer(valueLayer, active);
+        fadeLayer(labelLayer, active && visible);
+    }
+
+    // Whether the label shows along with the slider; a hidden label still shows on hover.
+    internal void SetVisible(bool visible)
+    {
+        this.visible = visible;
+        fadeLayer(labelLayer, active && visible);
+    }
+
+    private static void fadeLayer(SpriteManager2 layer, bool show)
+    {
+        foreach (Drawable2 d in layer.Items)
+        {
+            Sprite s = d as Sprite;
+            if (s == null)
+                continue;
+            if (show)
+                s.FadeIn(200, EasingType.None, 0);
+            else
+                s.FadeOut(400, EasingType.None, 0);
+        }
+    }
+
+    private void OnButtonHover(object sender, EventArgs e)
+    {
+        SetActive(true);
+        fadeLayer(labelLayer, true);
+    }
+
+    private void OnButtonClick(object sender, EventArgs e)
+    {
+        SetActive(true);
+        if (Clicked != null)
+            Clicked(this, e);
+    }
+
+    private void ConfigureValueSprite(Drawable2 d)
+    {
+        d.Opacity = 0f;
+    }
+
+    private void ConfigureButtonSprite(Drawable2 d)
+    {
+        d.Opacity = 0f;
+        d.Scale *= scale;
+    }
+
+    private void ConfigureLabelSprite(Drawable2 d)
+    {
+        d.Opacity = 0f;
+        d.IsClickable = false;
+    }
+
+    /// <summary>
+    /// Moves the bound volume by the amount (kept within 0 to 100) and shows the slider.
+    /// </summary>
+    internal void Change(int amount)
+    {
+        SetActive(true);
+        bindable.Value = Math.Max(0, Math.Min(100, bindable.Value + amount));
+    }
+
+    internal void Release()
+    {
+        bindable.ValueChanged -= ValueChanged;
+        buttonLayer.Dispose();
+        valueLayer.Dispose();
+        labelLayer.Dispose();
     }
 }

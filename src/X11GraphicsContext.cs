@@ -24,7 +24,7 @@ internal sealed class X11GraphicsContext : GraphicsContextBase
     [DllImport("libX11")]
     private static extern int XPending(IntPtr display);
 
-    private Type type = Type.GetType("OpenTK.Platform.X11.Glx, OpenTK");
+    private Type type = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11");
 
     internal X11GraphicsContext(GraphicsMode windowBound, Control control)
     {
@@ -39,9 +39,9 @@ internal sealed class X11GraphicsContext : GraphicsContextBase
         // Thrown when OpenTK's Glx type cannot be found, for example on a platform other than X11.
         if (type == null)
             throw new PlatformNotSupportedException();
-        display = (IntPtr)GetField(type, "DisplayIndex");
-        screen = (IntPtr)GetField(type, "Display");
-        int address = (int)GetField(type, "WindowHandle");
+        display = (IntPtr)GetField(type, "DisplayHandle");
+        screen = (IntPtr)GetField(type, "RootWindow");
+        int address = (int)GetField(type, "ScreenNo");
 
         wic = Utilities.CreateX11WindowInfo(display, address, control.Handle, screen, IntPtr.Zero);
     }
@@ -51,7 +51,7 @@ internal sealed class X11GraphicsContext : GraphicsContextBase
         return XGetVisualInfo(display, (IntPtr)mask, ref template, out nitems);
     }
 
-    public IGraphicsContext CreateGraphicsContext(int GLMajor, int GLMinor, GraphicsContextFlags flags)
+    public IGraphicsContext CreateContext(int GLMajor, int GLMinor, GraphicsContextFlags flags)
     {
         GraphicsContext graphicsContext = new GraphicsContext(WindowBound, Info, GLMajor, GLMinor, flags);
         // The mode actually chosen by the context replaces the requested one, because its visual
@@ -63,8 +63,8 @@ internal sealed class X11GraphicsContext : GraphicsContextBase
         // Mask 1 matches on visual ID only, so the lookup returns the visual of the created
         // context.
         x11VisualInfo = (XVisualInfo)Marshal.PtrToStructure(GetVisualInfo(display, 1, ref x11VisualInfo, out nitems), typeof(XVisualInfo));
-        SetField(type, "VisualInfo", x11VisualInfo.Visual);
-        SetField(type, "ColorMap", XCreateColormap(display, screen, x11VisualInfo.Visual, 0));
+        SetField(type, "CustomVisual", x11VisualInfo.Visual);
+        SetField(type, "CustomColormap", XCreateColormap(display, screen, x11VisualInfo.Visual, 0));
 
         return graphicsContext;
     }

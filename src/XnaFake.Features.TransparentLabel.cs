@@ -48,4 +48,22 @@ internal sealed partial class TransparentLabel : Label
             base.OnPaint(e);
         }
     }
+
+    /// <summary>
+    /// Turns white-on-black text into the colour, with each pixel's brightness as its alpha.
+    /// </summary>
+    private static void ApplyColourMask(drawing::Bitmap bitmap, drawing::Color colour)
+    {
+        drawing::Rectangle area = new drawing::Rectangle(0, 0, bitmap.Width, bitmap.Height);
+        drawing::Imaging.BitmapData data = bitmap.LockBits(area, drawing::Imaging.ImageLockMode.ReadWrite, drawing::Imaging.PixelFormat.Format32bppArgb);
+        int[] pixels = new int[data.Stride / 4 * bitmap.Height];
+        System.Runtime.InteropServices.Marshal.Copy(data.Scan0, pixels, 0, pixels.Length);
+        for (int i = 0; i < pixels.Length; i++)
+        {
+            int brightness = (pixels[i] >> 16) & 0xFF;
+            pixels[i] = drawing::Color.FromArgb(brightness * colour.A / 255, colour).ToArgb();
+        }
+        System.Runtime.InteropServices.Marshal.Copy(pixels, 0, data.Scan0, pixels.Length);
+        bitmap.UnlockBits(data);
+    }
 }

@@ -35,12 +35,12 @@ internal sealed partial class ArrowSelector
         // Without a custom height the text is 14/18 of the box height, halved when a line break
         // follows the first character, so two lines fit.
         TextSprite label = new TextSprite(text, customHeight.HasValue ? customHeight.Value : 14f * size.Y / 18f / (text.IndexOf('\n') > 0 ? 2 : 1), position, depth + 0.002f, true, Color.White);
-        label.Align(TextAlignment.Centre);
+        label.Align(DrawLayer.Centre);
         Label = label;
         if (contentMode)
-            Label.Type = SpriteType.Inverted;
+            Label.Field = SpriteType.Inverted;
 
-        Label.Anchor = Anchor.Centre;
+        Label.Origin = Anchor.Centre;
 
         float titleLength = Label.MeasureText().X;
         // A title wider than the requested size stretches the panel rather than being clipped.
@@ -104,5 +104,85 @@ internal sealed partial class ArrowSelector
     private sealed class LabelData
     {
         public string Text;
+    }
+
+    private bool isEnabled = true;
+    private bool isHovered;
+
+    internal void SetColour(Color c)
+    {
+        colour = c;
+        backgroundColour = c;
+    }
+
+    internal void RegisterHandler(EventHandler handler)
+    {
+        closeHandler += handler;
+    }
+
+    /// <summary>
+    /// Records the fill mode and makes every clickable piece report a click on the whole button.
+    /// </summary>
+    private void ApplyFill(bool fillHorizontal)
+    {
+        fillsHorizontally = fillHorizontal;
+        foreach (Sprite s in Sprites)
+            if (s.IsClickable)
+                s.AddClickHandler(new EventHandler(onClick));
+    }
+
+    private void onClick(object sender, EventArgs e)
+    {
+        if (isEnabled && closeHandler != null)
+            closeHandler(this, e);
+    }
+
+    // The border eases its tint toward the hover colour (brighter) or the base colour each frame.
+    private void Border_OnUpdate(object sender, EventArgs e)
+    {
+        Sprite s = (Sprite)sender;
+        Color target = !isEnabled ? Color.Gray : isHovered ? new Color((byte)Math.Min(255, colour.R + 40), (byte)Math.Min(255, colour.G + 40), (byte)Math.Min(255, colour.B + 40), colour.A) : backgroundColour;
+        s.Tint = new Color((byte)((s.Tint.R + target.R) / 2), (byte)((s.Tint.G + target.G) / 2), (byte)((s.Tint.B + target.B) / 2), target.A);
+    }
+
+    private void Border_OnHover(object sender, EventArgs e)
+    {
+        isHovered = true;
+    }
+
+    private void Border_OnHoverLost(object sender, EventArgs e)
+    {
+        isHovered = false;
+    }
+
+    internal void Show()
+    {
+        foreach (Sprite s in Sprites)
+            s.FadeIn(100, EasingType.None, 0);
+    }
+
+    internal void Hide()
+    {
+        foreach (Sprite s in Sprites)
+            s.FadeOut(100, EasingType.None, 0);
+    }
+
+    internal void Enable()
+    {
+        isEnabled = true;
+        Label.Tint = Color.White;
+    }
+
+    internal void Disable()
+    {
+        isEnabled = false;
+        Label.Tint = Color.LightGray;
+    }
+
+    internal void SetTooltip(string text)
+    {
+        foreach (Sprite s in Sprites)
+            if (s.IsClickable)
+                s.HoverText = text;
     }
 }

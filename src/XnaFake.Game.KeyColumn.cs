@@ -44,7 +44,7 @@ internal sealed partial class KeyColumn
         spriteManager.Add(newBackground = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Standard, Anchor.TopCentre, Origin2.Default, new Vector2(offsetX, offsetY), 1.005f, true, Color.Black, null) { Scale = 1.6f, Size = new Vector2(75, GetBoxHeight() + 10), Opacity = 0.5f });
         background = newBackground;
 
-        spriteManager.Add(new TextSprite(string.Format(StringTable.Lookup(1402534319), columnName), 12, new Vector2(offsetX, offsetY), 1.01f, true, Color.White) { Anchor = Anchor.TopCentre });
+        spriteManager.Add(new TextSprite(string.Format(StringTable.Lookup(1402534319), columnName), 12, new Vector2(offsetX, offsetY), 1.01f, true, Color.White) { Origin = Anchor.TopCentre });
 
         // The entries begin under the 12-unit header text.
         offsetY += 12;

@@ -33,4 +33,12 @@ internal sealed class PerformanceStatistics : ExceptionFeedback
         // tick.
         TickScale = 1000.0 / fenvivik.GameBase.GetTimerFrequency();
     }
+
+    /// <summary>
+    /// The clock whose ticks are measured, and milliseconds per tick.
+    /// </summary>
+    internal System.Diagnostics.Stopwatch TickSource;
+
+    [JsonProperty]
+    internal double TickScale;
 }

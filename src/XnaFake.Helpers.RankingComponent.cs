@@ -77,7 +77,7 @@ internal sealed partial class RankingComponent : fenvivik.Framework.DrawableGame
         if (fenvivik.GameBase.IsMinimized || (bool)ConfigBindings.DebugSimulateLag)
             return;
 
-        sprites.Render();
+        sprites.Draw();
 
         base.Draw();
     }

@@ -117,8 +117,8 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
         if (!IsUnrestricted())
         {
             TextSprite unlockText = new TextSprite(LocalisationManager.GetString(FenvivikString.DoubleTapUnlock), 15, new Vector2(fenvivik.GameBase.WindowManager.GetWidth() / 2, y), new Vector2(480, 0), 1f, true, Color.OrangeRed, true);
-            unlockText.SetTextShadow(true);
-            unlockText.Anchor = Anchor.Centre;
+            unlockText.SetShadow(true);
+            unlockText.Origin = Anchor.Centre;
             unlockText.Align(true);
             unlockText.isDefaultSized = false;
             spriteManager.Add(unlockText);
@@ -146,32 +146,32 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
         // The epilepsy option also stays usable when restricted if the beatmap carries an epilepsy
         // warning.
         epilepsyOption.SetEnabled(enable || BeatmapManager.GetCurrent().EpilepsyWarning);
-        epilepsyOption.SetHandler(new ObjectFlagCallback(EpilepsyOptionChanged));
+        epilepsyOption.AddCheckedHandler(new ObjectFlagCallback(EpilepsyOptionChanged));
         spriteManager.Add(epilepsyOption.Sprites);
 
         storyboardOption = new CheckBox2(LocalisationManager.GetString(FenvivikString.SaveBattery_Storyboard), 0.8f, new Vector2(startX + 40 + 480, y), 0.99f, false, 0f);
         // The storyboard option is always created disabled here.
         storyboardOption.SetEnabled(false);
-        storyboardOption.SetHandler(new ObjectFlagCallback(StoryboardOptionChanged));
+        storyboardOption.AddCheckedHandler(new ObjectFlagCallback(StoryboardOptionChanged));
         spriteManager.Add(storyboardOption.Sprites);
 
         y += 20;
         skinOption = new CheckBox2(LocalisationManager.GetString(FenvivikString.SaveBattery_Skin), 0.8f, new Vector2(startX + 20 + 240, y), 0.99f, false, 0f);
-        skinOption.SetHandler(new ObjectFlagCallback(SkinOptionChanged));
+        skinOption.AddCheckedHandler(new ObjectFlagCallback(SkinOptionChanged));
         skinOption.SetEnabled(enable);
         spriteManager.Add(skinOption.Sprites);
 
         y += 20;
 
         beatmapSkinOption = new CheckBox2(LocalisationManager.GetString(FenvivikString.SaveBattery_SkinSB), 0.8f, new Vector2(startX + 20 + 240, y), 0.99f, false, 0f);
-        beatmapSkinOption.SetHandler(new ObjectFlagCallback(BeatmapSkinOptionChanged));
+        beatmapSkinOption.AddCheckedHandler(new ObjectFlagCallback(BeatmapSkinOptionChanged));
         beatmapSkinOption.SetEnabled(enable);
         spriteManager.Add(beatmapSkinOption.Sprites);
 
         y += 20;
 
         hitsoundsOption = new CheckBox2(LocalisationManager.GetString(FenvivikString.SaveBattery_Hitsounds), 0.8f, new Vector2(startX + 20 + 240, y), 0.99f, false, 0f);
-        hitsoundsOption.SetHandler(new ObjectFlagCallback(HitsoundsOptionChanged));
+        hitsoundsOption.AddCheckedHandler(new ObjectFlagCallback(HitsoundsOptionChanged));
         hitsoundsOption.SetEnabled(enable);
         spriteManager.Add(hitsoundsOption.Sprites);
 

@@ -33,19 +33,19 @@ internal sealed class AddBookmarkAction : fenvivik.GameModes.Edit.Records.Bookma
         case fenvivik.GameModes.Edit.Records.State.Undo:
             foreach (int time in addedObjects)
             {
-                ActiveManager.HitObjectManager.Bookmarks.Remove(time);
+                ActiveManager.ComposeStore.Bookmarks.Remove(time);
             }
             break;
         case fenvivik.GameModes.Edit.Records.State.Redo:
             foreach (int time in addedObjects)
             {
-                ActiveManager.HitObjectManager.Bookmarks.Add(time);
+                ActiveManager.ComposeStore.Bookmarks.Add(time);
             }
             break;
         }
         // Re-adding appends at the end, so the list must be sorted again to stay in time order;
         // undo sorts too so both paths leave it ordered.
-        ActiveManager.HitObjectManager.Bookmarks.Sort();
+        ActiveManager.ComposeStore.Bookmarks.Sort();
     }
 }
 
@@ -129,10 +129,10 @@ internal sealed class RotateHitObjectAction : ScaleHitObjectAction {
             case fenvivik.GameModes.Edit.Records.State.Undo:
                 // Undoing a clockwise step queues the inverse anticlockwise step; the rotation
                 // runs when the queued delegate is invoked, not here.
-                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateAntiClockwise));
+                Mutate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateAntiClockwise));
                 break;
             case fenvivik.GameModes.Edit.Records.State.Redo:
-                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateClockwise));
+                Mutate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateClockwise));
                 break;
             }
         }
@@ -141,10 +141,10 @@ internal sealed class RotateHitObjectAction : ScaleHitObjectAction {
             switch (state)
             {
             case fenvivik.GameModes.Edit.Records.State.Undo:
-                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateClockwise));
+                Mutate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateClockwise));
                 break;
             case fenvivik.GameModes.Edit.Records.State.Redo:
-                AddDelegate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateAntiClockwise));
+                Mutate(new fenvivik_common.Helpers.VoidDelegate(e.ModeLayer.RotateAntiClockwise));
                 break;
             }
         }
@@ -175,7 +175,7 @@ internal sealed partial class ChangeKiaiAction : fenvivik.GameModes.Edit.Records
         if (initializeStorage)
             kiaiStates = new List<bool>();
 
-        AddDelegate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(BackupKiai));
+        Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(BackupKiai));
         return true;
     }
     internal override void ReleaseStorage() {
@@ -427,8 +427,8 @@ internal sealed class LocalisedLabel : DisposableNode {
 
         textSprite = new TextSprite(Text.ToUpper(),20,Vector2.Zero, 0f,true,SkinResources.PrimaryAccentColor){
             Opacity = 0.4f,
-            Anchor = Anchor.TopLeft,
-            SpriteType = SpriteType.Native
+            Origin = Anchor.TopLeft,
+            Field = SpriteType.Native
         };
 
         textSprite.SetEdited(false);
@@ -539,7 +539,7 @@ internal sealed partial class ChangeNewComboAction : HitObjectAction {
         if (initializeStorage)
             newComboStates = new List<bool>();
 
-        AddDelegate(new HitObjectAction.HitObjectHandler(BackupNewCombo));
+        Mutate(new HitObjectAction.HitObjectHandler(BackupNewCombo));
         return true;
     }
     internal override void ReleaseStorage() {
@@ -577,7 +577,7 @@ internal sealed partial class ChangeNewComboAction : HitObjectAction {
 
         // Combo numbering depends on every new-combo flag, so it is recomputed after the swap and
         // the changed objects redrawn.
-        ActiveManager.HitObjectManager.UpdateCombos(false);
+        ActiveManager.ComposeStore.UpdateCombos(false);
         ActiveManager.Editor.ModeLayer.RefreshObjects(changedObjects);
     }
 }
@@ -601,7 +601,7 @@ internal sealed partial class MoveHitObjectAction : HitObjectAction {
             if (initializeStorage)
                 positions.Clear();
 
-            AddDelegate(new HitObjectAction.HitObjectHandler(BackupPositions));
+            Mutate(new HitObjectAction.HitObjectHandler(BackupPositions));
             return true;
         }
         else
@@ -659,7 +659,7 @@ internal sealed partial class MoveHitObjectAction : HitObjectAction {
             }
 
             if (ctr > 0)
-                ActiveManager.HitObjectManager.UpdatePositions();
+                ActiveManager.ComposeStore.UpdatePositions();
         }
         else
         {
@@ -683,7 +683,7 @@ internal sealed partial class MoveHitObjectAction : HitObjectAction {
             foreach (HitObject2 point in changedObjects)
                 point.SetPosition(new Vector2(point.BasePosition.X - delta_x, point.BasePosition.Y - delta_y), false);
 
-            ActiveManager.HitObjectManager.UpdatePositions();
+            ActiveManager.ComposeStore.UpdatePositions();
         }
     }
 
@@ -693,6 +693,58 @@ internal sealed partial class MoveHitObjectAction : HitObjectAction {
         public static Predicate<object> FindReferenceObject;
         public static readonly SelectionPredicateCache Instance = new SelectionPredicateCache();
         public SelectionPredicateCache() {
+        }
+    }
+}
+
+internal sealed partial class ChangeKiaiAction {
+    private void BackupKiai(TimingPoint point) {
+        kiaiStates.Add(point.IsKiai());
+    }
+}
+
+internal sealed partial class ChangeNewComboAction {
+    private void BackupNewCombo(HitObject2 h) {
+        newComboStates.Add(h.NewCombo);
+    }
+}
+
+internal sealed partial class MoveHitObjectAction {
+    private void BackupPositions(HitObject2 h) {
+        // Spinners take no slot, matching HasBackupData and ApplyState.
+        if (!(h is RotationSpinner))
+            positions.Add(h.BasePosition);
+    }
+
+    private sealed partial class SelectionPredicateCache {
+        // Every moved object shifts by the same offset, so any movable one can be the reference.
+        internal bool IsSelected(object o) {
+            return o is HitObject2 && !(o is RotationSpinner);
+        }
+
+        internal bool IsReference(object o) {
+            return IsSelected(o);
+        }
+    }
+}
+
+internal sealed partial class MoveGamefieldAction2 {
+    private void ClearStorage() {
+        StartPoints = new List<Vector2>();
+        EndPoints = new List<Vector2>();
+        Initialize();
+    }
+
+    private void StoreTransformation(Transformation t) {
+        StartPoints.Add(t.StartPosition);
+        EndPoints.Add(t.EndPosition);
+        startOffsets.Add(t.StartTime);
+        endOffsets.Add(t.EndTime);
+    }
+
+    private sealed partial class MovePredicateCache {
+        internal bool IsMatch(Transformation t) {
+            return (t.Type & (TransformType.Movement | TransformType.MovementX | TransformType.MovementY)) != 0;
         }
     }
 }

@@ -194,10 +194,10 @@ internal partial class PlayerScreenBase : ContainerComponent
 
         fenvivik.GameplayElements.Beatmaps.Beatmap b;
 
-        // The session's PlayerName is compared with the beatmap file hash, and the matching
+        // The session's BeatmapHash is compared with the beatmap file hash, and the matching
         // beatmap is loaded when it differs.
-        if (BeatmapManager.GetCurrent() == null || (!string.IsNullOrEmpty(Session.PlayerName) && BeatmapManager.GetCurrent().fileHash != Session.PlayerName)) {
-            b = BeatmapManager.GetBeatmapByHash(Session.PlayerName);
+        if (BeatmapManager.GetCurrent() == null || (!string.IsNullOrEmpty(Session.BeatmapHash) && BeatmapManager.GetCurrent().fileHash != Session.BeatmapHash)) {
+            b = BeatmapManager.GetBeatmapByChecksum(Session.BeatmapHash);
 
             if (b != null)
                 BeatmapManager.SetCurrent(b);

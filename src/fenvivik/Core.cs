@@ -215,6 +215,7 @@ internal delegate void ObjectEventHandler(HitObject2 p0);
 internal interface GraphicsContextBase
 {
     OpenTK.Graphics.IGraphicsContext CreateContext(int p0, int p1, OpenTK.Graphics.GraphicsContextFlags p2);
+    OpenTK.Platform.IWindowInfo Info { get; }
 }
 
 /// <summary>
@@ -265,6 +266,44 @@ internal interface IValueContainer
 internal interface IRefreshable
 {
     void Refresh();
+}
+
+internal enum ModeState
+{
+    Active,
+    Inactive
+}
+
+internal enum FadeState
+{
+    None,
+    FadeIn,
+    FadeOut
+}
+
+internal enum hq
+{
+    Disabled,
+    Editor,
+    Full
+}
+
+internal enum ReplayModes
+{
+    None,
+    Edit
+}
+
+internal enum OnlineState
+{
+    None,
+    InMatch
+}
+
+internal enum GameStatus
+{
+    Offline,
+    Online
 }
 
 namespace fenvivik

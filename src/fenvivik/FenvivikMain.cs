@@ -1047,7 +1047,7 @@ namespace fenvivik
             if (_hasLegacyExport.HasValue)
                 return _hasLegacyExport.Value;
 
-            IntPtr module = GetModuleHandle(StringTable.Lookup(1402588638));
+            IntPtr module = Environment.OSVersion.Platform == PlatformID.Win32NT ? GetModuleHandle(StringTable.Lookup(1402588638)) : IntPtr.Zero;
             if (module == IntPtr.Zero)
             {
                 _hasLegacyExport = false;
@@ -1061,20 +1061,50 @@ namespace fenvivik
             return _hasLegacyExport.Value;
         }
 
+        private static void ErrorHandling_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            LogError(e.ExceptionObject as Exception ?? new Exception(Convert.ToString(e.ExceptionObject)), e.IsTerminating);
+        }
+
+        private static void ErrorHandling_ThreadException(object sender, ThreadExceptionEventArgs e)
+        {
+            LogError(e.Exception, false);
+        }
+
         private sealed partial class GameHolder
         {
             public GameBase Game;
+
+            internal void RunGameLoop()
+            {
+                Game.Run();
+            }
         }
 
         private sealed partial class BitmapHolder
         {
             public System.Drawing.Bitmap bitmap;
+
+            internal void Display()
+            {
+                using (SplashScreen splash = new SplashScreen(bitmap))
+                    Application.Run(splash);
+            }
         }
 
         private sealed partial class ExceptionContext
         {
             public Exception exception;
             public bool waitForever;
+
+            internal void ShowErrorDialog()
+            {
+                new ErrorDialog(exception, waitForever).ShowDialog();
+
+                // A terminating error keeps its thread asleep until the dialog is closed.
+                if (waitForever)
+                    Environment.Exit(-1);
+            }
         }
 
         public enum ShortcutPath

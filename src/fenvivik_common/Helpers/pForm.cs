@@ -174,30 +174,30 @@ namespace fenvivik_common.Helpers
         {
             Point cursor = GetCursorPosition();
 
-            if (position == Anchor.TopLeft
-                || position == Anchor.CentreLeft
-                || position == Anchor.BottomLeft)
+            if (position == global::Anchor.TopLeft
+                || position == global::Anchor.CentreLeft
+                || position == global::Anchor.BottomLeft)
             { Left = cursor.X; }
-            else if (position == Anchor.Centre
-                || position == Anchor.BottomCentre
-                || position == Anchor.TopCentre)
+            else if (position == global::Anchor.Centre
+                || position == global::Anchor.BottomCentre
+                || position == global::Anchor.TopCentre)
             { Left = cursor.X - Width / 2; }
-            else if (position == Anchor.TopRight
-                || position == Anchor.CentreRight
-                || position == Anchor.BottomRight)
+            else if (position == global::Anchor.TopRight
+                || position == global::Anchor.CentreRight
+                || position == global::Anchor.BottomRight)
             { Left = cursor.X - Width; }
 
-            if (position == Anchor.TopLeft
-                || position == Anchor.TopRight
-                || position == Anchor.TopCentre)
+            if (position == global::Anchor.TopLeft
+                || position == global::Anchor.TopRight
+                || position == global::Anchor.TopCentre)
             { Top = cursor.Y; }
-            else if (position == Anchor.Centre
-                || position == Anchor.CentreLeft
-                || position == Anchor.CentreRight)
+            else if (position == global::Anchor.Centre
+                || position == global::Anchor.CentreLeft
+                || position == global::Anchor.CentreRight)
             { Top = cursor.Y - Height / 2; }
-            else if (position == Anchor.BottomCentre
-                || position == Anchor.BottomLeft
-                || position == Anchor.BottomRight)
+            else if (position == global::Anchor.BottomCentre
+                || position == global::Anchor.BottomLeft
+                || position == global::Anchor.BottomRight)
             { Top = cursor.Y - Height; }
         }
 

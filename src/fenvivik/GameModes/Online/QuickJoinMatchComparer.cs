@@ -43,8 +43,8 @@ namespace fenvivik.GameModes.Online
                     float slotScore;
 
                     // An unranked player (rank 0) counts as rank 1000000 on both sides.
-                    var userRank = user.rank != 0 ? user.rank : 1000000;
-                    var localRank = GameBase.ourUser.rank != 0 ? GameBase.ourUser.rank : 1000000;
+                    var userRank = user.Rank != 0 ? user.Rank : 1000000;
+                    var localRank = GameBase.User.Rank != 0 ? GameBase.User.Rank : 1000000;
 
                     var diff = localRank - userRank;
                     int diffAbs = System.Math.Abs(diff);
@@ -57,7 +57,7 @@ namespace fenvivik.GameModes.Online
                     slotScore = (float)((multiplier - diffAbs) / multiplier);
 
                     if (user.friend) slotScore += .1f;
-                    if (user.location == GameBase.ourUser.location) slotScore += .05f;
+                    if (user.location == GameBase.User.location) slotScore += .05f;
 
                     // Negative scores shrink a hundredfold so a distant player lowers the room
                     // only slightly.
@@ -84,7 +84,7 @@ namespace fenvivik.GameModes.Online
 
                 if (bm != null)
                 {
-                    double target = GameBase.ourUser.TomStars;
+                    double target = GameBase.User.TomStars;
 
                     double d = bm.DifficultyTomStars(match.playMode, match.activeMods);
                     // A negative star value means none was calculated for this mode and mods, so

@@ -125,7 +125,7 @@ namespace fenvivik.GameplayElements.Beatmaps
         /// Construct empty beatmap and attempt to load metadata from the specified path.
         /// </summary>
         /// <param name="file">The path of the .fenvivik file.</param>
-        internal Beatmap(string file)
+        internal Beatmap(string file) : this()
         {
             fileName = Path.GetFileName(file);
             SetFolderName(Path.GetDirectoryName(file));
@@ -386,7 +386,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                                             defaultVolume = int.Parse(value);
                                             break;
                                         case "StackLeniency":
-                                            sampleVolume = Math.Max(0f, Math.Min(1f, float.Parse(value, GameBase.nfi)));
+                                            sampleVolume = Math.Max(0f, Math.Min(1f, float.Parse(value, GameBase.NumberFormat)));
                                             break;
                                         case "LetterboxInBreaks":
                                             letterboxInBreaks = (value[0] == '1');
@@ -410,7 +410,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                                             useStoryboardBreaks = (value[0] == '1');
                                             break;
                                         case "TimelineZoom":
-                                            playbackRate = float.Parse(value, GameBase.nfi);
+                                            playbackRate = float.Parse(value, GameBase.NumberFormat);
                                             break;
                                         case "SamplesMatchPlaybackRate":
                                             useHitCircleOutline = (value[0] == '1');
@@ -463,7 +463,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                                     {
                                         case "HPDrainRate":
                                             if (formatVersion >= 13)
-                                                DifficultyHpDrainRate = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.nfi)));
+                                                DifficultyHpDrainRate = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.NumberFormat)));
                                             else
                                                 DifficultyHpDrainRate = Math.Min((byte)10, Math.Max((byte)0, byte.Parse(value)));
                                             break;
@@ -471,30 +471,30 @@ namespace fenvivik.GameplayElements.Beatmaps
                                             if (formatVersion >= 13)
                                             {
                                                 if (GetPlayMode() == PlayModes.FenvivikMania)
-                                                    DifficultyCircleSize = Math.Min(18f, Math.Max(1f, float.Parse(value, GameBase.nfi)));
+                                                    DifficultyCircleSize = Math.Min(18f, Math.Max(1f, float.Parse(value, GameBase.NumberFormat)));
                                                 else
-                                                    DifficultyCircleSize = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.nfi)));
+                                                    DifficultyCircleSize = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.NumberFormat)));
                                             }
                                             else
                                                 DifficultyCircleSize = Math.Min((byte)10, Math.Max((byte)0, byte.Parse(value)));
                                             break;
                                         case "OverallDifficulty":
                                             if (formatVersion >= 13)
-                                                DifficultyOverall = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.nfi)));
+                                                DifficultyOverall = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.NumberFormat)));
                                             else
                                                 DifficultyOverall = Math.Min((byte)10, Math.Max((byte)0, byte.Parse(value)));
                                             if (readApproachRate) break;
                                             DifficultyApproachRate = DifficultyOverall;
                                             break;
                                         case "SliderMultiplier":
-                                            DifficultySliderMultiplier = Math.Max(0.4, Math.Min(3.6, double.Parse(value, GameBase.nfi)));
+                                            DifficultySliderMultiplier = Math.Max(0.4, Math.Min(3.6, double.Parse(value, GameBase.NumberFormat)));
                                             break;
                                         case "SliderTickRate":
-                                            DifficultySliderTickRate = Math.Max(0.5, Math.Min(8, double.Parse(value, GameBase.nfi)));
+                                            DifficultySliderTickRate = Math.Max(0.5, Math.Min(8, double.Parse(value, GameBase.NumberFormat)));
                                             break;
                                         case "ApproachRate":
                                             if (formatVersion >= 13)
-                                                DifficultyApproachRate = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.nfi)));
+                                                DifficultyApproachRate = Math.Min(10f, Math.Max(0f, float.Parse(value, GameBase.NumberFormat)));
                                             else
                                                 DifficultyApproachRate = Math.Min((byte)10, Math.Max((byte)0, byte.Parse(value)));
                                             readApproachRate = true;
@@ -725,7 +725,7 @@ namespace fenvivik.GameplayElements.Beatmaps
         internal void ApplyDifficultyInfo(HitObjectManager hitObjectManager)
         {
             BeatmapDifficultyCalculator calc = CreateDifficultyCalculator(GetPlayMode());
-            CacheDifficulty(GetPlayMode(), (Mods)hitObjectManager.ActiveMods, calc.ComputeDifficulty((Mods)hitObjectManager.ActiveMods, null, hitObjectManager));
+            CacheDifficulty(GetPlayMode(), (Mods)hitObjectManager.ActiveMods, calc.GetDifficulty((Mods)hitObjectManager.ActiveMods, null, hitObjectManager));
         }
 
         public void ComputeDifficultiesTomStarsBackground(SmartThreadPool targetThreadPool, WorkItemPriority priority, VoidDelegate callback)
@@ -753,7 +753,7 @@ namespace fenvivik.GameplayElements.Beatmaps
             Dictionary<int, double> result = new Dictionary<int, double>();
 
             foreach (Mods mods in calc.ModCombinations)
-                result[(int)mods] = calc.ComputeDifficulty(mods, null, null);
+                result[(int)mods] = calc.GetDifficulty(mods, null, null);
 
             calc.Dispose();
             return result;
@@ -765,7 +765,7 @@ namespace fenvivik.GameplayElements.Beatmaps
             Dictionary<int, double> result = new Dictionary<int, double>();
 
             foreach (Mods mods in calc.ModCombinations)
-                result[(int)mods] = calc.ComputeDifficulty(mods, null, null);
+                result[(int)mods] = calc.GetDifficulty(mods, null, null);
 
             calc.Dispose();
             return result;
@@ -1037,7 +1037,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
             foreach (TimingPoint tp in points)
             {
-                if (tp.IsUninherited() && tp.beatLength < fastestBeat)
+                if (tp.IsTimingChange() && tp.beatLength < fastestBeat)
                     fastestBeat = tp.beatLength;
             }
 
@@ -1064,7 +1064,7 @@ namespace fenvivik.GameplayElements.Beatmaps
             {
                 TimingPoint cp = points[i];
 
-                if (cp.IsUninherited())
+                if (cp.IsTimingChange())
                     currentBeat = cp.beatLength;
 
                 if (currentBeat == 0)
@@ -1073,7 +1073,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                 if (cp.time > currentTime)
                     continue;
 
-                if (!cp.IsUninherited() && i > 0)
+                if (!cp.IsTimingChange() && i > 0)
                     continue;
 
                 if (currentBeat < minBeat)
@@ -1127,7 +1127,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
             for (int i = 0; i < timingPoints.Count; i++)
             {
-                if (timingPoints[i].IsUninherited() && timingPoints[i].time <= time)
+                if (timingPoints[i].IsTimingChange() && timingPoints[i].time <= time)
                     last = i;
             }
 
@@ -1150,7 +1150,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
             for (int i = 0; i < timingPoints.Count; i++)
             {
-                if (timingPoints[i].IsUninherited() && timingPoints[i].time <= time)
+                if (timingPoints[i].IsTimingChange() && timingPoints[i].time <= time)
                     last = i;
             }
 
@@ -1169,7 +1169,7 @@ namespace fenvivik.GameplayElements.Beatmaps
             {
                 if (timingPoints[i].time <= time)
                 {
-                    if (timingPoints[i].IsUninherited())
+                    if (timingPoints[i].IsTimingChange())
                         last = i;
                     else
                         prevInherited = i;
@@ -1218,7 +1218,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                 for (int i = 0; i < timingPoints.Count; i++)
                 {
                     TimingPoint tp = timingPoints[i];
-                    if (tp.time <= time && tp.IsUninherited())
+                    if (tp.time <= time && tp.IsTimingChange())
                         lastInherited = i;
                 }
             }
@@ -1423,7 +1423,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                         + StringTable.Lookup(1402508387) + GetPlayMode() + StringTable.Lookup(1402496580)
                         + StringTable.Lookup(1402512740) + fileHash + StringTable.Lookup(1402496580)
                         + StringTable.Lookup(1402512660) + GC.GetTotalMemory(false);
-                    StatsUploader.ReportException(new ExceptionFeedback(e) { Feedback = "Please report this GC exception: " + extraGCInfo }, StringTable.Lookup(1402495593));
+                    StatsUploader.ReportError(new ExceptionFeedback(e) { Feedback = "Please report this GC exception: " + extraGCInfo }, StringTable.Lookup(1402495593));
 
                     difficultyCache[i] = new Dictionary<int, double>();
                 }
@@ -1664,7 +1664,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
                     onlineRank = newOnlineRank;
                     serverMessage = lines[2].Replace('|', '\n');
-                    onlineRating = float.Parse(lines[3], GameBase.nfi);
+                    onlineRating = float.Parse(lines[3], GameBase.NumberFormat);
                 }
 
                 if (lines.Length > 4)
@@ -2557,6 +2557,50 @@ namespace fenvivik.GameplayElements.Beatmaps
             Overwrite,
             OverwriteIfNewer,
             Ignore
+        }
+    
+
+        private sealed partial class PredicateCache
+        {
+            internal bool IsInherited(TimingPoint tp) => !tp.IsTimingChange();
+
+            internal int CompareScores(Score a, Score b) => b.TotalScore.CompareTo(a.TotalScore);
+        }
+
+        private sealed partial class DifficultyJob
+        {
+            internal void Run()
+            {
+                Source.CacheDifficulties(TargetMode, Source.ComputeDifficultiesTomStars(TargetMode));
+                lock (Source)
+                    Source.difficultyComputed = true;
+                Completed?.Invoke();
+            }
+        }
+
+        private sealed partial class ScoreMatcher
+        {
+            internal bool Matches(Score other) => other.PlayerName == Score.PlayerName;
+        }
+
+        private sealed partial class PackageWriter
+        {
+            internal bool IsInFolder(Beatmap b) => !b.isOsz2Package && b.folderName == Owner.folderName;
+
+            internal void Relink(Beatmap b)
+            {
+                b.SetFolderName(TargetPath);
+                b.SetMapPackage(Package);
+            }
+        }
+
+        private sealed partial class OnlineRequestState
+        {
+            internal void Send()
+            {
+                if (Owner.scoresRequest == Request)
+                    Request.Perform();
+            }
         }
     }
 }

@@ -88,12 +88,12 @@ namespace fenvivik.GameplayElements.Beatmaps
             var star = CalculateDifficulty() * 0.018;
             if (CategoryDifficulty != null)
             {
-                CategoryDifficulty.Add("Strain", star.ToString("0.00", GameBase.nfi));
+                CategoryDifficulty.Add("Strain", star.ToString("0.00", GameBase.NumberFormat));
                 // The window is scaled to real time. For example, 40 ms at DoubleTime gives 40 /
                 // 1.5 = 26.7, which is rounded up to 27.0.
-                CategoryDifficulty.Add("Hit window 300 (ms)", Math.Ceiling(CurrentSession.HitWindow300 / RateMultiplier).ToString("0.0", GameBase.nfi));
+                CategoryDifficulty.Add("Hit window 300 (ms)", Math.Ceiling(CurrentSession.HitWindow300 / RateMultiplier).ToString("0.0", GameBase.NumberFormat));
                 // These mods are removed before counting keys.
-                CategoryDifficulty.Add("Keys (Note: key count may be changed by some unique maps)", ModState.GetKeyCount((Mods)CurrentSession.ActiveMods & ~(Mods.Hidden | Mods.HardRock | Mods.DoubleTime | Mods.Flashlight | Mods.Fading), PlayModes.FenvivikMania, SourceBeatmap).ToString("0.00", GameBase.nfi));
+                CategoryDifficulty.Add("Keys (Note: key count may be changed by some unique maps)", ModState.GetKeyCount((Mods)CurrentSession.ActiveMods & ~(Mods.Hidden | Mods.HardRock | Mods.DoubleTime | Mods.Flashlight | Mods.Fading), PlayModes.FenvivikMania, SourceBeatmap).ToString("0.00", GameBase.NumberFormat));
             }
             return star;
         }

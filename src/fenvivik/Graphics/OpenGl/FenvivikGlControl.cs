@@ -113,10 +113,10 @@ public class FenvivikGlControl : GLControl
       MaxTextureSize = GL.GetInteger(GetPName.MaxTextureSize);
       // The shaders are loaded only after the blend and test state above is set, and before
       // anything is drawn.
-      Texture2dShader = TextureCache.GetShader(ShaderKind.Texture2D, PostEffect.Texture, false);
-      Texture3dShader = TextureCache.GetShader(ShaderKind.Texture3D, PostEffect.Texture, false);
-      ColourShader = TextureCache.GetShader(ShaderKind.Colour, PostEffect.Colour, false);
-      ParticleShader = TextureCache.GetShader(ShaderKind.Particle, PostEffect.Texture, false);
+      Texture2dShader = TextureCache.GetShader(RenderResourceKind.Texture2D, PostEffect.Texture, false);
+      Texture3dShader = TextureCache.GetShader(RenderResourceKind.Texture3D, PostEffect.Texture, false);
+      ColourShader = TextureCache.GetShader(RenderResourceKind.Colour, PostEffect.Colour, false);
+      ParticleShader = TextureCache.GetShader(RenderResourceKind.Particle, PostEffect.Texture, false);
       fenvivik_common.Helpers.Logger.Log($"{StringTable.Lookup(1402558854)}{GL.GetString(StringName.Version)}" +
          $"{StringTable.Lookup(1402558843)}{GL.GetString(StringName.Renderer)}" +
          $"{StringTable.Lookup(1402558782)}{GL.GetString(StringName.ShadingLanguageVersion)}" +

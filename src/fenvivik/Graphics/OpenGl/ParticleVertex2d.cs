@@ -40,20 +40,20 @@ namespace fenvivik.Graphics.OpenGl
       /// Offsets are taken from the real struct layout, so reordering the fields changes the
       /// offsets without any further edits.
       /// </summary>
-      private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), StringTable.Lookup(1402559031));
+      private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), typeof(ParticleVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 
-      private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), StringTable.Lookup(1402559020));
+      private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), typeof(ParticleVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[1].Name);
 
-      private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), StringTable.Lookup(1402559009));
+      private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), typeof(ParticleVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[2].Name);
 
-      private static readonly IntPtr timeOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), StringTable.Lookup(1402559446));
+      private static readonly IntPtr timeOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), typeof(ParticleVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[3].Name);
 
-      private static readonly IntPtr directionOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), StringTable.Lookup(1402559435));
+      private static readonly IntPtr directionOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), typeof(ParticleVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[4].Name);
 
       /// <summary>
       /// The byte size of one vertex, used as the stride for every attribute pointer below.
       /// </summary>
-      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<ParticleVertex2d>(default);
+      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<ParticleVertex2d>(default(ParticleVertex2d));
 
       /// <summary>
       /// Compares every field, including Time and Direction, so particles that differ only in

@@ -242,5 +242,15 @@ namespace fenvivik.Graphics.OpenGl
             ReturnBufferUnlocked(buffer);
          }
       }
+
+      public abstract void Draw(Microsoft.Xna.Framework.Vector2 position, Microsoft.Xna.Framework.Vector2 origin, Microsoft.Xna.Framework.Graphics.Color colour, Microsoft.Xna.Framework.Vector2 scale, float rotation, Microsoft.Xna.Framework.Rectangle? sourceRectangle, fenvivik.Graphics.Batches.VertexBatch<TexturedVertex2d> batch = null);
+
+      /// <summary>
+      /// The batch of the sprite manager drawing now, used when a draw names none.
+      /// </summary>
+      internal static fenvivik.Graphics.Batches.VertexBatch<TexturedVertex2d> DefaultBatch
+      {
+         get { return (SpriteManager2.Latest ?? SpriteManager2.Instances[0]).GetBatch(); }
+      }
    }
 }

@@ -31,16 +31,16 @@ public struct TexturedVertex2d : IEquatable<TexturedVertex2d>
    /// <summary>
    /// Field names are resolved at runtime, so the offsets follow the declared field order.
    /// </summary>
-   private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TexturedVertex2d), StringTable.Lookup(1402559424));
+   private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TexturedVertex2d), typeof(TexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 
-   private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(TexturedVertex2d), StringTable.Lookup(1402559477));
+   private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(TexturedVertex2d), typeof(TexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[1].Name);
 
-   private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(TexturedVertex2d), StringTable.Lookup(1402559466));
+   private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(TexturedVertex2d), typeof(TexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[2].Name);
 
    /// <summary>
    /// One vertex in bytes. Every pointer below uses it to step from one vertex to the next.
    /// </summary>
-   public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<TexturedVertex2d>(default);
+   public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<TexturedVertex2d>(default(TexturedVertex2d));
 
    public bool Equals(TexturedVertex2d other)
    {

@@ -32,16 +32,16 @@ public struct TexturedVertex3d : IEquatable<TexturedVertex3d>
    /// Offsets come from the struct itself, so the three-float position moves the later offsets
    /// without code changes.
    /// </summary>
-   private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TexturedVertex3d), StringTable.Lookup(1402559391));
+   private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TexturedVertex3d), typeof(TexturedVertex3d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 
-   private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(TexturedVertex3d), StringTable.Lookup(1402559380));
+   private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(TexturedVertex3d), typeof(TexturedVertex3d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[1].Name);
 
-   private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(TexturedVertex3d), StringTable.Lookup(1402559369));
+   private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(TexturedVertex3d), typeof(TexturedVertex3d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[2].Name);
 
    /// <summary>
    /// Stride includes the larger 3D position; it must match what was uploaded in the vertex buffer.
    /// </summary>
-   public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<TexturedVertex3d>(default);
+   public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<TexturedVertex3d>(default(TexturedVertex3d));
 
    public bool Equals(TexturedVertex3d other)
    {

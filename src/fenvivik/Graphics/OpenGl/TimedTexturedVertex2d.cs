@@ -36,18 +36,18 @@ namespace fenvivik.Graphics.OpenGl
       /// Offsets are read from the layout, so adding or reordering fields needs no hand-written
       /// byte counts.
       /// </summary>
-      private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559422));
+      private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), typeof(TimedTexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 
-      private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559411));
+      private static readonly IntPtr colourOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), typeof(TimedTexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[1].Name);
 
-      private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559400));
+      private static readonly IntPtr texturePositionOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), typeof(TimedTexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[2].Name);
 
       /// <summary>
       /// Time follows the texture coordinates in memory; its offset feeds location 3 in Bind.
       /// </summary>
-      private static readonly IntPtr timeOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), StringTable.Lookup(1402559325));
+      private static readonly IntPtr timeOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), typeof(TimedTexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[3].Name);
 
-      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<TimedTexturedVertex2d>(default);
+      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<TimedTexturedVertex2d>(default(TimedTexturedVertex2d));
 
       /// <summary>
       /// Time takes part in equality, so two vertices at the same place but with different times

@@ -18,9 +18,9 @@ namespace fenvivik.Graphics.OpenGl
       /// Position is the only field, so this offset should be zero, but it is read from the layout
       /// anyway.
       /// </summary>
-      private static readonly IntPtr positionOffset = System.Runtime.InteropServices.Marshal.OffsetOf(typeof(UncolouredVertex2d), StringTable.Lookup(1402559314));
+      private static readonly IntPtr positionOffset = System.Runtime.InteropServices.Marshal.OffsetOf(typeof(UncolouredVertex2d), typeof(UncolouredVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 
-      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<UncolouredVertex2d>(default);
+      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<UncolouredVertex2d>(default(UncolouredVertex2d));
 
       public bool Equals(UncolouredVertex2d other)
       {

@@ -23,11 +23,11 @@ namespace fenvivik.Graphics.OpenGl
       /// <summary>
       /// Taken from the struct layout; colour follows the two position floats.
       /// </summary>
-      private static readonly IntPtr positionOffset = System.Runtime.InteropServices.Marshal.OffsetOf(typeof(Vertex2d), StringTable.Lookup(1402559303));
+      private static readonly IntPtr positionOffset = System.Runtime.InteropServices.Marshal.OffsetOf(typeof(Vertex2d), typeof(Vertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 
-      private static readonly IntPtr colourOffset = System.Runtime.InteropServices.Marshal.OffsetOf(typeof(Vertex2d), StringTable.Lookup(1402559356));
+      private static readonly IntPtr colourOffset = System.Runtime.InteropServices.Marshal.OffsetOf(typeof(Vertex2d), typeof(Vertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[1].Name);
 
-      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<Vertex2d>(default);
+      public static readonly int Stride = OpenTK.BlittableValueType.StrideOf<Vertex2d>(default(Vertex2d));
 
       public bool Equals(Vertex2d other)
       {

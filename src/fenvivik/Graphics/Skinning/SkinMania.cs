@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using fenvivik_common.Helpers;
 using fenvivik_common;
+using fenvivik.Graphics.Skinning.Components;
 
 namespace fenvivik.Graphics.Skinning
 {
@@ -198,9 +199,9 @@ namespace fenvivik.Graphics.Skinning
 
             // Same rules as GetTexture, but this loads a frame sequence.
             if (imageMap[override0] != null)
-                img = TextureLoader.Load(imageMap[override0], source, true);
+                img = TextureLoader.LoadAnimation(imageMap[override0], source, true);
 
-            return img ?? TextureLoader.Load(fallback, source, true);
+            return img ?? TextureLoader.LoadAnimation(fallback, source, true);
         }
 
 
@@ -353,6 +354,10 @@ namespace fenvivik.Graphics.Skinning
             public static Constraint<float> ColumnLineConstraint;
             public static Constraint<float> ColumnWidthConstraint;
             public static readonly ConstraintCache Instance = new ConstraintCache();
+
+            internal float ConstrainColumnLineWidth(float width) => Math.Max(width, 0f);
+
+            internal float ConstrainColumnWidth(float width) => FactorialTable.Clamp(width, 5f, 100f);
         }
     }
 }

@@ -103,11 +103,11 @@ namespace fenvivik.Helpers.Forms
 
         protected void buttonResetSettings_Click(object sender, System.EventArgs e)
         {
-            ConfigBindings.FrameSyncMode.Reset();
-            ConfigBindings.LastPlayedPage.SetDefault();
-            ConfigBindings.CacheSizeMb.SetDefault();
-            ConfigBindings.ScrollSpeed.SetDefault();
-            ConfigBindings.ThreadCount.SetDefault();
+            ConfigBindings.FrameSyncMode.ResetToDefault();
+            ConfigBindings.LastPlayedPage.ResetToDefault();
+            ConfigBindings.CacheSizeMb.ResetToDefault();
+            ConfigBindings.ScrollSpeed.ResetToDefault();
+            ConfigBindings.ThreadCount.ResetToDefault();
             // Reload the controls so they show the defaults just restored.
             initializeSettings();
         }

@@ -125,7 +125,7 @@ namespace fenvivik.Helpers.Forms
                     break;
             }
 
-            Graphics graphics = e.Graphics;
+            System.Drawing.Graphics graphics = e.Graphics;
 
             int width = 550;
             int height = 650;
@@ -568,6 +568,16 @@ namespace fenvivik.Helpers.Forms
             Invoke((MethodInvoker)delegate { UserDesignateFolder(currentDirOld); });
         }
 
+        /// <summary>
+        /// Lets the user pick the install folder; cancelling keeps the one that was offered. Runs on
+        /// the form's thread and resumes the paused countdown.
+        /// </summary>
+        private void UserDesignateFolder(string offeredDir)
+        {
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog { SelectedPath = offeredDir, ShowNewFolderButton = true })
+                currentDir = dialog.ShowDialog(this) == DialogResult.OK ? dialog.SelectedPath : offeredDir;
+        }
+
         private void DeleteBackup(object sender, DoWorkEventArgs e)
         {
             if (Directory.Exists(@"Backup"))
@@ -738,7 +748,7 @@ namespace fenvivik.Helpers.Forms
             base.ResumeLayout(false);
             base.PerformLayout();
 
-            base.Region = Region.FromHrgn(CreateRRgn(0, 0, base.Width, base.Height, 40, 40));
+            base.Region = CreateRoundedRegion(0, 0, base.Width, base.Height, 40, 40);
         }
 
         private void VariantText()

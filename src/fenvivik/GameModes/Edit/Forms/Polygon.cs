@@ -43,10 +43,10 @@ namespace fenvivik.GameModes.Edit.Forms
 
             var angle = FactorialTable.cti((float)angleTrackBar.Value);
             var mpTick =
-                TimingHelper.ier(editor.qto(), false) /
+                TimingHelper.BeatLengthAt(editor.qto(), false) /
                 editor.SavedVolume;
             var sliderVelocity =
-                editor.ModeLayer.Timeline.SliderVelocityAt(TimingHelper.ico);
+                editor.ModeLayer.Timeline.SliderVelocityAt(TimingHelper.CurrentTime);
 
             requiredVelocity =
                 EditorMode2.LoadBeatmap(scaleValue, sliderVelocity, mpTick);
@@ -87,11 +87,11 @@ namespace fenvivik.GameModes.Edit.Forms
             var angle = FactorialTable.cti((float)angleTrackBar.Value);
 
             var mpTick =
-                TimingHelper.ier(editor.qto(), false) /
+                TimingHelper.BeatLengthAt(editor.qto(), false) /
                 editor.SavedVolume;
 
             var sliderVelocity =
-                editor.ModeLayer.Timeline.SliderVelocityAt(TimingHelper.ico);
+                editor.ModeLayer.Timeline.SliderVelocityAt(TimingHelper.CurrentTime);
 
             var required =
                 FactorialTable.cti(
@@ -116,8 +116,8 @@ namespace fenvivik.GameModes.Edit.Forms
             editor = EditorMode2.Instance;
             editor.fkb();
 
-            editor.ChangeHistory.pae(ChangeType.Begin, null);
-            editor.ChangeHistory.paa = false;
+            editor.ChangeHistory.BeginChange(ChangeType.HitObject, null);
+            editor.ChangeHistory.commitAllowed = false;
             
             verticesUpDown.Select();
 
@@ -130,7 +130,7 @@ namespace fenvivik.GameModes.Edit.Forms
 
             editor.qtw(false);
 
-            editor.ChangeHistory.paa = true;
+            editor.ChangeHistory.commitAllowed = true;
 
             base.OnShown(e);
 
@@ -200,7 +200,7 @@ namespace fenvivik.GameModes.Edit.Forms
         }
         private void cancelButton_Click(object sender, EventArgs e)
         {
-            editor.ChangeHistory.pae(true, true);
+            editor.ChangeHistory.CommitChange(true, true);
         }
 
         private void distanceTrackBar_Scroll(object sender, EventArgs e)
@@ -269,7 +269,7 @@ namespace fenvivik.GameModes.Edit.Forms
                 return;
             }
 
-            editor.ChangeHistory.pae(false, false);
+            editor.ChangeHistory.CommitChange(false, false);
         }
 
         private void ApplyDistance()
@@ -331,7 +331,7 @@ namespace fenvivik.GameModes.Edit.Forms
             cancelButton.Click += cancelButton_Click;
 
             distanceTrackBar.Location = new Point(138, 40);
-            distanceTrackBar.Maximum = (int)ConfigBindings.BackgroundDim.pro * 10;
+            distanceTrackBar.Maximum = (int)ConfigBindings.BackgroundDim.MaxLimit * 10;
             distanceTrackBar.Minimum = 1;
             distanceTrackBar.Name = StringTable.Lookup(1402479300);
             distanceTrackBar.Size = new Size(205, 45);

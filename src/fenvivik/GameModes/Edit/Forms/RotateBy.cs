@@ -34,9 +34,9 @@ namespace fenvivik.GameModes.Edit.Forms
             editor = EditorMode2.Instance;
             editor.fkb();
 
-            editor.ChangeHistory.pae(ChangeType.Begin, ActionType.Rotate, Modifier.Arbitrary, null);
+            editor.ChangeHistory.RecordActionWithState(ChangeType.HitObject, ActionType.Rotate, Modifier.Arbitrary, null);
 
-            editor.ChangeHistory.pag<HitObject2>(editor.ModeLayer.AllObjects, false);
+            editor.ChangeHistory.RecordListFlag<HitObject2>(editor.ModeLayer.AllObjects, false);
 
             angleTextBox.SelectAll();
 
@@ -92,11 +92,11 @@ namespace fenvivik.GameModes.Edit.Forms
         }
         private void cancelButton_Click(object sender, EventArgs e)
         {
-            editor.ChangeHistory.pae(true, true);
+            editor.ChangeHistory.CommitChange(true, true);
         }
         private void RotateBy_FormClosing(object sender, FormClosingEventArgs e)
         {
-            editor.ChangeHistory.pae(false, false);
+            editor.ChangeHistory.CommitChange(false, false);
         }
 
         protected override void Dispose(bool disposing)

@@ -121,7 +121,7 @@ namespace fenvivik.GameModes.Edit.Forms
                 // Only the bare file name is kept; it is both the list entry and the name the
                 // sample is looked up by later.
                 string file = fileName.Substring(fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                string destination = Path.Combine(BeatmapManager.Current.Path, file);
+                string destination = Path.Combine(BeatmapManager.GetCurrent().GetFolderPath(), file);
 
                 // Importing a file that already sits in the map folder would otherwise delete the
                 // source before copying it onto itself, so the copy is skipped and only the load
@@ -210,7 +210,7 @@ namespace fenvivik.GameModes.Edit.Forms
             sampleFiles.Remove(operandFile);
 
             // delete the file itself.
-            string destination =  Path.Combine(BeatmapManager.Current.Path, operandFile);
+            string destination =  Path.Combine(BeatmapManager.GetCurrent().GetFolderPath(), operandFile);
             if (File.Exists(destination))
                 File.Delete(destination);
         }
@@ -233,9 +233,9 @@ namespace fenvivik.GameModes.Edit.Forms
             testSample.IsLocked = true;
             // The state entry opens an undo step and the later Add(false, false) closes it, so the
             // placement undoes as one action.
-            editor.ChangeHistory.Add(ChangeType.State, ActionType.HitSoundCreate, testSample);
+            editor.ChangeHistory.RecordObjectAction(ChangeType.Event, ActionType.Add, testSample);
             editor.Canvas.Add(testSample);
-            editor.ChangeHistory.Add(false, false);
+            editor.ChangeHistory.CommitChange(false, false);
 
             NotificationHub.ShowMessage(LocalisationManager.GetString(FenvivikString.EditorSampleDefined), 1000);
         }

@@ -57,16 +57,16 @@ namespace fenvivik.GameModes.Edit.Forms
 
             // One history entry wraps the whole batch, so undo restores every deleted point
             // together; each point is recorded before it leaves the canvas.
-            editor.ChangeHistory.Add(ChangeType.State, ActionType.HitSoundDelete, null);
+            editor.ChangeHistory.RecordObjectAction(ChangeType.Event, ActionType.Remove, null);
             foreach (PlaybackPoint sample in listBox1.SelectedItems)
             {
 
                 // The points deleted here stay in the list box, since the dialog closes after this
                 // button anyway.
-                editor.ChangeHistory.Add(sample, false);
+                editor.ChangeHistory.RecordObjectFlag(sample, false);
                 editor.Canvas.Remove(sample);
             }
-            editor.ChangeHistory.Add(false, false);
+            editor.ChangeHistory.CommitChange(false, false);
         }
 
         protected override void Dispose(bool disposing)

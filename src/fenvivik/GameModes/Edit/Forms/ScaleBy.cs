@@ -108,7 +108,7 @@ namespace fenvivik.GameModes.Edit.Forms
             realityEdit.Lock();
             // The selection is recorded before any scaling so that cancelling can restore the
             // original state.
-            realityEdit.ChangeHistory.RecordListAction<HitObject2>(ChangeType.MovementProperties, ActionType.ScaleTime, realityEdit.ModeLayer.SelectedHitObject);
+            realityEdit.ChangeHistory.RecordListAction<HitObject2>(ChangeType.HitObject, ActionType.MoveTimeline, realityEdit.ModeLayer.SelectedHitObject);
 
             // Intialize slider with value of 100%
             lastValue = 1;

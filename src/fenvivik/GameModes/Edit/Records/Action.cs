@@ -346,9 +346,9 @@ namespace fenvivik.GameModes.Edit.Records
                 return;
             
             // AddRedo takes precedence if both flags are set.
-            if ((mod & Modifier.AddRedo) > 0) {
+            if ((mod & Modifier.UseAddStorage) > 0) {
                 _activeStorage = addedObjects;
-            } else if ((mod & Modifier.RemoveRedo) > 0) {
+            } else if ((mod & Modifier.UseRemoveStorage) > 0) {
                 _activeStorage = removedObjects;
             } else {
                 _activeStorage = defaultStorage;

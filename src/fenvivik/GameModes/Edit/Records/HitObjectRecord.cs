@@ -82,6 +82,11 @@ namespace fenvivik.GameModes.Edit.Records
             {
                 objects.AddRange(hitObjects);
             }
+
+            internal HitObjectItem pci(int index)
+            {
+                return index < objects.Count ? objects[index] : HitObjectItem.None;
+            }
         }
 
         internal sealed partial class ObjectPoint : IEquatable<ObjectPoint>
@@ -137,6 +142,54 @@ namespace fenvivik.GameModes.Edit.Records
 
                 return ReferenceEquals(Slidable, other.Slidable) && ShiftedIndex == other.ShiftedIndex;
             }
+
+            public override bool Equals(object obj) => Equals(obj as ObjectPoint);
+
+            public override int GetHashCode() => (slidable == null ? 0 : slidable.GetHashCode()) ^ _shiftedIndex;
+
+            internal SliderObject Slidable => slidable;
+
+            internal int TotalPoints;
+
+            internal bool IsEndpoint
+            {
+                get { return isEndpoint; }
+                set { isEndpoint = value; }
+            }
+
+            /// <summary>
+            /// The point's index as the slider has it now; the index first given is kept apart.
+            /// </summary>
+            internal int ShiftedIndex
+            {
+                get { return _shiftedIndex; }
+                set
+                {
+                    if (slidable != null && TotalPoints == 0) UnshiftedIndex = value;
+                    _shiftedIndex = value;
+                }
+            }
+
+            /// <summary>
+            /// With current set the index is checked against the slider's points now, otherwise
+            /// against the count the point was made with.
+            /// </summary>
+            internal bool ValidIndex(bool current)
+            {
+                if (slidable == null || slidable.ControlPoints == null || _shiftedIndex < 0) return false;
+                return _shiftedIndex < (current || TotalPoints == 0 ? slidable.ControlPoints.Count : TotalPoints);
+            }
+
+            internal bool CheckIsPointView(bool strict) => ValidIndex(true) && (!strict || UnshiftedIndex == _shiftedIndex);
+
+            internal SliderObject GetHitObjectSlider() => slidable;
+
+            internal int GetPointIndex() => _shiftedIndex;
+
+            /// <summary>
+            /// A doubled point (a segment end) moves together with its twin.
+            /// </summary>
+            internal bool IsReverseLinked() => isEndpoint;
         }
 
         /// <summary>

@@ -1531,7 +1531,22 @@ namespace fenvivik.GameModes.Edit.Records
                 // New entries start in the redo state, since the action has just been applied.
                 _State = State.Redo;
             }
-            
+
+            internal void Undo()
+            {
+                if (_State == State.Undo)
+                    return;
+                _ActionDelegate(State.Undo);
+                _State = State.Undo;
+            }
+
+            internal void Redo()
+            {
+                if (_State == State.Redo)
+                    return;
+                _ActionDelegate(State.Redo);
+                _State = State.Redo;
+            }
         }
 
         public delegate void ActionDelegate(State s);

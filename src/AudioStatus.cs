@@ -1,0 +1,6 @@
+internal enum AudioStatus
+{
+    Stopped,
+    Playing,
+    Paused
+}

@@ -1,0 +1,5 @@
+internal enum BindingVariant
+{
+    Current,
+    Default
+}

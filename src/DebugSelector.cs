@@ -1,0 +1,8 @@
+public enum DebugSelector
+{
+    None,
+    Graphics,
+    Audio,
+    Input,
+    Network
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// State kept by a sprite manager between draws.
+/// </summary>
+internal sealed class DrawContext
+{
+}

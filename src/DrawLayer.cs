@@ -1,0 +1,12 @@
+/// <summary>
+/// Horizontal alignment of text inside its box.
+/// </summary>
+internal enum DrawLayer
+{
+    Left,
+    Centre,
+    Right,
+    Overlay,
+    Foreground,
+    Fixed
+}

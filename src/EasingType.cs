@@ -1,0 +1,10 @@
+internal enum EasingType
+{
+    None,
+    In,
+    Out,
+    OutQuint,
+    OutBack,
+    Single,
+    Loop
+}

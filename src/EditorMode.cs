@@ -1,0 +1,8 @@
+/// <summary>
+/// How the editor's options form opens: on its first tab, or on the assistant tab.
+/// </summary>
+internal enum EditorMode
+{
+    General,
+    AssistantJoin
+}

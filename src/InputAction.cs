@@ -1,0 +1,10 @@
+internal enum InputAction
+{
+    Skip,
+    Pause,
+    QuickRetry,
+    ToggleChat,
+    Screenshot,
+    VolumeUp,
+    VolumeDown
+}

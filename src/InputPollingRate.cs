@@ -1,0 +1,6 @@
+public enum InputPollingRate
+{
+    Normal,
+    High,
+    Raw
+}

@@ -1,0 +1,6 @@
+internal enum NotificationStyle
+{
+    Normal,
+    Highlight,
+    Error
+}

@@ -1,0 +1,13 @@
+internal enum Ranks
+{
+    XH,
+    SH,
+    X,
+    S,
+    A,
+    B,
+    C,
+    D,
+    F,
+    N
+}

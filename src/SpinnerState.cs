@@ -1,0 +1,7 @@
+internal enum SpinnerState
+{
+    Waiting,
+    Spinning,
+    Cleared,
+    Finished
+}

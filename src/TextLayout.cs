@@ -1,0 +1,6 @@
+/// <summary>
+/// Line layout of a TextSprite's text.
+/// </summary>
+internal sealed class TextLayout
+{
+}

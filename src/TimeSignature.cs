@@ -1,0 +1,5 @@
+internal enum TimeSignature
+{
+    SimpleTriple = 3,
+    SimpleQuadruple = 4
+}

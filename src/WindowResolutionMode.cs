@@ -1,0 +1,6 @@
+public enum WindowResolutionMode
+{
+    Windowed,
+    Borderless,
+    Fullscreen
+}

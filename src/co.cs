@@ -1,0 +1,8 @@
+/// <summary>
+/// The editor's pointer tool outside the playfield: nothing, or scrubbing the progress bar.
+/// </summary>
+internal enum co
+{
+    None,
+    Scrub
+}

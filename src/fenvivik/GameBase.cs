@@ -1,0 +1,445 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Xna.Framework;
+using OpenTK.Graphics;
+using OpenTK.Graphics.ES20;
+using fenvivik.Framework;
+using fenvivik.GameModes.Select;
+using fenvivik.Graphics;
+using fenvivik.Graphics.OpenGl;
+using fenvivik.Helpers;
+using fenvivik.Helpers.Forms;
+using fenvivik_common.Helpers;
+using fenvivik_common.Updater;
+
+namespace fenvivik
+{
+    /// <summary>
+    /// Owns the window, the loop, the clock and the current mode with its screen.
+    /// </summary>
+    public partial class GameBase : fenvivik.Framework.Game
+    {
+        internal static GameBase Instance;
+        internal static fenvivik.Framework.Game Game => Instance;
+        private readonly string startArg;
+
+        // Clock: Time is milliseconds since the loop started, FrameRatio the frame's length over 60Hz.
+        private static readonly Stopwatch clock = new Stopwatch();
+        internal static int Time;
+        internal static double ElapsedMilliseconds;
+        internal static double FrameRatio = 1;
+        internal static double PreviousFrameTime;
+        internal static double DrawLastHz;
+        internal static int IdleTime;
+        internal static Stopwatch DurationTimer = Stopwatch.StartNew();
+        internal static DateTime SessionClock = DateTime.Now;
+        internal static long GetTimerFrequency() => Stopwatch.Frequency;
+
+        internal static Scheduler Scheduler = new Scheduler();
+        internal static Scheduler ModeChangeHandlers = new Scheduler();
+        private static readonly List<VoidDelegate> resizeHandlers = new List<VoidDelegate>();
+        private static readonly List<VoidDelegate> skinChangedHandlers = new List<VoidDelegate>();
+        private static readonly List<VoidDelegate> updateHandlers = new List<VoidDelegate>();
+        private static readonly List<VoidDelegate> stateChangedHandlers = new List<VoidDelegate>();
+        private static readonly List<EventHandler> windowHandlers = new List<EventHandler>();
+        internal static event EventHandler SettingChanged;
+        internal static event VoidDelegate ole;
+
+        // Modes: a change is queued and made at the start of the next update on the game thread.
+        internal static FenvivikModes Mode = FenvivikModes.Unknown;
+        internal static FenvivikModes QueuedMode = FenvivikModes.Unknown;
+        internal static FenvivikModes NextMode => QueuedMode;
+        internal static FenvivikModes CurrentMode => Mode;
+        internal static FenvivikModes LastMode = FenvivikModes.Unknown;
+        internal static FenvivikModes StartupMode = FenvivikModes.Menu;
+        internal static fenvivik.Framework.GameComponent InactiveMode;
+        internal static ModeState State = ModeState.Inactive;
+        internal static FadeState FadeState = FadeState.None;
+        internal static double FadeLevel;
+        private static bool forceModeChange;
+        private static int modeChangeTime;
+
+        internal static bool Tournament;
+        internal static bool TournamentManager;
+        internal static bool TournamentDrawings;
+        internal static int TournamentClientId;
+        internal static string TournamentClientName;
+        internal static bool AlternateStart;
+        internal static UpdateStates UpdateState;
+        internal static bool UpdatePending;
+        internal static bool QuitForUpdate;
+
+        // Window and resolution.
+        internal static GameWindow Form;
+        internal static FenvivikGlControl GlControl;
+        internal static WindowMetrics Window = new WindowMetrics(1024, 768);
+        internal static WindowMetrics WindowInfo => Window;
+        internal static WindowMetrics WindowManager => Window;
+        internal static WindowMetrics Display => Window;
+        internal static WindowMetrics Resolution => Window;
+        internal static WindowMetrics WindowSize => Window;
+        internal static WindowMetrics GameField => Window;
+        internal static System.Drawing.Size GameSize => new System.Drawing.Size(Window.Width, Window.Height);
+        internal static System.Drawing.Size ClientSize;
+        internal static int ViewportOffsetY;
+        internal static int GetBottomOffset() => 0;
+        internal static bool IsActive;
+        internal static bool IsInactive => !IsActive;
+        internal static bool IsMinimized;
+        internal static bool IsHidden;
+        internal static bool IsHeadless;
+        internal static bool MinimalMode;
+        internal static bool IsLargeLayout;
+        internal static bool Paused;
+        internal static bool HasPendingDialog;
+        internal static bool ShowPerformanceInfo;
+        internal static bool DisableHitsounds;
+        internal static bool BackgroundLoading;
+        internal static bool NewGraphicsAvailable;
+        internal static bool IsSupporter;
+        internal static int ExternalPause;
+        internal static ReplayModes ReplayMode;
+        internal static OnlineState OnlineStatus;
+        internal static LobbyMatchData User = new LobbyMatchData(0);
+        internal static readonly ConnectionIndicator OnlineIndicator = new ConnectionIndicator();
+        internal static GameStatus Status;
+        private static bool exitRequested;
+
+        internal static NumberFormatInfo NumberFormat = CultureInfo.InvariantCulture.NumberFormat;
+        internal static CultureInfo nativeCultureInfo = CultureInfo.CurrentCulture;
+
+        // Drawing: the sprite managers drawn each frame around the current screen.
+        internal static pTexture WhitePixel;
+        internal static SpriteManager2 SpriteManager;
+        internal static SpriteManager2 OverlaySpriteManager;
+        internal static SpriteManager2 SpriteManagerOverlay => OverlaySpriteManager;
+        internal static SpriteManager2 ogu;
+        internal static BackgroundLayer Background;
+        internal static EditMenuControl ogc;
+        internal static hq oje;
+        internal static double ojd;
+        internal static int ojn;
+        internal static bool ojm;
+        internal static bool ohp;
+        internal static bool ogp;
+        internal static bool oin;
+        internal static Rectangle ojc => new Rectangle(0, ViewportOffsetY, Window.Width, Window.Height);
+
+        /// <summary>
+        /// Readies what is used before the window exists; the flags ask for a run without a window
+        /// or graphics.
+        /// </summary>
+        internal static void Prepare(bool headless, bool minimal)
+        {
+            IsHeadless = headless;
+            MinimalMode = minimal;
+            nativeCultureInfo = CultureInfo.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+        }
+
+        public GameBase(string startArg)
+        {
+            Instance = this;
+            this.startArg = startArg;
+            PixelTexture pixel = new PixelTexture(1, 1);
+            pixel.SetData(new byte[] { 255, 255, 255, 255 });
+            WhitePixel = new pTexture(pixel);
+        }
+
+        /// <summary>
+        /// Opens the window and runs frames until it is closed.
+        /// </summary>
+        public override void Run()
+        {
+            Scheduler.SetOwnerThread();
+            ModeChangeHandlers.SetOwnerThread();
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+
+            GlControl = new FenvivikGlControl(GraphicsMode.Default, 2, 0, GraphicsContextFlags.Default);
+            Form = new GameWindow(GlControl) { ClientSize = new System.Drawing.Size(Window.Width, Window.Height), StartPosition = FormStartPosition.CenterScreen };
+            Form.FormClosing += (s, e) => exitRequested = true;
+            Form.Activated += (s, e) => { IsActive = true; RunWindowHandlers(); };
+            Form.Deactivate += (s, e) => { IsActive = false; RunWindowHandlers(); };
+            Form.Resize += (s, e) => OnResize();
+            Form.Show();
+            Application.DoEvents();
+
+            GlControl.MakeCurrent();
+            GlControl.InitialiseGlState();
+            OnResize();
+
+            SpriteManager = new SpriteManager2(true);
+            OverlaySpriteManager = new SpriteManager2(true);
+            ogu = new SpriteManager2(true);
+            base.Run();
+            BanchoSession.Start();
+            ChangeMode(StartupMode, true);
+            clock.Start();
+
+            while (!exitRequested)
+            {
+                Application.DoEvents();
+                if (exitRequested)
+                    break;
+                Frame();
+            }
+
+            Mode = FenvivikModes.Exit;
+            ole?.Invoke();
+            InactiveMode?.Dispose();
+            InactiveMode = null;
+            Dispose();
+            Form.Dispose();
+        }
+
+        private void Frame()
+        {
+            double now = clock.Elapsed.TotalMilliseconds;
+            ElapsedMilliseconds = now - PreviousFrameTime;
+            PreviousFrameTime = now;
+            FrameRatio = ElapsedMilliseconds / (1000 / 60.0);
+            DrawLastHz = ElapsedMilliseconds;
+            Time = (int)now;
+            IdleTime += (int)ElapsedMilliseconds;
+
+            Update();
+            Draw();
+            GlControl.SwapBuffers();
+
+            // At most 120 frames a second.
+            int spare = (int)(1000 / 120.0 - (clock.Elapsed.TotalMilliseconds - now));
+            if (spare > 0)
+                Thread.Sleep(spare);
+        }
+
+        protected override void Update()
+        {
+            Scheduler.Update();
+            if ((QueuedMode != Mode || forceModeChange) && Time >= modeChangeTime)
+                SwitchMode();
+
+            foreach (VoidDelegate handler in updateHandlers.ToArray())
+                handler();
+            InactiveMode?.Update();
+            base.Update();
+        }
+
+        protected override void Draw()
+        {
+            GL.ClearColor(0f, 0f, 0f, 1f);
+            GL.Clear(ClearBufferMask.ColorBufferBit);
+            SpriteManager.Draw();
+            (InactiveMode as DrawableGameComponent)?.Draw();
+            base.Draw();
+            OverlaySpriteManager.Draw();
+            ogu.Draw();
+        }
+
+        /// <summary>
+        /// Queues a change to the mode; force changes even to the current mode, and delay waits
+        /// that many milliseconds first.
+        /// </summary>
+        internal static void ChangeMode(FenvivikModes mode, bool force = false, int delay = 0)
+        {
+            QueuedMode = mode;
+            forceModeChange |= force;
+            modeChangeTime = Time + delay;
+        }
+
+        private void SwitchMode()
+        {
+            forceModeChange = false;
+            LastMode = Mode;
+            Mode = QueuedMode;
+            State = ModeState.Inactive;
+            ModeChangeHandlers.Update();
+
+            fenvivik.Framework.GameComponent old = InactiveMode;
+            InactiveMode = null;
+            old?.Dispose();
+
+            if (Mode == FenvivikModes.Exit)
+            {
+                Form.Close();
+                return;
+            }
+
+            InactiveMode = CreateScreen(Mode);
+            InactiveMode?.Initialize();
+            State = ModeState.Active;
+            foreach (VoidDelegate handler in stateChangedHandlers.ToArray())
+                handler();
+        }
+
+        /// <summary>
+        /// The screen that carries each mode; modes without one leave the screen empty.
+        /// </summary>
+        private fenvivik.Framework.GameComponent CreateScreen(FenvivikModes mode)
+        {
+            switch (mode)
+            {
+                case FenvivikModes.Menu:
+                    return new BeatPulseBackdrop(this);
+                case FenvivikModes.Edit:
+                    return new EditorMode2(this);
+                case FenvivikModes.Play:
+                    return new Player();
+                case FenvivikModes.SelectPlay:
+                case FenvivikModes.SelectEdit:
+                case FenvivikModes.SelectMulti:
+                    return new BeatmapTreeComponent(this);
+                case FenvivikModes.Rank:
+                    return new ResultsScreen4(this);
+                case FenvivikModes.RankingVs:
+                case FenvivikModes.RankingTagCoop:
+                case FenvivikModes.RankingTeam:
+                    return new GameDrawWrapper(this);
+                case FenvivikModes.Lobby:
+                    return new LobbyScreen(this);
+                case FenvivikModes.MatchSetup:
+                    return new LobbyMode(this);
+                case FenvivikModes.OnlineSelection:
+                    return new BeatmapSelectScreen(this);
+                case FenvivikModes.OptionsOffsetWizard:
+                    return new ResultsScreen2(this);
+                case FenvivikModes.Tourney:
+                    return new StartupScreen(this);
+                case FenvivikModes.SelectDrawings:
+                    return new StartupChecker(this);
+                case FenvivikModes.BeatmapImport:
+                    BeatmapImportNew.ForceRun(false);
+                    return null;
+            }
+
+            return null;
+        }
+
+        private static void OnResize()
+        {
+            if (GlControl == null || Form.WindowState == FormWindowState.Minimized)
+            {
+                IsMinimized = Form != null;
+                return;
+            }
+
+            IsMinimized = false;
+            ClientSize = new System.Drawing.Size(GlControl.ClientSize.Width, GlControl.ClientSize.Height);
+            Window.Width = Math.Max(1, ClientSize.Width);
+            Window.Height = Math.Max(1, ClientSize.Height);
+            FenvivikGlControl.SetViewport(null);
+            foreach (VoidDelegate handler in resizeHandlers.ToArray())
+                handler();
+        }
+
+        private static void RunWindowHandlers()
+        {
+            foreach (EventHandler handler in windowHandlers.ToArray())
+                handler(Instance, EventArgs.Empty);
+        }
+
+        internal static void AddResizeHandler(VoidDelegate handler) => resizeHandlers.Add(handler);
+
+        internal static void AddResolutionHandler(VoidDelegate handler) => resizeHandlers.Add(handler);
+
+        internal static void RemoveResolutionHandler(VoidDelegate handler) => resizeHandlers.Remove(handler);
+
+        internal static void AddSkinChangedHandler(VoidDelegate handler) => skinChangedHandlers.Add(handler);
+
+        internal static void AddUpdateHandler(VoidDelegate handler) => updateHandlers.Add(handler);
+
+        internal static void olh(VoidDelegate handler) => stateChangedHandlers.Add(handler);
+
+        internal static void olm(VoidDelegate handler) => stateChangedHandlers.Add(handler);
+
+        internal static void oln(VoidDelegate handler) => stateChangedHandlers.Remove(handler);
+
+        internal static void oli(EventHandler handler) => windowHandlers.Remove(handler);
+
+        internal static void OnSkinChanged()
+        {
+            foreach (VoidDelegate handler in skinChangedHandlers.ToArray())
+                handler();
+        }
+
+        internal static void OnSettingChanged() => SettingChanged?.Invoke(Instance, EventArgs.Empty);
+
+        internal static void OnComponentInitialized()
+        {
+        }
+
+        internal static Point ols()
+        {
+            System.Drawing.Point location = GlControl.PointToScreen(System.Drawing.Point.Empty);
+            return new Point(location.X, location.Y);
+        }
+
+        internal static float rmq() => ViewportOffsetY;
+
+        internal static bool rna() => Form != null && !Form.ContainsFocus;
+
+        internal static void SetInputBlocked(bool blocked) => HasPendingDialog = blocked;
+
+        internal static void ShowMessage(string message, VoidDelegate onClick) => NotificationHub.ShowMessage(message, Microsoft.Xna.Framework.Graphics.Color.White, 3000, onClick);
+
+        internal static bool HasNetworkConnection() => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+
+        internal static void SelectFile(string path) => Process.Start(path);
+
+        internal static System.Threading.Tasks.Task RunAsync(Action action, string name) => System.Threading.Tasks.Task.Run(action);
+
+        /// <summary>
+        /// The maintenance switches: full restores local scores from replays, otherwise avatars
+        /// are fixed.
+        /// </summary>
+        internal static void RunMaintenance(bool full)
+        {
+            Application.Run(new Maintenance(full ? MaintenanceType.RestoreLocalScoresFromReplays : MaintenanceType.AvatarFix));
+        }
+
+        /// <summary>
+        /// Whether the game shows itself connected to the game server.
+        /// </summary>
+        internal sealed class ConnectionIndicator
+        {
+            internal bool Connected;
+
+            internal void SetConnected(bool connected) => Connected = connected;
+        }
+
+        /// <summary>
+        /// Window size in pixels; the scaled sizes are in units where the height is 480.
+        /// </summary>
+        internal sealed class WindowMetrics
+        {
+            internal int Width;
+            internal int Height;
+
+            internal WindowMetrics(int width, int height)
+            {
+                Width = width;
+                Height = height;
+            }
+
+            internal float GetRatio() => Height / 480f;
+            internal float Ratio() => GetRatio();
+            internal float GetScale() => GetRatio();
+            internal float GetPixelRatio() => GetRatio();
+            internal int GetWidth() => (int)Math.Round(Width / GetRatio());
+            internal int ScaledWidth() => GetWidth();
+            internal int GetScaledWidth() => GetWidth();
+            internal int WidthScaled => GetWidth();
+            internal int GetHeight() => 480;
+            internal int ScaledHeight() => GetHeight();
+            internal float GetXOffset() => (GetWidth() - 640) / 2f;
+
+            /// <summary>
+            /// A point of the 512x384 playfield, centred in the window, in pixels.
+            /// </summary>
+            internal Vector2 FieldToScreen(Vector2 position) => (position + new Vector2(GetXOffset() + 64f, 56f)) * GetRatio();
+        }
+    }
+}

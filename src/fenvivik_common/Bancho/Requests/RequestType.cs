@@ -1,0 +1,56 @@
+namespace fenvivik_common.Bancho.Requests
+{
+    /// <summary>
+    /// Packet kinds; Client ones go to the server, Server ones come from it.
+    /// </summary>
+    public enum RequestType : ushort
+    {
+        Client_Login = 1,
+        Client_Logout = 2,
+        Client_SendStatus = 3,
+        Client_Ping = 4,
+        Client_UserPresenceRequest = 5,
+        Client_SendMessage = 10,
+        Client_ChannelJoin = 11,
+        Client_ChannelLeave = 12,
+        Client_LobbyJoin = 20,
+        Client_LobbyPart = 21,
+        Client_MatchCreate = 22,
+        Client_MatchJoin = 23,
+        Client_MatchPart = 24,
+        Client_MatchChangeSlot = 25,
+        Client_MatchReady = 26,
+        Client_MatchNotReady = 27,
+        Client_MatchLock = 28,
+        Client_MatchChangeSettings = 29,
+        Client_MatchStart = 30,
+        Client_MatchScoreUpdate = 31,
+        Client_MatchComplete = 32,
+        Client_MatchChangeMods = 33,
+        Client_MatchLoadComplete = 34,
+        Client_MatchNoBeatmap = 35,
+        Client_MatchHasBeatmap = 36,
+        Client_MatchSkipRequest = 37,
+        Client_MatchChangeTeam = 38,
+        Client_MatchFailed = 39,
+        Server_LoginReply = 100,
+        Server_Permissions = 101,
+        Server_UserPresence = 102,
+        Server_UserQuit = 103,
+        Server_SendMessage = 110,
+        Server_ChannelJoinSuccess = 111,
+        Server_ChannelAvailable = 112,
+        Server_ChannelRevoked = 113,
+        Server_MatchNew = 120,
+        Server_MatchUpdate = 121,
+        Server_MatchDisband = 122,
+        Server_MatchJoinSuccess = 123,
+        Server_MatchJoinFail = 124,
+        Server_MatchStart = 125,
+        Server_MatchScoreUpdate = 126,
+        Server_MatchAllPlayersLoaded = 127,
+        Server_MatchPlayerFailed = 128,
+        Server_MatchComplete = 129,
+        Server_MatchSkip = 130
+    }
+}

@@ -1,0 +1,11 @@
+namespace fenvivik_common.Helpers
+{
+    public enum LogLevel
+    {
+        Verbose,
+        Debug,
+        Information,
+        Important,
+        Error
+    }
+}

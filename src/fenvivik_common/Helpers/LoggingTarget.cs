@@ -1,0 +1,10 @@
+namespace fenvivik_common.Helpers
+{
+    public enum LoggingTarget
+    {
+        Runtime,
+        Network,
+        Performance,
+        Update
+    }
+}

@@ -1,0 +1,8 @@
+namespace fenvivik_common.Helpers
+{
+    public interface bSerializable
+    {
+        void ReadFromStream(SerializationReader sr);
+        void WriteToStream(SerializationWriter sw);
+    }
+}

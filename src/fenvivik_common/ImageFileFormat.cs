@@ -1,0 +1,9 @@
+namespace fenvivik_common
+{
+    public enum ImageFileFormat
+    {
+        Jpg,
+        Png,
+        Bmp
+    }
+}

@@ -1,0 +1,7 @@
+namespace fenvivik_common
+{
+    public enum MatchTypes
+    {
+        Standard = 0
+    }
+}

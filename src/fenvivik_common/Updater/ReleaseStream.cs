@@ -1,0 +1,9 @@
+namespace fenvivik_common.Updater
+{
+    public enum ReleaseStream
+    {
+        Stable,
+        Cuttingedge,
+        WebTest
+    }
+}

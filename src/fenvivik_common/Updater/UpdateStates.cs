@@ -1,0 +1,13 @@
+namespace fenvivik_common.Updater
+{
+    public enum UpdateStates
+    {
+        Idle,
+        Downloading,
+        Updating,
+        Ready,
+        Completed,
+        Error,
+        Aborted
+    }
+}

@@ -1,0 +1,66 @@
+using System.IO;
+using fenvivik.Graphics.Skinning;
+using Microsoft.Xna.Framework.Graphics;
+using Xunit;
+
+public class SkinTests
+{
+    // The key/value separator of skin.ini is a hidden string; a second colon ends the value.
+    static string Line(string key, string value) => key + ":" + value + ":" + StringTable.Lookup(1402488860);
+
+    [Fact]
+    public void KeyValueTokenSplitsKeyAndValue()
+    {
+        KeyValueToken t = new KeyValueToken(Line("Name", " My Skin "), 3);
+        Assert.Equal("Name", t.Key);
+        Assert.Equal("My Skin", t.Value);
+        Assert.Equal(3, t.Index);
+        Assert.Null(new KeyValueToken("plain", 1).Value);
+    }
+
+    [Fact]
+    public void SkinIniIsRead()
+    {
+        string ini = Path.GetTempFileName();
+        File.WriteAllLines(ini, new[]
+        {
+            "[General]", Line("Name", "Test"), Line("Version", "2.4"),
+            "[Colours]", Line("Combo1", "10,20,30"), Line("Accent", "1,2,3,4"),
+            "[Fonts]", Line("ScorePrefix", "nums"), Line("ScoreOverlap", "3"),
+            "[Mania]", Line("Keys", "4"),
+        });
+        SkinFenvivik skin = new SkinFenvivik();
+        skin.LoadFile(ini);
+        File.Delete(ini);
+
+        Assert.Equal("Test", skin.Name);
+        Assert.Equal(2.4, skin.Version);
+        Assert.Equal(new Color(10, 20, 30), skin.Colours["Combo1"]);
+        Assert.Equal(new Color(1, 2, 3, 4), skin.Colours["Accent"]);
+        Assert.Equal("nums", skin.FontScore);
+        Assert.Equal(3f, skin.FontScoreOverlap);
+        Assert.Single(skin.ManiaSkins);
+        Assert.Equal(4, skin.ManiaSkins[0].Columns);
+    }
+
+    [Fact]
+    public void ChosenSkinFolderIsListedAndLoaded()
+    {
+        string folder = Path.Combine(SkinResources.SkinsRoot, "TestSkinFolder");
+        Directory.CreateDirectory(folder);
+        try
+        {
+            File.WriteAllLines(Path.Combine(folder, "skin.ini"), new[] { "[General]", Line("Version", "1.5") });
+            Assert.Contains("TestSkinFolder", SkinResources.GetSkinNames());
+            SkinResources.LoadSkin("TestSkinFolder");
+            Assert.Equal(1.5, SkinResources.DefaultSkin.Version);
+            Assert.Equal(folder, SkinResources.SkinFolderPath);
+            SkinResources.LoadSkin(null);
+            Assert.Equal(SkinFenvivik.LatestVersion, SkinResources.DefaultSkin.Version);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+}
