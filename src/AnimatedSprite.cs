@@ -86,5 +86,42 @@ internal sealed partial class AnimatedSprite : TimelineItem
             sliderSkinArray[i] = tmp;
         }
         Sprite2.SetDrawableChangedHandler(new EventHandler(OnDrawableChanged));
+        Sprite2.OnLoad += () => OnDrawableChanged(Sprite2, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Moves the whole animation so it starts at time.
+    /// </summary>
+    internal override void SetStartTime(int time)
+    {
+        int delta = time - Time;
+        foreach (Transformation t in Sprite.Transformations)
+        {
+            t.StartTime += delta;
+            t.EndTime += delta;
+        }
+        Time = time;
+    }
+
+    /// <summary>
+    /// The transformations that end last are made to end at time.
+    /// </summary>
+    internal override void SetEndTime(int time)
+    {
+        int end = int.MinValue;
+        foreach (Transformation t in Sprite.Transformations)
+            end = System.Math.Max(end, t.EndTime);
+        foreach (Transformation t in Sprite.Transformations)
+            if (t.EndTime == end)
+                t.EndTime = System.Math.Max(t.StartTime, time);
+    }
+
+    /// <summary>
+    /// The frames are loaded by their names the first time the animation is drawn.
+    /// </summary>
+    private void OnDrawableChanged(object sender, EventArgs e)
+    {
+        if (Sprite2.Frames == null && sliderSkinArray != null)
+            Sprite2.SetFrames(Array.ConvertAll(sliderSkinArray, name => TextureLoader.Load(name, fenvivik.Graphics.Skinning.SkinSource.Beatmap)));
     }
 }

@@ -18,7 +18,7 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 {
 	private fenvivik.Graphics.pTexture particleTexture = null;
 
-	private SpriteManager2 particleLayer = new SpriteManager2(subtractive: true)
+	private SpriteManager2 particleLayer = new SpriteManager2(true)
 	{
 		IsInteractive = false
 	};
@@ -147,5 +147,26 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 		// Existing particles keep updating even when spawning is off.
 		particleLayer.Items.ForEach(UpdateParticle);
 		base.Update();
+	}
+
+	/// <summary>
+	/// A particle falls, drifting by its Variant and turning by its Parent, until it settles on the heap in its columns and fades.
+	/// </summary>
+	private void UpdateParticle(Drawable2 particle)
+	{
+		if (!particle.IsStatic)
+			return;
+		float frame = (float)GameBase.FrameRatio;
+		particle.Velocity += new Vector2(particle.Variant / 500f, 0.5f + particle.Scale * 2f) * frame;
+		particle.Rotation += (particle.Parent is int turn ? turn : 0) * 0.01f * frame;
+		int column = Math.Max(0, Math.Min(columnCount - 1, (int)particle.Velocity.X));
+		float floor = columnHeights[column] > 0f ? columnHeights[column] : GameBase.Window.GetHeight();
+		if (particle.Velocity.Y < floor)
+			return;
+		int spread = (int)(particle.Scale * 8f);
+		for (int i = Math.Max(0, column - spread); i <= Math.Min(columnCount - 1, column + spread); i++)
+			columnHeights[i] = Math.Min(columnHeights[i] > 0f ? columnHeights[i] : GameBase.Window.GetHeight(), floor - particle.Scale * 4f);
+		particle.IsStatic = false;
+		(particle as Sprite)?.FadeOut(1000);
 	}
 }

@@ -26,4 +26,17 @@ internal sealed partial class AutoLayoutListView : ListView
         // Records that a column width changed.
         this.columnsResized = true;
     }
+
+    // The last column takes the width the others leave.
+    private void ResizeColumns()
+    {
+        if (layoutPending || Columns.Count == 0)
+            return;
+        layoutPending = true;
+        int used = 0;
+        for (int i = 0; i < Columns.Count - 1; i++)
+            used += Columns[i].Width;
+        Columns[Columns.Count - 1].Width = System.Math.Max(20, ClientSize.Width - used);
+        layoutPending = false;
+    }
 }

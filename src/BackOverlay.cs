@@ -106,4 +106,49 @@ internal sealed partial class BackOverlay
         // Lays the button out at once with no animation time.
         this.Expand(EasingType.OutBack, 0);
     }
+
+    private void Expand(object sender, EventArgs e) => Expand();
+
+    private void Expand() => Expand(EasingType.OutBack, 300);
+
+    /// <summary>
+    /// Lays the button out for its hover state: hovered, the text and icon move out and the colour darkens.
+    /// </summary>
+    private void Expand(EasingType easing, int duration)
+    {
+        if (label == null)
+            return;
+        float grow = isHovered ? 10f : 0f;
+        label.MoveTo(new Vector2(45f + textOffset + grow, 21f), duration, easing);
+        icon.MoveTo(new Vector2(16f + grow, 21f), duration, easing);
+        background.Scale = hitArea.Scale = 1f;
+        background.Size = hitArea.Size = new Vector2(90f + textOffset + grow, 42f);
+        background.FadeColour(isHovered ? hoverColour : buttonColour, duration, false, EasingType.None);
+    }
+
+    private void HandleHover(object sender, EventArgs e)
+    {
+        isHovered = true;
+        Expand();
+    }
+
+    private void HandleRelease(object sender, EventArgs e)
+    {
+        isHovered = false;
+        Expand();
+    }
+
+    private void HandlePress(object sender, EventArgs e)
+    {
+        if (background == null)
+            return;
+        background.Tint = Microsoft.Xna.Framework.Graphics.Color.White;
+        background.FadeColour(hoverColour, 300, false, EasingType.None);
+    }
+
+    private void HandleClick(object sender, EventArgs e)
+    {
+        if (onClick != null)
+            onClick(this, EventArgs.Empty);
+    }
 }

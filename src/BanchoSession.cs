@@ -462,8 +462,13 @@ internal static partial class BanchoSession
                     }
                     break;
             }
-            gameReader.BaseStream.Position = 0;
-            PacketReceived?.Invoke(type, gameReader);
+            // Each listener reads the packet from its start.
+            if (PacketReceived != null)
+                foreach (PacketHandler listener in PacketReceived.GetInvocationList())
+                {
+                    gameReader.BaseStream.Position = 0;
+                    listener(type, gameReader);
+                }
         });
     }
 

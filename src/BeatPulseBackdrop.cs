@@ -514,7 +514,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             {
                 if (this.lastHighlightTime == 0 || fenvivik.GameBase.Time - this.lastHighlightTime > 500)
                 {
-                    if (System.Math.Abs(TimingHelper.CurrentTime - TimingHelper.qzu().kki) < 500.0)
+                    if (System.Math.Abs(TimingHelper.CurrentTime - TimingHelper.GetActiveTimingPoint().time) < 500.0)
                     {
                         this.OnHighlightStarted();
                     }
@@ -583,7 +583,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             this.leftFlash.FadeOut(50, EasingType.None, 0);
             this.rightFlash.FadeOut(50, EasingType.None, 0);
         }
-        else if (TimingHelper.iel)
+        else if (TimingHelper.IsPlaying())
         {
             if (TimingHelper.qzy() || (TimingHelper.iej % (int)TimingHelper.GetTimeSignature() == 0 && TimingHelper.iej > 0))
             {
@@ -723,7 +723,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
         float f = this.baseScale / 1.05f;
         bool flag2 = TimingHelper.qzy() && !TimingHelper.IsPaused();
-        if (TimingHelper.iel)
+        if (TimingHelper.IsPlaying())
         {
             this.glowIntensity = this.smoothedLoudness;
         }
@@ -923,6 +923,9 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
                 return true;
             case Microsoft.Xna.Framework.Input.Keys.D:
                 this.SelectMode(BeatPulseBackdrop.menuModes[3]);
+                return true;
+            case Microsoft.Xna.Framework.Input.Keys.O:
+                SidebarOverlay.Toggle();
                 return true;
             case Microsoft.Xna.Framework.Input.Keys.Escape:
             case Microsoft.Xna.Framework.Input.Keys.Q:

@@ -149,6 +149,29 @@ internal sealed partial class BeatmapBrowser : FadeOverlay
         base.Update();
     }
 
+    private Sprite selectedBackground;
+
+    internal override void Draw()
+    {
+        base.Draw();
+        panel.Draw();
+    }
+
+    /// <summary>
+    /// Closing without a choice leaves no file selected.
+    /// </summary>
+    private void OnCloseClicked(object sender, EventArgs e)
+    {
+        SelectedSongName = null;
+        Close();
+    }
+
+    private void OnSelectClicked(object sender, EventArgs e)
+    {
+        if (SelectedSongName != null)
+            Close();
+    }
+
     protected override void Dispose(bool disposing)
     {
         panel.Dispose();
@@ -161,5 +184,23 @@ internal sealed partial class BeatmapBrowser : FadeOverlay
         public Sprite Tile;
         public string SongPath;
         public int AnimationTime;
+
+        /// <summary>
+        /// Picks this tile's file; the highlight (kept while hovered off) moves from the previous pick.
+        /// </summary>
+        internal void OnTileClicked(object sender, EventArgs e)
+        {
+            Sprite background = (Sprite)sender;
+            if (Owner.selectedBackground != null)
+            {
+                Owner.selectedBackground.HoverEffect = background.HoverEffect;
+                Owner.selectedBackground.FadeColour(new Color(15, 15, 15, 255), 100);
+            }
+            background.HoverEffect = null;
+            background.FadeColour(Color.Orange, 100);
+            Owner.selectedBackground = background;
+            Owner.SelectedSongName = SongPath;
+            Owner.SelectedIndex = Owner.panel.FrontBuffer.Items.IndexOf(Tile);
+        }
     }
 }

@@ -100,7 +100,7 @@ internal sealed partial class BeatmapEntry
 
         // Reattaches to a download already in progress so a rebuilt entry keeps showing its
         // progress.
-        FileDownloader match = OnlineLobbyOverlay.ActiveDownloads.Find(CheckDownloader);
+        FileDownloader match = OnlineLobbyOverlay.downloads.Find(CheckDownloader);
         if (match != null)
         {
             IsDownloading = true;
@@ -113,5 +113,144 @@ internal sealed partial class BeatmapEntry
 
     internal BeatmapEntry(string data) : this(data, LinkId.None, string.Empty)
     {
+    }
+
+    private Microsoft.Xna.Framework.Vector2 layoutPosition;
+
+    /// <summary>
+    /// The set's file name as saved: the listed name with characters a path can't hold removed.
+    /// </summary>
+    internal string GetFileName()
+    {
+        return fenvivik_common.Helpers.GeneralHelper.WindowsFilenameStrip(Filename);
+    }
+
+    /// <summary>
+    /// Places the row at position; true the first time, when its sprites are made and still need
+    /// adding to a manager.
+    /// </summary>
+    internal bool Layout(Microsoft.Xna.Framework.Vector2 position)
+    {
+        if (Sprites != null)
+        {
+            foreach (Sprite s in Sprites)
+                s.Velocity += position - layoutPosition;
+            layoutPosition = position;
+            return false;
+        }
+        layoutPosition = position;
+        Sprites = new List<Sprite>();
+        Background = rowSprite(position, new Microsoft.Xna.Framework.Vector2(600f, 28f), 0.5f, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 160));
+        Background.IsClickable = true;
+        Background.AddClickHandler(new EventHandler(onClick));
+        Background.AddHoverHandler(new EventHandler((o, e) => Background.Tint = new Microsoft.Xna.Framework.Graphics.Color(40, 40, 40, 200)));
+        Background.AddHoverLostHandler(new EventHandler((o, e) => Background.Tint = new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 160)));
+        Highlight = rowSprite(position, new Microsoft.Xna.Framework.Vector2(0f, 28f), 0.51f, new Microsoft.Xna.Framework.Graphics.Color(60, 160, 60, 160));
+        StatusIcon = rowSprite(position, new Microsoft.Xna.Framework.Vector2(4f, 28f), 0.52f, statusColour());
+        TitleText = new TextSprite(Title, 12f, position + new Microsoft.Xna.Framework.Vector2(8f, 0f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        ArtistText = new TextSprite(Artist, 10f, position + new Microsoft.Xna.Framework.Vector2(8f, 14f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray);
+        CreatorText = new TextSprite(Creator, 10f, position + new Microsoft.Xna.Framework.Vector2(400f, 14f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray);
+        Overlay = rowSprite(position, new Microsoft.Xna.Framework.Vector2(600f, 28f), 0.54f, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 120));
+        Sprites.AddRange(new Sprite[] { TitleText, ArtistText, CreatorText, Overlay });
+        updateState();
+        return true;
+    }
+
+    private Sprite rowSprite(Microsoft.Xna.Framework.Vector2 position, Microsoft.Xna.Framework.Vector2 size, float depth, Microsoft.Xna.Framework.Graphics.Color colour)
+    {
+        Sprite sprite = new Sprite(GameBase.WhitePixel, SpriteType.Standard, Anchor.TopLeft, Origin2.Game, position, depth, true, colour, null) { Size = size };
+        Sprites.Add(sprite);
+        return sprite;
+    }
+
+    private Microsoft.Xna.Framework.Graphics.Color statusColour()
+    {
+        switch (SubmissionStatus)
+        {
+            case SubmissionStatus.Ranked:
+            case SubmissionStatus.Approved:
+                return Microsoft.Xna.Framework.Graphics.Color.YellowGreen;
+            case SubmissionStatus.Qualified:
+                return Microsoft.Xna.Framework.Graphics.Color.SkyBlue;
+            case SubmissionStatus.Loved:
+                return Microsoft.Xna.Framework.Graphics.Color.Pink;
+            default:
+                return Microsoft.Xna.Framework.Graphics.Color.Gray;
+        }
+    }
+
+    /// <summary>
+    /// Rows of sets already here are dimmed; a finished download dims its row too.
+    /// </summary>
+    private void updateState()
+    {
+        if (Overlay != null)
+            Overlay.IsHidden = !HasLocalCopy;
+        if (Highlight != null && !IsDownloading)
+            Highlight.Size = new Microsoft.Xna.Framework.Vector2(0f, 28f);
+    }
+
+    /// <summary>
+    /// A click on a set not here yet queues its download.
+    /// </summary>
+    private void onClick(object sender, EventArgs e)
+    {
+        if (HasLocalCopy || IsDownloading)
+            return;
+        Downloader = new FileDownloader(this, false);
+        IsDownloading = true;
+        Downloader.Cache += OnDownloadProgress;
+        Downloader.FinishedHandlers += OnDownloadProgress;
+        Downloader.Logger += CheckDownloader;
+        lock (OnlineLobbyOverlay.downloads)
+            OnlineLobbyOverlay.downloads.Add(Downloader);
+        OnlineLobbyOverlay.reorderRequested = true;
+    }
+
+    private bool CheckDownloader(FileDownloader download)
+    {
+        return download.SourceInfo != null && download.SourceInfo.BeatmapId == BeatmapId;
+    }
+
+    /// <summary>
+    /// Download progress in percent, shown as the width of the row's bar.
+    /// </summary>
+    private void CheckDownloader(double progress)
+    {
+        if (Highlight != null)
+            Highlight.Size = new Microsoft.Xna.Framework.Vector2(6f * (float)Math.Min(100, Math.Max(0, progress)), 28f);
+    }
+
+    private void OnDownloadProgress()
+    {
+        IsDownloading = true;
+        CheckDownloader(0);
+    }
+
+    private void OnDownloadProgress(bool success)
+    {
+        IsDownloading = false;
+        HasLocalCopy |= success;
+        detach();
+        updateState();
+        DownloadFinished?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void detach()
+    {
+        if (Downloader == null)
+            return;
+        Downloader.Cache -= OnDownloadProgress;
+        Downloader.FinishedHandlers -= OnDownloadProgress;
+        Downloader.Logger -= CheckDownloader;
+        Downloader = null;
+    }
+
+    /// <summary>
+    /// The download outlives the list, so the row stops listening to it.
+    /// </summary>
+    internal void Dispose()
+    {
+        detach();
     }
 }

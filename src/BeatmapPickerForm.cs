@@ -118,4 +118,79 @@ internal sealed partial class BeatmapPickerForm : fenvivik_common.Helpers.pForm
         }
         base.Dispose(disposing);
     }
+
+    /// <summary>
+    /// The entry chosen with OK; its Beatmap is null for a new difficulty or a file not loaded yet.
+    /// </summary>
+    internal BeatmapEntry2 SelectedEntry;
+
+    private void InitializeComponent()
+    {
+        components = new System.ComponentModel.Container();
+        beatmapList = new System.Windows.Forms.ListBox();
+        infoLabel = new System.Windows.Forms.Label();
+        checkBox = new System.Windows.Forms.CheckBox();
+        buttonPanel = new System.Windows.Forms.Panel();
+        System.Windows.Forms.Button okButton = new System.Windows.Forms.Button();
+        System.Windows.Forms.Button cancelButton = new System.Windows.Forms.Button();
+        SuspendLayout();
+        infoLabel.Dock = System.Windows.Forms.DockStyle.Top;
+        infoLabel.Height = 24;
+        infoLabel.Text = StringTable.Lookup(1402478995);
+        beatmapList.Dock = System.Windows.Forms.DockStyle.Fill;
+        beatmapList.DoubleClick += delegate { accept(); };
+        checkBox.Dock = System.Windows.Forms.DockStyle.Bottom;
+        checkBox.Text = StringTable.Lookup(1402488374);
+        okButton.Text = fenvivik_common.Helpers.LocalisationManager.GetString(fenvivik_common.Helpers.FenvivikString.Select);
+        okButton.Dock = System.Windows.Forms.DockStyle.Right;
+        okButton.Click += delegate { accept(); };
+        cancelButton.Text = fenvivik_common.Helpers.LocalisationManager.GetString(fenvivik_common.Helpers.FenvivikString.Cancel);
+        cancelButton.Dock = System.Windows.Forms.DockStyle.Right;
+        cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+        buttonPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
+        buttonPanel.Height = 30;
+        buttonPanel.Controls.Add(okButton);
+        buttonPanel.Controls.Add(cancelButton);
+        Controls.Add(beatmapList);
+        Controls.Add(infoLabel);
+        Controls.Add(checkBox);
+        Controls.Add(buttonPanel);
+        AcceptButton = okButton;
+        CancelButton = cancelButton;
+        ClientSize = new System.Drawing.Size(360, 300);
+        StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+        ResumeLayout(false);
+    }
+
+    /// <summary>
+    /// Two paths name the same difficulty when their file names match, whatever the folder.
+    /// </summary>
+    private static bool MatchesFile(string file, string other)
+    {
+        return string.Equals(System.IO.Path.GetFileName(file), System.IO.Path.GetFileName(other), System.StringComparison.OrdinalIgnoreCase);
+    }
+
+    private void SelectBeatmap(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap)
+    {
+        int index = entries.FindIndex(e => e.Beatmap == beatmap);
+        if (index >= 0)
+            beatmapList.SelectedIndex = index;
+    }
+
+    /// <summary>
+    /// A loaded difficulty becomes the current beatmap and the editor reopens on it.
+    /// </summary>
+    private void accept()
+    {
+        if (beatmapList.SelectedIndex < 0)
+            return;
+        SelectedEntry = entries[beatmapList.SelectedIndex];
+        DialogResult = System.Windows.Forms.DialogResult.OK;
+        if (SelectedEntry.Beatmap != null && SelectedEntry.Beatmap != BeatmapManager.GetCurrent())
+        {
+            BeatmapManager.SetCurrent(SelectedEntry.Beatmap);
+            fenvivik.GameBase.ChangeMode(fenvivik.FenvivikModes.Edit, true);
+        }
+        Close();
+    }
 }

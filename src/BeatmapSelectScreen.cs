@@ -89,7 +89,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
         modeDropdown.Add(StringTable.Lookup(1402508403), 5);
         // The default selection is applied here and changed again in Initialize.
         modeDropdown.SetSelected(4, true);
-        modeDropdown.Add(new EventHandler(refreshSearch));
+        modeDropdown.AddChangedHandler(new EventHandler(refreshSearch));
 
         label = new TextSprite(StringTable.Lookup(1402508387), 11f, new Vector2(180f, 55f), 1f, true, Color.White);
         label.SetBold(true);
@@ -102,7 +102,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
         filterDropdown.Add(StringTable.Lookup(1402523083), 2);
         filterDropdown.Add(StringTable.Lookup(1402523126), 3);
         filterDropdown.SetSelected(-1, true);
-        filterDropdown.Add(new EventHandler(onFilterChanged));
+        filterDropdown.AddChangedHandler(new EventHandler(onFilterChanged));
 
         // Dispose removes the key handler with an equal delegate, which matches the same target
         // and method.
@@ -182,7 +182,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
         scrollPanel.Update();
 
         // Loads the next page when scrolled near the bottom, once per finished search.
-        if (scrollPanel.ScrollPosition.Y > scrollPanel.Offset.Y - scrollPanel.ClipRectangle.Height && hasMorePages && !isSearching)
+        if (scrollPanel.ScrollOffset.Y > scrollPanel.Offset.Y - scrollPanel.Area.Height && hasMorePages && !isSearching)
         {
             page++;
             refreshSearch(false);
@@ -211,5 +211,162 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
         }
 
         base.Update();
+    }
+
+    private fenvivik_common.Helpers.pWebRequest searchRequest;
+    private int resultTotal;
+
+    private void refreshSearch(TextBox2 sender, bool focused)
+    {
+        // Leaving the box searches for what it holds now.
+        if (!focused)
+            searchTime = GameBase.Time;
+    }
+
+    private void refreshSearch(object sender, bool flag)
+    {
+        refreshSearch(true);
+    }
+
+    private void refreshSearch(object sender, EventArgs e)
+    {
+        refreshSearch(true);
+    }
+
+    /// <summary>
+    /// Typing in the box polls it 300 ms after the last key; Escape clears it or leaves.
+    /// </summary>
+    private bool refreshSearch(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
+    {
+        if (!pressed || FadeOverlay.Open.Count > 0)
+            return false;
+        if (key == Microsoft.Xna.Framework.Input.Keys.Escape)
+        {
+            if (searchBox.GetText().Length > 0)
+                searchBox.SetText(string.Empty);
+            else
+                onMenuClicked(this, EventArgs.Empty);
+            return true;
+        }
+        searchTime = GameBase.Time + (key == Microsoft.Xna.Framework.Input.Keys.Enter ? 0 : 300);
+        return false;
+    }
+
+    /// <summary>
+    /// Asks the web listing for the current query, status, mode and page; a new search empties
+    /// the list first, and the same query and filter are not asked for twice in a row.
+    /// </summary>
+    private void refreshSearch(bool newSearch)
+    {
+        if (currentQuery == null)
+            return;
+        string filter = modeDropdown.Tag + "," + filterDropdown.Tag + "," + (checkbox.Checked ? 1 : 0);
+        if (newSearch)
+        {
+            if (isSearching && currentQuery == lastQuery && filter == lastFilter)
+                return;
+            page = 0;
+            hasMorePages = false;
+            lock (beatmapItems)
+            {
+                beatmapItems.ForEach(onDisposeItem);
+                beatmapItems.Clear();
+            }
+            scrollPanel.FrontBuffer.Reset();
+            scrollPanel.SetContentSize(new Vector2(640f, 0f));
+            scrollPanel.ResetLayout();
+        }
+        lastQuery = currentQuery;
+        lastFilter = filter;
+        isSearching = true;
+        statusText.Text = string.Empty;
+        loadingSprite.FadeIn(200, EasingType.None, 0);
+
+        searchRequest?.Abort();
+        searchRequest = new fenvivik_common.Helpers.pWebRequest(BuildInfo.GetApiEndpoint() + "web/fenvivik-search.php?q=" + fenvivik_common.Helpers.GeneralHelper.UrlEncodeParam(currentQuery)
+            + "&r=" + modeDropdown.Tag + "&m=" + filterDropdown.Tag + "&d=" + (checkbox.Checked ? "1" : "0") + "&p=" + page
+            + "&username=" + (string)ConfigBindings.LastBeatmapHash + "&password=" + (string)ConfigBindings.ProxyHost);
+        searchRequest.Finished += onSearchFinished;
+        searchRequest.Perform();
+    }
+
+    /// <summary>
+    /// The first line holds the total number of results, then one '|'-separated line per set;
+    /// the list changes on the update thread.
+    /// </summary>
+    private void onSearchFinished(fenvivik_common.Helpers.pWebRequest request, Exception e)
+    {
+        GameBase.Scheduler.Add(() => showResults(request, e));
+    }
+
+    private void showResults(fenvivik_common.Helpers.pWebRequest request, Exception e)
+    {
+        if (request != searchRequest)
+            return;
+        if (e != null)
+        {
+            statusText.Text = e.Message;
+            hasMorePages = false;
+            resultsReady = true;
+            return;
+        }
+        string[] lines = request.ResponseString.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        lock (beatmapItems)
+        {
+            // A first line that is no count is the server's message.
+            if (lines.Length == 0 || !int.TryParse(lines[0].Trim(), out resultTotal))
+            {
+                statusText.Text = lines.Length > 0 ? lines[0] : string.Empty;
+                resultTotal = -1;
+            }
+            for (int i = 1; i < lines.Length; i++)
+            {
+                try
+                {
+                    beatmapItems.Add(new BeatmapEntry(lines[i].TrimEnd('\r')));
+                }
+                catch (Exception) { }
+            }
+            hasMorePages = lines.Length > 1 && beatmapItems.Count < resultTotal;
+            if (resultTotal == 0)
+                statusText.Text = resultTotal.ToString();
+        }
+        resultsReady = true;
+    }
+
+    private void onMenuClicked(object sender, EventArgs e)
+    {
+        GameBase.ChangeMode(FenvivikModes.Menu);
+    }
+
+    private void onFirstButtonClicked(object sender, EventArgs e)
+    {
+        searchBox.SetText(string.Empty);
+        currentQuery = StringTable.Lookup(1402508311);
+        refreshSearch(true);
+    }
+
+    private void onSecondButtonClicked(object sender, EventArgs e)
+    {
+        searchBox.SetText(string.Empty);
+        currentQuery = StringTable.Lookup(1402508505);
+        refreshSearch(true);
+    }
+
+    private void onThirdButtonClicked(object sender, EventArgs e)
+    {
+        searchBox.SetText(string.Empty);
+        currentQuery = StringTable.Lookup(1402508489);
+        refreshSearch(true);
+    }
+
+    private void onFilterChanged(object sender, EventArgs e)
+    {
+        refreshSearch(true);
+    }
+
+    private void onDisposeItem(BeatmapEntry item)
+    {
+        item.Dispose();
     }
 }

@@ -56,22 +56,22 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
         overlayContainer.Add(previewInformation);
         seSampleManager.Add(sb2);
 
-        skinListBox.AddFocusHandler(new TextBox2.FocusChangedHandler(CheckPlayerSkin));
+        skinListBox.AddChangeHandler(new TextBox2.FocusChangedHandler(CheckPlayerSkin));
 
         AddSortChangedHandler(SortChanged);
 
         // The default entry is added and selected before the cache entries, so it always comes
         // first in the list.
-        tbSkin.AddChoice(StringTable.Lookup(1402502034), StringTable.Lookup(1402502034));
+        tbSkin.Add(StringTable.Lookup(1402502034), StringTable.Lookup(1402502034));
 
-        tbSkin.SelectChoice(StringTable.Lookup(1402502034), true);
+        tbSkin.SetSelected(StringTable.Lookup(1402502034), true);
 
         foreach (string key in ResourceCache2.GetEntries().Keys)
         {
-            tbSkin.AddChoice(key, key);
+            tbSkin.Add(key, key);
         }
 
-        tbSkin.AddHandler(new EventHandler(CheckPlayerSkin));
+        tbSkin.AddChangedHandler(new EventHandler(CheckPlayerSkin));
 
         // The current beatmap is assigned before the initial CheckPlayerSkin call below.
         selectedBeatmap = BeatmapManager.GetCurrent();
@@ -91,7 +91,7 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
         ProgressBarComponent.OverlayTweenA.Scale = 1;
 
         // Focus is forced back onto the list every frame it is unfocused or its input is inactive.
-        if (!skinListBox.HasFocus() || !skinListBox.Input.IsActive())
+        if (!skinListBox.HasFocus() || !skinListBox.Input.IsFocused)
             skinListBox.SetFocus(true);
 
         // The delay is reset to -1 before the refresh, so a pending refresh fires once when
@@ -109,5 +109,71 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
         base.Dispose(disposing);
         skinListBox.Dispose();
         seSampleManager.Dispose();
+    }
+
+    private string lastCollection;
+
+    private void AddSortChangedHandler(EventHandler handler) => ConfigBindings.TreeSortSetting.ValueChanged += handler;
+
+    private void SortChanged(object sender, EventArgs e) => needsRefresh = true;
+
+    private void CheckPlayerSkin(object sender, EventArgs e) => needsRefresh = true;
+
+    private void CheckPlayerSkin(TextBox2 sender, bool committed) => needsRefresh = true;
+
+    /// <summary>
+    /// Each frame: a change waits 200 ms before the list is rebuilt, so typing does not rebuild per key.
+    /// </summary>
+    private void CheckPlayerSkin(bool force, bool immediate)
+    {
+        if (!needsRefresh && !force)
+            return;
+        needsRefresh = false;
+        if (immediate)
+            CheckPlayerSkin();
+        else
+            StateChangeDelay = (int)GameBase.PreviousFrameTime + 200;
+    }
+
+    /// <summary>
+    /// Lists the beatmaps of the chosen collection (all for the first choice) that match the search text.
+    /// </summary>
+    private void CheckPlayerSkin()
+    {
+        string collection = tbSkin.Tag as string;
+        List<string> hashes = null;
+        if (collection != null && collection != StringTable.Lookup(1402502034))
+            ResourceCache2.GetEntries().TryGetValue(collection, out hashes);
+        lastCollection = collection;
+        string search = skinListBox.GetText() ?? string.Empty;
+        beatmaps.Clear();
+        if (BeatmapManager.loadedBeatmaps != null)
+            foreach (Beatmap b in BeatmapManager.loadedBeatmaps)
+                if ((hashes == null || hashes.Contains(b.fileHash)) && (search.Length == 0 || BeatmapTreeComponent.MatchesSearch(b, search)))
+                    beatmaps.Add(b);
+        beatmaps.Sort((a, b) => BeatmapTreeComponent.Compare(a, b, ConfigBindings.TreeSortSetting.Value));
+        foreach (BeatmapPanel panel in panels)
+        {
+            sb2.Remove(panel.Text);
+            panel.Text.Dispose();
+        }
+        panels.Clear();
+        for (int i = 0; i < beatmaps.Count; i++)
+        {
+            BeatmapPanel panel = new BeatmapPanel(beatmaps[i], new Vector2(10, 85 + i * 18), OnPanelClicked);
+            panel.SetSelected(beatmaps[i] == selectedBeatmap);
+            panels.Add(panel);
+            sb2.Add(panel.Text);
+        }
+        seSampleManager.SetContentSize(new Vector2(seSampleManager.Area.Width, beatmaps.Count * 18 + 10));
+    }
+
+    private void OnPanelClicked(object sender, EventArgs e)
+    {
+        BeatmapPanel clicked = (BeatmapPanel)((Sprite)sender).Tag;
+        selectedBeatmap = clicked.Beatmap;
+        BeatmapManager.SetCurrent(selectedBeatmap);
+        foreach (BeatmapPanel panel in panels)
+            panel.SetSelected(panel == clicked);
     }
 }

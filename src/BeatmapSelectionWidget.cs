@@ -33,4 +33,23 @@ internal sealed partial class BeatmapSelectionWidget
     /// </summary>
     internal static Color MutedColour = new Color(150, 150, 150);
     internal static Color ActiveColour = new Color(255, 255, 255);
+
+    /// <summary>
+    /// The widget shows one name (a collection or location); a click makes it the menu's current item.
+    /// </summary>
+    private void Initialise(string text)
+    {
+        this.text = text;
+        lastText = text;
+        Items = new List<Sprite>();
+        titleText = new TextSprite(text, 14f, position + padding, Vector2.Zero, 0.95f, true, MutedColour, false);
+        titleText.IsClickable = true;
+        titleText.AddClickHandler((s, e) => SelectionMenu.currentItem = this);
+        titleText.AddHoverHandler((s, e) => { hovered = true; titleText.SetTextColour(ActiveColour); });
+        titleText.AddHoverLostHandler((s, e) => { hovered = false; titleText.SetTextColour(MutedColour); });
+        Items.Add(titleText);
+        IsVisible = true;
+    }
+
+    public override string ToString() => text;
 }

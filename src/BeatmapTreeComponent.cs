@@ -104,6 +104,7 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 		{
 			SpriteManager.Dispose();
 		}
+		searchBox?.Dispose();
 		// Items are disposed after the sprite manager and pool are gone, then the base component.
 		DisposeItems(Items);
 		base.Dispose(disposing);
@@ -140,6 +141,324 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 		// above.
 		frameCount++;
 		base.Update();
+	}
+
+	private const double RowHeight = 58;
+	private const float ListTop = 60f;
+	private BeatmapListView searchBox;
+	private BackOverlay backButton;
+	private string lastSearch = string.Empty;
+
+	public override void Initialize()
+	{
+		searchBox = new BeatmapListView(16, new Microsoft.Xna.Framework.Vector2(230f, 20f), 40, DrawLayer.Left);
+		searchBox.SetHideOnComplete(false);
+		searchBox.AddChangeHandler(new TextBox2.FocusChangedHandler(refreshSearch));
+		SpriteManager.Add<Sprite>(searchBox.Children);
+		searchBox.SetFocus(true);
+		backButton = new BackOverlay(new EventHandler(OnBackClicked), true, false);
+		SpriteManager.Add<Sprite>(backButton.Elements);
+		base.Initialize();
+	}
+
+	private void OnBackClicked(object sender, EventArgs e)
+	{
+		GameBase.ChangeMode(GameBase.CurrentMode == FenvivikModes.SelectMulti ? FenvivikModes.MatchSetup : FenvivikModes.Menu);
+	}
+
+	/// <summary>
+	/// Typing in the search box rebuilds the list on the next update.
+	/// </summary>
+	private void refreshSearch(TextBox2 sender, bool committed)
+	{
+		if (sender.GetText() != lastSearch)
+			ShouldRefresh = true;
+	}
+
+	private void OnBeatmapsChanged(object sender, EventArgs e)
+	{
+		ShouldRefresh = true;
+	}
+
+	private void OnBeatmapListChanged(object sender, List<Beatmap> beatmaps)
+	{
+		ShouldRefresh = true;
+	}
+
+	/// <summary>
+	/// A beatmap changed on disk (saved in the editor): its panel is rebuilt on the worker's turn.
+	/// </summary>
+	internal void WipeBeatmapMarkersAndRefetch(Beatmap beatmap, WorkItemPriority priority)
+	{
+		lock (pendingBeatmaps)
+			pendingBeatmaps.AddLast(beatmap);
+		pendingTasks++;
+		workerPool.QueueWorkItem(delegate
+		{
+			lock (pendingBeatmaps)
+				pendingBeatmaps.Clear();
+			completedTasks++;
+			ShouldRefresh = true;
+		}, priority);
+	}
+
+	private bool OnNextPressed(object sender, EventArgs e)
+	{
+		if (Items.Count == 0)
+			return false;
+		SelectIndex(selectedIndex + 1 < Items.Count ? selectedIndex + 1 : 0);
+		return true;
+	}
+
+	private bool OnPreviousPressed(object sender, EventArgs e)
+	{
+		if (Items.Count == 0)
+			return false;
+		SelectIndex(selectedIndex > 0 ? selectedIndex - 1 : Items.Count - 1);
+		return true;
+	}
+
+	private bool OnRandomPressed(object sender, EventArgs e)
+	{
+		if (Items.Count == 0)
+			return false;
+		SelectIndex(RandomSource.Next(0, Items.Count));
+		return true;
+	}
+
+	/// <summary>
+	/// The selected beatmap becomes the current one and the game moves on: Edit from SelectEdit,
+	/// back to the match from SelectMulti, otherwise Play.
+	/// </summary>
+	private bool OnConfirmPressed(object sender, EventArgs e)
+	{
+		if (!AllowSelection || selectedIndex < 0 || selectedIndex >= Items.Count)
+			return false;
+		BeatmapManager.SetCurrent(Items[selectedIndex].SourceBeatmap);
+		switch (GameBase.CurrentMode)
+		{
+			case FenvivikModes.SelectEdit:
+				GameBase.ChangeMode(FenvivikModes.Edit);
+				break;
+			case FenvivikModes.SelectMulti:
+				GameBase.ChangeMode(FenvivikModes.MatchSetup);
+				break;
+			default:
+				GameBase.ChangeMode(FenvivikModes.Play);
+				break;
+		}
+		return true;
+	}
+
+	private bool OnKeyState(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
+	{
+		if (!pressed || FadeOverlay.Open.Count > 0)
+			return false;
+		lastInputTime = GameBase.Time;
+		switch (key)
+		{
+			case Microsoft.Xna.Framework.Input.Keys.Down:
+				return OnNextPressed(sender, EventArgs.Empty);
+			case Microsoft.Xna.Framework.Input.Keys.Up:
+				return OnPreviousPressed(sender, EventArgs.Empty);
+			case Microsoft.Xna.Framework.Input.Keys.Enter:
+				return OnConfirmPressed(sender, EventArgs.Empty);
+			case Microsoft.Xna.Framework.Input.Keys.F2:
+				return OnRandomPressed(sender, EventArgs.Empty);
+			case Microsoft.Xna.Framework.Input.Keys.F1:
+				new ModSelectionOverlay(ActiveModFlags.All);
+				return true;
+			case Microsoft.Xna.Framework.Input.Keys.Escape:
+				if (searchBox != null && searchBox.GetText().Length > 0)
+					searchBox.SetText(string.Empty);
+				else
+					OnBackClicked(sender, EventArgs.Empty);
+				return true;
+		}
+		return false;
+	}
+
+	private void OnJoystickInput(object sender, List<Microsoft.Xna.Framework.Input.Keys> keys)
+	{
+		foreach (Microsoft.Xna.Framework.Input.Keys key in keys)
+			OnKeyState(sender, key, true);
+	}
+
+	/// <summary>
+	/// Orders beatmaps by the sort setting; ties fall back to title, then difficulty name.
+	/// </summary>
+	private int CompareBeatmaps(Beatmap a, Beatmap b) => Compare(a, b, SortMode.Value);
+
+	internal static int Compare(Beatmap a, Beatmap b, TreeSortMode mode)
+	{
+		int c = 0;
+		switch (mode)
+		{
+			case TreeSortMode.Artist:
+				c = string.Compare(a.Artist, b.Artist, StringComparison.OrdinalIgnoreCase);
+				break;
+			case TreeSortMode.BPM:
+				c = a.GetMainBpm().CompareTo(b.GetMainBpm());
+				break;
+			case TreeSortMode.Creator:
+				c = string.Compare(a.creator, b.creator, StringComparison.OrdinalIgnoreCase);
+				break;
+			case TreeSortMode.Date:
+				c = a.lastWriteTime.CompareTo(b.lastWriteTime);
+				break;
+			case TreeSortMode.Difficulty:
+				c = a.GetDifficultyRating().CompareTo(b.GetDifficultyRating());
+				break;
+			case TreeSortMode.Length:
+				c = a.totalTimeSeconds.CompareTo(b.totalTimeSeconds);
+				break;
+			case TreeSortMode.Rank:
+				c = a.rankFenvivik.CompareTo(b.rankFenvivik);
+				break;
+		}
+		if (c == 0)
+			c = string.Compare(a.Title, b.Title, StringComparison.OrdinalIgnoreCase);
+		return c != 0 ? c : string.Compare(a.difficultyName, b.difficultyName, StringComparison.OrdinalIgnoreCase);
+	}
+
+	/// <summary>
+	/// Every word of the search must appear in the artist, title, creator, difficulty, source or tags.
+	/// </summary>
+	internal static bool MatchesSearch(Beatmap beatmap, string search)
+	{
+		string haystack = (beatmap.Artist + " " + beatmap.ArtistUnicode + " " + beatmap.Title + " " + beatmap.TitleUnicode + " " + beatmap.creator + " " + beatmap.difficultyName + " " + beatmap.source + " " + beatmap.Tags).ToLowerInvariant();
+		foreach (string word in search.ToLowerInvariant().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+			if (haystack.IndexOf(word, StringComparison.Ordinal) < 0)
+				return false;
+		return true;
+	}
+
+	private void DisposeItems(List<HitObjectDrawable> items)
+	{
+		foreach (HitObjectDrawable item in items)
+		{
+			foreach (Sprite s in item.sprites)
+				SpriteManager.Remove(s);
+			item.Dispose();
+		}
+		items.Clear();
+	}
+
+	/// <summary>
+	/// Rebuilds the panels from the loaded beatmaps that pass the search, in sort order, keeping
+	/// the current beatmap selected.
+	/// </summary>
+	private void RefreshItems()
+	{
+		ShouldRefresh = false;
+		IsRefreshing = true;
+		refreshStarted?.Invoke();
+		lastSearch = searchBox != null ? searchBox.GetText() ?? string.Empty : string.Empty;
+		IsSearchActive = lastSearch.Length > 0;
+		DisposeItems(Items);
+		if (BeatmapManager.loadedBeatmaps != null)
+			foreach (Beatmap b in BeatmapManager.loadedBeatmaps.ToArray())
+				if (!IsSearchActive || MatchesSearch(b, lastSearch))
+					Items.Add(new HitObjectDrawable(b, null, null));
+		Items.Sort(beatmapComparer);
+		itemCount = Items.Count;
+		selectedIndex = -1;
+		Beatmap current = BeatmapManager.GetCurrent();
+		int keep = Items.FindIndex(item => item.SourceBeatmap == current);
+		pendingIndex = Items.Count == 0 ? -1 : Math.Max(0, keep);
+		if (pendingIndex >= 0)
+			SelectIndex(pendingIndex);
+		AllowSelection = true;
+		needsLayout = true;
+		IsRefreshing = false;
+		refreshFinished?.Invoke();
+	}
+
+	internal void SelectIndex(int index)
+	{
+		pendingIndex = -1;
+		if (index < 0 || index >= Items.Count)
+			return;
+		if (selectedIndex >= 0 && selectedIndex < Items.Count)
+			Items[selectedIndex].IsSelectedObject = false;
+		lastIndex = selectedIndex;
+		selectedIndex = index;
+		Items[index].IsSelectedObject = true;
+		needsLayout = true;
+		beatmapChanged?.Invoke(this, Items[index].SourceBeatmap);
+		itemSelected?.Invoke(this, Items[index]);
+	}
+
+	internal HitObjectDrawable SelectedItem => selectedIndex >= 0 && selectedIndex < Items.Count ? Items[selectedIndex] : null;
+
+	/// <summary>
+	/// Scrolls so the selected panel sits in the middle of the screen, easing a little each frame.
+	/// </summary>
+	private void UpdateScroll()
+	{
+		double target = selectedIndex < 0 ? 0 : selectedIndex * RowHeight - (480 - ListTop - RowHeight) / 2;
+		if (target < 0)
+			target = 0;
+		lastScrollTarget = target;
+		double delta = target - ScrollPosition;
+		isScrolling = Math.Abs(delta) > scrollEpsilon;
+		if (!isScrolling)
+			return;
+		ScrollPosition += Math.Abs(delta) < 1 ? delta : delta * 0.2;
+		needsLayout = true;
+	}
+
+	/// <summary>
+	/// Only panels on screen have sprites; they are made when they scroll in and hidden when they leave.
+	/// </summary>
+	private void UpdateVisibility()
+	{
+		VisibleStart = Math.Max(0, (int)(ScrollPosition / RowHeight) - 1);
+		VisibleEnd = Math.Min(Items.Count - 1, (int)((ScrollPosition + 480 - ListTop) / RowHeight) + 1);
+		visibleCount = Math.Max(0, VisibleEnd - VisibleStart + 1);
+		visibleIndices.Clear();
+		for (int i = 0; i < Items.Count; i++)
+		{
+			HitObjectDrawable item = Items[i];
+			bool visible = i >= VisibleStart && i <= VisibleEnd;
+			if (visible)
+			{
+				visibleIndices.Add(i);
+				if (item.Circle == null)
+				{
+					SpriteManager.Add<Sprite>(item.GetSprites());
+					item.Circle.AddClickHandler((s, e) => OnItemClicked(item));
+					needsLayout = true;
+				}
+			}
+			if (item.Circle != null)
+				item.SetVisible(visible);
+		}
+	}
+
+	private void OnItemClicked(HitObjectDrawable item)
+	{
+		int index = Items.IndexOf(item);
+		if (index < 0)
+			return;
+		if (index == selectedIndex)
+			OnConfirmPressed(this, EventArgs.Empty);
+		else
+			SelectIndex(index);
+	}
+
+	private void UpdateLayout()
+	{
+		if (!needsLayout)
+			return;
+		needsLayout = false;
+		foreach (int i in visibleIndices)
+		{
+			if (i >= Items.Count)
+				continue;
+			Items[i].Origin = new OpenTK.Vector2d(230, ListTop + i * RowHeight - ScrollPosition);
+			Items[i].UpdatePosition(OpenTK.Vector2d.Zero);
+		}
 	}
 
 	private delegate DateTime DateSelector(Beatmap beatmap);

@@ -13,6 +13,12 @@ internal sealed partial class BindableSettingRow : DisposableNode
     /// The starting value is kept as initialValue, which allowReset refers to.
     /// </summary>
     public BindableSettingRow(fenvivik_common.Helpers.FenvivikString text, fenvivik.Helpers.BindableDouble bindable, string extraText = null, bool allowReset = true, string tooltip = null)
+        : this(fenvivik_common.Helpers.LocalisationManager.GetString(text), bindable, extraText, allowReset, tooltip)
+    {
+        this.AddKeyword(text.ToString());
+    }
+
+    public BindableSettingRow(string localised, fenvivik.Helpers.BindableDouble bindable, string extraText = null, bool allowReset = true, string tooltip = null)
     {
         this.bindable = bindable;
         this.initialValue = bindable.Value;
@@ -20,21 +26,19 @@ internal sealed partial class BindableSettingRow : DisposableNode
         this.allowReset = allowReset;
         this.tooltip = tooltip;
         bindable.ValueChanged += new System.EventHandler(this.OnValueChanged);
-        string localised = fenvivik_common.Helpers.LocalisationManager.GetString(text);
         this.label = new TextSprite(localised, 12f, Microsoft.Xna.Framework.Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         this.label.HoverText = tooltip ?? localised;
         this.Sprite.Add(this.label);
-        this.SetContentSize(this.label.MeasureText());
+        this.SetSize(this.label.MeasureText());
         // The slider starts 5 px to the right of the label, is vertically centred, and takes up
         // the rest of the 244 px row width.
-        this.Slider = new ProgressIndicator(this.Sprite, bindable.MinLimit, bindable.MaxLimit, bindable.Value, new Microsoft.Xna.Framework.Vector2(this.GetContentSize().X + 5f, this.GetContentSize().Y / 2f),
-            (int)(244f - this.GetContentSize().X - 5f));
+        this.Slider = new ProgressIndicator(this.Sprite, bindable.MinLimit, bindable.MaxLimit, bindable.Value, new Microsoft.Xna.Framework.Vector2(this.GetSize().X + 5f, this.GetSize().Y / 2f),
+            (int)(244f - this.GetSize().X - 5f));
         this.Slider.ChangedHandler += new ProgressIndicator.VisibilityHandler(this.OnValueChanged);
         this.Slider.IsActive = true;
         // Integer bindables step by 1 and others by 0.01.
         this.Slider.Scale = (bindable is fenvivik.Helpers.BindableInt) ? 1.0 : 0.01;
         this.AddKeyword(localised);
-        this.AddKeyword(text.ToString());
         this.FinishLayout();
     }
 
@@ -47,5 +51,22 @@ internal sealed partial class BindableSettingRow : DisposableNode
         base.Dispose();
         this.Slider.Dispose();
         this.bindable.ValueChanged -= new System.EventHandler(this.OnValueChanged);
+    }
+
+    private void OnValueChanged(object sender, System.EventArgs e)
+    {
+        if (notifyChanges)
+            this.Slider.Value = this.bindable.Value;
+        this.label.HoverText = (this.tooltip ?? this.label.Text) + this.extraText;
+    }
+
+    /// <summary>
+    /// The slider moved: its value goes to the setting without echoing back into the slider.
+    /// </summary>
+    private void OnValueChanged(bool finished)
+    {
+        notifyChanges = false;
+        this.bindable.Value = this.Slider.Value;
+        notifyChanges = true;
     }
 }

@@ -48,4 +48,36 @@ internal sealed partial class BindableSliderRow : DisposableNode
         base.Dispose();
         slider.Dispose();
     }
+
+    /// <summary>
+    /// Shows the setting's value while the box is not being edited, and marks text that is no number.
+    /// </summary>
+    private void UpdateText()
+    {
+        if (bindable != null && !slider.IsActive() && slider.GetText() != bindable.Value.ToString())
+            slider.SetText(bindable.Value.ToString());
+        label.Tint = bindable == null || int.TryParse(slider.GetText(), out int _) ? Color.White : Color.Red;
+        SetSize(new Vector2(244f, label.MeasureText().Y + 5f + slider.Frame.MeasureText().Y));
+    }
+
+    private void UpdateText(object sender, System.EventArgs e) => UpdateText();
+
+    private void UpdateText(TextBox2 sender, bool focused) => label.Tint = bindable == null || int.TryParse(slider.GetText(), out int _) ? Color.White : Color.Red;
+
+    private void OnFocusChanged(TextBox2 sender, bool focused)
+    {
+        label.SetBold(focused);
+    }
+
+    /// <summary>
+    /// Leaving the box stores a valid number in the setting and shows the stored value.
+    /// </summary>
+    private void CommitValue(TextBox2 sender, bool focused)
+    {
+        if (focused)
+            return;
+        if (int.TryParse(slider.GetText(), out int value))
+            bindable.Value = value;
+        UpdateText();
+    }
 }

@@ -32,4 +32,14 @@ internal sealed class BreakPeriod : TimelineItem, IComparable<BreakPeriod>
 	{
 		return Time.CompareTo(other.Time);
 	}
+
+	internal override void SetStartTime(int time)
+	{
+		Time = time;
+	}
+
+	internal override void SetEndTime(int time)
+	{
+		Index = time;
+	}
 }

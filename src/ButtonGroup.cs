@@ -15,4 +15,12 @@ internal sealed class ButtonGroup : TruncatedLabel
         Sprite.IsClickable = true;
         Sprite.AddClickHandler(new System.EventHandler(OnSpriteClicked));
     }
+
+    // A click toggles the box: white while checked; the label's click handlers hear of it.
+    private void OnSpriteClicked(object sender, System.EventArgs e)
+    {
+        isSelected = !isSelected;
+        Sprite.Tint = isSelected ? Color.White : Color.LightGray;
+        OnClick(sender, e);
+    }
 }

@@ -20,4 +20,21 @@ internal sealed class CarbonInterop
     public CarbonInterop()
     {
     }
+
+    internal enum CarbonStatus
+    {
+        NoError = 0
+    }
+
+    /// <summary>
+    /// QuickDraw's rectangle: four 16-bit edges, top first.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct CarbonRect
+    {
+        internal short Top;
+        internal short Left;
+        internal short Bottom;
+        internal short Right;
+    }
 }

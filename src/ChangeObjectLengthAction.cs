@@ -158,7 +158,7 @@ internal sealed partial class ChangeObjectLengthAction : HitObjectAction
                     fenvivik.Helpers.ListHelper.Swap<double>(timeOffsets, sliderIndex, ref slider.TimeOffset);
                     // The reversed flag is set only for the recalculation and then cleared.
                     slider.IsReversed2 = true;
-                    slider.UpdateCalculations(true);
+                    slider.Recalculate(true);
                     slider.IsReversed2 = false;
                     sliderIndex++;
                 }

@@ -84,4 +84,121 @@ internal sealed partial class CollapsibleSection
         if (container != null)
             container.Add(children);
     }
+
+    private EventHandler onChanged;
+    private readonly List<object> values = new List<object>();
+
+    /// <summary>
+    /// An option is a line under the header, shown while the list is open; its sprite carries the
+    /// value as its construction string.
+    /// </summary>
+    internal void Add(string text, object value)
+    {
+        int index = values.Count;
+        values.Add(value);
+        TextSprite option = new TextSprite(text, 13f, position + new Vector2(0f, 15f * (index + 1)), new Vector2(width + 2f, 15f), depth + 0.01f, true, Color.White, false);
+        option.ConstructionString = value;
+        option.SetBackgroundColour(backgroundColour);
+        option.padding = Vector4.One * 5f;
+        option.IsHidden = !isOpen;
+        option.IsClickable = true;
+        option.AddClickHandler((s, e) => choose(index));
+        textLabels.Add(option);
+        children.Add(option);
+        Container?.Add(option);
+        if (index == Number)
+            Select(index);
+    }
+
+    internal void Add(NamedItem item) => Add(item.Name, item.Value);
+
+    /// <summary>
+    /// An option with its own id (the order of the ids may differ from the order shown), drawn on
+    /// the given background; a disabled option is greyed.
+    /// </summary>
+    internal void moq(string text, object value, int id, Color background, bool enabled)
+    {
+        Add(text, value);
+        TextSprite option = textLabels[textLabels.Count - 1];
+        option.Tag = id;
+        option.SetBackgroundColour(new Color(background.R, background.G, background.B, backgroundColour.A));
+        if (!enabled)
+            option.Tint = Color.Gray;
+    }
+
+    /// <summary>
+    /// A colour option: the value is the colour, drawn on the given background.
+    /// </summary>
+    internal void Add(string text, Color value, Color background = default(Color))
+    {
+        Add(text, (object)value);
+        textLabels[textLabels.Count - 1].Tint = value.A == 0 ? Color.White : value;
+        if (background.A != 0)
+            textLabels[textLabels.Count - 1].SetBackgroundColour(background);
+    }
+
+    internal void AddChangedHandler(EventHandler handler) => onChanged += handler;
+
+    internal void AddOpenedHandler(EventHandler handler) => onOpened += handler;
+
+    /// <summary>
+    /// Selects the option holding value; handlers hear of it unless silent. An unknown value is
+    /// kept as the Tag with nothing shown.
+    /// </summary>
+    internal void SetSelected(object value, bool silent)
+    {
+        int index = values.FindIndex(v => Equals(v, value));
+        if (index >= 0)
+            Select(index);
+        else
+            Tag = value;
+        if (!silent)
+            onChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void Select(int index)
+    {
+        Number = index;
+        if (index < 0 || index >= values.Count)
+            return;
+        Tag = values[index];
+        Label = textLabels[index].Text;
+        if (titleText != null)
+            titleText.Text = Label;
+    }
+
+    private void choose(int index)
+    {
+        if (!isOpen)
+            return;
+        Select(index);
+        setOpen(false);
+        onChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void setOpen(bool open)
+    {
+        isOpen = open;
+        foreach (TextSprite option in textLabels)
+            option.IsHidden = !open;
+        (open ? onOpened : onClosed)?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void OnHover(object sender, EventArgs e)
+    {
+        isHovered = true;
+        titleText.SetBackgroundColour(Tint);
+    }
+
+    private void OnHoverLost(object sender, EventArgs e)
+    {
+        isHovered = false;
+        titleText.SetBackgroundColour(new Color(0, 0, 0, 128));
+    }
+
+    private void OnClick(object sender, EventArgs e)
+    {
+        if (isEnabled)
+            setOpen(!isOpen);
+    }
 }

@@ -111,4 +111,33 @@ internal sealed partial class ColourCycleBar : fenvivik.Framework.DrawableGameCo
         {
         }
     }
+
+    /// <summary>
+    /// Starts the tapping over.
+    /// </summary>
+    private void onFirstButtonClicked(object sender, EventArgs e)
+    {
+        beatTimes.Clear();
+    }
+
+    /// <summary>
+    /// A tap on the beat: from the second tap on, the timing point in force takes the mean
+    /// interval of the taps as its beat length, as one undoable change.
+    /// </summary>
+    private void onSecondButtonClicked(object sender, EventArgs e)
+    {
+        int now = TimingHelper.CurrentTime;
+        // A pause of over two seconds, or a seek back, begins a new series of taps.
+        if (beatTimes.Count > 0 && (now - beatTimes[beatTimes.Count - 1] > 2000 || now <= beatTimes[beatTimes.Count - 1]))
+            beatTimes.Clear();
+        beatTimes.Add(now);
+        TimingPoint point = TimingHelper.GetActiveTimingPoint();
+        if (beatTimes.Count < 2 || point == null)
+            return;
+        editor.ChangeHistory.RecordObjectAction(fenvivik.GameModes.Edit.Records.ChangeType.Timing, fenvivik.GameModes.Edit.Records.ActionType.ChangeBeatLength, point);
+        point.beatLength = (double)(now - beatTimes[0]) / (beatTimes.Count - 1);
+        editor.ChangeHistory.CommitChange(false, false);
+        TimingHelper.RefreshTimingPoints(false);
+        editor.IsDirty = true;
+    }
 }

@@ -32,4 +32,15 @@ internal partial class ColourFadeComponent : fenvivik.Framework.GameComponent
 			}
 		}
 	}
+
+	// The fade starts once the first object is due.
+	private void __n93f0f41fc4de6a9f0fe91cf7()
+	{
+		FadeStartTime = Host != null && Host.HitObjects != null && Host.HitObjects.Count > 0 ? Host.HitObjects[0].StartTime : 0;
+	}
+
+	internal void Clear()
+	{
+		FadeSprite.Reset();
+	}
 }

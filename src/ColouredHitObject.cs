@@ -49,4 +49,30 @@ internal sealed partial class ColouredHitObject : HitCircle
         get { return -1; }
         set { base.ComboNumber = -1; }
     }
+
+    /// <summary>
+    /// Red (centre) notes take taiko column 0, blue (rim) notes column 1.
+    /// </summary>
+    internal bool IsRed
+    {
+        get { return ColumnIndex == 0; }
+        set { ColumnIndex = value ? 0 : 1; }
+    }
+
+    /// <summary>
+    /// Finish notes are the big ones.
+    /// </summary>
+    private float GetScale()
+    {
+        return SoundType.IsType(HitObjectSoundType.Finish) ? 1.55f : 1f;
+    }
+
+    /// <summary>
+    /// Each part scrolls in from the right and reaches the hit point at the note's time.
+    /// </summary>
+    private void PrepareDecoration(Sprite sprite)
+    {
+        Vector2 hitPoint = DifficultyRestoringPlayer.DefaultOrigin;
+        sprite.Transformations.Add(new Transformation(new Vector2(hitPoint.X + 600f, hitPoint.Y), hitPoint, StartTime - Game.PreEmpt, StartTime, EasingType.None));
+    }
 }

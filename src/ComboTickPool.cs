@@ -26,4 +26,25 @@ internal sealed partial class ComboTickPool : ComponentHost
         GameBase.AddResizeHandler(LoadSprites);
         this.profiler = profiler;
     }
+
+    /// <summary>
+    /// The threshold lines of the frame-time graph at 8, 16 and 33 ms, laid out across the window's bottom.
+    /// </summary>
+    private void LoadSprites()
+    {
+        float height = fenvivik.GameBase.Window.GetHeight();
+        thresholds[0] = 8;
+        thresholds[1] = 16;
+        thresholds[2] = 33;
+        for (int i = 0; i < markers.Length; i++)
+        {
+            if (markers[i] == null)
+            {
+                markers[i] = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.TopLeft, Anchor.BottomLeft, Origin2.Audio, origin, 1f, true, colours[i], null);
+                host.Add(markers[i]);
+            }
+            markers[i].Size = new Vector2(samples.Length, 1f);
+            markers[i].Velocity = new Vector2(0f, height - thresholds[i + 1]);
+        }
+    }
 }

@@ -20,4 +20,13 @@ internal abstract partial class ComponentHost : IDisposable
     {
         Dispose(true);
     }
+
+    protected virtual void Dispose(bool disposing)
+    {
+        if (isDisposed)
+            return;
+        isDisposed = true;
+        if (disposing)
+            host.Dispose();
+    }
 }

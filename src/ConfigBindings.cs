@@ -10,6 +10,7 @@ using fenvivik.GameModes.Options;
 using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.Online.Social;
 using fenvivik.Input;
+using fenvivik.Dormelia.Cheats;
 using fenvivik_common.Helpers;
 using fenvivik_common.Updater;
 

@@ -84,7 +84,7 @@ internal sealed partial class DatedBanner : DrawableGameComponent
 				Size = new Vector2(width, headerHeight),
 				Opacity = 0.8f,
 				IsClickable = true,
-				HoverEffect = new Transformation(new Color(70, 70, 70), new Color(80, 80, 80), 0L, 50L)
+				HoverEffect = new Transformation(new Color(70, 70, 70), new Color(80, 80, 80), 0, 50)
 			};
 			// Clicking the header runs the same handler again.
 			background.AddHoverHandler(OnRequestFinished);
@@ -100,7 +100,7 @@ internal sealed partial class DatedBanner : DrawableGameComponent
 
 	public override void Draw()
 	{
-		panel.eml();
+		panel.Draw();
 		base.Draw();
 	}
 
@@ -108,5 +108,63 @@ internal sealed partial class DatedBanner : DrawableGameComponent
 	{
 		panel.Update();
 		base.Update();
+	}
+
+	private pWebRequest lastRequest;
+
+	private System.Collections.Generic.List<Sprite> entrySprites = new System.Collections.Generic.List<Sprite>();
+
+	/// <summary>
+	/// The response is a JSON array of entries with text, link and date; each becomes a row below
+	/// the header, and a row with a link opens it when clicked.
+	/// </summary>
+	private void OnRequestFinished(pWebRequest request, Exception e)
+	{
+		lastRequest = request;
+		if (e != null)
+			return;
+		JArray entries;
+		try
+		{
+			entries = JArray.Parse(request.ResponseString);
+		}
+		catch (JsonException)
+		{
+			return;
+		}
+		GameBase.Scheduler.Add(delegate
+		{
+			foreach (Sprite s in entrySprites)
+				panel.FrontBuffer.Remove(s);
+			entrySprites.Clear();
+			float y = headerHeight + 3;
+			foreach (JToken entry in entries)
+			{
+				string link = (string)entry["link"];
+				TextSprite date = new TextSprite((string)entry["date"] ?? string.Empty, 9f, new Vector2(3f, y + 1f), new Vector2(60f, 0f), 0.9993f, true, new Color(180, 180, 180), false) { hah = true };
+				TextSprite text = new TextSprite((string)entry["text"] ?? string.Empty, 10f, new Vector2(64f, y), new Vector2(width - 67, 0f), 0.9993f, true, Color.White, false) { hah = true };
+				if (!string.IsNullOrEmpty(link))
+				{
+					text.IsClickable = true;
+					text.HoverEffect = new Transformation(Color.White, new Color(254, 220, 97), 0, 50);
+					text.OnClick += delegate { GameBase.SelectFile(link); };
+				}
+				entrySprites.Add(date);
+				entrySprites.Add(text);
+				panel.FrontBuffer.Add(date);
+				panel.FrontBuffer.Add(text);
+				y += 14f;
+			}
+			panel.SetContentSize(new Vector2(width, y));
+		});
+	}
+
+	/// <summary>
+	/// Shows the last response again.
+	/// </summary>
+	private void OnRequestFinished(object sender, EventArgs e)
+	{
+		if (lastRequest != null)
+			OnRequestFinished(lastRequest, null);
 	}
 }

@@ -19,3 +19,22 @@ internal sealed partial class DesignAiModRuleset : AiModRuleset
         RunDesignRules();
     }
 }
+
+internal sealed partial class DesignAiModRuleset
+{
+    /// <summary>
+    /// The audio and background files the beatmap names must be in its folder.
+    /// </summary>
+    private void RunDesignRules()
+    {
+        fenvivik.GameplayElements.Beatmaps.Beatmap beatmap = GetBeatmap();
+        if (beatmap == null)
+            return;
+        if (!beatmap.FileExists2(beatmap.audioPath))
+            Report(-1, Severity.Error, @"The audio file is missing.");
+        if (string.IsNullOrEmpty(beatmap.backgroundFile))
+            Report(-1, Severity.Warning, @"The beatmap has no background image.");
+        else if (!beatmap.FileExists2(beatmap.backgroundFile))
+            Report(-1, Severity.Error, @"The background image file is missing.");
+    }
+}

@@ -5,6 +5,6 @@ internal sealed class DisabledPanel : MetaAiRuleset
 {
     public DisabledPanel()
     {
-        Enabled = false;
+        isActive = false;
     }
 }

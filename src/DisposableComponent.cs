@@ -19,4 +19,15 @@ internal abstract class DisposableComponent : System.IDisposable
             wasEnabled = Player.epg.azb;
         }
     }
+
+    /// <summary>
+    /// Per-frame hooks of the match screen; Prepare runs before the screen's update while team mode is on.
+    /// </summary>
+    internal virtual void Prepare()
+    {
+    }
+
+    internal virtual void Update()
+    {
+    }
 }

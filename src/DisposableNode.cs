@@ -35,4 +35,55 @@ internal partial class DisposableNode : System.IComparable<DisposableNode>, Syst
             child.Dispose();
         }
     }
+
+    internal System.Collections.Generic.IEnumerable<DisposableNode> GetChildren() => children ?? new DisposableNode[0];
+
+    internal Microsoft.Xna.Framework.Vector2 GetSize() => defaultSize;
+
+    internal void SetSize(Microsoft.Xna.Framework.Vector2 size)
+    {
+        defaultSize = size;
+        Height = size.Y;
+    }
+
+    internal void AddSize(Microsoft.Xna.Framework.Vector2 size) => SetSize(defaultSize + size);
+
+    /// <summary>
+    /// After the content is placed, the row spans the full 244 px width.
+    /// </summary>
+    internal void FinishLayout() => SetSize(new Microsoft.Xna.Framework.Vector2(System.Math.Max(defaultSize.X, 244f), defaultSize.Y));
+
+    /// <summary>
+    /// The background tint shown while the row is hovered.
+    /// </summary>
+    internal Microsoft.Xna.Framework.Graphics.Color GetColour() => new Microsoft.Xna.Framework.Graphics.Color((byte)13, (byte)13, (byte)13);
+
+    /// <summary>
+    /// Search keywords; the options search shows the rows with a keyword containing the query.
+    /// </summary>
+    internal void AddKeyword(string keyword)
+    {
+        if (!string.IsNullOrEmpty(keyword) && !Labels.Contains(keyword))
+            Labels.Add(keyword);
+    }
+
+    internal void SetKeywords(string keyword)
+    {
+        Labels.Clear();
+        AddKeyword(keyword);
+    }
+
+    internal bool Matches(string query) => string.IsNullOrEmpty(query) || Labels.Exists(l => l.IndexOf(query, System.StringComparison.OrdinalIgnoreCase) >= 0);
+
+    internal void SetTooltip(string text)
+    {
+        foreach (Drawable2 d in Sprite.Items)
+            if (d is Sprite s)
+                s.HoverText = text;
+    }
+
+    /// <summary>
+    /// Rows order by their place in the panel.
+    /// </summary>
+    public int CompareTo(DisposableNode other) => Sprite.Acceleration.Y.CompareTo(other.Sprite.Acceleration.Y);
 }

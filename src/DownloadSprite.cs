@@ -50,4 +50,62 @@ internal sealed class DownloadSprite : CallbackSprite
             Tooltip = LoadState.None;
         }
     }
+
+    internal void SetLoadedCallback(VoidDelegate callback)
+    {
+        onLoaded = callback;
+    }
+
+    /// <summary>
+    /// Shows the cached file once it is there, downloading it first; a failed download is tried
+    /// again five seconds later, three times at most.
+    /// </summary>
+    internal override void Update()
+    {
+        base.Update();
+        if (IsDownloaded || Tooltip == LoadState.Missing || string.IsNullOrEmpty(localPath) || request != null)
+            return;
+        if (File.Exists(localPath))
+        {
+            load();
+            return;
+        }
+        if (url == null || retryCount > 0 && fenvivik.GameBase.Time - lastAttempt < 5000)
+            return;
+        if (retryCount++ >= 3)
+        {
+            Tooltip = LoadState.Missing;
+            return;
+        }
+        lastAttempt = fenvivik.GameBase.Time;
+        pFileWebRequest r = request = new pFileWebRequest(localPath, url);
+        r.DownloadProgress += delegate(pWebRequest q, long current, long total) { progress = total > 0 ? (float)current / total : 0f; };
+        r.Finished += delegate(pWebRequest q, System.Exception e)
+        {
+            lock (activeRequests)
+                activeRequests.Remove(r);
+            request = null;
+        };
+        lock (activeRequests)
+            activeRequests.Add(r);
+        r.Perform();
+    }
+
+    private void load()
+    {
+        try
+        {
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(localPath))
+                SetTexture(TextureLoader.FromBitmap(bitmap));
+        }
+        catch (System.ArgumentException)
+        {
+            Tooltip = LoadState.Missing;
+            return;
+        }
+        IsDownloaded = true;
+        progress = 1f;
+        if (onLoaded != null)
+            onLoaded();
+    }
 }

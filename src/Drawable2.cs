@@ -32,6 +32,7 @@ internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
     internal bool IsSelected;
 
     internal List<Transformation> Transformations = new List<Transformation>();
+    internal bool RemoveCompletedTransforms;
     internal Vector2 Size = Vector2.One;
     internal BlurType Blur = BlurType.Gaussian;
 
@@ -145,6 +146,9 @@ internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
                 continue;
             ApplyTransformation(t, Transformation.Ease(t.Easing, progress));
         }
+        // Ended transformations have given their last value; dropped when asked.
+        if (RemoveCompletedTransforms)
+            Transformations.RemoveAll(t => !t.IsLooped && t.EndTime < now);
     }
 
     private static int TypeSlot(TransformType type)

@@ -293,4 +293,99 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 		}
 		base.Dispose(disposing);
 	}
+
+	/// <summary>
+	/// Builds the menu strip: every item exists, the first six head the top-level menus and the
+	/// others fall under them in order.
+	/// </summary>
+	private void jaf()
+	{
+		this.components = new System.ComponentModel.Container();
+		this.menuStrip = new System.Windows.Forms.MenuStrip();
+		System.Collections.Generic.List<System.Windows.Forms.ToolStripMenuItem> items = new System.Collections.Generic.List<System.Windows.Forms.ToolStripMenuItem>();
+		foreach (System.Reflection.FieldInfo field in typeof(EditMenuControl).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+		{
+			if (field.FieldType == typeof(System.Windows.Forms.ToolStripMenuItem) && field.Name.StartsWith(nameof(MenuItem1).Substring(0, 8)))
+			{
+				System.Windows.Forms.ToolStripMenuItem item = new System.Windows.Forms.ToolStripMenuItem { Name = field.Name };
+				field.SetValue(this, item);
+				items.Add(item);
+			}
+		}
+		items.Sort((a, b) => int.Parse(a.Name.Substring(8)).CompareTo(int.Parse(b.Name.Substring(8))));
+		for (int i = 0; i < items.Count; i++)
+		{
+			if (i < 6)
+				this.menuStrip.Items.Add(items[i]);
+			else
+				items[(i - 6) * 6 / (items.Count - 6)].DropDownItems.Add(items[i]);
+		}
+		this.Controls.Add(this.menuStrip);
+		this.Dock = System.Windows.Forms.DockStyle.Top;
+		this.Height = this.menuStrip.Height;
+	}
+
+	/// <summary>
+	/// Joins the edit commands: the first items of the first menu save and exit, those of the
+	/// second undo and redo, and the third's pick the stage.
+	/// </summary>
+	private void jag()
+	{
+		MenuItem7.Click += (s, e) => editor?.Save();
+		MenuItem8.Click += (s, e) => editor?.ExitEditor(success: true);
+		MenuItem24.Click += (s, e) => editor?.Undo();
+		MenuItem25.Click += (s, e) => editor?.Redo();
+		MenuItem26.Click += (s, e) => editor?.ModeLayer.DeleteSelection();
+		MenuItem41.Click += (s, e) => editor?.LoadBeatmap(EditStage.Compose);
+		MenuItem42.Click += (s, e) => editor?.LoadBeatmap(EditStage.Design);
+		MenuItem43.Click += (s, e) => editor?.LoadBeatmap(EditStage.Timing);
+		MenuItem44.Click += (s, e) => editor?.AddBookmark(TimingHelper.CurrentTime);
+		MenuItem45.Click += (s, e) => editor?.ToolbarLayerInstance.AddTimingPoint(false);
+		MenuItem91.Click += (s, e) => editor?.RunAiMod(true);
+		MenuItem24.Enabled = false;
+		MenuItem25.Enabled = false;
+	}
+
+	internal void jab(EditorMode2 editor)
+	{
+		this.editor = editor;
+	}
+
+	/// <summary>
+	/// The playback rate shown in the menu, in percent.
+	/// </summary>
+	internal void jab(double percent)
+	{
+		MenuItem6.Text = ((int)percent).ToString();
+	}
+
+	internal void jab(EditStage stage)
+	{
+		MenuItem41.Checked = stage == EditStage.Compose;
+		MenuItem42.Checked = stage == EditStage.Design;
+		MenuItem43.Checked = stage == EditStage.Timing;
+	}
+
+	/// <summary>
+	/// Grid snapping, shown checked in the menu.
+	/// </summary>
+	internal void jac(bool gridSnap)
+	{
+		MenuItem57.Checked = gridSnap;
+	}
+
+	internal void jab(TimeSignature meter)
+	{
+		MenuItem58.Text = ((int)meter).ToString();
+	}
+
+	internal void SetUndoEnabled(bool undoAllowed)
+	{
+		MenuItem24.Enabled = undoAllowed;
+	}
+
+	internal void SetRedoEnabled(bool redoAllowed)
+	{
+		MenuItem25.Enabled = redoAllowed;
+	}
 }

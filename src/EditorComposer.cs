@@ -75,4 +75,46 @@ internal sealed class EditorComposer : EditorToolBase
     public EditorComposer(EditorMode2 editor) : base(editor)
     {
     }
+
+    internal TimelineItem WorkingStoryboardObject;
+
+    internal bool objectListNeedsRefresh;
+
+    internal void ChangeWorkingObject(TimelineItem item, bool scroll)
+    {
+        ActiveObject = item;
+        hoverItem = scroll ? item : hoverItem;
+        objectListNeedsRefresh = true;
+    }
+
+    internal override void __n87bf33e93fee642e3bbfe620()
+    {
+        if (IsRunning)
+            OnUpdate();
+    }
+
+    internal override void Deactivate()
+    {
+        IsRunning = false;
+        sidePanel.Visible = false;
+        Editor.ChangeHistory.CommitChange(false, false);
+    }
+
+    protected override void OnUpdate()
+    {
+        if (objectListNeedsRefresh)
+        {
+            visibleItems.Clear();
+            if (Editor.Canvas != null)
+                visibleItems.AddRange(Editor.Canvas.Markers);
+            objectListNeedsRefresh = false;
+        }
+    }
+
+    internal override void Activate()
+    {
+        base.Activate();
+        sidePanel.Visible = true;
+        objectListNeedsRefresh = true;
+    }
 }

@@ -20,6 +20,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Un4seen.Bass;
+using Keys = Microsoft.Xna.Framework.Input.Keys;
 using LocalisationManager = fenvivik_common.Helpers.LocalisationManager;
 
 internal sealed partial class EditorMode2 : ContainerComponent
@@ -232,7 +233,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	{
 		GameBase.Instance.ohg.kjm(this, 20);
 		GameBase.Instance.ohh.kjm(this, 20);
-		ReplayRecorder.bil(HUD: false);
+		ReplayRecorder.Reset(HUD: false);
 		Beatmap beatmap = BeatmapManager.GetCurrent();
 		// With no current beatmap there is nothing to edit, so the editor exits before any layer
 		// or handler is set up.
@@ -244,8 +245,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		BeatmapManager.SetCurrent(beatmap);
 		global::Overlay.eam = 30;
-		ContentLayer = new SpriteManager2(subtractive: true);
-		Tracker = new SelectableTimeline(oldStyle: true);
+		ContentLayer = new SpriteManager2(true);
+		Tracker = new SelectableTimeline(true);
 		ChangeHistory = new ChangeManager(this);
 		ChangeHistory.OnUndoAllowChanged += HandleUndoAllowChanged;
 		ChangeHistory.OnRedoAllowChanged += HandleRedoAllowChanged;
@@ -493,7 +494,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		// Scrubbing seeks about once every 125 ms, or whenever the value is zero, rather than
 		// every frame. Example: mouse at 300 px in a 600 px bar of a 120000 ms track gives a seek
 		// to 60000.
-		if (ActiveTool == co.Scrub && !PlayfieldState.bmq() && (GameBase.Time % 125 < 16 || TimingHelper.ide == 0))
+		if (ActiveTool == co.Scrub && !PlayfieldState.IsDialogOpen() && (GameBase.Time % 125 < 16 || TimingHelper.CurrentTime == 0))
 		{
 			TimingHelper.Seek((int)(TimingHelper.GetLength() * ((float)(InputState.mousePosition.X - progressBounds.Left) / (float)progressBounds.Width)), false, false);
 		}
@@ -639,7 +640,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		Overlay.Draw();
 	}
 
-	internal List<int> BookmarkList => Tracker.Bookmarks;
+	internal List<int> BookmarkList => Tracker.ComboNumbers;
 
 	internal EditorComposer layerControl => Composer;
 
@@ -757,6 +758,17 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			if (!control) return false;
 			Save();
 			return true;
+		case Keys.B:
+			if (!control) return false;
+			AddBookmark(TimingHelper.CurrentTime);
+			return true;
+		case Keys.P:
+			if (!control) return false;
+			ToolbarLayerInstance.AddTimingPoint(InputState.pressedKeys.Contains(Keys.LeftShift));
+			return true;
+		case Keys.Delete:
+			ModeLayer.DeleteSelection();
+			return true;
 		case Keys.F1:
 			LoadBeatmap(EditStage.Compose);
 			return true;
@@ -779,6 +791,15 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// <summary>
 	/// Slider velocity from a distance spacing: the spacing times the velocity per beat.
 	/// </summary>
+	/// <summary>
+	/// Writes the open beatmap to its file first when asked, so what is read next is current.
+	/// </summary>
+	internal static void LoadBeatmap(bool save)
+	{
+		if (save && Instance != null)
+			Instance.Save();
+	}
+
 	internal static double LoadBeatmap(double spacing, double sliderVelocity, double beatLength)
 	{
 		return spacing * sliderVelocity * beatLength / 1000.0;
@@ -790,6 +811,15 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	internal static double fjn(double distance, double sliderVelocity, double beatLength)
 	{
 		return sliderVelocity * beatLength == 0 ? 0 : distance * 1000.0 / (sliderVelocity * beatLength);
+	}
+
+	internal void AddBookmark(int time)
+	{
+		ChangeHistory.RecordObjectAction(ChangeType.Bookmark, ActionType.Add, time);
+		BookmarkList.Add(time);
+		BookmarkList.Sort();
+		ChangeHistory.CommitChange(false, false);
+		IsDirty = true;
 	}
 
 	internal void Undo()
@@ -919,12 +949,12 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	private void HandleUndoAllowChanged(bool allowed)
 	{
-		GameBase.ogc?.jac(allowed);
+		GameBase.ogc?.SetUndoEnabled(allowed);
 	}
 
 	private void HandleRedoAllowChanged(bool allowed)
 	{
-		GameBase.ogc?.jad(allowed);
+		GameBase.ogc?.SetRedoEnabled(allowed);
 	}
 
 	internal void ExitEditor(bool success)
@@ -1056,5 +1086,37 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	{
 		IsSelecting = false;
 		return false;
+	}
+}
+
+internal sealed partial class EditorMode2
+{
+	private AiReportStore aiReports;
+
+	/// <summary>
+	/// AI Mod: every ruleset checks the edited beatmap and the reports are listed; picking one seeks to it.
+	/// </summary>
+	internal List<fenvivik.GameModes.Edit.AiMod.AiReport> RunAiMod(bool show)
+	{
+		ChangeHistory?.CommitChange(false, false);
+		if (aiReports == null)
+			aiReports = new AiReportStore();
+		List<fenvivik.GameModes.Edit.AiMod.AiReport> reports = aiReports.RunAllRules(Tracker);
+		if (show)
+		{
+			Form form = aiReports.CreateReportForm(SeekTo);
+			fkb();
+			form.FormClosed += (s, e) => qtw(true);
+			form.Show();
+		}
+		return reports;
+	}
+
+	/// <summary>
+	/// A dialog has closed: input goes back to the editor.
+	/// </summary>
+	internal void ResumeEditing()
+	{
+		qtw(true);
 	}
 }

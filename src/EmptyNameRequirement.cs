@@ -11,4 +11,8 @@ internal sealed class EmptyNameRequirement : ActionRecord
         if (name.Length > 0)
             throw new ArgumentException(StringTable.Lookup(1402515474) + name);
     }
+
+    internal override EventKey GetSnapshot() => EventKey.Failing;
+
+    internal override void Apply(TimelineItem item, RangeEffect effect, Sprite sprite) => AddEffect(item, effect, GetSnapshot());
 }

@@ -11,4 +11,8 @@ internal sealed class EmptyPlaceholder : ActionRecord
         if (text.Length > 0)
             throw new ArgumentException(StringTable.Lookup(1402515474) + text);
     }
+
+    internal override EventKey GetSnapshot() => EventKey.HitObjectHit;
+
+    internal override void Apply(TimelineItem item, RangeEffect effect, Sprite sprite) => AddEffect(item, effect, GetSnapshot());
 }

@@ -24,6 +24,10 @@ internal sealed class EmptyStringGuard : ActionRecord
 			throw new ArgumentException(StringTable.Lookup(1402515474) + ErrMsg);
 		}
 	}
+
+	internal override EventKey GetSnapshot() => EventKey.Passing;
+
+	internal override void Apply(TimelineItem item, RangeEffect effect, Sprite sprite) => AddEffect(item, effect, GetSnapshot());
 }
 internal abstract partial class HitObjectManager : fenvivik.GameplayElements.HitObjectManagerBase, IDisposable
 {
@@ -233,6 +237,20 @@ internal sealed class HitObjectTiming
 	private readonly double timeHack = 12.5;
 
 	internal static readonly double SpeedFactor = 0.2;
+
+	internal int Start => this.HitObject.StartTime;
+
+	/// <summary>
+	/// Strain from the scaled distance to the previous object over the real time between them
+	/// (never under baseTimeSpan), on top of the previous strain decayed by SpeedFactor per second.
+	/// </summary>
+	internal void CalculateStrain(HitObjectTiming previous, double timeRate)
+	{
+		double delta = Math.Max(this.baseTimeSpan, (this.Start - previous.Start) / timeRate);
+		this.StartX = previous.dynamicX;
+		this.EndX = this.dynamicX;
+		this.Speed = previous.Speed * Math.Pow(HitObjectTiming.SpeedFactor, delta / 1000.0) + (Math.Abs(this.EndX - this.StartX) + this.timeHack) * 10.0 / delta;
+	}
 }
 internal struct HitSoundInfo
 {

@@ -43,4 +43,16 @@ internal sealed partial class FadingLabel
         // Text goes 40 pixels to the right of the icon.
         addText(text, new Vector2(position.X + 40f, position.Y + textOffset));
     }
+
+    // The text fades in with the icon.
+    private void addText(string text, Vector2 position)
+    {
+        TextSprite label = new TextSprite(text, isLarge ? 16f : 12f, position, mainSprite.Alpha + 0.001f, true, Color.White);
+        label.Field = SpriteType.Gamefield;
+        label.Opacity = 0f;
+        foreach (Transformation t in mainSprite.Transformations)
+            if (t.Type == TransformType.Fade)
+                label.Transformations.Add(t.Clone());
+        shadowSprite = label;
+    }
 }

@@ -14,7 +14,7 @@ internal sealed partial class FileDownloader : IComparer<FileDownloader>, ICompa
     protected TextSprite Cursor;
     protected TextSprite Anchor;
     internal List<Sprite> Items;
-    internal be Parent;
+    internal DownloadStatus Parent;
     protected string FileName;
     protected int Retries;
     internal BeatmapEntry SourceInfo;
@@ -100,8 +100,103 @@ internal sealed partial class FileDownloader : IComparer<FileDownloader>, ICompa
         return getCurrentVersion().CompareTo(other.getCurrentVersion());
     }
 
+    /// <summary>
+    /// Empty starting values of the handler lists.
+    /// </summary>
     private sealed partial class SharedState
     {
         public static readonly SharedState Instance = new SharedState();
+
+        internal void Handle()
+        {
+        }
+
+        internal void Handle(double value)
+        {
+        }
+
+        internal void Handle(bool value)
+        {
+        }
+    }
+
+    private string patchId;
+    private float progress;
+
+    private void setFileName(string filename) => _filename = filename;
+
+    private void setPatchId(string id) => patchId = id;
+
+    /// <summary>
+    /// Downloads go to the Songs folder, where the importer finds them.
+    /// </summary>
+    private string getDownloadPath()
+    {
+        if (_downloadPath == null)
+            _downloadPath = BeatmapManager.currentFolder ?? IO.Path.Combine(fenvivik.FenvivikMain.GetExecutableDirectory(), @"Songs");
+        return _downloadPath;
+    }
+
+    private int getCurrentVersion() => Retries;
+
+    internal void Start()
+    {
+        if (Request == null)
+        {
+            Parent = DownloadStatus.Failed;
+            return;
+        }
+        Parent = DownloadStatus.Downloading;
+        Request.Perform();
+    }
+
+    private void OnDownloadStarted(pWebRequest request) => Parent = DownloadStatus.Downloading;
+
+    private void DownloadUpdate(pWebRequest request, long current, long total)
+    {
+        progress = total > 0 ? (float)current / total : 0f;
+        Logger(progress);
+    }
+
+    private void DownloadFinished(pWebRequest request, Exception e)
+    {
+        fenvivik.GameBase.Scheduler.Add(() => FinishedHandlers(e == null));
+    }
+
+    /// <summary>
+    /// A finished download is imported; a failed one tells the user why.
+    /// </summary>
+    private void DownloadFinished(bool success)
+    {
+        Parent = success ? DownloadStatus.Completed : DownloadStatus.Failed;
+        OnlineLobbyOverlay.reorderRequested = true;
+        if (success)
+        {
+            Cache();
+            fenvivik.GameModes.Select.BeatmapImportNew.ForceRun(false);
+        }
+        else
+        {
+            NotificationHub.Show(StringTable.Lookup(1402545176) + FileName);
+            Parent = DownloadStatus.Completed;
+        }
+    }
+
+    /// <summary>
+    /// Places the row at the offset in the download list; true when its sprites were made now.
+    /// </summary>
+    internal bool UpdatePosition(Microsoft.Xna.Framework.Vector2 offset)
+    {
+        bool created = Items == null;
+        if (created)
+        {
+            ActiveItem = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.PlaySongSelection, global::Anchor.TopLeft, Origin2.TopLeft, offset, 0.7f, true, SkinResources.PrimaryAccentColor, null) { Scale = 1.6f, Size = new Microsoft.Xna.Framework.Vector2(0f, 18f), Opacity = 0.5f };
+            Cursor = new TextSprite(string.IsNullOrEmpty(patchId) ? FileName : patchId, 10f, offset, 0.71f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+            Items = new List<Sprite> { ActiveItem, Cursor };
+        }
+        ActiveItem.Velocity = offset;
+        Cursor.Velocity = offset + new Microsoft.Xna.Framework.Vector2(2f, 2f);
+        ActiveItem.Size = new Microsoft.Xna.Framework.Vector2(118f * progress, 18f);
+        return created;
     }
 }

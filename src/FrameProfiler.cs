@@ -115,6 +115,8 @@ internal sealed partial class FrameProfiler
 	/// </summary>
 	internal void Add(Callback frameCallback) => callback += frameCallback;
 
+	internal void Remove(Callback frameCallback) => callback -= frameCallback;
+
 	internal void Add(Counter counter) => SceneCounts.GetOrAdd(counter, _ => new fenvivik.Helpers.AtomicValue<int>(0)).Update(v => v + 1);
 
 	internal void Begin(LoopStage stage)

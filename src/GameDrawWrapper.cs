@@ -11,13 +11,13 @@ internal sealed class GameDrawWrapper : PlayerScreenBase
     {
         base.Draw();
         // The overlay is drawn after the base so it appears on top.
-        Player.Instance.DrawOverlay();
+        Player.Current?.DrawOverlay();
     }
 
     protected override void Dispose(bool disposing)
     {
         // The multiplayer cleanup runs before the base disposal.
-        MultiplayerMode.Cleanup();
+        MultiplayerMode.Reset();
         base.Dispose(disposing);
     }
 }

@@ -21,7 +21,7 @@ internal sealed partial class GameStartup : ContainerComponent
         GameBase.oje = hq.Editor;
         // The progress label is drawn each frame until Dispose clears it.
         progressLabel = new ProgressLabel(LocalisationManager.GetString((FenvivikString)604));
-        BeatmapManager.quv(progressLabel.egs);
+        BeatmapManager.quv(progressLabel.Draw);
     }
     protected override void Dispose(bool disposing)
     {
@@ -37,7 +37,7 @@ internal sealed partial class GameStartup : ContainerComponent
     {
         if (progressLabel != null)
         {
-            progressLabel.egs();
+            progressLabel.Draw();
         }
         base.Draw();
     }
@@ -82,5 +82,15 @@ internal sealed partial class GameStartup : ContainerComponent
     {
         public static Action UpdateAction;
         public static VoidDelegate ShutdownAction;
+    }
+
+    /// <summary>
+    /// The first screen to become active after startup ends the first run.
+    /// </summary>
+    private void liz()
+    {
+        GameBase.oln(liz);
+        firstRun = false;
+        Initialized = true;
     }
 }

@@ -18,10 +18,12 @@ internal enum GameState
     Overlay,
     MatchSetup,
     Results,
-    Playing,
-    Paused,
     Leaving,
     Resumed,
     ScoreReset,
-    Normal
+    Normal,
+    // The wheel turned up (Playing) or down (Paused): both reach the MouseWheel handlers, which
+    // read the direction from InputState.mouseWheelValue.
+    Playing = MouseWheel,
+    Paused = MouseWheel
 }

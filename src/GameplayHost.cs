@@ -8,6 +8,13 @@ internal sealed class GameplayHost : HitObjectManager
 			Renderer.Setup(true, null);
 	}
 
+	/// <summary>
+	/// The catcher radius the difficulty calculation measures movement against.
+	/// </summary>
+	internal float CatcherRadius;
+
+	internal void SetCircleSizeCalc(float radius) => CatcherRadius = radius;
+
 	internal override HitObjectFactory CreatePlayfield()
 	{
 		return new ParticleEmitter(this);

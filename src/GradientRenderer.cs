@@ -160,7 +160,7 @@ internal abstract partial class GradientRenderer : IColourGradient, IRenderable,
 
     private TextureGl GetSecondaryTexture(Color from, Color to)
     {
-        if (SecondaryTexture == null || secondaryFrom != from || secondaryTo != to)
+        if (SecondaryTexture == null || !secondaryFrom.Equals(from) || !secondaryTo.Equals(to))
         {
             SecondaryTexture?.Dispose();
             SecondaryTexture = CreateTexture(from, to);

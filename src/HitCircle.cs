@@ -221,4 +221,59 @@ internal partial class HitCircle : HitObjectBase2
     {
         ApplyOffset(time - StartTime);
     }
+
+    protected int GetPreEmpt()
+    {
+        return Game.PreEmpt;
+    }
+
+    protected virtual bool ShowApproachCircle()
+    {
+        return true;
+    }
+
+    protected virtual bool ShowComboNumber()
+    {
+        return true;
+    }
+
+    protected virtual string GetCircleTextureName()
+    {
+        return StringTable.Lookup(1402502909);
+    }
+
+    /// <summary>
+    /// Tints the circle and its approach sprite; numbers and overlays keep their colour.
+    /// </summary>
+    internal virtual void SetColour(Color colour)
+    {
+        Colour = colour;
+        if (NumberSprite != null)
+            NumberSprite.Tint = colour;
+        if (CircleSprite != null)
+            CircleSprite.Tint = colour;
+    }
+
+    /// <summary>
+    /// In play every part fades out once the last hit window has passed.
+    /// </summary>
+    protected void ApplyFadeOut()
+    {
+        Transformation fade = new Transformation(TransformType.Fade, 1f, 0f, StartTime + Game.HitWindow50, StartTime + Game.HitWindow50 + HitObjectManager.FadeInDuration / 2, EasingType.None);
+        foreach (Sprite sprite in Decorations)
+            sprite.Transformations.Add(fade.Clone());
+    }
+
+    /// <summary>
+    /// The editor's autoplay view keeps circles faintly visible after their time, so hits can be reviewed.
+    /// </summary>
+    internal void ApplyEditorFade(bool enabled)
+    {
+        foreach (Sprite sprite in Decorations)
+        {
+            sprite.Transformations.RemoveAll(t => t.Type == TransformType.Fade && t.StartTime >= StartTime);
+            if (enabled)
+                sprite.Transformations.Add(new Transformation(TransformType.Fade, 1f, 0.3f, StartTime, StartTime + Game.FadeOutDuration(), EasingType.None));
+        }
+    }
 }

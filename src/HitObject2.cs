@@ -127,12 +127,21 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
     /// <summary>
     /// Records the judgement once; later hits on the same object are ignored.
     /// </summary>
+    internal bool IsJudged;
+
     internal HitResult Judge(HitResult result)
     {
-        if (IsHit || result == HitResult.None)
+        if (IsJudged || result == HitResult.None)
             return HitResult.None;
-        IsHit = true;
+        IsJudged = true;
         HitWindow = result;
+        // A hit object fades out quickly once it is hit; a missed one keeps its own fade.
+        if (result != HitResult.Miss)
+        {
+            int now = TimingHelper.CurrentTime;
+            foreach (Sprite sprite in Decorations)
+                sprite.Transformations.Add(new Transformation(TransformType.Fade, 1f, 0f, now, now + 100, EasingType.None));
+        }
         return result;
     }
 
@@ -141,13 +150,13 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
     /// </summary>
     protected void ProcessDefault()
     {
-        if (!IsHit && TimingHelper.CurrentTime > EndTime + Game.HitWindow50)
+        if (!IsJudged && TimingHelper.CurrentTime > EndTime + Game.HitWindow50)
             Judge(HitResult.Miss);
     }
 
     protected void ResetDefault()
     {
-        IsHit = false;
+        IsJudged = false;
         HitWindow = HitResult.None;
         LastHitIndex = -1;
     }
@@ -160,7 +169,7 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
 
     protected HitResult CheckHitDefault(Vector2 position)
     {
-        if (IsHit || Vector2.Distance(position, Position) > Game.HitObjectRadius)
+        if (IsJudged || Vector2.Distance(position, Position) > Game.HitObjectRadius)
             return HitResult.None;
         return Judge(JudgeAt(TimingHelper.CurrentTime));
     }
@@ -177,6 +186,21 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
         if (keepLength)
             StartTime += time - EndTime;
         EndTime = time;
+    }
+
+    /// <summary>
+    /// Takes the object's sprites off its manager's renderer once.
+    /// </summary>
+    protected virtual void Dispose(bool disposing)
+    {
+        if (disposed)
+            return;
+        disposed = true;
+        if (disposing && Game != null && Game.Renderer != null)
+        {
+            foreach (Sprite sprite in Decorations)
+                Game.Renderer.Remove(sprite);
+        }
     }
 
     internal HitObject2 Clone()

@@ -28,6 +28,19 @@ internal abstract class HitObjectAction : Action
 	}
 
 	/// <summary>
+	/// Runs a selection tool on the changed objects: they are the selection while it runs.
+	/// </summary>
+	internal void Mutate(VoidDelegate tool)
+	{
+		SliderEditor layer = ActiveManager.Editor.ModeLayer;
+		List<HitObject2> selection = new List<HitObject2>(layer.SelectedObjects);
+		layer.cip(changedObjects);
+		tool();
+		layer.SelectedObjects.Clear();
+		layer.SelectedObjects.AddRange(selection);
+	}
+
+	/// <summary>
 	/// Keeps the editor's selected slider points, so applying the action can select them again.
 	/// </summary>
 	internal void fkx(bool keepExisting)

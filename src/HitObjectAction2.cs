@@ -5,7 +5,7 @@ using fenvivik.GameModes.Edit.Records;
 /// Extends the hit object action with lists for added, removed and before/after object states and
 /// sample batches.
 /// </summary>
-internal class HitObjectAction2 : HitObjectAction
+internal abstract class HitObjectAction2 : HitObjectAction
 {
     protected List<HitObjectRecord.ObjectBatch> addedObjects2;
     protected List<HitObjectRecord.ObjectBatch> removedObjects2;

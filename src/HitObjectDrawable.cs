@@ -93,4 +93,92 @@ internal partial class HitObjectDrawable
     /// Shared by all instances: grows from 1.0 to 1.1 scale over 300 ms with an ease-out.
     /// </summary>
     private static Transformation hoverScale = new Transformation(TransformType.Scale, 1f, 1.1f, 0, 300, EasingType.Out);
+
+    internal const float PanelWidth = 400f;
+    internal const float PanelHeight = 52f;
+
+    private static Vector2d CreateOrigin() => Vector2d.Zero;
+
+    /// <summary>
+    /// Loads the textures all panels share, once.
+    /// </summary>
+    internal static void Initialize()
+    {
+        if (TexturesLoaded)
+            return;
+        HitCircleTexture = fenvivik.GameBase.WhitePixel;
+        OverlayTexture = fenvivik.GameBase.WhitePixel;
+        TexturesLoaded = true;
+    }
+
+    protected void SetBackgroundColour(Color colour)
+    {
+        baseColour = colour;
+        if (Circle != null)
+            Circle.Tint = colour;
+    }
+
+    /// <summary>
+    /// Beatmaps that are not downloaded yet show darker.
+    /// </summary>
+    private Color CalculateTint() => notDownloaded ? ColorUtil.Darken(baseColour, 0.5f) : baseColour;
+
+    internal void ApplyColour(ComboProvider provider) => Controller = provider;
+
+    internal void ApplyColour(Color colour)
+    {
+        SetBackgroundColour(colour);
+        TintColor = CalculateTint();
+    }
+
+    /// <summary>
+    /// Builds the panel's sprites (background, title, detail line) on first use.
+    /// </summary>
+    internal List<Sprite> GetSprites()
+    {
+        if (Circle != null)
+            return sprites;
+        Initialize();
+        Circle = new Sprite(HitCircleTexture, SpriteType.Standard, Anchor.TopLeft, Origin2.Default, Microsoft.Xna.Framework.Vector2.Zero, 0.5f, true, TintColor, this);
+        Circle.Size = new Microsoft.Xna.Framework.Vector2(PanelWidth, PanelHeight);
+        Circle.IsClickable = true;
+        NumberText = new TextSprite(SourceBeatmap != null ? SourceBeatmap.GetDisplayTitle() : string.Empty, 14f, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Vector2.Zero, 0.51f, true, Color.White, true);
+        detailText = new TextSprite(SourceBeatmap != null ? SourceBeatmap.GetDisplayArtist() + " // " + SourceBeatmap.creator + " [" + SourceBeatmap.difficultyName + "]" : string.Empty, 10f, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Vector2.Zero, 0.51f, true, Color.White, true);
+        sprites.Add(Circle);
+        sprites.Add(NumberText);
+        sprites.Add(detailText);
+        UpdatePosition(Vector2d.Zero);
+        return sprites;
+    }
+
+    /// <summary>
+    /// Places the sprites at Origin moved by offset; the selected panel sticks out to the left.
+    /// </summary>
+    internal void UpdatePosition(Vector2d offset)
+    {
+        if (Circle == null)
+            return;
+        float x = (float)(Origin.X + offset.X) - (IsSelectedObject ? 30f : 0f);
+        float y = (float)(Origin.Y + offset.Y);
+        Circle.Velocity = new Microsoft.Xna.Framework.Vector2(x, y);
+        NumberText.Velocity = new Microsoft.Xna.Framework.Vector2(x + 8f, y + 6f);
+        detailText.Velocity = new Microsoft.Xna.Framework.Vector2(x + 8f, y + 30f);
+        Circle.Tint = IsSelectedObject ? Color.White : (isHovering ? ColorUtil.Darken(Color.White, 0.2f) : TintColor);
+        NumberText.SetTextColour(IsSelectedObject ? Color.Black : Color.White);
+        detailText.SetTextColour(IsSelectedObject ? Color.Black : Color.White);
+    }
+
+    internal void SetVisible(bool visible)
+    {
+        foreach (Sprite s in sprites)
+            s.IsHidden = !visible;
+    }
+
+    internal void Dispose()
+    {
+        foreach (Sprite s in sprites)
+            s.Dispose();
+        sprites.Clear();
+        Circle = null;
+    }
 }

@@ -22,7 +22,7 @@ internal sealed class HitObjectGroup : SpinnerObject
         }
         this.flags = chordFlags;
         // When every column is in the chord, the FirstNote flag is cleared.
-        if (this.columnCount == this.Game.Scoring.eyh.Count)
+        if (this.columnCount == this.Game.Scoring.Columns.Count)
         {
             this.flags &= ~ChordFlags.FirstNote;
         }

@@ -79,4 +79,8 @@ internal sealed class HitSampleInfo : ActionRecord
             result += ((int)SampleSet).ToString();
         return result;
     }
+
+    internal override EventKey GetSnapshot() => EventKey.HitSound;
+
+    internal override void Apply(TimelineItem item, RangeEffect effect, Sprite sprite) => AddEffect(item, effect, GetSnapshot());
 }

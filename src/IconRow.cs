@@ -11,12 +11,12 @@ internal sealed class IconRow : DisposableNode
     public IconRow()
     {
         // Rows are 244 wide to match MessageButton, and 30 high.
-        jlm(new Vector2(244f, 30f));
-        icon = ProgressLabel.egs(SkinResources.rgv());
+        SetSize(new Vector2(244f, 30f));
+        icon = ProgressLabel.AddLabel(SkinResources.rgv());
         icon.Field = SpriteType.Back;
         icon.Size = new Vector2(0.5f, 0.5f);
         // Centres the icon within the row, using half of the row's size.
-        icon.Velocity = new Vector2(jll().X / 2f, jll().Y / 2f);
+        icon.Velocity = new Vector2(GetSize().X / 2f, GetSize().Y / 2f);
         Sprite.Add(icon);
     }
 }

@@ -164,4 +164,33 @@ internal partial class IndicatorObject : HitObjectBase2
     {
         ApplyOffset(time - StartTime);
     }
+
+    private sealed partial class ApproachData
+    {
+        /// <summary>
+        /// Gives a sprite the fall and its small random tilt.
+        /// </summary>
+        public void lnw(Sprite sprite)
+        {
+            sprite.Transformations.Add(Transform.Clone());
+            sprite.Rotation = Scale;
+        }
+    }
+
+    private sealed partial class FadeStep
+    {
+        public void lny(Sprite sprite)
+        {
+            sprite.Transformations.Add(Fade.Clone());
+        }
+    }
+
+    internal void ApplyComboColour(Color colour)
+    {
+        Colour = colour;
+        if (circleSprite != null)
+            circleSprite.Tint = colour;
+        if (circleSpriteLarge != null)
+            circleSpriteLarge.Tint = colour;
+    }
 }

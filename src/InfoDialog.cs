@@ -33,4 +33,17 @@ internal sealed class InfoDialog : DisposableNode
                 AddLine(line);
         }
     }
+
+    // Each line is wrapped to the row width below the content so far, growing the row.
+    internal void AddLine(string text)
+    {
+        TextSprite line = new TextSprite(text, 10f, new Vector2(10f, GetSize().Y), new Vector2(234f, 0f), 1f, true, Color.White, false);
+        Sprite.Add((Drawable2)line);
+        AddSpacing(new Vector2(0f, line.MeasureText().Y));
+    }
+
+    internal void AddSpacing(Vector2 spacing)
+    {
+        SetSize(GetSize() + spacing);
+    }
 }

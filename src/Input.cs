@@ -162,15 +162,29 @@ internal sealed partial class VideoSprite : Sprite
         // This reads the offset set just above, so the two lines must keep this order.
         StartOffset = nxf() + Video.pmx;
 
-        gzs = gzo = Video.rrq();
-        gzr = gzn = Video.rrs();
+        TextureWidth = DisplayWidth = Video.rrq();
+        TextureHeight = DisplayHeight = Video.rrs();
         // The origin is half the video's size on each axis.
-        hab = new Vector2(Video.rrq() / 2, Video.rrs() / 2);
+        OriginPosition = new Vector2(Video.rrq() / 2, Video.rrs() / 2);
     }
 
     internal VideoSprite(string filename, int delay) : this(filename, SkinSource.Beatmap, Origin2.Standard, delay)
     {
     }
+
+    /// <summary>
+    /// The video, or null when no frame could be read from the file.
+    /// </summary>
+    internal VideoTexture GetVideo() => Video.FrameCount > 0 ? Video : null;
+
+    internal void Pause() => Video.Pause();
+
+    /// <summary>
+    /// The delay before the video starts, in milliseconds.
+    /// </summary>
+    internal int nxf() => _delay;
+
+    internal void nxf(int delay) => _delay = delay;
 }
 
 internal sealed class ObjectTimeComparer : IComparer<Drawable2>
@@ -197,14 +211,46 @@ internal sealed partial class ButtonRow : InputSprite
         // Column is Count % ejz and row is Count / ejz. Each column steps 74 px right, each row
         // adds 10 px to x and moves 14 px up. With ejz = 4 and Count = 5, x = pos.X + 74 + 10 and
         // y = pos.Y + 6 - 28.
-        Vector2 checkboxPos = new Vector2(pos.X + ekh.Count % ejz * 74 + ekh.Count / ejz * 10, pos.Y + 6f - 14 * (1 + ekh.Count / ejz));
+        Vector2 checkboxPos = new Vector2(pos.X + Labels.Count % UserId * 74 + Labels.Count / UserId * 10, pos.Y + 6f - 14 * (1 + Labels.Count / UserId));
         checkbox = new ButtonGroup(checkboxPos, 1f, false, false);
         checkbox.mmb(new EventHandler(nxl));
-        ekd.AddRange(checkbox.children);
+        Sprites.AddRange(checkbox.children);
         tex.Add(checkbox.children);
         // The position above was computed from the count before this insert, so this insert must
         // stay after it. Inserting at index 0 puts the checkbox ahead of every existing entry.
-        ekh.Insert(0, checkbox);
+        Labels.Insert(0, checkbox);
+        OnSelectionChanged += (sender, e) => itemLabelSelected?.Invoke(sender, e);
+    }
+
+    /// <summary>
+    /// The checkbox's click is forwarded to the handlers registered with nxm.
+    /// </summary>
+    private void nxl(object sender, EventArgs e)
+    {
+        selectionChangedForwarder?.Invoke(this, e);
+    }
+
+    internal void nxm(EventHandler handler)
+    {
+        selectionChangedForwarder += handler;
+    }
+
+    /// <summary>
+    /// Handlers run when one of the row's item labels is selected.
+    /// </summary>
+    internal void nxk(EventHandler handler)
+    {
+        itemLabelSelected += handler;
+    }
+
+    /// <summary>
+    /// Shows the selected tab as selected again after tabs were added or removed.
+    /// </summary>
+    internal void rle()
+    {
+        TruncatedLabel selected = Labels.Find(l => l.isSelected && l != checkbox);
+        if (selected != null)
+            SetSelected(selected.Target, false, false);
     }
 }
 
@@ -236,6 +282,7 @@ internal static partial class Input2
     internal static float Sensitivity;
 
     private static int MouseWheelDelta;
+    internal static int PendingWheelDelta => MouseWheelDelta;
 
     internal static Vector2 LastPosition = Vector2.Zero;
     internal static int PendingEvents;
@@ -350,12 +397,21 @@ internal static partial class Input2
     internal static void HookWindowEvents()
     {
         GameBase.Form.Deactivate += deactivate;
-        GameBase.Form.MouseWheel += mouseWheel;
-        GameBase.Form.MouseDown += mouseDown;
-        GameBase.Form.MouseUp += mouseUp;
-        GameBase.Form.MouseWheel += mouseWheel;
+        GameBase.GlControl.MouseWheel += mouseWheel;
+        GameBase.GlControl.MouseDown += mouseDown;
+        GameBase.GlControl.MouseUp += mouseUp;
+        GameBase.GlControl.MouseWheel += mouseWheel;
         GameBase.Form.KeyDown += (s, e) => KeyboardHandler.dgd(KeyboardHandler.FromWindowKey(e.KeyCode));
         GameBase.Form.KeyUp += (s, e) => KeyboardHandler.OnKeyUp(KeyboardHandler.FromWindowKey(e.KeyCode));
+        // Pen, raw mouse and touch take the cursor in this order; without them the cursor is polled.
+        InputState.AddProvider(new PointerInput());
+        if ((bool)ConfigBindings.EnableRawInput)
+        {
+            InputState.AddProvider(new CursorTrail2());
+            InputState.AddProvider(new RawKeyboardHandler());
+        }
+        InputState.AddProvider(new MouseInput());
+        InputState.AddProvider(new JoystickInputHandler());
     }
 
     internal static void ApplyInputSnapshot(IMouseSource source)

@@ -17,4 +17,30 @@ internal partial class InputSprite : SelectableGroup
         InputState.RegisterHandler(GameState.MouseDown, new fenvivik.Input.InputHandlerDelegate(OnMouseDown), MatrixElement.Medium, InputMode.Mouse);
         InputState.RegisterHandler(GameState.MouseUp, new fenvivik.Input.InputHandlerDelegate(OnMouseUp), MatrixElement.Medium, InputMode.Mouse);
     }
+
+    /// <summary>
+    /// A press on the label starts a drag from the pointer's x.
+    /// </summary>
+    private bool OnMouseDown(object sender, System.EventArgs e)
+    {
+        if (Label == null || !Label.Sprite.IsHovered())
+            return false;
+        dragStart = InputState.mousePosition.X;
+        dragValue = 1;
+        return true;
+    }
+
+    /// <summary>
+    /// Ends the drag; a release within 5 px of the press counts as a click and toggles the selection.
+    /// </summary>
+    private bool OnMouseUp(object sender, System.EventArgs e)
+    {
+        if (dragValue == 0)
+            return false;
+        dragValue = 0;
+        dragOffset = InputState.mousePosition.X - dragStart;
+        if (System.Math.Abs(dragOffset) <= 5)
+            Selected = !Selected;
+        return true;
+    }
 }

@@ -92,6 +92,7 @@ internal static class InputState
     private static double mouseSensitivityScale;
 
     internal static int mouseMoveCount;
+    private static int lastMoveCount;
 
     internal static Microsoft.Xna.Framework.Vector2 cursorOffset;
 
@@ -299,10 +300,23 @@ internal static class InputState
     }
 
     /// <summary>
+    /// Adds an input provider, one of each type; earlier ones take the mouse first.
+    /// </summary>
+    internal static void AddProvider(IStateProvider provider)
+    {
+        if (handlersByType.ContainsKey(provider.GetType()))
+            return;
+        handlersByType[provider.GetType()] = provider;
+        inputHandlers.Add(provider);
+    }
+
+    /// <summary>
     /// Once a frame: polls the input providers, turns button edges into events and runs queued work.
     /// </summary>
     internal static void Update()
     {
+        foreach (IStateProvider provider in inputHandlers)
+            provider.Process();
         if (Input2.UpdateHandleMouseEvents(inputHandlers) == null && fenvivik.GameBase.Form != null)
             Input2.SetMousePointPosition(Input2.GetClientMousePosition());
         Input2.HandleEscapeAndSkipKeys();
@@ -333,6 +347,11 @@ internal static class InputState
             ldm(GameState.MouseUp);
             ldm(GameState.Click);
         }
+        mouseWheelValue = Input2.PendingWheelDelta;
+        // Any movement, button, key or wheel counts as activity.
+        if (mouseMoveCount != lastMoveCount || leftButtonHeld || rightButtonHeld || pressedKeys.Count > 0 || mouseWheelValue != 0)
+            fenvivik.GameBase.IdleTime = 0;
+        lastMoveCount = mouseMoveCount;
         Input2.ApplyMouseWheel();
 
         lock (pendingActions)

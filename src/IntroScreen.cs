@@ -102,4 +102,86 @@ internal sealed partial class IntroScreen : ContainerComponent
         spriteManagerDialogs.Dispose();
         base.Dispose(disposing);
     }
+
+    /// <summary>
+    /// The chart list arrives on a pool thread as a JSON array of packs; it is shown on the game thread.
+    /// </summary>
+    private void onRequestFinished(pWebRequest request, System.Exception e)
+    {
+        List<BeatmapPackInfo> result = null;
+        if (e == null)
+        {
+            try
+            {
+                result = Newtonsoft.Json.JsonConvert.DeserializeObject<List<BeatmapPackInfo>>(request.ResponseString);
+            }
+            catch (Newtonsoft.Json.JsonException ex)
+            {
+                e = ex;
+            }
+        }
+        GameBase.Scheduler.Add(delegate
+        {
+            if (result == null)
+            {
+                loadingText.Text = e != null ? e.Message : string.Empty;
+                return;
+            }
+            packs = result;
+            loadingText.FadeOut(200);
+            float width = panel.Area.Width;
+            foreach (BeatmapPackInfo pack in packs)
+            {
+                pack.SpriteList.Add(new Sprite(GameBase.WhitePixel, Vector2.Zero, 0.5f, true, new Color(50, 50, 48)) { Scale = 1.6f, Size = new Vector2(width, 44f) });
+                pack.SpriteList.Add(new TextSprite(pack.name, 16f, new Vector2(14f, 4f), 1f, true, Color.White) { Origin = Anchor.TopLeft });
+                pack.SpriteList.Add(new TextSprite(pack.acronym + "  " + pack.start_date.ToShortDateString() + " - " + pack.end_date.ToShortDateString() + "  (" + pack.beatmaps.Count + ")", 12f, new Vector2(14f, 24f), 1f, true, new Color(254, 220, 97)) { Origin = Anchor.TopLeft });
+                panel.Add(pack.SpriteList);
+            }
+            layoutPacks();
+        });
+    }
+
+    /// <summary>
+    /// Stacks the packs that match the search text and hides the others.
+    /// </summary>
+    private void layoutPacks()
+    {
+        if (packs == null)
+            return;
+        string terms = searchBox.Text;
+        float y = 0f;
+        foreach (BeatmapPackInfo pack in packs)
+        {
+            bool visible = string.IsNullOrEmpty(terms) || pack.Search(terms);
+            pack.SpriteList.Opacity = visible ? 1f : 0f;
+            pack.SpriteList.Velocity = new Vector2(0f, y);
+            if (visible)
+                y += 50f;
+        }
+        panel.SetContentSize(new Vector2(panel.Area.Width, y));
+    }
+
+    private void onSearchInput(TextBox2 sender, bool focused)
+    {
+        layoutPacks();
+    }
+
+    /// <summary>
+    /// Escape leaves the screen; other keys reach the search box first, and the list is filtered after.
+    /// </summary>
+    private bool onSearchInput(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key == Microsoft.Xna.Framework.Input.Keys.Escape)
+        {
+            onBackClicked(this, System.EventArgs.Empty);
+            return true;
+        }
+        GameBase.Scheduler.Add(layoutPacks, true);
+        return false;
+    }
+
+    private void onBackClicked(object sender, System.EventArgs e)
+    {
+        GameBase.ChangeMode(FenvivikModes.Menu);
+    }
 }

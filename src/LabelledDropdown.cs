@@ -37,22 +37,22 @@ internal sealed partial class LabelledDropdown : DisposableNode
 
         // Width is the measured label plus a 5 pixel gap; the dropdown starts there and fills the
         // rest of a 244 pixel row.
-        Size = text.MeasureText() + new Vector2(5f, 0f);
+        SetSize(text.MeasureText() + new Vector2(5f, 0f));
 
-        dropdown = new CollapsibleSection(Sprite, string.Empty, new Vector2(Size.X, 0f), 244f - Size.X, 1f) { Index = 10 };
-        dropdown.Add(new EventHandler(onDropdownChanged));
+        dropdown = new CollapsibleSection(Sprite, string.Empty, new Vector2(GetSize().X, 0f), 244f - GetSize().X, 1f) { Index = 10 };
+        dropdown.AddChangedHandler(new EventHandler(onDropdownChanged));
         dropdown.AddOpenedHandler(new EventHandler(onDropdownOpened));
         dropdown.titleText.IsHidden = true;
 
         if (onChange != null)
-            dropdown.Add(onChange);
+            dropdown.AddChangedHandler(onChange);
 
         if (items != null)
         {
             foreach (NamedItem item in items)
             {
                 dropdown.Add(item);
-                AddKeyword(item.Label);
+                AddKeyword(item.Name);
             }
         }
 
@@ -72,5 +72,25 @@ internal sealed partial class LabelledDropdown : DisposableNode
         ValueChangedObservable observable = binding as ValueChangedObservable;
         if (observable != null)
             observable.ValueChanged -= onBindingChanged;
+    }
+
+    private void onBindingChanged(object sender, EventArgs e)
+    {
+        dropdown.SetSelected(binding.ObjectValue, true);
+    }
+
+    /// <summary>
+    /// The chosen value goes to the setting; the row clips its content again once the list closes.
+    /// </summary>
+    private void onDropdownChanged(object sender, EventArgs e)
+    {
+        Sprite.ClampToBounds = true;
+        if (binding != null)
+            binding.ObjectValue = dropdown.Tag;
+    }
+
+    private void onDropdownOpened(object sender, EventArgs e)
+    {
+        Sprite.ClampToBounds = false;
     }
 }

@@ -12,7 +12,7 @@ internal sealed partial class LabelledTextBox : DisposableNode
 		TextBox.AddChangeHandler(eng);
 		TextBox.ghz(enh);
 		Sprite.Add(TextBox.Children);
-		jll(nylabel);
+		SetKeywords(nylabel);
 		// Runs the change handler once so the initial state is applied before any edit.
 		eng();
 	}
@@ -30,12 +30,12 @@ internal sealed partial class LabelledTextBox : DisposableNode
 	public LabelledTextBox(fenvivik_common.Helpers.FenvivikString label, fenvivik.Helpers.Bindable<string> nyvalue, bool tall = false) : this(fenvivik_common.Helpers.LocalisationManager.GetString(label), nyvalue, tall)
 	{
 		// Calls jll again with the key text after the base constructor used the localised string.
-		jll(label.ToString());
+		SetKeywords(label.ToString());
 	}
 
 	public LabelledTextBox(fenvivik_common.Helpers.FenvivikString label, bool tall = false) : this(fenvivik_common.Helpers.LocalisationManager.GetString(label), tall)
 	{
-		jll(label.ToString());
+		SetKeywords(label.ToString());
 	}
 
 	public override void Dispose()
@@ -44,4 +44,31 @@ internal sealed partial class LabelledTextBox : DisposableNode
 		// The base is disposed first and the text box after it.
 		TextBox.Dispose();
 	}
+
+	/// <summary>
+	/// Shows the bound value while the box is not being edited and sizes the row to the label and box.
+	/// </summary>
+	private void eng()
+	{
+		if (bindable != null && !TextBox.IsActive() && TextBox.GetText() != bindable.Value)
+			TextBox.SetText(bindable.Value);
+		SetSize(new Microsoft.Xna.Framework.Vector2(244f, label.MeasureText().Y + 5f + TextBox.Frame.MeasureText().Y));
+	}
+
+	private void eng(object sender, System.EventArgs e) => eng();
+
+	private void eng(TextBox2 sender, bool focused) => SetSize(new Microsoft.Xna.Framework.Vector2(244f, label.MeasureText().Y + 5f + TextBox.Frame.MeasureText().Y));
+
+	/// <summary>
+	/// The typed text becomes a search keyword beside the label.
+	/// </summary>
+	private void enh(string text)
+	{
+		if (typed != null)
+			Labels.Remove(typed);
+		typed = Labels.Contains(text) ? null : text;
+		AddKeyword(text);
+	}
+
+	private string typed;
 }

@@ -25,6 +25,7 @@ internal partial class LaneMarker : HitObjectBase2
 		// can still reach the unmapped index.
 		column = ((PlayfieldState2)(object)manager).GetColumn(column);
 		ComboTexture = manager.Scoring.Columns[column];
+		ColumnIndex = column;
 		// X is the column's horizontal centre; Y of -100 places the marker above the visible
 		// playfield before it moves.
 		Position = new Vector2(ComboTexture.GetLeft() - ComboTexture.GetOrigin().GetX() + ComboTexture.GetWidth() / 2f, -100f);
@@ -34,11 +35,11 @@ internal partial class LaneMarker : HitObjectBase2
 		SoundType = soundType;
 		// The key label is built only when the scoring layer shows key labels; otherwise
 		// NumberLabel stays null.
-		if (!manager.Scoring.HidesKeyLabels())
+		if (!manager.Scoring.IsHidden())
 		{
-			NumberLabel = new AnimatedSprite2(LoadLabelTexture(StringTable.Lookup(1402555031) + column.ToString(), ComboTexture.GetFont()), SpriteType.Playfield, manager.Scoring.AdjustAnchor(Anchor.BottomCentre), Origin2.Audio, Position, 0.8f, false, Color.White);
+			NumberLabel = new AnimatedSprite2(LoadLabelTexture(StringTable.Lookup(1402555031) + column.ToString(), ComboTexture.GetFont()), SpriteType.Playfield, manager.Scoring.FlipAnchor(Anchor.BottomCentre), Origin2.Audio, Position, 0.8f, false, Color.White);
 			NumberLabel.Opacity = 1f;
-			NumberLabel.SetFrames(manager.Scoring.KeyLayout.GetKeyLabel(column, string.Empty, true));
+			NumberLabel.SetFlipVertical(manager.Scoring.skin.IsFlippedForColumn(column, string.Empty, true));
 			AddSprite(NumberLabel);
 			this.Decorations.Add(NumberLabel);
 		}
@@ -110,5 +111,23 @@ internal partial class LaneMarker : HitObjectBase2
 	internal override void AdjustTime(int time)
 	{
 		ApplyOffset(time - StartTime);
+	}
+
+	/// <summary>
+	/// A note texture from the mania skin by its override name, else its fallback name.
+	/// </summary>
+	protected fenvivik.Graphics.pTexture[] LoadLabelTexture(string name, string fallback)
+	{
+		return Game.Scoring.skin.GetTextures(name, fallback, Game.Scoring.GetSkinSource());
+	}
+
+	/// <summary>
+	/// Keeps a note sprite and scrolls it from the stage top to the hit position by the note's time.
+	/// </summary>
+	protected void AddSprite(Sprite sprite)
+	{
+		(Sprites ?? (Sprites = new System.Collections.Generic.List<Sprite>())).Add(sprite);
+		ManiaStage stage = Game.Scoring;
+		sprite.Transformations.Add(new Transformation(new Vector2(Position.X, stage.GetTop()), new Vector2(Position.X, stage.GetHitPosition()), StartTime - Game.PreEmpt, StartTime, EasingType.None));
 	}
 }

@@ -121,4 +121,42 @@ internal sealed partial class LinkedText
         {
         }
     }
+
+    /// <summary>
+    /// A click on the sender's name opens a private chat with them.
+    /// </summary>
+    private void feg(object sender, System.EventArgs e)
+    {
+        if (senderText.Parent is LobbyMatchData user && user.UserId != fenvivik.GameBase.User.UserId)
+            PlayfieldState.OpenPrivate(user.GetDisplayName());
+    }
+
+    private void feh(object sender, System.EventArgs e) => senderText.Tint = senderColour;
+
+    /// <summary>
+    /// A clickable box over one line's part of a link; hovering lights up every part of it.
+    /// </summary>
+    private Sprite fei(fenvivik_common.Helpers.Link link, List<Sprite> segments, Vector2 position, Vector2 size)
+    {
+        TextSprite target = contentText;
+        Sprite segment = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, Anchor.TopLeft, Origin2.Default, target.Velocity + position, 0.974f, true, linkColour, null);
+        segment.Size = size * 1.6f;
+        segment.Opacity = 0.25f;
+        segment.HoverText = link.Url;
+        segment.AddHoverHandler((s, e) => segments.ForEach(x => x.Opacity = 0.5f));
+        segment.AddHoverLostHandler((s, e) => segments.ForEach(x => x.Opacity = 0.25f));
+        segment.AddClickHandler((s, e) =>
+        {
+            try
+            {
+                System.Diagnostics.Process.Start(link.Url);
+            }
+            catch (System.Exception ex)
+            {
+                NotificationHub.Show(ex.Message);
+            }
+        });
+        sprites.Add(segment);
+        return segment;
+    }
 }

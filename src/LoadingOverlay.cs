@@ -43,5 +43,11 @@ internal sealed class LoadingOverlay : ComponentHost
     {
         public static System.Action<Drawable2> cachedAction;
         public static readonly LoadingOverlayCache Shared = new LoadingOverlayCache();
+
+        // The overlay only shows progress; clicks pass through to the screen below.
+        internal void fca(Drawable2 d)
+        {
+            d.IsClickable = false;
+        }
     }
 }

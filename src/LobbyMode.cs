@@ -10,6 +10,7 @@ using fenvivik.GameModes.Select;
 using fenvivik.Graphics.Skinning;
 using fenvivik_common;
 using fenvivik_common.Bancho.Objects;
+using fenvivik_common.Bancho.Requests;
 using fenvivik_common.Helpers;
 
 #endregion
@@ -67,7 +68,7 @@ internal sealed partial class LobbyMode : ContainerComponent
     /// </summary>
     public override void Initialize()
     {
-        pTriangles.TriangleDepth = 0.5f;
+        pTriangles.Depth = 0.5f;
         HitObjectDrawable.Initialize();
         // With no room to show, the screen hands back to the lobby before any handler is
         // registered. Dispose must still cope with the handlers never having been added.
@@ -152,7 +153,7 @@ internal sealed partial class LobbyMode : ContainerComponent
         // The mode dropdown starts on clearColor, the value that clears the tint, before the
         // change handler is attached. Setting the start value therefore does not raise the
         // handler.
-        dropdownModeType.SetValue(clearColor, true);
+        dropdownModeType.SetSelected(clearColor, true);
         dropdownModeType.AddChangedHandler(dropdownModeType_SelectionChanged);
 
         dropdownModeType.children.ForEach(PrepareModeOption);
@@ -402,7 +403,7 @@ internal sealed partial class LobbyMode : ContainerComponent
         }
 
         pageMultiLobby.Draw();
-        pTriangles.IntelligentDraw();
+        pTriangles.Draw();
         base.Draw();
     }
 
@@ -458,7 +459,7 @@ internal sealed partial class LobbyMode : ContainerComponent
 
         if (refreshingMatchInfo)
         {
-            pTriangles.ResizeContainer(new Vector2(280, bMatch.MAX_PLAYERS*25));
+            pTriangles.SetContentSize(new Vector2(280, bMatch.MAX_PLAYERS*25));
             labelCurrentPlayers.Text = LocalisationManager.GetString(FenvivikString.MpSetup_LabelCurrentPlayers) + string.Format(StringTable.Lookup(1402531063), CurrentRoom.slotUsedCount, CurrentRoom.slotOpenCount);
 
             // A negative result means the local user is no longer in any slot, for example after a
@@ -482,8 +483,8 @@ internal sealed partial class LobbyMode : ContainerComponent
                 modeChanged = true;
             }
 
-            dropdownMatchScoring.SetValue(CurrentRoom.matchScoringType, true);
-            dropdownMatchTeamType.SetValue(CurrentRoom.matchTeamType, true);
+            dropdownMatchScoring.SetSelected(CurrentRoom.matchScoringType, true);
+            dropdownMatchTeamType.SetSelected(CurrentRoom.matchTeamType, true);
             // The handler is called by hand because SetValue(..., true) may not raise it. This
             // keeps teamMode-dependent layout in step with the room's team type.
             dropdownMatchTeamType_SelectionChanged(CurrentRoom.matchTeamType, EventArgs.Empty);
@@ -661,5 +662,316 @@ internal sealed partial class LobbyMode : ContainerComponent
         }
 
         base.Update();
+    }
+
+    static LobbyMode()
+    {
+        BanchoSession.PacketReceived += OnMatchPacket;
+    }
+
+    /// <summary>
+    /// The server's news of the user's own match: joined, changed, started or gone.
+    /// </summary>
+    private static void OnMatchPacket(RequestType type, SerializationReader reader)
+    {
+        switch (type)
+        {
+            case RequestType.Server_MatchJoinSuccess:
+                CurrentRoom = new MultiplayerMatch(reader);
+                isLocalHost = CurrentRoom.hostId == GameBase.User.UserId;
+                LobbyScreen.lobbyState = LobbyStatus.Setup;
+                GameBase.OnlineStatus = OnlineState.InMatch;
+                GameBase.ChangeMode(FenvivikModes.MatchSetup, false);
+                break;
+            case RequestType.Server_MatchJoinFail:
+                NotificationHub.Show(LocalisationManager.GetString(FenvivikString.MpSetup_Locked));
+                break;
+            case RequestType.Server_MatchUpdate:
+            case RequestType.Server_MatchStart:
+                if (CurrentRoom == null || reader.ReadInt32() != CurrentRoom.matchId)
+                    return;
+                reader.BaseStream.Position = 0;
+                CurrentRoom = new MultiplayerMatch(reader);
+                refreshingMatchInfo = true;
+                if (type == RequestType.Server_MatchStart && CurrentRoom.findPlayerFromId(GameBase.User.UserId) >= 0 && CurrentRoom.slotStatus[CurrentRoom.findPlayerFromId(GameBase.User.UserId)] == SlotStatus.Playing)
+                {
+                    LobbyScreen.lobbyState = LobbyStatus.Playing;
+                    GameBase.ChangeMode(FenvivikModes.Play, false);
+                }
+                else if (Instance != null)
+                    Instance.UpdateBeatmapInfo();
+                break;
+            case RequestType.Server_MatchDisband:
+                if (CurrentRoom != null && reader.ReadInt32() == CurrentRoom.matchId)
+                    LeaveMatch(GameBase.Mode == FenvivikModes.MatchSetup);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Tells the server the user left the match; back to the lobby unless a screen change is
+    /// already under way.
+    /// </summary>
+    internal static void LeaveMatch(bool toLobby)
+    {
+        if (CurrentRoom != null && BanchoSession.IsReady)
+            BanchoSession.Queue(new Request(RequestType.Client_MatchPart));
+        CurrentRoom = null;
+        isLocalHost = false;
+        LobbyScreen.lobbyState = LobbyStatus.Hidden;
+        GameBase.OnlineStatus = OnlineState.None;
+        if (toLobby)
+            GameBase.ChangeMode(FenvivikModes.Lobby, false);
+    }
+
+    private static void SendSettings()
+    {
+        if (isLocalHost && CurrentRoom != null)
+            BanchoSession.Queue(new Request(RequestType.Client_MatchChangeSettings, CurrentRoom));
+    }
+
+    private static void SendSlot(RequestType type, int slot) => BanchoSession.Queue(new Request(type, slot));
+
+    private void ScheduledRefresh() => refreshingMatchInfo = true;
+
+    private void dropdownMatchTeamType_SelectionChanged(object sender, EventArgs e)
+    {
+        MatchTeamTypes value = (MatchTeamTypes)dropdownMatchTeamType.Tag;
+        teamMode = value == MatchTeamTypes.TeamVs || value == MatchTeamTypes.TagTeamVs;
+        for (int i = 0; i < bMatch.MAX_PLAYERS; i++)
+            pTrianglesTeamBg[i].IsHidden = !teamMode;
+        if (value == CurrentRoom.matchTeamType)
+            return;
+        CurrentRoom.matchTeamType = value;
+        SendSettings();
+    }
+
+    private void dropdownMatchScoring_SelectionChanged(object sender, EventArgs e)
+    {
+        MatchScoringTypes value = (MatchScoringTypes)dropdownMatchScoring.Tag;
+        if (value == CurrentRoom.matchScoringType)
+            return;
+        CurrentRoom.matchScoringType = value;
+        SendSettings();
+    }
+
+    /// <summary>
+    /// The chosen mode type tints its label; the clear colour hides it.
+    /// </summary>
+    private void dropdownModeType_SelectionChanged(object sender, EventArgs e)
+    {
+        clearColor = (Color)dropdownModeType.Tag;
+        labelModeType.Tint = clearColor;
+    }
+
+    private void PrepareModeOption(Sprite option) => option.HoverText = dropdownModeType.titleText.HoverText;
+
+    /// <summary>
+    /// The host starts once enough players are ready; anyone else (or a host not ready) toggles
+    /// ready.
+    /// </summary>
+    private void ButtonStart_Click(object sender, EventArgs e)
+    {
+        int mySlot = CurrentRoom.findPlayerFromId(GameBase.User.UserId);
+        if (mySlot < 0)
+            return;
+        SlotStatus status = CurrentRoom.slotStatus[mySlot];
+        if (status == SlotStatus.Ready && isLocalHost && CurrentRoom.slotReadyCount > 1 && CurrentRoom.HasValidTeams)
+        {
+            if (lockedStart)
+                return;
+            lockedStart = true;
+            BanchoSession.Queue(new Request(RequestType.Client_MatchStart));
+        }
+        else if (status == SlotStatus.NotReady)
+            BanchoSession.Queue(new Request(RequestType.Client_MatchReady));
+        else if (status == SlotStatus.Ready)
+            BanchoSession.Queue(new Request(RequestType.Client_MatchNotReady));
+    }
+
+    /// <summary>
+    /// The host picks another beatmap in song select.
+    /// </summary>
+    private void ButtonReady_Click(object sender, EventArgs e)
+    {
+        if (isLocalHost)
+            GameBase.ChangeMode(FenvivikModes.SelectMulti, false);
+    }
+
+    /// <summary>
+    /// Opens every locked slot.
+    /// </summary>
+    private void ButtonReset_Click(object sender, EventArgs e)
+    {
+        if (!isLocalHost)
+            return;
+        for (int i = 0; i < bMatch.MAX_PLAYERS; i++)
+            if (CurrentRoom.slotStatus[i] == SlotStatus.Locked)
+                SendSlot(RequestType.Client_MatchLock, i);
+    }
+
+    /// <summary>
+    /// Locks every open slot, so nobody else joins.
+    /// </summary>
+    private void ButtonLock_Click(object sender, EventArgs e)
+    {
+        if (!isLocalHost)
+            return;
+        for (int i = 0; i < bMatch.MAX_PLAYERS; i++)
+            if (CurrentRoom.slotStatus[i] == SlotStatus.Open)
+                SendSlot(RequestType.Client_MatchLock, i);
+    }
+
+    /// <summary>
+    /// Mod selection: the host sets the match's mods, with free mod each player their own.
+    /// </summary>
+    private void ButtonClear_Click(object sender, EventArgs e)
+    {
+        bool freeMod = (CurrentRoom.specialModes & MultiSpecialModes.FreeMod) > 0;
+        if (!isLocalHost && !freeMod)
+            return;
+        ModSelectionOverlay overlay = new ModSelectionOverlay(isLocalHost ? ActiveModFlags.RateChanging | ActiveModFlags.Basic : ActiveModFlags.Basic);
+        overlay.Closed += (s, a) =>
+        {
+            mods = (Mods)ModState.CurrentMods;
+            if (CurrentRoom != null)
+                BanchoSession.Queue(new Request(RequestType.Client_MatchChangeMods, (int)mods));
+        };
+    }
+
+    private void checkFreeMod_CheckChanged(object sender, bool value)
+    {
+        if (!isLocalHost || value == ((CurrentRoom.specialModes & MultiSpecialModes.FreeMod) > 0))
+            return;
+        CurrentRoom.specialModes = value ? CurrentRoom.specialModes | MultiSpecialModes.FreeMod : CurrentRoom.specialModes & ~MultiSpecialModes.FreeMod;
+        SendSettings();
+    }
+
+    private void SlotTeam_Click(object sender, EventArgs e)
+    {
+        if (teamMode && ((Drawable2)sender).Variant == CurrentRoom.findPlayerFromId(GameBase.User.UserId))
+            BanchoSession.Queue(new Request(RequestType.Client_MatchChangeTeam));
+    }
+
+    private void Slot_Click(object sender, EventArgs e)
+    {
+        int slot = ((Drawable2)sender).Variant;
+        if (CurrentRoom.slotStatus[slot] == SlotStatus.Open)
+            SendSlot(RequestType.Client_MatchChangeSlot, slot);
+    }
+
+    /// <summary>
+    /// The host locks or opens a free slot; locking another player's slot kicks them.
+    /// </summary>
+    private void SlotLock_Click(object sender, EventArgs e)
+    {
+        int slot = ((Drawable2)sender).Variant;
+        if (isLocalHost && CurrentRoom.slotId[slot] != GameBase.User.UserId)
+            SendSlot(RequestType.Client_MatchLock, slot);
+    }
+
+    /// <summary>
+    /// The host renames the match by editing its name box.
+    /// </summary>
+    private void chatbox_FocusChanged(TextBox2 sender, bool focused)
+    {
+        if (focused || !isLocalHost || string.IsNullOrEmpty(chatbox.Text) || chatbox.Text == CurrentRoom.gameName)
+            return;
+        CurrentRoom.gameName = chatbox.Text;
+        SendSettings();
+    }
+
+    private void buttonSkipNext_Click(object sender, EventArgs e) => PlayfieldState.Toggle();
+
+    private bool FilterKeyPress(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || chatbox.IsFocused)
+            return false;
+        LeaveMatch(true);
+        return true;
+    }
+
+    private void EnableRotateMenu_ValueChanged(object sender, EventArgs e) => refreshingMatchInfo = true;
+
+    private void EnableFrameStabilizer_ValueChanged(object sender, EventArgs e) => refreshingMatchInfo = true;
+
+    /// <summary>
+    /// Shows or hides the host's controls; full also sets the dropdowns to the room's settings.
+    /// </summary>
+    private void RefreshControls(bool full = false)
+    {
+        hostChanged = false;
+        if (full)
+        {
+            dropdownMatchTeamType.SetSelected(CurrentRoom.matchTeamType, true);
+            dropdownMatchScoring.SetSelected(CurrentRoom.matchScoringType, true);
+            mods = CurrentRoom.activeMods;
+        }
+        labelHostStatus.Text = isLocalHost ? LocalisationManager.GetString(FenvivikString.MpSetup_LabelStart) : LocalisationManager.GetString(FenvivikString.MpSetup_LabelReady);
+        foreach (ArrowSelector button in new[] { buttonReady, buttonReset, buttonLock })
+        {
+            if (isLocalHost)
+                button.Enable();
+            else
+                button.Disable();
+        }
+        foreach (Sprite sprite in dropdownMatchTeamType.children)
+            sprite.IsClickable = isLocalHost;
+        foreach (Sprite sprite in dropdownMatchScoring.children)
+            sprite.IsClickable = isLocalHost;
+        chatbox.SetAcceptsInput(isLocalHost);
+    }
+
+    /// <summary>
+    /// The room's beatmap becomes the current one when the user has it; otherwise the slot shows
+    /// no map. The host's pick from song select becomes the room's beatmap.
+    /// </summary>
+    private void UpdateBeatmapInfo()
+    {
+        if (CurrentRoom == null)
+            return;
+        fenvivik.GameplayElements.Beatmaps.Beatmap current = BeatmapManager.GetCurrent();
+        if (isLocalHost && current != null && current.fileHash != CurrentRoom.beatmapChecksum && GameBase.LastMode == FenvivikModes.SelectMulti)
+        {
+            CurrentRoom.beatmapChecksum = current.fileHash;
+            CurrentRoom.beatmapName = current.GetDisplayTitle();
+            CurrentRoom.beatmapId = current.beatmapId;
+            SendSettings();
+            return;
+        }
+        fenvivik.GameplayElements.Beatmaps.Beatmap beatmap = BeatmapManager.GetBeatmapByChecksum(CurrentRoom.beatmapChecksum);
+        if (beatmap != null && beatmap != current)
+        {
+            BeatmapManager.SetCurrent(beatmap);
+            previewFailed = false;
+        }
+        int mySlot = CurrentRoom.findPlayerFromId(GameBase.User.UserId);
+        if (mySlot < 0)
+            return;
+        if (beatmap == null && CurrentRoom.slotStatus[mySlot] != SlotStatus.NoMap)
+            BanchoSession.Queue(new Request(RequestType.Client_MatchNoBeatmap));
+        else if (beatmap != null && CurrentRoom.slotStatus[mySlot] == SlotStatus.NoMap)
+            BanchoSession.Queue(new Request(RequestType.Client_MatchHasBeatmap));
+    }
+
+    private void UpdateModeDisplay()
+    {
+        modeChanged = false;
+        labelModeType.Text = LocalisationManager.GetString(FenvivikString.MpSetup_LabelModeType) + StringTable.Lookup(1402489564) + FenvivikCommon.PlayModeString(CurrentRoom.playMode);
+    }
+
+    /// <summary>
+    /// Every slot can be moved to; the lock and kick buttons are the host's, the team colours
+    /// show in team modes.
+    /// </summary>
+    private void UpdateSlotButtons()
+    {
+        for (int i = 0; i < bMatch.MAX_PLAYERS; i++)
+        {
+            pTrianglesReadyBgs[i].IsHidden = false;
+            pTrianglesTeamBg[i].IsHidden = !teamMode;
+            pTrianglesKickBtn[i].IsHidden = !isLocalHost && CurrentRoom.hostId != CurrentRoom.slotId[i];
+            pTrianglesKickBtn[i].IsClickable = isLocalHost;
+        }
     }
 }

@@ -1,10 +1,15 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using System;
 using fenvivik;
+using fenvivik.GameModes.Online;
+using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.GameModes.Options;
 using fenvivik.Online.Drawable;
 using fenvivik_common;
+using fenvivik_common.Bancho.Objects;
+using fenvivik_common.Bancho.Requests;
 using fenvivik_common.Helpers;
 
 internal sealed partial class LobbyScreen : ContainerComponent
@@ -169,6 +174,7 @@ internal sealed partial class LobbyScreen : ContainerComponent
         // holds for the same method and target.
         KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(onKey));
         BanchoSession.RemoveStatusHandler(onConnectionChanged);
+        onLeave();
         // Clears filter focus state before the controls are disposed.
         onFilterChanged(false);
 
@@ -266,4 +272,196 @@ internal sealed partial class LobbyScreen : ContainerComponent
         matchList.Update();
         base.Update();
     }
+
+    /// <summary>
+    /// Asks the server for every open match; they arrive as new-match packets.
+    /// </summary>
+    private void refreshMatches()
+    {
+        BanchoSession.PacketReceived -= onPacket;
+        BanchoSession.PacketReceived += onPacket;
+        if (BanchoSession.IsReady)
+        {
+            GameBase.Status = GameStatus.Online;
+            BanchoSession.Queue(new Request(RequestType.Client_LobbyJoin));
+        }
+        loaded = true;
+    }
+
+    private void onPacket(RequestType type, SerializationReader reader)
+    {
+        switch (type)
+        {
+            case RequestType.Server_MatchNew:
+            case RequestType.Server_MatchUpdate:
+                bMatch match = new bMatch(reader);
+                lock (matches)
+                {
+                    LobbyMatch existing = matches.Find(m => m.match.matchId == match.matchId);
+                    if (existing == null)
+                        matches.Add(new LobbyMatch(match));
+                    else
+                    {
+                        existing.match = match;
+                        existing.Refresh();
+                    }
+                }
+                loaded = true;
+                break;
+            case RequestType.Server_MatchDisband:
+                int matchId = reader.ReadInt32();
+                lock (matches)
+                {
+                    LobbyMatch gone = matches.Find(m => m.match.matchId == matchId);
+                    if (gone != null)
+                        removeMatch(gone);
+                }
+                loaded = true;
+                break;
+        }
+    }
+
+    private void removeMatch(LobbyMatch match)
+    {
+        matches.Remove(match);
+        if (match.drawables != null)
+            match.drawables.ForEach(matchList.FrontBuffer.Remove);
+    }
+
+    private void onConnectionChanged(object sender, EventArgs e)
+    {
+        lock (matches)
+        {
+            foreach (LobbyMatch match in matches.ToArray())
+                removeMatch(match);
+        }
+        refreshMatches();
+    }
+
+    /// <summary>
+    /// Leaving the lobby stops the match list; a lobby still shown keeps it.
+    /// </summary>
+    private void onLeave()
+    {
+        if (GameBase.Mode == FenvivikModes.Lobby)
+            return;
+        BanchoSession.PacketReceived -= onPacket;
+        if (BanchoSession.IsReady)
+            BanchoSession.Queue(new Request(RequestType.Client_LobbyPart));
+        else
+            GameBase.Status = GameStatus.Offline;
+    }
+
+    private bool onKey(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
+    {
+        if (!pressed)
+            return false;
+        // Typed text reaches the filter box after this key, so the list refilters on the next frame.
+        if (isFiltering)
+        {
+            GameBase.Scheduler.Add(() => loaded = true);
+            if (key != Microsoft.Xna.Framework.Input.Keys.Escape)
+                return false;
+            filterTextBox.SetFocus(false);
+            return true;
+        }
+        switch (key)
+        {
+            case Microsoft.Xna.Framework.Input.Keys.Escape:
+                onBack(null, EventArgs.Empty);
+                return true;
+            case Microsoft.Xna.Framework.Input.Keys.F5:
+                onConnectionChanged(null, EventArgs.Empty);
+                return true;
+        }
+        return false;
+    }
+
+    private void onFilterChanged(TextBox2 sender, bool focused) => onFilterChanged(focused);
+
+    private void onFilterChanged(bool focused)
+    {
+        isFiltering = focused;
+        loaded = true;
+    }
+
+    private void onModeChanged(object sender, EventArgs e) => loaded = true;
+
+    private void onRankingAnimationsChanged(object sender, bool value) => ConfigBindings.EnableRankingAnimations.Value = value;
+
+    private void onMenuMusicChanged(object sender, bool value) => ConfigBindings.EnableMenuMusic.Value = value;
+
+    private void onSmoothScrollingChanged(object sender, bool value) => ConfigBindings.EnableSmoothScrolling.Value = value;
+
+    private void onKeyboardNavigationChanged(object sender, bool value) => ConfigBindings.EnableKeyboardNavigation.Value = value;
+
+    private void onIgnoreBeatmapSkinsChanged(object sender, bool value) => ConfigBindings.EnableIgnoreBeatmapSkins.Value = value;
+
+    /// <summary>
+    /// A match is listed when it plays the chosen mode and its name or beatmap holds the filter text.
+    /// </summary>
+    private bool matchesFilter(LobbyMatch match)
+    {
+        if (hiddenMatchIds.Contains(match.match.matchId))
+            return false;
+        TruncatedLabel mode = modeSelector.Labels.Find(l => l.isSelected);
+        if (mode != null && (int)mode.Target >= 0 && (int)match.match.playMode != (int)mode.Target)
+            return false;
+        string filter = filterTextBox.Text;
+        if (string.IsNullOrEmpty(filter))
+            return true;
+        return (match.match.gameName ?? string.Empty).IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0
+            || (match.match.beatmapName ?? string.Empty).IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0;
+    }
+
+    private void showSprite(Sprite sprite)
+    {
+        sprite.IsHidden = false;
+        sprite.FadeIn(100);
+    }
+
+    private void hideSprite(Sprite sprite)
+    {
+        sprite.FadeOut(100);
+        sprite.IsHidden = true;
+    }
+
+    /// <summary>
+    /// A new match in the current mode on the current beatmap, hosted by the user; the server
+    /// answers with the joined match.
+    /// </summary>
+    private void onCreateMatch(object sender, EventArgs e)
+    {
+        if (!BanchoSession.IsReady)
+            return;
+        Beatmap beatmap = BeatmapManager.GetCurrent();
+        bMatch match = new bMatch(MatchTypes.Standard, MatchScoringTypes.Score, MatchTeamTypes.HeadToHead, Player.GetCurrentMode(), GameBase.User.GetDisplayName(), string.Empty, bMatch.MAX_PLAYERS, beatmap?.GetDisplayTitle() ?? string.Empty, beatmap?.fileHash ?? string.Empty, beatmap?.beatmapId ?? -1, (Mods)ModState.CurrentMods, GameBase.User.UserId, MultiSpecialModes.None, RandomSource.Next(0, int.MaxValue));
+        match.SendPassword = true;
+        BanchoSession.Queue(new Request(RequestType.Client_MatchCreate, match));
+    }
+
+    /// <summary>
+    /// Joins the best suited open match without a password.
+    /// </summary>
+    private void onQuickJoin(object sender, EventArgs e)
+    {
+        if (joinPending || !BanchoSession.IsReady)
+            return;
+        List<LobbyMatch> candidates;
+        lock (matches)
+            candidates = matches.FindAll(m => !m.match.inProgress && string.IsNullOrEmpty(m.match.gamePassword) && m.match.slotUsedCount < m.match.slotOpenCount && matchesFilter(m));
+        if (candidates.Count == 0)
+            return;
+        candidates.Sort(new QuickJoinMatchComparer());
+        JoinMatch(candidates[0].match.matchId, string.Empty);
+    }
+
+    internal static void JoinMatch(int matchId, string password)
+    {
+        joinPending = true;
+        BanchoSession.Queue(new Request(RequestType.Client_MatchJoin, Request.Serialize(w => { w.Write(matchId); w.Write(password ?? string.Empty); })));
+        GameBase.Scheduler.AddDelayed(() => joinPending = false, 5000);
+    }
+
+    private void onBack(object sender, EventArgs e) => GameBase.ChangeMode(FenvivikModes.Menu, false);
 }

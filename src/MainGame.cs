@@ -37,4 +37,15 @@ internal sealed partial class MainGame : ContainerComponent
     {
         base.Update();
     }
+
+    private void GameBase_SettingChanged(object sender, System.EventArgs e)
+    {
+        // A changed setting leaves the editor's replay mode in place.
+        GameBase.ReplayMode = ReplayModes.Edit;
+    }
+
+    /// <summary>
+    /// Open packages are read again from their files the next time a beatmap asks for one.
+    /// </summary>
+    internal static void ReloadPackages() => fenvivik_common.Libraries.Osz2.Osz2Factory.CloseAll();
 }

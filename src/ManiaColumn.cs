@@ -130,7 +130,7 @@ internal sealed partial class ManiaColumn
             }
 
             hitSprite = new AnimatedSprite2(hitFrames, SpriteType.Standard, Anchor.Centre, Origin2.Audio, new Vector2(GetWidth() / 2f, stage.GetHitPosition()), 0.98f, true, Color.White);
-            hitSprite.Scale = GetStage().skin.GetHitScale(index) * scale;
+            hitSprite.Scale = GetStage().skin.GetLightingNWidthScale(index) * scale;
             hitSprite.Opacity = 0f;
             hitSprite.Additive = true;
 
@@ -149,5 +149,40 @@ internal sealed partial class ManiaColumn
     public static implicit operator int(ManiaColumn column)
     {
         return column.column;
+    }
+
+    private void SetStage(ManiaStage stage) => this.stage = stage;
+    internal ManiaStage GetStage() => stage;
+    internal ManiaStage GetOrigin() => stage;
+    private void SetLeft(float left) => this.left = left;
+    internal float GetLeft() => left;
+    private void SetWidth(float width) => this.width = width;
+    internal float GetWidth() => width;
+
+    /// <summary>
+    /// Column sprites are laid out from the column's left edge.
+    /// </summary>
+    private void AddSprite(Drawable2 sprite, SpriteManager2 manager)
+    {
+        sprite.Velocity.X += left;
+        manager.Add(sprite);
+    }
+
+    private static readonly string[] noteStyles = { StringTable.Lookup(1402489514), StringTable.Lookup(1402532432), StringTable.Lookup(1402532442) };
+
+    /// <summary>
+    /// The fallback note texture name: columns alternate two styles, the middle of an odd stage takes the third.
+    /// </summary>
+    internal string GetFont()
+    {
+        int count = stage.skin.Columns;
+        int style = count % 2 == 1 && column == count / 2 ? 2 : (column % 2);
+        return StringTable.Lookup(1402532376) + noteStyles[style];
+    }
+
+    private string GetKeyTextureName()
+    {
+        int count = stage.skin.Columns;
+        return StringTable.Lookup(1402506221) + noteStyles[count % 2 == 1 && column == count / 2 ? 2 : (column % 2)];
     }
 }

@@ -61,29 +61,29 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
             effectSprites = new SpriteManager2(true);
             hitAreaSprites = new SpriteManager2(true);
 
-            stageHint = new Sprite(skin.GetTexture(StringTable.Lookup(1402506413), StringTable.Lookup(1402506333), GetSkinTarget()), SpriteType.Stage, Anchor.CentreLeft, Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, Color.White, null);
+            stageHint = new Sprite(skin.GetTexture(StringTable.Lookup(1402506413), StringTable.Lookup(1402506333), GetSkinSource()), SpriteType.Stage, Anchor.CentreLeft, Origin2.Gameplay, new Vector2(0f, GetHitPosition()), 0.62f, true, Color.White, null);
             stageHint.Opacity = 0.9f;
             stageHint.Size = new Vector2(0f, 0.9f);
             stageHint.Scale = 1.6026f;
             stageHint.SetFlipVertical(IsFlipped());
             backgroundSprites.Add(stageHint);
 
-            border = new Sprite(skin.GetTexture(StringTable.Lookup(1402506310), StringTable.Lookup(1402506358), GetSkinTarget()), SpriteType.Stage, Anchor.TopRight, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
+            border = new Sprite(skin.GetTexture(StringTable.Lookup(1402506310), StringTable.Lookup(1402506358), GetSkinSource()), SpriteType.Stage, Anchor.TopRight, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
             // Height is divided by the texture's own dimension and multiplied by 1.6 so the border
             // spans the stage height whatever the texture size.
             border.Size = new Vector2(GetPanelWidth(), GetHeight() / border.TextureHeight * 1.6f);
             overlaySprites.Add(border);
 
-            stageRight = new Sprite(skin.GetTexture(StringTable.Lookup(1402506271), StringTable.Lookup(1402506254), GetSkinTarget()), SpriteType.Stage, Anchor.TopLeft, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
+            stageRight = new Sprite(skin.GetTexture(StringTable.Lookup(1402506271), StringTable.Lookup(1402506254), GetSkinSource()), SpriteType.Stage, Anchor.TopLeft, Origin2.Gameplay, new Vector2(0.05f, GetTop()), 0.8f, true, Color.White, null);
             stageRight.Size = new Vector2(GetPanelWidth(), GetHeight() / stageRight.TextureHeight * 1.6f);
             overlaySprites.Add(stageRight);
 
-            fenvivik.Graphics.pTexture[] bottomTextures = skin.GetTextures(StringTable.Lookup(1402506294), StringTable.Lookup(1402506276), GetSkinTarget());
+            fenvivik.Graphics.pTexture[] bottomTextures = skin.GetTextures(StringTable.Lookup(1402506294), StringTable.Lookup(1402506276), GetSkinSource());
             // The bottom animation is optional: a skin with no frames leaves stageBottom null, and
             // later steps check for that.
             if (bottomTextures != null && bottomTextures.Length != 0)
             {
-                stageBottom = new AnimatedSprite2(bottomTextures, SpriteType.Stage, this.SetAlignment(Anchor.BottomCentre), Origin2.Gameplay, new Vector2(0f, GetBottomOffset()), 0.94f, true, Color.White);
+                stageBottom = new AnimatedSprite2(bottomTextures, SpriteType.Stage, FlipAnchor(Anchor.BottomCentre), Origin2.Gameplay, new Vector2(0f, GetBottomOffset()), 0.94f, true, Color.White);
                 stageBottom.SetFrameDelay(16.66666603088379);
                 stageBottom.Scale = 1.6f;
                 effectSprites.Add(stageBottom);
@@ -91,7 +91,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
 
             if (skin.JudgementLine)
             {
-                judgementLine = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, this.SetAlignment(Anchor.TopLeft), Origin2.Gameplay, new Vector2(0f, GetPanelHeight()), 0.62f, true, skin.GetColour(StringTable.Lookup(1402506699)), null);
+                judgementLine = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, FlipAnchor(Anchor.TopLeft), Origin2.Gameplay, new Vector2(0f, GetHitPosition()), 0.62f, true, skin.GetColour(StringTable.Lookup(1402506699)), null);
                 judgementLine.Opacity = 0.9f;
                 judgementLine.Size = new Vector2(0f, 0.7f);
                 judgementLine.Scale = 1.6026f;
@@ -110,7 +110,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
             warningRight.Size = new Vector2(GetHeight() / warningRight.TextureWidth, 0.27f) * 1.6f;
             overlaySprites.Add(warningRight);
 
-            hitBurst = new AnimatedSprite2((fenvivik.Graphics.pTexture[])null, SpriteType.Stage, Anchor.Centre, Origin2.Gameplay, new Vector2(0f, GetScorePosition(skin.ScorePosition)), 0.998f, true, Color.White);
+            hitBurst = new AnimatedSprite2((fenvivik.Graphics.pTexture[])null, SpriteType.Stage, Anchor.Centre, Origin2.Gameplay, new Vector2(0f, ScaleY(skin.ScorePosition)), 0.998f, true, Color.White);
             hitBurst.SetFrameDelay(50d);
             effectSprites.Add(hitBurst);
 
@@ -118,7 +118,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
             // suffix on the skin name and on the fallback name.
             foreach (string key in new string[] { StringTable.Lookup(1402489514), StringTable.Lookup(1402532432), StringTable.Lookup(1402532442), StringTable.Lookup(1402532476), StringTable.Lookup(1402532516), StringTable.Lookup(1402532423) })
             {
-                noteTextures.Add(key, skin.GetTextures(StringTable.Lookup(1402520975) + key, StringTable.Lookup(1402532376) + key, GetSkinTarget()));
+                noteTextures.Add(key, skin.GetTextures(StringTable.Lookup(1402520975) + key, StringTable.Lookup(1402532376) + key, GetSkinSource()));
             }
 
             if (HasAutoPlayMod())
@@ -135,13 +135,13 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
                 // flipped and the Hidden mod is on, so the covered side follows scroll direction.
                 if (IsFlipped())
                 {
-                    hiddenCover = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 480f), 0.81f, true, Color.Black, null);
-                    hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() + 100f : 200f), 0.81f, true, Color.TransparentWhite, null);
+                    hiddenCover = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetHitPosition() : 480f), 0.81f, true, Color.Black, null);
+                    hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.TopLeft : Anchor.BottomLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetHitPosition() + 100f : 200f), 0.81f, true, Color.TransparentWhite, null);
                 }
                 else
                 {
-                    hiddenCover = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() : 0f), 0.81f, true, Color.Black, null);
-                    hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetPanelHeight() - 100f : 100f), 0.81f, true, Color.TransparentWhite, null);
+                    hiddenCover = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetHitPosition() : 0f), 0.81f, true, Color.Black, null);
+                    hiddenFade = new Sprite(fadeTexture, SpriteType.Stage, hidden ? Anchor.BottomLeft : Anchor.TopLeft, Origin2.Gameplay, new Vector2(0f, hidden ? GetHitPosition() - 100f : 100f), 0.81f, true, Color.TransparentWhite, null);
                 }
                 effectSprites.Add(hiddenCover);
                 effectSprites.Add(hiddenFade);
@@ -185,7 +185,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
 
         if (!headless)
         {
-            hitAreaSprites.Add(new fenvivik.Graphics.Primitives.RectangleF(GetLeft(), GetTop(), stageWidth, GetHeight()));
+            hitAreaSprites.SetClipRectangle(new fenvivik.Graphics.Primitives.RectangleF(GetLeft(), GetTop(), stageWidth, GetHeight()));
             hitAreaSprites.IsBusy = true;
         }
 
@@ -277,5 +277,143 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
     {
         return GetEnumerator();
+    }
+
+    private bool headless;
+    private float height = 480f;
+    private float left;
+    private float originX;
+
+    private void SetOriginX(bool headless) => this.headless = headless;
+    private void SetOriginX(float offset) => originX = offset;
+    private void SetAlignment(float height)
+    {
+        this.height = height;
+        heightScale = height / 480f;
+    }
+    private void SetAlignment(int firstColumn) => startColumn = firstColumn;
+    private void SetAlignment(ManiaStage next) => nextStage = next;
+    private void SetWidth(float left) => this.left = left;
+
+    internal float GetLeft() => left;
+    internal float GetX() => originX;
+    /// <summary>
+    /// A stage shorter than the screen sits at its bottom.
+    /// </summary>
+    internal float GetTop() => 480f - height;
+    internal float GetHeight() => height;
+    internal float GetPanelWidth() => widthScale;
+    internal float GetScaleFactor() => heightScale;
+    internal float GetScale() => widthScale * heightScale;
+    internal bool IsHidden() => headless;
+    internal bool IsFlipped() => skin.UpsideDown;
+    internal SkinSource GetSkinSource() => SkinSource.Skin | SkinSource.Fenvivik;
+    internal ManiaStage GetNextStage() => nextStage;
+    internal IEnumerable<ManiaStage> GetSubStages() => nextStage;
+    internal List<ManiaColumn> Columns => columns;
+
+    /// <summary>
+    /// A y of the 480-high skin layout on this stage, mirrored when the stage is upside down.
+    /// </summary>
+    internal float ScaleY(float y) => GetTop() + (IsFlipped() ? 480f - y : y) * heightScale;
+    internal float GetHitPosition() => ScaleY(skin.HitPosition);
+    internal float GetKeyPosition() => ScaleY(480f);
+    private float GetBottomOffset() => ScaleY(480f);
+
+    /// <summary>
+    /// Top and bottom anchors swap on an upside-down stage.
+    /// </summary>
+    internal Anchor FlipAnchor(Anchor anchor)
+    {
+        if (!IsFlipped())
+            return anchor;
+        switch (anchor)
+        {
+            case Anchor.TopLeft: return Anchor.BottomLeft;
+            case Anchor.TopCentre: return Anchor.BottomCentre;
+            case Anchor.TopRight: return Anchor.BottomRight;
+            case Anchor.BottomLeft: return Anchor.TopLeft;
+            case Anchor.BottomCentre: return Anchor.TopCentre;
+            case Anchor.BottomRight: return Anchor.TopRight;
+        }
+        return anchor;
+    }
+
+    private int StageCount() => skin.ResolveSplitStages() ? 2 : 1;
+
+    /// <summary>
+    /// This stage's number in the chain, or -1 for the last stage.
+    /// </summary>
+    private int GetStageIndex() => stageNumber < StageCount() - 1 ? stageNumber : -1;
+
+    /// <summary>
+    /// Split stages share the columns, the first taking the odd one.
+    /// </summary>
+    private int GetColumnCount()
+    {
+        int count = StageCount();
+        return count == 1 ? skin.Columns : stageNumber == 0 ? (skin.Columns + 1) / 2 : skin.Columns / 2;
+    }
+
+    private bool HasAutoPlayMod()
+    {
+        fenvivik_common.Mods mods = (fenvivik_common.Mods)Player.ery.ActiveMods;
+        return ModState.HasMod(mods, fenvivik_common.Mods.Hidden) || ModState.HasMod(mods, fenvivik_common.Mods.FadeIn);
+    }
+
+    private void RefreshLayout()
+    {
+        lastTop = GetTop();
+        pendingRefresh = false;
+    }
+
+    /// <summary>
+    /// The key count a beatmap plays with: a key mod wins, then a mania map's circle size, else 4 to 7 keys from a converted map's circle size.
+    /// </summary>
+    internal static int SetWidth(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap, fenvivik_common.Mods mods = fenvivik_common.Mods.None)
+    {
+        for (int keys = 1; keys < modsCache.Length; keys++)
+        {
+            if (ModState.HasMod(mods, modsCache[keys].Value))
+                return keys;
+        }
+        int size = (int)System.Math.Round(beatmap.DifficultyCircleSize);
+        if (beatmap.GetPlayMode() == fenvivik_common.PlayModes.FenvivikMania)
+            return System.Math.Max(1, System.Math.Min(size, 18));
+        return System.Math.Max(4, System.Math.Min(size + 2, 7));
+    }
+
+    /// <summary>
+    /// The mods with the key mod of the beatmap's key count in place of any other key mod.
+    /// </summary>
+    internal static fenvivik_common.Mods GetKeyModFromMapAndMods(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap, fenvivik_common.Mods mods)
+    {
+        int keys = SetWidth(beatmap, mods);
+        mods &= ~fenvivik_common.Mods.KeyMod;
+        return keys < modsCache.Length ? mods | modsCache[keys].Value : mods;
+    }
+
+    private static void InitializeStatics()
+    {
+        modsCache = new System.Nullable<fenvivik_common.Mods>[] { null, fenvivik_common.Mods.Key1, fenvivik_common.Mods.Key2, fenvivik_common.Mods.Key3, fenvivik_common.Mods.Key4, fenvivik_common.Mods.Key5, fenvivik_common.Mods.Key6, fenvivik_common.Mods.Key7, fenvivik_common.Mods.Key8, fenvivik_common.Mods.Key9 };
+    }
+
+    private void DisposeResources(bool disposing)
+    {
+        if (!disposing)
+            return;
+        foreach (SpriteManager2 manager in new SpriteManager2[] { backgroundSprites, overlaySprites, effectSprites, hitAreaSprites })
+            manager?.Dispose();
+        nextStage?.Dispose();
+    }
+
+    /// <summary>
+    /// Sets the active state of the column under a playfield x (0..512 spread over the columns).
+    /// </summary>
+    internal void UpdateColumns(Vector2 position, bool active)
+    {
+        int column = (int)(position.X / (512f / columns.Count));
+        if (column >= 0 && column < columns.Count)
+            columns[column].isActive = active;
     }
 }

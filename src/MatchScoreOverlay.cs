@@ -74,4 +74,48 @@ internal sealed class MatchScoreOverlay : IDisposable
     public void Dispose()
     {
     }
+
+    /// <summary>
+    /// Both bars follow their team's total (or mean accuracy); the star turns to the leading
+    /// team's colour.
+    /// </summary>
+    internal void UpdateScores()
+    {
+        double red = 0, blue = 0, redAcc = 0, blueAcc = 0;
+        int redCount = 0, blueCount = 0;
+        foreach (PlayerSlotDisplay slot in multiplayerMode.playerList)
+        {
+            if (slot == null)
+                continue;
+            double acc = slot.Player != null ? slot.Player.GetAccuracy() : 0;
+            if (slot.cyq() == SlotTeams.Red)
+            {
+                red += slot.Score;
+                redAcc += acc;
+                redCount++;
+            }
+            else if (slot.cyq() == SlotTeams.Blue)
+            {
+                blue += slot.Score;
+                blueAcc += acc;
+                blueCount++;
+            }
+        }
+        redAcc = redCount > 0 ? redAcc / redCount : 0;
+        blueAcc = blueCount > 0 ? blueAcc / blueCount : 0;
+        redTeamBar.Update(red, redAcc);
+        blueTeamBar.Update(blue, blueAcc);
+        bool redLeads = accuracyScoring ? redAcc > blueAcc : red > blue;
+        bool blueLeads = accuracyScoring ? blueAcc > redAcc : blue > red;
+        centreSprite.Tint = redLeads ? Color.Red : blueLeads ? Color.Blue : Color.Yellow;
+    }
+
+    internal void Close()
+    {
+        spriteManager.Remove(redTeamLabel);
+        spriteManager.Remove(blueTeamLabel);
+        spriteManager.Remove(centreSprite);
+        spriteManager.Remove(centrePulseSprite);
+        Dispose();
+    }
 }

@@ -44,4 +44,30 @@ internal partial class MenuSection : IDisposable
         if (Container != null)
             Container.Dispose();
     }
+
+    /// <summary>
+    /// Places the slot's sprites below the ones before it, each row Offset further down.
+    /// </summary>
+    internal void AddSlot(MatchSlot slot)
+    {
+        Vector2 at = Position + Offset * Items.Count;
+        Items.Add(slot);
+        slot.Avatar = this;
+        foreach (Sprite s in slot.Sprites)
+            s.Velocity += at;
+        Container.Add<Sprite>(slot.Sprites);
+        if (Selected == null)
+            Selected = slot;
+    }
+
+    internal void SetSlot(MatchSlot slot)
+    {
+        foreach (MatchSlot old in Items)
+            foreach (Sprite s in old.Sprites)
+                Container.Remove(s);
+        Items.Clear();
+        Selected = null;
+        if (slot != null)
+            AddSlot(slot);
+    }
 }

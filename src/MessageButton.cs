@@ -11,17 +11,17 @@ internal sealed class MessageButton : DisposableNode
     /// </summary>
     public MessageButton(FenvivikString message, Color colour, EventHandler handler = null) : this(LocalisationManager.GetString(message), colour, handler)
     {
-        jll(message.ToString());
+        SetKeywords(message.ToString());
     }
     public MessageButton(string message, Color colour, EventHandler handler = null)
     {
         // Size is fixed at 244 by 20 before the selector is built, because the selector takes its
         // size from jll().
-        jlm(new Vector2(244f, 20f));
-        arrowSelector = new ArrowSelector(message, new Vector2(0f, 0f), jll(), 1f, colour, handler, false, false, new float?(12f), true);
+        SetSize(new Vector2(244f, 20f));
+        arrowSelector = new ArrowSelector(message, new Vector2(0f, 0f), GetSize(), 1f, colour, handler, false, false, new float?(12f), true);
         // Adds the selector's sprites to this node, so they are drawn with it.
         Sprite.Add<Sprite>(arrowSelector.Sprites);
-        jll(message);
+        SetKeywords(message);
     }
     private ArrowSelector arrowSelector;
 }

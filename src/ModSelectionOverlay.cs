@@ -18,7 +18,7 @@ internal sealed partial class ModSelectionOverlay : FadeOverlay
 		modFlags = flags;
 		titleText = new TextSprite(string.Empty, 30f, new Vector2(0f, this.bottomOffset - 20f), Vector2.Zero, 0.94f, true, Color.White, true) { Field = SpriteType.Overlay };
 		this.overlayContainer.Add(titleText);
-		this.titleText.Alignment = Anchor.Centre;
+		this.titleText.Alignment = DrawLayer.Centre;
 		// Each section advances bottomOffset so the following headers and selectors stack below
 		// what came before.
 		this.bottomOffset += this.titleText.MeasureText().Y + 35f;
@@ -109,5 +109,53 @@ internal sealed partial class ModSelectionOverlay : FadeOverlay
 		this.bottomOffset += 60f;
 		this.AddButton(LocalisationManager.GetString((FenvivikString)240), Color.OrangeRed, new EventHandler(OnApply), false, false, true);
 		this.AddButton(LocalisationManager.GetString((FenvivikString)224), Color.Gray, new EventHandler(this.OnCancel), true, false, true);
+	}
+
+	/// <summary>
+	/// Where a selector sits: rows under the three headers, 90 units between columns.
+	/// </summary>
+	private Vector2 GetModLabel(int row, int column)
+	{
+		return new Vector2(150f + column * 90f, contentTop + row * 84f + 10f);
+	}
+
+	private void AddModSelector(ModSelector selector)
+	{
+		selectors[selector.ModList[0]] = selector;
+		foreach (Mods mod in selector.ModList)
+			if (ModState.IsActive(mod))
+			{
+				selector.ActiveMods = mod;
+				break;
+			}
+		foreach (Sprite s in selector.ModSprites)
+			s.Parent = selector;
+		selector.SelectionChanged += delegate { hasChanges = true; };
+		selector.UpdateSprites();
+		this.overlayContainer.Add<Sprite>(selector.ModSprites);
+	}
+
+	/// <summary>
+	/// The chosen mods replace those the selectors offer; other mods are kept.
+	/// </summary>
+	private void OnApply(object sender, EventArgs e)
+	{
+		if (hasChanges)
+		{
+			Mods mods = (Mods)ModState.CurrentMods;
+			foreach (ModSelector selector in selectors.Values)
+			{
+				foreach (Mods mod in selector.ModList)
+					mods &= ~mod;
+				mods |= selector.ActiveMods;
+			}
+			ModState.CurrentMods = mods;
+		}
+		Close();
+	}
+
+	private void OnCancel(object sender, EventArgs e)
+	{
+		hasChanges = false;
 	}
 }

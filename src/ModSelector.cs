@@ -60,6 +60,13 @@ internal sealed partial class ModSelector
         public static readonly ModCache Instance = new ModCache();
         public static EventHandler ClickHandler;
         public static Action<Sprite> ApplyModSprite;
+
+        internal void lsf(object sender, EventArgs e)
+        {
+            ModSelector selector = ((Sprite)sender).Parent as ModSelector;
+            if (selector != null)
+                selector.Cycle();
+        }
     }
 
     internal List<Sprite> ModSprites = new List<Sprite>();
@@ -70,5 +77,39 @@ internal sealed partial class ModSelector
     private sealed class ModHolder
     {
         public Mods Mod;
+    }
+
+    /// <summary>
+    /// A click moves to the next mod of the list; after the last one the selector is off again.
+    /// </summary>
+    internal void Cycle()
+    {
+        int index = ActiveMods == Mods.None ? -1 : ModList.IndexOf(ActiveMods);
+        ActiveMods = index + 1 < ModList.Count ? ModList[index + 1] : Mods.None;
+        UpdateSprites();
+        SelectionChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// The active mod's icon shows fully with the star behind it; when off, the first icon shows dimmed.
+    /// </summary>
+    internal void UpdateSprites()
+    {
+        foreach (Sprite s in ModSprites)
+        {
+            if (s == starSprite)
+                continue;
+            bool shown = ActiveMods == Mods.None ? s.Variant == (int)ModList[0] : s.Variant == (int)ActiveMods;
+            s.Tint = Color.White;
+            s.FadeTo(shown ? (ActiveMods == Mods.None ? 0.5f : 1f) : 0f, 100, EasingType.None);
+            s.IsClickable = shown;
+        }
+        starSprite.FadeTo(ActiveMods == Mods.None ? 0f : 0.6f, 100, EasingType.None);
+    }
+
+    private void lsa(object sender, EventArgs e)
+    {
+        Sprite sprite = (Sprite)sender;
+        sprite.Transformations.Add(new Transformation(TransformType.Scale, 1.1f, 1f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 200, EasingType.Out));
     }
 }

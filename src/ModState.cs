@@ -30,4 +30,13 @@ internal static class ModState
             return Math.Max(1, (int)Math.Round(beatmap.DifficultyCircleSize));
         return 7;
     }
+
+    /// <summary>
+    /// Keeps only the speed mods (the rest have no meaning outside play) and tells the listeners.
+    /// </summary>
+    internal static void nrf()
+    {
+        CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)((Mods)CurrentMods & (Mods.DoubleTime | Mods.HalfTime | Mods.Nightcore));
+        modChanged?.Invoke(null, (Mods)CurrentMods);
+    }
 }

@@ -5,6 +5,6 @@ internal sealed class NonInteractiveSprite : MetaAiRuleset
     /// </summary>
     public NonInteractiveSprite()
     {
-        dcs = false;
+        isActive = false;
     }
 }

@@ -194,4 +194,71 @@ internal sealed partial class OnlineLobbyOverlay : fenvivik.Framework.GameCompon
         }
         base.Update();
     }
+
+    private static bool IsDownloading(FileDownloader download) => download.Parent == DownloadStatus.Downloading;
+
+    /// <summary>
+    /// Previews are silent during play and while a beatmap is being imported.
+    /// </summary>
+    private static bool IsPreviewBlocked() => fenvivik.GameBase.Mode == fenvivik.FenvivikModes.Play || fenvivik.GameBase.Mode == fenvivik.FenvivikModes.BeatmapImport;
+
+    /// <summary>
+    /// Ends the preview and lets the main track play again.
+    /// </summary>
+    internal static void StopPreview()
+    {
+        if (previewAudio == null)
+            return;
+        previewAudio.Dispose();
+        previewAudio = null;
+        if (TimingHelper.IsPaused())
+            TimingHelper.TogglePause();
+    }
+
+    /// <summary>
+    /// Shows the panel with the entry as the one in focus.
+    /// </summary>
+    internal void Show(BeatmapEntry entry)
+    {
+        currentScreen = entry;
+        Show(true);
+    }
+
+    internal void Show() => Show(false);
+
+    /// <summary>
+    /// Fades the panel in; instant skips the fade.
+    /// </summary>
+    internal void Show(bool instant)
+    {
+        if (panel.FrontBuffer.Opacity >= 1f && !instant)
+            return;
+        panel.SetAlpha(1f);
+        spriteManager.Opacity = 1f;
+        foreach (Sprite sprite in new[] { background, accentBar })
+            sprite.FadeIn(instant ? 0 : 200);
+    }
+
+    internal void Hide()
+    {
+        if (spriteManager.Opacity <= 0f)
+            return;
+        panel.SetAlpha(0f);
+        spriteManager.Opacity = 0f;
+    }
+
+    /// <summary>
+    /// Folds the panel away at once, dropping the entry in focus.
+    /// </summary>
+    private void Collapse()
+    {
+        currentScreen = null;
+        Hide();
+    }
+
+    internal void Draw()
+    {
+        spriteManager.Draw();
+        panel.Draw();
+    }
 }

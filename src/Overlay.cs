@@ -42,6 +42,20 @@ internal sealed partial class Overlay : IDisposable
 
     internal static bool isPlayerReady = false;
 
+    internal static bool Enabled = true;
+    internal static bool ShowSubtitles;
+    internal static int IdleTime;
+
+    internal static void SetEnabled(bool enabled)
+    {
+        Enabled = enabled;
+    }
+
+    internal static void SetSubtitles(bool show)
+    {
+        ShowSubtitles = show;
+    }
+
     internal List<TimelineItem>[] LeftColumns;
     internal List<TimelineItem>[] RightColumns;
 
@@ -149,5 +163,86 @@ internal sealed partial class Overlay : IDisposable
         onHide = null;
         // Clears the static Current so nothing keeps pointing at a disposed overlay.
         Overlay.Current = null;
+    }
+
+    internal IEnumerable<PlaybackPoint> Samples => Entries;
+
+    /// <summary>
+    /// Base depth of a storyboard layer: background lowest, foreground highest.
+    /// </summary>
+    internal static float GetDepth(LayerType layer)
+    {
+        return 0.1f + (int)layer * 0.2f;
+    }
+
+    private void Initialize()
+    {
+        Items = new List<BreakPeriod>();
+        Markers = new List<TimelineItem>();
+        Entries = new List<PlaybackPoint>();
+        PrimaryLayer = new SpriteManager2(true);
+        SecondaryLayer = new SpriteManager2(true);
+        TertiaryLayer = new SpriteManager2(true);
+    }
+
+    private static void ApplyArrowScale(Drawable2 sprite, float arrowScale)
+    {
+        sprite.Scale = arrowScale;
+    }
+
+    /// <summary>
+    /// A storyboard event or sample joins the overlay; its sprite goes on its layer's sprites.
+    /// </summary>
+    internal void Add(TimelineItem item)
+    {
+        PlaybackPoint sample = item as PlaybackPoint;
+        if (sample != null)
+        {
+            if (!Entries.Contains(sample))
+                Entries.Add(sample);
+            return;
+        }
+        if (Markers.Contains(item))
+            return;
+        Markers.Add(item);
+        Markers.Sort();
+        if (item.Sprite != null)
+            (item.Group == LayerType.Foreground ? TertiaryLayer : item.Group == LayerType.Background ? PrimaryLayer : SecondaryLayer).Add(item.Sprite);
+    }
+
+    internal void Remove(TimelineItem item)
+    {
+        PlaybackPoint sample = item as PlaybackPoint;
+        if (sample != null)
+        {
+            Entries.Remove(sample);
+            return;
+        }
+        Markers.Remove(item);
+        if (item.Sprite != null)
+        {
+            PrimaryLayer.Remove(item.Sprite);
+            SecondaryLayer.Remove(item.Sprite);
+            TertiaryLayer.Remove(item.Sprite);
+        }
+    }
+
+    /// <summary>
+    /// Per-frame update of the storyboard layers.
+    /// </summary>
+    internal void ebc()
+    {
+        IsActive = Markers.Count > 0 || Entries.Count > 0;
+    }
+
+    internal void qpp()
+    {
+        PrimaryLayer.Draw();
+    }
+
+    internal void ebb()
+    {
+        SecondaryLayer.Draw();
+        TertiaryLayer.Draw();
     }
 }

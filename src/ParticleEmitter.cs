@@ -29,6 +29,7 @@ internal sealed class ParticleEmitter : HitObjectFactory
     internal override TimedHitObject CreateSlider(Vector2 position, int startTime, bool newCombo, HitObjectSoundType soundType, CurveType curveType, int repeatCount, double length, List<Vector2> points, List<HitObjectSoundType> soundTypes, int comboOffset, HitObjectItem sampleSet, HitObjectItem additionSet, List<HitObjectItem> sampleSets, List<HitObjectItem> additionSets, CustomSet customSet, int volume, string sampleFile)
     {
         CompositeSlider slider = new CompositeSlider(Context, position, startTime, newCombo, soundType, curveType, repeatCount, length, points, soundTypes, sampleNames[count++ % sampleNames.Length]);
+        slider.Recalculate(true);
         return ApplySamples(slider, sampleSet, additionSet, customSet, sampleFile);
     }
 

@@ -15,7 +15,7 @@ internal sealed class PerformanceCalculator : BeatmapDifficultyCalculator
 
     protected override PlayModes PlayMode { get { return PlayModes.CatchTheBeat; } }
 
-    internal override HitObjectManager CreateSkill()
+    internal override HitObjectManager CreateSession()
     {
         return new GameplayHost(false);
     }
@@ -23,7 +23,7 @@ internal sealed class PerformanceCalculator : BeatmapDifficultyCalculator
     protected override bool ModsRequireReload(Mods old)
     {
         // Hard rock causes a change in circle size
-        if ((((int)(Mods)hitObjectManager.ActiveMods ^ (int)old) & (int)Mods.HardRock) > 0)
+        if ((((int)(Mods)CurrentSession.ActiveMods ^ (int)old) & (int)Mods.HardRock) > 0)
         {
             return true;
         }
@@ -33,16 +33,16 @@ internal sealed class PerformanceCalculator : BeatmapDifficultyCalculator
 
     protected override double ComputeDifficulty(Dictionary<string, string> additionalinfo)
     {
-        _objectsByDifficulty = new List<HitObjectTiming>(hitObjects.Count);
+        _objectsByDifficulty = new List<HitObjectTiming>(CalculatedHitObjects.Count);
 
         // Catch radius depends on field ratio and object scale; the small radius used per object
         // is half of it times 0.8, i.e. 0.4 of the big radius.
-        float bigCircleRadius = 305.0f / GameBase.GameField.GetRatio() * hitObjectManager.ScaleMin * 0.7f;
+        float bigCircleRadius = 305.0f / GameBase.GameField.GetRatio() * CurrentSession.ScaleMin * 0.7f;
         float smallCircleRadius = bigCircleRadius / 2;
-        (hitObjectManager as GameplayHost).SetCircleSizeCalc(bigCircleRadius);
+        (CurrentSession as GameplayHost).SetCircleSizeCalc(bigCircleRadius);
         smallCircleRadius *= 0.8f;
 
-        foreach (HitObject2 hobject in hitObjects)
+        foreach (HitObject2 hobject in CalculatedHitObjects)
         {
             // Spinners and animated hit circles are left out of difficulty and of the object
             // count.
@@ -68,7 +68,7 @@ internal sealed class PerformanceCalculator : BeatmapDifficultyCalculator
         if (additionalinfo != null)
         {
             additionalinfo.Add(StringTable.Lookup(1402513243), starRating.ToString(StringTable.Lookup(1402523619), GameBase.NumberFormat));
-            double overlap = hitObjectManager.PreEmpt / timeOverlap;
+            double overlap = CurrentSession.PreEmpt / RateMultiplier;
             // The ratio is mapped piecewise at 1200: e.g. 1500 gives -(1500 - 1800) / 120 = 2.5,
             // and 900 gives -(900 - 1200) / 150 + 5 = 7.
             additionalinfo.Add(StringTable.Lookup(1402513233), ((overlap > 1200.0 ? -(overlap - 1800) / 120.0 : -(overlap - 1200) / 150.0 + 5)).ToString(StringTable.Lookup(1402523619), GameBase.NumberFormat));
@@ -76,5 +76,33 @@ internal sealed class PerformanceCalculator : BeatmapDifficultyCalculator
         }
 
         return starRating;
+    }
+
+    public static Mods GetRelevantMods()
+    {
+        return Mods.HardRock | Mods.HalfTime | Mods.DoubleTime | Mods.Easy;
+    }
+
+    /// <summary>
+    /// Each object's strain builds on the one before it; false when there is nothing to rate.
+    /// </summary>
+    private bool ComputeDifficultyInternals()
+    {
+        if (_objectsByDifficulty.Count == 0)
+            return false;
+        for (int i = 1; i < _objectsByDifficulty.Count; i++)
+            _objectsByDifficulty[i].CalculateStrain(_objectsByDifficulty[i - 1], RateMultiplier);
+        return true;
+    }
+
+    /// <summary>
+    /// The interval peaks of the strains (400 ms of real time each), highest first, weighted 1, 0.9, 0.81...
+    /// </summary>
+    private double ComputeRunningDifficultyInternals()
+    {
+        List<double[]> strains = new List<double[]>(_objectsByDifficulty.Count);
+        foreach (HitObjectTiming h in _objectsByDifficulty)
+            strains.Add(new double[] { h.Start, h.Speed });
+        return BeatmapDifficultyCalculatorFenvivik.WeightedPeaks(strains, 400 * RateMultiplier, HitObjectTiming.SpeedFactor);
     }
 }

@@ -44,4 +44,16 @@ internal sealed class PlaybackPoint : TimelineItem, IComparable<PlaybackPoint>
     {
         return Time.CompareTo(other.Time);
     }
+
+    internal override void SetStartTime(int time)
+    {
+        Time = time;
+    }
+
+    /// <summary>
+    /// A playback point has no length, so only its start can move.
+    /// </summary>
+    internal override void SetEndTime(int time)
+    {
+    }
 }

@@ -24,6 +24,10 @@ internal partial class Player : ContainerComponent
     /// </summary>
     internal static HitObjectManager ery;
     internal static bool eoj;
+    /// <summary>
+    /// How the play is driven; the intro colours only show in a normal or control play.
+    /// </summary>
+    internal ann erp = ann.Normal;
     internal static bool eom;
     internal static bool eon;
     internal static Vector2 PrimaryOffset;
@@ -56,6 +60,14 @@ internal partial class Player : ContainerComponent
     internal double Health = 200;
     internal const double MaxHealth = 200;
     private int lastUpdateTime;
+    /// <summary>
+    /// The play's scoreboard layer, which the match screens show and keep over plays.
+    /// </summary>
+    internal static ScoreBoard epg = new ScoreBoard();
+    private bool[] held = new bool[2];
+    private ScoreDisplay scoreDisplay;
+    private DigitSprite comboDisplay;
+    private ScoreCounterView healthBar;
 
     internal static PlayModes GetCurrentMode()
     {
@@ -87,7 +99,14 @@ internal partial class Player : ContainerComponent
         spriteManagerFlashlight = new SpriteManager2(true);
         spriteManagerWidescreen = new SpriteManager2(true);
         scoreManager = new ScoreLayers { HudSprites = spriteManagerScore, BackgroundSprites = BackgroundSpriteManager, ForegroundSprites = spriteManagerOverlay };
+        // A map made for one mode plays in it; a standard map plays in the mode chosen.
+        if (BeatmapManager.GetCurrent() != null)
+            playMode = BeatmapManager.GetCurrent().GetEffectivePlayMode();
         playfield = CreatePlayfield();
+        scoreDisplay = new ScoreDisplay(spriteManagerScore);
+        comboDisplay = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontScore, SkinResources.DefaultSkin.FontScoreOverlap, SpriteType.Default, Anchor.BottomLeft, Origin2.Game, new Vector2(4f, 476f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        spriteManagerScore.Add(comboDisplay);
+        healthBar = new ScoreCounterView(spriteManagerHealth);
         Load();
         base.Initialize();
     }
@@ -122,6 +141,11 @@ internal partial class Player : ContainerComponent
             objectManager.SetBeatmap(beatmap, (Mods)ModState.CurrentMods);
             objectManager.LoadSection(BeatmapSection.HitObjects, false);
             objectManager.UpdateVariables();
+            if (objectManager.Renderer != null)
+            {
+                foreach (HitObject2 h in objectManager.HitObjects)
+                    objectManager.Renderer.Add(h.Decorations);
+            }
         }
         CurrentScore = NewScore(beatmap);
         CurrentScore.Mods = (Mods)ModState.CurrentMods;
@@ -137,7 +161,7 @@ internal partial class Player : ContainerComponent
 
     private static Score NewScore(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap)
     {
-        string name = (string)ConfigBindings.Username;
+        string name = (string)ConfigBindings.UserName;
         switch (playMode)
         {
             case PlayModes.Taiko:
@@ -171,15 +195,47 @@ internal partial class Player : ContainerComponent
     }
 
     /// <summary>
-    /// A press: by column in taiko and mania, by cursor position otherwise.
+    /// A press: by column in mania, centre (0) or rim (1) in taiko, by cursor position otherwise.
     /// </summary>
     internal HitResult Press(int column, Vector2 position)
     {
         if (IsPaused || objectManager == null)
             return HitResult.None;
         if (playMode == PlayModes.FenvivikMania || playMode == PlayModes.Taiko)
-            return objectManager.HitColumn(playMode == PlayModes.Taiko ? 0 : column, OnJudged);
+            return objectManager.HitColumn(playMode == PlayModes.Taiko ? column & 1 : column, OnJudged);
         return objectManager.HitAt(position, OnJudged);
+    }
+
+    /// <summary>
+    /// Turns held buttons into presses and releases: a mania column per bound key, the two buttons
+    /// (or the keys standing in for them) otherwise; the cursor path is kept for the score.
+    /// </summary>
+    private void PollInput()
+    {
+        int count = playMode == PlayModes.FenvivikMania && objectManager.Scoring != null ? Math.Min(objectManager.Scoring.Columns.Count, KeyBindings.PrimaryKeys.Length) : 2;
+        if (held.Length < count)
+            held = new bool[count];
+        for (int column = 0; column < count; column++)
+        {
+            bool down = playMode == PlayModes.FenvivikMania ? InputState.pressedKeys.Contains(KeyBindings.PrimaryKeys[column]) : column == 0 ? InputState.LeftButton : InputState.RightButton;
+            if (down && !held[column])
+                Press(column, InputState.gamefieldPosition);
+            else if (!down && held[column])
+                Release(column);
+            held[column] = down;
+        }
+        if (CurrentScore.CursorPath.Count == 0 || CurrentScore.CursorPath[CurrentScore.CursorPath.Count - 1] != InputState.gamefieldPosition)
+            CurrentScore.CursorPath.Add(InputState.gamefieldPosition);
+    }
+
+    /// <summary>
+    /// A release of a mania column, which ends a hold.
+    /// </summary>
+    internal HitResult Release(int column)
+    {
+        if (IsPaused || objectManager == null || playMode != PlayModes.FenvivikMania)
+            return HitResult.None;
+        return objectManager.ReleaseColumn(column, OnJudged);
     }
 
     public override void Update()
@@ -187,10 +243,12 @@ internal partial class Player : ContainerComponent
         if (!IsPaused && IsPlaying && objectManager != null)
         {
             int now = TimingHelper.CurrentTime;
+            PollInput();
             objectManager.UpdateHitObjects(OnJudged);
             // A slow drain between objects keeps health meaningful on long maps.
             Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005);
             lastUpdateTime = now;
+            UpdateHud();
             if (Health <= 0 && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)
             {
                 isFailed = true;
@@ -214,6 +272,25 @@ internal partial class Player : ContainerComponent
             ResourceCache.Add(CurrentScore);
             GameBase.ChangeMode(FenvivikModes.Rank, false);
         }
+    }
+
+    /// <summary>
+    /// Score, accuracy, combo and the health bar follow the current score.
+    /// </summary>
+    private void UpdateHud()
+    {
+        scoreDisplay.Update(CurrentScore.TotalScore, CurrentScore.GetAccuracy());
+        comboDisplay.SetText(CurrentScore.CurrentCombo > 0 ? CurrentScore.CurrentCombo + "x" : string.Empty);
+        healthBar.Elapsed = Health / MaxHealth;
+        healthBar.UpdateLayout();
+    }
+
+    /// <summary>
+    /// Taiko and mania need no cursor, so it stays hidden there unless shown on purpose.
+    /// </summary>
+    internal bool __n6c2252695667ca0b57f7f270()
+    {
+        return (playMode == PlayModes.Taiko || playMode == PlayModes.FenvivikMania) && !IsCursorShown;
     }
 
     internal void TogglePause()
@@ -267,8 +344,16 @@ internal partial class Player : ContainerComponent
             BackgroundSpriteManager.Draw();
         if (objectManager != null && objectManager.Renderer != null)
             objectManager.Renderer.Draw();
+        if (objectManager != null && objectManager.Scoring != null && objectManager.Scoring.backgroundSprites != null)
+        {
+            objectManager.Scoring.backgroundSprites.Draw();
+            objectManager.Scoring.effectSprites.Draw();
+            objectManager.Scoring.overlaySprites.Draw();
+        }
         if (UiSpriteManager != null)
             UiSpriteManager.Draw();
+        spriteManagerHealth?.Draw();
+        spriteManagerScore?.Draw();
     }
 
     protected override void Dispose(bool disposing)
@@ -282,6 +367,26 @@ internal partial class Player : ContainerComponent
         if (Current == this)
             Current = null;
         base.Dispose(disposing);
+    }
+
+    internal sealed class ScoreBoard : IDisposable
+    {
+        internal SpriteManager2 azf = new SpriteManager2(true);
+        /// <summary>
+        /// Whether the scoreboard shows.
+        /// </summary>
+        internal bool azb = true;
+
+        internal void qim()
+        {
+            if (azb)
+                azf.Draw();
+        }
+
+        public void Dispose()
+        {
+            azf.Dispose();
+        }
     }
 
     protected sealed class PlayLoader

@@ -22,4 +22,12 @@ internal partial class PlayerSlotDisplay : MatchSlot
 		Sprites.Add((Sprite)Avatar2);
 		__n36426544c756859804be4b7b();
 	}
+
+	/// <summary>
+	/// The avatar fades in once its image has loaded.
+	/// </summary>
+	private void __n36426544c756859804be4b7b()
+	{
+		Avatar2.SetLoadedCallback(() => Avatar2.FadeIn(300));
+	}
 }

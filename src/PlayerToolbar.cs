@@ -46,10 +46,29 @@ internal sealed partial class PlayerToolbar
         Items.Add(accent);
 
         // Grey tint is the unselected icon colour.
-        icon = new GlyphSprite(m.Kind, 18f, new Vector2(20f, 20f)) { Tint = new Color(153, 153, 153) };
+        icon = new GlyphSprite((IconType)m.Kind, 18f, new Vector2(20f, 20f)) { Tint = new Color(153, 153, 153) };
         Items.Add(icon);
 
         label = new TextSprite(m.Text, 14f, new Vector2(45f, 20f), 0.5f, true, Color.White) { Origin = Anchor.CentreLeft };
         Items.Add(label);
+    }
+
+    private void OnBackgroundHover(object sender, EventArgs e)
+    {
+        background.FadeTo(1f, 100);
+        accent.FadeTo(1f, 100);
+        icon.FadeColour(Color.White, 100);
+    }
+
+    /// <summary>
+    /// A selected row keeps its highlight.
+    /// </summary>
+    private void OnBackgroundHoverLost(object sender, EventArgs e)
+    {
+        if (selected)
+            return;
+        background.FadeTo(0.01f, 100);
+        accent.FadeTo(0f, 100);
+        icon.FadeColour(new Color(153, 153, 153), 100);
     }
 }

@@ -20,6 +20,7 @@ internal sealed class PlayfieldStage : HitObjectFactory
     internal override TimedHitObject CreateSlider(Vector2 position, int startTime, bool newCombo, HitObjectSoundType soundType, CurveType curveType, int repeatCount, double length, List<Vector2> points, List<HitObjectSoundType> soundTypes, int comboOffset, HitObjectItem sampleSet, HitObjectItem additionSet, List<HitObjectItem> sampleSets, List<HitObjectItem> additionSets, CustomSet customSet, int volume, string sampleFile)
     {
         SliderObject slider = Context is DifficultyRestoringPlayer ? new Slider(Context, position, startTime, newCombo, soundType, curveType, repeatCount, length, points, soundTypes, true) : new SliderObject(Context, position, startTime, newCombo, soundType, curveType, repeatCount, length, points, soundTypes, comboOffset);
+        slider.Recalculate(true);
         if (sampleSets != null)
             slider.SegmentSamples = sampleSets;
         if (additionSets != null)

@@ -5,6 +5,8 @@ using Microsoft.Xna.Framework.Graphics;
 using fenvivik;
 using fenvivik.Graphics.Skinning;
 using fenvivik.Online.Social;
+using fenvivik_common.Bancho.Objects;
+using fenvivik_common.Bancho.Requests;
 using fenvivik_common.Helpers;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
@@ -145,12 +147,12 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         tabGroup = new SelectableGroup(GameBase.ogu, 7, new Vector2(50, 60), 0.98f, false, Color.Crimson, 0, false);
         // The ids are not in row order. Staff has id 3 but is added after Multiplayer, which has
         // id 4. Code that selects a tab by id uses these numbers, not the position in the row.
-        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabCalling), 0, false);
-        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabSpectating), 1, false);
-        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabTag), 2, false);
-        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabMultiplayer), 4, false);
-        tabGroup.__n24524da7313aaf9946fd9df9(LocalisationManager.GetString(FenvivikString.ButtonChatTabStaff), 3, false);
-        tabGroup.ekl(bmw);
+        tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabCalling), 0, false);
+        tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabSpectating), 1, false);
+        tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabTag), 2, false);
+        tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabMultiplayer), 4, false);
+        tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabStaff), 3, false);
+        tabGroup.OnSelectionChanged += bmw;
 
 
         TextSprite FastNotice;
@@ -170,8 +172,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterCountry), fenvivik.Online.Social.UserFilterType.Country, 2, Color.Black, true);
 
         // Applies the filter stored in the config so the panel opens on the last choice.
-        filterSection.rhh(ConfigBindings.UserFilter.Value, true);
-        filterSection.mop(bmr);
+        filterSection.SetSelected(ConfigBindings.UserFilter.Value, true);
+        filterSection.AddChangedHandler(bmr);
 
         channelSettingsToggle = new CheckBox2(LocalisationManager.GetString(FenvivikString.ButtonSettingsChannel), 0.8f, new Vector2(330, 5), 0.98f, false, 0);
         channelSettingsToggle.AddCheckedHandler(bmo);
@@ -238,7 +240,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         // always selected.
         if (tabGroup.ekl(((int)ConfigBindings.UserSortOrder.Value)) == null) tabGroup.ekl(1);
 
-        foreach (Sprite s in tabGroup.ekd)
+        foreach (Sprite s in tabGroup.Sprites)
         {
             s.Opacity = 0;
             s.Parent = StringTable.Lookup(1402550315);
@@ -251,7 +253,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.ekl(bmv); ChannelTabs.nxm(bmt); ChannelTabs.nxk(bmu);
+        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += bmv; ChannelTabs.nxm(bmt); ChannelTabs.nxk(bmu);
         CurrentChannel = bmo(StringTable.Lookup(1402550670), true, false);
         ChannelTabs.ekl(CurrentChannel);
 
@@ -430,15 +432,15 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         // The bounds and opacity are taken again after Update, so the scroller follows the chat
         // background's current size and fade.
         channelScroller.emf(qjf());
-        channelScroller.emg(chatBackground.Opacity);
+        channelScroller.SetAlpha(chatBackground.Opacity);
 
         userScroller.Update();
         userScroller.emf(qiz());
-        userScroller.emg(chatBackground.Opacity);
+        userScroller.SetAlpha(chatBackground.Opacity);
 
         qjz();
 
-        if (bmq())
+        if (IsDialogOpen())
         {
             // Tabs are rebuilt only when more than 400 units of GameBase.ogz have passed since
             // lastTabRefreshTime. This keeps the rebuild from running every frame.
@@ -462,5 +464,429 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         userScroller.Dispose();
         messageScroller.Dispose();
         base.Dispose(disposing);
+    }
+
+    internal static event UserMatcher UserChanged;
+    private static readonly List<ChatChannel> matchChannels = new List<ChatChannel>();
+    private static readonly List<Sprite> messageSprites = new List<Sprite>();
+    private static int shownMessageCount;
+    private static float messageHeight;
+    private static TextBox2 chatInput;
+
+    /// <summary>
+    /// Chat packets: joined channels, listed channels and messages.
+    /// </summary>
+    private static void onPacket(RequestType type, SerializationReader reader)
+    {
+        switch (type)
+        {
+            case RequestType.Server_ChannelJoinSuccess:
+                ChatChannel joined = bmo(reader.ReadString(), false, false);
+                if (GameBase.OnlineStatus == OnlineState.InMatch && Channels2.IndexOf(joined) > 0 && !matchChannels.Contains(joined))
+                    matchChannels.Add(joined);
+                break;
+            case RequestType.Server_ChannelAvailable:
+                bChannel available = new bChannel(reader);
+                if (!ChannelNames.Contains(available.Name))
+                    ChannelNames.Add(available.Name);
+                break;
+            case RequestType.Server_ChannelRevoked:
+                closeChannel(Channels2.Find(c => c.Name == reader.ReadString()), false);
+                break;
+            case RequestType.Server_SendMessage:
+                string sender = reader.ReadString();
+                int senderId = reader.ReadInt32();
+                string target = reader.ReadString();
+                string content = reader.ReadString();
+                if (mutedUsers.Contains(sender))
+                    return;
+                // A message to the user opens a private channel named after its sender.
+                bool isPrivate = target == GameBase.User.GetUsername();
+                ChatChannel channel = Channels2.Find(c => c.Name == (isPrivate ? sender : target)) ?? bmo(isPrivate ? sender : target, false, isPrivate);
+                addMessage(channel, new ChatMessage(senderId > 0 ? BanchoSession.GetUserStats(senderId, true) : null, sender, content, senderId == GameBase.User.UserId ? Color.YellowGreen : Color.LightBlue));
+                break;
+        }
+    }
+
+    private static void addMessage(ChatChannel channel, ChatMessage message)
+    {
+        message.Links = new LinkFormatterResult(message.Content);
+        message.Content = message.Links.Text;
+        lock (channel.members)
+            channel.members.Add(message);
+        lastMessage = message;
+        foreach (string word in highlightWords)
+            if (word.Length > 0 && message.Content.IndexOf(word, StringComparison.OrdinalIgnoreCase) >= 0 && !IsDialogOpen())
+                NotificationHub.Show(message.Sender + StringTable.Lookup(1402489564) + message.Content);
+    }
+
+    /// <summary>
+    /// Joins (or returns) the channel of the name; select makes it the channel shown.
+    /// </summary>
+    private static ChatChannel bmo(string name, bool select, bool isPrivate)
+    {
+        ChatChannel channel = Channels2.Find(c => c.Name == name);
+        if (channel == null)
+        {
+            channel = new ChatChannel(name, isPrivate);
+            Channels2.Add(channel);
+            if (!isPrivate && BanchoSession.IsReady)
+                BanchoSession.Queue(new Request(RequestType.Client_ChannelJoin, name));
+            if (!knownChannelNames.Contains(name))
+                knownChannelNames.Add(name);
+            ChannelTabs?.AddOption(name, channel, false);
+            needsRefresh = true;
+        }
+        if (select && ChannelTabs != null)
+            ChannelTabs.SetSelected(channel, true, false);
+        return channel;
+    }
+
+    private static void closeChannel(ChatChannel channel, bool tellServer)
+    {
+        if (channel == null || Channels2.IndexOf(channel) == 0)
+            return;
+        Channels2.Remove(channel);
+        matchChannels.Remove(channel);
+        if (tellServer && !channel.isPrivate && BanchoSession.IsReady)
+            BanchoSession.Queue(new Request(RequestType.Client_ChannelLeave, channel.Name));
+        TruncatedLabel tab = ChannelTabs?.Labels.Find(l => l.Target == channel);
+        if (tab != null)
+        {
+            ChannelTabs.Labels.Remove(tab);
+            foreach (Sprite sprite in tab.children)
+                OverlayGroup.Remove(sprite);
+        }
+        if (CurrentChannel == channel)
+            bmo(Channels2[0].Name, true, false);
+    }
+
+    /// <summary>
+    /// Leaving a match closes the channels joined for it.
+    /// </summary>
+    internal static void Reset()
+    {
+        foreach (ChatChannel channel in matchChannels.ToArray())
+            closeChannel(channel, true);
+        matchChannels.Clear();
+    }
+
+    internal static void OpenPrivate(string name) => bmo(name, true, true);
+
+    internal static void Toggle() => setMode(currentMode == ControlMode.Chat ? ControlMode.None : ControlMode.Chat);
+
+    private static void setMode(ControlMode mode)
+    {
+        if (mode == currentMode || !IsLoaded)
+            return;
+        lastMode = currentMode;
+        currentMode = mode;
+        float opacity = mode == ControlMode.None ? 0f : 1f;
+        foreach (Sprite sprite in chatSprites())
+            sprite.FadeTo(opacity, 200);
+        chatInput.SetFocus(mode == ControlMode.Chat);
+        needsRefresh = true;
+    }
+
+    private static IEnumerable<Sprite> chatSprites()
+    {
+        foreach (Drawable2 d in OverlayGroup.Items.ToArray())
+            if (d is Sprite sprite && (slidingSprites.Contains(sprite) || Equals(sprite.Parent, StringTable.Lookup(1402550315)) || sprite == discussionToggle || sprite == warningsToggle || sprite == FooterLabel))
+                yield return sprite;
+        foreach (Sprite sprite in ChannelTabs.Sprites)
+            yield return sprite;
+        foreach (Sprite sprite in chatInput.Children)
+            yield return sprite;
+    }
+
+    internal static ControlMode qix() => currentMode;
+
+    /// <summary>
+    /// True while the chat is open over the screen.
+    /// </summary>
+    internal static bool IsDialogOpen() => currentMode != ControlMode.None;
+
+    /// <summary>
+    /// The chat's height at the bottom of the screen, from its number of rows.
+    /// </summary>
+    private static float qja() => visibleRows * 14f + 56f;
+
+    /// <summary>
+    /// Puts the message area in the chat's part of the screen.
+    /// </summary>
+    private void qjb()
+    {
+        layoutMessages();
+        chatInput = new TextBox2(string.Empty, 12, new Vector2(16, 466), GameBase.Window.GetWidth() * 0.8f - 20, 0.98f, false);
+        chatInput.IsOpen = true;
+        foreach (Sprite sprite in chatInput.Children)
+            sprite.Opacity = 0;
+        OverlayGroup.Add(chatInput.Children);
+        KeyboardHandler.AddFilter(onKey);
+        BanchoSession.PacketReceived += onPacket;
+        BanchoSession.gqk(onConnectionChanged);
+    }
+
+    /// <summary>
+    /// F9 opens and closes the chat; Enter in the open chat sends what was typed.
+    /// </summary>
+    private static bool onKey(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key == Microsoft.Xna.Framework.Input.Keys.F9 || key == Microsoft.Xna.Framework.Input.Keys.Escape && currentMode == ControlMode.Chat)
+        {
+            setMode(key == Microsoft.Xna.Framework.Input.Keys.Escape ? ControlMode.None : currentMode == ControlMode.Chat ? ControlMode.None : ControlMode.Chat);
+            return true;
+        }
+        if (key != Microsoft.Xna.Framework.Input.Keys.Enter || currentMode != ControlMode.Chat || string.IsNullOrEmpty(chatInput.Text))
+            return false;
+        string text = chatInput.Text;
+        chatInput.SetText(string.Empty);
+        if (BanchoSession.IsReady && CurrentChannel != null)
+        {
+            BanchoSession.Queue(new Request(RequestType.Client_SendMessage, Request.Serialize(w => { w.Write(CurrentChannel.Name); w.Write(text); })));
+            if (CurrentChannel.isPrivate)
+                addMessage(CurrentChannel, new ChatMessage(GameBase.User, GameBase.User.GetDisplayName(), text, Color.YellowGreen));
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// A new session joins the open channels again.
+    /// </summary>
+    private static void onConnectionChanged()
+    {
+        if (!BanchoSession.IsReady)
+            return;
+        foreach (ChatChannel channel in Channels2)
+            if (!channel.isPrivate)
+                BanchoSession.Queue(new Request(RequestType.Client_ChannelJoin, channel.Name));
+    }
+
+    /// <summary>
+    /// A scroll that stops at the end keeps following new messages.
+    /// </summary>
+    private void qjc() => scrolledToBottom = messageScroller.ScrollOffset.Y >= messageScroller.ScrollLimit - 1;
+
+    private void bmw(object sender, EventArgs e)
+    {
+        ConfigBindings.UserSortOrder.Value = (UserSortMode)(int)((TruncatedLabel)sender).Target;
+        needsRefresh = true;
+    }
+
+    private void bmr(object sender, EventArgs e)
+    {
+        ConfigBindings.UserFilter.Value = (UserFilterType)filterSection.Tag;
+        needsRefresh = true;
+    }
+
+    private void bmo(object sender, bool value) => worldMapShown = value;
+
+    /// <summary>
+    /// The chat's buttons: the status icons pick the status, the toggles switch their setting.
+    /// </summary>
+    private void bmo(object sender, EventArgs e)
+    {
+        if (sender == compactToggle)
+            ConfigBindings.EnableCompactMode.Value = !ConfigBindings.EnableCompactMode.Value;
+        else if (sender == dimToggle)
+            ConfigBindings.EnableBackgroundDim.Value = !ConfigBindings.EnableBackgroundDim.Value;
+        else if (sender == warningsToggle)
+            setMode(currentMode == ControlMode.Playing ? ControlMode.Chat : ControlMode.Playing);
+        else if (sender == discussionToggle)
+            Toggle();
+        else if (sender is Sprite icon && icon.Variant >= 0 && icon.Variant < 4)
+            BanchoSession.UpdateStatus((fenvivik_common.bStatus)icon.Variant, true);
+        else if (sender == dimOverlay)
+            setMode(ControlMode.None);
+    }
+
+    private static void showHint(object sender)
+    {
+        if (sender is Sprite sprite && !string.IsNullOrEmpty(sprite.HoverText))
+            StatusLabel.SetText(sprite.HoverText);
+    }
+
+    private void bms(object sender, EventArgs e) => showHint(sender);
+
+    private void qjp(object sender, EventArgs e) => showHint(sender);
+
+    private void bmx(object sender, EventArgs e) => showHint(sender);
+
+    private void qjo(object sender, EventArgs e) => showHint(sender);
+
+    private void qjn(object sender, EventArgs e) => showHint(sender);
+
+    /// <summary>
+    /// Hovering a sender's name shows who it is.
+    /// </summary>
+    internal static void qjr(object sender, EventArgs e)
+    {
+        if (sender is Sprite sprite && sprite.Parent is LobbyMatchData user)
+            sprite.HoverText = string.Format(LocalisationManager.GetString(FenvivikString.MpSetup_PlayerStats), user.Rank, user.Accuracy, user.PlayCount);
+    }
+
+    private void onHighlightFocusChanged(TextBox2 sender, bool focused)
+    {
+        highlightWords.Clear();
+        highlightWords.AddRange((sender.Text ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+    }
+
+    private void configureHighlightSprite(Sprite sprite)
+    {
+        sprite.Opacity = 0;
+        sprite.Parent = StringTable.Lookup(1402550315);
+    }
+
+    private void bmv(object sender, EventArgs e)
+    {
+        if (sender is TruncatedLabel label && label.Target is ChatChannel channel)
+        {
+            CurrentChannel = channel;
+            shownMessageCount = 0;
+        }
+    }
+
+    /// <summary>
+    /// The row's close box closes the channel shown.
+    /// </summary>
+    private void bmt(object sender, EventArgs e) => closeChannel(CurrentChannel, true);
+
+    private void bmu(object sender, EventArgs e) => setMode(ControlMode.Chat);
+
+    private void bmu() => setMode(ControlMode.None);
+
+    /// <summary>
+    /// Whether the chat may show in the current screen: not during unpaused play.
+    /// </summary>
+    private bool qjk(ControlMode mode) => mode == ControlMode.None || GameBase.Mode != FenvivikModes.Play || Player.IsPaused || !Player.IsPlaying;
+
+    private fenvivik.Graphics.Primitives.RectangleF qiz() => new fenvivik.Graphics.Primitives.RectangleF(GameBase.Window.GetWidth() * 0.8f + 12, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.2f - 14, qja() - 24);
+
+    private fenvivik.Graphics.Primitives.RectangleF qjf() => new fenvivik.Graphics.Primitives.RectangleF(46, 480 - qja() - 14, GameBase.Window.GetWidth() - 50, 14);
+
+    private void onUserScrollerRefresh() => needsRefresh = true;
+
+    private void bnj()
+    {
+        chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), qja()) * 1.6f;
+        headerBar.Size = new Vector2(GameBase.Window.Width, 22);
+        dimOverlay.Size = new Vector2(GameBase.Window.GetWidth(), 320) * 1.6f;
+        layoutMessages();
+    }
+
+    private void layoutMessages() => messageScroller.emf(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.8f - 10, qja() - 40));
+
+    private void qka()
+    {
+        while (pendingActions.Count > 0)
+            pendingActions.Dequeue()();
+    }
+
+    /// <summary>
+    /// New messages of the shown channel become lines of the message area.
+    /// </summary>
+    private void bmz()
+    {
+        if (CurrentChannel == null)
+            return;
+        if (shownMessageCount == 0 && messageSprites.Count > 0)
+        {
+            messageSprites.ForEach(messageScroller.FrontBuffer.Remove);
+            messageSprites.Clear();
+            messageHeight = 0;
+        }
+        lock (CurrentChannel.members)
+        {
+            for (; shownMessageCount < CurrentChannel.members.Count; shownMessageCount++)
+            {
+                ChatMessage message = CurrentChannel.members[shownMessageCount];
+                LinkedText line = new LinkedText(new Vector2(0, messageHeight), 0.97f, 12, message.MaxWidth, message, UserFilter);
+                foreach (Sprite sprite in line.sprites)
+                    sprite.Opacity = currentMode == ControlMode.None ? 0f : 1f;
+                messageSprites.AddRange(line.sprites);
+                messageScroller.FrontBuffer.Add(line.sprites);
+                messageHeight += message.LineHeight + 2;
+            }
+        }
+        messageScroller.SetContentSize(new Vector2(GameBase.Window.GetWidth() * 0.8f, messageHeight));
+        if (scrolledToBottom || lastMessage != null && lastMessage.Author == GameBase.User)
+            messageScroller.qqo();
+    }
+
+    /// <summary>
+    /// The user list: who is online, filtered by the chosen filter and the listeners.
+    /// </summary>
+    private void qkb()
+    {
+        // The open list also follows users coming and going, every two seconds.
+        if (!needsRefresh && (currentMode == ControlMode.None || GameBase.Time - refreshCounter < 2000))
+            return;
+        needsRefresh = false;
+        refreshCounter = GameBase.Time;
+        lock (BanchoSession.Users)
+            matches = new List<LobbyMatchData>(BanchoSession.Users);
+        UserFilterType filter = ConfigBindings.UserFilter.Value;
+        filteredMatches = matches.FindAll(u => (filter != UserFilterType.Friends || u.friend) && (filter != UserFilterType.Country || u.location == GameBase.User.location) && (UserChanged == null || UserChanged(u.Name, u.UserId, null)));
+        switch (ConfigBindings.UserSortOrder.Value)
+        {
+            case UserSortMode.Rank:
+                filteredMatches.Sort((a, b) => (a.Rank == 0 ? int.MaxValue : a.Rank).CompareTo(b.Rank == 0 ? int.MaxValue : b.Rank));
+                break;
+            case UserSortMode.Location:
+                filteredMatches.Sort((a, b) => string.Compare(a.location, b.location, StringComparison.Ordinal));
+                break;
+            default:
+                filteredMatches.Sort((a, b) => string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase));
+                break;
+        }
+        userSprites.Reset(false);
+        for (int i = 0; i < filteredMatches.Count; i++)
+            userSprites.Add(new TextSprite(filteredMatches[i].GetDisplayName(), 11, new Vector2(0, i * 13), 0.98f, true, Color.White) { Opacity = currentMode == ControlMode.None ? 0f : 1f });
+        userScroller.SetContentSize(new Vector2(100, filteredMatches.Count * 13));
+        if (!userScroller.Children.Contains(userSprites))
+            userScroller.Add(userSprites);
+    }
+
+    /// <summary>
+    /// The footer names the channel shown and how many users are online.
+    /// </summary>
+    private void bmy()
+    {
+        if (CurrentChannel == null || CurrentChannel.Name == lastChannelName && matches.Count == lastChannelCount)
+            return;
+        lastChannelName = CurrentChannel.Name;
+        lastChannelCount = matches.Count;
+        FooterLabel.SetText(CurrentChannel.Name + StringTable.Lookup(1402489564) + matches.Count);
+    }
+
+    /// <summary>
+    /// The chat keeps the keyboard while open.
+    /// </summary>
+    private void qjz()
+    {
+        if (currentMode == ControlMode.Chat && !chatInput.IsFocused && InputState.textInputControls.TrueForAll(c => c.Owner == null || !c.Owner.IsFocused))
+            chatInput.SetFocus(true);
+    }
+
+    /// <summary>
+    /// The tabs follow the open channels.
+    /// </summary>
+    private void qjj()
+    {
+        lastTabRefreshTime = GameBase.Time;
+        foreach (ChatChannel channel in Channels2)
+            if (ChannelTabs.Labels.Find(l => l.Target == channel) == null)
+                ChannelTabs.AddOption(channel.Name, channel, false);
+    }
+
+    private void qjm()
+    {
+        if (CurrentChannel != null && ChannelTabs.Labels.Find(l => l.isSelected)?.Target != CurrentChannel)
+            ChannelTabs.ekl(CurrentChannel);
+    }
+
+    private void qkc()
+    {
+        dimOverlay.Opacity = currentMode == ControlMode.Chat && (bool)ConfigBindings.EnableBackgroundDim ? Math.Min(1f, dimOverlay.Opacity + fadeStep * 5) : Math.Max(0f, dimOverlay.Opacity - fadeStep * 5);
     }
 }

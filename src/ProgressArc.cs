@@ -82,4 +82,12 @@ internal sealed partial class ProgressArc : DrawableGameComponent
         {
         }
     }
+
+    private LinearBatch<Vertex2d> batch;
+
+    // StartAngle is measured from the top, clockwise.
+    private float GetStartAngle()
+    {
+        return StartAngle - (float)Math.PI / 2f;
+    }
 }

@@ -20,7 +20,7 @@ internal sealed partial class ProgressLabel : IDisposable
         this.text = new TextSprite(string.Empty, 14f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 240f), 1f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         this.text.Origin = Anchor.Centre;
         this.backgroundManager.Add(new Sprite(TextureLoader.Load(StringTable.Lookup(1402560588), SkinSource.Fenvivik, null), Vector2.Zero, 1f, true, Microsoft.Xna.Framework.Graphics.Color.White));
-        this.indicator = this.AddLabel(new Microsoft.Xna.Framework.Graphics.Color(255, 96, 171));
+        this.indicator = AddLabel(new Microsoft.Xna.Framework.Graphics.Color(255, 96, 171));
         this.indicator.FadeIn(2000);
         // Adds 70 to the indicator's vertical velocity so it drifts down over time.
         this.indicator.Velocity.Y = this.indicator.Velocity.Y + 70f;
@@ -31,5 +31,37 @@ internal sealed partial class ProgressLabel : IDisposable
     public void Dispose()
     {
         this.Dispose(true);
+    }
+
+    /// <summary>
+    /// The loading indicator: the spinner art tinted, centred at the label's height.
+    /// </summary>
+    internal static Sprite AddLabel(Microsoft.Xna.Framework.Graphics.Color colour)
+    {
+        return new Sprite(TextureLoader.Load(StringTable.Lookup(1402540403), SkinSource.Fenvivik, null), SpriteType.Standard, Anchor.Centre, Origin2.Default, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 240f), 1f, true, colour, null);
+    }
+
+    internal void AddLabel(string message)
+    {
+        text.Text = message;
+        spriteManager.Add(text);
+    }
+
+    internal void Draw()
+    {
+        if (!visible)
+            return;
+        backgroundManager.Draw();
+        spriteManager.Draw();
+    }
+
+    private void Dispose(bool disposing)
+    {
+        visible = false;
+        if (disposing)
+        {
+            spriteManager.Dispose();
+            backgroundManager.Dispose();
+        }
     }
 }

@@ -42,7 +42,7 @@ internal sealed partial class MatchInfoPanel
         // the list is 440 pixels high.
         this.listPanel = new SlidingPanel(new Microsoft.Xna.Framework.Rectangle(0, (int)vector.Y, 300, (int)(480f - vector.Y)), Microsoft.Xna.Framework.Vector2.Zero, true, 0f, (MatrixElement)2);
         // The content height starts at zero. It is expected to grow as LoadMatches adds entries.
-        this.listPanel.SetContentDimensions(new Microsoft.Xna.Framework.Vector2(300f, 0f));
+        this.listPanel.SetContentSize(new Microsoft.Xna.Framework.Vector2(300f, 0f));
         // Matches are loaded before the layout pass, so UpdateLayout sees the entries.
         this.LoadMatches();
         this.UpdateLayout();
@@ -58,6 +58,58 @@ internal sealed partial class MatchInfoPanel
             this.IsClickable = true;
             this.AddClickHandler(e);
         }
+    }
+
+    /// <summary>
+    /// One entry per lobby match, open matches first.
+    /// </summary>
+    internal void LoadMatches()
+    {
+        foreach (MatchInfoPanel.MatchEntry entry in this.entries)
+        {
+            this.listPanel.FrontBuffer.Remove(entry);
+        }
+        this.entries.Clear();
+        List<fenvivik.Online.Drawable.LobbyMatch> matches;
+        lock (LobbyScreen.matches)
+        {
+            matches = new List<fenvivik.Online.Drawable.LobbyMatch>(LobbyScreen.matches);
+        }
+        matches.Sort();
+        foreach (fenvivik.Online.Drawable.LobbyMatch match in matches)
+        {
+            MatchInfoPanel.MatchEntry entry = new MatchInfoPanel.MatchEntry(match, new EventHandler(this.onEntryClicked));
+            this.entries.Add(entry);
+            this.listPanel.FrontBuffer.Add(entry);
+        }
+    }
+
+    /// <summary>
+    /// Stacks the entries, the selected match highlighted.
+    /// </summary>
+    internal void UpdateLayout()
+    {
+        float y = 0f;
+        foreach (MatchInfoPanel.MatchEntry entry in this.entries)
+        {
+            entry.Text = entry.Match.match.gameName ?? string.Empty;
+            entry.Tint = entry.Match == this.selectedMatch ? Microsoft.Xna.Framework.Graphics.Color.YellowGreen : Microsoft.Xna.Framework.Graphics.Color.White;
+            entry.Velocity = new Microsoft.Xna.Framework.Vector2(0f, y);
+            y += entry.MeasureText(true).Y;
+        }
+        this.listPanel.SetContentSize(new Microsoft.Xna.Framework.Vector2(300f, y));
+    }
+
+    internal void Draw()
+    {
+        this.listPanel.Draw();
+    }
+
+    private void onEntryClicked(object sender, EventArgs e)
+    {
+        this.selectedMatch = ((MatchInfoPanel.MatchEntry)sender).Match;
+        this.UpdateLayout();
+        LobbyScreen.JoinMatch(this.selectedMatch.match.matchId, string.Empty);
     }
 }
 
@@ -243,6 +295,56 @@ internal partial class MatchSlot : IComparable<MatchSlot>
             return (this.instanceId > c.instanceId) ? 1 : -1;
         }
         return num;
+    }
+
+    /// <summary>
+    /// A slot given no name is empty.
+    /// </summary>
+    internal bool IsOccupied() => this.Name != StringTable.Lookup(1402489724);
+
+    internal fenvivik_common.SlotTeams cyq() => this.team;
+
+    internal void cyr(fenvivik_common.SlotTeams team)
+    {
+        this.team = team;
+        this.Refresh();
+    }
+
+    /// <summary>
+    /// Takes the player's score and, when given, the newest frame's total and pass state.
+    /// </summary>
+    internal void Refresh(Score score, fenvivik_common.Bancho.Objects.bScoreFrame frame)
+    {
+        if (score != null)
+        {
+            this.Player = score;
+            this.Score = score.TotalScore;
+        }
+        if (frame != null)
+        {
+            this.Score = frame.TotalScore;
+            this.passState = frame.pass;
+        }
+        this.Refresh();
+    }
+
+    /// <summary>
+    /// Shows the score, the accuracy or combo the scoring type ranks by, and the team colour.
+    /// </summary>
+    internal void Refresh()
+    {
+        bool occupied = this.IsOccupied();
+        this.LeftLabel.SetText(occupied ? this.Score.ToString() : string.Empty);
+        string right = string.Empty;
+        if (occupied && this.Player != null)
+        {
+            right = this.ScoringType == (fenvivik_common.MatchScoringTypes)1 ? (this.Player.GetAccuracy() * 100f).ToString("0.00") + "%" : this.Player.CurrentCombo + "x";
+        }
+        this.RightLabel.SetText(right);
+        Microsoft.Xna.Framework.Graphics.Color tint = this.team == fenvivik_common.SlotTeams.Blue ? new Microsoft.Xna.Framework.Graphics.Color(0, 40, 120, 150) : this.team == fenvivik_common.SlotTeams.Red ? new Microsoft.Xna.Framework.Graphics.Color(120, 20, 20, 150) : new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 150);
+        // A failed player's slot is greyed.
+        this.Background.Tint = this.passState == false ? new Microsoft.Xna.Framework.Graphics.Color(60, 60, 60, 150) : tint;
+        this.Background.Opacity = this.isEnabled && this.isActive ? 1f : 0.5f;
     }
 }
 
@@ -433,6 +535,16 @@ internal static class TimingValues
     private static double elapsed = 0.0;
 
     internal static int Divisor = 12;
+
+    /// <summary>
+    /// Whether timing playback runs: off while a replay is watched, unless it is an autoplay.
+    /// </summary>
+    internal static bool PlaybackEnabled;
+
+    internal static void SetPlaybackEnabled(bool enabled)
+    {
+        PlaybackEnabled = enabled;
+    }
 }
 
 internal sealed partial class BottomBar
@@ -474,7 +586,7 @@ internal sealed partial class BottomBar
         this.panel = new SlidingPanel(new fenvivik.Graphics.Primitives.RectangleF(left + num3, top + num3, 350f - 2f * num3, num2 - 2f * num3), new Microsoft.Xna.Framework.Vector2(350f - 2f * num3, 0f), true, 0f, (MatrixElement)2)
         {
             ShowScrollbar = false,
-            EnableDragging = false
+            AllowDrag = false
         };
         // The backdrop's depth of h + 0.0002 puts it above the corner sprite, which sits at h +
         // 0.0001. Its size is the panel size scaled by 1.6.
@@ -486,6 +598,36 @@ internal sealed partial class BottomBar
         // The handler subscribes to a static event and so stays attached after this bar is gone,
         // unless it is removed elsewhere.
         PlayfieldState.UserChanged += new PlayfieldState.UserMatcher(this.OnUserChanged);
+    }
+
+    private float chatHeight;
+
+    /// <summary>
+    /// Shows each chat message in the bar's panel, newest at the bottom.
+    /// </summary>
+    internal bool OnUserChanged(string name, int id, ChatMessage message)
+    {
+        if (message == null)
+        {
+            return false;
+        }
+        TextSprite line = new TextSprite(name + ": " + message.Content, 10f, new Microsoft.Xna.Framework.Vector2(0f, this.chatHeight), new Microsoft.Xna.Framework.Vector2(340f, 0f), 0.95f, true, message.TextColor);
+        this.panel.FrontBuffer.Add(line);
+        this.chatHeight += line.MeasureText(true).Y;
+        this.panel.SetContentSize(new Microsoft.Xna.Framework.Vector2(340f, this.chatHeight));
+        this.panel.qqo();
+        if (!this.visible)
+        {
+            this.visible = true;
+            this.panelBackground.FadeIn(200);
+            this.cornerSprite.FadeIn(200);
+        }
+        return true;
+    }
+
+    internal void Draw()
+    {
+        this.panel.Draw();
     }
 }
 
@@ -529,10 +671,10 @@ internal sealed partial class OptionsScreen : FadeOverlay
         while (i <= 18)
         {
             // Levels of 10 and above are labelled differently through the second argument.
-            this.levelDropdown.AddOption(this.GetLevelLabel(i, i >= 10), i);
+            this.levelDropdown.Add(this.GetLevelLabel(i, i >= 10), i);
             this.NextLevel(ref i);
         }
-        this.levelDropdown.AddValueChangedHandler(new EventHandler(this.OnLevelChanged));
+        this.levelDropdown.AddChangedHandler(new EventHandler(this.OnLevelChanged));
         this.levelCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)1156), new Microsoft.Xna.Framework.Vector2((float)(num + 105), (float)num2), 0.8f, false);
         this.levelCheckBox.AddCheckedHandler(new ObjectFlagCallback(this.OnLevelCheckChanged));
         this.overlayContainer.Add(this.levelCheckBox.Sprites);
@@ -540,10 +682,10 @@ internal sealed partial class OptionsScreen : FadeOverlay
         // units (num3).
         num2 = 300;
         this.templateDropdown = new CollapsibleSection(this.overlayContainer, string.Empty, new Microsoft.Xna.Framework.Vector2((float)(num - 65), (float)num2), 150f, 0.8f, false, false);
-        this.templateDropdown.AddOption(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)405), (object)0);
-        this.templateDropdown.AddOption(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)406), (object)1);
-        this.templateDropdown.AddOption(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)407), (object)2);
-        this.templateDropdown.AddValueChangedHandler(new EventHandler(this.OnTemplateChanged));
+        this.templateDropdown.Add(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)405), (object)0);
+        this.templateDropdown.Add(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)406), (object)1);
+        this.templateDropdown.Add(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)407), (object)2);
+        this.templateDropdown.AddChangedHandler(new EventHandler(this.OnTemplateChanged));
         this.templateCheckBox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)1157), new Microsoft.Xna.Framework.Vector2((float)(num + 105), (float)num2), 0.8f, false);
         this.templateCheckBox.AddCheckedHandler(new ObjectFlagCallback(this.OnTemplateCheckChanged));
         this.overlayContainer.Add(this.templateCheckBox.Sprites);
@@ -557,7 +699,7 @@ internal sealed partial class OptionsScreen : FadeOverlay
         this.overlayContainer.Add(this.secondCheckBox.Sprites);
         // The default level is applied after all the handlers and checkboxes exist. Its false
         // argument is passed to SetValue along with it.
-        this.levelDropdown.SetValue(this.defaultLevel, false);
+        this.levelDropdown.SetSelected(this.defaultLevel, false);
     }
 
     protected override void Dispose(bool c)
@@ -565,6 +707,95 @@ internal sealed partial class OptionsScreen : FadeOverlay
         // Settings are saved before the base dispose, while the controls still exist.
         this.SaveSettings();
         base.Dispose(c);
+    }
+
+    private void OnBack(object sender, EventArgs e)
+    {
+        this.Close();
+    }
+
+    /// <summary>
+    /// Key counts past 10 are two stages, shown as their halves.
+    /// </summary>
+    private string GetLevelLabel(int keys, bool split)
+    {
+        return split ? (keys / 2) + "+" + (keys / 2) : keys.ToString();
+    }
+
+    /// <summary>
+    /// Single keys up to 10, then even counts for two stages.
+    /// </summary>
+    private void NextLevel(ref int keys)
+    {
+        keys += keys >= 10 ? 2 : 1;
+    }
+
+    /// <summary>
+    /// The active skin's mania section for the chosen key count, made when the skin has none.
+    /// </summary>
+    private fenvivik.Graphics.Skinning.SkinMania currentMania()
+    {
+        List<fenvivik.Graphics.Skinning.SkinMania> list = SkinResources.ActiveSkin.ManiaSkins;
+        fenvivik.Graphics.Skinning.SkinMania mania = list.Find(m => m.Columns == this.selectedIndex);
+        if (mania == null)
+        {
+            list.Add(mania = new fenvivik.Graphics.Skinning.SkinMania(this.selectedIndex));
+        }
+        return mania;
+    }
+
+    /// <summary>
+    /// Shows the chosen key count's settings without raising their handlers.
+    /// </summary>
+    private void OnLevelChanged(object sender, EventArgs e)
+    {
+        this.selectedIndex = (int)this.levelDropdown.Tag;
+        fenvivik.Graphics.Skinning.SkinMania mania = this.currentMania();
+        this.levelCheckBox.SetChecked(mania.ResolveSplitStages(), true);
+        this.templateDropdown.SetSelected((int)mania.SpecialStyle, true);
+        this.templateCheckBox.SetChecked(mania.JudgementLine, true);
+        this.firstCheckBox.SetChecked(mania.UpsideDown, true);
+        this.secondCheckBox.SetChecked(mania.KeysUnderNotes, true);
+    }
+
+    private void OnLevelCheckChanged(object sender, bool value)
+    {
+        this.currentMania().SetSplitStages(value);
+    }
+
+    private void OnTemplateChanged(object sender, EventArgs e)
+    {
+        this.currentMania().SpecialStyle = (fenvivik.Graphics.Skinning.ManiaSpecialStyle)(int)this.templateDropdown.Tag;
+    }
+
+    private void OnTemplateCheckChanged(object sender, bool value)
+    {
+        this.currentMania().JudgementLine = value;
+    }
+
+    private void OnFirstCheckChanged(object sender, bool value)
+    {
+        this.currentMania().UpsideDown = value;
+    }
+
+    private void OnSecondCheckChanged(object sender, bool value)
+    {
+        this.currentMania().KeysUnderNotes = value;
+    }
+
+    /// <summary>
+    /// Writes the active skin's skin.ini, mania sections included; the built-in skin has no file.
+    /// </summary>
+    private void SaveSettings()
+    {
+        if (SkinResources.SkinFolderPath == SkinResources.SkinsRoot || !System.IO.Directory.Exists(SkinResources.SkinFolderPath))
+        {
+            return;
+        }
+        using (System.IO.StreamWriter writer = new System.IO.StreamWriter(System.IO.Path.Combine(SkinResources.SkinFolderPath, "skin.ini")))
+        {
+            SkinResources.ActiveSkin.SaveFile(writer);
+        }
     }
 }
 
@@ -588,6 +819,17 @@ internal partial class OverlayBase
     {
         this.Container = c;
         this.Initialise();
+    }
+
+    /// <summary>
+    /// The counter's two labels in the skin's score font, added to the container; owners place them.
+    /// </summary>
+    private void Initialise()
+    {
+        this.titleLabel = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontScore, SkinResources.DefaultSkin.FontScoreOverlap, SpriteType.Standard, Anchor.BottomLeft, Origin2.Game, new Microsoft.Xna.Framework.Vector2(0f, 480f), 0.92f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        this.subtitleLabel = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontScore, SkinResources.DefaultSkin.FontScoreOverlap, SpriteType.Standard, Anchor.BottomLeft, Origin2.Game, new Microsoft.Xna.Framework.Vector2(0f, 480f), 0.91f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        this.Container.Add(this.titleLabel);
+        this.Container.Add(this.subtitleLabel);
     }
 }
 
@@ -651,6 +893,53 @@ internal partial class MetaAiRuleset : fenvivik.GameModes.Edit.AiMod.AiModRulese
         this.RunRules();
         this.CompleteRules();
     }
+
+    /// <summary>
+    /// The metadata every difficulty needs: artist, title, creator, difficulty name and audio.
+    /// </summary>
+    protected void RunRules()
+    {
+        fenvivik.GameplayElements.Beatmaps.Beatmap beatmap = this.GetBeatmap();
+        if (!this.isActive || beatmap == null)
+        {
+            return;
+        }
+        if (string.IsNullOrEmpty(beatmap.Artist))
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, @"The artist is missing.");
+        }
+        if (string.IsNullOrEmpty(beatmap.Title))
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, @"The title is missing.");
+        }
+        if (string.IsNullOrEmpty(beatmap.creator))
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, @"The creator is missing.");
+        }
+        if (string.IsNullOrEmpty(beatmap.difficultyName))
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, @"The difficulty name is missing.");
+        }
+        if (string.IsNullOrEmpty(beatmap.audioFilename))
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, @"No audio file is set.");
+        }
+        if (beatmap.previewTime < 0)
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Warning, @"No preview point is set.");
+        }
+    }
+
+    /// <summary>
+    /// Tells the difficulty the star rating puts the map at.
+    /// </summary>
+    protected void CompleteRules()
+    {
+        if (this.isActive)
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Info, @"Difficulty: " + this.difficulty + @".");
+        }
+    }
 }
 
 internal sealed partial class MapsetAiRuleset : fenvivik.GameModes.Edit.AiMod.AiModRuleset
@@ -709,6 +998,110 @@ internal sealed partial class MapsetAiRuleset : fenvivik.GameModes.Edit.AiMod.Ai
     private sealed partial class BeatmapHolder
     {
         public fenvivik.GameplayElements.Beatmaps.Beatmap target;
+    }
+
+    private void ResetChecks()
+    {
+        this.lowestIndex = -1;
+        this.highestIndex = -1;
+        this.timingPointCount = 0;
+        this.breakCount = 0;
+        this.drainTime = 0.0;
+    }
+
+    /// <summary>
+    /// Notes the easiest and hardest difficulty and the longest drain time.
+    /// </summary>
+    private void CheckBeatmap(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap)
+    {
+        int index = this.mapsetBeatmaps.IndexOf(beatmap);
+        double stars = beatmap.DifficultyTomStars(beatmap.GetPlayMode(), (fenvivik_common.Mods)0);
+        if (this.lowestIndex < 0 || stars < this.mapsetBeatmaps[this.lowestIndex].DifficultyTomStars(this.mapsetBeatmaps[this.lowestIndex].GetPlayMode(), (fenvivik_common.Mods)0))
+        {
+            this.lowestIndex = index;
+        }
+        if (this.highestIndex < 0 || stars > this.mapsetBeatmaps[this.highestIndex].DifficultyTomStars(this.mapsetBeatmaps[this.highestIndex].GetPlayMode(), (fenvivik_common.Mods)0))
+        {
+            this.highestIndex = index;
+        }
+        this.drainTime = Math.Max(this.drainTime, beatmap.drainTimeSeconds);
+    }
+
+    /// <summary>
+    /// Uninherited timing points must be the same in every difficulty.
+    /// </summary>
+    private void CompareTimings(fenvivik.GameplayElements.Beatmaps.Beatmap target, fenvivik.GameplayElements.Beatmaps.Beatmap other)
+    {
+        List<TimingPoint> mine = target.timingPoints.FindAll(t => t.IsTimingChange());
+        List<TimingPoint> theirs = other.timingPoints.FindAll(t => t.IsTimingChange());
+        foreach (TimingPoint t in mine)
+        {
+            if (!theirs.Exists(o => Math.Abs(o.time - t.time) < 1.0 && Math.Abs(o.beatLength - t.beatLength) < 0.001))
+            {
+                this.timingPointCount++;
+                this.Report((int)t.time, fenvivik.GameModes.Edit.AiMod.Severity.Warning, @"Timing point differs in " + other.difficultyName + @".");
+            }
+        }
+        if (mine.Count != theirs.Count)
+        {
+            this.timingPointCount++;
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Warning, @"Number of uninherited timing points differs in " + other.difficultyName + @".");
+        }
+    }
+
+    /// <summary>
+    /// Artist, title, source, tags and audio must match across the set.
+    /// </summary>
+    private void CompareMetadata(fenvivik.GameplayElements.Beatmaps.Beatmap target, fenvivik.GameplayElements.Beatmaps.Beatmap other)
+    {
+        string[,] fields = { { @"Artist", target.Artist, other.Artist }, { @"Title", target.Title, other.Title }, { @"Source", target.source, other.source }, { @"Tags", target.Tags, other.Tags }, { @"Audio file", target.audioFilename, other.audioFilename } };
+        for (int i = 0; i < fields.GetLength(0); i++)
+        {
+            if (fields[i, 1] != fields[i, 2])
+            {
+                this.breakCount++;
+                this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, fields[i, 0] + @" differs in " + other.difficultyName + @".");
+            }
+        }
+        if (target.previewTime != other.previewTime)
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Warning, @"Preview point differs in " + other.difficultyName + @".");
+        }
+    }
+
+    /// <summary>
+    /// A set whose drain time is under five minutes needs an Easy or Normal difficulty.
+    /// </summary>
+    private void CheckMapset()
+    {
+        if (this.lowestIndex < 0 || this.drainTime >= 300.0)
+        {
+            return;
+        }
+        if (this.mapsetBeatmaps[this.lowestIndex].GetDifficultyLabel() > fenvivik.GameModes.Edit.AiMod.BeatmapDifficulty.Normal)
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Warning, @"The easiest difficulty is harder than Normal.");
+        }
+    }
+
+    private void ReportResults()
+    {
+        if (this.highestIndex >= 0)
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Info, this.mapsetBeatmaps.Count + @" difficulties, from " + this.mapsetBeatmaps[this.lowestIndex].difficultyName + @" to " + this.mapsetBeatmaps[this.highestIndex].difficultyName + @".");
+        }
+        if (this.timingPointCount + this.breakCount == 0 && this.mapsetBeatmaps.Count > 1)
+        {
+            this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Info, @"Timing and metadata match across the set.");
+        }
+    }
+
+    private sealed partial class BeatmapHolder
+    {
+        public bool IsSameSet(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap)
+        {
+            return beatmap == this.target || this.target != null && (this.target.beatmapSetId > 0 ? beatmap.beatmapSetId == this.target.beatmapSetId : beatmap.folderName == this.target.folderName);
+        }
     }
 }
 
@@ -862,6 +1255,46 @@ internal sealed partial class KeyCounterOverlay : fenvivik.Framework.DrawableGam
         }
         base.Update();
     }
+
+    private sealed partial class KeyCounter
+    {
+        internal int count;
+
+        /// <summary>
+        /// Counters for mouse buttons have no name while mouse buttons are off in play.
+        /// </summary>
+        internal string GetKeyName()
+        {
+            return key >= KeyKind.Mouse1 && !InputState.MouseButtonsAllowed() ? string.Empty : key.ToString();
+        }
+
+        /// <summary>
+        /// A new press counts once and lights the counter in its key or mouse colour; a release dims it.
+        /// </summary>
+        internal void SetPressed(bool pressed)
+        {
+            if (pressed == isPressed)
+                return;
+            isPressed = pressed;
+            background.Tint = pressed ? (key >= KeyKind.Mouse1 ? mouseColour : keyColour) : defaultColour;
+            if (!pressed || keyLabel == null)
+                return;
+            count++;
+            keyLabel.SetText(count.ToString());
+            keyLabel.Opacity = 1f;
+            if (nameText != null)
+                nameText.Opacity = 0f;
+        }
+    }
+
+    private void SetPressed(KeyKind key, bool pressed)
+    {
+        foreach (KeyCounter counter in counters)
+        {
+            if (counter.key == key)
+                counter.SetPressed(pressed);
+        }
+    }
 }
 
 internal static class InviteState
@@ -936,6 +1369,37 @@ internal sealed partial class HitFeedbackOverlay : fenvivik.Framework.DrawableGa
         }
         base.Update();
     }
+
+    private void Initialise()
+    {
+        cursor = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Microsoft.Xna.Framework.Vector2.Zero, 1f, true, new Microsoft.Xna.Framework.Graphics.Color(255, 85, 204), null);
+        spriteManager.Add(cursor);
+        initialised = true;
+        Refresh();
+    }
+
+    /// <summary>
+    /// The cursor path of the current play as points; a spot visited again gets a higher index, so it draws brighter.
+    /// </summary>
+    private void Refresh()
+    {
+        lastUpdateTime = fenvivik.GameBase.Time;
+        points.Clear();
+        if (Player.CurrentScore == null)
+            return;
+        Dictionary<Microsoft.Xna.Framework.Point, PointWithIndex> bySpot = new Dictionary<Microsoft.Xna.Framework.Point, PointWithIndex>();
+        foreach (Microsoft.Xna.Framework.Vector2 position in Player.CurrentScore.CursorPath)
+        {
+            Microsoft.Xna.Framework.Point spot = new Microsoft.Xna.Framework.Point((int)position.X / 4, (int)position.Y / 4);
+            PointWithIndex point;
+            if (bySpot.TryGetValue(spot, out point))
+                point.index++;
+            else
+                points.Add(bySpot[spot] = new PointWithIndex(position));
+        }
+        if (points.Count > 0)
+            cursor.Velocity = points[points.Count - 1].position;
+    }
 }
 
 internal static class UpdateState
@@ -947,6 +1411,27 @@ internal static class UpdateState
     private static string[] files;
 
     private static int retryCount;
+
+    /// <summary>
+    /// Starts an update check unless one is running; a failed check is tried again up to three times.
+    /// </summary>
+    internal static void qoi()
+    {
+        if (isChecking)
+            return;
+        isChecking = true;
+        fenvivik_common.Updater.CommonUpdater.Check((updated, error) =>
+        {
+            isChecking = false;
+            if (error != null && ++retryCount <= 3)
+            {
+                qoi();
+                return;
+            }
+            files = System.Array.ConvertAll(updated, f => f.filename);
+            hasUpdate = files.Length > 0;
+        }, ConfigBindings.ReleaseChannel.Value, System.Threading.ThreadPriority.Lowest);
+    }
 }
 
 internal sealed class ResolutionPreset
@@ -1144,5 +1629,14 @@ internal sealed class ColourBookmarkAction : fenvivik.GameModes.Edit.Records.Boo
     internal ColourBookmarkAction(fenvivik.GameModes.Edit.Records.BookmarkRecord c, fenvivik.GameModes.Edit.Records.Modifier e) : base(c, e)
     {
         this.Type = fenvivik.GameModes.Edit.Records.ActionType.Colour;
+    }
+
+    // A bookmark is a bare time with no colour, so there is nothing to capture or restore.
+    internal override bool IsStorageEmpty() => true;
+
+    internal override bool HasBackupData() => false;
+
+    internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
+    {
     }
 }

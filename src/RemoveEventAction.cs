@@ -32,11 +32,11 @@ internal sealed class RemoveEventAction : EventAction
         {
             case State.Undo:
                 foreach (TimelineItem item in removedObjects)
-                    ActiveManager.DesignStore.AddEvent(item);
+                    ActiveManager.DesignStore.Add(item);
                 break;
             case State.Redo:
                 foreach (TimelineItem item in removedObjects)
-                    ActiveManager.DesignStore.RemoveEvent(item);
+                    ActiveManager.DesignStore.Remove(item);
                 break;
         }
         RefreshEventList();

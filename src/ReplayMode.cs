@@ -21,6 +21,7 @@ internal sealed partial class ReplayMode : DisposableComponent
         InputState.AllowInput = false;
         score.Reset();
         score.Passed = true;
+        winnerBanner = new TeamWinnerBanner(0, null, Microsoft.Xna.Framework.Vector2.Zero, false, fenvivik_common.SlotTeams.Red);
     }
 
     public override void Dispose()
@@ -32,5 +33,10 @@ internal sealed partial class ReplayMode : DisposableComponent
         // Dispose assumes winnerBanner has been set, since it is used without a null check.
         winnerBanner.SetSlot(null);
         base.Dispose();
+    }
+
+    private void ClearSprites()
+    {
+        winnerBanner.Container.Reset(false);
     }
 }

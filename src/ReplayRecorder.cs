@@ -31,4 +31,25 @@ internal static class ReplayRecorder
     {
         public static EventHandler Changed;
     }
+
+    /// <summary>
+    /// Drops what was recorded; without HUD the spectator lists go too.
+    /// </summary>
+    internal static void Reset(bool HUD)
+    {
+        lock (SyncRoot)
+        {
+            Frames.Clear();
+            PendingEvents.Clear();
+            FrameCount = 0;
+            LastScoreFrame = null;
+            IsCapturing = false;
+            completed = false;
+            if (HUD)
+                return;
+            CurrentSession = null;
+            Replays.Clear();
+            CompletedReplays.Clear();
+        }
+    }
 }

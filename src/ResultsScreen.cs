@@ -215,4 +215,29 @@ internal sealed partial class ResultsScreen : FadeOverlay
             }
         }
     }
+
+    private void AddSprite(Sprite sprite)
+    {
+        overlayContainer.Add(sprite);
+    }
+
+    /// <summary>
+    /// A successful answer opens the star rating: the stars fade in and follow the cursor.
+    /// </summary>
+    private void onRankRequestFinished(pWebRequest request, System.Exception e)
+    {
+        if (e != null || string.IsNullOrEmpty(request.ResponseString))
+            return;
+        _starsActive = true;
+        foreach (Sprite star in _stars)
+            star.FadeColour(Color.White, 400);
+    }
+
+    /// <summary>
+    /// The online rank is shown by Update once the submitted score comes back.
+    /// </summary>
+    private void onScoreSubmitted(object score)
+    {
+        _rankReceived = true;
+    }
 }

@@ -72,7 +72,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         spriteManager.Add<Sprite>(rightCheckbox.Sprites);
         rightCheckbox.AddCheckedHandler(new ObjectFlagCallback(fax));
 
-        soundCheckbox.qyw();
+        soundCheckbox.Show();
         markers = new List<Sprite>();
 
         if (TimingHelper.AudioTrack?.IsPlaying() == false)
@@ -180,5 +180,110 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         public static System.EventHandler cachedHandler;
         public static System.Action<Sprite> cachedAction;
         public static readonly HandlerCache Shared = new HandlerCache();
+
+        /// <summary>
+        /// The back button leaves the wizard for the main menu.
+        /// </summary>
+        internal void fbb(object sender, System.EventArgs e)
+        {
+            fenvivik.GameBase.ChangeMode(fenvivik.FenvivikModes.Menu);
+        }
+
+        internal void fbb(Sprite marker)
+        {
+            marker.FadeOut(100);
+        }
+    }
+
+    /// <summary>
+    /// Shows the current offset; with reset, drops the markers and restarts the beat count from now.
+    /// </summary>
+    private void fav(bool reset)
+    {
+        offsetText.Text = ConfigBindings.PreviewDelayMs.Value.ToString();
+        if (!reset || beatLength == 0d)
+            return;
+        clearMarkers = true;
+        waitingForRelease = false;
+        lastBeat = lastSpawnedBeat = (int)(TimingHelper.BeatTime() / beatLength);
+    }
+
+    /// <summary>
+    /// A marker for the beat just spawned: it starts 560 to the right, passes the metronome on its beat
+    /// (leadIn later) and leaves after travelDistance. The right box hides the markers.
+    /// </summary>
+    private void fav()
+    {
+        if (rightCheckbox.Checked)
+            return;
+        int beatTime = (int)(lastSpawnedBeat * beatLength + TimingHelper.FirstBeatOffset());
+        marker = new Sprite(TextureLoader.Load(StringTable.Lookup(1402529392), SkinSource.All, null), SpriteType.Stage, Anchor.Centre, Origin2.Audio, new Vector2(560f, 240f), 0.9f, false, Color.YellowGreen, null);
+        marker.Size = new Vector2(0.1f, 1f);
+        marker.Transformations.Add(new Transformation(new Vector2(560f, 240f), new Vector2(fenvivik.GameBase.Window.GetWidth() - 560f, 240f), beatTime - leadIn, beatTime - leadIn + travelDistance));
+        markers.Add(marker);
+        spriteManager.Add(marker);
+    }
+
+    /// <summary>
+    /// Whole beats only, or every half beat with the left box.
+    /// </summary>
+    private bool qsl(int halfBeat)
+    {
+        return halfBeat % 2 == 0 || leftCheckbox.Checked;
+    }
+
+    /// <summary>
+    /// A tap moves the offset halfway towards the tap's distance from the nearest counted beat.
+    /// </summary>
+    private bool faw(object sender, System.EventArgs e)
+    {
+        if (beatLength == 0d)
+            return false;
+        double time = TimingHelper.BeatTime();
+        double step = leftCheckbox.Checked ? beatLength : beatLength * 2;
+        double error = time - System.Math.Round(time / step) * step;
+        ConfigBindings.PreviewDelayMs.Value += (int)System.Math.Round(error / 2);
+        lastHitTime = (int)time;
+        waitingForRelease = true;
+        fav(false);
+        return true;
+    }
+
+    private bool fav(object sender, System.EventArgs e)
+    {
+        return faw(sender, e);
+    }
+
+    /// <summary>
+    /// Left and right step the offset by one millisecond.
+    /// </summary>
+    private bool fav(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
+    {
+        if (key != Microsoft.Xna.Framework.Input.Keys.Left && key != Microsoft.Xna.Framework.Input.Keys.Right)
+            return false;
+        if (pressed)
+        {
+            ConfigBindings.PreviewDelayMs.Value += key == Microsoft.Xna.Framework.Input.Keys.Left ? -1 : 1;
+            fav(false);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// The sound box turns the metronome clicks on.
+    /// </summary>
+    private void faw(object sender, bool flag)
+    {
+        listening = flag;
+    }
+
+    private void fav(object sender, bool flag)
+    {
+        fav(true);
+    }
+
+    private void fax(object sender, bool flag)
+    {
+        clearMarkers = flag;
     }
 }

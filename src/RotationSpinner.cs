@@ -127,7 +127,9 @@ internal partial class RotationSpinner : SpinnerObject
 
     internal override void Process()
     {
-        ProcessDefault();
+        TrackRotation(InputState.gamefieldPosition, TimingHelper.CurrentTime);
+        if (!IsJudged && TimingHelper.CurrentTime > EndTime)
+            Judge(JudgeSpins());
     }
 
     internal override void ApplyOffset(int offset)
@@ -141,9 +143,12 @@ internal partial class RotationSpinner : SpinnerObject
         return IsInsideDefault();
     }
 
+    /// <summary>
+    /// Clicks don't judge a spinner; only the spins counted by Process do.
+    /// </summary>
     internal override HitResult CheckHit(Vector2 position)
     {
-        return CheckHitDefault(position);
+        return HitResult.None;
     }
 
     /// <summary>
@@ -152,5 +157,82 @@ internal partial class RotationSpinner : SpinnerObject
     internal override void AdjustTime(int time)
     {
         ApplyOffset(time - StartTime);
+    }
+
+    private void LoadSprites()
+    {
+        Background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402502909), fenvivik.Graphics.Skinning.SkinSource.All, null), SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Position, SpriteManager2.GetDepth(StartTime), false, Microsoft.Xna.Framework.Graphics.Color.White, null);
+        Background.Scale = 3f;
+        Decorations.Add(Background);
+        Track = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontHitCircle, SkinResources.DefaultSkin.FontHitCircleOverlap, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Position + new Vector2(0f, 120f), SpriteManager2.GetDepth(StartTime - 1), false, Microsoft.Xna.Framework.Graphics.Color.White);
+        Decorations.Add(Track);
+    }
+
+    /// <summary>
+    /// Spins needed for a clear: the manager's rotations a second over the spinner's length.
+    /// </summary>
+    private void InitializeTiming()
+    {
+        TimeScale = System.Math.Max(1.0, Game.SpinnerRotationRatio * Length / 1000.0);
+        state = SpinnerState.Waiting;
+        spinsCompleted = 0;
+        totalRotation = 0;
+    }
+
+    private void LoadTransforms()
+    {
+        fadeEffect = new Transformation(TransformType.Fade, 0f, 1f, StartTime - HitObjectManager.FadeInDuration, StartTime, EasingType.None);
+        foreach (Sprite sprite in Decorations)
+        {
+            sprite.Transformations.Add(fadeEffect.Clone());
+            sprite.Transformations.Add(new Transformation(TransformType.Fade, 1f, 0f, EndTime, EndTime + HitObjectManager.FadeInDuration / 2, EasingType.None));
+        }
+    }
+
+    /// <summary>
+    /// Adds the angle the cursor turned about the centre since the last frame; a frame turns at most a quarter turn.
+    /// </summary>
+    internal void TrackRotation(Vector2 cursor, int time)
+    {
+        if (time < StartTime || time > EndTime || IsJudged)
+            return;
+        Vector2 d = cursor - Position;
+        double angle = System.Math.Atan2(d.Y, d.X);
+        if (state == SpinnerState.Waiting)
+            state = SpinnerState.Spinning;
+        else
+        {
+            double delta = angle - lastAngle;
+            if (delta > System.Math.PI) delta -= 2 * System.Math.PI;
+            if (delta < -System.Math.PI) delta += 2 * System.Math.PI;
+            delta = System.Math.Max(-System.Math.PI / 2, System.Math.Min(System.Math.PI / 2, delta));
+            totalRotation += System.Math.Abs(delta);
+            angularVelocity = time > lastTime ? System.Math.Abs(delta) / (time - lastTime) : angularVelocity;
+            if (Background != null)
+                Background.Rotation += (float)delta;
+        }
+        lastAngle = angle;
+        lastTime = time;
+        spinsCompleted = (int)(totalRotation / (2 * System.Math.PI));
+        Progress = spinsCompleted / TimeScale;
+        if (Progress >= 1 && state == SpinnerState.Spinning)
+            state = SpinnerState.Cleared;
+        if (Track != null)
+            Track.SetText(spinsCompleted.ToString());
+    }
+
+    /// <summary>
+    /// A full clear is a 300, most of one a 100, a start a 50, else a miss.
+    /// </summary>
+    internal HitResult JudgeSpins()
+    {
+        state = SpinnerState.Finished;
+        if (Progress >= 1)
+            return HitResult.Hit300;
+        if (Progress >= 0.75)
+            return HitResult.Hit100;
+        if (Progress >= 0.25)
+            return HitResult.Hit50;
+        return HitResult.Miss;
     }
 }

@@ -94,7 +94,7 @@ internal partial class ScaleHitObjectAction : HitObjectAction
                 sliderTemp.ComboInfo.SetPosition(positions[objectIndex], false);
                 sliderTemp.Position = sliderTemp.BasePosition = positions[objectIndex];
                 ListHelper.Swap(lengths, sliderIndex, ref sliderTemp.SpatialLength);
-                sliderTemp.__ndbb8aba5cf1ab5e83c029f9b(true);
+                sliderTemp.Recalculate(true);
                 sliderIndex++;
             }
             else

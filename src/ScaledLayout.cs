@@ -18,4 +18,21 @@ internal sealed partial class ScaledLayout
         SetWidth(resolution.Width * 0.8f);
         SetHeight(resolution.Height * 0.8f);
     }
+
+    /// <summary>
+    /// The layout stays centred in the preset resolution.
+    /// </summary>
+    private void SetWidth(float value)
+    {
+        width = value;
+        topLeft.X = (resolution.Width - width) / 2f;
+        bottomRight.X = topLeft.X + width;
+    }
+
+    private void SetHeight(float value)
+    {
+        height = value;
+        topLeft.Y = (resolution.Height - height) / 2f;
+        bottomRight.Y = topLeft.Y + height;
+    }
 }

@@ -82,4 +82,34 @@ internal partial class ScoreCounterView
         // Layout runs last, after every sprite exists.
         UpdateLayout();
     }
+
+    private static pTexture[] LoadFrames(string name)
+    {
+        return TextureLoader.LoadAnimation(name, SkinSource.All, true);
+    }
+
+    private static pTexture LoadTexture(string name)
+    {
+        return TextureLoader.Load(name, SkinSource.All, null);
+    }
+
+    /// <summary>
+    /// The glow sits at the end of the filled part of the bar; Elapsed is the fill, 0..1.
+    /// </summary>
+    private float GetGlowX()
+    {
+        float start = IsHit ? 7.5f : 3f;
+        return (start + (Animation != null ? Animation.TextureWidth : 0f) * (float)Elapsed) * GameBase.Window.GetRatio();
+    }
+
+    /// <summary>
+    /// Fills the bar to Elapsed and moves the glow to its end; hidden views show nothing.
+    /// </summary>
+    internal void UpdateLayout()
+    {
+        Animation.Size = new Vector2((float)System.Math.Max(0, System.Math.Min(1, Elapsed)), 1f);
+        Glow.Velocity = new Vector2(GetGlowX(), Glow.Velocity.Y);
+        foreach (Sprite sprite in Sprites)
+            sprite.Opacity = IsVisible ? 1f : 0f;
+    }
 }

@@ -77,4 +77,19 @@ internal class ScoreDisplay
         container.Add(scoreSprite);
         container.Add(accuracySprite);
     }
+
+    /// <summary>
+    /// Rolls the shown score toward the real one and shows the accuracy as a percentage.
+    /// </summary>
+    internal void Update(double score, double accuracy)
+    {
+        displayedScore += (score - displayedScore) * 0.3;
+        if (System.Math.Abs(score - displayedScore) < 1)
+            displayedScore = score;
+        displayedAccuracy = Accuracy = accuracy;
+        if (scoreSprite != null)
+            scoreSprite.SetText(((long)displayedScore).ToString("D8"));
+        if (accuracySprite != null)
+            accuracySprite.SetText((displayedAccuracy * 100).ToString("0.00", GameBase.NumberFormat) + "%");
+    }
 }

@@ -17,13 +17,13 @@ internal sealed class ScoreDisplayNode : OverlayBase
         this.stage = stage;
 
         // The title is centred horizontally over the stage and placed at the skin's combo height.
-        titleLabel.Velocity = new Vector2(stage.GetLeft() + stage.stageWidth / 2f, stage.GetPositionY((float)stage.skin.ComboPosition));
+        titleLabel.Velocity = new Vector2(stage.GetLeft() + stage.stageWidth / 2f, stage.ScaleY((float)stage.skin.ComboPosition));
         titleLabel.OriginPosition = Vector2.Zero;
         titleLabel.Origin = Anchor.Centre;
 
         // The stage scale is applied only for skins at version 2.4 or later, or when the stage is
         // narrower than its normal width.
-        if (SkinResources.DefaultSkin.Version >= 2.4 || stage.GetWidthRatio() < 1f)
+        if (SkinResources.DefaultSkin.Version >= 2.4 || stage.GetPanelWidth() < 1f)
             titleLabel.Scale = stage.GetScale();
 
         titleLabel.IsStatic = true;

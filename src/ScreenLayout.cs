@@ -40,7 +40,7 @@ internal sealed partial class ScreenLayout
         };
 
         // Array holds the left-side keys first, then the right-side mirror at offset KeyCount().
-        KeyPositions = new Vector2[TotalKeyCount()];
+        KeyPositions = new Vector2[GetColumnCount()];
 
         // each 'o' is a key in the current row, each ';' starts a new row
         string pattern = layouts[KeyCount() - 1];
@@ -102,4 +102,19 @@ internal sealed partial class ScreenLayout
             }
         }
     }
+
+    /// <summary>
+    /// Clients per team, from the tournament config; one layout pattern per count.
+    /// </summary>
+    internal static int KeyCount() => FactorialTable.Clamp(StartupScreen.Config.GetValue<int>(@"TeamSize", 4), 1, layouts.Length);
+
+    internal static int GetColumnCount() => KeyCount() * 2;
+
+    // The clients fill the top two thirds of the screen, one half per team; a 4:3 client as high as
+    // that fits the 16:9 half exactly.
+    internal static Rectangle LeftArea() => new Rectangle(0, 0, (int)(ScreenWidth / 2f), ScreenHeight * 2 / 3);
+
+    internal static Rectangle RightArea() => new Rectangle((int)(ScreenWidth / 2f), 0, (int)(ScreenWidth / 2f), ScreenHeight * 2 / 3);
+
+    internal static Rectangle GetContentRectangle() => new Rectangle(0, 0, (int)ScreenWidth, ScreenHeight * 2 / 3);
 }

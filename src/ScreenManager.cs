@@ -127,4 +127,20 @@ internal sealed partial class ScreenManager
         private TextSprite nameText;
         private TextSprite statusText;
     }
+
+    /// <summary>
+    /// A peer the screen lists, by name.
+    /// </summary>
+    internal sealed class Connection
+    {
+        internal string Name;
+    }
+
+    private void rgh()
+    {
+        titleText = new TextSprite(string.Empty, 20f, new Vector2(10f, 10f), 0.9f, true, Color.White);
+        SecondaryButton = new TextSprite(string.Empty, 14f, new Vector2(10f, 36f), 0.9f, true, Color.White);
+        FadeClock.Add(titleText);
+        FadeClock.Add(SecondaryButton);
+    }
 }

@@ -39,4 +39,51 @@ internal class SelectableGroup
 		// the normal state.
 		hoverGradient = new Transformation(HighlightColour, new Microsoft.Xna.Framework.Graphics.Color((byte)System.Math.Min(255, HighlightColour.R + 20), (byte)System.Math.Min(255, HighlightColour.G + 50), (byte)System.Math.Min(255, HighlightColour.B + 50)), 0, 80);
 	}
+
+	internal event System.EventHandler OnSelectionChanged
+	{
+		add { onClick += value; }
+		remove { onClick -= value; }
+	}
+
+	/// <summary>
+	/// Adds a button for value; UserId buttons fit on a row, and each further row sits 14 higher and 10 to the right.
+	/// </summary>
+	internal TruncatedLabel AddOption(string text, object value, bool selected)
+	{
+		int perRow = System.Math.Max(1, UserId);
+		Microsoft.Xna.Framework.Vector2 position = Position + new Microsoft.Xna.Framework.Vector2(Labels.Count % perRow * 74 + Labels.Count / perRow * 10, -14 * (Labels.Count / perRow));
+		TruncatedLabel label = new TruncatedLabel(text, value, position, width, false, true, NormalGradient);
+		label.mmb((sender, e) => SetSelected(label.Target, true, true));
+		Labels.Add(label);
+		Sprites.AddRange(label.children);
+		Owner?.Add(label.children);
+		if (selected)
+			SetSelected(value, false, false);
+		return label;
+	}
+
+	/// <summary>
+	/// Selects the button whose value equals value and deselects the others; notify tells the
+	/// selection handlers. Null when no button has the value.
+	/// </summary>
+	internal TruncatedLabel SetSelected(object value, bool notify, bool animate)
+	{
+		TruncatedLabel found = Labels.Find(l => Equals(l.Target, value));
+		if (found == null)
+			return null;
+		foreach (TruncatedLabel label in Labels)
+		{
+			label.isSelected = label == found;
+			Transformation effect = label.isSelected ? hoverGradient : NormalGradient;
+			label.Sprite.HoverEffect = effect;
+			label.Sprite.Tint = effect.StartColour;
+		}
+		Selected = true;
+		if (notify)
+			onClick?.Invoke(found, System.EventArgs.Empty);
+		return found;
+	}
+
+	internal TruncatedLabel ekl(object value) => SetSelected(value, false, false);
 }

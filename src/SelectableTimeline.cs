@@ -12,6 +12,14 @@ internal sealed class SelectableTimeline : HitObjectManager
     }
     private bool selectionActive;
 
+    /// <summary>
+    /// The editor builds its objects with the plain factory, whatever the play mode.
+    /// </summary>
+    internal override HitObjectFactory CreatePlayfield()
+    {
+        return new PlayfieldStage(this);
+    }
+
     private sealed class HitObjectHolder
     {
         public HitObject2 Target;

@@ -43,7 +43,7 @@ internal sealed partial class SelectionMenu : FadeOverlay
 
         // One selection widget is added per group of locations, in the order the groups are
         // returned.
-        foreach (var source in ResourceCache2.GetGroupedLocations())
+        foreach (var source in ResourceCache2.GetEntries())
         {
             previewPanels.Add(new BeatmapSelectionWidget(source.Key));
         }
@@ -62,5 +62,16 @@ internal sealed partial class SelectionMenu : FadeOverlay
     {
         previewBox.Dispose();
         base.Dispose(disposing);
+    }
+
+    internal event EventHandler OnCommit;
+
+    // Commits the current item, the first group's widget until one is picked.
+    private void ClickSelect(object sender = null, EventArgs e = null)
+    {
+        if (currentItem == null && previewPanels.Count > 0)
+            currentItem = previewPanels[0];
+        if (OnCommit != null)
+            OnCommit(currentItem, EventArgs.Empty);
     }
 }

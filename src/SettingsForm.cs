@@ -201,4 +201,97 @@ internal sealed partial class SettingsForm : pForm
         }
         base.Dispose(disposing);
     }
+
+    /// <summary>
+    /// The tabs hold the group boxes and panels, each holding its share of the fields and swatches in order.
+    /// </summary>
+    private void InitializeComponent()
+    {
+        components = new Container();
+        toolTip1 = new ToolTip(components);
+        colorDialog1 = new ColorDialog { FullOpen = true };
+        button1 = new Button(); label1 = new Label(); textBox1 = new TextBox(); textBox2 = new TextBox(); label2 = new Label(); textBox3 = new TextBox();
+        label3 = new Label(); trackBar1 = new TrackBar(); groupBox1 = new GroupBox(); groupBox2 = new GroupBox(); label4 = new Label(); label5 = new Label();
+        label6 = new Label(); label7 = new Label(); trackBar2 = new TrackBar(); label8 = new Label(); label9 = new Label(); label10 = new Label();
+        label11 = new Label(); trackBar3 = new TrackBar(); label12 = new Label(); label13 = new Label(); button2 = new Button(); groupBox3 = new GroupBox();
+        button3 = new Button(); button4 = new Button(); button5 = new Button(); groupBox4 = new GroupBox(); linkLabel1 = new LinkLabel();
+        linkLabel2 = new LinkLabel(); checkBox1 = new CheckBox(); groupBox5 = new GroupBox(); roundedButton1 = new RoundedButton();
+        checkBox2 = new CheckBox(); roundedButton2 = new RoundedButton(); roundedButton3 = new RoundedButton(); roundedButton4 = new RoundedButton();
+        roundedButton5 = new RoundedButton(); trackBar4 = new TrackBar(); linkLabel3 = new LinkLabel(); groupBox6 = new GroupBox();
+        roundedButton6 = new RoundedButton(); comboBox1 = new ComboBox(); label14 = new Label(); label15 = new Label(); button6 = new Button();
+        button7 = new Button(); groupBox7 = new GroupBox(); comboBox2 = new ComboBox(); label16 = new Label(); textBox4 = new TextBox();
+        label17 = new Label(); label18 = new Label(); label19 = new Label(); textBox5 = new TextBox(); textBox6 = new TextBox(); checkBox3 = new CheckBox();
+        linkLabel4 = new LinkLabel(); panel1 = new Panel(); panel2 = new Panel(); button8 = new Button(); button9 = new Button();
+        radioButton1 = new RadioButton(); radioButton2 = new RadioButton(); radioButton3 = new RadioButton(); panel3 = new Panel();
+        groupBox8 = new GroupBox(); groupBox9 = new GroupBox(); label20 = new Label(); label21 = new Label(); label22 = new Label();
+        trackBar5 = new TrackBar(); textBox7 = new TextBox(); label23 = new Label(); textBox8 = new TextBox(); label24 = new Label();
+        groupBox10 = new GroupBox(); checkBox4 = new CheckBox(); groupBox11 = new GroupBox(); comboBox3 = new ComboBox(); button10 = new Button();
+        checkBox5 = new CheckBox(); comboBox4 = new ComboBox(); label25 = new Label(); label26 = new Label(); label27 = new Label(); label28 = new Label();
+        label29 = new Label(); label30 = new Label(); label31 = new Label(); label32 = new Label(); label33 = new Label(); label34 = new Label();
+        label35 = new Label(); label36 = new Label(); label37 = new Label(); checkBox6 = new CheckBox(); label38 = new Label(); label39 = new Label();
+        label40 = new Label(); label41 = new Label(); trackBar6 = new TrackBar(); numericUpDown1 = new NumericUpDown(); label42 = new Label();
+        label43 = new Label(); roundedButton7 = new RoundedButton(); roundedButton8 = new RoundedButton(); roundedButton9 = new RoundedButton();
+        panel4 = new Panel(); label44 = new Label(); textBox9 = new TextBox(); panel5 = new Panel(); label45 = new Label(); textBox10 = new TextBox();
+        listBox1 = new ListBox(); panel6 = new Panel(); panel7 = new Panel(); panel8 = new Panel(); panel9 = new Panel(); panel10 = new Panel();
+        panel11 = new Panel(); checkBox7 = new CheckBox(); panel12 = new Panel(); label46 = new Label(); checkBox8 = new CheckBox(); label47 = new Label();
+        checkBox9 = new CheckBox(); groupBox12 = new GroupBox(); checkBox10 = new CheckBox();
+        tabControl1 = new TabControl { Dock = DockStyle.Fill };
+        tabPage1 = new TabPage(); tabPage2 = new TabPage(); tabPage3 = new TabPage(); tabPage4 = new TabPage(); tabPage5 = new TabPage(); tabPage6 = new TabPage();
+        tabControl1.TabPages.AddRange(new[] { tabPage1, tabPage2, tabPage3, tabPage4, tabPage5, tabPage6 });
+        foreach (Control c in new Control[] { groupBox1, groupBox2, groupBox3, groupBox4, groupBox5, groupBox6, groupBox7, groupBox8, groupBox9, groupBox10, groupBox11, groupBox12, panel1, panel2, panel3, panel4, panel5, panel6, panel7, panel8, panel9, panel10, panel11, panel12 })
+            c.Width = 440;
+        ControlStyleHelper.Stack(groupBox1, button1, label1, textBox1, textBox2, label2);
+        ControlStyleHelper.Stack(groupBox2, textBox3, label3, trackBar1, label4, label5);
+        ControlStyleHelper.Stack(groupBox3, label6, label7, trackBar2, label8, label9);
+        ControlStyleHelper.Stack(groupBox4, label10, label11, trackBar3, label12, label13);
+        ControlStyleHelper.Stack(groupBox5, button2, button3, button4, button5, linkLabel1);
+        ControlStyleHelper.Stack(groupBox6, linkLabel2, checkBox1, roundedButton1, checkBox2, roundedButton2);
+        ControlStyleHelper.Stack(groupBox7, roundedButton3, roundedButton4, roundedButton5, trackBar4, linkLabel3);
+        ControlStyleHelper.Stack(groupBox8, roundedButton6, comboBox1, label14, label15, button6);
+        ControlStyleHelper.Stack(groupBox9, button7, comboBox2, label16, textBox4, label17);
+        ControlStyleHelper.Stack(groupBox10, label18, label19, textBox5, textBox6, checkBox3);
+        ControlStyleHelper.Stack(groupBox11, linkLabel4, button8, button9, radioButton1, radioButton2);
+        ControlStyleHelper.Stack(groupBox12, radioButton3, label20, label21, label22, trackBar5);
+        ControlStyleHelper.Stack(panel1, textBox7, label23, textBox8, label24, checkBox4);
+        ControlStyleHelper.Stack(panel2, comboBox3, button10, checkBox5, comboBox4, label25);
+        ControlStyleHelper.Stack(panel3, label26, label27, label28, label29, label30);
+        ControlStyleHelper.Stack(panel4, label31, label32, label33, label34, label35);
+        ControlStyleHelper.Stack(panel5, label36, label37, checkBox6, label38, label39);
+        ControlStyleHelper.Stack(panel6, label40, label41, trackBar6, numericUpDown1, label42);
+        ControlStyleHelper.Stack(panel7, label43, roundedButton7, roundedButton8, roundedButton9, label44);
+        ControlStyleHelper.Stack(panel8, textBox9, label45, textBox10, listBox1, checkBox7);
+        ControlStyleHelper.Stack(panel9, label46, checkBox8, label47, checkBox9, checkBox10);
+        tabPage1.AutoScroll = true;
+        ControlStyleHelper.Stack(tabPage1, groupBox1, groupBox2, groupBox3, groupBox4);
+        tabPage2.AutoScroll = true;
+        ControlStyleHelper.Stack(tabPage2, groupBox5, groupBox6, groupBox7, groupBox8);
+        tabPage3.AutoScroll = true;
+        ControlStyleHelper.Stack(tabPage3, groupBox9, groupBox10, groupBox11, groupBox12);
+        tabPage4.AutoScroll = true;
+        ControlStyleHelper.Stack(tabPage4, panel1, panel2, panel3, panel4);
+        tabPage5.AutoScroll = true;
+        ControlStyleHelper.Stack(tabPage5, panel5, panel6, panel7, panel8);
+        tabPage6.AutoScroll = true;
+        ControlStyleHelper.Stack(tabPage6, panel9, panel10, panel11, panel12);
+        // The swatches are the combo colours: a click picks the colour with the colour dialog.
+        _comboColourButtons = new[] { roundedButton1, roundedButton2, roundedButton3, roundedButton4, roundedButton5, roundedButton6, roundedButton7, roundedButton8 };
+        foreach (RoundedButton swatch in _comboColourButtons)
+        {
+            RoundedButton b = swatch;
+            b.Height = 24;
+            b.Click += (s, e) =>
+            {
+                colorDialog1.Color = b.BackColor;
+                if (colorDialog1.ShowDialog(this) != DialogResult.OK)
+                    return;
+                b.BackColor = colorDialog1.Color;
+                modified = modifiedColours = true;
+            };
+        }
+        ClientSize = new Size(480, 520);
+        FormBorderStyle = FormBorderStyle.FixedDialog;
+        MaximizeBox = MinimizeBox = false;
+        StartPosition = FormStartPosition.CenterParent;
+        Controls.Add(tabControl1);
+    }
 }

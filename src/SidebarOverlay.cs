@@ -99,7 +99,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         // The panel starts at x = 40 so it never overlaps the side strip drawn by sidePanel.
         this.mainPanel = new SlidingPanel(new Rectangle(40, 0, GameBase.WindowInfo.GetWidth(), GameBase.WindowInfo.GetHeight()), Vector2.Zero, true, 0f, MatrixElement.Vertical)
         {
-            IsScrollable = false,
+            AllowScroll = false,
             ShowScrollbar = false,
         };
         this.mainPanel.SetMask(true);
@@ -126,7 +126,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
 
         beatmapList = new BeatmapListView(18, new Vector2(0, 100), 20, DrawLayer.Overlay);
 
-        beatmapList.SetFocusHandler(new TextBox2.FocusChangedHandler(OnListFocusChanged));
+        beatmapList.AddChangeHandler(new TextBox2.FocusChangedHandler(OnListFocusChanged));
         beatmapList.SetHideOnComplete(false);
 
         // Each finished transform is dropped so repeated hover and scroll animations do not pile
@@ -154,7 +154,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         titleText.SetBold(true);
         titleText.HasShadow = true;
         titleText.ShadowOffset = 90;
-        titleText.Alignment = Anchor.TopCentre;
+        titleText.Origin = Anchor.TopCentre;
         titleText.Field = SpriteType.TopCentre;
         mainLayer.Add(titleText);
 
@@ -162,7 +162,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         subtitleText.HasShadow = true;
         subtitleText.SetBold(true);
         subtitleText.ShadowOffset = 90;
-        subtitleText.Alignment = Anchor.TopCentre;
+        subtitleText.Origin = Anchor.TopCentre;
         subtitleText.Field = SpriteType.TopCentre;
         mainLayer.Add(subtitleText);
 
@@ -205,7 +205,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         mainPanel.ResetLayout();
         // An empty mask keeps the panel invisible until Update widens it.
         mainPanel.SetMask(RectangleF.Empty);
-        backgroundLayer.Add(RectangleF.Empty);
+        backgroundLayer.SetClipRectangle(RectangleF.Empty);
         InitializeMenu();
         menuLayer.Add(new BackOverlay(new EventHandler(OnBackClicked), false, false).Elements);
         mainPanel.ScrollTo(new Vector2(0, 200), 0);
@@ -314,7 +314,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
                 // The background mask also covers the 40-pixel strip, so it is currentWidth + 40
                 // wide from x = 0.
                 RectangleF backgroundMask = new RectangleF(0, 0, (int)currentWidth + 40, GameBase.WindowInfo.GetHeight());
-                backgroundLayer.Add(backgroundMask);
+                backgroundLayer.SetClipRectangle(backgroundMask);
 
                 // After more than 30 seconds of idle time the sidebar closes itself.
                 if (GameBase.IdleTime > 30000)
@@ -388,6 +388,272 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         base.Update();
     }
     #endregion
+
+    /// <summary>
+    /// The release channels offered; the test channel only while it is the one in use.
+    /// </summary>
+    internal static IEnumerable<NamedItem> ValidReleaseStreams()
+    {
+        foreach (ReleaseStream stream in Enum.GetValues(typeof(ReleaseStream)))
+            if (stream != ReleaseStream.WebTest || ConfigBindings.ReleaseChannel.Value == stream)
+                yield return new NamedItem(GeneralHelper.FormatEnum(stream.ToString()), stream);
+    }
+
+    /// <summary>
+    /// The frame limiter modes offered; Custom only while it is the one in use (set in the config file).
+    /// </summary>
+    internal static IEnumerable<NamedItem> ValidFrameSync()
+    {
+        foreach (FrameSync sync in Enum.GetValues(typeof(FrameSync)))
+            if (sync != FrameSync.Custom || ConfigBindings.FrameSyncMode.Value == sync)
+                yield return new NamedItem(GeneralHelper.FormatEnum(sync.ToString()), sync);
+    }
+
+    /// <summary>
+    /// Fills a dropdown with the skin folders, selecting the skin in use.
+    /// </summary>
+    internal static void GetSkinData(CollapsibleSection dropdown)
+    {
+        foreach (string name in SkinResources.GetSkinNames())
+            dropdown.Add(name, name);
+        dropdown.SetSelected(ConfigBindings.SelectedSkinName.Value, true);
+    }
+
+    internal static SidebarOverlay Instance;
+    private bool isOpen;
+    private string searchText = string.Empty;
+
+    /// <summary>
+    /// Opens the sidebar, or closes it when it is open.
+    /// </summary>
+    internal static void Toggle()
+    {
+        if (Instance == null)
+            return;
+        if (Instance.isOpen)
+            Instance.Close(true);
+        else
+            Instance.Open();
+    }
+
+    internal void Open()
+    {
+        isOpen = true;
+        GameBase.IdleTime = 0;
+        visibilityCheck?.Invoke(true);
+        if (header != null)
+            header.IsHighlighted = true;
+        if (firstShow)
+        {
+            firstShow = false;
+            mainPanel.ScrollTo(Vector2.Zero, 0);
+        }
+        beatmapList.SetFocus(true);
+    }
+
+    /// <summary>
+    /// Closing by idle time keeps what was typed in the search box.
+    /// </summary>
+    internal void Close(bool clearSearch)
+    {
+        if (!isOpen)
+            return;
+        isOpen = false;
+        if (header != null)
+            header.IsHighlighted = false;
+        visibilityCheck?.Invoke(false);
+        beatmapList.SetFocus(false);
+        if (clearSearch)
+            beatmapList.SetText(string.Empty);
+        if (optionsChanged)
+            ConfigBindings.Save();
+        optionsChanged = false;
+        ResetHover();
+    }
+
+    private bool ShouldShow() => isOpen;
+
+    /// <summary>
+    /// One row per setting in ConfigBindings: the skin, release channel and frame limiter first,
+    /// then choices, text, sliders and numbers, then the switches.
+    /// </summary>
+    private void InitializeOptions()
+    {
+        optionNodes.Add(titleLabel = new LocalisedLabel(FenvivikString.SelectOptions_Title));
+        optionNodes.Add(statusEntry = new MenuEntry(CommonUpdater.GetStatusString(true)));
+        optionNodes.Add(firstDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.SelectedSkinName)), null, ConfigBindings.SelectedSkinName, OnOptionChanged));
+        GetSkinData(firstDropdown.dropdown);
+        optionNodes.Add(secondDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.ReleaseChannel)), ValidReleaseStreams(), ConfigBindings.ReleaseChannel, OnOptionChanged));
+        optionNodes.Add(thirdDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.FrameSyncMode)), ValidFrameSync(), ConfigBindings.FrameSyncMode, OnOptionChanged));
+        List<DisposableNode> toggles = new List<DisposableNode>();
+        foreach (KeyValuePair<string, object> setting in ConfigBindings.Registry)
+        {
+            string name = GeneralHelper.FormatEnum(setting.Key);
+            object b = setting.Value;
+            if (b == ConfigBindings.SelectedSkinName || b == ConfigBindings.ReleaseChannel || b == ConfigBindings.FrameSyncMode)
+                continue;
+            if (b is fenvivik.Helpers.BindableBool toggle)
+                toggles.Add(new ToggleOption(name, string.Empty, toggle, OnOptionChanged));
+            else if (b is fenvivik.Helpers.BindableInt number)
+                optionNodes.Add(new BindableSliderRow(name, number));
+            else if (b is fenvivik.Helpers.BindableDouble slider)
+            {
+                // Settings without limits are percentages (default above 1) or factors.
+                if (slider.MaxLimit == double.MaxValue)
+                {
+                    slider.MinLimit = 0;
+                    slider.MaxLimit = slider.Default > 1 ? 100 : 2;
+                }
+                optionNodes.Add(new BindableSettingRow(name, slider));
+            }
+            else if (b is fenvivik.Helpers.Bindable<string> text)
+                optionNodes.Add(new LabelledTextBox(name, text));
+            else if (b is fenvivik.Helpers.HasObjectValue choice && choice.ObjectValue is Enum current && Enum.GetValues(current.GetType()).Length <= 32)
+            {
+                List<NamedItem> items = new List<NamedItem>();
+                foreach (object value in Enum.GetValues(current.GetType()))
+                    items.Add(new NamedItem(GeneralHelper.FormatEnum(value.ToString()), value));
+                optionNodes.Add(new LabelledDropdown(name, items, choice, OnOptionChanged));
+            }
+        }
+        optionNodes.AddRange(toggles);
+        renderMenu = true;
+    }
+
+    /// <summary>
+    /// The gear tab on the screen's left edge opens and closes the sidebar; Escape closes it, and
+    /// while it is open the keys are its own.
+    /// </summary>
+    private void InitializeMenu()
+    {
+        Instance = this;
+        header = new BannerHeader(this);
+        KeyboardHandler.AddFilter(OnKeyPressed);
+        OnSessionChanged(null, EventArgs.Empty);
+        foreach (DisposableNode node in optionNodes)
+        {
+            LocalisedLabel section = node as LocalisedLabel;
+            if (section == null)
+                continue;
+            PlayerToolbar toolbar = new PlayerToolbar(section, delegate { mainPanel.ScrollTo(new Vector2(0, section.Sprite.Acceleration.Y), 200); });
+            foreach (Sprite s in toolbar.Items)
+                s.Velocity.Y += 100 + 40 * toolbars.Count;
+            toolbars.Add(toolbar);
+            sideLayer.Add(toolbar.Items);
+        }
+    }
+
+    /// <summary>
+    /// Stacks the rows that match the search text under the search box; the others are left out.
+    /// </summary>
+    private void RebuildMenu()
+    {
+        renderMenu = false;
+        mainPanel.Children.Clear();
+        float y = 140;
+        foreach (DisposableNode node in optionNodes)
+        {
+            node.Sprite.IsDirty = !node.Matches(searchText);
+            if (node.Sprite.IsDirty)
+                continue;
+            node.Sprite.Acceleration = new Vector2(0, y);
+            node.Sprite.Velocity = new Vector2(15, y);
+            node.Sprite.Opacity = currentAlpha;
+            mainPanel.Add(node.Sprite);
+            y += node.GetSize().Y + 10;
+        }
+        mainPanel.SetContentSize(new Vector2(274, y));
+        menuBuilt = true;
+        ResetHover();
+    }
+
+    private void ResetHover()
+    {
+        if (hoverHighlight == null || hoverHighlight.Parent == null)
+            return;
+        hoverHighlight.Parent = null;
+        hoverHighlight.FadeOut(100, EasingType.None, 0);
+        backgroundSprite.Tint = new Color((byte)13, (byte)13, (byte)13);
+    }
+
+    /// <summary>
+    /// The wheel scrolls the rows while the mouse is over the open sidebar; the gear tab's state
+    /// opens or closes it.
+    /// </summary>
+    private void UpdateScroll()
+    {
+        // The back button layer fades with the panel and takes no clicks while closed.
+        menuLayer.Opacity = currentAlpha;
+        menuLayer.IsInteractive = currentAlpha > 0;
+        if (header != null && header.IsHighlighted != isOpen)
+        {
+            if (header.IsHighlighted)
+                Open();
+            else
+                Close(true);
+        }
+        if (!ShouldShow() || InputState.mouseWheelValue == 0 || Input2.GetMouseClientPoint().X > (currentWidth + sideWidth) * GameBase.WindowInfo.GetRatio())
+            return;
+        GameBase.IdleTime = 0;
+        mainPanel.ScrollTo(mainPanel.TargetPosition - new Vector2(0, Math.Sign(InputState.mouseWheelValue) * 60), 150);
+    }
+
+    private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (!ShouldShow())
+            return false;
+        GameBase.IdleTime = 0;
+        if (key == Microsoft.Xna.Framework.Input.Keys.Escape)
+            Close(true);
+        return true;
+    }
+
+    private void OnListFocusChanged(TextBox2 sender, bool focused)
+    {
+        string text = sender.GetText() ?? string.Empty;
+        if (text == searchText)
+            return;
+        searchText = text;
+        renderMenu = true;
+        mainPanel.ScrollTo(Vector2.Zero, 0);
+    }
+
+    private void OnOptionChanged(object sender, EventArgs e)
+    {
+        optionsChanged = true;
+    }
+
+    private void OnSessionChanged(object sender, EventArgs e)
+    {
+        titleText.Text = LocalisationManager.GetString(FenvivikString.SelectOptions_Title);
+        subtitleText.Text = BanchoSession.IsReady ? ConfigBindings.UserName.Value : LocalisationManager.GetString(FenvivikString.Lobby_ConnectionLost);
+    }
+
+    private void OnDisplaySettingsChanged(object sender, EventArgs e) => OnDisplaySettingsChanged();
+
+    /// <summary>
+    /// The panels and backdrops keep the window's height.
+    /// </summary>
+    private void OnDisplaySettingsChanged()
+    {
+        int height = GameBase.WindowInfo.GetHeight();
+        mainPanel.emf(new RectangleF(40, 0, GameBase.WindowInfo.GetWidth(), height));
+        sidePanel.emf(new RectangleF(0, 0, 40, height));
+        if (backgroundSprite != null)
+            backgroundSprite.Size = new Vector2(314, height);
+        if (sideBackgroundSprite != null)
+            sideBackgroundSprite.Size = new Vector2(140, height);
+    }
+
+    private void OnBackgroundClicked(object sender, EventArgs e)
+    {
+        beatmapList.SetFocus(true);
+    }
+
+    private void OnBackClicked(object sender, EventArgs e)
+    {
+        Close(true);
+    }
 
     internal sealed class TextureCache
     {

@@ -22,4 +22,46 @@ internal abstract partial class SingleInstanceBase : IStateProvider
     static Mutex instanceMutex = new Mutex();
     protected static nint MainWindowHandle = IntPtr.Zero;
     static int instanceCount = 0;
+
+    /// <summary>
+    /// The first provider makes the window hooks; their reports then reach every attached provider.
+    /// Mouse hook reports are pointer reports, pointer 0 being the mouse.
+    /// </summary>
+    internal static void AttachHooks(RawInputHandler keyboard, RawPointerInputHandler pointer, RawTouchInputHandler touch)
+    {
+        instanceMutex.WaitOne();
+        try
+        {
+            if (instanceCount++ == 0)
+            {
+                keyboardHook = new InputHook();
+                mouseHook = new InputHook();
+                touchHook = new InputHook();
+                mouseHook.Received += e => pointerHandler?.Invoke((fenvivik.Input.Handlers.RawPointerInput)e);
+                touchHook.Received += e => touchHandler?.Invoke((fenvivik.Input.Handlers.RawTouchInput)e);
+            }
+            keyboardHook.Received += keyboard;
+            pointerHandler += pointer;
+            touchHandler += touch;
+        }
+        finally
+        {
+            instanceMutex.ReleaseMutex();
+        }
+    }
+
+    internal static void DetachHooks(RawInputHandler keyboard, RawPointerInputHandler pointer, RawTouchInputHandler touch)
+    {
+        instanceMutex.WaitOne();
+        keyboardHook.Received -= keyboard;
+        pointerHandler -= pointer;
+        touchHandler -= touch;
+        instanceCount--;
+        instanceMutex.ReleaseMutex();
+    }
+
+    /// <summary>
+    /// Whether the native hooks run; never under Mono, where the window's events drive input.
+    /// </summary>
+    internal static bool HooksInstalled => keyboardHook != null && keyboardHook.Installed;
 }

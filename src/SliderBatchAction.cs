@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using fenvivik.GameModes.Edit.Records;
 using fenvivik.GameplayElements.HitObjects;
 using fenvivik.Helpers;
+using System.ExtensionMethods;
 
 sealed class SliderBatchAction : HitObjectAction
 {
@@ -103,7 +104,7 @@ sealed class SliderBatchAction : HitObjectAction
         
         // Spline points are rebuilt after all swaps so the curve matches the restored control
         // points and length.
-        s.UseSplinePoints(true);
+        s.Recalculate(true);
         ActiveManager.Editor.ModeLayer.Refresh();
         ActiveManager.Editor.ModeLayer.RefreshSelection(false);
     }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using fenvivik.GameModes.Edit.Forms;
+using fenvivik;
 using fenvivik_common;
 
 internal partial class SliderEditor : EditorToolBase
@@ -17,6 +18,11 @@ internal partial class SliderEditor : EditorToolBase
 	private Sprite[] gridSprites;
 
 	internal List<HitObject2> SelectedObjects;
+
+	/// <summary>
+	/// The manager of the beatmap open in the editor, or null before one is loaded.
+	/// </summary>
+	internal HitObjectManager CurrentItem => Timeline?.Beatmap != null ? Timeline : null;
 
 	protected EditorCurveMode CurveMode;
 
@@ -166,5 +172,319 @@ internal partial class SliderEditor : EditorToolBase
 		// stays registered.
 		KeyboardHandler.AddFilter(new KeyboardHandler.KeyPressFilter(OnKeyPressed));
 		SelectedIndex = -1;
+	}
+
+	internal enum EditorCurveMode
+	{
+		None,
+		Placing
+	}
+
+	internal List<int> SelectedPoints = new List<int>();
+
+	private readonly List<HitObject2> polygonObjects = new List<HitObject2>();
+
+	internal bool HasSelection => SelectedObjects.Count > 0;
+
+	internal List<HitObject2> SelectedHitObject => SelectedObjects;
+
+	internal bool IsSelectingMultiple() => isBoxSelecting;
+
+	internal override void __n87bf33e93fee642e3bbfe620()
+	{
+		if (IsRunning)
+			OnUpdate();
+	}
+
+	internal override void Deactivate()
+	{
+		IsRunning = false;
+		IsDragging = false;
+		Editor.ChangeHistory.CommitChange(false, false);
+	}
+
+	protected override void OnUpdate()
+	{
+		cjk();
+	}
+
+	internal override bool __n6836d47ea7252bca03aebd9c() => IsDragging;
+
+	/// <summary>
+	/// Playfield position of the mouse: the field is 512 by 384, centred in the window.
+	/// </summary>
+	internal static Vector2 MousePlayfieldPosition()
+	{
+		float ratio = GameBase.Window.Height / 480f;
+		Vector2 offset = new Vector2((GameBase.Window.GetWidth() - 512f * ratio) / 2f, (GameBase.Window.Height - 384f * ratio) / 2f);
+		return new Vector2((InputState.mousePosition.X - offset.X) / ratio, (InputState.mousePosition.Y - offset.Y) / ratio);
+	}
+
+	internal HitObject2 ObjectAt(Vector2 position)
+	{
+		return Timeline.HitObjects.FindLast(h => Vector2.Distance(h.BasePosition, position) <= HitObjectManager.CircleSize / 2f && System.Math.Abs(h.StartTime - TimingHelper.CurrentTime) < 1000);
+	}
+
+	/// <summary>
+	/// A click on an object selects it and starts a move; a click on empty space places a circle.
+	/// </summary>
+	internal override bool MouseDown()
+	{
+		if (!IsRunning)
+			return false;
+		Vector2 position = MousePlayfieldPosition();
+		HitObject2 hit = ObjectAt(position);
+		if (hit != null)
+		{
+			if (!KeyboardHandler.ControlPressed)
+				SelectedObjects.Clear();
+			if (!SelectedObjects.Contains(hit))
+				SelectedObjects.Add(hit);
+			Editor.ChangeHistory.RecordListAction(fenvivik.GameModes.Edit.Records.ChangeType.HitObject, fenvivik.GameModes.Edit.Records.ActionType.MoveGamefield, SelectedObjects);
+			DragOrigin = position;
+			IsDragging = true;
+			return true;
+		}
+		SelectedObjects.Clear();
+		PlaceCircle(position, TimingHelper.CurrentTime);
+		Editor.ChangeHistory.CommitChange(false, false);
+		return true;
+	}
+
+	internal override bool MouseUp()
+	{
+		if (!IsDragging)
+			return false;
+		IsDragging = false;
+		MoveSelection(MousePlayfieldPosition() - DragOrigin, false);
+		Editor.ChangeHistory.CommitChange(false, false);
+		return true;
+	}
+
+	internal HitObject2 PlaceCircle(Vector2 position, int time)
+	{
+		HitCircle circle = new HitCircle(Timeline, position, time, SelectedObjects.Count == 0 && Timeline.HitObjects.Count == 0);
+		Editor.AddHitObject(circle, true, true);
+		Editor.ReadjustComboNumbering(true);
+		return circle;
+	}
+
+	/// <summary>
+	/// Moves the selection by an offset, or with absolute set puts its first object at the position.
+	/// </summary>
+	internal void MoveSelection(Vector2 offset, bool absolute)
+	{
+		if (SelectedObjects.Count == 0)
+			return;
+		if (absolute)
+		{
+			Editor.ChangeHistory.RecordListAction(fenvivik.GameModes.Edit.Records.ChangeType.HitObject, fenvivik.GameModes.Edit.Records.ActionType.MoveGamefield, SelectedObjects);
+			offset -= SelectedObjects[0].BasePosition;
+		}
+		foreach (HitObject2 h in SelectedObjects)
+			h.SetPosition(h.BasePosition + offset, false);
+		Timeline.UpdatePositions();
+		if (absolute)
+			Editor.ChangeHistory.CommitChange(false, false);
+	}
+
+	internal void DeleteSelection()
+	{
+		if (SelectedObjects.Count == 0)
+			return;
+		Editor.ChangeHistory.BeginChange(fenvivik.GameModes.Edit.Records.ChangeType.HitObject, null);
+		foreach (HitObject2 h in new List<HitObject2>(SelectedObjects))
+			Editor.RemoveHitObject(h, true);
+		Editor.ReadjustComboNumbering(true);
+		Editor.ChangeHistory.CommitChange(false, false);
+	}
+
+	internal bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+	{
+		if (!IsRunning)
+			return false;
+		switch (key)
+		{
+		case Microsoft.Xna.Framework.Input.Keys.Delete:
+			DeleteSelection();
+			return true;
+		case Microsoft.Xna.Framework.Input.Keys.Escape:
+			if (SelectedObjects.Count == 0)
+				return false;
+			SelectedObjects.Clear();
+			return true;
+		}
+		return false;
+	}
+
+	internal void RefreshSelection(bool keep)
+	{
+		SelectedObjects.RemoveAll(h => !Timeline.HitObjects.Contains(h));
+		if (!keep)
+			SelectedPoints.Clear();
+	}
+
+	internal void Refresh()
+	{
+		RefreshSelection(true);
+		Timeline.UpdatePositions();
+	}
+
+	internal void RefreshObjects(List<object> objects)
+	{
+		Refresh();
+	}
+
+	/// <summary>
+	/// Centre of the selection, or of the playfield when nothing is selected or the centre is asked for.
+	/// </summary>
+	internal Vector2 ciw(bool playfieldCentre)
+	{
+		if (playfieldCentre || SelectedObjects.Count == 0)
+			return new Vector2(256, 192);
+		Vector2 sum = Vector2.Zero;
+		foreach (HitObject2 h in SelectedObjects)
+			sum += h.BasePosition;
+		return sum / SelectedObjects.Count;
+	}
+
+	private void Transform(System.Func<Vector2, Vector2> map)
+	{
+		foreach (HitObject2 h in SelectedObjects)
+		{
+			SliderObject slider = h as SliderObject;
+			if (slider != null)
+				for (int i = 0; i < slider.ControlPoints.Count; i++)
+					slider.ControlPoints[i] = map(slider.ControlPoints[i]);
+			h.SetPosition(map(h.BasePosition), false);
+		}
+		Timeline.UpdatePositions();
+	}
+
+	/// <summary>
+	/// Rotates the selection by degrees around its centre or the playfield's.
+	/// </summary>
+	internal void cip(int degrees, bool selectionCentre)
+	{
+		Vector2 centre = ciw(!selectionCentre);
+		double a = degrees * System.Math.PI / 180.0;
+		float cos = (float)System.Math.Cos(a), sin = (float)System.Math.Sin(a);
+		Transform(p => centre + new Vector2((p.X - centre.X) * cos - (p.Y - centre.Y) * sin, (p.X - centre.X) * sin + (p.Y - centre.Y) * cos));
+	}
+
+	internal void RotateClockwise() => cip(90, true);
+
+	internal void RotateAntiClockwise() => cip(-90, true);
+
+	internal void ScaleSelection(Vector2 scale, bool selectionCentre)
+	{
+		Vector2 centre = selectionCentre ? ciw(false) : Vector2.Zero;
+		Transform(p => centre + (p - centre) * scale);
+	}
+
+	internal void __naf34a3b67f87cc12c4f42211()
+	{
+		Vector2 centre = ciw(false);
+		Transform(p => new Vector2(2 * centre.X - p.X, p.Y));
+	}
+
+	internal void __n2fef207fcae6e72461a70260()
+	{
+		Vector2 centre = ciw(false);
+		Transform(p => new Vector2(p.X, 2 * centre.Y - p.Y));
+	}
+
+	/// <summary>
+	/// Reverses the selection in time: the first object takes the last one's time and so on.
+	/// </summary>
+	internal void cje()
+	{
+		List<HitObject2> sorted = new List<HitObject2>(SelectedObjects);
+		sorted.Sort((a, b) => a.StartTime.CompareTo(b.StartTime));
+		if (sorted.Count < 2)
+			return;
+		int first = sorted[0].StartTime, last = sorted[sorted.Count - 1].StartTime;
+		foreach (HitObject2 h in sorted)
+			h.ApplyOffset(first + last - h.StartTime);
+		Timeline.Sort(true);
+		Timeline.UpdateCombos(false);
+	}
+
+	internal void cip(List<object> objects)
+	{
+		SelectedObjects.Clear();
+		foreach (object o in objects)
+			if (o is HitObject2 h)
+				SelectedObjects.Add(h);
+	}
+
+	internal void cip(SliderObject slider, List<int> points, int offset)
+	{
+		SelectedPoints.Clear();
+		foreach (int i in points)
+			SelectedPoints.Add(i + offset);
+	}
+
+	internal void cip(EditorCurveMode mode)
+	{
+		CurveMode = mode;
+	}
+
+	/// <summary>
+	/// Places the polygon of circles around the playfield centre, replacing the previous one.
+	/// </summary>
+	internal void cip(int vertices, int repeats, float angle, double distance)
+	{
+		foreach (HitObject2 h in polygonObjects)
+			Editor.RemoveHitObject(h, true);
+		polygonObjects.Clear();
+		Vector2 centre = ciw(true);
+		int time = TimingHelper.CurrentTime;
+		int step = System.Math.Max(1, (int)(TimingHelper.BeatLength() / 2));
+		double radius = distance * HitObjectManager.CircleSize / 2;
+		for (int r = 0; r < repeats; r++)
+			for (int i = 0; i < vertices; i++)
+			{
+				double a = angle + 2 * System.Math.PI * i / vertices;
+				Vector2 position = centre + new Vector2((float)(radius * System.Math.Cos(a)), (float)(radius * System.Math.Sin(a)));
+				polygonObjects.Add(PlaceCircle(position, time + (r * vertices + i) * step));
+			}
+	}
+
+	internal void __nacdc16ff339cded11d530c64()
+	{
+		SelectedObjects.Clear();
+		polygonObjects.Clear();
+	}
+
+	internal void cjk()
+	{
+		SelectedObjects.RemoveAll(h => h.IsHidden);
+	}
+
+	internal void cjs()
+	{
+		Editor.IsDirty = true;
+	}
+
+	internal void SetDefaultSampleSet(int volume, int previewVolume)
+	{
+		TimingHelper.HitsoundEditVolume.Value = previewVolume;
+		foreach (HitObject2 h in SelectedObjects)
+			h.SampleName = volume > 0 ? h.SampleName : null;
+	}
+
+	internal void SetDefaultSampleSet(string sample, int previewVolume)
+	{
+		TimingHelper.HitsoundEditVolume.Value = previewVolume;
+		foreach (HitObject2 h in SelectedObjects)
+			h.SampleName = string.IsNullOrEmpty(sample) ? null : sample;
+	}
+
+	static SliderEditor()
+	{
+		VisibilityMap = new Dictionary<HitSounds, bool>();
+		foreach (HitSounds sound in System.Enum.GetValues(typeof(HitSounds)))
+			VisibilityMap[sound] = true;
 	}
 }

@@ -198,7 +198,7 @@ internal partial class SliderObject : TimedHitObject
     {
         if (this.CurvePoints == null)
         {
-            this.__ndbb8aba5cf1ab5e83c029f9b(true);
+            this.Recalculate(true);
         }
 
         if (time < StartTime || time > EndTime)
@@ -288,9 +288,31 @@ internal partial class SliderObject : TimedHitObject
         ResetDefault();
     }
 
+    /// <summary>
+    /// Ticks fall every scoring-point distance along the path (at least the end); each counts when the
+    /// cursor is within the follow radius of the ball at its time. At the end the head and ticks give the judgement.
+    /// </summary>
     internal override void Process()
     {
-        ProcessDefault();
+        int now = TimingHelper.CurrentTime;
+        if (IsJudged || now < StartTime)
+            return;
+        if (TickHits == null)
+        {
+            tickCount = Math.Max(1, (int)(SpatialLength * SegmentCount / HitObjectManager.SliderScoringPointDistance));
+            TickHits = new bool[tickCount];
+            lastRepeat = 0;
+        }
+        isTracking = Vector2.Distance(InputState.gamefieldPosition, PositionAtTime(Math.Min(now, EndTime))) <= Game.HitObjectRadius * 2.4f;
+        while (lastRepeat < tickCount && StartTime + (long)Length * (lastRepeat + 1) / tickCount <= now)
+            TickHits[lastRepeat++] = isTracking;
+        if (now <= EndTime)
+            return;
+        int hits = isHeld ? 1 : 0;
+        foreach (bool hit in TickHits)
+            hits += hit ? 1 : 0;
+        double ratio = (double)hits / (tickCount + 1);
+        Judge(ratio >= 1 ? HitResult.Hit300 : ratio >= 0.5 ? HitResult.Hit100 : ratio > 0 ? HitResult.Hit50 : HitResult.Miss);
     }
 
     internal override void ApplyOffset(int offset)
@@ -304,9 +326,15 @@ internal partial class SliderObject : TimedHitObject
         return IsInsideDefault();
     }
 
+    /// <summary>
+    /// A press on the head in its window starts the slider; the judgement itself comes at the end.
+    /// </summary>
     internal override HitResult CheckHit(Vector2 position)
     {
-        return CheckHitDefault(position);
+        int now = TimingHelper.CurrentTime;
+        if (!isHeld && Math.Abs(now - StartTime) <= Game.HitWindow50 && Vector2.Distance(position, Position) <= Game.HitObjectRadius)
+            isHeld = true;
+        return HitResult.None;
     }
 
     /// <summary>
@@ -315,5 +343,211 @@ internal partial class SliderObject : TimedHitObject
     internal override void AdjustTime(int time)
     {
         ApplyOffset(time - StartTime);
+    }
+
+    private const int BezierSteps = 24;
+
+    internal void SetColour(Color colour)
+    {
+        Colour = colour;
+        if (ComboInfo != null)
+            ComboInfo.SetColour(colour);
+    }
+
+    /// <summary>
+    /// The head circle carries the combo number and the head's sprites.
+    /// </summary>
+    private void __naad534e1cfd7d1063063539f()
+    {
+        ComboInfo = new HitCircle(Game, Position, StartTime, NewCombo, SoundType, StackIndex);
+        Decorations.AddRange(ComboInfo.Decorations);
+    }
+
+    /// <summary>
+    /// Render targets are sized to the window, so the pool is emptied whenever it changes size.
+    /// </summary>
+    private static void rfv()
+    {
+        while (bufferPool.Count > 0)
+            bufferPool.Pop().Dispose();
+    }
+
+    /// <summary>
+    /// The slider's speed in playfield units a second at its start.
+    /// </summary>
+    internal double Acceleration()
+    {
+        return Game.Beatmap != null ? Game.SliderVelocityAt(StartTime) : 0;
+    }
+
+    internal int CalculateEndTime()
+    {
+        double velocity = Acceleration();
+        return velocity > 0 ? StartTime + (int)(SegmentCount * SpatialLength * 1000 / velocity) : EndTime;
+    }
+
+    /// <summary>
+    /// The full path through the control points as line segments: straight for Linear, a circular arc through three
+    /// points for PerfectCurve, Catmull-Rom through the points for Catmull, and for Bezier one curve per run of points,
+    /// a repeated point starting a new run.
+    /// </summary>
+    internal void GenerateSegments()
+    {
+        List<Vector2> path = new List<Vector2>();
+        List<Vector2> points = ControlPoints;
+        if (CurveType == CurveType.PerfectCurve && points.Count == 3 && ArcPoints(points[0], points[1], points[2], path))
+        {
+        }
+        else if (CurveType == CurveType.Linear)
+            path.AddRange(points);
+        else if (CurveType == CurveType.Catmull)
+        {
+            for (int i = 0; i < points.Count - 1; i++)
+            {
+                Vector2 p0 = points[Math.Max(0, i - 1)], p1 = points[i], p2 = points[i + 1], p3 = points[Math.Min(points.Count - 1, i + 2)];
+                for (int step = 0; step < BezierSteps; step++)
+                    path.Add(CatmullRomAt(p0, p1, p2, p3, (float)step / BezierSteps));
+            }
+            path.Add(points[points.Count - 1]);
+        }
+        else
+        {
+            int start = 0;
+            for (int i = 1; i <= points.Count; i++)
+            {
+                if (i < points.Count && points[i] != points[i - 1])
+                    continue;
+                List<Vector2> run = points.GetRange(start, i - start);
+                for (int step = 0; step <= BezierSteps; step++)
+                    path.Add(BezierAt(run, (float)step / BezierSteps));
+                start = i;
+            }
+        }
+        CurvePoints = new List<PathSegment>();
+        for (int i = 1; i < path.Count; i++)
+        {
+            if (path[i] != path[i - 1])
+                CurvePoints.Add(new PathSegment(path[i - 1], path[i]));
+        }
+        if (CurvePoints.Count == 0)
+            CurvePoints.Add(new PathSegment(Position, Position));
+    }
+
+    private static Vector2 CatmullRomAt(Vector2 p0, Vector2 p1, Vector2 p2, Vector2 p3, float t)
+    {
+        float t2 = t * t, t3 = t2 * t;
+        return ((p1 * 2f) + (p2 - p0) * t + (p0 * 2f - p1 * 5f + p2 * 4f - p3) * t2 + (p1 * 3f - p0 - p2 * 3f + p3) * t3) * 0.5f;
+    }
+
+    private static Vector2 BezierAt(List<Vector2> points, float t)
+    {
+        Vector2[] work = points.ToArray();
+        for (int n = work.Length - 1; n > 0; n--)
+        {
+            for (int i = 0; i < n; i++)
+                work[i] = work[i] + (work[i + 1] - work[i]) * t;
+        }
+        return work[0];
+    }
+
+    /// <summary>
+    /// Points along the circle through a, b and c from a to c by way of b; false when they are in a line.
+    /// </summary>
+    private static bool ArcPoints(Vector2 a, Vector2 b, Vector2 c, List<Vector2> path)
+    {
+        float d = 2 * (a.X * (b.Y - c.Y) + b.X * (c.Y - a.Y) + c.X * (a.Y - b.Y));
+        if (Math.Abs(d) < 0.001f)
+            return false;
+        float aa = a.X * a.X + a.Y * a.Y, bb = b.X * b.X + b.Y * b.Y, cc = c.X * c.X + c.Y * c.Y;
+        Vector2 centre = new Vector2((aa * (b.Y - c.Y) + bb * (c.Y - a.Y) + cc * (a.Y - b.Y)) / d, (aa * (c.X - b.X) + bb * (a.X - c.X) + cc * (b.X - a.X)) / d);
+        float radius = Vector2.Distance(a, centre);
+        double start = Math.Atan2(a.Y - centre.Y, a.X - centre.X), end = Math.Atan2(c.Y - centre.Y, c.X - centre.X);
+        // The turn direction is the side b lies on of the chord a-c.
+        bool clockwise = (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X) < 0;
+        while (!clockwise && end < start) end += 2 * Math.PI;
+        while (clockwise && end > start) end -= 2 * Math.PI;
+        int steps = Math.Max(2, (int)(Math.Abs(end - start) * radius / 4));
+        for (int i = 0; i <= steps; i++)
+        {
+            double angle = start + (end - start) * i / steps;
+            path.Add(centre + new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)) * radius);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// The path cut (or the last segment extended) to the spatial length; a length of 0 keeps the full path.
+    /// </summary>
+    internal List<PathSegment> SpliceSegments()
+    {
+        if (CurvePoints == null)
+            GenerateSegments();
+        List<PathSegment> result = new List<PathSegment>();
+        double remaining = SpatialLength;
+        for (int i = 0; i < CurvePoints.Count; i++)
+        {
+            PathSegment segment = (PathSegment)CurvePoints[i].Clone();
+            float length = Vector2.Distance(segment.Start, segment.End);
+            if (SpatialLength > 0 && (length >= remaining || i == CurvePoints.Count - 1) && length > 0)
+            {
+                segment.End = segment.Start + (segment.End - segment.Start) * (float)(remaining / length);
+                result.Add(segment);
+                break;
+            }
+            result.Add(segment);
+            remaining -= length;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Rebuilds the path from the control points; with updateTiming the end time follows the length and speed.
+    /// </summary>
+    internal void Recalculate(bool updateTiming)
+    {
+        GenerateSegments();
+        if (SpatialLength <= 0)
+        {
+            foreach (PathSegment segment in CurvePoints)
+                SpatialLength += Vector2.Distance(segment.Start, segment.End);
+        }
+        CurvePoints = SpliceSegments();
+        SegmentLengths = new List<double>(CurvePoints.Count);
+        double total = 0;
+        foreach (PathSegment segment in CurvePoints)
+            SegmentLengths.Add(total += Vector2.Distance(segment.Start, segment.End));
+        lastSegment = CurvePoints[CurvePoints.Count - 1];
+        EndPosition = SegmentCount % 2 == 1 ? lastSegment.End : Position;
+        if (updateTiming)
+            EndTime = CalculateEndTime();
+    }
+
+    /// <summary>
+    /// The point at a distance along the path.
+    /// </summary>
+    private Vector2 lmf(float distance)
+    {
+        if (SegmentLengths == null)
+            Recalculate(false);
+        for (int i = 0; i < CurvePoints.Count; i++)
+        {
+            if (SegmentLengths[i] < distance && i < CurvePoints.Count - 1)
+                continue;
+            PathSegment segment = CurvePoints[i];
+            double from = i > 0 ? SegmentLengths[i - 1] : 0, length = SegmentLengths[i] - from;
+            return length > 0 ? segment.Start + (segment.End - segment.Start) * (float)Math.Min(1, (distance - from) / length) : segment.Start;
+        }
+        return Position;
+    }
+
+    /// <summary>
+    /// After a sample change each edge (start, repeats, end) has a sample set and an addition set again.
+    /// </summary>
+    internal void lmj()
+    {
+        while (SegmentSamples.Count < SegmentCount + 1)
+            SegmentSamples.Add(HitObjectItem.None);
+        while (RepeatSamples.Count < SegmentCount + 1)
+            RepeatSamples.Add(HitObjectItem.None);
     }
 }

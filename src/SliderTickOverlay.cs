@@ -70,7 +70,7 @@ internal sealed class SliderTickOverlay : fenvivik.Framework.DrawableGameCompone
 
         // Tick spacing is the scoring-point distance divided by velocity; the +1 tolerance keeps
         // the last tick despite float rounding.
-        Vector2 delta = new Vector2((float)editor.Tracker.SliderScoringPointDistance / mult, 0);
+        Vector2 delta = new Vector2((float)HitObjectManager.SliderScoringPointDistance / mult, 0);
         pos = range - padding;
 
         while (pos.X <= range.X + padding.X + 1)

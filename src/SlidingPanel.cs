@@ -55,7 +55,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		// Depth, offset and area are applied after the buffers exist, since they may reach into
 		// them.
 		emf(depth);
-		emj(offset);
+		SetContentSize(offset);
 		emf(rectangleF);
 	}
 
@@ -99,10 +99,251 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		float step = qqn();
 		// The step is scaled by the frame time factor, so movement follows elapsed time rather
 		// than frame count.
-		emk(new Microsoft.Xna.Framework.Vector2(TargetPosition.X, TargetPosition.Y + step * (float)fenvivik.GameBase.FrameRatio), 0f);
+		ScrollTo(new Microsoft.Xna.Framework.Vector2(TargetPosition.X, TargetPosition.Y + step * (float)fenvivik.GameBase.FrameRatio), 0f);
 
 		// onStopped fires only after a settled, non-dragging frame and only when a handler is set.
 		if (System.Math.Abs(step) <= 0.01f && !__n0df7ef46aebb3fb55ce64f9d() && qqq() == TargetPosition && onStopped != null)
 			onStopped();
+	}
+
+	internal bool Visible = true;
+	/// <summary>
+	/// Wheel speed factor, and space kept below the content.
+	/// </summary>
+	internal float elx = 1f;
+	internal Microsoft.Xna.Framework.Vector2 emb;
+	private float alpha = 1f;
+	private bool masked;
+	private fenvivik.Graphics.Primitives.RectangleF? mask;
+	private float easeDuration;
+
+	private void qqj()
+	{
+		scrollEnabled = true;
+		InputState.RegisterHandler(GameState.MouseWheel, onWheel, mode, inputMode);
+	}
+
+	private void qql()
+	{
+		InputState.UnregisterHandler(onWheel);
+	}
+
+	private bool onWheel(object sender, System.EventArgs e)
+	{
+		if (!scrollable || !AllowScroll || Locked || InputState.mouseWheelValue == 0)
+			return false;
+		Velocity += (InputState.mouseWheelValue > 0 ? -0.8f : 0.8f) * (float)SpeedFactor * elx;
+		return true;
+	}
+
+	private Microsoft.Xna.Framework.Vector2 mouseInField()
+	{
+		float ratio = fenvivik.GameBase.Window.GetRatio();
+		return new Microsoft.Xna.Framework.Vector2(InputState.mousePosition.X / ratio - (FrontBuffer.IsExpanded ? 0f : fenvivik.GameBase.Window.GetXOffset()), InputState.mousePosition.Y / ratio);
+	}
+
+	/// <summary>
+	/// Follows a drag that started inside the panel and tells whether the mouse is over it.
+	/// </summary>
+	private bool qqi()
+	{
+		if (!Visible || alpha <= 0f)
+		{
+			dragging = false;
+			return false;
+		}
+		Microsoft.Xna.Framework.Vector2 mouse = mouseInField();
+		fenvivik.Graphics.Primitives.RectangleF visible = mask ?? Area;
+		bool over = visible.Contains(mouse.X, mouse.Y);
+		if (dragging && !InputState.leftButtonHeld)
+		{
+			dragging = false;
+			wasDragging = true;
+		}
+		else if (!dragging && over && AllowDrag && AllowScroll && !Locked && InputState.leftButtonPressed)
+		{
+			dragging = true;
+			dragStart = mouse;
+			dragOrigin = ScrollOffset;
+			lastDragTime = fenvivik.GameBase.Time;
+		}
+		if (dragging)
+		{
+			Velocity = (lastMousePosition.Y - mouse.Y) / (float)System.Math.Max(fenvivik.GameBase.FrameRatio, 0.01);
+			lastDragTime = fenvivik.GameBase.Time;
+		}
+		lastMousePosition = mouse;
+		return over || dragging;
+	}
+
+	private bool __n0df7ef46aebb3fb55ce64f9d()
+	{
+		return dragging;
+	}
+
+	private bool emk()
+	{
+		return ScrollLimit > 0f;
+	}
+
+	private void emh(bool enabled)
+	{
+		scrollable = enabled;
+	}
+
+	internal void emh(fenvivik_common.Helpers.VoidDelegate handler)
+	{
+		onScrolled = handler;
+	}
+
+	internal void emf(fenvivik_common.Helpers.VoidDelegate handler)
+	{
+		onStopped = handler;
+	}
+
+	private bool emf()
+	{
+		return IsOpen;
+	}
+
+	private void emg(bool open)
+	{
+		IsOpen = open;
+	}
+
+	/// <summary>
+	/// This frame's scroll step: the drag or the wheel's momentum, which slows by the friction.
+	/// </summary>
+	private float qqn()
+	{
+		if (easeDuration > 0f && ScrollOffset != TargetPosition)
+		{
+			float f = System.Math.Min(1f, (float)(fenvivik.GameBase.FrameRatio * 1000.0 / 60.0) / easeDuration);
+			ScrollOffset += (TargetPosition - ScrollOffset) * f;
+			if (f >= 1f || System.Math.Abs(ScrollOffset.Y - TargetPosition.Y) < 0.5f)
+				ScrollOffset = TargetPosition;
+			applyOffset();
+		}
+		float step = Velocity;
+		if (!dragging)
+			Velocity *= (float)System.Math.Pow(-friction, fenvivik.GameBase.FrameRatio);
+		return step;
+	}
+
+	private Microsoft.Xna.Framework.Vector2 qqq()
+	{
+		return ScrollOffset;
+	}
+
+	/// <summary>
+	/// Scrolls the content so that the given point is at the panel's top left, kept within the content.
+	/// </summary>
+	internal void ScrollTo(Microsoft.Xna.Framework.Vector2 position, float duration)
+	{
+		float y = System.Math.Max(0f, System.Math.Min(ScrollLimit, position.Y));
+		if (y != position.Y && !dragging)
+			Velocity = 0f;
+		TargetPosition = new Microsoft.Xna.Framework.Vector2(0f, y);
+		easeDuration = duration;
+		if (duration <= 0f)
+			ScrollOffset = TargetPosition;
+		applyOffset();
+	}
+
+	internal void qqo()
+	{
+		ScrollTo(new Microsoft.Xna.Framework.Vector2(0f, ScrollLimit), 0f);
+	}
+
+	internal void ResetLayout()
+	{
+		Velocity = 0f;
+		dragging = false;
+		ScrollTo(Microsoft.Xna.Framework.Vector2.Zero, 0f);
+	}
+
+	private void applyOffset()
+	{
+		Microsoft.Xna.Framework.Vector2 offset = new Microsoft.Xna.Framework.Vector2(Area.X, Area.Y) - ScrollOffset;
+		FrontBuffer.Offset = BackBuffer.Offset = offset;
+		foreach (SpriteManager2 child in Children)
+			child.Offset = offset;
+		hitArea.Velocity = ScrollOffset;
+		if (onScrolled != null)
+			onScrolled();
+	}
+
+	private void applyMask()
+	{
+		if (!masked)
+			return;
+		fenvivik.Graphics.Primitives.RectangleF clip = mask ?? Area;
+		FrontBuffer.SetClipRectangle(clip);
+		BackBuffer.SetClipRectangle(clip);
+		foreach (SpriteManager2 child in Children)
+			child.SetClipRectangle(clip);
+	}
+
+	internal void emf(float top)
+	{
+		Depth = top;
+	}
+
+	internal void emf(fenvivik.Graphics.Primitives.RectangleF area)
+	{
+		Area = area;
+		hitArea.Size = new Microsoft.Xna.Framework.Vector2(area.Width, area.Height);
+		SetContentSize(Offset);
+		applyMask();
+	}
+
+	/// <summary>
+	/// The content's size; the panel scrolls over what exceeds its area, plus the space kept
+	/// above (Depth) and below (emb) it.
+	/// </summary>
+	internal void SetContentSize(Microsoft.Xna.Framework.Vector2 size)
+	{
+		Offset = size;
+		contentHeight = size.Y;
+		ScrollLimit = System.Math.Max(0f, contentHeight + Depth + emb.Y - Area.Height);
+		ScrollTo(TargetPosition, 0f);
+	}
+
+	internal void SetMask(bool enabled)
+	{
+		masked = enabled;
+		applyMask();
+	}
+
+	internal void SetMask(fenvivik.Graphics.Primitives.RectangleF area)
+	{
+		mask = area;
+		masked = true;
+		applyMask();
+	}
+
+	internal void SetAlpha(float value)
+	{
+		alpha = value;
+		FrontBuffer.Opacity = BackBuffer.Opacity = value;
+		foreach (SpriteManager2 child in Children)
+			child.Opacity = value;
+	}
+
+	internal void Add(SpriteManager2 child)
+	{
+		Children.Add(child);
+		child.Offset = FrontBuffer.Offset;
+		applyMask();
+	}
+
+	internal void Draw()
+	{
+		if (!Visible || alpha <= 0f)
+			return;
+		BackBuffer.Draw();
+		foreach (SpriteManager2 child in Children)
+			child.Draw();
+		FrontBuffer.Draw();
 	}
 }

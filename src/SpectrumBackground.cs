@@ -111,4 +111,50 @@ internal sealed partial class SpectrumBackground : SpectrumVisualizer
         if (adjustBrightness)
             sm.Scale = (float)Math.Pow(Math.Max(useSpectrumBoost ? 1 : 0, Math.Min(1, velocity / 10)), 3);
     }
+
+    private bool useBackgroundColour;
+
+    /// <summary>
+    /// The colours new particles take in turn; none gives white.
+    /// </summary>
+    internal void LoadColours(List<Color> colours)
+    {
+        Colours = colours;
+    }
+
+    /// <summary>
+    /// Particles take the backdrop's dark background colour instead of the loaded colours.
+    /// </summary>
+    internal void SetUseBackgroundColour(bool use)
+    {
+        useBackgroundColour = use;
+    }
+
+    /// <summary>
+    /// Switching the effect off drops the particles on screen.
+    /// </summary>
+    private void OnEnabledChanged(object sender, EventArgs e)
+    {
+        if (!(bool)ConfigBindings.EnableTabbedMenus)
+            while (sm.Items.Count > 0)
+                sm.Remove(sm.Items[0]);
+    }
+
+    /// <summary>
+    /// One particle below the screen (anywhere on it when initial) at a random x and size; particles
+    /// that have risen off the top are removed first.
+    /// </summary>
+    private void Spawn(bool initial)
+    {
+        for (int i = sm.Items.Count - 1; i >= 0; i--)
+            if (sm.Items[i].Velocity.Y < -60)
+                sm.Remove(sm.Items[i]);
+        float width = GameBase.Window.GetWidth(), height = GameBase.Window.GetHeight();
+        Color colour = useBackgroundColour ? new Color(40, 40, 40) : Colours == null || Colours.Count == 0 ? Color.White : Colours[(int)(frame % Colours.Count)];
+        Vector2 position = new Vector2(RandomSource.NextFloat(0, width), initial ? RandomSource.NextFloat(0, height) : height + 20);
+        Sprite p = new Sprite(GameBase.WhitePixel, position, 0.1f, false, colour) { Scale = RandomSource.NextFloat(0.2f, 1f), IsStatic = true, Opacity = 0.2f };
+        p.Size = new Vector2(16f * p.Scale, 16f * p.Scale);
+        lastPos = position;
+        sm.Add(p);
+    }
 }

@@ -46,7 +46,7 @@ internal sealed partial class Spinner : HitCircle
             fade.EndTime = hidden ? hiddenFadeStart : Math.Min(time, fadeInTime + HitObjectManager.FadeInDuration);
         }
 
-        fade = ApproachCircle.Transformations.Find(IsFadeOut);
+        fade = ApproachCircle.Transformations.Find(IsFadeIn);
         if (fade != null)
         {
             fade.StartTime = fadeInTime;
@@ -93,6 +93,28 @@ internal sealed partial class Spinner : HitCircle
             ComboText.Transformations.Add(new Transformation(TransformType.Scale, 1.3f, 1f, pulseTime, pulseTime + duration, EasingType.None));
             // Rocks the arrow by 0.098 rad (pi/32) each side of its base angle on each pulse.
             ComboText.Transformations.Add(new Transformation(TransformType.Rotation, rotation + 0.09817477f, rotation - 0.09817477f, pulseTime, pulseTime + duration, EasingType.None));
+        }
+    }
+
+    private static bool IsFadeIn(Transformation t)
+    {
+        return t.Type == TransformType.Fade && t.Value < t.EndValue;
+    }
+
+    /// <summary>
+    /// A repeat marker fades out as the ball reaches it, at its own time rather than after the hit windows.
+    /// </summary>
+    private void UpdateTimings()
+    {
+        foreach (Sprite sprite in Decorations)
+        {
+            foreach (Transformation t in sprite.Transformations)
+            {
+                if (t.Type != TransformType.Fade || t.Value <= t.EndValue || t.StartTime < StartTime)
+                    continue;
+                t.EndTime = StartTime + (t.EndTime - t.StartTime);
+                t.StartTime = StartTime;
+            }
         }
     }
 }

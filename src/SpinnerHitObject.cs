@@ -15,4 +15,17 @@ internal sealed partial class SpinnerHitObject : IndicatorObject
 
         Decorations.ForEach(sprite => applyRotation(sprite, rotation));
     }
+
+    /// <summary>
+    /// The spinning fruit starts upright.
+    /// </summary>
+    private static void onDrawableAdded(Sprite sprite)
+    {
+        sprite.Rotation = 0f;
+    }
+
+    private static void applyRotation(Sprite sprite, Transformation rotation)
+    {
+        sprite.Transformations.Add(rotation.Clone());
+    }
 }

@@ -12,7 +12,7 @@ internal abstract class SpinnerObject : HitObject2
         this.EndTime = endTime;
         this.Type = HitObjectType.Spinner;
         // Beatmaps with a value of 8 or less make every spinner start a new combo.
-        if (this.Game.Beatmap.pfq <= 8)
+        if (this.Game.Beatmap.formatVersion <= 8)
         {
             this.Type |= HitObjectType.NewCombo;
         }

@@ -91,15 +91,27 @@ internal partial class Sprite : Drawable2
         get { return Texture != null ? Texture.Height : 0; }
     }
 
+    /// <summary>
+    /// The texture's size unless set by an owner that fills the texture itself (ManualTexture).
+    /// </summary>
     internal float TextureWidth
     {
-        get { return Texture != null ? Texture.DisplayWidth : 0; }
+        get { return textureWidth > 0 ? textureWidth : Texture != null ? Texture.DisplayWidth : 0; }
+        set { textureWidth = value; }
     }
 
     internal float TextureHeight
     {
-        get { return Texture != null ? Texture.DisplayHeight : 0; }
+        get { return textureHeight > 0 ? textureHeight : Texture != null ? Texture.DisplayHeight : 0; }
+        set { textureHeight = value; }
     }
+
+    private float textureWidth, textureHeight;
+    /// <summary>
+    /// When set, the texture is stretched to this size in texture pixels.
+    /// </summary>
+    internal float DisplayWidth, DisplayHeight;
+    internal bool ManualTexture;
 
     internal virtual pTexture GetTexture()
     {
@@ -199,6 +211,12 @@ internal partial class Sprite : Drawable2
         OnClick += handler;
     }
 
+    internal void AddClickHandler(VoidDelegate handler)
+    {
+        IsClickable = true;
+        OnClick += delegate { handler(); };
+    }
+
     internal void AddHoverHandler(EventHandler handler)
     {
         OnHover += handler;
@@ -284,6 +302,8 @@ internal partial class Sprite : Drawable2
     {
         FadeTo(0f, duration, EasingType.None, delay);
     }
+
+    internal void FadeOut(bool instant) => FadeTo(0f, instant ? 0 : 200);
 
     internal void FadeTo(float opacity, int duration, EasingType easing = EasingType.None, int delay = 0)
     {
@@ -382,6 +402,9 @@ internal partial class Sprite : Drawable2
     {
         float ratio = hat ? GameBase.Window.GetRatio() / 1.6f : 1f;
         Vector2 scale = Size * Scale * ratio;
+        pTexture texture = GetTexture();
+        if (texture != null && texture.Width > 0 && texture.Height > 0 && DisplayWidth > 0 && DisplayHeight > 0)
+            scale *= new Vector2(DisplayWidth / texture.Width, DisplayHeight / texture.Height);
         if (ExactSize)
         {
             Vector2 source = GetSourceSize();

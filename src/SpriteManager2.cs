@@ -179,6 +179,8 @@ internal sealed partial class SpriteManager2 : IDisposable
         Add(drawable);
     }
 
+    internal void AddControl<T>(IEnumerable<T> drawables) where T : Drawable2 => Add(drawables);
+
     internal void Remove(Drawable2 drawable)
     {
         lock (SyncRoot)
@@ -191,7 +193,7 @@ internal sealed partial class SpriteManager2 : IDisposable
         {
             if (dispose)
                 foreach (Drawable2 d in Items)
-                    if (d is Sprite && ((Sprite)d).Texture != null && ((Sprite)d).Texture.AssetName == null)
+                    if (d is Sprite && ((Sprite)d).Texture != null && ((Sprite)d).Texture.AssetName == null && !((Sprite)d).ManualTexture)
                         ((Sprite)d).Texture.Dispose();
             Items.Clear();
         }
@@ -215,12 +217,12 @@ internal sealed partial class SpriteManager2 : IDisposable
     /// The clip area (640x480 field units, centred in the window) in GL window pixels, whose
     /// origin is the bottom left.
     /// </summary>
-    private Rectangle GetClipRectangle()
+    private System.Drawing.Rectangle GetClipRectangle()
     {
         float ratio = GameBase.Window.GetRatio();
         float x = (Area.X + (IsExpanded ? 0f : GameBase.Window.GetXOffset())) * ratio, y = Area.Y * ratio;
-        Rectangle viewport = FenvivikGlControl.ViewportRect;
-        return new Rectangle(viewport.X + (int)x, viewport.Y + viewport.Height - (int)(y + Area.Height * ratio), (int)(Area.Width * ratio), (int)(Area.Height * ratio));
+        System.Drawing.Rectangle viewport = FenvivikGlControl.ViewportRect;
+        return new System.Drawing.Rectangle(viewport.X + (int)x, viewport.Y + viewport.Height - (int)(y + Area.Height * ratio), (int)(Area.Width * ratio), (int)(Area.Height * ratio));
     }
 
     internal static float GetApproachDepth(float time)

@@ -85,4 +85,55 @@ internal sealed partial class StartupChecker : ContainerComponent
             if (line.Trim().Length > 0)
                 names.Add(line.Trim());
     }
+
+    /// <summary>
+    /// Lays out the empty groups and the draw button, which shows how many names are left;
+    /// shuffle mixes the names first.
+    /// </summary>
+    void Prepare(bool shuffle)
+    {
+        if (shuffle)
+        {
+            System.Random random = new System.Random();
+            for (int i = names.Count - 1; i > 0; i--)
+            {
+                int j = random.Next(i + 1);
+                string name = names[i];
+                names[i] = names[j];
+                names[j] = name;
+            }
+        }
+        columns.Clear();
+        for (int i = 0; i < density; i++)
+            columns.Add(new KeyColumn(spriteManager, i));
+        selectedIndex = 0;
+        pending = names.Count > 0;
+        selector = new ArrowSelector(names.Count.ToString(), new Microsoft.Xna.Framework.Vector2(540f, 440f), new Microsoft.Xna.Framework.Vector2(90f, 20f), 1.02f, Microsoft.Xna.Framework.Graphics.Color.Orange, drawNext, true, false, null, true);
+        spriteManager.Add<Sprite>(selector.Sprites);
+        treeView = new BeatmapTreeComponent(fenvivik.GameBase.Instance);
+    }
+
+    /// <summary>
+    /// Puts the next name into the next group in turn, until the names run out or every group
+    /// holds height names.
+    /// </summary>
+    void drawNext(object sender, System.EventArgs e)
+    {
+        if (!pending)
+            return;
+        columns[selectedIndex % columns.Count].Add(names[0]);
+        names.RemoveAt(0);
+        selectedIndex++;
+        pending = names.Count > 0 && selectedIndex < columns.Count * height;
+        selector.Label.Text = names.Count.ToString();
+        if (!pending)
+            selector.Disable();
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        treeView?.Dispose();
+        spriteManager.Dispose();
+        base.Dispose(disposing);
+    }
 }

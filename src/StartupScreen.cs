@@ -110,4 +110,42 @@ internal sealed partial class StartupScreen : ContainerComponent
     /// The tournament skin: a folder next to the config file.
     /// </summary>
     internal static string GetSkinFolder() => System.IO.Path.Combine(ConfigManagerCompact.BaseDirectory ?? string.Empty, @"tournament");
+
+    /// <summary>
+    /// The scene shown for each room state, by RoomState order.
+    /// </summary>
+    static readonly string[] stateScenes = { StringTable.Lookup(1402534239), StringTable.Lookup(1402534222), StringTable.Lookup(1402534264), StringTable.Lookup(1402534242), StringTable.Lookup(1402534151) };
+
+    /// <summary>
+    /// The scenes, both teams' panels and the bottom bar; the match list starts under the
+    /// clients' area.
+    /// </summary>
+    void initializeComponents()
+    {
+        float ratio = GameBase.Window.GetRatio();
+        Rectangle content = ScreenLayout.GetContentRectangle();
+        OverlayPosition = new Vector2(0f, content.Bottom / ratio);
+        buttonLoader = new SkinButtonLoader(this, spriteManager, 0.1f);
+        Background = new TeamSelectOverlay(spriteManager, new Vector2(content.Width / 4f, content.Bottom) / ratio, fenvivik_common.SlotTeams.Red);
+        Foreground = new TeamSelectOverlay(spriteManager, new Vector2(content.Width * 3 / 4f, content.Bottom) / ratio, fenvivik_common.SlotTeams.Blue);
+        SpriteLoader = new BottomBar(this, spriteManager, 1.02f);
+    }
+
+    void onLoaded()
+    {
+        isReady = true;
+        startTime = GameBase.Time;
+    }
+
+    /// <summary>
+    /// Switches the room to state and shows that state's scene.
+    /// </summary>
+    void setState(RoomState state)
+    {
+        roomState = state;
+        LastSwitchTime = GameBase.Time;
+        isStarting = state == RoomState.WaitingForClients;
+        hasStarted |= state == RoomState.Playing;
+        buttonLoader.SwitchTo(stateScenes[(int)state]);
+    }
 }

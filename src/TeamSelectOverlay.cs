@@ -4,6 +4,7 @@ using fenvivik;
 using fenvivik.Graphics;
 using fenvivik.Input;
 using System.Collections.Generic;
+using Team = fenvivik_common.SlotTeams;
 
 internal sealed partial class TeamSelectOverlay
 {
@@ -84,12 +85,12 @@ internal sealed partial class TeamSelectOverlay
         // star stacked on it with opacity 0.
         for (int i = 0; i < 7; i++)
         {
-            GlyphSprite emptyStar = new GlyphSprite(IconGlyph.star_o, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Alpha = 1.01f };
+            GlyphSprite emptyStar = new GlyphSprite(IconType.star_o, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Alpha = 1.01f };
             emptyStar.Origin = starOrigin;
             emptyStar.Opacity = 1f;
             emptyStar.SetWrap(false);
 
-            GlyphSprite filledStar = new GlyphSprite(IconGlyph.star, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Alpha = 1.01f };
+            GlyphSprite filledStar = new GlyphSprite(IconType.star, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Alpha = 1.01f };
             filledStar.Origin = starOrigin;
             filledStar.Opacity = 0f;
             filledStar.SetWrap(false);
@@ -114,5 +115,35 @@ internal sealed partial class TeamSelectOverlay
 
         // Input during match setup is taken exclusively by this overlay until it is unregistered.
         InputState.RegisterHandler(GameState.MatchSetup, new InputHandlerDelegate(HandleInput), MatrixElement.Overlay, InputMode.Exclusive);
+    }
+
+    /// <summary>
+    /// Fills as many stars as the team has points and shows the count.
+    /// </summary>
+    private void UpdateDisplay()
+    {
+        for (int i = 0; i < filledStars.Count; i++)
+            filledStars[i].Opacity = i < starCount ? 1f : 0f;
+        countText.SetText(starCount.ToString());
+        statusText.SetText(starCount >= filledStars.Count ? headerText.Text : string.Empty);
+        descriptionText.Opacity = leftEnabled ? 1f : 0f;
+        alternateText.Opacity = leftEnabled ? 0f : 1f;
+    }
+
+    /// <summary>
+    /// A click on one of the team's stars sets its points to that star (a click on the last
+    /// filled star takes it back).
+    /// </summary>
+    private bool HandleInput(object sender, System.EventArgs e)
+    {
+        for (int i = 0; i < emptyStars.Count; i++)
+        {
+            if (!emptyStars[i].IsHovered() && !filledStars[i].IsHovered())
+                continue;
+            starCount = starCount == i + 1 ? i : i + 1;
+            UpdateDisplay();
+            return true;
+        }
+        return false;
     }
 }

@@ -34,7 +34,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		}
 		TextSprite teamText = null;
 		int i;
-		SlotTeams slotTeams = MultiplayerMode.iow.mww();
+		SlotTeams slotTeams = MultiplayerMode.iow.cyq();
 		if (MultiplayerMode.ipe(SlotTeams.Blue))
 		{
 			// Player-side team lookups (MultiplayerMode.ipe) take priority; the slot team from
@@ -69,21 +69,21 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		// returned by dfs().
 		this.redNumbers = new SelectableGroup(HudSprites, 3, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 224), difH), 0.8f, true, Color.BlueViolet, 40, false);
 		// Both groups get the same header entry at index 0; player entries start at index 1.
-		this.blueNumbers.__n24524da7313aaf9946fd9df9(StringTable.Lookup(1402510863), 0, false);
-		this.redNumbers.__n24524da7313aaf9946fd9df9(StringTable.Lookup(1402510863), 0, false);
+		this.blueNumbers.AddOption(StringTable.Lookup(1402510863), 0, false);
+		this.redNumbers.AddOption(StringTable.Lookup(1402510863), 0, false);
 		this.blueNumbers.ekl(0);
 		this.redNumbers.ekl(0);
-		this.blueNumbers.ekl(new EventHandler(this.jnu));
-		this.redNumbers.ekl(new EventHandler(this.jnv));
-		int count = MultiplayerMode.iol.Count;
+		this.blueNumbers.OnSelectionChanged += new EventHandler(this.jnu);
+		this.redNumbers.OnSelectionChanged += new EventHandler(this.jnv);
+		int count = MultiplayerMode.lastPlayerList.Count;
 		for (i = 0; i < count; i++)
 		{
-			MatchSlot slot = MultiplayerMode.iol[i];
+			MatchSlot slot = MultiplayerMode.lastPlayerList[i];
 			// Empty match slots are skipped, yet the index still advances, so a player's entry
 			// index is always their slot position plus one.
 			if (slot != null)
 			{
-				((slot.cyq() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).__n24524da7313aaf9946fd9df9(slot.Name, i + 1, false);
+				((slot.cyq() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).AddOption(slot.Name, i + 1, false);
 			}
 		}
 		// The banner's Y offset depends on SkinResources.rgu(): 107 when it returns true,
@@ -129,7 +129,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		{
 			Player.epg.Dispose();
 		}
-		MultiplayerMode.rbb();
+		MultiplayerMode.Reset();
 		base.Dispose(disposing);
 	}
 
@@ -154,7 +154,60 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	private SelectableGroup blueNumbers;
 
 	protected Vector2 ContentOffset;
+
+	/// <summary>
+	/// Shows both teams' name lists, blue then red.
+	/// </summary>
+	private void jnu()
+	{
+		bgs1.AddRange(blueNumbers.Sprites);
+		bgs2.AddRange(redNumbers.Sprites);
+		for (int i = 0; i < bgs1.Count; i++)
+			bgs1[i].FadeIn(200, EasingType.None, 50 * i);
+		for (int i = 0; i < bgs2.Count; i++)
+			bgs2[i].FadeIn(200, EasingType.None, 50 * i);
+	}
+
+	/// <summary>
+	/// The team's combined score from its players' final scores.
+	/// </summary>
+	private Score jnu(SlotTeams team)
+	{
+		Score total = new Score { PlayerName = team.ToString(), BeatmapHash = Session?.BeatmapHash ?? string.Empty };
+		foreach (PlayerSlotDisplay slot in MultiplayerMode.lastPlayerList)
+		{
+			if (slot == null || slot.cyq() != team || slot.Player == null)
+				continue;
+			Score s = slot.Player;
+			total.Count300 += s.Count300;
+			total.Count100 += s.Count100;
+			total.Count50 += s.Count50;
+			total.CountGeki += s.CountGeki;
+			total.CountKatu += s.CountKatu;
+			total.CountMiss += s.CountMiss;
+			total.TotalScore += s.TotalScore;
+			total.MaxCombo = Math.Max(total.MaxCombo, s.MaxCombo);
+		}
+		return total;
+	}
+
+	/// <summary>
+	/// Picks the team's entry: 0 is the team total, n the player of slot n-1; unless instant the
+	/// score is shown.
+	/// </summary>
+	private void jnv(SlotTeams team, int index, bool instant)
+	{
+		(team == SlotTeams.Blue ? blueNumbers : redNumbers).ekl(index);
+		Score score = index == 0 ? (team == SlotTeams.Blue ? textCountBlue : textCountRed) : MultiplayerMode.lastPlayerList[index - 1]?.Player;
+		if (!instant && score != null)
+			LoadScore(score);
+	}
+
+	private void jnu(object sender, EventArgs e) => jnv(SlotTeams.Blue, (int)((TruncatedLabel)sender).Target, false);
+
+	private void jnv(object sender, EventArgs e) => jnv(SlotTeams.Red, (int)((TruncatedLabel)sender).Target, false);
 }
+
 internal sealed class BeatmapItemComparer : IComparer<HitObjectDrawable>
 {
 	internal BeatmapItemComparer(Comparison<Beatmap> comp)

@@ -30,4 +30,12 @@ internal sealed partial class ThemedElement
 
         UpdateDisplayMode(mode, false);
     }
+
+    // Keeps the mode, and writes it back to its setting when asked.
+    internal void UpdateDisplayMode(DisplayMode mode, bool save)
+    {
+        currentMode = mode;
+        if (save && displayMode != null)
+            displayMode.Value = (int)mode;
+    }
 }

@@ -37,4 +37,73 @@ internal sealed class TimingEditor : EditorToolBase
         spriteManager = new SpriteManager2();
         TimingPoints = new List<TimingPoint>();
     }
+
+    internal override void __n87bf33e93fee642e3bbfe620()
+    {
+        if (IsRunning)
+            OnUpdate();
+    }
+
+    internal override void Deactivate()
+    {
+        IsRunning = false;
+        selectedIndex = -1;
+        Editor.ChangeHistory.CommitChange(false, false);
+    }
+
+    protected override void OnUpdate()
+    {
+        Sample?.Update();
+        metronome?.Update();
+        TimingPoints = TimingHelper.GetTimingPoints();
+        if (selectedIndex >= TimingPoints.Count)
+            selectedIndex = -1;
+    }
+
+    /// <summary>
+    /// Adds a timing point at the current time, copying the one in force there; undoable.
+    /// </summary>
+    internal TimingPoint AddTimingPoint(bool inherited)
+    {
+        TimingPoint current = TimingHelper.GetActiveTimingPoint();
+        double beatLength = inherited ? -100 : current?.beatLength ?? 500;
+        TimingPoint point = current == null ? new TimingPoint(TimingHelper.CurrentTime, beatLength) : new TimingPoint(TimingHelper.CurrentTime, beatLength, current.Meter, current.SampleSet, current.CustomSampleSet, current.Volume, !inherited, current.Effects);
+        Changes.RecordObjectAction(fenvivik.GameModes.Edit.Records.ChangeType.Timing, fenvivik.GameModes.Edit.Records.ActionType.Add, point);
+        TimingHelper.GetTimingPoints().Add(point);
+        TimingHelper.SortTimingPoints();
+        TimingHelper.RefreshTimingPoints(true);
+        Changes.CommitChange(false, false);
+        Editor.IsDirty = true;
+        selectedPoint = point;
+        return point;
+    }
+
+    private MetronomeComponent metronome;
+
+    /// <summary>
+    /// The guides are made once, with the tools: the velocity bar with its tapping buttons, and the metronome.
+    /// </summary>
+    internal override void __nbe213b7e29608fa653d05393()
+    {
+        base.__nbe213b7e29608fa653d05393();
+        if (initialised)
+            return;
+        Sample = new SliderTickOverlay(fenvivik.GameBase.Instance, Editor);
+        colourBar = Sample.Timeline;
+        metronome = new MetronomeComponent();
+        initialised = true;
+    }
+
+    internal override void __n3765e58740f1ddc45888c452()
+    {
+        base.__n3765e58740f1ddc45888c452();
+        colourBar?.spriteManager.Dispose();
+    }
+
+    internal override void __nf942738f800a3fef22254bb1()
+    {
+        base.__nf942738f800a3fef22254bb1();
+        if (IsRunning && Sample != null)
+            Sample.Draw();
+    }
 }

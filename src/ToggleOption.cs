@@ -59,4 +59,25 @@ internal sealed partial class ToggleOption : DisposableNode
         if (binding != null)
             binding.ValueChanged -= onBindingChanged;
     }
+
+    private void onBindingChanged(object sender, EventArgs e)
+    {
+        label.SetChecked(binding.Value, true);
+    }
+
+    /// <summary>
+    /// A click stores the new state in the setting, then tells the owner.
+    /// </summary>
+    private void onCheckChanged(object sender, bool isChecked)
+    {
+        if (binding != null)
+            binding.Value = isChecked;
+        OnChange?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void setTitle(string title)
+    {
+        label.Text = title;
+        SetSize(new Vector2(244f, ((TextSprite)label.Sprites[2]).MeasureText().Y));
+    }
 }

@@ -15,4 +15,18 @@ internal sealed partial class ToolbarMenu : FadeOverlay
         AddButton(LocalisationManager.GetString(FenvivikString.ScoreMenu_Secondary), Color.LightBlue, OnSecondaryOption, true, false, true);
         AddButton(LocalisationManager.GetString(FenvivikString.General_Cancel), Color.Gray, null, true, false, true);
     }
+
+    // Primary shows the score's results screen; secondary plays its replay.
+    private void OnPrimaryOption(object sender, System.EventArgs e)
+    {
+        Player.CurrentScore = score;
+        fenvivik.GameBase.ChangeMode(fenvivik.FenvivikModes.Rank);
+    }
+
+    private void OnSecondaryOption(object sender, System.EventArgs e)
+    {
+        InputState.ReplayScore = score;
+        InputState.SetReplaying(true);
+        fenvivik.GameBase.ChangeMode(fenvivik.FenvivikModes.Play);
+    }
 }

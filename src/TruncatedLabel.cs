@@ -62,7 +62,7 @@ internal partial class TruncatedLabel
         clicked += handler;
     }
 
-    private void OnClick(object sender, EventArgs e)
+    protected void OnClick(object sender, EventArgs e)
     {
         if (clicked != null)
             clicked(this, e);

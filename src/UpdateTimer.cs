@@ -20,4 +20,18 @@ internal sealed partial class UpdateTimer
 
         GameBase.Scheduler.AddDelayed(Tick, 1000, true);
     }
+
+    /// <summary>
+    /// Counts frames; Tick keeps the count of the last second in lastCount.
+    /// </summary>
+    private void Update()
+    {
+        elapsed++;
+    }
+
+    private void Tick()
+    {
+        lastCount = elapsed;
+        elapsed = 0;
+    }
 }

@@ -64,7 +64,7 @@ internal sealed partial class VolumeAdjuster : fenvivik.Framework.GameComponent
             if (diff < 100)
             {
                 // While testing and paused, the rate stays as it is and the target is kept.
-                if (TimingHelper.IsTesting() && Player.isPaused)
+                if (TimingHelper.IsTesting() && Player.IsPaused)
                     return;
 
                 TimingHelper.UpdateRate(1f);
@@ -77,5 +77,13 @@ internal sealed partial class VolumeAdjuster : fenvivik.Framework.GameComponent
         }
         else
             trans2.Update(trans.Value, true, false);
+    }
+
+    /// <summary>
+    /// Dragging the second bar sets the seek target at its fraction of the track.
+    /// </summary>
+    private void trans2_OnTransform(bool released)
+    {
+        time_desired = (int)(trans2.Value * TimingHelper.GetLength());
     }
 }

@@ -14,7 +14,7 @@ internal sealed partial class WebBrowserSprite : Sprite
     internal WebBrowserSprite(string url, Vector2 position, Vector2 size, float depth, Color colour)
         : base((pTexture)null, SpriteType.Standard, Anchor.TopLeft, Origin2.Default, position, depth, true, colour, null)
     {
-        IsAdditive = false;
+        Additive = false;
         browser = new System.Windows.Forms.WebBrowser();
         browser.ScriptErrorsSuppressed = true;
         browser.ScrollBarsEnabled = false;
@@ -46,5 +46,31 @@ internal sealed partial class WebBrowserSprite : Sprite
                 bitmap.Dispose();
         }
         base.Dispose();
+    }
+
+    internal void Navigate(string url)
+    {
+        isLoading = true;
+        browser.Navigate(url);
+    }
+
+    /// <summary>
+    /// Once the page has loaded, it is drawn into the bitmap and uploaded as this sprite's texture.
+    /// </summary>
+    private void OnProgressChanged(object sender, System.Windows.Forms.WebBrowserProgressChangedEventArgs e)
+    {
+        if (!isLoading || (e.CurrentProgress != -1 && (e.MaximumProgress == 0 || e.CurrentProgress < e.MaximumProgress)))
+            return;
+        isLoading = false;
+        if (bitmap == null)
+            bitmap = new System.Drawing.Bitmap(browser.Width, browser.Height);
+        browser.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height));
+        pTexture old = texture;
+        texture = TextureLoader.FromBitmap(bitmap);
+        SetTexture(texture);
+        if (old != null)
+            old.Dispose();
+        if (onLoaded != null)
+            onLoaded();
     }
 }

@@ -56,6 +56,13 @@ internal sealed partial class KeyColumn
     #region Methods
 
     /// <summary>
+    /// The grid fits the 480-unit field: three boxes a column (plus the spacing rows).
+    /// </summary>
+    private static int GetRowCount() => 4;
+
+    private static float GetBoxHeight() => 140f;
+
+    /// <summary>
     /// Lists the header and then each entry's text, one per line.
     /// </summary>
     public override string ToString()
@@ -68,6 +75,17 @@ internal sealed partial class KeyColumn
             sb.AppendLine(sprites[i].GetText());
 
         return sb.ToString();
+    }
+
+    /// <summary>
+    /// Adds a drawn entry under the last one.
+    /// </summary>
+    internal void Add(string name)
+    {
+        TextSprite text = new TextSprite(name, 10, new Vector2(offsetX, totalHeight), 1.01f, true, Color.White) { Origin = Anchor.TopCentre };
+        sprites.Add(text);
+        spriteManager.Add(text);
+        totalHeight += 11;
     }
 
     #endregion

@@ -96,6 +96,7 @@ internal sealed partial class ProgressIndicator : IDisposable
         // Event handlers
         widgetBar.AddHoverHandler(new EventHandler(WidgetBarHovered));
         widgetBar.AddHoverLostHandler(new EventHandler(WidgetBarHoverLost));
+        widgetBar.AddUpdateHandler(new EventHandler(WidgetBarUpdate));
 
         // Add our widgets to the game's spritemanager
         if (spriteManager != null)
@@ -123,10 +124,103 @@ internal sealed partial class ProgressIndicator : IDisposable
 
     #endregion
 
+    /// <summary>
+    /// The marker sits along the bar at the value's fraction of the range.
+    /// </summary>
+    private Vector2 GetMarkerPosition()
+    {
+        double range = MaxValue - MinValue;
+        float fraction = range > 0 ? (float)((Value - MinValue) / range) : 0f;
+        return widgetBar.Velocity + new Vector2(fraction * ComboNumber, 0f);
+    }
+
+    private void UpdateComponents(bool instant = true)
+    {
+        Vector2 target = GetMarkerPosition();
+        if (instant)
+            MainSprite.Velocity = target;
+        else if (MainSprite.Velocity != target)
+            MainSprite.MoveTo(target, 50);
+        barOverlay.Size = new Vector2((target.X - widgetBar.Velocity.X) * 1.6f, 1.5f);
+    }
+
+    internal void Update(bool instant)
+    {
+        UpdateComponents(instant);
+    }
+
+    /// <summary>
+    /// Sets the value from outside (ignored while the marker is held), optionally telling the
+    /// handler.
+    /// </summary>
+    internal void Update(double value, bool instant, bool notify)
+    {
+        if (newClickHelper)
+            return;
+        Value = FactorialTable.Clamp(value, MinValue, MaxValue);
+        UpdateComponents(instant);
+        if (notify && ChangedHandler != null)
+            ChangedHandler(true);
+    }
+
+    private void RemoveSprites()
+    {
+        visible = false;
+        foreach (Sprite s in Children)
+        {
+            s.IsStatic = false;
+            s.FadeOut(0);
+        }
+    }
+
+    private void WidgetBarHovered(object sender, EventArgs e)
+    {
+        isMouseOverDragablePart = true;
+    }
+
+    private void WidgetBarHoverLost(object sender, EventArgs e)
+    {
+        isMouseOverDragablePart = false;
+    }
+
+    /// <summary>
+    /// Each frame: a press on the bar grabs the marker; while held the value follows the mouse
+    /// along the bar, and the release reports the final value.
+    /// </summary>
+    private void WidgetBarUpdate(object sender, EventArgs e)
+    {
+        if (!visible)
+            return;
+        if (processInput && isMouseOverDragablePart && InputState.leftButtonPressed)
+            newClickHelper = true;
+        if (newClickHelper)
+        {
+            Rectangle bar = widgetBar.DrawRectangle;
+            double old = Value;
+            if (bar.Width > 0)
+                Value = FactorialTable.Clamp(MinValue + (MaxValue - MinValue) * (InputState.mousePosition.X - bar.X) / bar.Width, MinValue, MaxValue);
+            bool released = !InputState.leftButtonHeld;
+            if (released)
+                newClickHelper = false;
+            if (ChangedHandler != null && (released || Value != old))
+                ChangedHandler(released);
+        }
+        UpdateComponents(true);
+    }
+
     private sealed partial class IndicatorState
     {
         public ProgressIndicator Owner;
         public int Combo;
+
+        /// <summary>
+        /// Grabs the marker: it follows the mouse until the button is released.
+        /// </summary>
+        internal void Toggle()
+        {
+            if (Owner.processInput)
+                Owner.newClickHelper = true;
+        }
     }
 
     internal sealed class ColoredCursor : Sprite

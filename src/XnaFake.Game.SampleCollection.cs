@@ -48,5 +48,14 @@ internal sealed class SampleCollection : IEnumerable<IconSprite>
 
     IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
+    /// <summary>
+    /// Puts every indicator back to idle.
+    /// </summary>
+    internal void StopAll()
+    {
+        foreach (IconSprite t in icons)
+            t.Reset();
+    }
+
     #endregion
 }

@@ -117,4 +117,44 @@ internal sealed partial class RankingComponent : fenvivik.Framework.DrawableGame
     {
         public int Attempts;
     }
+
+    /// <summary>
+    /// A dim header bar across the top of the play.
+    /// </summary>
+    private void SetupSprites()
+    {
+        HeaderSprite = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, Vector2.Zero, 0.9f, true, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 160), null);
+        HeaderSprite.Size = new Vector2(fenvivik.GameBase.Window.GetWidth() * 1.6f, scanLineHeight);
+        collection.Add(HeaderSprite);
+        sprites.Add(HeaderSprite);
+    }
+
+    /// <summary>
+    /// The mode button at the header's right; clicking it toggles whether the results are shown.
+    /// </summary>
+    private void SetupControlPanel()
+    {
+        modeButton = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.TopRight, Anchor.TopRight, Origin2.Game, new Vector2(10f, 10f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.Gray, null);
+        modeButton.Size = new Vector2(30f, 30f);
+        collection.Add(modeButton);
+        sprites.Add(modeButton);
+        lastUpdate = TimingHelper.CurrentTime;
+    }
+
+    private bool ShouldShowResults()
+    {
+        return !modeActivated && Player.CurrentScore != null && !Player.IsPlaying;
+    }
+
+    /// <summary>
+    /// The finished play's score, combo and accuracy in the header.
+    /// </summary>
+    private void ShowResults()
+    {
+        Score score = Player.CurrentScore;
+        TextSprite text = new TextSprite(string.Format(fenvivik.GameBase.NumberFormat, "{0:N0}  {1}x  {2:0.00}%", score.TotalScore, score.MaxCombo, score.GetAccuracy() * 100), 16f, new Vector2(controlLeftOffset + 10f, 10f), Vector2.Zero, 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        collection.Add(text);
+        sprites.Add(text);
+        modeActivated = true;
+    }
 }

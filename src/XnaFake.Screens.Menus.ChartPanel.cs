@@ -25,6 +25,13 @@ internal sealed class ChartPanel : FadeOverlay
         titleLogo.Update();
     }
 
+    internal override void Draw()
+    {
+        base.Draw();
+        titleLogo.Draw();
+        onlineLogoSprites.Draw();
+    }
+
     protected override void Dispose(bool isManaged)
     {
         // The base is disposed first, then the panel's own sprites and the logo.

@@ -189,11 +189,11 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
 
         // The pointer counts as on screen when it lies between the overlay top and 20 units below
         // the window bottom, within the window width, no playfield blocks, and it has moved.
-        bool onScreen = !PlayfieldState.IsBlocking() && Input2.GetScaledMousePosition().Y > GetTopPosition() && Input2.GetScaledMousePosition().Y < fenvivik.GameBase.WindowManager.GetHeight() + 20 && Input2.GetMousePosition().X >= 0 && Input2.GetMousePosition().X < fenvivik.GameBase.WindowManager.Width && HasMoved;
+        bool onScreen = !PlayfieldState.IsDialogOpen() && Input2.GetScaledMousePosition().Y > GetTopPosition() && Input2.GetScaledMousePosition().Y < fenvivik.GameBase.WindowManager.GetHeight() + 20 && Input2.GetMousePosition().X >= 0 && Input2.GetMousePosition().X < fenvivik.GameBase.WindowManager.Width && HasMoved;
 
         // When locked, the overlay may still open outside multiplayer if capturing, with no play
         // running and no other overlay showing.
-        if ((!IsLocked || (MultiplayerMode.CurrentMatch == null && InputState.IsCapturing() && !Player.Current.IsInProgress() && PlayfieldState.OverlayGroup.Current == null)) && onScreen && fenvivik.GameBase.Instance.IsActive)
+        if ((!IsLocked || (MultiplayerMode.lobbyData == null && InputState.IsCapturing() && !Player.Current.IsInProgress() && PlayfieldState.OverlayGroup.Current == null)) && onScreen && fenvivik.GameBase.IsActive)
             UpdateVisibility(false, false);
 
         else if ((!onScreen) && IsOverlayOpen)
@@ -208,5 +208,96 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
         public static Predicate<Beatmap> Filter;
         public static Action<Drawable2> SpriteHandler;
         public static readonly BeatmapCache Instance = new BeatmapCache();
+    }
+
+    /// <summary>
+    /// The boxes start from the settings in force.
+    /// </summary>
+    private void ApplySettings()
+    {
+        storyboardOption.SetChecked(Player.StoryboardForced, true);
+        skinOption.SetChecked(SkinResources.EnableSkinCache, true);
+        beatmapSkinOption.SetChecked(!BeatmapManager.GetCurrent().useSkinSprites, true);
+        hitsoundsOption.SetChecked(fenvivik.GameBase.DisableHitsounds, true);
+    }
+
+    /// <summary>
+    /// The overlay sits at the bottom of the window.
+    /// </summary>
+    private int GetTopPosition() => fenvivik.GameBase.WindowManager.GetHeight() - boxHeight - 48;
+
+    private int GetOverlayWidth() => fenvivik.GameBase.WindowManager.GetWidth();
+
+    private bool IsUnrestricted() => !IsLocked;
+
+    private void RegisterIndicator()
+    {
+        indicator.IsActive = IsUnrestricted();
+    }
+
+    private void OnIndicatorChanged(bool finished)
+    {
+        ConfigBindings.BackgroundDim.Value = indicator.Value;
+    }
+
+    private void EpilepsyOptionChanged(object sender, bool flag)
+    {
+        epilepsyForced = flag;
+        TimingHelper.IsSuspended = flag;
+    }
+
+    private void StoryboardOptionChanged(object sender, bool flag)
+    {
+        storyboardForced = true;
+        Player.StoryboardForced = flag;
+    }
+
+    private void SkinOptionChanged(object sender, bool flag)
+    {
+        skinForced = true;
+        SkinResources.EnableSkinCache = flag;
+    }
+
+    private void BeatmapSkinOptionChanged(object sender, bool flag)
+    {
+        spriteCacheForced = true;
+        BeatmapManager.GetCurrent().useSkinSprites = !flag;
+    }
+
+    private void HitsoundsOptionChanged(object sender, bool flag)
+    {
+        fenvivik.GameBase.DisableHitsounds = flag;
+    }
+
+    /// <summary>
+    /// Beatmaps whose skin sprites were turned off here get them back once the overlay is gone.
+    /// </summary>
+    private void ResetBeatmap(Beatmap beatmap)
+    {
+        beatmap.useSkinSprites = true;
+    }
+
+    /// <summary>
+    /// False shows the overlay, null hides it; instant skips the fade.
+    /// </summary>
+    private void UpdateVisibility(bool? hidden, bool instant = false)
+    {
+        bool open = hidden == false;
+        if (open == IsOverlayOpen)
+            return;
+        IsOverlayOpen = open;
+        foreach (Drawable2 d in spriteManager.Items)
+            if (d is Sprite sprite)
+            {
+                if (open)
+                    sprite.FadeIn(instant ? 0 : 200, EasingType.None, 0);
+                else
+                    sprite.FadeOut(instant ? 0 : 200, EasingType.None, 0);
+            }
+    }
+
+    private sealed partial class BeatmapCache
+    {
+        internal bool HasSpriteCache(Beatmap beatmap) => !beatmap.useSkinSprites;
     }
 }

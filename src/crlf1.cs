@@ -33,19 +33,19 @@ internal sealed class AddBookmarkAction : fenvivik.GameModes.Edit.Records.Bookma
         case fenvivik.GameModes.Edit.Records.State.Undo:
             foreach (int time in addedObjects)
             {
-                ActiveManager.ComposeStore.Bookmarks.Remove(time);
+                ActiveManager.ComposeStore.ComboNumbers.Remove(time);
             }
             break;
         case fenvivik.GameModes.Edit.Records.State.Redo:
             foreach (int time in addedObjects)
             {
-                ActiveManager.ComposeStore.Bookmarks.Add(time);
+                ActiveManager.ComposeStore.ComboNumbers.Add(time);
             }
             break;
         }
         // Re-adding appends at the end, so the list must be sorted again to stay in time order;
         // undo sorts too so both paths leave it ordered.
-        ActiveManager.ComposeStore.Bookmarks.Sort();
+        ActiveManager.ComposeStore.ComboNumbers.Sort();
     }
 }
 
@@ -297,6 +297,19 @@ internal sealed class CircleVisualizer : SpectrumVisualizer
     float[] angles = new float[FFT_SIZE];
     Vector2[] directions = new Vector2[FFT_SIZE];
     internal float Pulse = 1;
+
+    /// <summary>
+    /// Places each bar on the circle of the given radius around Origin, pointing outwards.
+    /// </summary>
+    internal void buu(float radius)
+    {
+        Spacing = radius;
+        for (int i = 0; i < bars.Count; i++)
+        {
+            bars[i].Velocity = Origin + directions[i] * radius;
+            bars[i].Rotation = angles[i];
+        }
+    }
     /// <summary>
     /// Updates only bars 0..127 and mirrors each onto bar 256 - i, so bar 128 is driven from both
     /// sides and bars past 256 are never updated.
@@ -418,12 +431,12 @@ internal sealed class LocalisedLabel : DisposableNode {
     public LocalisedLabel(fenvivik_common.Helpers.FenvivikString description, LabelKind condition = LabelKind.circle) {
         Kind = condition;
 
-        AddString(condition.ToString());
-        AddString(description.ToString());
+        AddKeyword(condition.ToString());
+        AddKeyword(description.ToString());
 
         Text = fenvivik_common.Helpers.LocalisationManager.GetString(description);
 
-        AddString(Text);
+        AddKeyword(Text);
 
         textSprite = new TextSprite(Text.ToUpper(),20,Vector2.Zero, 0f,true,SkinResources.PrimaryAccentColor){
             Opacity = 0.4f,
@@ -437,7 +450,7 @@ internal sealed class LocalisedLabel : DisposableNode {
         // Adds 10 units of vertical space below the text.
         AddSize(new Vector2(0, 10));
 
-        AddString(Text);
+        AddKeyword(Text);
     }
 }
 

@@ -283,6 +283,130 @@ internal partial class PlayerScreenBase : ContainerComponent
             introSample = TimingHelper.PlaySample(StringTable.Lookup(1402490294), 100, fenvivik.Graphics.Skinning.SkinSource.All);
     }
 
+    private readonly List<TextSprite> scoreLines = new List<TextSprite>();
+
+    /// <summary>
+    /// The score shown: the one just played, else the replay being watched.
+    /// </summary>
+    protected virtual void LoadSession()
+    {
+        Session = Player.CurrentScore ?? InputState.ReplayScore;
+        if (Session != null && !HasHitListener)
+        {
+            Session.Completed += new ObjectCallback(OnSessionCompleted);
+            HasHitListener = true;
+        }
+    }
+
+    private void OnSessionCompleted(object sender) => LoadScore(Session);
+
+    private bool LoadScore(object sender, EventArgs e)
+    {
+        if (Session == null)
+            return false;
+        LoadScore(Session);
+        return true;
+    }
+
+    /// <summary>
+    /// One line per figure of the score (score, combo, accuracy, each judgement count, rank), left aligned under the header.
+    /// </summary>
+    protected virtual void LoadScore(Score score)
+    {
+        foreach (TextSprite line in scoreLines)
+            HudSprites.Remove(line);
+        scoreLines.Clear();
+        string[] lines = {
+            score.TotalScore.ToString("N0"), score.MaxCombo + "x", (score.GetAccuracy() * 100).ToString("0.00") + "%",
+            score.Count300.ToString(), score.Count100.ToString(), score.Count50.ToString(), score.CountGeki.ToString(), score.CountKatu.ToString(), score.CountMiss.ToString(),
+            score.GetRank().ToString() };
+        for (int i = 0; i < lines.Length; i++)
+        {
+            TextSprite label = new TextSprite(lines[i], 18f, new Vector2(30f, 110f + i * 28f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+            scoreLines.Add(label);
+            HudSprites.Add(label);
+        }
+    }
+
+    /// <summary>
+    /// The hit-offset graph of the score, at the bottom left.
+    /// </summary>
+    protected virtual void LoadOverlay()
+    {
+        if (Session == null || Session.HitOffsets.Count == 0)
+            return;
+        double mean = 0;
+        foreach (int offset in Session.HitOffsets)
+            mean += offset;
+        mean /= Session.HitOffsets.Count;
+        double variance = 0;
+        foreach (int offset in Session.HitOffsets)
+            variance += (offset - mean) * (offset - mean);
+        Overlay = new CurveGraph((int)mean, (int)Math.Sqrt(variance / Session.HitOffsets.Count), Session, new fenvivik.Graphics.Primitives.RectangleF(30f, 400f, 200f, 60f));
+        HudSprites.Add(Overlay);
+    }
+
+    /// <summary>
+    /// The header: beatmap title, artist and difficulty, and who played it when; the code counter sits at the right.
+    /// </summary>
+    protected virtual void LoadSprites()
+    {
+        fenvivik.GameplayElements.Beatmaps.Beatmap beatmap = BeatmapManager.GetCurrent();
+        Caption = new TextSprite(beatmap.GetDisplayArtist() + " - " + beatmap.GetDisplayTitle() + " [" + beatmap.difficultyName + "]", 22f, new Vector2(10f, 4f), 0.995f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        Subtitle = new TextSprite(beatmap.creator, 16f, new Vector2(10f, 34f), 0.995f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        Footer = new TextSprite(Session.PlayerName + " " + Session.Date.ToString(System.Globalization.CultureInfo.InvariantCulture), 16f, new Vector2(10f, 56f), 0.995f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        Counter = new DigitSprite(string.Empty, StringTable.Lookup(1402503884), 0f, SpriteType.Widescreen, Anchor.TopRight, Origin2.Default, new Vector2(10f, 60f), 0.995f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        Sprites.AddRange(new Sprite[] { Caption, Subtitle, Footer, Counter });
+        foreach (Sprite sprite in Sprites)
+        {
+            sprite.Opacity = 0f;
+            HudSprites.Add(sprite);
+        }
+    }
+
+    /// <summary>
+    /// Fades the header in; the score lines follow one after the other.
+    /// </summary>
+    protected void StartIntro()
+    {
+        introStarted = true;
+        foreach (Sprite sprite in Sprites)
+            sprite.FadeIn(400, EasingType.None, 0);
+        for (int i = 0; i < scoreLines.Count; i++)
+        {
+            scoreLines[i].Opacity = 0f;
+            scoreLines[i].FadeIn(300, EasingType.None, 100 * i);
+        }
+    }
+
+    /// <summary>
+    /// Leaving goes back to song select; otherwise the intro is ended and everything shows at once.
+    /// </summary>
+    protected void Exit(bool leave)
+    {
+        if (leave)
+        {
+            GameBase.ChangeMode(InputState.IsReplaying() ? FenvivikModes.Menu : LobbyMode.CurrentRoom != null ? FenvivikModes.MatchSetup : FenvivikModes.SelectPlay);
+            return;
+        }
+        Finished = true;
+        StartTime = GameBase.Time - 500 * (DisplayCode ?? string.Empty).Length;
+        foreach (Sprite sprite in Sprites)
+            sprite.Opacity = 1f;
+        foreach (TextSprite line in scoreLines)
+            line.Opacity = 1f;
+    }
+
+    private void OnBackClicked(object sender, EventArgs e) => Exit(true);
+
+    private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key != Microsoft.Xna.Framework.Input.Keys.Escape)
+            return false;
+        Exit(true);
+        return true;
+    }
+
     [Serializable]
     private sealed partial class ComboPredicateCache {
         public static Predicate<bool> ActivePredicate;
@@ -290,5 +414,9 @@ internal partial class PlayerScreenBase : ContainerComponent
         public static readonly ComboPredicateCache Instance = new ComboPredicateCache();
         public ComboPredicateCache() {
         }
+
+        internal bool IsActive(bool flag) => flag;
+
+        internal bool IsInactive(bool flag) => !flag;
     }
 }

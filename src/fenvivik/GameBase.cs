@@ -128,6 +128,19 @@ namespace fenvivik
         internal static bool ogp;
         internal static bool oin;
         internal static Rectangle ojc => new Rectangle(0, ViewportOffsetY, Window.Width, Window.Height);
+        internal static PrimitiveBatch PrimitiveBatch = new PrimitiveBatch();
+        internal static LineManager LineManager = new LineManager();
+        internal static ModeButtonsOverlay ModeButtons;
+        internal static BeatmapImportNew BeatmapImporter;
+        internal static ProgressBarComponent ProgressBar;
+        internal static readonly ScreenFlags ohx = new ScreenFlags();
+        internal static WindowMetrics oix => Window;
+        internal static FadeOverlay oju => FadeOverlay.Open.Count > 0 ? FadeOverlay.Open[FadeOverlay.Open.Count - 1] : null;
+        internal readonly HeldValues ohg = new HeldValues();
+        internal readonly HeldValues ohh = new HeldValues();
+        internal static readonly RankingDisplay OnlineRanking = new RankingDisplay();
+        internal static readonly StrainTracker StrainCalculator = new StrainTracker();
+        internal static readonly AudioClockSource AudioClock = new AudioClockSource();
 
         /// <summary>
         /// Readies what is used before the window exists; the flags ask for a run without a window
@@ -139,6 +152,7 @@ namespace fenvivik
             MinimalMode = minimal;
             nativeCultureInfo = CultureInfo.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            ConfigBindings.Load();
         }
 
         public GameBase(string startArg)
@@ -165,8 +179,10 @@ namespace fenvivik
             Form.Activated += (s, e) => { IsActive = true; RunWindowHandlers(); };
             Form.Deactivate += (s, e) => { IsActive = false; RunWindowHandlers(); };
             Form.Resize += (s, e) => OnResize();
+            Form.KeyPreview = true;
             Form.Show();
             Application.DoEvents();
+            Input2.HookWindowEvents();
 
             GlControl.MakeCurrent();
             GlControl.InitialiseGlState();
@@ -175,6 +191,12 @@ namespace fenvivik
             SpriteManager = new SpriteManager2(true);
             OverlaySpriteManager = new SpriteManager2(true);
             ogu = new SpriteManager2(true);
+            Background = new BackgroundLayer();
+            Components.Add(ModeButtons = new ModeButtonsOverlay());
+            Components.Add(ProgressBar = new ProgressBarComponent(this));
+            Components.Add(new SidebarOverlay(this));
+            BeatmapImporter = new BeatmapImportNew();
+            BeatmapImportNew.ImportStartFile(startArg);
             base.Run();
             BanchoSession.Start();
             ChangeMode(StartupMode, true);
@@ -190,9 +212,12 @@ namespace fenvivik
 
             Mode = FenvivikModes.Exit;
             ole?.Invoke();
+            BeatmapManager.SaveBeatmapDatabase(false, false);
             InactiveMode?.Dispose();
             InactiveMode = null;
+            Background?.Dispose();
             Dispose();
+            ConfigBindings.Save();
             Form.Dispose();
         }
 
@@ -207,6 +232,9 @@ namespace fenvivik
             IdleTime += (int)ElapsedMilliseconds;
 
             Update();
+            // A change to Exit closes the window during the update; nothing is left to draw on.
+            if (exitRequested)
+                return;
             Draw();
             GlControl.SwapBuffers();
 
@@ -219,24 +247,38 @@ namespace fenvivik
         protected override void Update()
         {
             Scheduler.Update();
+            InputState.Update();
             if ((QueuedMode != Mode || forceModeChange) && Time >= modeChangeTime)
                 SwitchMode();
 
             foreach (VoidDelegate handler in updateHandlers.ToArray())
                 handler();
+            Background?.Update();
+            BeatmapImporter?.UpdateProgress();
             InactiveMode?.Update();
             base.Update();
+            FadeOverlay.UpdateAll();
+            NotificationHub.Update();
+            HasPendingDialog = FadeOverlay.Open.Count > 0;
         }
 
         protected override void Draw()
         {
             GL.ClearColor(0f, 0f, 0f, 1f);
             GL.Clear(ClearBufferMask.ColorBufferBit);
+            // Sprites draw with the textured shader; other shaders are bound around their own draws.
+            FenvivikGlControl.Texture2dShader.Bind();
+            Background?.Draw();
             SpriteManager.Draw();
             (InactiveMode as DrawableGameComponent)?.Draw();
             base.Draw();
+            ProgressBarComponent.Draw();
+            BeatmapImporter?.DrawContainer();
+            FadeOverlay.DrawAll();
+            NotificationHub.Draw();
             OverlaySpriteManager.Draw();
             ogu.Draw();
+            FenvivikGlControl.Texture2dShader.Unbind();
         }
 
         /// <summary>
@@ -287,17 +329,19 @@ namespace fenvivik
                 case FenvivikModes.Edit:
                     return new EditorMode2(this);
                 case FenvivikModes.Play:
-                    return new Player();
+                    return LobbyScreen.lobbyState == LobbyStatus.Playing && LobbyMode.CurrentRoom != null ? new MultiplayerMode(LobbyMode.CurrentRoom) : new Player();
                 case FenvivikModes.SelectPlay:
                 case FenvivikModes.SelectEdit:
                 case FenvivikModes.SelectMulti:
                     return new BeatmapTreeComponent(this);
                 case FenvivikModes.Rank:
-                    return new ResultsScreen4(this);
+                    return new PlayerScreenBase(this);
                 case FenvivikModes.RankingVs:
+                    return new ResultsScreen4(this);
                 case FenvivikModes.RankingTagCoop:
-                case FenvivikModes.RankingTeam:
                     return new GameDrawWrapper(this);
+                case FenvivikModes.RankingTeam:
+                    return new TeamSlotScreen(this);
                 case FenvivikModes.Lobby:
                     return new LobbyScreen(this);
                 case FenvivikModes.MatchSetup:
@@ -310,6 +354,8 @@ namespace fenvivik
                     return new StartupScreen(this);
                 case FenvivikModes.SelectDrawings:
                     return new StartupChecker(this);
+                case FenvivikModes.Charts:
+                    return new IntroScreen();
                 case FenvivikModes.BeatmapImport:
                     BeatmapImportNew.ForceRun(false);
                     return null;
@@ -411,6 +457,94 @@ namespace fenvivik
         }
 
         /// <summary>
+        /// Flags the screens set for the one after them.
+        /// </summary>
+        internal sealed class ScreenFlags
+        {
+            internal bool fzi;
+            internal float fzn = 1f;
+        }
+
+        /// <summary>
+        /// A value each holder sets for as long as it needs it; a value of 0 drops the holder, and
+        /// the largest value held applies.
+        /// </summary>
+        internal sealed class HeldValues
+        {
+            private readonly Dictionary<object, int> held = new Dictionary<object, int>();
+
+            internal void kjm(object holder, int value)
+            {
+                if (value == 0)
+                    held.Remove(holder);
+                else
+                    held[holder] = value;
+            }
+
+            internal int Value => held.Count == 0 ? 0 : System.Linq.Enumerable.Max(held.Values);
+        }
+
+        /// <summary>
+        /// The local user's online rank as a text sprite that screens add to their own managers.
+        /// </summary>
+        internal sealed class RankingDisplay
+        {
+            internal readonly List<Sprite> Sprites = new List<Sprite>();
+            private TextSprite text;
+
+            internal void SetPosition(Vector2 position, bool animate, int duration)
+            {
+                if (text == null)
+                    Refresh();
+                if (animate)
+                    text.MoveTo(position, duration);
+                else
+                    text.Velocity = position;
+            }
+
+            internal void SetVisible(bool visible)
+            {
+                if (text == null)
+                    Refresh();
+                text.Opacity = visible ? 1f : 0f;
+            }
+
+            internal void Refresh()
+            {
+                if (text == null)
+                {
+                    text = new TextSprite(string.Empty, 14, Vector2.Zero, 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+                    Sprites.Add(text);
+                }
+
+                text.SetText(User.Rank > 0 ? User.Rank.ToString(NumberFormat) : string.Empty);
+                text.FadeIn(200);
+            }
+        }
+
+        /// <summary>
+        /// Strain as hit objects a second over the second before a time, in the playing beatmap.
+        /// </summary>
+        internal sealed class StrainTracker
+        {
+            internal float StrainAt(int time)
+            {
+                if (HitObjectManager.Instances.Count == 0)
+                    return 0f;
+                int count = 0;
+                foreach (HitObject2 h in HitObjectManager.Instances[HitObjectManager.Instances.Count - 1].HitObjects)
+                    if (h.StartTime > time - 1000 && h.StartTime <= time)
+                        count++;
+                return count;
+            }
+        }
+
+        internal sealed class AudioClockSource
+        {
+            internal int CurrentTime() => TimingHelper.CurrentTime;
+        }
+
+        /// <summary>
         /// Window size in pixels; the scaled sizes are in units where the height is 480.
         /// </summary>
         internal sealed class WindowMetrics
@@ -435,6 +569,25 @@ namespace fenvivik
             internal int GetHeight() => 480;
             internal int ScaledHeight() => GetHeight();
             internal float GetXOffset() => (GetWidth() - 640) / 2f;
+            internal float FieldScale = 1f;
+
+            internal void gbx(float scale) => FieldScale = scale;
+
+            /// <summary>
+            /// Whether a point of the 512x384 playfield lies on it.
+            /// </summary>
+            internal bool gci(Vector2 position) => position.X >= 0f && position.X <= 512f && position.Y >= 0f && position.Y <= 384f;
+
+            /// <summary>
+            /// Whether a window position lies over the playfield, as scaled by FieldScale about its centre.
+            /// </summary>
+            internal bool gcf(Vector2 position)
+            {
+                Vector2 field = position * (1f / GetRatio()) - new Vector2(GetXOffset() + 64f, 56f);
+                return gci((field - new Vector2(256f, 192f)) * (1f / FieldScale) + new Vector2(256f, 192f));
+            }
+
+            internal pTexture GetBackground() => Background?.Background;
 
             /// <summary>
             /// A point of the 512x384 playfield, centred in the window, in pixels.

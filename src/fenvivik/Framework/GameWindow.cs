@@ -14,6 +14,11 @@ namespace fenvivik.Framework
             GlControl = glControl;
             glControl.Dock = DockStyle.Fill;
             Controls.Add(glControl);
+            // The control covers the client area: its keys and mouse events are the window's.
+            KeyPreview = true;
+            glControl.MouseDown += (s, e) => OnMouseDown(e);
+            glControl.MouseUp += (s, e) => OnMouseUp(e);
+            glControl.MouseWheel += (s, e) => OnMouseWheel(e);
         }
     }
 }

@@ -44,6 +44,19 @@ namespace fenvivik.Helpers
         public T Default;
 
         /// <summary>
+        /// Sets the value and raises the change even when it compares equal.
+        /// </summary>
+        public T RawValue
+        {
+            get => val;
+            set
+            {
+                val = value;
+                OnValueChanged();
+            }
+        }
+
+        /// <summary>
         /// Throws on a null Bindable.
         /// </summary>
         public static implicit operator T(Bindable<T> value) => value.Value;

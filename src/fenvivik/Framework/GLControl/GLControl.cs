@@ -50,9 +50,9 @@ namespace fenvivik.Framework.GLControl
         protected override void OnHandleCreated(EventArgs e)
         {
             Toolkit.Init();
-            if (Configuration.RunningOnX11)
+            if (OpenTK.Configuration.RunningOnX11)
                 provider = new X11GraphicsContext(GraphicsMode, this);
-            else if (Configuration.RunningOnMacOS)
+            else if (OpenTK.Configuration.RunningOnMacOS)
                 provider = new MacOsWindowContext(GraphicsMode, this);
             else
                 provider = new DummyContextProvider();
@@ -83,6 +83,9 @@ namespace fenvivik.Framework.GLControl
         protected override void OnPaintBackground(PaintEventArgs e)
         {
         }
+
+        // Arrows and Tab go to the game instead of moving the focus.
+        protected override bool IsInputKey(Keys keyData) => true;
 
         public void MakeCurrent()
         {

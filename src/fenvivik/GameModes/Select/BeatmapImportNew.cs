@@ -708,5 +708,53 @@ namespace fenvivik.GameModes.Select
 
             StartImport();
         }
+
+        /// <summary>
+        /// Readies the library at start; a beatmap file or archive given as the start argument is put in the song folder first.
+        /// </summary>
+        internal static void ImportStartFile(string file)
+        {
+            BeatmapManager.Initialize(false);
+            file = file?.Trim('"');
+            FileType type = string.IsNullOrEmpty(file) || !File.Exists(file) ? FileType.Unknown : GeneralHelper.GetFileType(file);
+            string target = type == FileType.Unknown ? null : Path.Combine(BeatmapManager.currentFolder, Path.GetFileName(file));
+            if ((type == FileType.Osz || type == FileType.Zip || type == FileType.Fenvivik) && Path.GetFullPath(file) != Path.GetFullPath(target))
+                File.Copy(file, target, true);
+            ForceRun(false);
+        }
+
+        static void OnHeaderHover(object sender, EventArgs e)
+        {
+            bar_down();
+        }
+
+        static void OnHeaderHoverLost(object sender, EventArgs e)
+        {
+            if (!isFinishing) bar_up();
+        }
+
+        static void OnImportFinished()
+        {
+            off(true);
+        }
+
+        static void OnImportFinishedLate()
+        {
+            ResetProgress();
+            isFinishing = false;
+        }
+
+        /// <summary>
+        /// Asks whether the scan's result stands when many beatmaps went missing; answering ends the wait in DoStaticImport.
+        /// </summary>
+        internal static class BeatmapManagerDialog
+        {
+            internal static bool PromptBulkRemoval()
+            {
+                bool result = fenvivik.Helpers.TopMostMessageBox.Show(subtitleText.Text, titleText.Text, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes;
+                askConfirm = false;
+                return result;
+            }
+        }
     }
 }

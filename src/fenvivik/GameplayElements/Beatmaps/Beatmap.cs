@@ -88,6 +88,7 @@ namespace fenvivik.GameplayElements.Beatmaps
         internal int gameplayFlags;
         internal bool useHitCircleOutline;
         internal List<TimingPoint> timingPoints = new List<TimingPoint>();
+        internal List<Beatmap> SaveBeatmaps = new List<Beatmap>();
         string localFolder;
         internal long onlineSizeBytes;
         internal bool isWaitingSubmission;
@@ -1808,8 +1809,8 @@ namespace fenvivik.GameplayElements.Beatmaps
 
                 ClearDifficultyCache();
 
-                if (GameBase.InactiveMode is SongSelectScreen)
-                    ((SongSelectScreen)GameBase.InactiveMode).WipeBeatmapMarkersAndRefetch(this, WorkItemPriority.Normal);
+                if (GameBase.InactiveMode is BeatmapTreeComponent)
+                    ((BeatmapTreeComponent)GameBase.InactiveMode).WipeBeatmapMarkersAndRefetch(this, WorkItemPriority.Normal);
             }
             catch
             {

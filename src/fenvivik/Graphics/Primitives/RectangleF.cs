@@ -24,5 +24,9 @@ namespace fenvivik.Graphics.Primitives
         public float Bottom => Y + Height;
 
         public bool Contains(float x, float y) => x >= X && x < Right && y >= Y && y < Bottom;
+
+        public bool Contains(Microsoft.Xna.Framework.Point p) => Contains(p.X, p.Y);
+
+        public static readonly RectangleF Empty = new RectangleF(0f, 0f, 0f, 0f);
     }
 }

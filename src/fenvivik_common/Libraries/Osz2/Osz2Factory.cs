@@ -38,5 +38,11 @@ namespace fenvivik_common.Libraries.Osz2
             lock (open)
                 open.Remove(package.Path);
         }
+
+        public static void CloseAll()
+        {
+            lock (open)
+                open.Clear();
+        }
     }
 }

@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework;
 using fenvivik_common.Helpers;
 using fenvivik.Helpers;
 using fenvivik.GameModes.Edit.Records;
+using Point = System.Drawing.Point;
 
 #pragma warning disable 1591
 
@@ -108,7 +109,7 @@ namespace fenvivik.GameModes.Edit.Forms
             realityEdit.Lock();
             // The selection is recorded before any scaling so that cancelling can restore the
             // original state.
-            realityEdit.ChangeHistory.RecordListAction<HitObject2>(ChangeType.HitObject, ActionType.MoveTimeline, realityEdit.ModeLayer.SelectedHitObject);
+            realityEdit.ChangeHistory.RecordListAction<HitObject2>(ChangeType.HitObject, ActionType.Scale, realityEdit.ModeLayer.SelectedHitObject);
 
             // Intialize slider with value of 100%
             lastValue = 1;

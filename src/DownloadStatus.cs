@@ -1,0 +1,7 @@
+internal enum DownloadStatus
+{
+    Waiting,
+    Downloading,
+    Completed,
+    Failed
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A beatmap lookup that the cache has asked for and not yet had answered.
+/// </summary>
+internal sealed class PendingLookup
+{
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// How a play is driven.
+/// </summary>
+internal enum ann
+{
+    Normal,
+    Control
+}

@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using fenvivik.GameplayElements.Beatmaps;
+using fenvivik.GameplayElements.HitObjects;
+using ICSharpCode.SharpZipLib.Zip;
+using Xunit;
+
+public class BeatmapImportTests
+{
+    [Fact]
+    public void OszGivenAtStartIsImportedIntoSongs()
+    {
+        string folder = GameProcess.NewGameFolder();
+        string source = Path.Combine(folder, "source");
+        Directory.CreateDirectory(source);
+        File.WriteAllText(Path.Combine(source, "map.osu"), "[General]\nAudioFilename: audio.mp3\n\n[Difficulty]\nSliderMultiplier:1.4\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n100,100,1000,1,0\n");
+        File.WriteAllBytes(Path.Combine(source, "audio.mp3"), new byte[4096]);
+        string osz = Path.Combine(folder, "Import Test.osz");
+        new FastZip().CreateZip(osz, source, false, null);
+
+        using (var game = GameProcess.Start(folder, Path.Combine(folder, "fenvivik.exe"), osz))
+        {
+            Assert.True(GameProcess.WaitForWindow(60000));
+            string imported = Path.Combine(folder, "Songs", "Import Test", "map.osu");
+            for (int i = 0; i < 120 && !File.Exists(imported); i++)
+                System.Threading.Thread.Sleep(250);
+            Assert.True(File.Exists(imported));
+            Assert.True(File.Exists(Path.Combine(folder, "Songs", "Import Test", "audio.mp3")));
+            GameProcess.CloseWindows();
+            Assert.True(game.WaitForExit(30000));
+        }
+        Assert.True(File.Exists(Path.Combine(folder, "fenvivik.db")));
+        Assert.False(File.Exists(Path.Combine(folder, "Songs", "Import Test.osz")));
+    }
+
+    [Fact]
+    public void SampleNamePartsAreReadFromTheFront()
+    {
+        Assert.True(EnumParser.TryParse("softwhistle3", out HitObjectItem set));
+        Assert.Equal(HitObjectItem.Soft, set);
+        Assert.True(EnumParser.TryParse("Whistle3", out HitObjectSoundType sound));
+        Assert.Equal(HitObjectSoundType.Whistle, sound);
+        Assert.False(EnumParser.TryParse("3", out set));
+    }
+
+    [Fact]
+    public void OnlineScoreLineIsParsed()
+    {
+        Score s = OnlineScoreParser.Parse(fenvivik_common.PlayModes.Fenvivik, "someone|123456|321|300|20|5|2|0|0|1|16|3|1000000000", null);
+        Assert.Equal("someone", s.PlayerName);
+        Assert.Equal(123456, s.TotalScore);
+        Assert.Equal(321, s.MaxCombo);
+        Assert.Equal(2, s.CountMiss);
+        Assert.True(s.Perfect);
+        Assert.Equal(fenvivik_common.Mods.HardRock, s.Mods);
+        Assert.Equal(3, s.Position);
+    }
+
+    [Fact]
+    public void SliderDistanceFollowsTheBeatmapsSliderMultiplier()
+    {
+        HitObjectWrapper manager = new HitObjectWrapper(false);
+        manager.Beatmap = new Beatmap { DifficultySliderMultiplier = 2, DifficultySliderTickRate = 2 };
+        manager.ActiveMods = fenvivik_common.Mods.None;
+        manager.UpdateVariables();
+        Assert.Equal(100.0, HitObjectManager.SliderScoringPointDistance);
+        manager.Beatmap.DifficultySliderMultiplier = 1.4;
+        manager.Beatmap.DifficultySliderTickRate = 1;
+        manager.UpdateVariables();
+        Assert.Equal(140.0, HitObjectManager.SliderScoringPointDistance, 6);
+    }
+}

@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using fenvivik.GameplayElements.Beatmaps;
+using fenvivik.GameplayElements.HitObjects;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+public class GameplayTests
+{
+    static HitObjectWrapper Manager(float od = 5, float ar = 5)
+    {
+        HitObjectWrapper manager = new HitObjectWrapper(false);
+        manager.Beatmap = new Beatmap { DifficultyOverall = od, DifficultyApproachRate = ar };
+        manager.ActiveMods = fenvivik_common.Mods.None;
+        manager.UpdateVariables();
+        return manager;
+    }
+
+    [Fact]
+    public void HitWindowsFollowOverallDifficulty()
+    {
+        HitObjectWrapper manager = Manager();
+        Assert.Equal(50, manager.HitWindow300);
+        Assert.Equal(100, manager.HitWindow100);
+        Assert.Equal(150, manager.HitWindow50);
+        Assert.Equal(1200, manager.PreEmpt);
+        HitObjectWrapper hard = Manager(10, 10);
+        Assert.Equal(20, hard.HitWindow300);
+        Assert.Equal(450, hard.PreEmpt);
+    }
+
+    [Fact]
+    public void CircleIsJudgedByTimingOnce()
+    {
+        HitCircle circle = new HitCircle(Manager(), new Vector2(100, 100), 1000, false);
+        Assert.Equal(HitResult.Hit300, circle.JudgeAt(1040));
+        Assert.Equal(HitResult.Hit100, circle.JudgeAt(910));
+        Assert.Equal(HitResult.Hit50, circle.JudgeAt(1140));
+        Assert.Equal(HitResult.Miss, circle.JudgeAt(1200));
+        Assert.Equal(HitResult.None, circle.JudgeAt(700));
+        Assert.Equal(HitResult.Hit100, circle.Judge(HitResult.Hit100));
+        Assert.Equal(HitResult.None, circle.Judge(HitResult.Hit300));
+        Assert.True(circle.IsJudged);
+    }
+
+    [Fact]
+    public void PressOutsideTheCircleIsIgnored()
+    {
+        HitObjectWrapper manager = Manager();
+        HitCircle circle = new HitCircle(manager, new Vector2(100, 100), 0, false);
+        manager.HitObjects.Add(circle);
+        Assert.Equal(HitResult.None, manager.HitAt(new Vector2(300, 300), null));
+        Assert.False(circle.IsJudged);
+    }
+
+    [Fact]
+    public void SliderPathsAreComputed()
+    {
+        HitObjectWrapper manager = Manager();
+        SliderObject linear = new SliderObject(manager, Vector2.Zero, 0, false, HitObjectSoundType.Normal, CurveType.Linear, 1, 100, new List<Vector2> { new Vector2(200, 0) }, null, 0);
+        linear.Recalculate(false);
+        linear.EndTime = 1000;
+        Assert.Equal(new Vector2(50, 0), linear.PositionAtTime(500));
+        Assert.Equal(new Vector2(100, 0), linear.EndPosition);
+
+        SliderObject arc = new SliderObject(manager, Vector2.Zero, 0, false, HitObjectSoundType.Normal, CurveType.PerfectCurve, 1, 0, new List<Vector2> { new Vector2(50, 50), new Vector2(100, 0) }, null, 0);
+        arc.Recalculate(false);
+        arc.EndTime = 1000;
+        Assert.InRange(arc.SpatialLength, 156, 158);
+        Vector2 middle = arc.PositionAtTime(500);
+        Assert.InRange(middle.X, 49f, 51f);
+        Assert.InRange(middle.Y, 49f, 51f);
+
+        SliderObject bezier = new SliderObject(manager, Vector2.Zero, 0, false, HitObjectSoundType.Normal, CurveType.Bezier, 2, 0, new List<Vector2> { new Vector2(50, 100), new Vector2(100, 0) }, null, 0);
+        bezier.Recalculate(false);
+        bezier.EndTime = 2000;
+        Assert.Equal(Vector2.Zero, bezier.EndPosition);
+        Assert.InRange(bezier.PositionAtTime(500).Y, 49f, 51f);
+    }
+
+    [Fact]
+    public void ScoreCountsComboAndBreaksItOnMiss()
+    {
+        Score score = new Score((Beatmap)null, "player");
+        score.AddHit(HitResult.Hit300, 1);
+        score.AddHit(HitResult.Hit300, 1);
+        score.AddHit(HitResult.Hit100, 1);
+        Assert.Equal(3, score.CurrentCombo);
+        score.AddHit(HitResult.Miss, 1);
+        Assert.Equal(0, score.CurrentCombo);
+        Assert.Equal(3, score.MaxCombo);
+        Assert.Equal((300 + 300 + 100) / 1200f, score.GetAccuracy(), 3);
+    }
+
+    [Fact]
+    public void PlayJudgesPressesAndMissesIntoTheScore()
+    {
+        HitObjectWrapper manager = Manager();
+        HitCircle early = new HitCircle(manager, new Vector2(300, 300), -1000, false);
+        HitCircle now = new HitCircle(manager, new Vector2(100, 100), 0, false);
+        manager.HitObjects.Add(early);
+        manager.HitObjects.Add(now);
+        Score score = new Score((Beatmap)null, "player");
+        HitObjectManager.ObjectEventHandler judged = (result, message, h) => score.AddHit(result, 1);
+        Assert.Equal(HitResult.Hit300, manager.HitAt(new Vector2(105, 98), judged));
+        Assert.Equal(1, score.CurrentCombo);
+        manager.UpdateHitObjects(judged);
+        Assert.Equal(HitResult.Miss, early.HitWindow);
+        Assert.Equal(1, score.Count300);
+        Assert.Equal(1, score.CountMiss);
+        Assert.Equal(0, score.CurrentCombo);
+    }
+
+    [Theory]
+    [InlineData(6.0, "Hit300")]
+    [InlineData(4.2, "Hit100")]
+    [InlineData(2.5, "Hit50")]
+    [InlineData(0.0, "Miss")]
+    public void SpinnerIsJudgedBySpins(double turns, string expected)
+    {
+        RotationSpinner spinner = new RotationSpinner(Manager(), 0, 1000, HitObjectSoundType.Normal);
+        for (int time = 0; time <= 1000; time += 10)
+        {
+            double angle = time / 1000.0 * 2 * System.Math.PI * turns;
+            spinner.TrackRotation(spinner.Position + new Vector2((float)System.Math.Cos(angle), (float)System.Math.Sin(angle)) * 50, time);
+        }
+        Assert.Equal(expected, spinner.JudgeSpins().ToString());
+    }
+}
