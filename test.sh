@@ -2,7 +2,7 @@
 # Builds the game, the stand-ins and the tests, then runs the tests under Mono (Xvfb where no DISPLAY is set).
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build tests/fenvivik.Tests.csproj -nologo -v q
+dotnet build tests/fenvivik.Tests.csproj -nologo -v q -clp:ErrorsOnly
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
 if [ -z "${DISPLAY:-}" ]; then

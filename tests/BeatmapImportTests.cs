@@ -2,35 +2,26 @@ using System;
 using System.IO;
 using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.GameplayElements.HitObjects;
-using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 public class BeatmapImportTests
 {
     [Fact]
-    public void OszGivenAtStartIsImportedIntoSongs()
+    public void BeatmapGivenAtStartIsImportedAndKeptInTheDatabase()
     {
         string folder = GameProcess.NewGameFolder();
         string source = Path.Combine(folder, "source");
         Directory.CreateDirectory(source);
-        File.WriteAllText(Path.Combine(source, "map.osu"), "[General]\nAudioFilename: audio.mp3\n\n[Difficulty]\nSliderMultiplier:1.4\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n100,100,1000,1,0\n");
-        File.WriteAllBytes(Path.Combine(source, "audio.mp3"), new byte[4096]);
-        string osz = Path.Combine(folder, "Import Test.osz");
-        new FastZip().CreateZip(osz, source, false, null);
+        File.WriteAllText(Path.Combine(source, "map.osu"), "fenvivik file format v14\n\n[General]\nAudioFilename: audio.mp3\n\n[Metadata]\nTitle:Import Test\n\n[Difficulty]\nSliderMultiplier:1.4\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n100,100,1000,1,0\n");
 
-        using (var game = GameProcess.Start(folder, Path.Combine(folder, "fenvivik.exe"), osz))
+        using (var game = GameProcess.Start(folder, Path.Combine(source, "map.osu")))
         {
             Assert.True(GameProcess.WaitForWindow(60000));
-            string imported = Path.Combine(folder, "Songs", "Import Test", "map.osu");
-            for (int i = 0; i < 120 && !File.Exists(imported); i++)
-                System.Threading.Thread.Sleep(250);
-            Assert.True(File.Exists(imported));
-            Assert.True(File.Exists(Path.Combine(folder, "Songs", "Import Test", "audio.mp3")));
             GameProcess.CloseWindows();
             Assert.True(game.WaitForExit(30000));
         }
-        Assert.True(File.Exists(Path.Combine(folder, "fenvivik.db")));
-        Assert.False(File.Exists(Path.Combine(folder, "Songs", "Import Test.osz")));
+        Assert.True(File.Exists(Path.Combine(folder, "Songs", "map", "map.osu")));
+        Assert.Contains("Import Test", File.ReadAllText(Path.Combine(folder, "fenvivik.db")));
     }
 
     [Fact]

@@ -21,13 +21,27 @@ static class GameProcess
         return folder;
     }
 
+    static readonly System.Collections.Generic.List<Process> started = new System.Collections.Generic.List<Process>();
+
+    static GameProcess()
+    {
+        // A failed test leaves no game running behind it.
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+        {
+            foreach (Process process in started)
+                try { if (!process.HasExited) process.Kill(); } catch { }
+        };
+    }
+
     internal static Process Start(string folder, params string[] args)
     {
         ProcessStartInfo info = new ProcessStartInfo("mono") { WorkingDirectory = folder, UseShellExecute = false };
         info.Arguments = "\"" + Path.Combine(folder, "fenvivik.exe") + "\"";
         foreach (string arg in args)
             info.Arguments += " \"" + arg + "\"";
-        return Process.Start(info);
+        Process process = Process.Start(info);
+        started.Add(process);
+        return process;
     }
 
     /// <summary>
@@ -46,13 +60,33 @@ static class GameProcess
                 continue;
             string first = at + 1 < parts.Length && parts[at + 1].Length > 0 ? parts[at + 1] : null;
             if (first == argument && int.TryParse(Path.GetFileName(dir), out int pid))
-                return Process.GetProcessById(pid);
+            {
+                Process process = Process.GetProcessById(pid);
+                started.Add(process);
+                return process;
+            }
         }
         return null;
     }
 
     /// <summary>
-    /// Waits until a visible top-level window exists, for at most the given time.
+    /// Waits for a process that this one did not start to end (Mono cannot wait on such a process).
+    /// </summary>
+    internal static bool WaitForEnd(Process process, int milliseconds)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (Directory.Exists("/proc/" + process.Id))
+        {
+            if (watch.ElapsedMilliseconds > milliseconds)
+                return false;
+            Thread.Sleep(250);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Waits until a visible top-level window exists, for at most the given time, then lets start-up
+    /// windows such as the splash settle for three seconds.
     /// </summary>
     internal static bool WaitForWindow(int milliseconds)
     {
@@ -60,7 +94,10 @@ static class GameProcess
         while (watch.ElapsedMilliseconds < milliseconds)
         {
             if (VisibleWindows().Length > 0)
+            {
+                Thread.Sleep(3000);
                 return true;
+            }
             Thread.Sleep(250);
         }
         return false;

@@ -21,7 +21,6 @@ public class StartTests
         using (Process game = GameProcess.Start(folder, RelaunchSwitch))
         {
             Assert.True(GameProcess.WaitForWindow(60000), "no window opened");
-            Thread.Sleep(3000);
             Assert.False(game.HasExited, "the game loop ended by itself");
             GameProcess.CloseWindows();
             Assert.True(game.WaitForExit(30000), "closing the window did not end the process");
@@ -53,7 +52,7 @@ public class StartTests
             Assert.NotNull(relaunched);
             Assert.True(GameProcess.WaitForWindow(60000), "the relaunched game opened no window");
             GameProcess.CloseWindows();
-            Assert.True(relaunched.WaitForExit(30000));
+            Assert.True(GameProcess.WaitForEnd(relaunched, 30000), "closing the relaunched game did not end it");
         }
         finally
         {
