@@ -210,6 +210,7 @@ internal static class BeatmapManager
             ProcessFolder(dir, known);
         }
         ProcessQueue();
+        Logger.Log("Beatmap library: " + loadedBeatmaps.Count + " beatmaps (" + loadedCount + " loaded, " + failedCount + " failed)", LoggingTarget.Runtime, LogLevel.Important);
         isLoading = false;
         isSorted = false;
         beatmapsChanged?.Invoke(null, EventArgs.Empty);
@@ -229,13 +230,19 @@ internal static class BeatmapManager
             else
                 existing = loadedBeatmaps.Find(b => string.Equals(Path.Combine(b.GetFolderPath(), b.fileName), file, StringComparison.OrdinalIgnoreCase));
             if (existing != null && existing.lastWriteTime == File.GetLastWriteTimeUtc(file))
+            {
+                // A database of an older version keeps no star ratings.
+                if (existing.DifficultyTomStars(existing.GetPlayMode()) < 0)
+                    existing.ComputeDifficultiesForMode(existing.GetPlayMode());
                 continue;
+            }
             if (existing != null)
                 Remove(existing);
             statusCallback?.Invoke(Path.GetFileName(file));
             Beatmap b = new Beatmap(file);
             if (b.hasStream)
             {
+                b.ComputeDifficultiesForMode(b.GetPlayMode());
                 Add(b);
                 loadedCount++;
             }

@@ -384,13 +384,11 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
     }
 
     /// <summary>
-    /// The mods with the key mod of the beatmap's key count in place of any other key mod.
+    /// The mods as the difficulty sees them: a chart already in this mode keeps its own key count, so its key mod is dropped.
     /// </summary>
     internal static fenvivik_common.Mods GetKeyModFromMapAndMods(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap, fenvivik_common.Mods mods)
     {
-        int keys = SetWidth(beatmap, mods);
-        mods &= ~fenvivik_common.Mods.KeyMod;
-        return keys < modsCache.Length ? mods | modsCache[keys].Value : mods;
+        return beatmap.GetPlayMode() == fenvivik_common.PlayModes.FenvivikMania ? mods & ~fenvivik_common.Mods.KeyMod : mods;
     }
 
     private static void InitializeStatics()

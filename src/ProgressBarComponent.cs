@@ -52,6 +52,8 @@ internal sealed partial class ProgressBarComponent : fenvivik.Framework.GameComp
 
     public override void Update()
     {
+        if (GameBase.Mode == FenvivikModes.Menu && TimingHelper.Status == AudioStatus.Stopped && GameBase.Time >= nextTry)
+            PlayNext();
         if (!isVisible())
             return;
 
@@ -119,6 +121,34 @@ internal sealed partial class ProgressBarComponent : fenvivik.Framework.GameComp
             return false;
         TimingHelper.TogglePause();
         return true;
+    }
+
+    /// <summary>
+    /// Plays a song of the library that was not played last; the first song of a run starts at its preview point.
+    /// </summary>
+    private static int nextTry;
+
+    internal static void PlayNext()
+    {
+        if (BeatmapManager.loadedBeatmaps == null)
+            return;
+        lock (BeatmapManager.loadedBeatmaps)
+            beatmaps = BeatmapManager.loadedBeatmaps.FindAll(b => b.hasStream && !string.IsNullOrEmpty(b.audioPath) && (b.folderName != BeatPulseBackdrop.LastSongPath || BeatmapManager.loadedBeatmaps.TrueForAll(o => o.folderName == b.folderName)));
+        nextTry = GameBase.Time + 1000;
+        if (beatmaps.Count == 0)
+            return;
+        Beatmap next = beatmaps[new Random().Next(beatmaps.Count)];
+        BeatmapManager.SetCurrent(next);
+        if (!TimingHelper.Play(next, firstRun, false, true))
+            return;
+        firstRun = false;
+        backStack.Push(next.folderName);
+        forwardStack.Clear();
+        BeatPulseBackdrop.LastSongPath = next.folderName;
+        BeatPulseBackdrop.LastSongTitle = next.GetDisplayTitle();
+        BeatPulseBackdrop.LastSongArtist = next.GetDisplayArtist();
+        fenvivik_common.Helpers.Logger.Log("Now playing: " + next.GetDisplayArtist() + " - " + next.GetDisplayTitle() + " (" + TimingHelper.GetLength() + " ms)", fenvivik_common.Helpers.LoggingTarget.Runtime, fenvivik_common.Helpers.LogLevel.Important);
+        Toggle(true, false);
     }
 
     // The game loop draws the bar above the screen.
