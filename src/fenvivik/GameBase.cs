@@ -195,6 +195,8 @@ namespace fenvivik
             Components.Add(ModeButtons = new ModeButtonsOverlay());
             Components.Add(ProgressBar = new ProgressBarComponent(this));
             Components.Add(new SidebarOverlay(this));
+            InputState.activeTextInput = new EmptyTextSprite(12, Microsoft.Xna.Framework.Vector2.Zero, 0f);
+            Components.Add(new PlayfieldState(this));
             BeatmapImporter = new BeatmapImportNew();
             BeatmapImportNew.ImportStartFile(startArg);
             base.Run();

@@ -1,6 +1,6 @@
 // Updater web stand-in: serves on 127.0.0.1:<port> what CommonUpdater asks for, from a release folder.
-// Usage: mono server.exe <port> <release folder>. For a stream, the folder's subfolder of that name is
-// used when present, else the folder itself.
+// Usage: mono server.exe <port> [release folder]. For a stream, the folder's subfolder of that name is
+// used when present, else the folder itself. POSTs to the root go to the game server (GameServer.cs).
 //   GET /web/check-updates.php?action=check&stream=S  -> one "path<TAB>md5<TAB>size" line per file
 //   GET /web/check-updates.php?action=get&stream=S&file=P -> the file's bytes
 using System;
@@ -15,13 +15,13 @@ internal static class Program
 
     private static int Main(string[] args)
     {
-        if (args.Length < 2)
+        if (args.Length < 1)
         {
-            Console.Error.WriteLine("usage: server.exe <port> <release folder>");
+            Console.Error.WriteLine("usage: server.exe <port> [release folder]");
             return 2;
         }
 
-        root = Path.GetFullPath(args[1]);
+        root = Path.GetFullPath(args.Length > 1 ? args[1] : "release");
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + int.Parse(args[0]) + "/");
         listener.Start();
@@ -46,6 +46,11 @@ internal static class Program
     private static void Handle(HttpListenerContext context)
     {
         var query = context.Request.QueryString;
+        if (context.Request.HttpMethod == "POST" && context.Request.Url.AbsolutePath == "/")
+        {
+            GameServer.Handle(context);
+            return;
+        }
         Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery);
 
         if (context.Request.Url.AbsolutePath != "/web/check-updates.php")
