@@ -99,7 +99,7 @@ public class StartTests
         restarted.Kill();
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -188,6 +188,8 @@ internal static class GameServer
                 partMatch(user);
                 Match created = readMatch(r, new Match { Id = nextMatchId++, HostId = user.Id }, true);
                 matches.Add(created);
+                foreach (User lobby in byToken.Values.Where(u => u.InLobby))
+                    sendMatch(lobby, MatchNew, created);
                 Log(user.Name + " created match " + created.Id + " \"" + created.Name + "\"");
                 joinMatch(user, created);
                 break;
