@@ -1,6 +1,7 @@
 // Updater web stand-in: serves on 127.0.0.1:<port> what CommonUpdater asks for, from a release folder.
-// Usage: mono server.exe <port> [release folder]. For a stream, the folder's subfolder of that name is
-// used when present, else the folder itself. POSTs to the root go to the game server (GameServer.cs).
+// Usage: mono server.exe <port> [release folder] [beatmap folder]. For a stream, the folder's subfolder of that name is
+// used when present, else the folder itself. POSTs to the root go to the game server (GameServer.cs), the
+// beatmap and score endpoints to WebServer.cs.
 //   GET /web/check-updates.php?action=check&stream=S  -> one "path<TAB>md5<TAB>size" line per file
 //   GET /web/check-updates.php?action=get&stream=S&file=P -> the file's bytes
 using System;
@@ -17,15 +18,17 @@ internal static class Program
     {
         if (args.Length < 1)
         {
-            Console.Error.WriteLine("usage: server.exe <port> [release folder]");
+            Console.Error.WriteLine("usage: server.exe <port> [release folder] [beatmap folder]");
             return 2;
         }
 
         root = Path.GetFullPath(args.Length > 1 ? args[1] : "release");
+        WebServer.Folder = Path.GetFullPath(args.Length > 2 ? args[2] : "beatmaps");
+        Directory.CreateDirectory(WebServer.Folder);
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + int.Parse(args[0]) + "/");
         listener.Start();
-        Console.WriteLine("listening on 127.0.0.1:" + args[0] + ", serving " + root);
+        Console.WriteLine("listening on 127.0.0.1:" + args[0] + ", serving " + root + " and the beatmaps of " + WebServer.Folder);
 
         while (true)
         {
@@ -55,7 +58,8 @@ internal static class Program
 
         if (context.Request.Url.AbsolutePath != "/web/check-updates.php")
         {
-            context.Response.StatusCode = 404;
+            if (!WebServer.Handle(context))
+                context.Response.StatusCode = 404;
             return;
         }
 

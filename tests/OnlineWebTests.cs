@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Threading;
+using fenvivik;
+using fenvivik.GameplayElements.Beatmaps;
+using fenvivik_common.Helpers;
+using fenvivik_common.Libraries.Osz2;
+using ICSharpCode.SharpZipLib.Zip;
+using Xunit;
+
+public class OnlineWebTests
+{
+    const string Map = "fenvivik file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: 0\n\n[Metadata]\nTitle:{0}\nArtist:{1}\nCreator:tester\nVersion:Normal\nTags:stand in\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n100,100,1000,1,0\n";
+
+    /// <summary>
+    /// The stand-in over a folder holding two .osz files, on the port the client's web paths were made with.
+    /// </summary>
+    sealed class WebStandIn : IDisposable
+    {
+        internal readonly string Folder = GameProcess.NewGameFolder();
+        readonly Process process;
+        readonly List<string> lines = new List<string>();
+
+        internal WebStandIn()
+        {
+            ConfigBindings.ServerUrl.Value = "http://127.0.0.1:" + StartTests.FreePort() + "/";
+            int port = new Uri(LocalisedStrings.PathE).Port;
+            ConfigBindings.ServerUrl.Value = "http://127.0.0.1:" + port + "/";
+            string sets = Path.Combine(Folder, "sets");
+            foreach (string name in new[] { "Blue Sky|Alpha", "Night Road|Beta" })
+            {
+                string dir = Path.Combine(Folder, name.Split('|')[0]);
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "map.osu"), string.Format(Map, name.Split('|')));
+                Directory.CreateDirectory(sets);
+                new FastZip().CreateZip(Path.Combine(sets, name.Split('|')[0] + ".osz"), dir, true, null);
+            }
+            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port + " \"" + Folder + "\" \"" + sets + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            process.OutputDataReceived += (s, e) => { lock (lines) lines.Add(e.Data ?? string.Empty); };
+            process.BeginOutputReadLine();
+            Assert.True(WaitFor("listening", 20000));
+        }
+
+        internal bool WaitFor(string text, int milliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < milliseconds)
+            {
+                lock (lines)
+                    if (lines.Exists(l => l.Contains(text)))
+                        return true;
+                Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Runs the game's scheduled work until the condition holds or ten seconds pass.
+        /// </summary>
+        internal static void Pump(Func<bool> done)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 10000)
+            {
+                GameBase.Scheduler.Update();
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The listing as BeatmapSelectScreen asks for it, one entry a line.
+        /// </summary>
+        internal List<BeatmapEntry> Search(string query)
+        {
+            pWebRequest request = new pWebRequest(BuildInfo.GetApiEndpoint() + "web/fenvivik-search.php?q=" + GeneralHelper.UrlEncodeParam(query) + "&r=4&m=-1&d=0&p=0&username=&password=");
+            request.BlockingPerform();
+            string[] reply = request.ResponseString.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            List<BeatmapEntry> entries = new List<BeatmapEntry>();
+            for (int i = 1; i < reply.Length; i++)
+                entries.Add(new BeatmapEntry(reply[i]));
+            Assert.Equal(entries.Count, int.Parse(reply[0]));
+            return entries;
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+        }
+    }
+
+    [Fact]
+    public void OnlineSearchListsTheFolderAndTextNarrowsIt()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            Assert.Equal(2, server.Search(StringTable.Lookup(1402508311)).Count);
+            BeatmapEntry found = Assert.Single(server.Search("night"));
+            Assert.Equal("Night Road", found.Title);
+            Assert.Equal("Beta", found.Artist);
+        }
+    }
+
+    [Fact]
+    public void ListingLineIsReadByPosition()
+    {
+        BeatmapEntry entry = new BeatmapEntry("7 A - T.osu|T|A|me|pending|9.5|2020-01-02|7|12|0|0|3||x,y");
+        Assert.Equal("7 A - T.osu", entry.Filename);
+        Assert.Equal("me", entry.Creator);
+        Assert.Equal(7, entry.BeatmapId);
+        Assert.Equal(12, entry.Plays);
+        Assert.Equal(3, entry.Ranking);
+        Assert.Equal(new[] { "x", "y" }, entry.Tags);
+        Assert.Null(new BeatmapEntry("1|T|A|me|0|0|2020-01-02|1|0|0|0|0").Tags);
+        Assert.ThrowsAny<Exception>(() => new BeatmapEntry("1|T|A|me|0|0|2020-01-02|x|0|0|0|0"));
+    }
+
+    [Fact]
+    public void DownloadGoesFromDownloadingToCompletedIntoTheSongsFolder()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            BeatmapManager.currentFolder = Path.Combine(server.Folder, "Songs");
+            FileDownloader download = new FileDownloader(Assert.Single(server.Search("blue")), false);
+            download.Start();
+            Assert.Equal(DownloadStatus.Downloading, download.Parent);
+            Assert.True(server.WaitFor("download", 10000));
+            WebStandIn.Pump(() => download.Parent == DownloadStatus.Completed);
+            Assert.Equal(DownloadStatus.Completed, download.Parent);
+            Assert.Contains("Title:Blue Sky", File.ReadAllText(Path.Combine(BeatmapManager.currentFolder, "1 Alpha - Blue Sky.osu")));
+        }
+    }
+
+    [Fact]
+    public void DownloadFailsWhenTheLastListingHeldMoreThanOneSet()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            BeatmapManager.currentFolder = Path.Combine(server.Folder, "Songs");
+            FileDownloader download = new FileDownloader(server.Search(string.Empty)[0], false);
+            bool? succeeded = null;
+            download.FinishedHandlers += ok => succeeded = ok;
+            download.Start();
+            WebStandIn.Pump(() => succeeded != null);
+            Assert.False(succeeded);
+            Assert.Empty(Directory.GetFiles(BeatmapManager.currentFolder));
+        }
+    }
+
+    [Fact]
+    public void OnlineScoresShowAfterAScoreIsSubmitted()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            Beatmap beatmap = new Beatmap { fileHash = Md5(string.Format(Map, "Blue Sky", "Alpha")), fileName = "map.osu" };
+            using (WebClient client = new WebClient())
+                client.UploadString(BuildInfo.GetApiEndpoint() + "web/fenvivik-osz2-getscores.php?hash=" + beatmap.fileHash, "dave|5000|12|10|2|0|1|0|0|0|0");
+            beatmap.RequestOnlineScores(true, true, fenvivik.GameModes.Select.RankingType.Top, null);
+            WebStandIn.Pump(() => beatmap.onlineScores.Count > 0);
+            Score score = Assert.Single(beatmap.onlineScores);
+            Assert.Equal("dave", score.PlayerName);
+            Assert.Equal(5000, score.TotalScore);
+            Assert.Equal(1, score.Position);
+        }
+    }
+
+    [Fact]
+    public void ErrorReportArrivesAtTheStandIn()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            StatsUploader.ReportError(new ExceptionFeedback { Feedback = "it broke", Type = "Test" }, StringTable.Lookup(1402495593));
+            Assert.True(server.WaitFor("it broke", 20000));
+        }
+    }
+
+    [Fact]
+    public void SubmittedPackageIsListed()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            string dir = Path.Combine(server.Folder, "new");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "new.osu"), string.Format(Map, "Fresh Upload", "Gamma"));
+            MapPackage package = new MapPackage(Path.Combine(server.Folder, "new.osz2"));
+            package.AddDirectory(dir, true);
+            package.Save();
+            HttpWebRequest post = (HttpWebRequest)WebRequest.Create(LocalisedStrings.PathE + "?s=0&u=me&c=1&m=");
+            post.Method = "POST";
+            byte[] data = File.ReadAllBytes(Path.Combine(server.Folder, "new.osz2"));
+            using (Stream stream = post.GetRequestStream())
+                stream.Write(data, 0, data.Length);
+            using (StreamReader reader = new StreamReader(post.GetResponse().GetResponseStream()))
+                Assert.Equal("3", reader.ReadLine());
+            Assert.Equal(3, Assert.Single(server.Search("fresh")).BeatmapId);
+        }
+    }
+
+    static string Md5(string text)
+    {
+        using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", string.Empty).ToLowerInvariant();
+    }
+}
