@@ -908,7 +908,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     /// </summary>
     private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (!this.isReady || FadeOverlay.Open.Count > 0)
+        if (!this.isReady || FadeOverlay.Open.Count > 0 || SidebarOverlay.IsOpen)
             return false;
         switch (key)
         {

@@ -284,6 +284,8 @@ internal static partial class ConfigBindings
             Registry[f.Name] = b;
         }
 
+        // Loading again (the game start reloads) reads the file afresh, so nothing is kept pending twice.
+        PendingSettings.Clear();
         if (File.Exists(ConfigFilename))
             foreach (string line in File.ReadAllLines(ConfigFilename))
             {

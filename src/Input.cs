@@ -853,6 +853,7 @@ internal static partial class Input2
 
     private static void mouseUp(object sender, MouseEventArgs e)
     {
+        if (InputState.DeferRelease(e.Button, () => mouseUp(sender, e))) return;
         switch (e.Button)
         {
             case MouseButtons.Left:

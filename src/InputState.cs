@@ -300,6 +300,22 @@ internal static class InputState
     }
 
     /// <summary>
+    /// A left or right release that comes before any frame saw the press is applied after the next
+    /// frame instead, so a quick click still counts.
+    /// </summary>
+    internal static bool DeferRelease(System.Windows.Forms.MouseButtons button, fenvivik_common.Helpers.VoidDelegate release)
+    {
+        bool left = button == System.Windows.Forms.MouseButtons.Left;
+        if (!left && button != System.Windows.Forms.MouseButtons.Right)
+            return false;
+        if ((left ? Input2.GetLeftButtonState() : Input2.GetRightButtonState()) != XButtonState.Pressed || (left ? leftButton : rightButton) == XButtonState.Pressed)
+            return false;
+        lock (pendingActions)
+            pendingActions.Enqueue(release);
+        return true;
+    }
+
+    /// <summary>
     /// Adds an input provider, one of each type; earlier ones take the mouse first.
     /// </summary>
     internal static void AddProvider(IStateProvider provider)

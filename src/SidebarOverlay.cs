@@ -421,6 +421,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
 
     internal static SidebarOverlay Instance;
     private bool isOpen;
+    internal static bool IsOpen => Instance != null && Instance.isOpen;
     private string searchText = string.Empty;
 
     /// <summary>

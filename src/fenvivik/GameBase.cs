@@ -417,9 +417,12 @@ namespace fenvivik
         {
         }
 
+        /// <summary>
+        /// Where the game area starts inside the window's client area.
+        /// </summary>
         internal static Point ols()
         {
-            System.Drawing.Point location = GlControl.PointToScreen(System.Drawing.Point.Empty);
+            System.Drawing.Point location = Form.PointToClient(GlControl.PointToScreen(System.Drawing.Point.Empty));
             return new Point(location.X, location.Y);
         }
 
