@@ -255,7 +255,7 @@ internal static partial class ConfigBindings
         [nameof(EnableMenuMusic)] = true, [nameof(EnableSoundEffects)] = true, [nameof(EnableUpdateChecks)] = true,
         [nameof(EnableCustomCursor)] = true, [nameof(EnableTooltips)] = true, [nameof(EnableMouseWheel)] = true,
         [nameof(MasterVolume)] = 80d, [nameof(MusicVolume)] = 80d, [nameof(EffectsVolume)] = 80d,
-        [nameof(BackgroundDim)] = 30d, [nameof(CursorScale)] = 1d, [nameof(CursorSizeFactor)] = 1d,
+        [nameof(ScreenOffsetX)] = 1, [nameof(BackgroundDim)] = 30d, [nameof(CursorScale)] = 1d, [nameof(CursorSizeFactor)] = 1d,
         [nameof(ZoomLevel)] = 1d, [nameof(HudOpacity)] = 1d, [nameof(ParallaxStrength)] = 1d,
         [nameof(LastPlayedPage)] = 1024, [nameof(CacheSizeMb)] = 768, [nameof(ScrollSpeed)] = 1920, [nameof(ThreadCount)] = 1080,
         [nameof(WindowWidth)] = 1024, [nameof(WindowHeight)] = 768, [nameof(MaxFrameRate)] = 240,
@@ -283,6 +283,8 @@ internal static partial class ConfigBindings
             f.SetValue(null, b);
             Registry[f.Name] = b;
         }
+        // A percentage; the polygon dialog also scales its distance bar by this limit.
+        BackgroundDim.MaxLimit = 100;
 
         if (File.Exists(ConfigFilename))
             foreach (string line in File.ReadAllLines(ConfigFilename))

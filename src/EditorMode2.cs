@@ -744,6 +744,10 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			return false;
 		}
 		bool control = KeyboardHandler.ControlPressed;
+		if (control && InputState.pressedKeys.Contains(Keys.LeftShift) && OpenDialog(key))
+		{
+			return true;
+		}
 		switch (key)
 		{
 		case Keys.Z:
@@ -1110,6 +1114,49 @@ internal sealed partial class EditorMode2
 			form.Show();
 		}
 		return reports;
+	}
+
+	/// <summary>
+	/// Ctrl+Shift with a key opens a dialog on the selection: R rotate, S scale, D polygon, I samples, A AI Mod.
+	/// </summary>
+	private bool OpenDialog(Keys key)
+	{
+		// The dialogs are shown from the game loop, after the key event that asked for them.
+		switch (key)
+		{
+		case Keys.R:
+			GameBase.Scheduler.Add(() => ShowDialog(ref rotateForm), true);
+			return true;
+		case Keys.S:
+			GameBase.Scheduler.Add(() => ShowDialog(ref scaleForm), true);
+			return true;
+		case Keys.D:
+			GameBase.Scheduler.Add(() => ShowDialog(ref polygonForm), true);
+			return true;
+		case Keys.I:
+			GameBase.Scheduler.Add(() => ShowDialog(ref sampleImportForm), true);
+			return true;
+		case Keys.A:
+			RunAiMod(true);
+			return true;
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Shows a fresh dialog of the kind over the game window until it closes, then gives input back.
+	/// </summary>
+	internal T ShowDialog<T>(ref T form) where T : Form, new()
+	{
+		form?.Dispose();
+		form = new T();
+		form.ShowDialog(GameBase.Form);
+		// The keys held to open it were let go over the dialog, and the focus goes back to the game.
+		InputState.pressedKeys.Clear();
+		GameBase.Form?.Activate();
+		GameBase.GlControl?.Focus();
+		ResumeEditing();
+		return form;
 	}
 
 	/// <summary>

@@ -54,6 +54,16 @@ namespace fenvivik_common.Helpers
                 fadeTimer.Start();
         }
 
+        /// <summary>
+        /// Mono raises FormClosing even for the close held back above; it is raised when the fade ends.
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (e.Cancel && fadingOut && !fadeOutDone)
+                return;
+            base.OnFormClosing(e);
+        }
+
         private void FadeTick(object sender, EventArgs e)
         {
             if (fadingOut)

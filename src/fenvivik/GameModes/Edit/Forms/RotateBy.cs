@@ -36,7 +36,7 @@ namespace fenvivik.GameModes.Edit.Forms
 
             editor.ChangeHistory.RecordActionWithState(ChangeType.HitObject, ActionType.Rotate, Modifier.Arbitrary, null);
 
-            editor.ChangeHistory.RecordListFlag<HitObject2>(editor.ModeLayer.AllObjects, false);
+            editor.ChangeHistory.RecordListFlag<HitObject2>(editor.ModeLayer.SelectedHitObject, false);
 
             angleTextBox.SelectAll();
 

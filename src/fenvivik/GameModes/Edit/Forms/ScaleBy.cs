@@ -256,6 +256,9 @@ namespace fenvivik.GameModes.Edit.Forms
         private void ScaleBy_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Runs for every close, including the OK button and the window's close box.
+            // Mono closes a modal form on the Cancel button's DialogResult before its Click handler runs.
+            if (DialogResult == DialogResult.Cancel)
+                realityEdit.ChangeHistory.CommitChange(true, true);
             realityEdit.ChangeHistory.CommitChange(false, false);
         }
 

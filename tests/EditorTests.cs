@@ -1,0 +1,264 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using fenvivik.GameModes.Edit.Forms;
+using fenvivik.GameModes.Edit.Records;
+using fenvivik.GameplayElements.Beatmaps;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+public class EditorTests
+{
+    const string Map = "fenvivik file format v14\n\n[General]\nAudioFilename: audio.mp3\n\n[Metadata]\nTitle:Edit Test\n\n[Difficulty]\nCircleSize:4\nOverallDifficulty:5\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n100,100,1000,1,0\n200,200,1500,1,0\n";
+
+    /// <summary>
+    /// Opens the editor on a beatmap written under a fresh Songs folder, making its parts as EditorMode2.Initialize does.
+    /// </summary>
+    static EditorMode2 Open(string text = Map)
+    {
+        BeatmapManager.currentFolder = Path.Combine(Path.GetTempPath(), "fenvivik-edit-" + Guid.NewGuid().ToString("N"), "Songs");
+        string folder = Path.Combine(BeatmapManager.currentFolder, "map");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "map.osu"), text);
+        File.WriteAllBytes(Path.Combine(folder, "audio.mp3"), new byte[4000000]);
+        Beatmap beatmap = new Beatmap(Path.Combine(folder, "map.osu"));
+        BeatmapManager.loadedBeatmaps = new System.Collections.Generic.List<Beatmap> { beatmap };
+        BeatmapManager.SetCurrent(beatmap);
+        TimingHelper.Play(beatmap, false, false, true);
+        TimingHelper.Pause();
+        EditorMode2 editor = new EditorMode2(null);
+        editor.Tracker = new SelectableTimeline(true);
+        editor.ChangeHistory = new ChangeManager(editor);
+        editor.SavedVolume = ConfigBindings.ScreenOffsetX.Value;
+        Assert.True(editor.LoadBeatmap(beatmap, false, false));
+        editor.ModeLayer = new SliderEditor(editor);
+        editor.ToolbarLayerInstance = new TimingEditor(editor);
+        editor.Composer = new EditorComposer(editor);
+        editor.LoadBeatmap(EditStage.Compose);
+        return editor;
+    }
+
+    static string Objects(EditorMode2 editor) => string.Join(";", editor.Tracker.HitObjects.ConvertAll(h => h.StartTime + "@" + h.BasePosition.X + "," + h.BasePosition.Y));
+
+    static void UndoRedo(EditorMode2 editor, Func<string> state, string before, string after)
+    {
+        Assert.Equal(after, state());
+        editor.Undo();
+        Assert.Equal(before, state());
+        editor.Redo();
+        Assert.Equal(after, state());
+    }
+
+    /// <summary>
+    /// Opens a dialog through the editor and acts on it once its OnShown has bound it to the editor.
+    /// </summary>
+    static T RunDialog<T>(EditorMode2 editor, string editorField, Action<T> act) where T : Form, new()
+    {
+        T form = null;
+        Timer timer = new Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form open in Application.OpenForms)
+                if (open is T shown && Field<EditorMode2>(shown, editorField) != null)
+                {
+                    timer.Stop();
+                    act(shown);
+                    return;
+                }
+        };
+        timer.Start();
+        editor.ShowDialog(ref form);
+        timer.Dispose();
+        return form;
+    }
+
+    static TField Field<TField>(object o, string name) => (TField)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
+    [Fact]
+    public void EditsAreSavedToTheFileAndReadBack()
+    {
+        EditorMode2 editor = Open();
+        editor.ModeLayer.PlaceCircle(new Vector2(300, 300), 2000);
+        editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[0]);
+        editor.ModeLayer.MoveSelection(new Vector2(50, 60), true);
+        TimingHelper.Seek(700);
+        int time = TimingHelper.CurrentTime;
+        editor.ToolbarLayerInstance.AddTimingPoint(false);
+        editor.AddBookmark(800);
+        editor.Save();
+
+        Beatmap reloaded = new Beatmap(editor.Tracker.Beatmap.GetBeatmapFilePath());
+        SelectableTimeline tracker = new SelectableTimeline(true);
+        tracker.Load(reloaded);
+        Assert.Equal("1000@50,60;1500@200,200;2000@300,300", string.Join(";", tracker.HitObjects.ConvertAll(h => h.StartTime + "@" + h.BasePosition.X + "," + h.BasePosition.Y)));
+        Assert.Equal(new[] { 0.0, time }, reloaded.timingPoints.ConvertAll(t => t.time));
+        Assert.Equal(new[] { 800 }, tracker.ComboNumbers);
+    }
+
+    [Fact]
+    public void PlacingMovingAndDeletingCirclesUndoAndRedo()
+    {
+        EditorMode2 editor = Open();
+        string start = Objects(editor);
+        editor.ModeLayer.PlaceCircle(new Vector2(300, 300), 2000);
+        UndoRedo(editor, () => Objects(editor), start, start + ";2000@300,300");
+
+        string placed = Objects(editor);
+        editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[0]);
+        editor.ModeLayer.MoveSelection(new Vector2(50, 60), true);
+        string moved = Objects(editor);
+        Assert.StartsWith("1000@50,60;", moved);
+        UndoRedo(editor, () => Objects(editor), placed, moved);
+
+        editor.ModeLayer.SelectedObjects.Clear();
+        editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[1]);
+        editor.ModeLayer.DeleteSelection();
+        UndoRedo(editor, () => Objects(editor), moved, "1000@50,60;2000@300,300");
+    }
+
+    [Fact]
+    public void TimingPointUndoesAndRedoes()
+    {
+        EditorMode2 editor = Open();
+        TimingHelper.Seek(700);
+        int time = TimingHelper.CurrentTime;
+        editor.ToolbarLayerInstance.AddTimingPoint(false);
+        UndoRedo(editor, () => string.Join(",", TimingHelper.GetTimingPoints().ConvertAll(t => t.time)), "0", "0," + time);
+    }
+
+    [Fact]
+    public void BookmarkUndoesAndRedoes()
+    {
+        EditorMode2 editor = Open();
+        editor.AddBookmark(800);
+        UndoRedo(editor, () => string.Join(",", editor.BookmarkList), "", "800");
+    }
+
+    [Fact]
+    public void PreviewPointUndoesAndRedoes()
+    {
+        EditorMode2 editor = Open();
+        Beatmap beatmap = BeatmapManager.GetCurrent();
+        editor.ChangeHistory.RecordObjectAction(ChangeType.PreviewPoint, ActionType.MoveTimeline, beatmap.trackStartOffset);
+        beatmap.trackStartOffset = 1200;
+        editor.ChangeHistory.CommitChange(false, false);
+        UndoRedo(editor, () => beatmap.trackStartOffset.ToString(), "-1", "1200");
+    }
+
+    [Fact]
+    public void ScaleAndRotateChangeTheSelectionAndCancelReverts()
+    {
+        EditorMode2 editor = Open();
+        string before = Objects(editor);
+        editor.ModeLayer.SelectedObjects.AddRange(editor.Tracker.HitObjects);
+        string scaled = null, rotated = null;
+        RunDialog<ScaleBy>(editor, "realityEdit", form =>
+        {
+            Field<TextBox>(form, "txtValue").Text = "1.5";
+            scaled = Objects(editor);
+            Field<Button>(form, "cancel").PerformClick();
+        });
+        Assert.Equal("1000@75,75;1500@225,225", scaled.Replace("74.99999", "75"));
+        Assert.Equal(before, Objects(editor));
+
+        RunDialog<RotateBy>(editor, "editor", form =>
+        {
+            Field<TextBox>(form, "angleTextBox").Text = "90";
+            rotated = Objects(editor);
+            Field<Button>(form, "cancelButton").PerformClick();
+        });
+        Assert.Equal("1000@200,100;1500@100,200", rotated);
+        Assert.Equal(before, Objects(editor));
+
+        RunDialog<ScaleBy>(editor, "realityEdit", form =>
+        {
+            Field<TextBox>(form, "txtValue").Text = "1.5";
+            Field<Button>(form, "ok").PerformClick();
+        });
+        UndoRedo(editor, () => Objects(editor).Replace("74.99999", "75"), before, "1000@75,75;1500@225,225");
+    }
+
+    [Fact]
+    public void PolygonPlacesCirclesAsOneStep()
+    {
+        EditorMode2 editor = Open();
+        string before = Objects(editor);
+        RunDialog<Polygon>(editor, "editor", form => Field<Button>(form, "okButton").PerformClick());
+        int count = editor.Tracker.HitObjects.Count;
+        Assert.True(count > 4, Objects(editor));
+        editor.Undo();
+        Assert.Equal(before, Objects(editor));
+        editor.Redo();
+        Assert.Equal(count, editor.Tracker.HitObjects.Count);
+    }
+
+    /// <summary>
+    /// Acts on the next shown form of the kind once OnShown has bound it to the editor.
+    /// </summary>
+    static void WhenShown<T>(string editorField, Action<T> act) where T : Form
+    {
+        Timer timer = new Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            foreach (Form open in Application.OpenForms)
+                if (open is T shown && (editorField == null ? shown.Visible : Field<EditorMode2>(shown, editorField) != null))
+                {
+                    timer.Stop();
+                    timer.Dispose();
+                    act(shown);
+                    return;
+                }
+        };
+        timer.Start();
+    }
+
+    [Fact]
+    public void SampleIsImportedPlacedAndListed()
+    {
+        EditorMode2 editor = Open();
+        string wav = Path.Combine(Path.GetTempPath(), "clap-" + Guid.NewGuid().ToString("N") + ".wav");
+        File.WriteAllBytes(wav, new byte[4000]);
+        string name = Path.GetFileName(wav);
+        int listed = -1;
+        RunDialog<SampleImport>(editor, "editor", form =>
+        {
+            // The import confirms with a message box, closed as a user would.
+            foreach (Type box in typeof(Form).Assembly.GetTypes())
+                if (box.Name == "MessageBoxForm")
+                    typeof(EditorTests).GetMethod(nameof(WhenShown), System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).MakeGenericMethod(box).Invoke(null, new object[] { null, (Action<Form>)(b => b.Close()) });
+            typeof(SampleImport).GetMethod("ImportSample", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(form, new object[] { wav });
+            Field<ListBox>(form, "lbSamples").SelectedItem = name;
+            Field<Button>(form, "button1").PerformClick();
+            WhenShown<SampleList>("editor", list =>
+            {
+                listed = Field<ListBox>(list, "listBox1").SelectedItems.Count;
+                list.Close();
+            });
+            Field<Button>(form, "btnSamples").PerformClick();
+            form.Close();
+        });
+        Assert.True(File.Exists(Path.Combine(BeatmapManager.GetCurrent().GetFolderPath(), name)));
+        Assert.Equal(1, listed);
+        Assert.Equal(name, System.Linq.Enumerable.Single(editor.Canvas.Samples).FileName);
+    }
+
+    [Fact]
+    public void EventUndoesAndRedoes()
+    {
+        EditorMode2 editor = Open();
+        PlaybackPoint point = new PlaybackPoint(0, "clap.wav", 500, LayerType.Background, 100);
+        editor.ChangeHistory.RecordObjectAction(ChangeType.Event, ActionType.Add, point);
+        editor.Canvas.Add(point);
+        editor.ChangeHistory.CommitChange(false, false);
+        UndoRedo(editor, () => System.Linq.Enumerable.Count(editor.Canvas.Samples).ToString(), "0", "1");
+    }
+
+    [Fact]
+    public void AiModReportsAnObjectOutsideThePlayfield()
+    {
+        EditorMode2 editor = Open(Map + "700,100,2000,1,0\n");
+        var reports = editor.RunAiMod(false);
+        Assert.Contains(reports, r => r.Time == 2000 && r.Message.Contains("outside the playfield"));
+        Assert.DoesNotContain(reports, r => r.Time == 1000);
+    }
+}
