@@ -1014,7 +1014,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         this.pulseGlow.Velocity = this.mainPulse.Velocity;
         this.pulseGlow.Rotation = this.mainPulse.Rotation;
         this.flashSprite.Rotation = this.mainPulse.Rotation;
-        this.foregroundManager.Alpha = this.introProgress < 0f ? 0f : System.Math.Min(1f, this.foregroundManager.Alpha + 0.05f);
+        this.foregroundManager.Alpha = this.introProgress < 0f ? 1f : System.Math.Max(0f, this.foregroundManager.Alpha - 0.05f);
     }
 
     // The main menu is the screen while the game is in Menu mode.

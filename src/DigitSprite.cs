@@ -75,7 +75,7 @@ internal class DigitSprite : Sprite
     {
         if (string.IsNullOrEmpty(Text) || !Visible)
             return;
-        float alpha = Opacity * manager.Opacity * (1f - manager.Alpha);
+        float alpha = Opacity * manager.Opacity * manager.Scale * (1f - manager.Alpha);
         if (alpha <= 0f)
             return;
         Vector2 scale = GetDrawScale();

@@ -161,7 +161,7 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
     internal void SetVisible(bool visible)
     {
         isVisible = visible;
-        overlayContainer.Alpha = visible ? 1f : 0f;
+        overlayContainer.Alpha = visible ? 0f : 1f;
     }
 
     /// <summary>

@@ -382,8 +382,9 @@ internal partial class Sprite : Drawable2
             case SpriteType.BottomRight:
                 return new Vector2(width - position.X, 480f - position.Y) * ratio;
             case SpriteType.TopCentre:
-            case SpriteType.Centre:
                 return new Vector2(width / 2f + position.X, position.Y) * ratio;
+            case SpriteType.Centre:
+                return new Vector2(width / 2f + position.X, 240f + position.Y) * ratio;
             case SpriteType.BottomCentre:
                 return new Vector2(width / 2f + position.X, 480f - position.Y) * ratio;
             case SpriteType.Standard:
@@ -426,7 +427,7 @@ internal partial class Sprite : Drawable2
         }
         if (texture == null || texture.TextureGl == null || invisible)
             return;
-        float alpha = Opacity * manager.Opacity * (1f - manager.Alpha);
+        float alpha = Opacity * manager.Opacity * manager.Scale * (1f - manager.Alpha);
         if (alpha <= 0f)
             return;
         Vector2 scale = GetDrawScale();
