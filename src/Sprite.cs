@@ -58,7 +58,7 @@ internal partial class Sprite : Drawable2
         Field = field;
         Origin = origin;
         Layer = clock;
-        Velocity = position;
+        Velocity = Offset = position;
         Alpha = depth;
         Tint = colour;
         Tag = tag;

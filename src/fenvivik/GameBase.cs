@@ -417,9 +417,10 @@ namespace fenvivik
         {
         }
 
+        // Where the game area starts in the window's client area.
         internal static Point ols()
         {
-            System.Drawing.Point location = GlControl.PointToScreen(System.Drawing.Point.Empty);
+            System.Drawing.Point location = Form.PointToClient(GlControl.PointToScreen(System.Drawing.Point.Empty));
             return new Point(location.X, location.Y);
         }
 
