@@ -104,6 +104,16 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
         hasFocus = true;
         setDimmed(true);
         Open.Add(this);
+        KeyboardHandler.AddFilter(onKeyPressed);
+    }
+
+    // Escape closes the topmost overlay.
+    private bool onKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || isClosing || GameBase.oju != this)
+            return false;
+        Close();
+        return true;
     }
 
     private void setDimmed(bool dimmed)
@@ -182,6 +192,7 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
     private void finishClose()
     {
         Open.Remove(this);
+        KeyboardHandler.RemoveFilter(onKeyPressed);
         if (closedHandler != null)
             closedHandler(this, EventArgs.Empty);
         Dispose();

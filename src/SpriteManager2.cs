@@ -193,7 +193,7 @@ internal sealed partial class SpriteManager2 : IDisposable
         {
             if (dispose)
                 foreach (Drawable2 d in Items)
-                    if (d is Sprite && ((Sprite)d).Texture != null && ((Sprite)d).Texture.AssetName == null && !((Sprite)d).ManualTexture)
+                    if (d is Sprite && ((Sprite)d).Texture != null && ((Sprite)d).Texture.AssetName == null && !((Sprite)d).ManualTexture && ((Sprite)d).Texture != GameBase.WhitePixel)
                         ((Sprite)d).Texture.Dispose();
             Items.Clear();
         }
