@@ -830,7 +830,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     {
         this.statusText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Field = SpriteType.TopRight, Origin = Anchor.TopRight };
         this.statusText.IsStatic = true;
-        this.updateText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray) { Field = SpriteType.BottomRight, Origin = Anchor.BottomRight };
+        this.updateText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 475f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray) { Field = SpriteType.TopRight, Origin = Anchor.BottomRight };
         this.footerText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Field = SpriteType.TopLeft, Origin = Anchor.TopLeft };
         this.foregroundManager.Add(this.statusText);
         this.foregroundManager.Add(this.updateText);

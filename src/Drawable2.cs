@@ -94,13 +94,14 @@ internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
     }
 
     /// <summary>
-    /// True once every transformation has ended, so a non-static drawable can be dropped.
+    /// True once every transformation has ended with the drawable faded out, so a non-static
+    /// drawable can be dropped.
     /// </summary>
     internal bool IsExpired
     {
         get
         {
-            if (IsStatic || Transformations.Count == 0)
+            if (IsStatic || Transformations.Count == 0 || Opacity > 0f)
                 return false;
             int now = ClockTime;
             foreach (Transformation t in Transformations)

@@ -29,7 +29,7 @@ internal static class NotificationHub
     internal static void ShowMessage(string text, Color colour, int duration = 3000, VoidDelegate onClick = null)
     {
         Notification n = add(text, duration, onClick);
-        TextSprite sprite = new TextSprite(text, 12f, new Vector2(5f, 5f), 1f, false, Color.White) { Field = SpriteType.BottomRight, Origin = Anchor.BottomRight };
+        TextSprite sprite = new TextSprite(text, 12f, new Vector2(5f, 475f), 1f, false, Color.White) { Field = SpriteType.TopRight, Origin = Anchor.BottomRight };
         sprite.SetBackgroundColour(new Color(colour.R, colour.G, colour.B, 200));
         show(n, sprite);
         // Older messages move up by the new one's height plus a gap.
@@ -37,7 +37,7 @@ internal static class NotificationHub
         foreach (Notification other in messages)
             if (other != n)
                 foreach (Sprite s in other.Sprites)
-                    s.MoveTo(new Vector2(s.Velocity.X, s.Velocity.Y + height), 200, EasingType.Out);
+                    s.MoveTo(new Vector2(s.Velocity.X, s.Velocity.Y - height), 200, EasingType.Out);
     }
 
     /// <summary>

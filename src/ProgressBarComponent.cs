@@ -30,7 +30,7 @@ internal sealed partial class ProgressBarComponent : fenvivik.Framework.GameComp
 
         // Bar and fill share position and scale; the fill sits at a higher depth (0.97 vs 0.96) so
         // it draws over the bar.
-        ProgressBar = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(-75f, 21f), 0.96f, true, new Color(40, 40, 40), StringTable.Lookup(1402473541));
+        ProgressBar = new Sprite(GameBase.WhitePixel, SpriteType.TopCentre, Anchor.TopLeft, Origin2.Default, new Vector2(-75f, 21f), 0.96f, true, new Color(40, 40, 40), StringTable.Lookup(1402473541));
         ProgressBar.Scale = 1.6f;
         ProgressBar.Size = new Vector2(150f, 3f);
         ProgressBar.HoverEffect = new Transformation(new Color(40, 40, 40), new Color(60, 60, 60), 0, 100);
@@ -41,7 +41,7 @@ internal sealed partial class ProgressBarComponent : fenvivik.Framework.GameComp
         // Both start invisible and are shown by a toggle elsewhere.
         ProgressBar.Opacity = 0f;
 
-        ProgressFill = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(-75f, 21f), 0.97f, true, Color.White, StringTable.Lookup(1402473541));
+        ProgressFill = new Sprite(GameBase.WhitePixel, SpriteType.TopCentre, Anchor.TopLeft, Origin2.Default, new Vector2(-75f, 21f), 0.97f, true, Color.White, StringTable.Lookup(1402473541));
         ProgressFill.Scale = 1.6f;
         ProgressFill.Size = new Vector2(0f, 3f);
         ProgressFill.IsStatic = false;

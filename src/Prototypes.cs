@@ -492,6 +492,31 @@ internal sealed partial class ModeButtonsOverlay : fenvivik.Framework.DrawableGa
         this.activeSlider.Change(amount);
     }
 
+    public override void Initialize()
+    {
+        KeyboardHandler.AddFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
+        InputState.RegisterHandler(GameState.MouseWheel, new fenvivik.Input.InputHandlerDelegate(this.OnWheel), MatrixElement.M11, InputMode.Default);
+        base.Initialize();
+    }
+
+    // The volume keys work wherever no screen takes them first.
+    private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key != KeyBindings.nwt(InputAction.VolumeUp) && key != KeyBindings.nwt(InputAction.VolumeDown))
+            return false;
+        this.ChangeVolume(key == KeyBindings.nwt(InputAction.VolumeUp) ? 5 : -5);
+        return true;
+    }
+
+    // The wheel changes the volume on the main menu, or anywhere while Alt is held.
+    private bool OnWheel(object sender, EventArgs e)
+    {
+        if (InputState.mouseWheelValue == 0 || fenvivik.GameBase.Mode != fenvivik.FenvivikModes.Menu && !InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.LeftAlt))
+            return false;
+        this.ChangeVolume(System.Math.Sign(InputState.mouseWheelValue) * 5);
+        return true;
+    }
+
     // While the sliders show, mouse presses and releases go to them instead of the screen below.
     private bool OnPrimaryDown(object sender, EventArgs e)
     {

@@ -380,7 +380,8 @@ internal partial class Sprite : Drawable2
             case SpriteType.StandardRight:
                 return new Vector2(width - position.X, position.Y) * ratio;
             case SpriteType.BottomRight:
-                return new Vector2(width - position.X, 480f - position.Y) * ratio;
+                // From the left edge and the middle of the height (the volume controls).
+                return new Vector2(position.X, 240f + position.Y) * ratio;
             case SpriteType.TopCentre:
                 return new Vector2(width / 2f + position.X, position.Y) * ratio;
             case SpriteType.Centre:

@@ -238,10 +238,30 @@ namespace fenvivik
             Draw();
             GlControl.SwapBuffers();
 
-            // At most 120 frames a second.
-            int spare = (int)(1000 / 120.0 - (clock.Elapsed.TotalMilliseconds - now));
+            // Sleeps out the rest of the frame that the frame-rate setting allows.
+            int cap = FrameCap();
+            int spare = cap > 0 ? (int)(1000.0 / cap - (clock.Elapsed.TotalMilliseconds - now)) : 0;
             if (spare > 0)
                 Thread.Sleep(spare);
+        }
+
+        /// <summary>
+        /// Frames a second allowed by the frame-rate setting; 0 for no limit.
+        /// </summary>
+        internal static int FrameCap()
+        {
+            switch (ConfigBindings.FrameSyncMode.Value)
+            {
+                case FrameSync.Limit120:
+                    return 120;
+                case FrameSync.Unlimited:
+                case FrameSync.CompletelyUnlimited:
+                    return 0;
+                case FrameSync.Custom:
+                    return ConfigBindings.MaxFrameRate.Value;
+                default:
+                    return 60;
+            }
         }
 
         protected override void Update()
