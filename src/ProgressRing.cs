@@ -89,8 +89,9 @@ internal sealed partial class ProgressRing : Drawable2
             return;
         float ratio = fenvivik.GameBase.Window.GetRatio();
         Microsoft.Xna.Framework.Vector2 centre = Velocity * ratio;
-        float outer = Radius * Scale * ratio;
-        float inner = (Radius - Thickness) * Scale * ratio;
+        // Radius and thickness are in texture pixels, as sprite sizes are (1.6 a field unit).
+        float outer = Radius * Scale * ratio / 1.6f;
+        float inner = (Radius - Thickness) * Scale * ratio / 1.6f;
         FenvivikGlControl.ColourShader.Bind();
         if (batch == null)
             batch = new fenvivik.Graphics.Batches.LinearBatch<Vertex2d>(84, 1, BeginMode.TriangleStrip);
