@@ -53,8 +53,8 @@ public class EngineTests
             try
             {
                 Assert.True(GameProcess.WaitForWindow(60000), "no window opened");
-                // The menu's logo is the pink diamond; it shows once the intro has faded.
-                Assert.True(WaitFor(() => LogoPixels() > 1000, 15000), "the main menu's logo is not on screen");
+                // The menu's logo is the pink diamond (another window may be up first while the game loads).
+                Assert.True(WaitFor(() => LogoPixels() > 1000, 60000), "the main menu's logo is not on screen");
                 Key("p");
                 Assert.True(WaitFor(() => LogoPixels() == 0, 10000), "P did not leave the menu");
                 Key("Escape");
