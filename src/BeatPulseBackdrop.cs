@@ -830,7 +830,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     {
         this.statusText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Field = SpriteType.TopRight, Origin = Anchor.TopRight };
         this.statusText.IsStatic = true;
-        this.updateText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray) { Field = SpriteType.BottomRight, Origin = Anchor.BottomRight };
+        this.updateText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 475f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray) { Field = SpriteType.TopRight, Origin = Anchor.BottomRight };
         this.footerText = new TextSprite(string.Empty, 12f, new Microsoft.Xna.Framework.Vector2(5f, 5f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Field = SpriteType.TopLeft, Origin = Anchor.TopLeft };
         this.foregroundManager.Add(this.statusText);
         this.foregroundManager.Add(this.updateText);
@@ -1014,7 +1014,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         this.pulseGlow.Velocity = this.mainPulse.Velocity;
         this.pulseGlow.Rotation = this.mainPulse.Rotation;
         this.flashSprite.Rotation = this.mainPulse.Rotation;
-        this.foregroundManager.Alpha = this.introProgress < 0f ? 0f : System.Math.Min(1f, this.foregroundManager.Alpha + 0.05f);
+        this.foregroundManager.Alpha = this.introProgress < 0f ? 1f : System.Math.Max(0f, this.foregroundManager.Alpha - 0.05f);
     }
 
     // The main menu is the screen while the game is in Menu mode.
