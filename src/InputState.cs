@@ -244,6 +244,7 @@ internal static class InputState
         lastGamefieldPosition = mouseDelta;
         mouseDelta = position;
         mousePosition = new Microsoft.Xna.Framework.Point((int)System.Math.Round(position.X), (int)System.Math.Round(position.Y));
+        gamefieldPosition = position / fenvivik.GameBase.Window.GetRatio() - new Microsoft.Xna.Framework.Vector2(fenvivik.GameBase.Window.GetXOffset() + 64f, 56f);
         if (position != lastMousePosition)
             mouseMoveCount++;
         lastMousePosition = position;

@@ -148,6 +148,9 @@ internal partial class Player : ContainerComponent
             }
         }
         CurrentScore = NewScore(beatmap);
+        // The play runs on the beatmap's own track from its start.
+        if (beatmap != null && TimingHelper.Play(beatmap, false, false, true))
+            TimingHelper.Seek(0);
         CurrentScore.Mods = (Mods)ModState.CurrentMods;
         Health = MaxHealth;
         isFailed = false;
@@ -253,6 +256,7 @@ internal partial class Player : ContainerComponent
             {
                 isFailed = true;
                 Finish(false);
+                Close();
             }
             else if (objectManager.IsFinished())
                 Finish(true);
