@@ -105,6 +105,7 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 			SpriteManager.Dispose();
 		}
 		searchBox?.Dispose();
+		SortMode.ValueChanged -= OnSortChanged;
 		// Items are disposed after the sprite manager and pool are gone, then the base component.
 		DisposeItems(Items);
 		base.Dispose(disposing);
@@ -158,7 +159,39 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 		searchBox.SetFocus(true);
 		backButton = new BackOverlay(new EventHandler(OnBackClicked), true, false);
 		SpriteManager.Add<Sprite>(backButton.Elements);
+		sortList = new CollapsibleSection(SpriteManager, SortMode.Value.ToString(), new Microsoft.Xna.Framework.Vector2(10f, 60f), 110f, 0.9f);
+		foreach (TreeSortMode mode in Enum.GetValues(typeof(TreeSortMode)))
+			sortList.Add(mode.ToString(), mode);
+		sortList.SetSelected(SortMode.Value, true);
+		sortList.AddChangedHandler((s, e) => SortMode.Value = (TreeSortMode)sortList.Tag);
+		SortMode.ValueChanged += OnSortChanged;
 		base.Initialize();
+	}
+
+	private CollapsibleSection sortList;
+
+	/// <summary>
+	/// Another sort order rebuilds the list in it.
+	/// </summary>
+	private void OnSortChanged(object sender, EventArgs e) => ShouldRefresh = true;
+
+	private readonly List<TextSprite> localScores = new List<TextSprite>();
+
+	/// <summary>
+	/// The local scores of the selected beatmap, best first, at the left.
+	/// </summary>
+	private void ShowLocalScores(Beatmap beatmap)
+	{
+		foreach (TextSprite line in localScores)
+			SpriteManager.Remove(line);
+		localScores.Clear();
+		List<Score> scores = ResourceCache.GetScores(beatmap.fileHash);
+		for (int i = 0; i < scores.Count && i < 10; i++)
+		{
+			TextSprite line = new TextSprite(scores[i].TotalScore.ToString("N0") + "  " + scores[i].MaxCombo + "x  " + scores[i].GetRank(), 12f, new Microsoft.Xna.Framework.Vector2(10f, 220f + i * 18f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+			localScores.Add(line);
+			SpriteManager.Add(line);
+		}
 	}
 
 	private void OnBackClicked(object sender, EventArgs e)
@@ -385,6 +418,7 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 		selectedIndex = index;
 		Items[index].IsSelectedObject = true;
 		needsLayout = true;
+		ShowLocalScores(Items[index].SourceBeatmap);
 		beatmapChanged?.Invoke(this, Items[index].SourceBeatmap);
 		itemSelected?.Invoke(this, Items[index]);
 	}

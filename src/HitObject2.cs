@@ -167,6 +167,15 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
         return now >= StartTime - Game.PreEmpt && now <= EndTime + Game.HitWindow50;
     }
 
+    /// <summary>
+    /// Moves the object in time by an offset, keeping its length.
+    /// </summary>
+    protected void MoveBy(int offset)
+    {
+        StartTime += offset;
+        EndTime += offset;
+    }
+
     protected HitResult CheckHitDefault(Vector2 position)
     {
         if (IsJudged || Vector2.Distance(position, Position) > Game.HitObjectRadius)

@@ -121,49 +121,21 @@ internal partial class IndicatorObject : HitObjectBase2
         public Vector2 Point;
     }
 
-    internal override HitResult GetHitResult()
-    {
-        return JudgeAt(TimingHelper.CurrentTime);
-    }
-
-    internal override HitObject2 getClassThis()
-    {
-        return this;
-    }
-
-    internal override void ResetState()
-    {
-        ResetDefault();
-    }
-
+    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
+    internal override HitObject2 getClassThis() => this;
+    internal override void ResetState() => ResetDefault();
+    /// <summary>
+    /// A falling object is caught when it reaches the line with the catcher (the cursor) under it; presses play no part.
+    /// </summary>
     internal override void Process()
     {
-        ProcessDefault();
+        if (!IsJudged && TimingHelper.CurrentTime >= StartTime)
+            Judge(System.Math.Abs(InputState.gamefieldPosition.X - Position.X) <= Game.HitObjectRadius * 2 ? HitResult.Hit300 : HitResult.Miss);
     }
-
-    internal override void ApplyOffset(int offset)
-    {
-        StartTime += offset;
-        EndTime += offset;
-    }
-
-    internal override bool IsInside()
-    {
-        return IsInsideDefault();
-    }
-
-    internal override HitResult CheckHit(Vector2 position)
-    {
-        return CheckHitDefault(position);
-    }
-
-    /// <summary>
-    /// Moves the object to start at a time, keeping its length.
-    /// </summary>
-    internal override void AdjustTime(int time)
-    {
-        ApplyOffset(time - StartTime);
-    }
+    internal override void ApplyOffset(int offset) => MoveBy(offset);
+    internal override bool IsInside() => IsInsideDefault();
+    internal override HitResult CheckHit(Vector2 position) => HitResult.None;
+    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 
     private sealed partial class ApproachData
     {

@@ -110,20 +110,9 @@ internal partial class RotationSpinner : SpinnerObject
         }
     }
 
-    internal override HitResult GetHitResult()
-    {
-        return JudgeAt(TimingHelper.CurrentTime);
-    }
-
-    internal override HitObject2 getClassThis()
-    {
-        return this;
-    }
-
-    internal override void ResetState()
-    {
-        ResetDefault();
-    }
+    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
+    internal override HitObject2 getClassThis() => this;
+    internal override void ResetState() => ResetDefault();
 
     internal override void Process()
     {
@@ -132,16 +121,8 @@ internal partial class RotationSpinner : SpinnerObject
             Judge(JudgeSpins());
     }
 
-    internal override void ApplyOffset(int offset)
-    {
-        StartTime += offset;
-        EndTime += offset;
-    }
-
-    internal override bool IsInside()
-    {
-        return IsInsideDefault();
-    }
+    internal override void ApplyOffset(int offset) => MoveBy(offset);
+    internal override bool IsInside() => IsInsideDefault();
 
     /// <summary>
     /// Clicks don't judge a spinner; only the spins counted by Process do.
@@ -151,13 +132,7 @@ internal partial class RotationSpinner : SpinnerObject
         return HitResult.None;
     }
 
-    /// <summary>
-    /// Moves the object to start at a time, keeping its length.
-    /// </summary>
-    internal override void AdjustTime(int time)
-    {
-        ApplyOffset(time - StartTime);
-    }
+    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 
     private void LoadSprites()
     {

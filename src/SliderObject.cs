@@ -273,20 +273,9 @@ internal partial class SliderObject : TimedHitObject
     private float snakeProgress;
     internal bool HasNoSoundTypes = true;
 
-    internal override HitResult GetHitResult()
-    {
-        return JudgeAt(TimingHelper.CurrentTime);
-    }
-
-    internal override HitObject2 getClassThis()
-    {
-        return this;
-    }
-
-    internal override void ResetState()
-    {
-        ResetDefault();
-    }
+    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
+    internal override HitObject2 getClassThis() => this;
+    internal override void ResetState() => ResetDefault();
 
     /// <summary>
     /// Ticks fall every scoring-point distance along the path (at least the end); each counts when the
@@ -315,16 +304,8 @@ internal partial class SliderObject : TimedHitObject
         Judge(ratio >= 1 ? HitResult.Hit300 : ratio >= 0.5 ? HitResult.Hit100 : ratio > 0 ? HitResult.Hit50 : HitResult.Miss);
     }
 
-    internal override void ApplyOffset(int offset)
-    {
-        StartTime += offset;
-        EndTime += offset;
-    }
-
-    internal override bool IsInside()
-    {
-        return IsInsideDefault();
-    }
+    internal override void ApplyOffset(int offset) => MoveBy(offset);
+    internal override bool IsInside() => IsInsideDefault();
 
     /// <summary>
     /// A press on the head in its window starts the slider; the judgement itself comes at the end.
@@ -337,13 +318,7 @@ internal partial class SliderObject : TimedHitObject
         return HitResult.None;
     }
 
-    /// <summary>
-    /// Moves the object to start at a time, keeping its length.
-    /// </summary>
-    internal override void AdjustTime(int time)
-    {
-        ApplyOffset(time - StartTime);
-    }
+    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 
     private const int BezierSteps = 24;
 
