@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using fenvivik;
+using fenvivik.GameplayElements.Beatmaps;
+using fenvivik.GameplayElements.HitObjects;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+public class SelectPlayTests
+{
+    static Beatmap Map(string artist, string title, string version = "", string tags = "") => new Beatmap { Artist = artist, Title = title, difficultyName = version, Tags = tags };
+
+    static HitObjectWrapper Manager()
+    {
+        HitObjectWrapper manager = new HitObjectWrapper(false);
+        manager.Beatmap = new Beatmap { DifficultyOverall = 5, DifficultyApproachRate = 5, DifficultyCircleSize = 5 };
+        manager.ActiveMods = fenvivik_common.Mods.None;
+        manager.UpdateVariables();
+        return manager;
+    }
+
+    [Fact]
+    public void SongSelectListsSortsAndStartsPlayWithTheChosenBeatmap()
+    {
+        ConfigBindings.Load();
+        Beatmap zed = Map("Artist A", "Zed"), alpha = Map("Artist B", "Alpha");
+        BeatmapManager.loadedBeatmaps = new List<Beatmap> { alpha, zed };
+        BeatmapTreeComponent tree = new BeatmapTreeComponent(null);
+        try
+        {
+            tree.Initialize();
+            tree.Update();
+            Assert.Equal(new[] { zed, alpha }, tree.Items.ConvertAll(i => i.SourceBeatmap));
+            tree.SortMode.Value = TreeSortMode.Title;
+            tree.Update();
+            Assert.Equal(new[] { alpha, zed }, tree.Items.ConvertAll(i => i.SourceBeatmap));
+            KeyboardHandler.dgd(Keys.Down);
+            KeyboardHandler.OnKeyUp(Keys.Down);
+            KeyboardHandler.dgd(Keys.Enter);
+            KeyboardHandler.OnKeyUp(Keys.Enter);
+            Assert.Same(zed, BeatmapManager.GetCurrent());
+            Assert.Equal(FenvivikModes.Play, GameBase.QueuedMode);
+        }
+        finally
+        {
+            tree.SortMode.Value = TreeSortMode.Artist;
+            tree.Dispose();
+        }
+    }
+
+    [Fact]
+    public void SortFallsBackToTitleThenDifficulty()
+    {
+        Beatmap hard = Map("Same", "Song", "Hard"), easy = Map("same", "Song", "Easy"), other = Map("Same", "Another");
+        Assert.True(BeatmapTreeComponent.Compare(easy, hard, TreeSortMode.Artist) < 0);
+        Assert.True(BeatmapTreeComponent.Compare(other, easy, TreeSortMode.Artist) < 0);
+        Assert.True(BeatmapTreeComponent.Compare(Map("B", "A"), Map("A", "B"), TreeSortMode.Artist) > 0);
+        Assert.True(BeatmapTreeComponent.Compare(Map("B", "A"), Map("A", "B"), TreeSortMode.Title) < 0);
+    }
+
+    [Fact]
+    public void SearchNeedsEveryWordInAnyField()
+    {
+        Beatmap map = Map("Some Artist", "Title", "Insane", "piano calm");
+        Assert.True(BeatmapTreeComponent.MatchesSearch(map, ""));
+        Assert.True(BeatmapTreeComponent.MatchesSearch(map, "ARTIST  insane"));
+        Assert.True(BeatmapTreeComponent.MatchesSearch(map, "calm"));
+        Assert.False(BeatmapTreeComponent.MatchesSearch(map, "artist rock"));
+    }
+
+    [Fact]
+    public void PlayHealthFollowsJudgementsWithinItsBounds()
+    {
+        Player player = new Player();
+        Player.CurrentScore = new Score((Beatmap)null, "player");
+        player.OnJudged(HitResult.Hit300, null, null);
+        Assert.Equal(Player.MaxHealth, player.Health);
+        player.OnJudged(HitResult.Miss, null, null);
+        player.OnJudged(HitResult.Hit100, null, null);
+        Assert.Equal(Player.MaxHealth - 20 + 4, player.Health);
+        Assert.Equal(1, Player.CurrentScore.CurrentCombo);
+    }
+
+    [Fact]
+    public void TaikoPressJudgesOnlyItsOwnColour()
+    {
+        HitObjectWrapper manager = Manager();
+        HitCircle rim = new HitCircle(manager, new Vector2(256, 192), 0, false) { ColumnIndex = 1 };
+        manager.HitObjects.Add(rim);
+        Assert.Equal(HitResult.None, manager.HitColumn(0, null));
+        Assert.Equal(HitResult.Hit300, manager.HitColumn(1, null));
+        Assert.True(rim.IsJudged);
+    }
+
+    [Fact]
+    public void FruitIsCaughtOnlyWithTheCatcherUnderIt()
+    {
+        HitObjectWrapper manager = Manager();
+        IndicatorObject caught = new IndicatorObject(manager, new Vector2(100, 0), 0, false, HitObjectSoundType.Normal, string.Empty);
+        IndicatorObject dropped = new IndicatorObject(manager, new Vector2(400, 0), 0, false, HitObjectSoundType.Normal, string.Empty);
+        InputState.gamefieldPosition = new Vector2(110, 300);
+        Assert.Equal(HitResult.None, caught.CheckHit(caught.Position));
+        caught.Process();
+        dropped.Process();
+        Assert.Equal(HitResult.Hit300, caught.HitWindow);
+        Assert.Equal(HitResult.Miss, dropped.HitWindow);
+    }
+
+    [Fact]
+    public void PassedPlayIsKeptAmongLocalScoresAndShowsResults()
+    {
+        Player player = new Player();
+        Score score = Player.CurrentScore = new Score(Map("A", "Local"), "player") { BeatmapHash = System.Guid.NewGuid().ToString("N") };
+        score.AddHit(HitResult.Hit300, 1);
+        player.Finish(true);
+        Assert.True(score.Passed);
+        Assert.Equal(1, ResourceCache.GetLocalRank(score, true, true));
+        Assert.Equal(FenvivikModes.Rank, GameBase.QueuedMode);
+        System.IO.Directory.Delete(ResourceCache.GetDirectory(), true);
+    }
+}
