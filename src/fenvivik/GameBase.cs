@@ -421,7 +421,7 @@ namespace fenvivik
 
         internal static Point ols()
         {
-            System.Drawing.Point location = GlControl.PointToScreen(System.Drawing.Point.Empty);
+            System.Drawing.Point location = Form.PointToClient(GlControl.PointToScreen(System.Drawing.Point.Empty));
             return new Point(location.X, location.Y);
         }
 

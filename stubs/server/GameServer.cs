@@ -58,6 +58,8 @@ internal static class GameServer
     static readonly Dictionary<string, HashSet<User>> channels = new Dictionary<string, HashSet<User>>();
     static readonly List<Match> matches = new List<Match>();
     static int nextUserId = 2, nextMatchId = 1;
+    // Names the server knows as tournament managers: their login grants the tournament bit (32) besides the normal one (1).
+    internal static HashSet<string> TournamentManagers = new HashSet<string>();
     static readonly object sync = new object();
 
     internal static void Handle(HttpListenerContext context)
@@ -125,7 +127,7 @@ internal static class GameServer
         byToken[user.Token] = user;
         Log("login " + name + " (id " + user.Id + ", protocol " + protocol + ")");
         Send(user, LoginReply, w => { w.Write(user.Id); writeString(w, user.Token); });
-        Send(user, Permissions, w => w.Write(1));
+        Send(user, Permissions, w => w.Write(TournamentManagers.Contains(name) ? 1 | 32 : 1));
         foreach (KeyValuePair<string, HashSet<User>> channel in channels)
             if (channel.Key != MatchChannel)
                 Send(user, ChannelAvailable, w => { writeString(w, channel.Key); writeString(w, string.Empty); w.Write((short)channel.Value.Count); });

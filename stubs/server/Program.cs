@@ -1,5 +1,5 @@
 // Updater web stand-in: serves on 127.0.0.1:<port> what CommonUpdater asks for, from a release folder.
-// Usage: mono server.exe <port> [release folder]. For a stream, the folder's subfolder of that name is
+// Usage: mono server.exe <port> [release folder] [tournament managers, comma-separated]. For a stream, the folder's subfolder of that name is
 // used when present, else the folder itself. POSTs to the root go to the game server (GameServer.cs).
 //   GET /web/check-updates.php?action=check&stream=S  -> one "path<TAB>md5<TAB>size" line per file
 //   GET /web/check-updates.php?action=get&stream=S&file=P -> the file's bytes
@@ -17,11 +17,13 @@ internal static class Program
     {
         if (args.Length < 1)
         {
-            Console.Error.WriteLine("usage: server.exe <port> [release folder]");
+            Console.Error.WriteLine("usage: server.exe <port> [release folder] [tournament managers, comma-separated]");
             return 2;
         }
 
         root = Path.GetFullPath(args.Length > 1 ? args[1] : "release");
+        if (args.Length > 2)
+            GameServer.TournamentManagers.UnionWith(args[2].Split(','));
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + int.Parse(args[0]) + "/");
         listener.Start();
