@@ -533,6 +533,70 @@ internal abstract partial class HitObjectManager
     }
 
     /// <summary>
+    /// Builds the storyboard from the [Events] lines: its sprites and animations with their commands, and the breaks.
+    /// </summary>
+    internal void LoadStoryboard()
+    {
+        Storyboard?.Dispose();
+        Storyboard = new Overlay(this);
+        TimelineItem item = null;
+        System.Globalization.NumberFormatInfo nf = fenvivik.GameBase.NumberFormat;
+        foreach (string line in ReadSections(Beatmap)[BeatmapSection.Events])
+        {
+            string[] v = line.Trim(' ', '_').Split(',');
+            try
+            {
+                if (line[0] != ' ' && line[0] != '_')
+                {
+                    item = null;
+                    if (v[0] == @"2" || v[0] == @"Break")
+                        Storyboard.Items.Add(new BreakPeriod(int.Parse(v[1]), int.Parse(v[2])));
+                    else if (v[0] == @"Sprite" || v[0] == @"4" || v[0] == @"Animation" || v[0] == @"6")
+                    {
+                        LayerType layer = (LayerType)Enum.Parse(typeof(LayerType), v[1]);
+                        Anchor origin = (Anchor)Enum.Parse(typeof(Anchor), v[2]);
+                        string file = Path.Combine(Beatmap.GetFolderPath(), v[3].Trim('"'));
+                        Vector2 position = new Vector2(float.Parse(v[4], nf), float.Parse(v[5], nf));
+                        item = v.Length > 7 ? (TimelineItem)new AnimatedSprite(file, position, origin, layer, int.Parse(v[6]), double.Parse(v[7], nf), false, v.Length > 8 && v[8] == @"LoopOnce" ? AnimationFrames.LoopOnce : AnimationFrames.LoopForever) : new TextureSprite(file, position, origin, layer);
+                        item.Time = int.MaxValue;
+                        Storyboard.Add(item);
+                    }
+                    continue;
+                }
+                if (item == null || v[0] == @"L" || v[0] == @"T")
+                    continue;
+                EasingType easing = (EasingType)int.Parse(v[1]);
+                int start = int.Parse(v[2]), end = v[3].Length > 0 ? int.Parse(v[3]) : start;
+                Func<int, float> f = i => float.Parse(v[Math.Min(i, v.Length - 1)], nf);
+                Transformation t;
+                switch (v[0])
+                {
+                    case @"F": t = new Transformation(TransformType.Fade, f(4), f(5), start, end, easing); break;
+                    case @"S": t = new Transformation(TransformType.Scale, f(4), f(5), start, end, easing); break;
+                    case @"R": t = new Transformation(TransformType.Rotation, f(4), f(5), start, end, easing); break;
+                    case @"MX": t = new Transformation(TransformType.MovementX, f(4), f(5), start, end, easing); break;
+                    case @"MY": t = new Transformation(TransformType.MovementY, f(4), f(5), start, end, easing); break;
+                    case @"M": t = new Transformation(new Vector2(f(4), f(5)), v.Length > 7 ? new Vector2(f(6), f(7)) : new Vector2(f(4), f(5)), start, end, easing); break;
+                    case @"V": t = new Transformation(TransformType.VectorScale, new Vector2(f(4), f(5)), v.Length > 7 ? new Vector2(f(6), f(7)) : new Vector2(f(4), f(5)), start, end, easing); break;
+                    case @"C":
+                        Microsoft.Xna.Framework.Graphics.Color from = new Microsoft.Xna.Framework.Graphics.Color((byte)f(4), (byte)f(5), (byte)f(6));
+                        t = new Transformation(from, v.Length > 9 ? new Microsoft.Xna.Framework.Graphics.Color((byte)f(7), (byte)f(8), (byte)f(9)) : from, start, end) { Easing = easing };
+                        break;
+                    case @"P": t = new Transformation(v[4] == @"H" ? TransformType.ParameterFlipHorizontal : v[4] == @"V" ? TransformType.ParameterFlipVertical : TransformType.ParameterAdditive, 0, 0, start, end); break;
+                    default: continue;
+                }
+                item.Sprite.Transformations.Add(t);
+                item.Time = Math.Min(item.Time, start);
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                Logger.Log(@"Storyboard line skipped: " + line, LoggingTarget.Runtime, LogLevel.Important);
+            }
+        }
+        Storyboard.Markers.Sort();
+    }
+
+    /// <summary>
     /// The raw lines of each section of the beatmap's file, for what the editor keeps as it was.
     /// </summary>
     private static Dictionary<BeatmapSection, List<string>> ReadSections(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap)

@@ -140,6 +140,7 @@ internal partial class Player : ContainerComponent
         {
             objectManager.SetBeatmap(beatmap, (Mods)ModState.CurrentMods);
             objectManager.LoadSection(BeatmapSection.HitObjects, false);
+            objectManager.LoadStoryboard();
             objectManager.UpdateVariables();
             if (objectManager.Renderer != null)
             {
@@ -342,8 +343,10 @@ internal partial class Player : ContainerComponent
         base.Draw();
         if (BackgroundSpriteManager != null)
             BackgroundSpriteManager.Draw();
+        objectManager?.Storyboard?.qpp();
         if (objectManager != null && objectManager.Renderer != null)
             objectManager.Renderer.Draw();
+        objectManager?.Storyboard?.ebb();
         if (objectManager != null && objectManager.Scoring != null && objectManager.Scoring.backgroundSprites != null)
         {
             objectManager.Scoring.backgroundSprites.Draw();

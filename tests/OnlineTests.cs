@@ -194,16 +194,19 @@ public class OnlineTests
     /// <summary>
     /// The stand-in server run as its README command runs it, with its log read line by line.
     /// </summary>
-    sealed class Server : IDisposable
+    internal sealed class Server : IDisposable
     {
         readonly int port;
         Process process;
         readonly List<string> lines = new List<string>();
         internal string Url => "http://127.0.0.1:" + port;
 
-        internal Server(int port)
+        readonly string managers;
+
+        internal Server(int port, string managers = null)
         {
             this.port = port;
+            this.managers = managers;
             Restart();
         }
 
@@ -212,7 +215,7 @@ public class OnlineTests
             Dispose();
             lock (lines)
                 lines.Clear();
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port + (managers == null ? string.Empty : " release " + managers)) { UseShellExecute = false, RedirectStandardOutput = true });
             process.OutputDataReceived += (s, e) => { lock (lines) lines.Add(e.Data ?? string.Empty); };
             process.BeginOutputReadLine();
             Assert.True(WaitFor("listening", 20000));
