@@ -1,7 +1,7 @@
 // Updater web stand-in: serves on 127.0.0.1:<port> what CommonUpdater asks for, from a release folder.
-// Usage: mono server.exe <port> [release folder] [beatmap folder]. For a stream, the folder's subfolder of that name is
-// used when present, else the folder itself. POSTs to the root go to the game server (GameServer.cs), the
-// beatmap and score endpoints to WebServer.cs.
+// Usage: mono server.exe <port> [release folder] [beatmap folder] [tournament managers, comma-separated]. For a
+// stream, the release folder's subfolder of that name is used when present, else the folder itself. POSTs to the root
+// go to the game server (GameServer.cs), the beatmap and score endpoints to WebServer.cs.
 //   GET /web/check-updates.php?action=check&stream=S  -> one "path<TAB>md5<TAB>size" line per file
 //   GET /web/check-updates.php?action=get&stream=S&file=P -> the file's bytes
 using System;
@@ -18,13 +18,15 @@ internal static class Program
     {
         if (args.Length < 1)
         {
-            Console.Error.WriteLine("usage: server.exe <port> [release folder] [beatmap folder]");
+            Console.Error.WriteLine("usage: server.exe <port> [release folder] [beatmap folder] [tournament managers, comma-separated]");
             return 2;
         }
 
         root = Path.GetFullPath(args.Length > 1 ? args[1] : "release");
         WebServer.Folder = Path.GetFullPath(args.Length > 2 ? args[2] : "beatmaps");
         Directory.CreateDirectory(WebServer.Folder);
+        if (args.Length > 3)
+            GameServer.TournamentManagers.UnionWith(args[3].Split(','));
         HttpListener listener = new HttpListener();
         listener.Prefixes.Add("http://127.0.0.1:" + int.Parse(args[0]) + "/");
         listener.Start();
