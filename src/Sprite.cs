@@ -141,7 +141,7 @@ internal partial class Sprite : Drawable2
 
     internal bool Visible
     {
-        get { return !invisible; }
+        get { return !invisible && !IsHidden; }
         set { invisible = !value; }
     }
 
@@ -388,8 +388,9 @@ internal partial class Sprite : Drawable2
                 return new Vector2(width / 2f + position.X, 240f + position.Y) * ratio;
             case SpriteType.BottomCentre:
                 return new Vector2(width / 2f + position.X, 480f - position.Y) * ratio;
-            case SpriteType.Standard:
             case SpriteType.Gamefield:
+                return GameBase.Window.FieldToScreen(position);
+            case SpriteType.Standard:
             case SpriteType.Storyboard:
             case SpriteType.Playfield:
                 return new Vector2((width - 640f) / 2f + position.X, position.Y) * ratio;
@@ -426,7 +427,7 @@ internal partial class Sprite : Drawable2
             load();
             texture = GetTexture();
         }
-        if (texture == null || texture.TextureGl == null || invisible)
+        if (texture == null || texture.TextureGl == null || !Visible)
             return;
         float alpha = Opacity * manager.Opacity * manager.Scale * (1f - manager.Alpha);
         if (alpha <= 0f)

@@ -208,7 +208,8 @@ internal static class TimingHelper
 
     internal static double BeatLength() => GetActiveTimingPoint()?.beatLength ?? 500;
 
-    internal static TimeSignature GetTimeSignature() => GetActiveTimingPoint()?.Meter ?? TimeSignature.SimpleQuadruple;
+    // Points read from the beatmap database keep no meter.
+    internal static TimeSignature GetTimeSignature() => GetActiveTimingPoint()?.Meter > 0 ? GetActiveTimingPoint().Meter : TimeSignature.SimpleQuadruple;
 
     internal static double FirstBeatOffset() => GetActiveTimingPoint()?.time ?? 0;
 
