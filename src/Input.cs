@@ -112,6 +112,7 @@ internal static class KeyBindings
     {
         [InputAction.Skip] = Keys.Space, [InputAction.Pause] = Keys.Escape, [InputAction.QuickRetry] = Keys.OemTilde,
         [InputAction.ToggleChat] = Keys.F8, [InputAction.Screenshot] = Keys.F12, [InputAction.VolumeUp] = Keys.Up, [InputAction.VolumeDown] = Keys.Down,
+        [InputAction.LeftClick] = Keys.Z, [InputAction.RightClick] = Keys.X,
     };
 
     /// <summary>

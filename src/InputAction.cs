@@ -6,5 +6,7 @@ internal enum InputAction
     ToggleChat,
     Screenshot,
     VolumeUp,
-    VolumeDown
+    VolumeDown,
+    LeftClick,
+    RightClick
 }

@@ -348,6 +348,8 @@ internal static class InputState
         middleButtonPressed = middle == XButtonState.Pressed && lastMiddleButton == XButtonState.Released;
         leftButtonHeld = leftButton == XButtonState.Pressed;
         rightButtonHeld = rightButton == XButtonState.Pressed;
+        keyboardLeftHeld = pressedKeys.Contains(KeyBindings.nwt(InputAction.LeftClick));
+        keyboardRightHeld = pressedKeys.Contains(KeyBindings.nwt(InputAction.RightClick));
         buttonState = Input2.BuildButtonFlags(leftButtonHeld, keyboardLeftHeld, rightButtonHeld, keyboardRightHeld, false);
         lastLeftButton = leftButton;
         lastRightButton = rightButton;

@@ -118,4 +118,25 @@ public class SelectPlayTests
         Assert.Equal(FenvivikModes.Rank, GameBase.QueuedMode);
         System.IO.Directory.Delete(ResourceCache.GetDirectory(), true);
     }
+
+    [Fact]
+    public void BoundKeysStandInForTheMouseButtons()
+    {
+        InputState.pressedKeys.Add(Keys.X);
+        InputState.Update();
+        InputState.pressedKeys.Remove(Keys.X);
+        Assert.True(InputState.RightButtonFromKey);
+        Assert.False(InputState.LeftButton);
+        InputState.Update();
+        Assert.False(InputState.RightButton);
+    }
+
+    [Fact]
+    public void HitObjectsDrawWhereClicksCount()
+    {
+        Vector2 field = new Vector2(100, 50);
+        Sprite circle = new Sprite(null, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, field);
+        InputState.ldq(circle.FieldToScreen(field));
+        Assert.True(Vector2.Distance(field, InputState.gamefieldPosition) < 0.01f);
+    }
 }
