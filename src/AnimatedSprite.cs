@@ -89,32 +89,9 @@ internal sealed partial class AnimatedSprite : TimelineItem
         Sprite2.OnLoad += () => OnDrawableChanged(Sprite2, EventArgs.Empty);
     }
 
-    /// <summary>
-    /// Moves the whole animation so it starts at time.
-    /// </summary>
-    internal override void SetStartTime(int time)
-    {
-        int delta = time - Time;
-        foreach (Transformation t in Sprite.Transformations)
-        {
-            t.StartTime += delta;
-            t.EndTime += delta;
-        }
-        Time = time;
-    }
+    internal override void SetStartTime(int time) => MoveSpriteStart(time);
 
-    /// <summary>
-    /// The transformations that end last are made to end at time.
-    /// </summary>
-    internal override void SetEndTime(int time)
-    {
-        int end = int.MinValue;
-        foreach (Transformation t in Sprite.Transformations)
-            end = System.Math.Max(end, t.EndTime);
-        foreach (Transformation t in Sprite.Transformations)
-            if (t.EndTime == end)
-                t.EndTime = System.Math.Max(t.StartTime, time);
-    }
+    internal override void SetEndTime(int time) => MoveSpriteEnd(time);
 
     /// <summary>
     /// The frames are loaded by their names the first time the animation is drawn.

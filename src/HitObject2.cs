@@ -44,14 +44,10 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
 
     protected List<Sprite> Sprites;
 
-    internal abstract HitResult GetHitResult();
-    internal abstract HitObject2 getClassThis();
-    internal abstract void ResetState();
-    internal abstract void Process();
-    internal abstract void ApplyOffset(int offset);
-    internal abstract bool IsInside();
-    internal abstract HitResult CheckHit(Vector2 position);
-    internal abstract void AdjustTime(int time);
+    internal virtual HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
+    internal virtual HitObject2 getClassThis() => this;
+    internal virtual void ApplyOffset(int offset) => MoveBy(offset);
+    internal virtual void AdjustTime(int time) => MoveBy(time - StartTime);
 
     protected internal List<Sprite> Overlays = new List<Sprite>();
 
@@ -148,20 +144,20 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
     /// <summary>
     /// Shared per-frame step: an object not hit by the end of its last window is a miss.
     /// </summary>
-    protected void ProcessDefault()
+    internal virtual void Process()
     {
         if (!IsJudged && TimingHelper.CurrentTime > EndTime + Game.HitWindow50)
             Judge(HitResult.Miss);
     }
 
-    protected void ResetDefault()
+    internal virtual void ResetState()
     {
         IsJudged = false;
         HitWindow = HitResult.None;
         LastHitIndex = -1;
     }
 
-    protected bool IsInsideDefault()
+    internal virtual bool IsInside()
     {
         int now = TimingHelper.CurrentTime;
         return now >= StartTime - Game.PreEmpt && now <= EndTime + Game.HitWindow50;
@@ -176,7 +172,7 @@ internal abstract partial class HitObject2 : fenvivik.GameplayElements.HitObject
         EndTime += offset;
     }
 
-    protected HitResult CheckHitDefault(Vector2 position)
+    internal virtual HitResult CheckHit(Vector2 position)
     {
         if (IsJudged || Vector2.Distance(position, Position) > Game.HitObjectRadius)
             return HitResult.None;

@@ -121,9 +121,6 @@ internal partial class IndicatorObject : HitObjectBase2
         public Vector2 Point;
     }
 
-    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
-    internal override HitObject2 getClassThis() => this;
-    internal override void ResetState() => ResetDefault();
     /// <summary>
     /// A falling object is caught when it reaches the line with the catcher (the cursor) under it; presses play no part.
     /// </summary>
@@ -132,10 +129,7 @@ internal partial class IndicatorObject : HitObjectBase2
         if (!IsJudged && TimingHelper.CurrentTime >= StartTime)
             Judge(System.Math.Abs(InputState.gamefieldPosition.X - Position.X) <= Game.HitObjectRadius * 2 ? HitResult.Hit300 : HitResult.Miss);
     }
-    internal override void ApplyOffset(int offset) => MoveBy(offset);
-    internal override bool IsInside() => IsInsideDefault();
     internal override HitResult CheckHit(Vector2 position) => HitResult.None;
-    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 
     private sealed partial class ApproachData
     {

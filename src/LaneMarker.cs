@@ -69,15 +69,6 @@ internal partial class LaneMarker : HitObjectBase2
 		set { throw new NotSupportedException(); }
 	}
 
-	internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
-	internal override HitObject2 getClassThis() => this;
-	internal override void ResetState() => ResetDefault();
-	internal override void Process() => ProcessDefault();
-	internal override void ApplyOffset(int offset) => MoveBy(offset);
-	internal override bool IsInside() => IsInsideDefault();
-	internal override HitResult CheckHit(Vector2 position) => CheckHitDefault(position);
-	internal override void AdjustTime(int time) => MoveBy(time - StartTime);
-
 	/// <summary>
 	/// A note texture from the mania skin by its override name, else its fallback name.
 	/// </summary>

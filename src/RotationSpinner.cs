@@ -110,19 +110,12 @@ internal partial class RotationSpinner : SpinnerObject
         }
     }
 
-    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
-    internal override HitObject2 getClassThis() => this;
-    internal override void ResetState() => ResetDefault();
-
     internal override void Process()
     {
         TrackRotation(InputState.gamefieldPosition, TimingHelper.CurrentTime);
         if (!IsJudged && TimingHelper.CurrentTime > EndTime)
             Judge(JudgeSpins());
     }
-
-    internal override void ApplyOffset(int offset) => MoveBy(offset);
-    internal override bool IsInside() => IsInsideDefault();
 
     /// <summary>
     /// Clicks don't judge a spinner; only the spins counted by Process do.
@@ -131,8 +124,6 @@ internal partial class RotationSpinner : SpinnerObject
     {
         return HitResult.None;
     }
-
-    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 
     private void LoadSprites()
     {

@@ -273,10 +273,6 @@ internal partial class SliderObject : TimedHitObject
     private float snakeProgress;
     internal bool HasNoSoundTypes = true;
 
-    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
-    internal override HitObject2 getClassThis() => this;
-    internal override void ResetState() => ResetDefault();
-
     /// <summary>
     /// Ticks fall every scoring-point distance along the path (at least the end); each counts when the
     /// cursor is within the follow radius of the ball at its time. At the end the head and ticks give the judgement.
@@ -304,9 +300,6 @@ internal partial class SliderObject : TimedHitObject
         Judge(ratio >= 1 ? HitResult.Hit300 : ratio >= 0.5 ? HitResult.Hit100 : ratio > 0 ? HitResult.Hit50 : HitResult.Miss);
     }
 
-    internal override void ApplyOffset(int offset) => MoveBy(offset);
-    internal override bool IsInside() => IsInsideDefault();
-
     /// <summary>
     /// A press on the head in its window starts the slider; the judgement itself comes at the end.
     /// </summary>
@@ -317,8 +310,6 @@ internal partial class SliderObject : TimedHitObject
             isHeld = true;
         return HitResult.None;
     }
-
-    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 
     private const int BezierSteps = 24;
 

@@ -39,13 +39,4 @@ internal sealed class SliderTickHitObject : SpinnerObject
             time += interval;
         }
     }
-
-    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
-    internal override HitObject2 getClassThis() => this;
-    internal override void ResetState() => ResetDefault();
-    internal override void Process() => ProcessDefault();
-    internal override void ApplyOffset(int offset) => MoveBy(offset);
-    internal override bool IsInside() => IsInsideDefault();
-    internal override HitResult CheckHit(Vector2 position) => CheckHitDefault(position);
-    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 }

@@ -7,13 +7,4 @@ internal sealed class TailHitObject : HitObject2
         StartTime = time;
         EndTime = time;
     }
-
-    internal override HitResult GetHitResult() => JudgeAt(TimingHelper.CurrentTime);
-    internal override HitObject2 getClassThis() => this;
-    internal override void ResetState() => ResetDefault();
-    internal override void Process() => ProcessDefault();
-    internal override void ApplyOffset(int offset) => MoveBy(offset);
-    internal override bool IsInside() => IsInsideDefault();
-    internal override HitResult CheckHit(Vector2 position) => CheckHitDefault(position);
-    internal override void AdjustTime(int time) => MoveBy(time - StartTime);
 }

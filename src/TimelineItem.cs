@@ -28,4 +28,31 @@ internal abstract class TimelineItem : IComparable<TimelineItem>
 
     internal abstract void SetStartTime(int time);
     internal abstract void SetEndTime(int time);
+
+    /// <summary>
+    /// Moves the sprite's whole animation so it starts at time.
+    /// </summary>
+    protected void MoveSpriteStart(int time)
+    {
+        int delta = time - Time;
+        foreach (Transformation t in Sprite.Transformations)
+        {
+            t.StartTime += delta;
+            t.EndTime += delta;
+        }
+        Time = time;
+    }
+
+    /// <summary>
+    /// The sprite's transformations that end last are made to end at time.
+    /// </summary>
+    protected void MoveSpriteEnd(int time)
+    {
+        int end = int.MinValue;
+        foreach (Transformation t in Sprite.Transformations)
+            end = System.Math.Max(end, t.EndTime);
+        foreach (Transformation t in Sprite.Transformations)
+            if (t.EndTime == end)
+                t.EndTime = System.Math.Max(t.StartTime, time);
+    }
 }
