@@ -103,6 +103,6 @@ internal sealed class PerformanceCalculator : BeatmapDifficultyCalculator
         List<double[]> strains = new List<double[]>(_objectsByDifficulty.Count);
         foreach (HitObjectTiming h in _objectsByDifficulty)
             strains.Add(new double[] { h.Start, h.Speed });
-        return BeatmapDifficultyCalculatorFenvivik.WeightedPeaks(strains, 400 * RateMultiplier, HitObjectTiming.SpeedFactor);
+        return WeightedPeaks(strains, 400 * RateMultiplier, HitObjectTiming.SpeedFactor);
     }
 }

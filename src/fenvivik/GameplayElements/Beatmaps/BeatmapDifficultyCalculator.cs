@@ -203,5 +203,63 @@ namespace fenvivik.GameplayElements.Beatmaps
                 return -1;
             }
         }
+
+        protected const double STRAIN_DECAY = 0.3;
+
+        /// <summary>
+        /// Each object but spinners adds the speed of its rhythm (per second of real time) times one plus
+        /// its bonus against the previous object; strain decays between objects. (time, strain) pairs in order.
+        /// </summary>
+        internal List<double[]> Strains(Func<HitObject2, HitObject2, double, double> bonus)
+        {
+            List<double[]> strains = new List<double[]>();
+            HitObject2 previous = null;
+            double strain = 0;
+            foreach (HitObject2 h in CalculatedHitObjects)
+            {
+                if (h is SpinnerObject)
+                    continue;
+                if (previous != null)
+                {
+                    double delta = Math.Max(50, (h.StartTime - previous.StartTime) / RateMultiplier);
+                    strain = strain * Math.Pow(STRAIN_DECAY, delta / 1000) + 1000 / delta * (1 + bonus(h, previous, delta));
+                }
+                strains.Add(new double[] { h.StartTime, strain });
+                previous = h;
+            }
+            return strains;
+        }
+
+        /// <summary>
+        /// The highest strain of each interval (time, strain pairs in time order; an empty interval keeps the
+        /// last strain decayed to its end), summed from highest to lowest with weights 1, 0.9, 0.81...
+        /// </summary>
+        internal static double WeightedPeaks(List<double[]> strains, double interval, double decay)
+        {
+            List<double> peaks = new List<double>();
+            double end = interval, peak = 0;
+            double[] last = null;
+            foreach (double[] s in strains)
+            {
+                while (s[0] > end)
+                {
+                    peaks.Add(peak);
+                    peak = last == null ? 0 : last[1] * Math.Pow(decay, (end - last[0]) / 1000);
+                    end += interval;
+                }
+                peak = Math.Max(peak, s[1]);
+                last = s;
+            }
+            peaks.Add(peak);
+            peaks.Sort((x, y) => y.CompareTo(x));
+
+            double difficulty = 0, weight = 1;
+            foreach (double p in peaks)
+            {
+                difficulty += weight * p;
+                weight *= 0.9;
+            }
+            return difficulty;
+        }
     }
 }

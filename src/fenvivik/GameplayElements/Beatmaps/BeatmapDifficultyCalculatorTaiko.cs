@@ -25,39 +25,26 @@ namespace fenvivik.GameplayElements.Beatmaps
             return new DifficultyRestoringPlayer(false);
         }
 
-        private const double STRAIN_DECAY = 0.3;
-
         /// <summary>
         /// Each hit adds the speed of its rhythm (per second of real time), raised when the drum colour
         /// (whistle or clap for a rim hit) changes or the rhythm changes; strain decays between hits.
         /// </summary>
         protected override double ComputeDifficulty(Dictionary<string, string> CategoryDifficulty)
         {
-            List<double[]> strains = new List<double[]>();
-            HitObject2 previous = null;
-            double strain = 0, previousDelta = 0;
-
-            foreach (HitObject2 h in CalculatedHitObjects)
+            double previousDelta = 0;
+            List<double[]> strains = Strains((h, previous, delta) =>
             {
-                if (h is SpinnerObject)
-                    continue;
-                if (previous != null)
-                {
-                    double delta = Math.Max(50, (h.StartTime - previous.StartTime) / RateMultiplier);
-                    double bonus = IsRim(h) != IsRim(previous) ? 0.5 : 0;
-                    if (previousDelta > 0 && Math.Abs(delta - previousDelta) > 20)
-                        bonus += 0.3;
-                    strain = strain * Math.Pow(STRAIN_DECAY, delta / 1000) + 1000 / delta * (1 + bonus);
-                    previousDelta = delta;
-                }
-                strains.Add(new double[] { h.StartTime, strain });
-                previous = h;
-            }
+                double bonus = IsRim(h) != IsRim(previous) ? 0.5 : 0;
+                if (previousDelta > 0 && Math.Abs(delta - previousDelta) > 20)
+                    bonus += 0.3;
+                previousDelta = delta;
+                return bonus;
+            });
 
             if (strains.Count == 0)
                 return 0;
 
-            double star = Math.Sqrt(BeatmapDifficultyCalculatorFenvivik.WeightedPeaks(strains, 400 * RateMultiplier, STRAIN_DECAY)) * 0.11;
+            double star = Math.Sqrt(WeightedPeaks(strains, 400 * RateMultiplier, STRAIN_DECAY)) * 0.11;
             if (CategoryDifficulty != null)
             {
                 CategoryDifficulty.Add("Strain", star.ToString("0.00", GameBase.NumberFormat));
