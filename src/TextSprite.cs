@@ -94,35 +94,11 @@ internal partial class TextSprite : CallbackSprite
         return text;
     }
 
-    internal void SetTextSize(float size)
-    {
-        textSize = size;
-        isDirty = true;
-    }
-
-    internal void SetBold(bool bold)
-    {
-        font = bold ? FontFace.Bold : FontFace.Default;
-        isDirty = true;
-    }
-
-    internal void SetFont(FontFace face)
-    {
-        font = face;
-        isDirty = true;
-    }
-
-    internal void SetShadow(bool shadow)
-    {
-        hasBorder = shadow;
-        isDirty = true;
-    }
-
-    internal void SetBorderColour(Color colour)
-    {
-        borderColour = colour;
-        isDirty = true;
-    }
+    internal void SetTextSize(float size) => Change(ref textSize, size);
+    internal void SetBold(bool bold) => Change(ref font, bold ? FontFace.Bold : FontFace.Default);
+    internal void SetFont(FontFace face) => Change(ref font, face);
+    internal void SetShadow(bool shadow) => Change(ref hasBorder, shadow);
+    internal void SetBorderColour(Color colour) => Change(ref borderColour, colour);
 
     internal void SetBackgroundColour(Color colour)
     {
@@ -137,34 +113,16 @@ internal partial class TextSprite : CallbackSprite
     private Color textColour = Color.White;
     internal object ConstructionString;
 
-    internal void Align(DrawLayer alignment)
-    {
-        Alignment = alignment;
-        isDirty = true;
-    }
+    internal void Align(DrawLayer alignment) => Change(ref Alignment, alignment);
 
     internal void Align(bool centre)
     {
         Align(centre ? DrawLayer.Centre : DrawLayer.Left);
     }
 
-    internal void SetWrap(bool wrap)
-    {
-        wrapText = wrap;
-        isDirty = true;
-    }
-
-    internal void SetTextStyle(TextStyle style)
-    {
-        textStyle = style;
-        isDirty = true;
-    }
-
-    internal void SetTextColour(Color colour)
-    {
-        textColour = colour;
-        isDirty = true;
-    }
+    internal void SetWrap(bool wrap) => Change(ref wrapText, wrap);
+    internal void SetTextStyle(TextStyle style) => Change(ref textStyle, style);
+    internal void SetTextColour(Color colour) => Change(ref textColour, colour);
 
     internal void SetHighlighted(bool highlighted)
     {
@@ -182,11 +140,7 @@ internal partial class TextSprite : CallbackSprite
         isDirty = edited;
     }
 
-    internal void SetBackgroundEnabled(bool enabled)
-    {
-        hasBackground = enabled;
-        isDirty = true;
-    }
+    internal void SetBackgroundEnabled(bool enabled) => Change(ref hasBackground, enabled);
 
     internal void UpdateLayout()
     {
@@ -215,6 +169,23 @@ internal partial class TextSprite : CallbackSprite
         return wrapText && maxSize.X > 0 ? (int)(maxSize.X * 1.6f) : 8192;
     }
 
+    private void Change<T>(ref T field, T value)
+    {
+        field = value;
+        isDirty = true;
+    }
+
+    /// <summary>
+    /// Runs measure with the text's font on a one-pixel surface.
+    /// </summary>
+    private T Measure<T>(Func<System.Drawing.Graphics, System.Drawing.Font, T> measure)
+    {
+        using (System.Drawing.Font drawFont = CreateFont())
+        using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(1, 1))
+        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+            return measure(g, drawFont);
+    }
+
     private System.Drawing.Font CreateFont()
     {
         System.Drawing.FontStyle style = font == FontFace.Bold || highlighted ? System.Drawing.FontStyle.Bold : System.Drawing.FontStyle.Regular;
@@ -229,9 +200,7 @@ internal partial class TextSprite : CallbackSprite
     {
         string value = text ?? string.Empty;
         System.Drawing.RectangleF[] rects = new System.Drawing.RectangleF[value.Length];
-        using (System.Drawing.Font drawFont = CreateFont())
-        using (System.Drawing.Bitmap measure = new System.Drawing.Bitmap(1, 1))
-        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(measure))
+        return Measure((g, drawFont) =>
         {
             System.Drawing.RectangleF box = new System.Drawing.RectangleF(0, 0, WrapWidth(), 8192);
             for (int start = 0; start < value.Length; start += 32)
@@ -250,8 +219,8 @@ internal partial class TextSprite : CallbackSprite
                     regions[i].Dispose();
                 }
             }
-        }
-        return rects;
+            return rects;
+        });
     }
 
     /// <summary>
@@ -279,13 +248,11 @@ internal partial class TextSprite : CallbackSprite
         string part = (text ?? string.Empty).Substring(start, length);
         if (part.Length == 0)
             return Vector2.Zero;
-        using (System.Drawing.Font drawFont = CreateFont())
-        using (System.Drawing.Bitmap measure = new System.Drawing.Bitmap(1, 1))
-        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(measure))
+        return Measure((g, drawFont) =>
         {
             System.Drawing.SizeF size = g.MeasureString(part, drawFont, WrapWidth(), System.Drawing.StringFormat.GenericTypographic);
             return new Vector2(size.Width, size.Height) / 1.6f;
-        }
+        });
     }
 
     /// <summary>
@@ -317,9 +284,7 @@ internal partial class TextSprite : CallbackSprite
     /// </summary>
     private pTexture RenderText()
     {
-        using (System.Drawing.Font drawFont = CreateFont())
-        using (System.Drawing.Bitmap measure = new System.Drawing.Bitmap(1, 1))
-        using (System.Drawing.Graphics mg = System.Drawing.Graphics.FromImage(measure))
+        return Measure((mg, drawFont) =>
         {
             int wrap = WrapWidth();
             System.Drawing.SizeF measured = mg.MeasureString(text, drawFont, wrap);
@@ -337,6 +302,6 @@ internal partial class TextSprite : CallbackSprite
                     g.DrawString(text, drawFont, brush, box, format);
                 return TextureLoader.FromBitmap(bitmap);
             }
-        }
+        });
     }
 }
