@@ -194,16 +194,18 @@ public class OnlineTests
     /// <summary>
     /// The stand-in server run as its README command runs it, with its log read line by line.
     /// </summary>
-    sealed class Server : IDisposable
+    internal sealed class Server : IDisposable
     {
         readonly int port;
+        readonly string arguments;
         Process process;
         readonly List<string> lines = new List<string>();
         internal string Url => "http://127.0.0.1:" + port;
 
-        internal Server(int port)
+        internal Server(int port, string arguments = "")
         {
             this.port = port;
+            this.arguments = arguments;
             Restart();
         }
 
@@ -212,7 +214,7 @@ public class OnlineTests
             Dispose();
             lock (lines)
                 lines.Clear();
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port + arguments) { UseShellExecute = false, RedirectStandardOutput = true });
             process.OutputDataReceived += (s, e) => { lock (lines) lines.Add(e.Data ?? string.Empty); };
             process.BeginOutputReadLine();
             Assert.True(WaitFor("listening", 20000));

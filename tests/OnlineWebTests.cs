@@ -21,8 +21,7 @@ public class OnlineWebTests
     sealed class WebStandIn : IDisposable
     {
         internal readonly string Folder = GameProcess.NewGameFolder();
-        readonly Process process;
-        readonly List<string> lines = new List<string>();
+        readonly OnlineTests.Server server;
 
         internal WebStandIn()
         {
@@ -38,24 +37,10 @@ public class OnlineWebTests
                 Directory.CreateDirectory(sets);
                 new FastZip().CreateZip(Path.Combine(sets, name.Split('|')[0] + ".osz"), dir, true, null);
             }
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port + " \"" + Folder + "\" \"" + sets + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            process.OutputDataReceived += (s, e) => { lock (lines) lines.Add(e.Data ?? string.Empty); };
-            process.BeginOutputReadLine();
-            Assert.True(WaitFor("listening", 20000));
+            server = new OnlineTests.Server(port, " \"" + Folder + "\" \"" + sets + "\"");
         }
 
-        internal bool WaitFor(string text, int milliseconds)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < milliseconds)
-            {
-                lock (lines)
-                    if (lines.Exists(l => l.Contains(text)))
-                        return true;
-                Thread.Sleep(50);
-            }
-            return false;
-        }
+        internal bool WaitFor(string text, int milliseconds) => server.WaitFor(text, milliseconds);
 
         /// <summary>
         /// Runs the game's scheduled work until the condition holds or ten seconds pass.
@@ -85,12 +70,7 @@ public class OnlineWebTests
             return entries;
         }
 
-        public void Dispose()
-        {
-            if (!process.HasExited)
-                process.Kill();
-            process.WaitForExit();
-        }
+        public void Dispose() => server.Dispose();
     }
 
     [Fact]
