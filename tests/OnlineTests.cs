@@ -197,16 +197,15 @@ public class OnlineTests
     internal sealed class Server : IDisposable
     {
         readonly int port;
+        readonly string arguments;
         Process process;
         readonly List<string> lines = new List<string>();
         internal string Url => "http://127.0.0.1:" + port;
 
-        readonly string managers;
-
-        internal Server(int port, string managers = null)
+        internal Server(int port, string arguments = "")
         {
             this.port = port;
-            this.managers = managers;
+            this.arguments = arguments;
             Restart();
         }
 
@@ -215,7 +214,7 @@ public class OnlineTests
             Dispose();
             lock (lines)
                 lines.Clear();
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port + (managers == null ? string.Empty : " release beatmaps " + managers)) { UseShellExecute = false, RedirectStandardOutput = true });
+            process = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server.exe") + "\" " + port + arguments) { UseShellExecute = false, RedirectStandardOutput = true });
             process.OutputDataReceived += (s, e) => { lock (lines) lines.Add(e.Data ?? string.Empty); };
             process.BeginOutputReadLine();
             Assert.True(WaitFor("listening", 20000));
