@@ -103,6 +103,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             ShowScrollbar = false,
         };
         this.mainPanel.SetMask(true);
+        this.panelBounds = new Rectangle(40, 0, 274, GameBase.WindowInfo.GetHeight());
         this.sidePanel = new SlidingPanel(new Rectangle(0, 0, 40, GameBase.WindowInfo.GetHeight()), Vector2.Zero, true, 0f, MatrixElement.Vertical)
         {
             IsMoving = true,
@@ -303,6 +304,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
                     // The background reaches full scale at a quarter of the fade, so it is solid
                     // well before the panel.
                     backgroundLayer.Scale = Math.Min(1, currentAlpha * 4);
+                    backgroundSprite.IsHidden = currentAlpha == 0;
                     // The side layer stays at scale 0 while backgroundInSelect is set.
                     sideLayer.Scale = Math.Min(1, backgroundInSelect ? 0f : currentAlpha * 4);
                 }
