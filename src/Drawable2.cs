@@ -122,9 +122,14 @@ internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
             return;
         int now = ClockTime;
         Transformation[] current = new Transformation[16];
+        bool faded = false;
+        int first = int.MaxValue, last = int.MinValue;
         for (int i = 0; i < count; i++)
         {
             Transformation t = Transformations[i];
+            faded |= t.Type == TransformType.Fade;
+            first = Math.Min(first, t.StartTime);
+            last = Math.Max(last, t.IsLooped ? int.MaxValue : t.EndTime);
             int slot = TypeSlot(t.Type);
             Transformation best = current[slot];
             bool started = t.StartTime <= now;
@@ -147,6 +152,9 @@ internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
                 continue;
             ApplyTransformation(t, Transformation.Ease(t.Easing, progress));
         }
+        // A non-static drawable that never fades shows for the span of its transformations.
+        if (!IsStatic && !faded)
+            Opacity = now >= first && now <= last ? 1f : 0f;
         // Ended transformations have given their last value; dropped when asked.
         if (RemoveCompletedTransforms)
             Transformations.RemoveAll(t => !t.IsLooped && t.EndTime < now);

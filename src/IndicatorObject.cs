@@ -33,16 +33,16 @@ internal partial class IndicatorObject : HitObjectBase2
         if (manager.Renderer != null)
         {
             ApproachData approach = new ApproachData();
-            circleSprite = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)StartTime), false, Color.White, null);
+            circleSprite = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Gamefield, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)StartTime), false, Color.White, null);
             Decorations.Add(circleSprite);
             Overlays.Add(circleSprite);
             circleSprite.Variant = 1;
             // The larger sprite sits one depth step before StartTime and the overlay one step
             // after, which keeps the three layers in order.
-            circleSpriteLarge = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour + "@2x", SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)(StartTime - 1)), false, Color.White, null);
+            circleSpriteLarge = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour + "@2x", SkinSource.All, null), SpriteType.Gamefield, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)(StartTime - 1)), false, Color.White, null);
             Decorations.Add(circleSpriteLarge);
             Overlays.Add(circleSpriteLarge);
-            overlaySprite = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)(StartTime + 1)), false, Color.TransparentBlack, null);
+            overlaySprite = new Sprite(TextureLoader.Load("spinner-circle" + currentComboColour, SkinSource.All, null), SpriteType.Gamefield, Anchor.Centre, Origin2.Repeat, Position, SpriteManager2.GetDepth((float)(StartTime + 1)), false, Color.TransparentBlack, null);
             overlaySprite.Additive = true;
             Decorations.Add(overlaySprite);
             Overlays.Add(overlaySprite);

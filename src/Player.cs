@@ -61,6 +61,10 @@ internal partial class Player : ContainerComponent
     internal const double MaxHealth = 200;
     private int lastUpdateTime;
     /// <summary>
+    /// The beatmap's HP drain setting over its middle value (5) scales the drain and the miss penalty.
+    /// </summary>
+    internal double HealthRate = 1;
+    /// <summary>
     /// The play's scoreboard layer, which the match screens show and keep over plays.
     /// </summary>
     internal static ScoreBoard epg = new ScoreBoard();
@@ -154,6 +158,7 @@ internal partial class Player : ContainerComponent
             TimingHelper.Seek(0);
         CurrentScore.Mods = (Mods)ModState.CurrentMods;
         Health = MaxHealth;
+        HealthRate = beatmap != null ? beatmap.GetScaledHpDrain() / 5 : 1;
         isFailed = false;
         IsPaused = false;
         IsPlaying = true;
@@ -190,7 +195,7 @@ internal partial class Player : ContainerComponent
         if (hitObject != null)
             CurrentScore.HitOffsets.Add(TimingHelper.CurrentTime - hitObject.StartTime);
         if ((result & HitResult.Miss) > 0)
-            Health -= 20;
+            Health -= 20 * HealthRate;
         else if ((result & HitResult.Hit300) > 0)
             Health += 10;
         else if ((result & (HitResult.Hit100 | HitResult.Hit50)) > 0)
@@ -250,7 +255,7 @@ internal partial class Player : ContainerComponent
             PollInput();
             objectManager.UpdateHitObjects(OnJudged);
             // A slow drain between objects keeps health meaningful on long maps.
-            Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005);
+            Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005 * HealthRate);
             lastUpdateTime = now;
             UpdateHud();
             if (Health <= 0 && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)

@@ -29,6 +29,23 @@ public class GameplayTests
     }
 
     [Fact]
+    public void SpriteThatNeverFadesShowsOnlyWhileItsTransformationsRun()
+    {
+        Sprite fruit = new Sprite(null, SpriteType.Gamefield, Anchor.Centre, Origin2.Game, Vector2.Zero, 0.5f, false, Microsoft.Xna.Framework.Graphics.Color.White);
+        int now = fenvivik.GameBase.Time;
+        fruit.Transformations.Add(new Transformation(new Vector2(0, -100), new Vector2(0, 340), now + 100, now + 200));
+        fruit.Update();
+        Assert.Equal(0f, fruit.Opacity);
+        fenvivik.GameBase.Time = now + 150;
+        fruit.Update();
+        Assert.Equal(1f, fruit.Opacity);
+        fenvivik.GameBase.Time = now + 300;
+        fruit.Update();
+        Assert.Equal(0f, fruit.Opacity);
+        fenvivik.GameBase.Time = now;
+    }
+
+    [Fact]
     public void CircleIsJudgedByTimingOnce()
     {
         HitCircle circle = new HitCircle(Manager(), new Vector2(100, 100), 1000, false);

@@ -82,6 +82,16 @@ public class SelectPlayTests
     }
 
     [Fact]
+    public void MissPenaltyFollowsTheBeatmapHpSetting()
+    {
+        Player player = new Player();
+        Player.CurrentScore = new Score((Beatmap)null, "player");
+        player.HealthRate = new Beatmap { DifficultyHpDrainRate = 3 }.GetScaledHpDrain() / 5;
+        player.OnJudged(HitResult.Miss, null, null);
+        Assert.Equal(Player.MaxHealth - 12, player.Health, 5);
+    }
+
+    [Fact]
     public void TaikoPressJudgesOnlyItsOwnColour()
     {
         HitObjectWrapper manager = Manager();
