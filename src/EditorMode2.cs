@@ -1117,7 +1117,8 @@ internal sealed partial class EditorMode2
 	}
 
 	/// <summary>
-	/// Ctrl+Shift with a key opens a dialog on the selection: R rotate, S scale, D polygon, I samples, A AI Mod.
+	/// Ctrl+Shift with a key opens a dialog: R rotate, S scale, D polygon, I samples, A AI Mod, G go to time,
+	/// C slider to stream, V volume, O editor options, E beatmap settings.
 	/// </summary>
 	private bool OpenDialog(Keys key)
 	{
@@ -1139,17 +1140,39 @@ internal sealed partial class EditorMode2
 		case Keys.A:
 			RunAiMod(true);
 			return true;
+		case Keys.G:
+			GameBase.Scheduler.Add(() => ShowDialog(ref gotoTimeForm, new GotoTime()), true);
+			return true;
+		case Keys.C:
+			GameBase.Scheduler.Add(() => ShowDialog(ref convertToStreamForm, new ConvertToStream()), true);
+			return true;
+		case Keys.V:
+			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new fenvivik.GameModes.Edit.Forms.VolumeDialog()), true);
+			return true;
+		case Keys.O:
+			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new EditorOptionsForm(this, EditorMode.General)), true);
+			return true;
+		case Keys.E:
+			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new SettingsForm(false, EditMode == EditStage.Compose)), true);
+			return true;
 		}
 		return false;
 	}
+
+	private Form openForm;
 
 	/// <summary>
 	/// Shows a fresh dialog of the kind over the game window until it closes, then gives input back.
 	/// </summary>
 	internal T ShowDialog<T>(ref T form) where T : Form, new()
 	{
+		return ShowDialog(ref form, new T());
+	}
+
+	internal T ShowDialog<T>(ref T form, T created) where T : Form
+	{
 		form?.Dispose();
-		form = new T();
+		form = created;
 		form.ShowDialog(GameBase.Form);
 		// The keys held to open it were let go over the dialog, and the focus goes back to the game.
 		InputState.pressedKeys.Clear();

@@ -308,6 +308,12 @@ internal partial class SliderEditor : EditorToolBase
 		case Microsoft.Xna.Framework.Input.Keys.Delete:
 			DeleteSelection();
 			return true;
+		case Microsoft.Xna.Framework.Input.Keys.X:
+			if (!KeyboardHandler.ControlPressed || !InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.LeftShift))
+				return false;
+			// Ctrl+Shift+X types the coordinates of the selection.
+			GameBase.Scheduler.Add(() => Editor.ShowDialog(ref CoordinateDialog, new CoordinateForm()), true);
+			return true;
 		case Microsoft.Xna.Framework.Input.Keys.Escape:
 			if (SelectedObjects.Count == 0)
 				return false;

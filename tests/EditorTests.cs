@@ -261,4 +261,60 @@ public class EditorTests
         Assert.Contains(reports, r => r.Time == 2000 && r.Message.Contains("outside the playfield"));
         Assert.DoesNotContain(reports, r => r.Time == 1000);
     }
+
+    [Fact]
+    public void VolumeDialogSetsTheVolumesAsTheSlidersMove()
+    {
+        EditorMode2 editor = Open();
+        TimingHelper.Volume.Value = 100;
+        VolumeDialog dialog = null;
+        WhenShown<VolumeDialog>(null, form =>
+        {
+            TrackBar music = Field<TrackBar>(form, "volumeSlider");
+            Assert.Equal(100, music.Value);
+            music.Value = 40;
+            typeof(TrackBar).GetMethod("OnScroll", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(music, new object[] { EventArgs.Empty });
+            form.Close();
+        });
+        editor.ShowDialog(ref dialog, new VolumeDialog());
+        // The dialog sets the setting directly; its code records nothing to undo.
+        Assert.Equal(40, TimingHelper.Volume.Value);
+        Assert.False(editor.ChangeHistory.IsUndoAllowed());
+    }
+
+    [Fact]
+    public void OptionsAndSettingsFormsOpenOnTheEditedBeatmap()
+    {
+        EditorMode2 editor = Open();
+        Form form = null;
+        int listed = -1;
+        WhenShown<EditorOptionsForm>("Editor", options =>
+        {
+            listed = Field<ListView>(options, "lMasterList").Items.Count;
+            Field<Button>(options, "btOk").PerformClick();
+        });
+        editor.ShowDialog(ref form, new EditorOptionsForm(editor, EditorMode.General));
+        Assert.Equal(1, listed);
+        Assert.Equal(DialogResult.OK, form.DialogResult);
+
+        WhenShown<SettingsForm>("editorMode", settings => settings.Close());
+        editor.ShowDialog(ref form, new SettingsForm(false, true));
+        // Closing it any way but accepting counts as cancelling.
+        Assert.Equal(DialogResult.Cancel, form.DialogResult);
+    }
+
+    [Fact]
+    public void MetronomeSoundsEachHalfBeatOnce()
+    {
+        Open();
+        MetronomeComponent metronome = new MetronomeComponent();
+        metronome.Update();
+        Assert.Equal(-1, Field<int>(metronome, "lastBeat"));
+        TimingHelper.Seek(1260);
+        TimingHelper.ifd();
+        metronome.Update();
+        // 500 ms beats: 1260 ms is in the fifth half-beat.
+        Assert.Equal(5, Field<int>(metronome, "lastBeat"));
+        TimingHelper.Pause();
+    }
 }
