@@ -498,7 +498,11 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             if (b is fenvivik.Helpers.BindableBool toggle)
                 toggles.Add(new ToggleOption(name, string.Empty, toggle, OnOptionChanged));
             else if (b is fenvivik.Helpers.BindableInt number)
+            {
                 optionNodes.Add(new BindableSliderRow(name, number));
+                if (b == ConfigBindings.PreviewDelayMs)
+                    optionNodes.Add(messageButton = new MessageButton(GeneralHelper.FormatEnum(nameof(FenvivikModes.OptionsOffsetWizard)), Color.YellowGreen, delegate { GameBase.ChangeMode(FenvivikModes.OptionsOffsetWizard); }));
+            }
             else if (b is fenvivik.Helpers.BindableDouble slider)
             {
                 // Settings without limits are percentages (default above 1) or factors.

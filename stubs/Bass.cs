@@ -286,7 +286,7 @@ namespace Un4seen.Bass
 
     internal sealed class BassSample
     {
-        internal int Handle, Max;
+        internal int Handle, Max, Plays;
         internal AudioData Data;
         internal BASSFlag Flags;
         internal readonly List<BassChannel> Channels = new List<BassChannel>();
@@ -652,8 +652,17 @@ namespace Un4seen.Bass
                     r.Pos = r.LastPos = 0;
                 r.Driver = c;
                 c.State = BASSActive.BASS_ACTIVE_PLAYING;
+                if (c.Sample != null)
+                    c.Sample.Plays++;
                 return Ok();
             }
+        }
+
+        // How many times channels of a sample were played (there is no device to hear them).
+        public static int SamplePlayCount(int handle)
+        {
+            lock (gate)
+                return samples.TryGetValue(handle, out BassSample s) ? s.Plays : 0;
         }
 
         public static bool BASS_ChannelPause(int handle)

@@ -179,8 +179,10 @@ public class AudioLibraryTests
             Assert.Contains("soft-hitclap", TimingHelper.getSampleNames());
             int sample = TimingHelper.GetFileId("soft-hitclap.wav");
             Assert.NotEqual(0, sample);
-            ScaleTracker played = TimingHelper.GetMappedSample(sample, 100, 0, false, 1);
-            Assert.Equal(BASSActive.BASS_ACTIVE_PLAYING, Bass.BASS_ChannelIsActive(played.Channel));
+            Assert.Equal(0, Bass.SamplePlayCount(sample));
+            TimingHelper.GetMappedSample(sample, 100, 0, false, 1);
+            TimingHelper.GetMappedSample(sample, 100, 0, false, 1);
+            Assert.Equal(2, Bass.SamplePlayCount(sample));
             Assert.Equal(0, TimingHelper.GetFileId("missing"));
         }
         finally
