@@ -501,7 +501,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             {
                 optionNodes.Add(new BindableSliderRow(name, number));
                 if (b == ConfigBindings.PreviewDelayMs)
-                    optionNodes.Add(messageButton = new MessageButton(GeneralHelper.FormatEnum(nameof(FenvivikModes.OptionsOffsetWizard)), Color.YellowGreen, delegate { GameBase.ChangeMode(FenvivikModes.OptionsOffsetWizard); }));
+                    optionNodes.Add(messageButton = new MessageButton(GeneralHelper.FormatEnum(nameof(FenvivikModes.OptionsOffsetWizard)), Color.YellowGreen, delegate { Close(true); GameBase.ChangeMode(FenvivikModes.OptionsOffsetWizard); }));
             }
             else if (b is fenvivik.Helpers.BindableDouble slider)
             {
