@@ -398,10 +398,10 @@ internal static partial class Input2
     internal static void HookWindowEvents()
     {
         GameBase.Form.Deactivate += deactivate;
-        GameBase.GlControl.MouseWheel += mouseWheel;
-        GameBase.GlControl.MouseDown += mouseDown;
-        GameBase.GlControl.MouseUp += mouseUp;
-        GameBase.GlControl.MouseWheel += mouseWheel;
+        GameBase.Form.MouseWheel += mouseWheel;
+        GameBase.Form.MouseDown += mouseDown;
+        GameBase.Form.MouseUp += mouseUp;
+        GameBase.Form.MouseWheel += mouseWheel;
         GameBase.Form.KeyDown += (s, e) => KeyboardHandler.dgd(KeyboardHandler.FromWindowKey(e.KeyCode));
         GameBase.Form.KeyUp += (s, e) => KeyboardHandler.OnKeyUp(KeyboardHandler.FromWindowKey(e.KeyCode));
         // Pen, raw mouse and touch take the cursor in this order; without them the cursor is polled.
