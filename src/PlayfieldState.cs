@@ -588,6 +588,18 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         needsRefresh = true;
     }
 
+    /// <summary>
+    /// The chat's scrolled areas (channels, users, messages) draw over the overlay while it shows.
+    /// </summary>
+    internal static void DrawScrollers()
+    {
+        if (!IsLoaded || currentMode == ControlMode.None)
+            return;
+        channelScroller.Draw();
+        userScroller.Draw();
+        messageScroller.Draw();
+    }
+
     private static IEnumerable<Sprite> chatSprites()
     {
         foreach (Drawable2 d in OverlayGroup.Items.ToArray())
@@ -801,8 +813,6 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             {
                 ChatMessage message = CurrentChannel.members[shownMessageCount];
                 LinkedText line = new LinkedText(new Vector2(0, messageHeight), 0.97f, 12, message.MaxWidth, message, UserFilter);
-                foreach (Sprite sprite in line.sprites)
-                    sprite.Opacity = currentMode == ControlMode.None ? 0f : 1f;
                 messageSprites.AddRange(line.sprites);
                 messageScroller.FrontBuffer.Add(line.sprites);
                 messageHeight += message.LineHeight + 2;

@@ -248,6 +248,8 @@ internal partial class Sprite : Drawable2
             OnClick(this, EventArgs.Empty);
     }
 
+    internal bool HasClickHandler => OnClick != null;
+
     internal virtual void SetHovered(bool hovered)
     {
         if (this.hovered == hovered)

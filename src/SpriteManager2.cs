@@ -315,11 +315,15 @@ internal sealed partial class SpriteManager2 : IDisposable
     private void HandleMouse(Drawable2[] items)
     {
         Vector2 mouse = new Vector2(InputState.mousePosition.X, InputState.mousePosition.Y);
-        Sprite top = null;
+        Sprite top = null, clicked = null;
         for (int i = items.Length - 1; i >= 0; i--)
         {
             Sprite s = items[i] as Sprite;
-            if (s != null && top == null && (s.IsClickable || s.HoverEffect != null) && s.Opacity > 0f && s.Visible && s.HitTest(mouse) && (!useMask || Area.Contains(mouse.X / GameBase.Window.GetRatio() - (IsExpanded ? 0f : GameBase.Window.GetXOffset()), mouse.Y / GameBase.Window.GetRatio())))
+            bool hit = s != null && (s.IsClickable || s.HoverEffect != null) && s.Opacity > 0f && s.Visible && s.HitTest(mouse) && (!useMask || Area.Contains(mouse.X / GameBase.Window.GetRatio() - (IsExpanded ? 0f : GameBase.Window.GetXOffset()), mouse.Y / GameBase.Window.GetRatio()));
+            // A clickable sprite with no click handler (a panel's hit area) lets the click through.
+            if (hit && clicked == null && s.IsClickable && s.HasClickHandler)
+                clicked = s;
+            if (hit && top == null)
                 top = s;
             else if (s != null)
                 s.SetHovered(false);
@@ -327,9 +331,11 @@ internal sealed partial class SpriteManager2 : IDisposable
         if (top == null)
             return;
         top.SetHovered(true);
-        if (InputState.leftButtonPressed && top.IsClickable)
+        if (clicked == null && top.IsClickable)
+            clicked = top;
+        if (InputState.leftButtonPressed && clicked != null)
         {
-            clickTarget = top;
+            clickTarget = clicked;
             clickFrameTime = GameBase.Time;
         }
     }

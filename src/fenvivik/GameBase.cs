@@ -300,6 +300,7 @@ namespace fenvivik
             NotificationHub.Draw();
             OverlaySpriteManager.Draw();
             ogu.Draw();
+            PlayfieldState.DrawScrollers();
             FenvivikGlControl.Texture2dShader.Unbind();
         }
 
