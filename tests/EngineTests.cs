@@ -208,6 +208,25 @@ public class EngineTests
     }
 
     [Fact]
+    public void ClickPassesAClickableSpriteWithoutHandlersToTheOneBeneath()
+    {
+        SpriteManager2 manager = new SpriteManager2(true);
+        Sprite row = new Sprite(null, Vector2.Zero, 0.8f, true, Color.White) { IsClickable = true, DrawRectangle = new Rectangle(0, 0, 100, 50) };
+        Sprite hitArea = new Sprite(null, Vector2.Zero, 1.1f, true, Color.White) { IsClickable = true, DrawRectangle = new Rectangle(0, 0, 100, 50) };
+        row.AddClickHandler((s, e) => { });
+        manager.Add(row);
+        manager.Add(hitArea);
+        InputState.mousePosition = new Point(10, 10);
+        InputState.leftButtonPressed = true;
+        typeof(SpriteManager2).GetMethod("HandleMouse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(manager, new object[] { manager.Items.ToArray() });
+        InputState.leftButtonPressed = false;
+        System.Reflection.FieldInfo target = typeof(SpriteManager2).GetField("clickTarget", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        Assert.Same(row, target.GetValue(null));
+        target.SetValue(null, null);
+        manager.Dispose();
+    }
+
+    [Fact]
     public void TweensGiveTheirEndValuesAtTheirEnds()
     {
         foreach (EasingType easing in new[] { EasingType.None, EasingType.In, EasingType.Out, EasingType.OutQuint, EasingType.OutBack })
