@@ -584,6 +584,9 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         float opacity = mode == ControlMode.None ? 0f : 1f;
         foreach (Sprite sprite in chatSprites())
             sprite.FadeTo(opacity, 200);
+        // The sliding sprites rise to their places as the chat opens and sink 80 units as it closes.
+        foreach (Sprite sprite in slidingSprites)
+            sprite.MoveTo(sprite.Offset + new Vector2(0, 80 * (1 - opacity)), 200, EasingType.Out);
         chatInput.SetFocus(mode == ControlMode.Chat);
         needsRefresh = true;
     }
