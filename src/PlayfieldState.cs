@@ -584,8 +584,23 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         float opacity = mode == ControlMode.None ? 0f : 1f;
         foreach (Sprite sprite in chatSprites())
             sprite.FadeTo(opacity, 200);
+        // The sliding sprites rise to their places as the chat opens and sink 80 units as it closes.
+        foreach (Sprite sprite in slidingSprites)
+            sprite.MoveTo(sprite.Offset + new Vector2(0, 80 * (1 - opacity)), 200, EasingType.Out);
         chatInput.SetFocus(mode == ControlMode.Chat);
         needsRefresh = true;
+    }
+
+    /// <summary>
+    /// The chat's scrolled areas (channels, users, messages) draw over the overlay while it shows.
+    /// </summary>
+    internal static void DrawScrollers()
+    {
+        if (!IsLoaded || currentMode == ControlMode.None)
+            return;
+        channelScroller.Draw();
+        userScroller.Draw();
+        messageScroller.Draw();
     }
 
     private static IEnumerable<Sprite> chatSprites()
@@ -801,8 +816,6 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             {
                 ChatMessage message = CurrentChannel.members[shownMessageCount];
                 LinkedText line = new LinkedText(new Vector2(0, messageHeight), 0.97f, 12, message.MaxWidth, message, UserFilter);
-                foreach (Sprite sprite in line.sprites)
-                    sprite.Opacity = currentMode == ControlMode.None ? 0f : 1f;
                 messageSprites.AddRange(line.sprites);
                 messageScroller.FrontBuffer.Add(line.sprites);
                 messageHeight += message.LineHeight + 2;
