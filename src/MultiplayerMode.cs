@@ -301,6 +301,7 @@ internal sealed partial class MultiplayerMode : Player
             playerList.Add(slot);
             foreach (Sprite sprite in slot.Sprites)
                 slotOffsets[sprite] = sprite.Velocity;
+            slot.Show();
             UiSpriteManager.Add(slot.Sprites);
             if (user.UserId == GameBase.User.UserId)
             {

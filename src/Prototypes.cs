@@ -346,6 +346,18 @@ internal partial class MatchSlot : IComparable<MatchSlot>
         this.Background.Tint = this.passState == false ? new Microsoft.Xna.Framework.Graphics.Color(60, 60, 60, 150) : tint;
         this.Background.Opacity = this.isEnabled && this.isActive ? 1f : 0.5f;
     }
+
+    /// <summary>
+    /// The name and score labels start clear; a shown slot brings them up.
+    /// </summary>
+    internal void Show()
+    {
+        foreach (Sprite sprite in new Sprite[] { this.Title, this.LeftLabel, this.RightLabel })
+        {
+            sprite.Tint = new Microsoft.Xna.Framework.Graphics.Color(sprite.Tint.R, sprite.Tint.G, sprite.Tint.B, 255);
+            sprite.Opacity = 1f;
+        }
+    }
 }
 
 internal sealed class ReplayOverlay : GameplayModeBase
