@@ -76,7 +76,7 @@ public class AudioLibraryTests
         {
             Assert.True(GameProcess.WaitForWindow(60000));
             Thread.Sleep(2000);
-            GameProcess.CloseWindows();
+            GameProcess.CloseWindows(game);
             Assert.True(game.WaitForExit(30000));
         }
         string log = Path.Combine(folder, StringTable.Lookup(1402550213), "runtime.log");

@@ -17,7 +17,7 @@ public class BeatmapImportTests
         using (var game = GameProcess.Start(folder, Path.Combine(source, "map.osu")))
         {
             Assert.True(GameProcess.WaitForWindow(60000));
-            GameProcess.CloseWindows();
+            GameProcess.CloseWindows(game);
             Assert.True(game.WaitForExit(30000));
         }
         Assert.True(File.Exists(Path.Combine(folder, "Songs", "map", "map.osu")));

@@ -62,7 +62,7 @@ public class EngineTests
             }
             finally
             {
-                GameProcess.CloseWindows();
+                GameProcess.CloseWindows(process);
                 if (!process.WaitForExit(30000))
                     process.Kill();
             }

@@ -106,6 +106,19 @@ static class GameProcess
     /// <summary>
     /// Asks every visible top-level window to close.
     /// </summary>
+    /// <summary>
+    /// Asks every visible top-level window to close, again every two seconds while the game is still running, since
+    /// its main window may open after a start-up window was closed.
+    /// </summary>
+    internal static void CloseWindows(Process game)
+    {
+        for (int i = 0; i < 15 && !game.HasExited; i++)
+        {
+            CloseWindows();
+            game.WaitForExit(2000);
+        }
+    }
+
     internal static void CloseWindows()
     {
         IntPtr display = XOpenDisplay(null);

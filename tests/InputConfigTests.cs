@@ -145,7 +145,7 @@ public class InputConfigTests : IDisposable
             for (int i = 0; i < 240 && !File.Exists(log); i++)
                 System.Threading.Thread.Sleep(250);
             System.Threading.Thread.Sleep(3000);
-            GameProcess.CloseWindows();
+            GameProcess.CloseWindows(process);
             Assert.True(process.WaitForExit(30000), "closing the window did not end the game");
         }
         string[] lines = File.ReadAllLines(Path.Combine(game, "fenvivik.cfg"));

@@ -101,7 +101,7 @@ public class OnlineTests
             }
             finally
             {
-                GameProcess.CloseWindows();
+                GameProcess.CloseWindows(game);
                 if (!game.WaitForExit(20000))
                     game.Kill();
             }

@@ -22,7 +22,7 @@ public class StartTests
         {
             Assert.True(GameProcess.WaitForWindow(60000), "no window opened");
             Assert.False(game.HasExited, "the game loop ended by itself");
-            GameProcess.CloseWindows();
+            GameProcess.CloseWindows(game);
             Assert.True(game.WaitForExit(30000), "closing the window did not end the process");
             Assert.Equal(0, game.ExitCode);
         }
