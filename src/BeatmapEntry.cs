@@ -185,7 +185,7 @@ internal sealed partial class BeatmapEntry
     private void updateState()
     {
         if (Overlay != null)
-            Overlay.IsHidden = !HasLocalCopy;
+            Overlay.Visible = HasLocalCopy;
         if (Highlight != null && !IsDownloading)
             Highlight.Size = new Microsoft.Xna.Framework.Vector2(0f, 28f);
     }

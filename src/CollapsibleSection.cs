@@ -100,7 +100,7 @@ internal sealed partial class CollapsibleSection
         option.ConstructionString = value;
         option.SetBackgroundColour(backgroundColour);
         option.padding = Vector4.One * 5f;
-        option.IsHidden = !isOpen;
+        option.Visible = isOpen;
         option.IsClickable = true;
         option.AddClickHandler((s, e) => choose(index));
         textLabels.Add(option);
@@ -180,7 +180,7 @@ internal sealed partial class CollapsibleSection
     {
         isOpen = open;
         foreach (TextSprite option in textLabels)
-            option.IsHidden = !open;
+            option.Visible = open;
         (open ? onOpened : onClosed)?.Invoke(this, EventArgs.Empty);
     }
 

@@ -171,7 +171,7 @@ internal partial class HitObjectDrawable
     internal void SetVisible(bool visible)
     {
         foreach (Sprite s in sprites)
-            s.IsHidden = !visible;
+            s.Visible = visible;
     }
 
     internal void Dispose()

@@ -739,7 +739,7 @@ internal sealed partial class LobbyMode : ContainerComponent
         MatchTeamTypes value = (MatchTeamTypes)dropdownMatchTeamType.Tag;
         teamMode = value == MatchTeamTypes.TeamVs || value == MatchTeamTypes.TagTeamVs;
         for (int i = 0; i < bMatch.MAX_PLAYERS; i++)
-            pTrianglesTeamBg[i].IsHidden = !teamMode;
+            pTrianglesTeamBg[i].Visible = teamMode;
         if (value == CurrentRoom.matchTeamType)
             return;
         CurrentRoom.matchTeamType = value;
@@ -968,9 +968,9 @@ internal sealed partial class LobbyMode : ContainerComponent
     {
         for (int i = 0; i < bMatch.MAX_PLAYERS; i++)
         {
-            pTrianglesReadyBgs[i].IsHidden = false;
-            pTrianglesTeamBg[i].IsHidden = !teamMode;
-            pTrianglesKickBtn[i].IsHidden = !isLocalHost && CurrentRoom.hostId != CurrentRoom.slotId[i];
+            pTrianglesReadyBgs[i].Visible = true;
+            pTrianglesTeamBg[i].Visible = teamMode;
+            pTrianglesKickBtn[i].Visible = isLocalHost || CurrentRoom.hostId == CurrentRoom.slotId[i];
             pTrianglesKickBtn[i].IsClickable = isLocalHost;
         }
     }

@@ -416,14 +416,14 @@ internal sealed partial class LobbyScreen : ContainerComponent
 
     private void showSprite(Sprite sprite)
     {
-        sprite.IsHidden = false;
+        sprite.Visible = true;
         sprite.FadeIn(100);
     }
 
     private void hideSprite(Sprite sprite)
     {
         sprite.FadeOut(100);
-        sprite.IsHidden = true;
+        sprite.Visible = false;
     }
 
     /// <summary>

@@ -304,7 +304,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
                     // The background reaches full scale at a quarter of the fade, so it is solid
                     // well before the panel.
                     backgroundLayer.Scale = Math.Min(1, currentAlpha * 4);
-                    backgroundSprite.IsHidden = currentAlpha == 0;
+                    backgroundSprite.Visible = currentAlpha != 0;
                     // The side layer stays at scale 0 while backgroundInSelect is set.
                     sideLayer.Scale = Math.Min(1, backgroundInSelect ? 0f : currentAlpha * 4);
                 }

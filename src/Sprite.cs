@@ -141,7 +141,7 @@ internal partial class Sprite : Drawable2
 
     internal bool Visible
     {
-        get { return !invisible && !IsHidden; }
+        get { return !invisible; }
         set { invisible = !value; }
     }
 

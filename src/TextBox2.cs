@@ -198,7 +198,6 @@ internal partial class TextBox2 : IDisposable
         Text = Input.InnerTextBox.Text;
         hasChanged = true;
         Frame.SetText(shown);
-        Frame.IsHidden = false;
         UpdateCursor();
         onChange?.Invoke(this, false);
         onText?.Invoke(Text);
