@@ -904,11 +904,12 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     }
 
     /// <summary>
-    /// P, E, M and D pick the first four menu modes; Escape and Q ask to exit.
+    /// P, E, M and D pick the first four menu modes; Escape and Q ask to exit. Keys typed into a
+    /// focused text box (the chat) are left to it.
     /// </summary>
     private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (!this.isReady || FadeOverlay.Open.Count > 0 || SidebarOverlay.IsOpen)
+        if (!this.isReady || FadeOverlay.Open.Count > 0 || SidebarOverlay.IsOpen || InputState.focusedTextInput != null)
             return false;
         switch (key)
         {
