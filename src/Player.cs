@@ -271,7 +271,8 @@ internal partial class Player : ContainerComponent
     }
 
     /// <summary>
-    /// Ends the play, keeps a passed score among the local scores and shows the results.
+    /// Ends the play, keeps a passed score among the local scores, submits it online and shows the
+    /// results.
     /// </summary>
     internal void Finish(bool passed)
     {
@@ -280,6 +281,8 @@ internal partial class Player : ContainerComponent
         if (passed)
         {
             ResourceCache.Add(CurrentScore);
+            if (CurrentScore.IsValid() && ConfigBindings.LastBeatmapHash.Value.Length > 0)
+                CurrentScore.Submit();
             GameBase.ChangeMode(FenvivikModes.Rank, false);
         }
     }

@@ -159,6 +159,25 @@ internal partial class Score
         return Passed && TotalScore > 0 && (Mods & Mods.Autoplay) == 0;
     }
 
+    /// <summary>
+    /// Sends the play to the beatmap's online scores; the reply is its place there, which the
+    /// results screen shows once the submission completes.
+    /// </summary>
+    internal void Submit()
+    {
+        string line = string.Join("|", PlayerName, TotalScore, MaxCombo, Count300, Count100, Count50, CountMiss, CountKatu, CountGeki, Perfect ? 1 : 0, (int)Mods);
+        System.Threading.ThreadPool.QueueUserWorkItem(delegate
+        {
+            try
+            {
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                    int.TryParse(client.UploadString(BuildInfo.GetApiEndpoint() + "web/fenvivik-osz2-getscores.php?hash=" + BeatmapHash, line), out Position);
+            }
+            catch { }
+            SetSubmissionState(3);
+        });
+    }
+
     internal int GetSubmissionState()
     {
         return submissionState;

@@ -137,8 +137,12 @@ public class OnlineWebTests
         using (WebStandIn server = new WebStandIn())
         {
             Beatmap beatmap = new Beatmap { fileHash = Md5(string.Format(Map, "Blue Sky", "Alpha")), fileName = "map.osu" };
-            using (WebClient client = new WebClient())
-                client.UploadString(BuildInfo.GetApiEndpoint() + "web/fenvivik-osz2-getscores.php?hash=" + beatmap.fileHash, "dave|5000|12|10|2|0|1|0|0|0|0");
+            Score played = new Score(beatmap, "dave") { TotalScore = 5000, MaxCombo = 12, Count300 = 10, Count100 = 2, CountMiss = 1 };
+            bool submitted = false;
+            played.SubmissionComplete += s => submitted = true;
+            played.Submit();
+            WebStandIn.Pump(() => submitted);
+            Assert.Equal(1, played.Position);
             beatmap.RequestOnlineScores(true, true, fenvivik.GameModes.Select.RankingType.Top, null);
             WebStandIn.Pump(() => beatmap.onlineScores.Count > 0);
             Score score = Assert.Single(beatmap.onlineScores);

@@ -5,6 +5,7 @@
 //   GET  /<download path>                   -> the main .osu of the set listed last, when that listing held one set
 //   GET  /web/fenvivik-osz2-getscores.php?hash=&username= -> status line, rank, message, rating, own best, scores
 //   POST /web/fenvivik-osz2-getscores.php?hash=  body "player|score|combo|300|100|50|miss|katu|geki|perfect|mods"
+//        -> the player's place among the beatmap's scores
 //   POST /web/fenvivik-error.php            JSON error report, printed and kept
 //   POST /<submission path>?s=&u=           a set package (zip), saved in the folder as <set id>.osz2 and listed
 //   GET  /web/thumb/<set id>                the set's first image
@@ -137,7 +138,8 @@ internal static class WebServer
             list.Sort((a, b) => long.Parse(b[1]).CompareTo(long.Parse(a[1])));
         }
         Console.WriteLine("score " + f[0] + " " + f[1] + " on " + hash);
-        return "ok";
+        lock (scores)
+            return (scores[hash].FindIndex(s => s[0] == f[0]) + 1).ToString();
     }
 
     internal static string Scores(string hash, string user)
