@@ -14,6 +14,7 @@ internal class AnimatedSprite2 : Sprite
         : base(frames != null && frames.Length > 0 ? frames[0] : null, field, origin, clock, position, depth, alwaysDraw, colour, tag)
     {
         Frames = frames;
+        UpdateOriginPosition();
         ResetAnimation();
     }
 

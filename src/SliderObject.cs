@@ -486,6 +486,36 @@ internal partial class SliderObject : TimedHitObject
         EndPosition = SegmentCount % 2 == 1 ? lastSegment.End : Position;
         if (updateTiming)
             EndTime = CalculateEndTime();
+        if (BodySprite != null)
+            PlaceBall();
+    }
+
+    /// <summary>
+    /// The ball and follow circle show on the playfield from start to end, running the path and back on repeats;
+    /// both start with a clear tint (alpha 0), so they take full alpha here.
+    /// </summary>
+    private void PlaceBall()
+    {
+        double pass = (double)(EndTime - StartTime) / SegmentCount, total = Math.Max(double.Epsilon, SegmentLengths[SegmentLengths.Count - 1]);
+        foreach (Sprite sprite in new Sprite[] { BodySprite, HeadSprite2 })
+        {
+            if (!Decorations.Contains(sprite))
+                Decorations.Add(sprite);
+            sprite.Field = SpriteType.Gamefield;
+            sprite.Tint.A = 255;
+            sprite.Transformations.RemoveAll(t => t.Type == TransformType.Movement);
+            for (int r = 0; r < SegmentCount; r++)
+            {
+                bool back = r % 2 == 1;
+                for (int i = 0; i < CurvePoints.Count; i++)
+                {
+                    int j = back ? CurvePoints.Count - 1 - i : i;
+                    double a = j > 0 ? SegmentLengths[j - 1] : 0, b = SegmentLengths[j], from = back ? total - b : a, to = back ? total - a : b;
+                    PathSegment s = CurvePoints[j];
+                    sprite.Transformations.Add(new Transformation(back ? s.End : s.Start, back ? s.Start : s.End, StartTime + (int)(pass * (r + from / total)), StartTime + (int)(pass * (r + to / total))));
+                }
+            }
+        }
     }
 
     /// <summary>

@@ -95,6 +95,20 @@ public class GameplayTests
     }
 
     [Fact]
+    public void SliderBallShowsOnThePathWhileTheSliderRuns()
+    {
+        HitObjectWrapper manager = new HitObjectWrapper(true) { Beatmap = new Beatmap(), ActiveMods = fenvivik_common.Mods.None };
+        SliderObject slider = new SliderObject(manager, new Vector2(100, 100), -1250, false, HitObjectSoundType.Normal, CurveType.Linear, 2, 200, new List<Vector2> { new Vector2(300, 100) }, null, 0) { EndTime = 750 };
+        slider.Recalculate(false);
+        slider.BodySprite.Update();
+        Assert.Contains(slider.BodySprite, slider.Decorations);
+        Assert.Equal(new Vector2(250, 100), slider.BodySprite.Velocity);
+        Assert.Equal(new Vector2(slider.BodySprite.Width, slider.BodySprite.Height) / 2f, slider.BodySprite.OriginPosition);
+        Assert.Equal(255 * 1f, slider.BodySprite.Tint.A * slider.BodySprite.Opacity);
+        Assert.Equal(slider.BodySprite.FieldToScreen(slider.Position), fenvivik.GameBase.Window.FieldToScreen(slider.Position));
+    }
+
+    [Fact]
     public void ScoreCountsComboAndBreaksItOnMiss()
     {
         Score score = new Score((Beatmap)null, "player");
