@@ -708,12 +708,11 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	}
 
 	/// <summary>
-	/// The playback rate, from the beatmap and from the audio's rate changes.
+	/// The playback rate, kept as the audio's rate changes.
 	/// </summary>
 	internal void LoadBeatmap(float rate)
 	{
 		zoomFactor = rate;
-		TimingHelper.UpdateRate(rate);
 	}
 
 	/// <summary>
