@@ -80,11 +80,11 @@ internal sealed partial class BackgroundLayer : fenvivik.Framework.DrawableGameC
 
         if (IsHovering && (bool)ConfigBindings.EnableLowPerformance && !GameBase.IsMinimized)
         {
-            float x = InputState.mouseDelta.X - GameBase.Resolution.Width / 2;
-            float y = InputState.mouseDelta.Y - GameBase.Resolution.Height / 2;
+            float x = InputState.mouseDelta.X - GameBase.Window.Width / 2;
+            float y = InputState.mouseDelta.Y - GameBase.Window.Height / 2;
             // Offset from screen centre, divided by the resolution ratio and 180, gives a small
             // drift per pixel of mouse offset.
-            parallaxSprites.Velocity = new Vector2(x, y) / GameBase.Resolution.Ratio() / 180f;
+            parallaxSprites.Velocity = new Vector2(x, y) / GameBase.Window.Ratio() / 180f;
             if (Logo != null)
                 Logo.Size = new Vector2(1.01f, 1.01f);
         }
@@ -190,6 +190,6 @@ internal sealed partial class BackgroundLayer : fenvivik.Framework.DrawableGameC
         if (Logo == null)
             return;
         pTexture texture = Logo.GetTexture();
-        Logo.Scale = Math.Max(GameBase.WindowSize.Width / (float)Math.Max(1, texture.DisplayWidth), GameBase.WindowSize.Height / (float)Math.Max(1, texture.DisplayHeight));
+        Logo.Scale = Math.Max(GameBase.Window.Width / (float)Math.Max(1, texture.DisplayWidth), GameBase.Window.Height / (float)Math.Max(1, texture.DisplayHeight));
     }
 }

@@ -853,7 +853,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
         BeatPulseBackdrop.hasStarted = true;
         this.introStartTime = fenvivik.GameBase.Time;
-        this.introBackground = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.98f, true, Microsoft.Xna.Framework.Graphics.Color.Black, null) { Size = new Microsoft.Xna.Framework.Vector2(fenvivik.GameBase.WindowSize.Width, fenvivik.GameBase.WindowSize.Height) };
+        this.introBackground = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.98f, true, Microsoft.Xna.Framework.Graphics.Color.Black, null) { Size = new Microsoft.Xna.Framework.Vector2(fenvivik.GameBase.Window.Width, fenvivik.GameBase.Window.Height) };
         this.introLogo = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Centre, Anchor.Centre, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.99f, true, this.mainPulse.Tint, null) { Size = this.mainPulse.Size, Rotation = this.mainPulse.Rotation, Scale = 0.6f };
         this.introSprite = this.introLogo;
         this.introSprites.Add(this.introBackground);
@@ -963,7 +963,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     // Backdrop, beat flash and side flashes follow the window size.
     private void OnWindowEvent(object sender, System.EventArgs e)
     {
-        Microsoft.Xna.Framework.Vector2 size = new Microsoft.Xna.Framework.Vector2(fenvivik.GameBase.WindowSize.Width, fenvivik.GameBase.WindowSize.Height);
+        Microsoft.Xna.Framework.Vector2 size = new Microsoft.Xna.Framework.Vector2(fenvivik.GameBase.Window.Width, fenvivik.GameBase.Window.Height);
         if (this.panelBackground != null)
             this.panelBackground.Size = size;
         if (this.auxiliarySprite != null)

@@ -39,7 +39,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
         }
 
         spriteManager = new SpriteManager2(true);
-        scrollPanel = new SlidingPanel(new Rectangle(0, 82, GameBase.WindowSize.ScaledWidth() - 4 - 120, 350), Vector2.Zero, true, 0f, MatrixElement.Vertical);
+        scrollPanel = new SlidingPanel(new Rectangle(0, 82, GameBase.Window.ScaledWidth() - 4 - 120, 350), Vector2.Zero, true, 0f, MatrixElement.Vertical);
         overlaySpriteManager = new SpriteManager2(true);
 
         headerText = new TextSprite(StringTable.Lookup(1402508057), 11f, new Vector2(20f, 40f), 1f, true, Color.YellowGreen);

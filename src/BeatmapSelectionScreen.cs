@@ -24,19 +24,19 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
     public BeatmapSelectionScreen()
         : base(LocalisationManager.GetString(FenvivikString.SelectOptions_Title), true)
     {
-        overlayContainer.Add(new HoverSprite(new Vector2(10, 79), new Vector2(GameBase.Display.GetWidth() - 20, 1), 1, Color.White));
+        overlayContainer.Add(new HoverSprite(new Vector2(10, 79), new Vector2(GameBase.Window.GetWidth() - 20, 1), 1, Color.White));
 
-        overlayContainer.Add(new HoverSprite(new Vector2(10, 440), new Vector2(GameBase.Display.GetWidth() - 20, 1), 1, Color.White));
+        overlayContainer.Add(new HoverSprite(new Vector2(10, 440), new Vector2(GameBase.Window.GetWidth() - 20, 1), 1, Color.White));
 
         // The panel is 640 units wide, scaled by the display ratio, less 10 units of margin on
         // each side.
-        Rectangle sampleBounds = new Rectangle(10, 80, (int) (640 * GameBase.Display.GetRatio()) - 20, 360);
+        Rectangle sampleBounds = new Rectangle(10, 80, (int) (640 * GameBase.Window.GetRatio()) - 20, 360);
 
         seSampleManager = new SlidingPanel(sampleBounds, Vector2.Zero, true, 0, MatrixElement.Centre);
         sb2 = new SpriteManager2(true);
         sb3 = new SpriteManager2(true);
 
-        sb2.Load(GameBase.Display.GetBackground());
+        sb2.Load(GameBase.Window.GetBackground());
 
         previewInformation =
             new TextSprite(LocalisationManager.GetString(FenvivikString.SelectOptions_General_PreviewMessage) + StringTable.Lookup(1402488860),

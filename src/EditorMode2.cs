@@ -445,7 +445,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			Tracker.Dispose();
 		}
-		GameBase.oix.gbx(1f);
+		GameBase.Window.gbx(1f);
 		Input2.SetDefaultCursor();
 		if (ToolbarLayerInstance != null)
 		{
@@ -484,7 +484,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModeLayer.cjk();
 		activeEditor.__n87bf33e93fee642e3bbfe620();
 		UpdateToolbars();
-		IsKeyHeld = (GameBase.oix.gcf(InputState.mouseDelta) && GameBase.oju == null);
+		IsKeyHeld = (GameBase.Window.gcf(InputState.mouseDelta) && GameBase.oju == null);
 		IsOverProgress = (TimelineBounds.Contains(InputState.mousePosition) && GameBase.oju == null);
 		IsOverToolbar = progressBounds.Contains(InputState.mousePosition);
 		if (!HasFocus)

@@ -29,7 +29,7 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
     internal FadeOverlay(string title, bool interactive) : base(GameBase.Instance)
     {
         background = new Sprite(GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, Vector2.Zero, 0.1f, true, new Color(0, 0, 0, backgroundAlpha), null);
-        background.Size = new Vector2(GameBase.WindowSize.Width, GameBase.WindowSize.Height);
+        background.Size = new Vector2(GameBase.Window.Width, GameBase.Window.Height);
         background.IsClickable = true;
         overlayContainer.Add(background);
 
@@ -37,7 +37,7 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
 
         if (!string.IsNullOrEmpty(title))
         {
-            TextSprite titleText = new TextSprite(title, 24f, new Vector2(2f, 2f), new Vector2(GameBase.WindowSize.ScaledWidth() - 2, 0f), 0.92f, true, Color.White, true);
+            TextSprite titleText = new TextSprite(title, 24f, new Vector2(2f, 2f), new Vector2(GameBase.Window.ScaledWidth() - 2, 0f), 0.92f, true, Color.White, true);
             overlayContainer.Add(titleText);
             // Content below the title starts after its measured height plus 50 pixels.
             bottomOffset = titleText.MeasureText().Y + titleText.Velocity.Y + 50f;
@@ -144,8 +144,8 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
     internal void AddButton(string text, Color colour, EventHandler onClick, bool dismiss = true, bool compact = false, bool fadeIn = true)
     {
         float height = compact ? 30f : 50f;
-        float width = GameBase.WindowSize.ScaledWidth() * 0.6f;
-        ArrowSelector button = new ArrowSelector(text, new Vector2((GameBase.WindowSize.ScaledWidth() - width) / 2f, bottomOffset), new Vector2(width, height), 0.92f, colour,
+        float width = GameBase.Window.ScaledWidth() * 0.6f;
+        ArrowSelector button = new ArrowSelector(text, new Vector2((GameBase.Window.ScaledWidth() - width) / 2f, bottomOffset), new Vector2(width, height), 0.92f, colour,
             delegate(object sender, EventArgs e)
             {
                 if (!isInteractive && !dismiss)

@@ -37,7 +37,7 @@ internal sealed partial class IntroScreen : ContainerComponent
         // over it.
         container.Add(new Sprite(GameBase.WhitePixel, SpriteType.NativeScreen, Anchor.TopLeft, Origin2.Default, Vector2.Zero, 0f, true, backgroundColour, null)
         {
-            Size = new Vector2(GameBase.Resolution.Width, GameBase.Resolution.Height)
+            Size = new Vector2(GameBase.Window.Width, GameBase.Window.Height)
         });
 
         TextSprite title = new TextSprite(StringTable.Lookup(1402507756), 28f, new Vector2(27.5f, 60f), 1f, true, Color.White) { Origin = Anchor.BottomLeft };
@@ -56,14 +56,14 @@ internal sealed partial class IntroScreen : ContainerComponent
 
         // A one-unit-high rule spanning the scaled width minus 27.5 on each side, e.g. 1024 - 55 =
         // 969 wide.
-        container.Add(new HoverSprite(new Vector2(27.5f, 62f), new Vector2(GameBase.Resolution.ScaledWidth() - 55f, 1f), 1f, Color.White));
+        container.Add(new HoverSprite(new Vector2(27.5f, 62f), new Vector2(GameBase.Window.ScaledWidth() - 55f, 1f), 1f, Color.White));
 
         loadingText = new TextSprite(StringTable.Lookup(1402507709), 14f, new Vector2(27.5f, 70f), 1f, true, Color.White) { Origin = Anchor.TopLeft };
         container.Add(loadingText);
 
         // Panel height leaves 90 at the top for the header and 27.5 at the bottom: scaled height -
         // 117.5.
-        panel = new SlidingPanel(new RectangleF(13.75f, 90f, GameBase.Resolution.ScaledWidth() - 27.5f, GameBase.Resolution.ScaledHeight() - 27.5f - 90f), Vector2.Zero, true, 0f, MatrixElement.Medium);
+        panel = new SlidingPanel(new RectangleF(13.75f, 90f, GameBase.Window.ScaledWidth() - 27.5f, GameBase.Window.ScaledHeight() - 27.5f - 90f), Vector2.Zero, true, 0f, MatrixElement.Medium);
 
         pWebRequest request = new pWebRequest(StringTable.Lookup(1402507610), new object[] { ConfigBindings.LastBeatmapHash, ConfigBindings.ProxyHost });
         // Subscribe before Perform so a request that finishes at once still reaches the handler.

@@ -28,7 +28,7 @@ internal sealed class MatchScoreOverlay : IDisposable
         redTeamLabel.SetWrap(true);
         spriteManager.Add(redTeamLabel);
 
-        blueTeamLabel = new TextSprite(StringTable.Lookup(1402535357), 16f, new Vector2(GameBase.WindowManager.GetWidth(), 100f), 1f, true, Color.White);
+        blueTeamLabel = new TextSprite(StringTable.Lookup(1402535357), 16f, new Vector2(GameBase.Window.GetWidth(), 100f), 1f, true, Color.White);
         blueTeamLabel.SetWrap(true);
         blueTeamLabel.SetBold(true);
         blueTeamLabel.Origin = Anchor.TopRight;
@@ -43,7 +43,7 @@ internal sealed class MatchScoreOverlay : IDisposable
         blueTeamBar = new ScoreDisplay(spriteManager, new Vector2(0f, 120f), true, 0.7f, !accuracyScoring, accuracyScoring);
 
         // The width is halved in integer arithmetic, so an odd width rounds down by half a pixel.
-        float centreX = GameBase.WindowManager.GetWidth() / 2;
+        float centreX = GameBase.Window.GetWidth() / 2;
 
         centreSprite = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530942), SkinSource.Fenvivik, null), Anchor.Centre, new Vector2(centreX, 90f), 0.99f, true, Color.Yellow);
         centreSprite.Scale = 1.2f;

@@ -125,7 +125,7 @@ internal sealed partial class OnlineLobbyOverlay : fenvivik.Framework.GameCompon
         isEmpty = downloads.Count == 0 && !forceVisible;
         // When not forced visible, the panel shows only outside play, while the mouse is over the
         // background or past the right edge of the window.
-        if (!isEmpty && (forceVisible || !Player.IsPlaying && (background.DrawRectangle.Contains(Input2.GetMouseClientPoint()) || Input2.GetMousePosition().X > fenvivik.GameBase.WindowManager.Width)))
+        if (!isEmpty && (forceVisible || !Player.IsPlaying && (background.DrawRectangle.Contains(Input2.GetMouseClientPoint()) || Input2.GetMousePosition().X > fenvivik.GameBase.Window.Width)))
         {
             this.Show();
         }

@@ -37,7 +37,7 @@ internal sealed class PerformanceCalculator : BeatmapDifficultyCalculator
 
         // Catch radius depends on field ratio and object scale; the small radius used per object
         // is half of it times 0.8, i.e. 0.4 of the big radius.
-        float bigCircleRadius = 305.0f / GameBase.GameField.GetRatio() * CurrentSession.ScaleMin * 0.7f;
+        float bigCircleRadius = 305.0f / GameBase.Window.GetRatio() * CurrentSession.ScaleMin * 0.7f;
         float smallCircleRadius = bigCircleRadius / 2;
         (CurrentSession as GameplayHost).SetCircleSizeCalc(bigCircleRadius);
         smallCircleRadius *= 0.8f;

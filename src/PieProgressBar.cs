@@ -22,7 +22,7 @@ internal sealed class PieProgressBar : ProgressBar2
 
         // The arc centre's X is mirrored across the scaled window width, while the icon stays at
         // position.
-        arc.Center = new Vector2(GameBase.WindowInfo.WidthScaled / GameBase.WindowInfo.GetRatio() - position.X, position.Y);
+        arc.Center = new Vector2(GameBase.Window.WidthScaled / GameBase.Window.GetRatio() - position.X, position.Y);
         arc.Thickness = 10;
     }
 }

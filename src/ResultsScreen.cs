@@ -45,7 +45,7 @@ internal sealed partial class ResultsScreen : FadeOverlay
 
         _offsetY = 20;
 
-        int width = GameBase.WindowManager.GetWidth();
+        int width = GameBase.Window.GetWidth();
         int clippedWidth = 820 - width;
         int x = (width - clippedWidth) / 2;
         // A negative local rank means none was found, which switches text, size and colour to the

@@ -97,14 +97,14 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             IsTransparent = true,
         };
         // The panel starts at x = 40 so it never overlaps the side strip drawn by sidePanel.
-        this.mainPanel = new SlidingPanel(new Rectangle(40, 0, GameBase.WindowInfo.GetWidth(), GameBase.WindowInfo.GetHeight()), Vector2.Zero, true, 0f, MatrixElement.Vertical)
+        this.mainPanel = new SlidingPanel(new Rectangle(40, 0, GameBase.Window.GetWidth(), GameBase.Window.GetHeight()), Vector2.Zero, true, 0f, MatrixElement.Vertical)
         {
             AllowScroll = false,
             ShowScrollbar = false,
         };
         this.mainPanel.SetMask(true);
-        this.panelBounds = new Rectangle(40, 0, 274, GameBase.WindowInfo.GetHeight());
-        this.sidePanel = new SlidingPanel(new Rectangle(0, 0, 40, GameBase.WindowInfo.GetHeight()), Vector2.Zero, true, 0f, MatrixElement.Vertical)
+        this.panelBounds = new Rectangle(40, 0, 274, GameBase.Window.GetHeight());
+        this.sidePanel = new SlidingPanel(new Rectangle(0, 0, 40, GameBase.Window.GetHeight()), Vector2.Zero, true, 0f, MatrixElement.Vertical)
         {
             IsMoving = true,
             ShowScrollbar = false,
@@ -176,7 +176,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             Opacity = 1f,
             Scale = 1.6f,
             IsHidden = true,
-            Size = new Vector2(314, GameBase.WindowInfo.GetHeight()),
+            Size = new Vector2(314, GameBase.Window.GetHeight()),
             HasShadow = true,
             IsClickable = true,
         };
@@ -188,7 +188,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             Opacity = 1f,
             Scale = 1.6f,
             HasShadow = true,
-            Size = new Vector2(140, GameBase.WindowInfo.GetHeight())
+            Size = new Vector2(140, GameBase.Window.GetHeight())
         };
         sidePanel.BackBuffer.Add(sideBackgroundSprite);
 
@@ -311,11 +311,11 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
 
                 // The visible width is clipped to currentWidth, starting right after the 40-pixel
                 // strip.
-                RectangleF mask = new RectangleF(40, 0, (int)currentWidth, GameBase.WindowInfo.GetHeight());
+                RectangleF mask = new RectangleF(40, 0, (int)currentWidth, GameBase.Window.GetHeight());
                 mainPanel.SetMask(mask);
                 // The background mask also covers the 40-pixel strip, so it is currentWidth + 40
                 // wide from x = 0.
-                RectangleF backgroundMask = new RectangleF(0, 0, (int)currentWidth + 40, GameBase.WindowInfo.GetHeight());
+                RectangleF backgroundMask = new RectangleF(0, 0, (int)currentWidth + 40, GameBase.Window.GetHeight());
                 backgroundLayer.SetClipRectangle(backgroundMask);
 
                 // After more than 30 seconds of idle time the sidebar closes itself.
@@ -341,10 +341,10 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
                         // pixels of padding above and below the row, all scaled by the window
                         // ratio to screen pixels.
                         RectangleF optionRectangle = new RectangleF(
-                            this.sideWidth * GameBase.WindowInfo.GetRatio(),
-                            (node.Sprite.Acceleration.Y - node.Sprite.Offset.Y - 5) * GameBase.WindowInfo.GetRatio(),
-                            (274 - this.sideWidth) * GameBase.WindowInfo.GetRatio(),
-                            (node.GetSize().Y + 10) * GameBase.WindowInfo.GetRatio());
+                            this.sideWidth * GameBase.Window.GetRatio(),
+                            (node.Sprite.Acceleration.Y - node.Sprite.Offset.Y - 5) * GameBase.Window.GetRatio(),
+                            (274 - this.sideWidth) * GameBase.Window.GetRatio(),
+                            (node.GetSize().Y + 10) * GameBase.Window.GetRatio());
 
                         if (optionRectangle.Contains(Input2.GetMouseClientPoint()))
                         {
@@ -599,7 +599,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
             else
                 Close(true);
         }
-        if (!ShouldShow() || InputState.mouseWheelValue == 0 || Input2.GetMouseClientPoint().X > (currentWidth + sideWidth) * GameBase.WindowInfo.GetRatio())
+        if (!ShouldShow() || InputState.mouseWheelValue == 0 || Input2.GetMouseClientPoint().X > (currentWidth + sideWidth) * GameBase.Window.GetRatio())
             return;
         GameBase.IdleTime = 0;
         mainPanel.ScrollTo(mainPanel.TargetPosition - new Vector2(0, Math.Sign(InputState.mouseWheelValue) * 60), 150);
@@ -643,8 +643,8 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
     /// </summary>
     private void OnDisplaySettingsChanged()
     {
-        int height = GameBase.WindowInfo.GetHeight();
-        mainPanel.emf(new RectangleF(40, 0, GameBase.WindowInfo.GetWidth(), height));
+        int height = GameBase.Window.GetHeight();
+        mainPanel.emf(new RectangleF(40, 0, GameBase.Window.GetWidth(), height));
         sidePanel.emf(new RectangleF(0, 0, 40, height));
         if (backgroundSprite != null)
             backgroundSprite.Size = new Vector2(314, height);

@@ -62,9 +62,9 @@ internal sealed class SliderTickOverlay : fenvivik.Framework.DrawableGameCompone
         float width = div * val;
         Vector2 padding = new Vector2(width * 0.5f, 0);
 
-        points.Add(new PathSegment(GameBase.Display.FieldToScreen(range - padding), GameBase.Display.FieldToScreen(range + padding)));
+        points.Add(new PathSegment(GameBase.Window.FieldToScreen(range - padding), GameBase.Window.FieldToScreen(range + padding)));
 
-        GameBase.LineManager.DrawLines(points, radius * (GameBase.Display.GetScale()), lineColour, 0,
+        GameBase.LineManager.DrawLines(points, radius * (GameBase.Window.GetScale()), lineColour, 0,
              StringTable.Lookup(1402502752), true, false, 15);
         points.Clear();
 
@@ -75,7 +75,7 @@ internal sealed class SliderTickOverlay : fenvivik.Framework.DrawableGameCompone
 
         while (pos.X <= range.X + padding.X + 1)
         {
-            points.Add(new PathSegment(GameBase.Display.FieldToScreen(pos), GameBase.Display.FieldToScreen(pos)));
+            points.Add(new PathSegment(GameBase.Window.FieldToScreen(pos), GameBase.Window.FieldToScreen(pos)));
             pos += delta;
         }
 
@@ -97,8 +97,8 @@ internal sealed class SliderTickOverlay : fenvivik.Framework.DrawableGameCompone
         if (beatTime >= width) beatTime = width * 2 - beatTime;
 
         pos += new Vector2((float)beatTime, 0);
-        points.Add(new PathSegment(GameBase.Display.FieldToScreen(pos), GameBase.Display.FieldToScreen(pos)));
-        GameBase.LineManager.DrawLines(points, radius * (GameBase.Display.GetScale()), markerColour, 0,
+        points.Add(new PathSegment(GameBase.Window.FieldToScreen(pos), GameBase.Window.FieldToScreen(pos)));
+        GameBase.LineManager.DrawLines(points, radius * (GameBase.Window.GetScale()), markerColour, 0,
             StringTable.Lookup(1402502752), true, false, 15);
     }
     public override void Update()

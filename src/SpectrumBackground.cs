@@ -99,8 +99,8 @@ internal sealed partial class SpectrumBackground : SpectrumVisualizer
 
             if (!GameBase.Paused)
             {
-                p.Velocity.Y += InputState.CursorVelocity.Y / GameBase.Display.GetScale() * (0.2f + (1 - p.Scale) / 1f) * 0.02f;
-                p.Velocity.X += InputState.CursorVelocity.X / GameBase.Display.GetScale() * (0.2f + (1 - p.Scale) / 1f) * 0.02f;
+                p.Velocity.Y += InputState.CursorVelocity.Y / GameBase.Window.GetScale() * (0.2f + (1 - p.Scale) / 1f) * 0.02f;
+                p.Velocity.X += InputState.CursorVelocity.X / GameBase.Window.GetScale() * (0.2f + (1 - p.Scale) / 1f) * 0.02f;
             }
 
             // Once a sprite moves upward faster than 50, it stops being static.

@@ -31,7 +31,7 @@ internal sealed partial class TeamSelectOverlay
 
         // Status, count and icon positions are given in scaled units and divided by this factor to
         // map back to layout coordinates.
-        float scale = ScreenLayout.ScaleFactor * GameBase.WindowManager.GetPixelRatio();
+        float scale = ScreenLayout.ScaleFactor * GameBase.Window.GetPixelRatio();
         // Blue team sprites are laid out in the right field and every other team in the left, so
         // the status and count mirror to that side.
         SpriteType field = team == Team.Blue ? SpriteType.Right : SpriteType.Left;

@@ -25,7 +25,7 @@ internal partial class TextSprite : CallbackSprite
     private bool isDirty;
     private TextLayout layout;
     public int lineCount = 1;
-    private int displayWidth = GameBase.Display.Width;
+    private int displayWidth = GameBase.Window.Width;
     internal bool isEnabled = true;
 
     internal TextSprite(string text, float size, Vector2 position, Vector2 maxSize, float depth, bool alwaysDraw, Color colour, bool shadow = true)
@@ -43,7 +43,7 @@ internal partial class TextSprite : CallbackSprite
         isDefaultSized = true;
 
         // Small text is pixel-snapped: at ratio 1, a size of 15 or less.
-        if (size * GameBase.Display.GetRatio() <= 15f)
+        if (size * GameBase.Window.GetRatio() <= 15f)
             PixelSnap = true;
 
         Cacheable = false;

@@ -25,10 +25,10 @@ internal sealed partial class VolumeAdjuster : fenvivik.Framework.GameComponent
     {
         Initialize();
 
-        trans = new ProgressIndicator(pp, 0, 1, 0, new Vector2(320, 130), GameBase.WindowInfo.GetWidth() - 640);
+        trans = new ProgressIndicator(pp, 0, 1, 0, new Vector2(320, 130), GameBase.Window.GetWidth() - 640);
         trans.Update(true);
 
-        trans2 = new ProgressIndicator(pp, 0, 1, 0, new Vector2(320, 130), GameBase.WindowInfo.GetWidth() - 640);
+        trans2 = new ProgressIndicator(pp, 0, 1, 0, new Vector2(320, 130), GameBase.Window.GetWidth() - 640);
         trans2.ChangedHandler += new ProgressIndicator.VisibilityHandler(trans2_OnTransform);
 
         trans2.MainSprite.Tint = Color.SkyBlue;

@@ -65,12 +65,12 @@ sealed class CurveGraph : Drawable2
 
             for (int i = 0; i < packets.Length; i++)
             {
-                packets[i].X = fenvivik.GameBase.WindowManager.GetRatio() * ((packets[i].X - minX) * scaleX + bounds.X);
+                packets[i].X = fenvivik.GameBase.Window.GetRatio() * ((packets[i].X - minX) * scaleX + bounds.X);
                 // A segment is green when its end point's Y is above 0.5 and red otherwise; this
                 // is read before Y is transformed.
                 bool good = packets[i].Y > 0.5;
                 // Y is flipped so that higher values are drawn nearer the top of bounds.
-                packets[i].Y = fenvivik.GameBase.WindowManager.GetRatio() * ((1 - packets[i].Y) * bounds.Height + bounds.Y);
+                packets[i].Y = fenvivik.GameBase.Window.GetRatio() * ((1 - packets[i].Y) * bounds.Height + bounds.Y);
 
                 if (i > 0)
                 {

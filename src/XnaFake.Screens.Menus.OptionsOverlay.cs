@@ -116,7 +116,7 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
         // When restricted, a centred hint about unlocking is shown.
         if (!IsUnrestricted())
         {
-            TextSprite unlockText = new TextSprite(LocalisationManager.GetString(FenvivikString.DoubleTapUnlock), 15, new Vector2(fenvivik.GameBase.WindowManager.GetWidth() / 2, y), new Vector2(480, 0), 1f, true, Color.OrangeRed, true);
+            TextSprite unlockText = new TextSprite(LocalisationManager.GetString(FenvivikString.DoubleTapUnlock), 15, new Vector2(fenvivik.GameBase.Window.GetWidth() / 2, y), new Vector2(480, 0), 1f, true, Color.OrangeRed, true);
             unlockText.SetShadow(true);
             unlockText.Origin = Anchor.Centre;
             unlockText.Align(true);
@@ -189,7 +189,7 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
 
         // The pointer counts as on screen when it lies between the overlay top and 20 units below
         // the window bottom, within the window width, no playfield blocks, and it has moved.
-        bool onScreen = !PlayfieldState.IsDialogOpen() && Input2.GetScaledMousePosition().Y > GetTopPosition() && Input2.GetScaledMousePosition().Y < fenvivik.GameBase.WindowManager.GetHeight() + 20 && Input2.GetMousePosition().X >= 0 && Input2.GetMousePosition().X < fenvivik.GameBase.WindowManager.Width && HasMoved;
+        bool onScreen = !PlayfieldState.IsDialogOpen() && Input2.GetScaledMousePosition().Y > GetTopPosition() && Input2.GetScaledMousePosition().Y < fenvivik.GameBase.Window.GetHeight() + 20 && Input2.GetMousePosition().X >= 0 && Input2.GetMousePosition().X < fenvivik.GameBase.Window.Width && HasMoved;
 
         // When locked, the overlay may still open outside multiplayer if capturing, with no play
         // running and no other overlay showing.
@@ -224,9 +224,9 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
     /// <summary>
     /// The overlay sits at the bottom of the window.
     /// </summary>
-    private int GetTopPosition() => fenvivik.GameBase.WindowManager.GetHeight() - boxHeight - 48;
+    private int GetTopPosition() => fenvivik.GameBase.Window.GetHeight() - boxHeight - 48;
 
-    private int GetOverlayWidth() => fenvivik.GameBase.WindowManager.GetWidth();
+    private int GetOverlayWidth() => fenvivik.GameBase.Window.GetWidth();
 
     private bool IsUnrestricted() => !IsLocked;
 

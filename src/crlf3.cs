@@ -209,8 +209,8 @@ internal partial class PlayerScreenBase : ContainerComponent
         }
 
         // The scroll area is 1.875 times the screen height when a results screen exists, minus 60.
-        panel = new SlidingPanel(new Microsoft.Xna.Framework.Rectangle(0, 0, GameBase.Display.GetWidth(), GameBase.Display.GetHeight()),
-                                              new Vector2(GameBase.Display.GetWidth(), GameBase.Display.GetHeight() * (resultsScreen != null ? 1.875f : 1) - 60),
+        panel = new SlidingPanel(new Microsoft.Xna.Framework.Rectangle(0, 0, GameBase.Window.GetWidth(), GameBase.Window.GetHeight()),
+                                              new Vector2(GameBase.Window.GetWidth(), GameBase.Window.GetHeight() * (resultsScreen != null ? 1.875f : 1) - 60),
                                               true, 60, MatrixElement.Overlay);
         HudSprites = panel.FrontBuffer;
 
@@ -255,7 +255,7 @@ internal partial class PlayerScreenBase : ContainerComponent
         Sprite background = new Sprite(GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Default, new Vector2(0, 0), 0.99f, true, Microsoft.Xna.Framework.Graphics.Color.Black, null);
 
         background.Opacity = 0.8f;
-        background.Size = new Vector2(GameBase.Display.GetWidth() * 1.6f, 96);
+        background.Size = new Vector2(GameBase.Window.GetWidth() * 1.6f, 96);
         background.PartOfLayout = true;
         HudSprites.Add(background);
 

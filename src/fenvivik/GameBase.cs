@@ -77,12 +77,6 @@ namespace fenvivik
         internal static GameWindow Form;
         internal static FenvivikGlControl GlControl;
         internal static WindowMetrics Window = new WindowMetrics(1024, 768);
-        internal static WindowMetrics WindowInfo => Window;
-        internal static WindowMetrics WindowManager => Window;
-        internal static WindowMetrics Display => Window;
-        internal static WindowMetrics Resolution => Window;
-        internal static WindowMetrics WindowSize => Window;
-        internal static WindowMetrics GameField => Window;
         internal static System.Drawing.Size GameSize => new System.Drawing.Size(Window.Width, Window.Height);
         internal static System.Drawing.Size ClientSize;
         internal static int ViewportOffsetY;
@@ -134,7 +128,6 @@ namespace fenvivik
         internal static BeatmapImportNew BeatmapImporter;
         internal static ProgressBarComponent ProgressBar;
         internal static readonly ScreenFlags ohx = new ScreenFlags();
-        internal static WindowMetrics oix => Window;
         internal static FadeOverlay oju => FadeOverlay.Open.Count > 0 ? FadeOverlay.Open[FadeOverlay.Open.Count - 1] : null;
         internal readonly HeldValues ohg = new HeldValues();
         internal readonly HeldValues ohh = new HeldValues();
