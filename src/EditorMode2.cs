@@ -1117,7 +1117,7 @@ internal sealed partial class EditorMode2
 
 	/// <summary>
 	/// Ctrl+Shift with a key opens a dialog: R rotate, S scale, D polygon, I samples, A AI Mod, G go to time,
-	/// C slider to stream, V volume, O editor options, E beatmap settings.
+	/// C slider to stream, V volume, O editor options, E beatmap settings, U beatmap submission.
 	/// </summary>
 	private bool OpenDialog(Keys key)
 	{
@@ -1153,6 +1153,9 @@ internal sealed partial class EditorMode2
 			return true;
 		case Keys.E:
 			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new SettingsForm(false, EditMode == EditStage.Compose)), true);
+			return true;
+		case Keys.U:
+			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new ImportForm(this, BeatmapManager.GetCurrent().beatmapSetId <= 0, BeatmapManager.GetCurrent().beatmapSetId > 0)), true);
 			return true;
 		}
 		return false;
