@@ -208,6 +208,8 @@ internal partial class PlayerScreenBase : ContainerComponent
             return;
         }
 
+        resultsScreen = new ResultsScreen(this);
+
         // The scroll area is 1.875 times the screen height when a results screen exists, minus 60.
         panel = new SlidingPanel(new Microsoft.Xna.Framework.Rectangle(0, 0, GameBase.Display.GetWidth(), GameBase.Display.GetHeight()),
                                               new Vector2(GameBase.Display.GetWidth(), GameBase.Display.GetHeight() * (resultsScreen != null ? 1.875f : 1) - 60),
