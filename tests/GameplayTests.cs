@@ -142,4 +142,13 @@ public class GameplayTests
         }
         Assert.Equal(expected, spinner.JudgeSpins().ToString());
     }
+
+    [Fact]
+    public void TaikoSpinnerLoadsWithItsSprites()
+    {
+        DifficultyRestoringPlayer manager = new DifficultyRestoringPlayer(true) { Beatmap = new Beatmap(), ActiveMods = fenvivik_common.Mods.None };
+        manager.UpdateVariables();
+        SpinnerObject spinner = manager.CreatePlayfield().CreateSpinner(1000, 3000, HitObjectSoundType.Normal, HitObjectItem.None, HitObjectItem.None, default, 100, string.Empty);
+        Assert.Contains(spinner.Decorations, d => d.Transformations.Count > 0);
+    }
 }
