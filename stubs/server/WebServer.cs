@@ -8,6 +8,7 @@
 //        -> the player's place among the beatmap's scores
 //   POST /web/fenvivik-error.php            JSON error report, printed and kept
 //   POST /<submission path>?s=&u=           a set package (zip), saved in the folder as <set id>.osz2 and listed
+//   GET  /<rank path><user>..<hash>          the user's place among the beatmap's scores (0: none), for the results screen
 //   GET  /web/thumb/<set id>                the set's first image
 using System;
 using System.Collections.Generic;
@@ -21,7 +22,7 @@ using System.Text;
 internal static class WebServer
 {
     // Paths the client builds from its hidden strings (StringTable.Lookup(id) is id.ToString("D32")).
-    static readonly string DownloadPath = "/" + 1402589154.ToString("D32"), SubmitPath = "/" + 1402588678.ToString("D32");
+    static readonly string DownloadPath = "/" + 1402589154.ToString("D32"), SubmitPath = "/" + 1402588678.ToString("D32"), RankPath = "/" + 1402504404.ToString("D32");
     const int PageSize = 100;
 
     internal sealed class Set
@@ -77,6 +78,14 @@ internal static class WebServer
                 errorReports.Add(Encoding.UTF8.GetString(body));
             Console.WriteLine("error report " + errorReports.Count + ": " + Encoding.UTF8.GetString(body));
             reply = "ok";
+        }
+        else if (path.StartsWith(RankPath))
+        {
+            // <user>, <password> and <beatmap hash> follow the three hidden parts of the address.
+            string rest = path.Substring(RankPath.Length), user = rest.Split(new[] { 1402504441.ToString("D32") }, StringSplitOptions.None)[0];
+            string hash = rest.Substring(rest.IndexOf(1402504431.ToString("D32")) + 32);
+            lock (scores)
+                reply = (scores.TryGetValue(hash, out var list) ? list.FindIndex(x => x[0] == user) + 1 : 0).ToString();
         }
         else if (path == SubmitPath && body != null)
             reply = Submit(body, int.TryParse(query["s"], out int setId) ? setId : 0, query["u"], "http://" + request.Url.Authority);
