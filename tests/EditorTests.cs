@@ -50,17 +50,23 @@ public class EditorTests
     }
 
     /// <summary>
-    /// Opens a dialog through the editor and acts on it once its OnShown has bound it to the editor.
+    /// Opens a dialog through the editor and acts on it a tick after its OnShown has bound it to the editor, so that
+    /// OnShown has finished recording its change.
     /// </summary>
     static T RunDialog<T>(EditorMode2 editor, string editorField, Action<T> act) where T : Form, new()
     {
-        T form = null;
+        T form = null, bound = null;
         Timer timer = new Timer { Interval = 50 };
         timer.Tick += (s, e) =>
         {
             foreach (Form open in Application.OpenForms)
                 if (open is T shown && Field<EditorMode2>(shown, editorField) != null)
                 {
+                    if (bound != shown)
+                    {
+                        bound = shown;
+                        return;
+                    }
                     timer.Stop();
                     act(shown);
                     return;
