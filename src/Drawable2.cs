@@ -78,20 +78,12 @@ internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
     /// <summary>
     /// Current time of the clock this drawable runs on.
     /// </summary>
-    internal int ClockTime
-    {
-        get
-        {
-            switch (Layer)
-            {
-                case Origin2.Audio:
-                case Origin2.Gameplay:
-                case Origin2.Repeat:
-                    return TimingHelper.CurrentTime;
-            }
-            return fenvivik.GameBase.Time;
-        }
-    }
+    internal int ClockTime => OnSongClock ? TimingHelper.CurrentTime : fenvivik.GameBase.Time;
+
+    /// <summary>
+    /// Whether this drawable runs on the song's clock, which goes back when the song seeks.
+    /// </summary>
+    internal bool OnSongClock => Layer == Origin2.Audio || Layer == Origin2.Gameplay || Layer == Origin2.Repeat;
 
     /// <summary>
     /// True once every transformation has ended with the drawable faded out, so a non-static

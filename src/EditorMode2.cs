@@ -782,7 +782,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			LoadBeatmap(EditStage.Timing);
 			return true;
 		case Keys.Space:
-			SetMusic(!TimingHelper.IsPlaying());
+			SetMusic(TimingHelper.IsPlaying());
 			return true;
 		case Keys.Escape:
 			ExitEditor(success: true);
@@ -856,17 +856,20 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 	}
 
-	internal void SetMusic(bool play)
+	/// <summary>
+	/// Pauses the song with true (an undo pauses it), plays it with false.
+	/// </summary>
+	internal void SetMusic(bool pause)
 	{
-		if (play)
-			TimingHelper.ifd();
-		else
+		if (pause)
 			TimingHelper.Pause();
+		else
+			TimingHelper.ifd();
 	}
 
 	internal void stopPlaying()
 	{
-		SetMusic(false);
+		SetMusic(true);
 	}
 
 	/// <summary>

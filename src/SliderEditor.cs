@@ -211,14 +211,9 @@ internal partial class SliderEditor : EditorToolBase
 	internal override bool __n6836d47ea7252bca03aebd9c() => IsDragging;
 
 	/// <summary>
-	/// Playfield position of the mouse: the field is 512 by 384, centred in the window.
+	/// Playfield position of the mouse, as gameplay input and gamefield sprites place it.
 	/// </summary>
-	internal static Vector2 MousePlayfieldPosition()
-	{
-		float ratio = GameBase.Window.Height / 480f;
-		Vector2 offset = new Vector2((GameBase.Window.GetWidth() - 512f * ratio) / 2f, (GameBase.Window.Height - 384f * ratio) / 2f);
-		return new Vector2((InputState.mousePosition.X - offset.X) / ratio, (InputState.mousePosition.Y - offset.Y) / ratio);
-	}
+	internal static Vector2 MousePlayfieldPosition() => InputState.gamefieldPosition;
 
 	internal HitObject2 ObjectAt(Vector2 position)
 	{

@@ -264,7 +264,8 @@ internal sealed partial class SpriteManager2 : IDisposable
     }
 
     /// <summary>
-    /// Runs the transformations of every item and drops expired ones, without drawing.
+    /// Runs the transformations of every item and drops expired ones, without drawing. Items on
+    /// the song's clock stay unless the manager is busy (played forward), as the editor seeks back.
     /// </summary>
     internal void PreProcess()
     {
@@ -273,7 +274,7 @@ internal sealed partial class SpriteManager2 : IDisposable
             for (int i = 0; i < Items.Count; i++)
             {
                 Items[i].Update();
-                if (Items[i].IsExpired)
+                if (Items[i].IsExpired && (IsBusy || !Items[i].OnSongClock))
                     Items.RemoveAt(i--);
             }
         }

@@ -116,6 +116,35 @@ public class EditorTests
         UndoRedo(editor, () => Objects(editor), moved, "1000@50,60;2000@300,300");
     }
 
+    /// <summary>
+    /// In the running editor a click places a circle under the mouse, an undo pauses the song, and a passed
+    /// object is still drawn after seeking back.
+    /// </summary>
+    [Fact]
+    public void ClickPlacesUnderTheMouseUndoPausesAndPassedObjectsStayAfterSeekingBack()
+    {
+        fenvivik.FenvivikModes mode = fenvivik.GameBase.Mode;
+        fenvivik.GameBase.Mode = fenvivik.FenvivikModes.Edit;
+        try
+        {
+            EditorMode2 editor = Open();
+            TimingHelper.Seek(2000);
+            InputState.ldq(fenvivik.GameBase.Window.FieldToScreen(new Vector2(300, 100)));
+            Assert.True(editor.ModeLayer.MouseDown());
+            Assert.True(Vector2.Distance(new Vector2(300, 100), editor.Tracker.HitObjects[2].BasePosition) < 0.01f);
+            editor.Tracker.Renderer.PreProcess();
+            TimingHelper.Seek(500);
+            Assert.Contains(((HitCircle)editor.Tracker.HitObjects[0]).NumberSprite, editor.Tracker.Renderer.Items);
+            TimingHelper.ifd();
+            editor.Undo();
+            Assert.False(TimingHelper.IsPlaying());
+        }
+        finally
+        {
+            fenvivik.GameBase.Mode = mode;
+        }
+    }
+
     [Fact]
     public void TimingPointUndoesAndRedoes()
     {
