@@ -48,6 +48,8 @@ internal partial class SliderObject : TimedHitObject
     internal HitCircle ComboInfo;
     private Vector2 endPosition;
     private Vector2 trackPosition;
+    private BodyTrack bodyTrack;
+    private static BatchRenderer bodyRenderer;
 
     /// <summary>
     /// Builds a slider. The control points always begin with the start position, and an empty or
@@ -492,11 +494,16 @@ internal partial class SliderObject : TimedHitObject
 
     /// <summary>
     /// The ball and follow circle show on the playfield from start to end, running the path and back on repeats;
-    /// both start with a clear tint (alpha 0), so they take full alpha here.
+    /// both start with a clear tint (alpha 0), so they take full alpha here. The body fades in with the head and out at the end.
     /// </summary>
     private void PlaceBall()
     {
         double pass = (double)(EndTime - StartTime) / SegmentCount, total = Math.Max(double.Epsilon, SegmentLengths[SegmentLengths.Count - 1]);
+        if (bodyTrack == null)
+            Decorations.Add(bodyTrack = new BodyTrack(this));
+        bodyTrack.Transformations.Clear();
+        bodyTrack.Transformations.Add(ComboInfo.NumberSprite.Transformations[0].Clone());
+        bodyTrack.Transformations.Add(new Transformation(TransformType.Fade, 1f, 0f, EndTime, EndTime + HitObjectManager.FadeInDuration / 2, EasingType.None));
         foreach (Sprite sprite in new Sprite[] { BodySprite, HeadSprite2 })
         {
             if (!Decorations.Contains(sprite))
@@ -515,6 +522,33 @@ internal partial class SliderObject : TimedHitObject
                     sprite.Transformations.Add(new Transformation(back ? s.End : s.Start, back ? s.Start : s.End, StartTime + (int)(pass * (r + from / total)), StartTime + (int)(pass * (r + to / total))));
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The body: the path in the slider's colour as wide as its circles, drawn in its place among the sprites (under the head).
+    /// </summary>
+    private sealed class BodyTrack : Sprite
+    {
+        private readonly SliderObject slider;
+
+        internal BodyTrack(SliderObject slider) : base(null, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, slider.Position, SpriteManager2.GetDepth(slider.StartTime + 1), false, Color.White, null)
+        {
+            this.slider = slider;
+        }
+
+        internal override void Draw(SpriteManager2 manager)
+        {
+            float alpha = Opacity * manager.Opacity * manager.Scale * (1f - manager.Alpha);
+            if (alpha <= 0f)
+                return;
+            if (bodyRenderer == null)
+                bodyRenderer = new BatchRenderer();
+            Vector2 offset = manager.ToScreenOffset();
+            slider.drawnSegments = slider.CurvePoints.ConvertAll(s => new PathSegment(FieldToScreen(s.Start) + offset, FieldToScreen(s.End) + offset));
+            manager.GetBatch().Draw();
+            Color c = slider.Colour;
+            bodyRenderer.DrawBatch(slider.drawnSegments, null, slider.Game.HitObjectRadius * 2f * GameBase.Window.GetRatio(), new Color(c.R, c.G, c.B, (byte)(alpha * c.A)));
         }
     }
 
