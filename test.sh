@@ -13,7 +13,10 @@ if [ $# -gt 0 ]; then
   exec mono "$runner" tests/bin/Debug/net48/fenvivik.Tests.dll -parallel none "$@"
 fi
 status=0
+# A class run that hangs (seen once: the runner spinning) is stopped after ten minutes and run once more.
 for class in $(sed -n 's/^public class \([A-Za-z0-9_]*\).*/\1/p' tests/*.cs); do
-  mono "$runner" tests/bin/Debug/net48/fenvivik.Tests.dll -parallel none -class "$class" || status=1
+  timeout 600 mono "$runner" tests/bin/Debug/net48/fenvivik.Tests.dll -parallel none -class "$class" && continue
+  [ $? -eq 124 ] && timeout 600 mono "$runner" tests/bin/Debug/net48/fenvivik.Tests.dll -parallel none -class "$class" && continue
+  status=1
 done
 exit $status
