@@ -158,7 +158,7 @@ internal sealed partial class BeatmapEntry
 
     private Sprite rowSprite(Microsoft.Xna.Framework.Vector2 position, Microsoft.Xna.Framework.Vector2 size, float depth, Microsoft.Xna.Framework.Graphics.Color colour)
     {
-        Sprite sprite = new Sprite(GameBase.WhitePixel, SpriteType.Standard, Anchor.TopLeft, Origin2.Game, position, depth, true, colour, null) { Size = size };
+        Sprite sprite = new Sprite(GameBase.WhitePixel, SpriteType.Standard, Anchor.TopLeft, Origin2.Game, position, depth, true, colour, null) { Size = size, Scale = 1.6f };
         Sprites.Add(sprite);
         return sprite;
     }

@@ -100,13 +100,19 @@ public class OnlineWebTests
     }
 
     [Fact]
-    public void DownloadGoesFromDownloadingToCompletedIntoTheSongsFolder()
+    public void ClickedEntryIsStartedByTheDownloadOverlayAndLandsInTheSongsFolder()
     {
         using (WebStandIn server = new WebStandIn())
         {
             BeatmapManager.currentFolder = Path.Combine(server.Folder, "Songs");
-            FileDownloader download = new FileDownloader(Assert.Single(server.Search("blue")), false);
-            download.Start();
+            BeatmapEntry entry = Assert.Single(server.Search("blue"));
+            entry.Layout(Microsoft.Xna.Framework.Vector2.Zero);
+            entry.Sprites[0].Click();
+            FileDownloader download = Assert.Single(OnlineLobbyOverlay.downloads);
+            Assert.Equal(DownloadStatus.Waiting, download.Parent);
+            OnlineLobbyOverlay overlay = new OnlineLobbyOverlay(null);
+            overlay.Initialize();
+            overlay.Update();
             Assert.Equal(DownloadStatus.Downloading, download.Parent);
             Assert.True(server.WaitFor("download", 10000));
             WebStandIn.Pump(() => download.Parent == DownloadStatus.Completed);

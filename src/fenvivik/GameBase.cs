@@ -127,6 +127,7 @@ namespace fenvivik
         internal static ModeButtonsOverlay ModeButtons;
         internal static BeatmapImportNew BeatmapImporter;
         internal static ProgressBarComponent ProgressBar;
+        internal static OnlineLobbyOverlay DownloadOverlay;
         internal static readonly ScreenFlags ohx = new ScreenFlags();
         internal static FadeOverlay oju => FadeOverlay.Open.Count > 0 ? FadeOverlay.Open[FadeOverlay.Open.Count - 1] : null;
         internal readonly HeldValues ohg = new HeldValues();
@@ -190,6 +191,7 @@ namespace fenvivik
             Components.Add(new SidebarOverlay(this));
             InputState.activeTextInput = new EmptyTextSprite(12, Microsoft.Xna.Framework.Vector2.Zero, 0f);
             Components.Add(new PlayfieldState(this));
+            Components.Add(DownloadOverlay = new OnlineLobbyOverlay(this));
             BeatmapImporter = new BeatmapImportNew();
             BeatmapImportNew.ImportStartFile(startArg);
             base.Run();
@@ -288,6 +290,7 @@ namespace fenvivik
             (InactiveMode as DrawableGameComponent)?.Draw();
             base.Draw();
             ProgressBarComponent.Draw();
+            DownloadOverlay?.Draw();
             BeatmapImporter?.DrawContainer();
             FadeOverlay.DrawAll();
             NotificationHub.Draw();
