@@ -72,6 +72,7 @@ internal partial class Player : ContainerComponent
     private ScoreDisplay scoreDisplay;
     private DigitSprite comboDisplay;
     private ScoreCounterView healthBar;
+    private KeyCounterOverlay keyCounter;
 
     internal static PlayModes GetCurrentMode()
     {
@@ -111,6 +112,9 @@ internal partial class Player : ContainerComponent
         comboDisplay = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontScore, SkinResources.DefaultSkin.FontScoreOverlap, SpriteType.Default, Anchor.BottomLeft, Origin2.Game, new Vector2(4f, 476f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         spriteManagerScore.Add(comboDisplay);
         healthBar = new ScoreCounterView(spriteManagerHealth);
+        // The key counters follow the standard mode's buttons, when the setting shows them.
+        if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)
+            keyCounter = new KeyCounterOverlay();
         Load();
         base.Initialize();
     }
@@ -253,6 +257,7 @@ internal partial class Player : ContainerComponent
         {
             int now = TimingHelper.CurrentTime;
             PollInput();
+            keyCounter?.Update();
             objectManager.UpdateHitObjects(OnJudged);
             // A slow drain between objects keeps health meaningful on long maps.
             Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005 * HealthRate);
@@ -369,6 +374,7 @@ internal partial class Player : ContainerComponent
             UiSpriteManager.Draw();
         spriteManagerHealth?.Draw();
         spriteManagerScore?.Draw();
+        keyCounter?.Draw();
     }
 
     protected override void Dispose(bool disposing)
@@ -379,6 +385,7 @@ internal partial class Player : ContainerComponent
             playfield.Dispose();
         if (objectManager != null)
             objectManager.Dispose();
+        keyCounter?.Dispose();
         if (Current == this)
             Current = null;
         base.Dispose(disposing);
