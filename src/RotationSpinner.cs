@@ -130,7 +130,8 @@ internal partial class RotationSpinner : SpinnerObject
         Background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402502909), fenvivik.Graphics.Skinning.SkinSource.All, null), SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Position, SpriteManager2.GetDepth(StartTime), false, Microsoft.Xna.Framework.Graphics.Color.White, null);
         Background.Scale = 3f;
         Decorations.Add(Background);
-        Arrow = new Sprite(TextureLoader.Load(StringTable.Lookup(1402502909), fenvivik.Graphics.Skinning.SkinSource.All, null), SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Position, SpriteManager2.GetDepth(StartTime), false, Microsoft.Xna.Framework.Graphics.Color.White, null);
+        // No line names the arrow's art, so it is a blank placeholder that carries the spinner's fades.
+        Arrow = new Sprite(null, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Position, SpriteManager2.GetDepth(StartTime), false, Microsoft.Xna.Framework.Graphics.Color.White, null);
         Decorations.Add(Arrow);
         Track = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontHitCircle, SkinResources.DefaultSkin.FontHitCircleOverlap, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, Position + new Vector2(0f, 120f), SpriteManager2.GetDepth(StartTime - 1), false, Microsoft.Xna.Framework.Graphics.Color.White);
         Decorations.Add(Track);

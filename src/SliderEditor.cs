@@ -210,11 +210,6 @@ internal partial class SliderEditor : EditorToolBase
 
 	internal override bool __n6836d47ea7252bca03aebd9c() => IsDragging;
 
-	/// <summary>
-	/// Playfield position of the mouse, as gameplay input and gamefield sprites place it.
-	/// </summary>
-	internal static Vector2 MousePlayfieldPosition() => InputState.gamefieldPosition;
-
 	internal HitObject2 ObjectAt(Vector2 position)
 	{
 		return Timeline.HitObjects.FindLast(h => Vector2.Distance(h.BasePosition, position) <= HitObjectManager.CircleSize / 2f && System.Math.Abs(h.StartTime - TimingHelper.CurrentTime) < 1000);
@@ -227,7 +222,7 @@ internal partial class SliderEditor : EditorToolBase
 	{
 		if (!IsRunning)
 			return false;
-		Vector2 position = MousePlayfieldPosition();
+		Vector2 position = InputState.gamefieldPosition;
 		HitObject2 hit = ObjectAt(position);
 		if (hit != null)
 		{
@@ -251,7 +246,7 @@ internal partial class SliderEditor : EditorToolBase
 		if (!IsDragging)
 			return false;
 		IsDragging = false;
-		MoveSelection(MousePlayfieldPosition() - DragOrigin, false);
+		MoveSelection(InputState.gamefieldPosition - DragOrigin, false);
 		Editor.ChangeHistory.CommitChange(false, false);
 		return true;
 	}
