@@ -202,6 +202,51 @@ public class InputConfigTests : IDisposable
         }
     }
 
+    // J9: Backspace that empties the hidden typing box returns (a box too narrow for Mono's caret scrolling loops for ever).
+    [Fact]
+    public void BackspaceThatEmptiesTheTypingBoxReturns()
+    {
+        using (Form form = new Form())
+        {
+            fenvivik.Input.ImeTextBox box = new fenvivik.Input.ImeTextBox();
+            form.Controls.Add(box);
+            form.Show();
+            box.Focus();
+            box.Text = "b";
+            box.SelectionStart = 1;
+            object[] key = { Message.Create(box.Handle, 0x102, (IntPtr)8, IntPtr.Zero) };
+            System.Reflection.MethodInfo windowProcedure = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            System.Threading.Thread typing = new System.Threading.Thread(() => windowProcedure.Invoke(box, key)) { IsBackground = true };
+            typing.Start();
+            Assert.True(typing.Join(10000));
+            Assert.Equal(string.Empty, box.Text);
+        }
+    }
+
+    // J9: a click on the game, which gives its control the window's keyboard, leaves the typing with the focused text box.
+    [Fact]
+    public void ClickOnTheGameLeavesTheKeyboardWithTheFocusedTextBox()
+    {
+        fenvivik.Framework.GameWindow window = new fenvivik.Framework.GameWindow(new fenvivik.Framework.GLControl.GLControl(OpenTK.Graphics.GraphicsMode.Default, 2, 0, OpenTK.Graphics.GraphicsContextFlags.Default));
+        fenvivik.Input.TextInputControl input = new fenvivik.Input.TextInputControl(null);
+        fenvivik.GameBase.Form = window;
+        try
+        {
+            window.Show();
+            input.Focus();
+            window.GlControl.Focus();
+            for (int i = 0; i < 10; i++)
+                Application.DoEvents();
+            Assert.True(input.InnerTextBox.Focused);
+        }
+        finally
+        {
+            input.Dispose();
+            fenvivik.GameBase.Form = null;
+            window.Dispose();
+        }
+    }
+
     [Fact]
     public void WindowModifierKeysMapToTheLeftKeys()
     {

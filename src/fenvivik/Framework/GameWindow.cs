@@ -19,6 +19,8 @@ namespace fenvivik.Framework
             glControl.MouseDown += (s, e) => OnMouseDown(e);
             glControl.MouseUp += (s, e) => OnMouseUp(e);
             glControl.MouseWheel += (s, e) => OnMouseWheel(e);
+            // A click gives the control the keyboard; a game text box that has the focus takes it back.
+            glControl.GotFocus += (s, e) => BeginInvoke(new MethodInvoker(() => global::InputState.focusedTextInput?.Focus()));
         }
     }
 }

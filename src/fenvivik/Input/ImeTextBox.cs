@@ -13,8 +13,10 @@ namespace fenvivik.Input
         {
             TabStop = false;
             BorderStyle = BorderStyle.None;
-            Size = new Size(1, 1);
-            Location = new Point(-100, -100);
+            // Mono's text box scrolls its caret in steps of a third of its width, so it needs a width that
+            // divides into steps (1 pixel loops for ever); placed left of the window, it stays out of sight.
+            Size = new Size(100, 20);
+            Location = new Point(-200, -100);
         }
 
         /// <summary>
