@@ -255,6 +255,12 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
 
         backgroundLayer.Draw();
 
+        // A row with an open list (it stops clipping, LabelledDropdown) draws last, over the rows under
+        // it, so that its items and not those rows take the clicks.
+        SpriteManager2 openRow = mainPanel.Children.Find(row => !row.ClampToBounds);
+        if (openRow != null && mainPanel.Children.Remove(openRow))
+            mainPanel.Children.Add(openRow);
+
         mainPanel.Draw();
 
         sidePanel.Draw();
