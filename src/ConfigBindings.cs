@@ -97,13 +97,13 @@ internal static partial class ConfigBindings
     internal static BindableBool EnableTouchpadScroll;
     internal static BindableBool EnableDownloadNotifications;
     internal static BindableBool EnableQuickRetry;
-    internal static BindableDouble MasterVolume;
+    internal static BindableInt MasterVolume;
     internal static BindableBool EnableMusicDucking;
     internal static BindableBool EnableSubtitles;
     internal static BindableBool EnableReplayPlayback;
     internal static BindableBool EnableRawInput;
-    internal static BindableDouble MusicVolume;
-    internal static BindableDouble EffectsVolume;
+    internal static BindableInt MusicVolume;
+    internal static BindableInt EffectsVolume;
     internal static BindableDouble BackgroundDim;
     internal static BindableDouble CursorScale;
     internal static Bindable<String> UserName;
@@ -254,7 +254,7 @@ internal static partial class ConfigBindings
         [nameof(EnableMusicPreview)] = true, [nameof(EnableStoryboards)] = true, [nameof(EnableVideo)] = true,
         [nameof(EnableMenuMusic)] = true, [nameof(EnableSoundEffects)] = true, [nameof(EnableUpdateChecks)] = true,
         [nameof(EnableCustomCursor)] = true, [nameof(EnableTooltips)] = true, [nameof(EnableMouseWheel)] = true,
-        [nameof(MasterVolume)] = 80d, [nameof(MusicVolume)] = 80d, [nameof(EffectsVolume)] = 80d,
+        [nameof(MasterVolume)] = 80, [nameof(MusicVolume)] = 80, [nameof(EffectsVolume)] = 80,
         [nameof(ScreenOffsetX)] = 1, [nameof(BackgroundDim)] = 30d, [nameof(CursorScale)] = 1d, [nameof(CursorSizeFactor)] = 1d,
         [nameof(ZoomLevel)] = 1d, [nameof(HudOpacity)] = 1d, [nameof(ParallaxStrength)] = 1d,
         [nameof(LastPlayedPage)] = 1024, [nameof(CacheSizeMb)] = 768, [nameof(ScrollSpeed)] = 1920, [nameof(ThreadCount)] = 1080,
@@ -285,6 +285,7 @@ internal static partial class ConfigBindings
         }
         // A percentage; the polygon dialog also scales its distance bar by this limit.
         BackgroundDim.MaxLimit = 100;
+        MasterVolume.MaxLimit = MusicVolume.MaxLimit = EffectsVolume.MaxLimit = 100;
 
         // Loading again (the game start reloads) reads the file afresh, so nothing is kept pending twice.
         PendingSettings.Clear();
@@ -303,6 +304,7 @@ internal static partial class ConfigBindings
 
         foreach (object b in Registry.Values)
             Watch(b);
+        TimingHelper.WatchVolumes();
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
 
     /// <summary>
     /// The key press handler is registered both as a key state filter and as an input handler;
-    /// Dispose removes only the filter.
+    /// Dispose removes the filter and both handlers.
     /// </summary>
     public override void Initialize()
     {
@@ -90,6 +90,8 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     protected override void Dispose(bool disposing)
     {
         KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(fav));
+        InputState.UnregisterHandler(new fenvivik.Input.InputHandlerDelegate(fav));
+        InputState.UnregisterHandler(new fenvivik.Input.InputHandlerDelegate(faw));
         spriteManager.Dispose();
         base.Dispose(disposing);
     }

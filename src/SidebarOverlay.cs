@@ -497,7 +497,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
                 continue;
             if (b is fenvivik.Helpers.BindableBool toggle)
                 toggles.Add(new ToggleOption(name, string.Empty, toggle, OnOptionChanged));
-            else if (b is fenvivik.Helpers.BindableInt number)
+            else if (b is fenvivik.Helpers.BindableInt number && number.MaxLimit == double.MaxValue)
             {
                 optionNodes.Add(new BindableSliderRow(name, number));
                 if (b == ConfigBindings.PreviewDelayMs)

@@ -25,9 +25,9 @@ internal static class TimingHelper
     internal static HitObjectItem CurrentSampleSet;
     internal static BindableInt Volume = new BindableInt(100);
     internal static BindableInt HitsoundEditVolume = new BindableInt(100);
-    internal static BindableInt MusicVolume = new BindableInt(80);
-    internal static BindableInt MasterVolume = new BindableInt(80);
-    internal static BindableInt EffectsVolume = new BindableInt(80);
+    internal static BindableInt MusicVolume => ConfigBindings.MusicVolume;
+    internal static BindableInt MasterVolume => ConfigBindings.MasterVolume;
+    internal static BindableInt EffectsVolume => ConfigBindings.EffectsVolume;
     internal static bool IsSuspended;
     internal static int ActiveBeatmapIndex;
     internal static int BeatmapOpenedIndex;
@@ -39,8 +39,15 @@ internal static class TimingHelper
     static TimingHelper()
     {
         Volume.ValueChanged += (s, e) => ApplyVolume();
+    }
+
+    /// <summary>Applies the saved volume settings as the config loads them, and each change to them.</summary>
+    internal static void WatchVolumes()
+    {
         MusicVolume.ValueChanged += (s, e) => ApplyVolume();
         MasterVolume.ValueChanged += (s, e) => Bass.BASS_SetVolume(MasterVolume.Value / 100f);
+        Bass.BASS_SetVolume(MasterVolume.Value / 100f);
+        ApplyVolume();
     }
 
     #region Track

@@ -174,6 +174,22 @@ public class EngineTests
         }
     }
 
+    // J11: the offset wizard takes no more taps once it is left.
+    [Fact]
+    public void OffsetWizardStopsTakingTapsOnceLeft()
+    {
+        lock (gameLock)
+        {
+            ResultsScreen2 wizard = new ResultsScreen2(Game());
+            wizard.Initialize();
+            wizard.Dispose();
+            typeof(ResultsScreen2).GetField("beatLength", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(wizard, 250d);
+            InputState.ldm(GameState.Click);
+            InputState.ldm(GameState.KeyPress);
+            Assert.False((bool)typeof(ResultsScreen2).GetField("waitingForRelease", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(wizard));
+        }
+    }
+
     [Fact]
     public void NowPlayingBarFadesInWhenToggled()
     {

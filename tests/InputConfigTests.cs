@@ -104,6 +104,17 @@ public class InputConfigTests : IDisposable
         Assert.Contains("EnableFpsCounter = " + (ConfigBindings.EnableFpsCounter.Value ? "1" : "0"), ConfigLines());
     }
 
+    // J8: the volume control's values are the saved settings, applied to the audio and read back by the next load.
+    [Fact]
+    public void VolumeIsOneSavedSettingAppliedToTheAudio()
+    {
+        TimingHelper.MasterVolume.Value = 85;
+        Assert.Contains("MasterVolume = 85", ConfigLines());
+        ConfigBindings.Load();
+        Assert.Equal(85, ConfigBindings.MasterVolume.Value);
+        Assert.Equal(0.85f, Un4seen.Bass.Bass.BASS_GetVolume(), 3);
+    }
+
     // J10: an image in the chosen skin's folder is loaded in place of the placeholder.
     [Fact]
     public void ChosenSkinImageReplacesThePlaceholder()
@@ -250,14 +261,14 @@ public class InputConfigTests : IDisposable
     [Fact]
     public void UnknownSettingsAreKeptOnceThroughReloadsAndSaves()
     {
-        File.WriteAllText(Path.Combine(folder, "fenvivik.cfg"), "# comment\nSomethingLater = 3\nMasterVolume = 12.5\nno equals sign\n");
+        File.WriteAllText(Path.Combine(folder, "fenvivik.cfg"), "# comment\nSomethingLater = 3\nBackgroundDim = 12.5\nno equals sign\n");
         ConfigBindings.Load();
         ConfigBindings.Load();
-        Assert.Equal(12.5, ConfigBindings.MasterVolume.Value);
+        Assert.Equal(12.5, ConfigBindings.BackgroundDim.Value);
         ConfigBindings.Save();
         string[] lines = ConfigLines();
         Assert.Single(lines, "SomethingLater = 3");
-        Assert.Contains("MasterVolume = 12.5", lines);
+        Assert.Contains("BackgroundDim = 12.5", lines);
         ConfigBindings.Register("SomethingLater", new BindableInt(0));
         Assert.Equal(3, ((BindableInt)ConfigBindings.Registry["SomethingLater"]).Value);
         ConfigBindings.Save();

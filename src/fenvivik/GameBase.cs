@@ -227,6 +227,8 @@ namespace fenvivik
             DrawLastHz = ElapsedMilliseconds;
             Time = (int)now;
             IdleTime += (int)ElapsedMilliseconds;
+            // The frame's visual-only steps (level-driven visualizers, the editor's readouts) run while the window shows it.
+            ogp = !IsMinimized;
 
             Update();
             // A change to Exit closes the window during the update; nothing is left to draw on.
