@@ -47,4 +47,26 @@ internal sealed partial class ComboTickPool : ComponentHost
             markers[i].Velocity = new Vector2(0f, height - thresholds[i + 1]);
         }
     }
+
+    /// <summary>
+    /// Puts the last frame's time in the graph's next column, a bar as high as the threshold lines are for
+    /// that time, coloured by the thresholds it reaches, and draws the graph.
+    /// </summary>
+    internal void Draw()
+    {
+        samples[sampleIndex] = (byte)System.Math.Min(255, System.Math.Max(0, profiler.LastFrameMs));
+        if (activeSprites.Count <= sampleIndex)
+        {
+            activeSprites.Add(new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.TopLeft, Anchor.BottomLeft, Origin2.Audio, origin, 0.99f, true, Color.White, null));
+            host.Add(activeSprites[sampleIndex]);
+        }
+        Sprite bar = activeSprites[sampleIndex];
+        int ms = samples[sampleIndex];
+        // Positions are in field units and sizes in pixels, as for the threshold lines.
+        bar.Velocity = new Vector2(sampleIndex / fenvivik.GameBase.Window.GetRatio(), fenvivik.GameBase.Window.GetHeight());
+        bar.Size = new Vector2(1f, ms * fenvivik.GameBase.Window.GetRatio());
+        bar.Tint = colours[ms < thresholds[1] ? 0 : ms < thresholds[2] ? 1 : 2];
+        sampleIndex = (sampleIndex + 1) % samples.Length;
+        host.Draw();
+    }
 }

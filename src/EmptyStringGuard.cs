@@ -393,6 +393,8 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 			beatmap.LoadFromFile();
 		SetSourceBeatmap(beatmap, mods);
 		SetupSliders(false, false);
+		// The skin's combo colours; its unset slots are transparent black.
+		ComboColours = SkinResources.ComboColors.Where(c => c.A > 0).ToList();
 	}
 
 	/// <summary>
@@ -470,6 +472,8 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 		HitObjects.Sort();
 		for (int i = 0; i < HitObjects.Count; i++)
 			HitObjects[i].Index = i;
+		if (Beatmap.GetPlayMode() == PlayModes.Fenvivik)
+			UpdateCombos(false);
 	}
 
 	/// <summary>

@@ -416,6 +416,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
     /// </summary>
     internal static void GetSkinData(CollapsibleSection dropdown)
     {
+        dropdown.Add(GeneralHelper.FormatEnum(nameof(SkinResources.DefaultSkin)), string.Empty);
         foreach (string name in SkinResources.GetSkinNames())
             dropdown.Add(name, name);
         dropdown.SetSelected(ConfigBindings.SelectedSkinName.Value, true);

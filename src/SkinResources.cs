@@ -42,6 +42,7 @@ internal static class SkinResources
         new Color(0, 0, 0, 0),
         new Color(0, 0, 0, 0)
     };
+    private static readonly Color[] defaultComboColors = (Color[])ComboColors.Clone();
 
     private static List<pTexture> loadedTextures = new List<pTexture>();
 
@@ -112,8 +113,7 @@ internal static class SkinResources
         for (int i = 0; i < ComboColors.Length; i++)
         {
             Color c;
-            if (skin.Colours.TryGetValue("Combo" + (i + 1), out c))
-                ComboColors[i] = c;
+            ComboColors[i] = skin.Colours.TryGetValue("Combo" + (i + 1), out c) ? c : defaultComboColors[i];
         }
         TextureLoader.Reload(false);
         onSkinLoaded?.Invoke();

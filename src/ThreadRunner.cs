@@ -33,6 +33,8 @@ internal sealed class ThreadRunner
 
     internal System.Threading.Thread Thread => thread;
 
+    internal string Name => name;
+
     internal FrameProfiler Timings() => profiler;
 
     internal FrameProfiler GetStatistics() => profiler;

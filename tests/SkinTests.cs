@@ -63,4 +63,30 @@ public class SkinTests
             Directory.Delete(folder, true);
         }
     }
+
+    // J10/J14: the chosen skin's combo colours colour the combos in play; the default skin's come back with it.
+    [Fact]
+    public void SkinComboColoursColourTheCombos()
+    {
+        string folder = Path.Combine(SkinResources.SkinsRoot, "ComboSkinFolder");
+        Directory.CreateDirectory(folder);
+        try
+        {
+            File.WriteAllLines(Path.Combine(folder, "skin.ini"), new[] { "[Colours]", Line("Combo1", "10,20,30"), Line("Combo2", "40,50,60") });
+            SkinResources.LoadSkin("ComboSkinFolder");
+            HitObjectWrapper manager = new HitObjectWrapper(false);
+            manager.SetBeatmap(new fenvivik.GameplayElements.Beatmaps.Beatmap { isParsed = true }, fenvivik_common.Mods.None);
+            HitCircle first = new HitCircle(manager, Microsoft.Xna.Framework.Vector2.Zero, 0, true), second = new HitCircle(manager, Microsoft.Xna.Framework.Vector2.Zero, 500, true);
+            manager.HitObjects.AddRange(new[] { first, second });
+            manager.UpdateCombos(false);
+            Assert.Equal(new Color(10, 20, 30), first.Colour);
+            Assert.Equal(new Color(40, 50, 60), second.Colour);
+        }
+        finally
+        {
+            SkinResources.LoadSkin(null);
+            Directory.Delete(folder, true);
+        }
+        Assert.Equal(new Color(255, 192, 0), SkinResources.ComboColors[0]);
+    }
 }

@@ -135,6 +135,8 @@ namespace fenvivik
         internal static readonly RankingDisplay OnlineRanking = new RankingDisplay();
         internal static readonly StrainTracker StrainCalculator = new StrainTracker();
         internal static readonly AudioClockSource AudioClock = new AudioClockSource();
+        private static ComboBanner fpsDisplay;
+        private static ComboTickPool frameGraph;
 
         /// <summary>
         /// Readies what is used before the window exists; the flags ask for a run without a window
@@ -230,12 +232,18 @@ namespace fenvivik
             // The frame's visual-only steps (level-driven visualizers, the editor's readouts) run while the window shows it.
             ogp = !IsMinimized;
 
+            // The loop's runner times its stages; the frame readouts show them.
+            FrameProfiler timings = ErrorLog.Current()?.Timings();
+            timings?.Begin(LoopStage.Update);
             Update();
+            timings?.End(LoopStage.Update);
             // A change to Exit closes the window during the update; nothing is left to draw on.
             if (exitRequested)
                 return;
+            timings?.Begin(LoopStage.Draw);
             Draw();
             GlControl.SwapBuffers();
+            timings?.End(LoopStage.Draw);
 
             // Sleeps out the rest of the frame that the frame-rate setting allows.
             int cap = FrameCap();
@@ -299,6 +307,11 @@ namespace fenvivik
             OverlaySpriteManager.Draw();
             ogu.Draw();
             PlayfieldState.DrawScrollers();
+            ThreadRunner runner = ErrorLog.Current();
+            if (ConfigBindings.EnableFpsCounter && runner != null)
+                (fpsDisplay ?? (fpsDisplay = new ComboBanner(runner.Timings(), runner.Name))).Draw();
+            if (ConfigBindings.DebugShowFrameGraph && runner != null)
+                (frameGraph ?? (frameGraph = new ComboTickPool(runner.Timings()))).Draw();
             FenvivikGlControl.Texture2dShader.Unbind();
         }
 
