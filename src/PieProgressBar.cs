@@ -25,4 +25,12 @@ internal sealed class PieProgressBar : ProgressBar2
         arc.Center = new Vector2(GameBase.Window.WidthScaled / GameBase.Window.GetRatio() - position.X, position.Y);
         arc.Thickness = 10;
     }
+
+    internal override void SetProgress(float progress)
+    {
+        arc.Colour = new Color(255, 255, 255, 160);
+        arc.Fraction = System.Math.Min(1f, System.Math.Max(0f, progress));
+    }
+
+    internal override void Draw() => arc.Draw();
 }

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using fenvivik;
+using fenvivik.GameModes.Play.Components;
 using fenvivik.GameplayElements.HitObjects;
 using fenvivik_common;
 
@@ -73,6 +74,7 @@ internal partial class Player : ContainerComponent
     private DigitSprite comboDisplay;
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
+    private ProgressBar2 progressBar;
 
     internal static PlayModes GetCurrentMode()
     {
@@ -112,6 +114,9 @@ internal partial class Player : ContainerComponent
         comboDisplay = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontScore, SkinResources.DefaultSkin.FontScoreOverlap, SpriteType.Default, Anchor.BottomLeft, Origin2.Game, new Vector2(4f, 476f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
         spriteManagerScore.Add(comboDisplay);
         healthBar = new ScoreCounterView(spriteManagerHealth);
+        // The song's progress in the style the setting picks: a pie beside the accuracy, or a bar.
+        ProgressBarTypes progressStyle = ConfigBindings.ProgressBarStyle.Value;
+        progressBar = progressStyle == ProgressBarTypes.Off ? null : progressStyle == ProgressBarTypes.Pie ? new PieProgressBar(spriteManagerScore, scoreDisplay.AccuracyPosition) : new ProgressBar2(spriteManagerScore, progressStyle);
         // The key counters follow the standard mode's buttons, when the setting shows them.
         if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)
             keyCounter = new KeyCounterOverlay();
@@ -301,6 +306,7 @@ internal partial class Player : ContainerComponent
         comboDisplay.SetText(CurrentScore.CurrentCombo > 0 ? CurrentScore.CurrentCombo + "x" : string.Empty);
         healthBar.Elapsed = Health / MaxHealth;
         healthBar.UpdateLayout();
+        progressBar?.SetProgress((float)TimingHelper.CurrentTime / Math.Max(1, TimingHelper.GetLength()));
     }
 
     /// <summary>
@@ -375,6 +381,7 @@ internal partial class Player : ContainerComponent
         spriteManagerHealth?.Draw();
         spriteManagerScore?.Draw();
         keyCounter?.Draw();
+        progressBar?.Draw();
     }
 
     protected override void Dispose(bool disposing)

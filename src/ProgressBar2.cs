@@ -63,4 +63,19 @@ internal class ProgressBar2 : IDisposable
     public virtual void Dispose()
     {
     }
+
+    /// <summary>
+    /// The fill grows across the bar with the fraction done, 0 to 1.
+    /// </summary>
+    internal virtual void SetProgress(float progress)
+    {
+        fill.Size = new Vector2(barLength * Math.Min(1f, Math.Max(0f, progress)), 3f);
+    }
+
+    /// <summary>
+    /// Drawn with the sprite manager it was given; a shape drawn on its own draws here.
+    /// </summary>
+    internal virtual void Draw()
+    {
+    }
 }
