@@ -116,6 +116,9 @@ internal partial class Player : ContainerComponent
         healthBar = new ScoreCounterView(spriteManagerHealth);
         // The song's progress in the style the setting picks: a pie beside the accuracy, or a bar.
         ProgressBarTypes progressStyle = ConfigBindings.ProgressBarStyle.Value;
+        // Black borders around the playfield, behind the objects and the HUD, when the setting asks for them.
+        if (ConfigBindings.EnableLetterboxing)
+            BackgroundSpriteManager.Add<Sprite>(new LetterboxBorders(nameof(ConfigBindings.EnableLetterboxing), 0, new fenvivik.Graphics.Primitives.RectangleF(GameBase.Window.GetXOffset() + 64f, 56f, 512f, 384f)).Borders);
         progressBar = progressStyle == ProgressBarTypes.Off ? null : progressStyle == ProgressBarTypes.Pie ? new PieProgressBar(spriteManagerScore, scoreDisplay.AccuracyPosition) : new ProgressBar2(spriteManagerScore, progressStyle);
         // The key counters follow the standard mode's buttons, when the setting shows them.
         if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)

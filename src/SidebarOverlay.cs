@@ -483,10 +483,15 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
     /// </summary>
     private void InitializeOptions()
     {
+        optionNodes.Add(new IconRow());
         optionNodes.Add(titleLabel = new LocalisedLabel(FenvivikString.SelectOptions_Title));
         optionNodes.Add(statusEntry = new MenuEntry(CommonUpdater.GetStatusString(true)));
+        // Where the settings are saved and the game keeps its files, and where the skin folders go.
+        optionNodes.Add(SettingsDialog = new InfoDialog(GeneralHelper.FormatEnum(nameof(ConfigBindings.ConfigFilename)), new[] { System.IO.Path.GetFullPath(ConfigBindings.ConfigFilename) }));
+        optionNodes.Add(new LabelSprite(AppDomain.CurrentDomain.BaseDirectory));
         optionNodes.Add(firstDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.SelectedSkinName)), null, ConfigBindings.SelectedSkinName, OnOptionChanged));
         GetSkinData(firstDropdown.dropdown);
+        optionNodes.Add(SkinDialog = new InfoDialog(GeneralHelper.FormatEnum(nameof(SkinResources.SkinsRoot)), new[] { System.IO.Path.GetFullPath(SkinResources.SkinsRoot) }));
         optionNodes.Add(secondDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.ReleaseChannel)), ValidReleaseStreams(), ConfigBindings.ReleaseChannel, OnOptionChanged));
         optionNodes.Add(thirdDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.FrameSyncMode)), ValidFrameSync(), ConfigBindings.FrameSyncMode, OnOptionChanged));
         List<DisposableNode> toggles = new List<DisposableNode>();
