@@ -362,6 +362,14 @@ internal sealed partial class MultiplayerMode : Player
     }
 
     /// <summary>
+    /// A failed player plays on to the end; the server hears of the fail at once.
+    /// </summary>
+    internal override void OnFailed()
+    {
+        BanchoSession.Queue(new Request(RequestType.Client_MatchFailed));
+    }
+
+    /// <summary>
     /// Quitting mid-match: the server hears the player gave up.
     /// </summary>
     private void HandleLeave()

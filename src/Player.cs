@@ -115,6 +115,7 @@ internal partial class Player : ContainerComponent
         // The key counters follow the standard mode's buttons, when the setting shows them.
         if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)
             keyCounter = new KeyCounterOverlay();
+        KeyboardHandler.AddFilter(OnKeyPressed);
         Load();
         base.Initialize();
     }
@@ -263,14 +264,13 @@ internal partial class Player : ContainerComponent
             Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005 * HealthRate);
             lastUpdateTime = now;
             UpdateHud();
-            if (Health <= 0 && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)
+            if (Health <= 0 && !isFailed && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)
             {
                 isFailed = true;
-                Finish(false);
-                Close();
+                OnFailed();
             }
             else if (objectManager.IsFinished())
-                Finish(true);
+                Finish(!isFailed);
         }
         base.Update();
     }
@@ -290,6 +290,49 @@ internal partial class Player : ContainerComponent
                 CurrentScore.Submit();
             GameBase.ChangeMode(FenvivikModes.Rank, false);
         }
+    }
+
+    /// <summary>
+    /// Empty health ends a solo play unpassed, with the music stopped and the menu to retry or leave.
+    /// </summary>
+    internal virtual void OnFailed()
+    {
+        Finish(false);
+        TimingHelper.Pause();
+        ShowMenu();
+    }
+
+    /// <summary>
+    /// The pause key pauses a play in progress behind the menu.
+    /// </summary>
+    internal bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key != KeyBindings.nwt(InputAction.Pause) || !IsInProgress())
+            return false;
+        TogglePause();
+        ShowMenu();
+        return true;
+    }
+
+    /// <summary>
+    /// The pause or fail menu: its first button resumes (retries after a fail), its second leaves
+    /// to song select; closing it otherwise resumes a paused play and leaves a failed one.
+    /// </summary>
+    private void ShowMenu()
+    {
+        int choice = 0;
+        ConfirmDialog menu = new ConfirmDialog(null, delegate { choice = 1; }, delegate { choice = 2; });
+        menu.Closed += delegate
+        {
+            if (Current != this)
+                return;
+            if (!isFailed && choice != 2)
+                TogglePause();
+            else if (isFailed && choice == 1)
+                Retry();
+            else
+                Close();
+        };
     }
 
     /// <summary>
@@ -314,14 +357,14 @@ internal partial class Player : ContainerComponent
     internal void TogglePause()
     {
         IsPaused = !IsPaused;
-        eoj = IsPaused;
+        eoj = playfield.IsPaused = IsPaused;
         TimingHelper.TogglePause();
     }
 
     internal void Retry()
     {
         retryCount++;
-        Load();
+        GameBase.ChangeMode(FenvivikModes.Play, true);
     }
 
     internal bool IsInProgress()
@@ -386,6 +429,7 @@ internal partial class Player : ContainerComponent
         if (objectManager != null)
             objectManager.Dispose();
         keyCounter?.Dispose();
+        KeyboardHandler.RemoveFilter(OnKeyPressed);
         if (Current == this)
             Current = null;
         base.Dispose(disposing);

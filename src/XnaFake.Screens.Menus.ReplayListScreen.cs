@@ -32,7 +32,7 @@ internal sealed class ReplayListScreen : GameplayModeBase
 
     #region Constructors
 
-    public ReplayListScreen(Player p) : base(p) { }
+    public ReplayListScreen(Player p) : base(p) { keyBindings = new KeyBindingMap(); }
 
     #endregion
 

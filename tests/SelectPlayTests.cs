@@ -149,4 +149,41 @@ public class SelectPlayTests
         InputState.ldq(circle.FieldToScreen(field));
         Assert.True(Vector2.Distance(field, InputState.gamefieldPosition) < 0.01f);
     }
+
+    static void PumpUntil(System.Func<bool> done)
+    {
+        for (int i = 0; i < 100 && !done(); i++, System.Threading.Thread.Sleep(20))
+            GameBase.Scheduler.Update();
+    }
+
+    [Fact]
+    public void PauseKeyPausesPlayBehindAMenuThatEscapeCloses()
+    {
+        Player player = Player.Current = new Player();
+        player.playfield = new ReplayPreview(player);
+        Player.IsPlaying = true;
+        Assert.True(player.OnKeyPressed(null, Keys.Escape));
+        Assert.True(Player.IsPaused);
+        Assert.False(player.OnKeyPressed(null, Keys.Escape));
+        Assert.True(KeyboardHandler.dgd(Keys.Escape));
+        KeyboardHandler.OnKeyUp(Keys.Escape);
+        PumpUntil(() => !Player.IsPaused);
+        Assert.False(Player.IsPaused);
+        Assert.Empty(FadeOverlay.Open);
+    }
+
+    [Fact]
+    public void FailedPlayIsNotPassedAndItsMenuLeavesToSongSelect()
+    {
+        Player player = Player.Current = new Player();
+        Score score = Player.CurrentScore = new Score(Map("A", "Failed"), "player");
+        Player.IsPlaying = Player.isFailed = true;
+        player.OnFailed();
+        Assert.False(score.Passed);
+        Assert.False(Player.IsPlaying);
+        Assert.True(KeyboardHandler.dgd(Keys.Escape));
+        KeyboardHandler.OnKeyUp(Keys.Escape);
+        PumpUntil(() => FadeOverlay.Open.Count == 0);
+        Assert.Equal(FenvivikModes.SelectPlay, GameBase.QueuedMode);
+    }
 }
