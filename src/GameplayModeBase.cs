@@ -68,6 +68,15 @@ internal abstract partial class GameplayModeBase : IDisposable
     }
 
     /// <summary>
+    /// The score display and combo counter of the mode, on the play's score layer.
+    /// </summary>
+    internal virtual void AddHud(SpriteManager2 hud)
+    {
+        Score = new ScoreDisplay(hud);
+        Scorer = new SpritePanel(hud);
+    }
+
+    /// <summary>
     /// The manager for the mode being played: standard, taiko, catch or mania.
     /// </summary>
     internal virtual HitObjectManager CreateHitObjectManager()

@@ -69,8 +69,6 @@ internal partial class Player : ContainerComponent
     /// </summary>
     internal static ScoreBoard epg = new ScoreBoard();
     private bool[] held = new bool[2];
-    private ScoreDisplay scoreDisplay;
-    private DigitSprite comboDisplay;
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
 
@@ -108,15 +106,13 @@ internal partial class Player : ContainerComponent
         if (BeatmapManager.GetCurrent() != null)
             playMode = BeatmapManager.GetCurrent().GetEffectivePlayMode();
         playfield = CreatePlayfield();
-        scoreDisplay = new ScoreDisplay(spriteManagerScore);
-        comboDisplay = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontScore, SkinResources.DefaultSkin.FontScoreOverlap, SpriteType.Default, Anchor.BottomLeft, Origin2.Game, new Vector2(4f, 476f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-        spriteManagerScore.Add(comboDisplay);
         healthBar = new ScoreCounterView(spriteManagerHealth);
         // The key counters follow the standard mode's buttons, when the setting shows them.
         if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)
             keyCounter = new KeyCounterOverlay();
         KeyboardHandler.AddFilter(OnKeyPressed);
         Load();
+        playfield.AddHud(spriteManagerScore);
         base.Initialize();
     }
 
@@ -340,8 +336,8 @@ internal partial class Player : ContainerComponent
     /// </summary>
     private void UpdateHud()
     {
-        scoreDisplay.Update(CurrentScore.TotalScore, CurrentScore.GetAccuracy());
-        comboDisplay.SetText(CurrentScore.CurrentCombo > 0 ? CurrentScore.CurrentCombo + "x" : string.Empty);
+        playfield.Score.Update(CurrentScore.TotalScore, CurrentScore.GetAccuracy());
+        playfield.Scorer.SetCombo(CurrentScore.CurrentCombo);
         healthBar.Elapsed = Health / MaxHealth;
         healthBar.UpdateLayout();
     }

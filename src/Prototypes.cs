@@ -868,6 +868,14 @@ internal partial class OverlayBase
         this.Container.Add(this.titleLabel);
         this.Container.Add(this.subtitleLabel);
     }
+
+    /// <summary>
+    /// Shows the combo while there is one.
+    /// </summary>
+    internal void SetCombo(int combo)
+    {
+        this.titleLabel.SetText(combo > 0 ? combo + "x" : string.Empty);
+    }
 }
 
 internal sealed class ArrowPairIntro : ScoreCounterView

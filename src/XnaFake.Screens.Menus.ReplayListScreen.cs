@@ -36,6 +36,15 @@ internal sealed class ReplayListScreen : GameplayModeBase
 
     #endregion
 
+    /// <summary>
+    /// Taiko counts the combo in its drum.
+    /// </summary>
+    internal override void AddHud(SpriteManager2 hud)
+    {
+        Score = new ScoreDisplay(hud);
+        Scorer = new BottomPanel(hud);
+    }
+
     #region Disposal
 
     public override void Dispose()
