@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Amib.Threading;
 using fenvivik;
 using fenvivik.Framework;
+using fenvivik.GameModes.Select;
 using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.Helpers;
 using fenvivik.Input;
@@ -175,17 +176,24 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 	/// </summary>
 	private void OnSortChanged(object sender, EventArgs e) => ShouldRefresh = true;
 
-	private readonly List<TextSprite> localScores = new List<TextSprite>();
+	internal readonly List<TextSprite> localScores = new List<TextSprite>();
 
 	/// <summary>
-	/// The local scores of the selected beatmap, best first, at the left.
+	/// The scores of the selected beatmap, best first, at the left: the local ones, or the online
+	/// ones from the server when the Ranking View setting asks for another ranking.
 	/// </summary>
 	private void ShowLocalScores(Beatmap beatmap)
+	{
+		if (ConfigBindings.RankingView.Value != RankingType.Local)
+			beatmap.RequestOnlineScores(true, false, ConfigBindings.RankingView.Value, b => ShowScores(b.onlineScores));
+		ShowScores(ConfigBindings.RankingView.Value == RankingType.Local ? ResourceCache.GetScores(beatmap.fileHash) : new List<Score>());
+	}
+
+	private void ShowScores(List<Score> scores)
 	{
 		foreach (TextSprite line in localScores)
 			SpriteManager.Remove(line);
 		localScores.Clear();
-		List<Score> scores = ResourceCache.GetScores(beatmap.fileHash);
 		for (int i = 0; i < scores.Count && i < 10; i++)
 		{
 			TextSprite line = new TextSprite(scores[i].TotalScore.ToString("N0") + "  " + scores[i].MaxCombo + "x  " + scores[i].GetRank(), 12f, new Microsoft.Xna.Framework.Vector2(10f, 220f + i * 18f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);

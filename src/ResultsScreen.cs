@@ -119,6 +119,8 @@ internal sealed partial class ResultsScreen : FadeOverlay
         }
 
         background.SetActive(true);
+        // The backdrop stays clear: the results it lies over are read through it.
+        background.Tint = Color.TransparentBlack;
 
         Color c = new Color(255, 255, 255, 220);
 
@@ -222,12 +224,21 @@ internal sealed partial class ResultsScreen : FadeOverlay
     }
 
     /// <summary>
-    /// A successful answer opens the star rating: the stars fade in and follow the cursor.
+    /// A successful answer opens the star rating: the stars fade in and follow the cursor. The
+    /// answer is the player's place among the beatmap's online scores, shown where the online rank
+    /// goes when no submission shows it.
     /// </summary>
     private void onRankRequestFinished(pWebRequest request, System.Exception e)
     {
         if (e != null || string.IsNullOrEmpty(request.ResponseString))
             return;
+        if (int.TryParse(request.ResponseString, out int place) && place > 0 && _onlineRankText == null)
+            GameBase.Scheduler.Add(delegate
+            {
+                TextSprite placeText = new TextSprite(StringTable.Lookup(1402510081) + place + StringTable.Lookup(1402510542), 22f, new Vector2(GameBase.Window.GetWidth() / 2, 180f), 0.98f, true, Color.YellowGreen);
+                placeText.Origin = Anchor.Centre;
+                overlayContainer.Add(placeText);
+            }, false);
         _starsActive = true;
         foreach (Sprite star in _stars)
             star.FadeColour(Color.White, 400);

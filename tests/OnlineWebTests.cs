@@ -138,7 +138,7 @@ public class OnlineWebTests
     }
 
     [Fact]
-    public void OnlineScoresShowAfterAScoreIsSubmitted()
+    public void SongSelectListsOnlineScoresAfterAScoreIsSubmitted()
     {
         using (WebStandIn server = new WebStandIn())
         {
@@ -149,12 +149,18 @@ public class OnlineWebTests
             played.Submit();
             WebStandIn.Pump(() => submitted);
             Assert.Equal(1, played.Position);
-            beatmap.RequestOnlineScores(true, true, fenvivik.GameModes.Select.RankingType.Top, null);
-            WebStandIn.Pump(() => beatmap.onlineScores.Count > 0);
+            ConfigBindings.RankingView.Value = fenvivik.GameModes.Select.RankingType.Top;
+            BeatmapManager.loadedBeatmaps = new List<Beatmap> { beatmap };
+            BeatmapTreeComponent tree = new BeatmapTreeComponent(null);
+            tree.Initialize();
+            tree.Update();
+            WebStandIn.Pump(() => tree.localScores.Count > 0);
             Score score = Assert.Single(beatmap.onlineScores);
             Assert.Equal("dave", score.PlayerName);
-            Assert.Equal(5000, score.TotalScore);
             Assert.Equal(1, score.Position);
+            Assert.StartsWith(5000.ToString("N0"), Assert.Single(tree.localScores).Text);
+            ConfigBindings.RankingView.Value = fenvivik.GameModes.Select.RankingType.Local;
+            tree.Dispose();
         }
     }
 
