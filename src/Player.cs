@@ -70,8 +70,6 @@ internal partial class Player : ContainerComponent
     /// </summary>
     internal static ScoreBoard epg = new ScoreBoard();
     private bool[] held = new bool[2];
-    private ScoreDisplay scoreDisplay;
-    private DigitSprite comboDisplay;
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
     private ProgressBar2 progressBar;
@@ -110,9 +108,6 @@ internal partial class Player : ContainerComponent
         if (BeatmapManager.GetCurrent() != null)
             playMode = BeatmapManager.GetCurrent().GetEffectivePlayMode();
         playfield = CreatePlayfield();
-        scoreDisplay = new ScoreDisplay(spriteManagerScore);
-        comboDisplay = new DigitSprite(string.Empty, SkinResources.DefaultSkin.FontScore, SkinResources.DefaultSkin.FontScoreOverlap, SpriteType.Default, Anchor.BottomLeft, Origin2.Game, new Vector2(4f, 476f), 0.95f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-        spriteManagerScore.Add(comboDisplay);
         healthBar = new ScoreCounterView(spriteManagerHealth);
         // The song's progress in the style the setting picks: a pie beside the accuracy, or a bar.
         ProgressBarTypes progressStyle = ConfigBindings.ProgressBarStyle.Value;
@@ -123,7 +118,9 @@ internal partial class Player : ContainerComponent
         // The key counters follow the standard mode's buttons, when the setting shows them.
         if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)
             keyCounter = new KeyCounterOverlay();
+        KeyboardHandler.AddFilter(OnKeyPressed);
         Load();
+        playfield.AddHud(spriteManagerScore);
         base.Initialize();
     }
 
@@ -271,14 +268,13 @@ internal partial class Player : ContainerComponent
             Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005 * HealthRate);
             lastUpdateTime = now;
             UpdateHud();
-            if (Health <= 0 && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)
+            if (Health <= 0 && !isFailed && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)
             {
                 isFailed = true;
-                Finish(false);
-                Close();
+                OnFailed();
             }
             else if (objectManager.IsFinished())
-                Finish(true);
+                Finish(!isFailed);
         }
         base.Update();
     }
@@ -301,12 +297,55 @@ internal partial class Player : ContainerComponent
     }
 
     /// <summary>
+    /// Empty health ends a solo play unpassed, with the music stopped and the menu to retry or leave.
+    /// </summary>
+    internal virtual void OnFailed()
+    {
+        Finish(false);
+        TimingHelper.Pause();
+        ShowMenu();
+    }
+
+    /// <summary>
+    /// The pause key pauses a play in progress behind the menu.
+    /// </summary>
+    internal bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
+    {
+        if (key != KeyBindings.nwt(InputAction.Pause) || !IsInProgress())
+            return false;
+        TogglePause();
+        ShowMenu();
+        return true;
+    }
+
+    /// <summary>
+    /// The pause or fail menu: its first button resumes (retries after a fail), its second leaves
+    /// to song select; closing it otherwise resumes a paused play and leaves a failed one.
+    /// </summary>
+    private void ShowMenu()
+    {
+        int choice = 0;
+        ConfirmDialog menu = new ConfirmDialog(null, delegate { choice = 1; }, delegate { choice = 2; });
+        menu.Closed += delegate
+        {
+            if (Current != this)
+                return;
+            if (!isFailed && choice != 2)
+                TogglePause();
+            else if (isFailed && choice == 1)
+                Retry();
+            else
+                Close();
+        };
+    }
+
+    /// <summary>
     /// Score, accuracy, combo and the health bar follow the current score.
     /// </summary>
     private void UpdateHud()
     {
-        scoreDisplay.Update(CurrentScore.TotalScore, CurrentScore.GetAccuracy());
-        comboDisplay.SetText(CurrentScore.CurrentCombo > 0 ? CurrentScore.CurrentCombo + "x" : string.Empty);
+        playfield.Score.Update(CurrentScore.TotalScore, CurrentScore.GetAccuracy());
+        playfield.Scorer.SetCombo(CurrentScore.CurrentCombo);
         healthBar.Elapsed = Health / MaxHealth;
         healthBar.UpdateLayout();
         progressBar?.SetProgress((float)TimingHelper.CurrentTime / Math.Max(1, TimingHelper.GetLength()));
@@ -323,14 +362,14 @@ internal partial class Player : ContainerComponent
     internal void TogglePause()
     {
         IsPaused = !IsPaused;
-        eoj = IsPaused;
+        eoj = playfield.IsPaused = IsPaused;
         TimingHelper.TogglePause();
     }
 
     internal void Retry()
     {
         retryCount++;
-        Load();
+        GameBase.ChangeMode(FenvivikModes.Play, true);
     }
 
     internal bool IsInProgress()
@@ -396,6 +435,7 @@ internal partial class Player : ContainerComponent
         if (objectManager != null)
             objectManager.Dispose();
         keyCounter?.Dispose();
+        KeyboardHandler.RemoveFilter(OnKeyPressed);
         if (Current == this)
             Current = null;
         base.Dispose(disposing);

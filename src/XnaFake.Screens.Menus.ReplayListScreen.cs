@@ -32,9 +32,18 @@ internal sealed class ReplayListScreen : GameplayModeBase
 
     #region Constructors
 
-    public ReplayListScreen(Player p) : base(p) { }
+    public ReplayListScreen(Player p) : base(p) { keyBindings = new KeyBindingMap(); }
 
     #endregion
+
+    /// <summary>
+    /// Taiko counts the combo in its drum.
+    /// </summary>
+    internal override void AddHud(SpriteManager2 hud)
+    {
+        Score = new ScoreDisplay(hud);
+        Scorer = new BottomPanel(hud);
+    }
 
     #region Disposal
 
