@@ -199,6 +199,16 @@ internal partial class HitCircle : HitObjectBase2
     }
 
     /// <summary>
+    /// A moved circle takes its sprites along.
+    /// </summary>
+    internal override void SetPosition(Vector2 position, bool moveBase)
+    {
+        base.SetPosition(position, moveBase);
+        foreach (Sprite sprite in Decorations)
+            sprite.Velocity = sprite.Offset = position;
+    }
+
+    /// <summary>
     /// Tints the circle and its approach sprite; numbers and overlays keep their colour.
     /// </summary>
     internal virtual void SetColour(Color colour)

@@ -122,6 +122,15 @@ public class EditorTests
         UndoRedo(editor, () => Objects(editor), moved, "1000@50,60;2000@300,300");
     }
 
+    [Fact]
+    public void MovedCircleTakesItsSpritesAlong()
+    {
+        EditorMode2 editor = Open();
+        editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[0]);
+        editor.ModeLayer.MoveSelection(new Vector2(50, 60), true);
+        Assert.Equal(new Vector2(50, 60), ((HitCircle)editor.Tracker.HitObjects[0]).NumberSprite.Velocity);
+    }
+
     /// <summary>
     /// In the running editor a click places a circle under the mouse, an undo pauses the song, and a passed
     /// object is still drawn after seeking back.
