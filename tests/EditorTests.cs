@@ -132,6 +132,19 @@ public class EditorTests
     }
 
     /// <summary>
+    /// The editor reads an unparsed beatmap while its song plays; the timing must still see its points.
+    /// </summary>
+    [Fact]
+    public void ReadingThePlayingBeatmapKeepsItsTimingPoints()
+    {
+        EditorMode2 editor = Open();
+        Beatmap beatmap = BeatmapManager.GetCurrent();
+        beatmap.isParsed = false;
+        editor.LoadBeatmap(beatmap, false, false);
+        Assert.Single(TimingHelper.GetTimingPoints());
+    }
+
+    /// <summary>
     /// In the running editor a click places a circle under the mouse, an undo pauses the song, and a passed
     /// object is still drawn after seeking back.
     /// </summary>

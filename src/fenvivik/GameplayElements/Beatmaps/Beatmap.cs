@@ -217,7 +217,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
             if (reloadStatus)
             {
-                TimingHelper.Reset();
+                TimingHelper.ResetTiming();
                 TimingHelper.SetCustomSet(CustomSet.Default);
             }
 
