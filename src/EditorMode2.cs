@@ -682,8 +682,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		try
 		{
 			Tracker.Load(beatmap);
-			Canvas = new global::Overlay(Tracker);
-			Tracker.Storyboard = Canvas;
+			Tracker.LoadStoryboard();
+			Canvas = Tracker.Storyboard;
 			if (ChangeHistory != null)
 			{
 				ChangeHistory.BindEditorLayers();

@@ -750,6 +750,8 @@ internal abstract partial class HitObjectManager
 					item = null;
 					if (v[0] == @"2" || v[0] == @"Break")
 						Storyboard.Items.Add(new BreakPeriod(int.Parse(v[1]), int.Parse(v[2])));
+					else if (v[0] == @"Sample" || v[0] == @"5")
+						Storyboard.Add(new PlaybackPoint(TimingHelper.GetFileId(v[3].Trim('"')), v[3].Trim('"'), int.Parse(v[1]), (LayerType)Enum.Parse(typeof(LayerType), v[2]), v.Length > 4 ? int.Parse(v[4]) : 100));
 					else if (v[0] == @"Sprite" || v[0] == @"4" || v[0] == @"Animation" || v[0] == @"6")
 					{
 						LayerType layer = (LayerType)Enum.Parse(typeof(LayerType), v[1]);
@@ -894,7 +896,11 @@ internal abstract partial class HitObjectManager
 			if (kept[BeatmapSection.Events].Count == 0 && !string.IsNullOrEmpty(beatmap.backgroundFile))
 				w.WriteLine(@"0,0,""" + beatmap.backgroundFile + @"""");
 			foreach (string line in kept[BeatmapSection.Events])
-				w.WriteLine(line);
+				if (Storyboard == null || !line.StartsWith(@"Sample,") && !line.StartsWith(@"5,"))
+					w.WriteLine(line);
+			if (Storyboard != null)
+				foreach (PlaybackPoint p in Storyboard.Samples)
+					w.WriteLine(string.Join(@",", @"Sample", p.Time, (int)p.Group, @"""" + p.FileName + @"""", p.Combo));
 			w.WriteLine();
 			w.WriteLine(@"[TimingPoints]");
 			foreach (TimingPoint t in beatmap.timingPoints)

@@ -31,7 +31,6 @@ internal static class TimingHelper
     internal static bool IsSuspended;
     internal static int ActiveBeatmapIndex;
     internal static int BeatmapOpenedIndex;
-    internal static int ForcedDefaultSampleSet = -1;
     internal static EditStage CurrentState;
     internal static string idf = string.Empty;
     internal static string idg = string.Empty;
@@ -296,8 +295,8 @@ internal static class TimingHelper
         foreach (string f in Directory.GetFiles(activeBeatmap.GetFolderPath()))
         {
             string ext = Path.GetExtension(f).ToLowerInvariant();
-            if (ext == ".wav" || ext == ".ogg" || ext == ".mp3")
-                names.Add(Path.GetFileNameWithoutExtension(f));
+            if ((ext == ".wav" || ext == ".ogg" || ext == ".mp3") && !string.Equals(Path.GetFileName(f), activeBeatmap.audioPath, StringComparison.OrdinalIgnoreCase))
+                names.Add(Path.GetFileName(f));
         }
         return names;
     }

@@ -300,6 +300,19 @@ public class EditorTests
     }
 
     [Fact]
+    public void PlacedSampleIsSavedOnceAndTheSongIsNoSample()
+    {
+        EditorMode2 editor = Open();
+        editor.Canvas.Add(new PlaybackPoint(0, "clap.wav", 500, LayerType.Background, 70));
+        editor.Save();
+        editor.LoadBeatmap(BeatmapManager.GetCurrent(), false, false);
+        editor.Save();
+        Assert.Single(File.ReadAllLines(BeatmapManager.GetCurrent().GetBeatmapFilePath()), l => l == "Sample,500,0,\"clap.wav\",70");
+        Assert.Single(editor.Canvas.Samples);
+        Assert.DoesNotContain("audio.mp3", TimingHelper.getSampleNames());
+    }
+
+    [Fact]
     public void EventUndoesAndRedoes()
     {
         EditorMode2 editor = Open();

@@ -226,9 +226,9 @@ namespace fenvivik.GameModes.Edit.Forms
             string s = lbSamples.SelectedItem.ToString();
             if (s == LocalisationManager.GetString(FenvivikString.EditorSampleEmpty)) return;
 
-            // The new point is placed at ForcedDefaultSampleSet on the background layer at the
+            // The new point is placed at the current time on the background layer at the
             // preview volume; SampleList preselects points at that same time.
-            PlaybackPoint testSample = new PlaybackPoint(TimingHelper.GetFileId(s, false, false, false), s, TimingHelper.ForcedDefaultSampleSet, LayerType.Background, (int)nudPreview.Value);
+            PlaybackPoint testSample = new PlaybackPoint(TimingHelper.GetFileId(s, false, false, false), s, TimingHelper.CurrentTime, LayerType.Background, (int)nudPreview.Value);
 
             testSample.IsLocked = true;
             // The state entry opens an undo step and the later Add(false, false) closes it, so the

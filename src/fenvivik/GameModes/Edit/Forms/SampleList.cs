@@ -34,9 +34,9 @@ namespace fenvivik.GameModes.Edit.Forms
             {
                 listBox1.Items.Add(sample);
 
-                // Points at ForcedDefaultSampleSet are preselected, the time given to points
+                // Points at the current time are preselected, the time given to points
                 // placed from the import dialog.
-                if (sample.Time == TimingHelper.ForcedDefaultSampleSet)
+                if (sample.Time == TimingHelper.CurrentTime)
                 {
                     listBox1.SetSelected(listBox1.Items.Count - 1, true);
                 }
