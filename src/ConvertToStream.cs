@@ -26,13 +26,12 @@ internal sealed class ConvertToStream : Form
         if (slider == null || slider.ControlPoints.Count == 0)
             return;
         editor.ChangeHistory.BeginChange(ChangeType.HitObject, null);
-        List<Microsoft.Xna.Framework.Vector2> path = slider.ControlPoints;
         int start = slider.StartTime, length = Math.Max(1, slider.EndTime - slider.StartTime);
         editor.RemoveHitObject(slider, true);
         for (int i = 0; i < count; i++)
         {
             float share = (float)i / (count - 1);
-            Microsoft.Xna.Framework.Vector2 position = path[(int)Math.Round(share * (path.Count - 1))];
+            Microsoft.Xna.Framework.Vector2 position = i == count - 1 ? slider.EndPosition : slider.PositionAtTime(start + (int)(share * length));
             editor.ModeLayer.PlaceCircle(position, start + (int)(share * length));
         }
         editor.ChangeHistory.CommitChange(false, false);

@@ -236,6 +236,15 @@ public class EditorTests
     }
 
     [Fact]
+    public void SliderToStreamSpreadsCirclesAlongThePath()
+    {
+        EditorMode2 editor = Open(Map + "100,300,2000,2,0,L|400:300,1,300\n");
+        editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[2]);
+        typeof(ConvertToStream).GetMethod("Convert", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { 4 });
+        Assert.Equal("100,200,300,400", string.Join(",", editor.Tracker.HitObjects.GetRange(2, 4).ConvertAll(h => Math.Round(h.BasePosition.X))));
+    }
+
+    [Fact]
     public void PolygonPlacesCirclesAsOneStep()
     {
         EditorMode2 editor = Open();
