@@ -957,11 +957,11 @@ internal partial class MetaAiRuleset : fenvivik.GameModes.Edit.AiMod.AiModRulese
         {
             this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, @"The difficulty name is missing.");
         }
-        if (string.IsNullOrEmpty(beatmap.audioFilename))
+        if (string.IsNullOrEmpty(beatmap.audioPath))
         {
             this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Error, @"No audio file is set.");
         }
-        if (beatmap.previewTime < 0)
+        if (beatmap.trackStartOffset < 0)
         {
             this.Report(-1, fenvivik.GameModes.Edit.AiMod.Severity.Warning, @"No preview point is set.");
         }
@@ -1091,7 +1091,7 @@ internal sealed partial class MapsetAiRuleset : fenvivik.GameModes.Edit.AiMod.Ai
     /// </summary>
     private void CompareMetadata(fenvivik.GameplayElements.Beatmaps.Beatmap target, fenvivik.GameplayElements.Beatmaps.Beatmap other)
     {
-        string[,] fields = { { @"Artist", target.Artist, other.Artist }, { @"Title", target.Title, other.Title }, { @"Source", target.source, other.source }, { @"Tags", target.Tags, other.Tags }, { @"Audio file", target.audioFilename, other.audioFilename } };
+        string[,] fields = { { @"Artist", target.Artist, other.Artist }, { @"Title", target.Title, other.Title }, { @"Source", target.source, other.source }, { @"Tags", target.Tags, other.Tags }, { @"Audio file", target.audioPath, other.audioPath } };
         for (int i = 0; i < fields.GetLength(0); i++)
         {
             if (fields[i, 1] != fields[i, 2])

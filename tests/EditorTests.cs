@@ -342,6 +342,14 @@ public class EditorTests
     }
 
     [Fact]
+    public void AiModFindsTheAudioFileAndAMissingPreviewPoint()
+    {
+        var reports = Open().RunAiMod(false);
+        Assert.DoesNotContain(reports, r => r.Message.Contains("audio"));
+        Assert.Contains(reports, r => r.Message.Contains("preview point"));
+    }
+
+    [Fact]
     public void VolumeDialogSetsTheVolumesAsTheSlidersMove()
     {
         EditorMode2 editor = Open();
