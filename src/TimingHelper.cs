@@ -286,7 +286,7 @@ internal static class TimingHelper
         return t;
     }
 
-    /// <summary>Sample file names (no extension) in the beatmap's folder.</summary>
+    /// <summary>Sample file names in the beatmap's folder, the song's own audio left out.</summary>
     internal static List<string> getSampleNames()
     {
         List<string> names = new List<string>();

@@ -394,6 +394,8 @@ public class EditorTests
     public void MetronomeSoundsEachHalfBeatOnce()
     {
         Open();
+        // Samples/ is looked up beside the game, which here is the tests' folder.
+        typeof(fenvivik.FenvivikMain).GetField("_installDirectory", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, AppDomain.CurrentDomain.BaseDirectory);
         MetronomeComponent metronome = new MetronomeComponent();
         metronome.Update();
         Assert.Equal(-1, Field<int>(metronome, "lastBeat"));
@@ -402,6 +404,8 @@ public class EditorTests
         metronome.Update();
         // 500 ms beats: 1260 ms is in the fifth half-beat.
         Assert.Equal(5, Field<int>(metronome, "lastBeat"));
+        // The shipped blank tick sample is loaded and took a channel.
+        Assert.NotEqual(0, Field<ScaleTracker>(metronome, "tickSample").Channel);
         TimingHelper.Pause();
     }
 }
