@@ -1120,7 +1120,7 @@ internal sealed partial class EditorMode2
 
 	/// <summary>
 	/// Ctrl+Shift with a key opens a dialog: R rotate, S scale, D polygon, I samples, A AI Mod, G go to time,
-	/// C slider to stream, V volume, O editor options, E beatmap settings, U beatmap submission.
+	/// C slider to stream, V volume, O editor options, E beatmap settings, U beatmap submission, B another difficulty of the set.
 	/// </summary>
 	private bool OpenDialog(Keys key)
 	{
@@ -1159,6 +1159,9 @@ internal sealed partial class EditorMode2
 			return true;
 		case Keys.U:
 			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new ImportForm(this, BeatmapManager.GetCurrent().beatmapSetId <= 0, BeatmapManager.GetCurrent().beatmapSetId > 0)), true);
+			return true;
+		case Keys.B:
+			GameBase.Scheduler.Add(() => ShowDialog(ref beatmapPicker, new BeatmapPickerForm(false)), true);
 			return true;
 		}
 		return false;
