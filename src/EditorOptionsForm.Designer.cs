@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Forms;
+using fenvivik.GameModes.Edit.Records;
 
 internal sealed partial class EditorOptionsForm
 {
@@ -155,8 +156,8 @@ internal sealed partial class EditorOptionsForm
         tabControlDifficulty.TabPages.AddRange(new[] { tabPage1, tabPage2 });
         panel1 = new Panel { Dock = DockStyle.Fill };
         cDifficultyRuleset = new DomainUpDown { ReadOnly = true }; labelEditionText = new Label(); rbUncommonEdition = new RadioButton(); cbRemoveNewEffectsOnLowerRings = new CheckBox();
-        for (int i = 1; i <= 6; i++)
-            cDifficultyRuleset.Items.Add(i);
+        foreach (int divisor in new[] { 1, 2, 3, 4, 6, 8 })
+            cDifficultyRuleset.Items.Add(divisor);
         tabPage1.Controls.Add(panel1);
         ControlStyleHelper.Stack(panel1, cDifficultyRuleset, labelEditionText, rbUncommonEdition, cbRemoveNewEffectsOnLowerRings);
         groupBoxBeatmapSettings = new GroupBox { Width = 440 }; pTimingStyle = new Panel { Height = 24 }; labelRefreshBackground = new Label(); nStoryboardUpdate = new NumericUpDown();
@@ -186,6 +187,8 @@ internal sealed partial class EditorOptionsForm
         Panel buttons = new Panel { Dock = DockStyle.Bottom, Height = 30 };
         buttons.Controls.AddRange(new Control[] { btOk, btClose });
         cbShowAllDifficulties.CheckedChanged += (s, e) => writeDifficultyTab(cbShowAllDifficulties.Checked);
+        btOk.Click += (s, e) => apply();
+        FormClosed += (s, e) => Editor.ChangeHistory.CommitChange(DialogResult != DialogResult.OK, false);
         AcceptButton = btOk;
         CancelButton = btClose;
         ClientSize = new System.Drawing.Size(480, 450);
@@ -194,6 +197,24 @@ internal sealed partial class EditorOptionsForm
         StartPosition = FormStartPosition.CenterParent;
         Controls.Add(tControl);
         Controls.Add(buttons);
+    }
+
+    /// <summary>
+    /// OK takes the chosen beat divisor and moves the selected timing point (else the one in effect now) by the
+    /// offset; the change begun on opening is kept as one undo step, and closing any other way drops it.
+    /// </summary>
+    private void apply()
+    {
+        if (cDifficultyRuleset.SelectedItem != null)
+            Editor.SavedVolume = (int)cDifficultyRuleset.SelectedItem;
+        TimingPoint live = beatmap_for_project != null ? TimingHelper.GetSelectedTimingPoints()[0] : TimingHelper.GetActiveTimingPoint();
+        if (live == null || nTimingOffset.Value == 0)
+            return;
+        Editor.ChangeHistory.RecordObjectAction(ChangeType.Timing, ActionType.MoveTimeline, live);
+        live.time += (double)nTimingOffset.Value;
+        TimingHelper.SortTimingPoints();
+        TimingHelper.RefreshTimingPoints(false);
+        Editor.IsDirty = true;
     }
 
     /// <summary>

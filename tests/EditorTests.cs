@@ -378,11 +378,15 @@ public class EditorTests
         WhenShown<EditorOptionsForm>("Editor", options =>
         {
             listed = Field<ListView>(options, "lMasterList").Items.Count;
+            Field<DomainUpDown>(options, "cDifficultyRuleset").SelectedIndex = 4;
+            Field<NumericUpDown>(options, "nTimingOffset").Value = 20;
             Field<Button>(options, "btOk").PerformClick();
         });
         editor.ShowDialog(ref form, new EditorOptionsForm(editor, EditorMode.General));
         Assert.Equal(1, listed);
         Assert.Equal(DialogResult.OK, form.DialogResult);
+        Assert.Equal(6, editor.SavedVolume);
+        UndoRedo(editor, () => TimingHelper.GetTimingPoints()[0].time.ToString(), "0", "20");
 
         WhenShown<SettingsForm>("editorMode", settings => settings.Close());
         editor.ShowDialog(ref form, new SettingsForm(false, true));
