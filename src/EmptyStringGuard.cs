@@ -622,6 +622,13 @@ internal abstract partial class HitObjectManager
 		SetBeatmap(beatmap, (Mods)ModState.CurrentMods);
 		LoadSection(BeatmapSection.HitObjects, false);
 		ComboNumbers = new List<int>();
+		ComboColours.Clear();
+		foreach (string line in ReadSections(beatmap)[BeatmapSection.Colours])
+			if (line.StartsWith(@"Combo"))
+			{
+				string[] c = line.Substring(line.IndexOf(':') + 1).Split(',');
+				ComboColours.Add(new Color(byte.Parse(c[0].Trim()), byte.Parse(c[1].Trim()), byte.Parse(c[2].Trim())));
+			}
 		foreach (string line in ReadSections(beatmap)[BeatmapSection.Editor])
 			if (line.StartsWith(@"Bookmarks:"))
 				foreach (string time in line.Substring(10).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
@@ -905,12 +912,15 @@ internal abstract partial class HitObjectManager
 			w.WriteLine(@"[TimingPoints]");
 			foreach (TimingPoint t in beatmap.timingPoints)
 				w.WriteLine(string.Join(@",", t.time.ToString(nf), t.beatLength.ToString(nf), (int)t.Meter, (int)t.SampleSet, (int)t.CustomSampleSet, t.Volume, t.IsTimingChange() ? 1 : 0, (int)t.Effects));
-			if (kept[BeatmapSection.Colours].Count > 0)
+			if (kept[BeatmapSection.Colours].Count > 0 || ComboColours.Count > 0)
 			{
 				w.WriteLine();
 				w.WriteLine(@"[Colours]");
 				foreach (string line in kept[BeatmapSection.Colours])
-					w.WriteLine(line);
+					if (!line.StartsWith(@"Combo"))
+						w.WriteLine(line);
+				for (int i = 0; i < ComboColours.Count; i++)
+					w.WriteLine(@"Combo" + (i + 1) + @" : " + ComboColours[i].R + @"," + ComboColours[i].G + @"," + ComboColours[i].B);
 			}
 			w.WriteLine();
 			w.WriteLine(@"[HitObjects]");

@@ -240,11 +240,11 @@ internal sealed partial class SettingsForm : pForm
         tabControl1.TabPages.AddRange(new[] { tabPage1, tabPage2, tabPage3, tabPage4, tabPage5, tabPage6 });
         foreach (Control c in new Control[] { groupBox1, groupBox2, groupBox3, groupBox4, groupBox5, groupBox6, groupBox7, groupBox8, groupBox9, groupBox10, groupBox11, groupBox12, panel1, panel2, panel3, panel4, panel5, panel6, panel7, panel8, panel9, panel10, panel11, panel12 })
             c.Width = 440;
-        ControlStyleHelper.Stack(groupBox1, button1, label1, textBox1, textBox2, label2);
+        ControlStyleHelper.Stack(groupBox1, label1, textBox1, textBox2, label2);
         ControlStyleHelper.Stack(groupBox2, textBox3, label3, trackBar1, label4, label5);
         ControlStyleHelper.Stack(groupBox3, label6, label7, trackBar2, label8, label9);
         ControlStyleHelper.Stack(groupBox4, label10, label11, trackBar3, label12, label13);
-        ControlStyleHelper.Stack(groupBox5, button2, button3, button4, button5, linkLabel1);
+        ControlStyleHelper.Stack(groupBox5, button3, button4, button5, linkLabel1);
         ControlStyleHelper.Stack(groupBox6, linkLabel2, checkBox1, roundedButton1, checkBox2, roundedButton2);
         ControlStyleHelper.Stack(groupBox7, roundedButton3, roundedButton4, roundedButton5, trackBar4, linkLabel3);
         ControlStyleHelper.Stack(groupBox8, roundedButton6, comboBox1, label14, label15, button6);
@@ -285,6 +285,7 @@ internal sealed partial class SettingsForm : pForm
                 if (colorDialog1.ShowDialog(this) != DialogResult.OK)
                     return;
                 b.BackColor = colorDialog1.Color;
+                colourCount = System.Math.Max(colourCount, System.Array.IndexOf(_comboColourButtons, b) + 1);
                 modified = modifiedColours = true;
             };
         }
@@ -293,5 +294,89 @@ internal sealed partial class SettingsForm : pForm
         MaximizeBox = MinimizeBox = false;
         StartPosition = FormStartPosition.CenterParent;
         Controls.Add(tabControl1);
+        // OK applies the changes; the cancel button and closing keep the beatmap as it was.
+        button1.DialogResult = DialogResult.OK;
+        button1.Click += (s, e) => apply();
+        button2.DialogResult = DialogResult.Cancel;
+        button2.Text = LocalisationManager.GetString(FenvivikString.Cancel);
+        button1.Dock = button2.Dock = DockStyle.Right;
+        Panel buttons = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+        buttons.Controls.AddRange(new Control[] { button1, button2 });
+        Controls.Add(buttons);
+        AcceptButton = button1;
+        CancelButton = button2;
+    }
+
+    private int colourCount;
+
+    private static int barValue(float value) => (int)System.Math.Round(System.Math.Min(10f, value));
+
+    /// <summary>
+    /// Fills the fields from the edited beatmap: artist, title (each with its Unicode form), creator, difficulty
+    /// name, source and tags in the first text boxes; HP drain, circle size, overall difficulty and approach rate
+    /// on the first track bars (0 to 10); its combo colours on the swatches. A change marks the form modified.
+    /// </summary>
+    protected override void OnShown(System.EventArgs e)
+    {
+        fenvivik.GameplayElements.Beatmaps.Beatmap b = editorMode.Tracker.Beatmap;
+        TextBox[] boxes = { textBox1, textBox2, textBox3, textBox4, textBox5, textBox6, textBox7, textBox8 };
+        string[] texts = { b.Artist, b.ArtistUnicode, b.Title, b.TitleUnicode, b.creator, b.difficultyName, b.source, b.Tags };
+        TrackBar[] bars = { trackBar1, trackBar2, trackBar3, trackBar4 };
+        float[] values = { b.DifficultyHpDrainRate, b.DifficultyCircleSize, b.DifficultyOverall, b.DifficultyApproachRate };
+        for (int i = 0; i < boxes.Length; i++)
+        {
+            boxes[i].Text = texts[i] ?? string.Empty;
+            boxes[i].TextChanged += (s, a) => modified = true;
+        }
+        for (int i = 0; i < bars.Length; i++)
+        {
+            bars[i].Maximum = 10;
+            bars[i].Value = barValue(values[i]);
+            bars[i].ValueChanged += (s, a) => modified = true;
+        }
+        colourCount = System.Math.Min(_comboColourButtons.Length, editorMode.Tracker.ComboColours.Count);
+        for (int i = 0; i < colourCount; i++)
+        {
+            Microsoft.Xna.Framework.Graphics.Color c = editorMode.Tracker.ComboColours[i];
+            _comboColourButtons[i].BackColor = Color.FromArgb(c.R, c.G, c.B);
+        }
+        isFirstLoad = false;
+        base.OnShown(e);
+    }
+
+    /// <summary>
+    /// Writes what was changed back to the beatmap (a difficulty value only when its bar moved) and the swatches
+    /// to the combo colours; the editor then has unsaved changes.
+    /// </summary>
+    private void apply()
+    {
+        fenvivik.GameplayElements.Beatmaps.Beatmap b = editorMode.Tracker.Beatmap;
+        if (!modified)
+            return;
+        b.Artist = textBox1.Text;
+        b.ArtistUnicode = textBox2.Text;
+        b.Title = textBox3.Text;
+        b.TitleUnicode = textBox4.Text;
+        b.creator = textBox5.Text;
+        b.difficultyName = textBox6.Text;
+        b.source = textBox7.Text;
+        b.Tags = textBox8.Text;
+        if (trackBar1.Value != barValue(b.DifficultyHpDrainRate))
+            b.DifficultyHpDrainRate = trackBar1.Value;
+        if (trackBar2.Value != barValue(b.DifficultyCircleSize))
+            b.DifficultyCircleSize = trackBar2.Value;
+        if (trackBar3.Value != barValue(b.DifficultyOverall))
+            b.DifficultyOverall = trackBar3.Value;
+        if (trackBar4.Value != barValue(b.DifficultyApproachRate))
+            b.DifficultyApproachRate = trackBar4.Value;
+        if (modifiedColours)
+        {
+            editorMode.Tracker.ComboColours.Clear();
+            for (int i = 0; i < colourCount; i++)
+                editorMode.Tracker.ComboColours.Add(new Microsoft.Xna.Framework.Graphics.Color(_comboColourButtons[i].BackColor.R, _comboColourButtons[i].BackColor.G, _comboColourButtons[i].BackColor.B));
+            editorMode.Tracker.UpdateCombos(false);
+        }
+        editorMode.Tracker.UpdateVariables();
+        editorMode.IsDirty = true;
     }
 }

@@ -372,7 +372,7 @@ public class EditorTests
     [Fact]
     public void OptionsAndSettingsFormsOpenOnTheEditedBeatmap()
     {
-        EditorMode2 editor = Open();
+        EditorMode2 editor = Open(Map + "\n[Colours]\nCombo1 : 255,0,0\n");
         Form form = null;
         int listed = -1;
         WhenShown<EditorOptionsForm>("Editor", options =>
@@ -392,6 +392,26 @@ public class EditorTests
         editor.ShowDialog(ref form, new SettingsForm(false, true));
         // Closing it any way but accepting counts as cancelling.
         Assert.Equal(DialogResult.Cancel, form.DialogResult);
+
+        string title = null;
+        System.Drawing.Color swatch = System.Drawing.Color.Empty;
+        WhenShown<SettingsForm>("editorMode", settings =>
+        {
+            title = Field<TextBox>(settings, "textBox3").Text;
+            swatch = Field<fenvivik_common.Helpers.RoundedButton>(settings, "roundedButton1").BackColor;
+            Field<TextBox>(settings, "textBox3").Text = "New Title";
+            Field<TrackBar>(settings, "trackBar1").Value = 7;
+            Field<Button>(settings, "button1").PerformClick();
+        });
+        editor.ShowDialog(ref form, new SettingsForm(false, true));
+        editor.Save();
+        string saved = File.ReadAllText(BeatmapManager.GetCurrent().GetBeatmapFilePath());
+        Assert.Equal("Edit Test", title);
+        Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0), swatch);
+        Assert.Contains("Title:New Title", saved);
+        Assert.Contains("HPDrainRate:7", saved);
+        Assert.Contains("CircleSize:4", saved);
+        Assert.Contains("Combo1 : 255,0,0", saved);
     }
 
     [Fact]
