@@ -626,6 +626,13 @@ internal abstract partial class HitObjectManager
 		SetBeatmap(beatmap, (Mods)ModState.CurrentMods);
 		LoadSection(BeatmapSection.HitObjects, false);
 		ComboNumbers = new List<int>();
+		ComboColours.Clear();
+		foreach (string line in ReadSections(beatmap)[BeatmapSection.Colours])
+			if (line.StartsWith(@"Combo"))
+			{
+				string[] c = line.Substring(line.IndexOf(':') + 1).Split(',');
+				ComboColours.Add(new Color(byte.Parse(c[0].Trim()), byte.Parse(c[1].Trim()), byte.Parse(c[2].Trim())));
+			}
 		foreach (string line in ReadSections(beatmap)[BeatmapSection.Editor])
 			if (line.StartsWith(@"Bookmarks:"))
 				foreach (string time in line.Substring(10).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
@@ -754,6 +761,8 @@ internal abstract partial class HitObjectManager
 					item = null;
 					if (v[0] == @"2" || v[0] == @"Break")
 						Storyboard.Items.Add(new BreakPeriod(int.Parse(v[1]), int.Parse(v[2])));
+					else if (v[0] == @"Sample" || v[0] == @"5")
+						Storyboard.Add(new PlaybackPoint(TimingHelper.GetFileId(v[3].Trim('"')), v[3].Trim('"'), int.Parse(v[1]), (LayerType)Enum.Parse(typeof(LayerType), v[2]), v.Length > 4 ? int.Parse(v[4]) : 100));
 					else if (v[0] == @"Sprite" || v[0] == @"4" || v[0] == @"Animation" || v[0] == @"6")
 					{
 						LayerType layer = (LayerType)Enum.Parse(typeof(LayerType), v[1]);
@@ -898,17 +907,24 @@ internal abstract partial class HitObjectManager
 			if (kept[BeatmapSection.Events].Count == 0 && !string.IsNullOrEmpty(beatmap.backgroundFile))
 				w.WriteLine(@"0,0,""" + beatmap.backgroundFile + @"""");
 			foreach (string line in kept[BeatmapSection.Events])
-				w.WriteLine(line);
+				if (Storyboard == null || !line.StartsWith(@"Sample,") && !line.StartsWith(@"5,"))
+					w.WriteLine(line);
+			if (Storyboard != null)
+				foreach (PlaybackPoint p in Storyboard.Samples)
+					w.WriteLine(string.Join(@",", @"Sample", p.Time, (int)p.Group, @"""" + p.FileName + @"""", p.Combo));
 			w.WriteLine();
 			w.WriteLine(@"[TimingPoints]");
 			foreach (TimingPoint t in beatmap.timingPoints)
 				w.WriteLine(string.Join(@",", t.time.ToString(nf), t.beatLength.ToString(nf), (int)t.Meter, (int)t.SampleSet, (int)t.CustomSampleSet, t.Volume, t.IsTimingChange() ? 1 : 0, (int)t.Effects));
-			if (kept[BeatmapSection.Colours].Count > 0)
+			if (kept[BeatmapSection.Colours].Count > 0 || ComboColours.Count > 0)
 			{
 				w.WriteLine();
 				w.WriteLine(@"[Colours]");
 				foreach (string line in kept[BeatmapSection.Colours])
-					w.WriteLine(line);
+					if (!line.StartsWith(@"Combo"))
+						w.WriteLine(line);
+				for (int i = 0; i < ComboColours.Count; i++)
+					w.WriteLine(@"Combo" + (i + 1) + @" : " + ComboColours[i].R + @"," + ComboColours[i].G + @"," + ComboColours[i].B);
 			}
 			w.WriteLine();
 			w.WriteLine(@"[HitObjects]");

@@ -31,7 +31,6 @@ internal static class TimingHelper
     internal static bool IsSuspended;
     internal static int ActiveBeatmapIndex;
     internal static int BeatmapOpenedIndex;
-    internal static int ForcedDefaultSampleSet = -1;
     internal static EditStage CurrentState;
     internal static string idf = string.Empty;
     internal static string idg = string.Empty;
@@ -294,7 +293,7 @@ internal static class TimingHelper
         return t;
     }
 
-    /// <summary>Sample file names (no extension) in the beatmap's folder.</summary>
+    /// <summary>Sample file names in the beatmap's folder, the song's own audio left out.</summary>
     internal static List<string> getSampleNames()
     {
         List<string> names = new List<string>();
@@ -303,8 +302,8 @@ internal static class TimingHelper
         foreach (string f in Directory.GetFiles(activeBeatmap.GetFolderPath()))
         {
             string ext = Path.GetExtension(f).ToLowerInvariant();
-            if (ext == ".wav" || ext == ".ogg" || ext == ".mp3")
-                names.Add(Path.GetFileNameWithoutExtension(f));
+            if ((ext == ".wav" || ext == ".ogg" || ext == ".mp3") && !string.Equals(Path.GetFileName(f), activeBeatmap.audioPath, StringComparison.OrdinalIgnoreCase))
+                names.Add(Path.GetFileName(f));
         }
         return names;
     }

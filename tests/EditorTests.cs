@@ -122,6 +122,28 @@ public class EditorTests
         UndoRedo(editor, () => Objects(editor), moved, "1000@50,60;2000@300,300");
     }
 
+    [Fact]
+    public void MovedCircleTakesItsSpritesAlong()
+    {
+        EditorMode2 editor = Open();
+        editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[0]);
+        editor.ModeLayer.MoveSelection(new Vector2(50, 60), true);
+        Assert.Equal(new Vector2(50, 60), ((HitCircle)editor.Tracker.HitObjects[0]).NumberSprite.Velocity);
+    }
+
+    /// <summary>
+    /// The editor reads an unparsed beatmap while its song plays; the timing must still see its points.
+    /// </summary>
+    [Fact]
+    public void ReadingThePlayingBeatmapKeepsItsTimingPoints()
+    {
+        EditorMode2 editor = Open();
+        Beatmap beatmap = BeatmapManager.GetCurrent();
+        beatmap.isParsed = false;
+        editor.LoadBeatmap(beatmap, false, false);
+        Assert.Single(TimingHelper.GetTimingPoints());
+    }
+
     /// <summary>
     /// In the running editor a click places a circle under the mouse, an undo pauses the song, and a passed
     /// object is still drawn after seeking back.
@@ -214,6 +236,15 @@ public class EditorTests
     }
 
     [Fact]
+    public void SliderToStreamSpreadsCirclesAlongThePath()
+    {
+        EditorMode2 editor = Open(Map + "100,300,2000,2,0,L|400:300,1,300\n");
+        editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[2]);
+        typeof(ConvertToStream).GetMethod("Convert", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, new object[] { 4 });
+        Assert.Equal("100,200,300,400", string.Join(",", editor.Tracker.HitObjects.GetRange(2, 4).ConvertAll(h => Math.Round(h.BasePosition.X))));
+    }
+
+    [Fact]
     public void PolygonPlacesCirclesAsOneStep()
     {
         EditorMode2 editor = Open();
@@ -278,6 +309,19 @@ public class EditorTests
     }
 
     [Fact]
+    public void PlacedSampleIsSavedOnceAndTheSongIsNoSample()
+    {
+        EditorMode2 editor = Open();
+        editor.Canvas.Add(new PlaybackPoint(0, "clap.wav", 500, LayerType.Background, 70));
+        editor.Save();
+        editor.LoadBeatmap(BeatmapManager.GetCurrent(), false, false);
+        editor.Save();
+        Assert.Single(File.ReadAllLines(BeatmapManager.GetCurrent().GetBeatmapFilePath()), l => l == "Sample,500,0,\"clap.wav\",70");
+        Assert.Single(editor.Canvas.Samples);
+        Assert.DoesNotContain("audio.mp3", TimingHelper.getSampleNames());
+    }
+
+    [Fact]
     public void EventUndoesAndRedoes()
     {
         EditorMode2 editor = Open();
@@ -295,6 +339,14 @@ public class EditorTests
         var reports = editor.RunAiMod(false);
         Assert.Contains(reports, r => r.Time == 2000 && r.Message.Contains("outside the playfield"));
         Assert.DoesNotContain(reports, r => r.Time == 1000);
+    }
+
+    [Fact]
+    public void AiModFindsTheAudioFileAndAMissingPreviewPoint()
+    {
+        var reports = Open().RunAiMod(false);
+        Assert.DoesNotContain(reports, r => r.Message.Contains("audio"));
+        Assert.Contains(reports, r => r.Message.Contains("preview point"));
     }
 
     [Fact]
@@ -320,28 +372,54 @@ public class EditorTests
     [Fact]
     public void OptionsAndSettingsFormsOpenOnTheEditedBeatmap()
     {
-        EditorMode2 editor = Open();
+        EditorMode2 editor = Open(Map + "\n[Colours]\nCombo1 : 255,0,0\n");
         Form form = null;
         int listed = -1;
         WhenShown<EditorOptionsForm>("Editor", options =>
         {
             listed = Field<ListView>(options, "lMasterList").Items.Count;
+            Field<DomainUpDown>(options, "cDifficultyRuleset").SelectedIndex = 4;
+            Field<NumericUpDown>(options, "nTimingOffset").Value = 20;
             Field<Button>(options, "btOk").PerformClick();
         });
         editor.ShowDialog(ref form, new EditorOptionsForm(editor, EditorMode.General));
         Assert.Equal(1, listed);
         Assert.Equal(DialogResult.OK, form.DialogResult);
+        Assert.Equal(6, editor.SavedVolume);
+        UndoRedo(editor, () => TimingHelper.GetTimingPoints()[0].time.ToString(), "0", "20");
 
         WhenShown<SettingsForm>("editorMode", settings => settings.Close());
         editor.ShowDialog(ref form, new SettingsForm(false, true));
         // Closing it any way but accepting counts as cancelling.
         Assert.Equal(DialogResult.Cancel, form.DialogResult);
+
+        string title = null;
+        System.Drawing.Color swatch = System.Drawing.Color.Empty;
+        WhenShown<SettingsForm>("editorMode", settings =>
+        {
+            title = Field<TextBox>(settings, "textBox3").Text;
+            swatch = Field<fenvivik_common.Helpers.RoundedButton>(settings, "roundedButton1").BackColor;
+            Field<TextBox>(settings, "textBox3").Text = "New Title";
+            Field<TrackBar>(settings, "trackBar1").Value = 7;
+            Field<Button>(settings, "button1").PerformClick();
+        });
+        editor.ShowDialog(ref form, new SettingsForm(false, true));
+        editor.Save();
+        string saved = File.ReadAllText(BeatmapManager.GetCurrent().GetBeatmapFilePath());
+        Assert.Equal("Edit Test", title);
+        Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0), swatch);
+        Assert.Contains("Title:New Title", saved);
+        Assert.Contains("HPDrainRate:7", saved);
+        Assert.Contains("CircleSize:4", saved);
+        Assert.Contains("Combo1 : 255,0,0", saved);
     }
 
     [Fact]
     public void MetronomeSoundsEachHalfBeatOnce()
     {
         Open();
+        // Samples/ is looked up beside the game, which here is the tests' folder.
+        typeof(fenvivik.FenvivikMain).GetField("_installDirectory", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, AppDomain.CurrentDomain.BaseDirectory);
         MetronomeComponent metronome = new MetronomeComponent();
         metronome.Update();
         Assert.Equal(-1, Field<int>(metronome, "lastBeat"));
@@ -350,6 +428,8 @@ public class EditorTests
         metronome.Update();
         // 500 ms beats: 1260 ms is in the fifth half-beat.
         Assert.Equal(5, Field<int>(metronome, "lastBeat"));
+        // The shipped blank tick sample is loaded and took a channel.
+        Assert.NotEqual(0, Field<ScaleTracker>(metronome, "tickSample").Channel);
         TimingHelper.Pause();
     }
 }
