@@ -37,8 +37,8 @@ namespace fenvivik.Graphics.OpenGl
       public Vector2 Direction;
 
       /// <summary>
-      /// Offsets are taken from the real struct layout, so reordering the fields changes the
-      /// offsets without any further edits.
+      /// Each offset is that of the field at its place in the declaration order, so the fields must
+      /// stay in the order of the attribute locations in Bind; reordering them swaps the inputs.
       /// </summary>
       private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(ParticleVertex2d), typeof(ParticleVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 

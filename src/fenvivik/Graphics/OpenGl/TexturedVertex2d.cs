@@ -29,7 +29,8 @@ public struct TexturedVertex2d : IEquatable<TexturedVertex2d>
    public Vector2 TexturePosition;
 
    /// <summary>
-   /// Field names are resolved at runtime, so the offsets follow the declared field order.
+   /// Each offset is found by the field's place in the declaration order, not by its name, so
+   /// the fields must keep the order of the attribute locations in Bind.
    /// </summary>
    private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TexturedVertex2d), typeof(TexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 

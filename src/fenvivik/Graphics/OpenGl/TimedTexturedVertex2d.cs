@@ -33,8 +33,8 @@ namespace fenvivik.Graphics.OpenGl
       public float Time;
 
       /// <summary>
-      /// Offsets are read from the layout, so adding or reordering fields needs no hand-written
-      /// byte counts.
+      /// Offsets are read from the layout for the fields at places 0 to 3 of the declaration order,
+      /// so the fields must keep the order of the attribute locations in Bind.
       /// </summary>
       private static readonly IntPtr positionOffset = Marshal.OffsetOf(typeof(TimedTexturedVertex2d), typeof(TimedTexturedVertex2d).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)[0].Name);
 
