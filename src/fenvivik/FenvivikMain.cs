@@ -190,6 +190,13 @@ namespace fenvivik
                     new Maintenance(MaintenanceType.Uninstall).ShowDialog();
                     return;
                 }
+                else if (firstArg == @"-config")
+                {
+                    // The launcher settings: Start relaunches the game, closing ends this process.
+                    GameBase.Prepare(false, false);
+                    new Helpers.Forms.Configuration().ShowDialog();
+                    return;
+                }
                 else if (firstArg == StringTable.Lookup(1402550107))
                 {
                     tourneyRetryParam = false;
@@ -198,9 +205,11 @@ namespace fenvivik
 
             // A requested cleanup, from either marker file or a switch, ends this launch by
             // starting a fresh process with no arguments. In portable mode RestartSelf only logs,
-            // so cleanup never relaunches there.
+            // so cleanup never relaunches there. The marker files are removed so the cleanup runs once.
             if (fullCleanup && !IsPortableMode())
             {
+                GeneralHelper.FileDelete(StringTable.Lookup(1402550266));
+                GeneralHelper.FileDelete(StringTable.Lookup(1402550244));
                 RestartSelf(string.Empty);
                 return;
             }

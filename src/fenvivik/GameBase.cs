@@ -196,6 +196,8 @@ namespace fenvivik
             BeatmapImportNew.ImportStartFile(startArg);
             base.Run();
             BanchoSession.Start();
+            // The start-up screen comes first; the first mode change replaces it with the startup mode.
+            InactiveMode = new GameStartup(this);
             ChangeMode(StartupMode, true);
             clock.Start();
 

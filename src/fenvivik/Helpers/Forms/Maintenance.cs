@@ -596,7 +596,9 @@ namespace fenvivik.Helpers.Forms
 
         private void RefreshCache(object sender, DoWorkEventArgs e)
         {
-            ResourceCache.filesByKey.Clear();
+            // The cache starts out empty and counts as loaded, so each score file is read once below.
+            ResourceCache.filesByKey = new Dictionary<string, List<Score>>();
+            ResourceCache.isLoaded = true;
 
             if (!Directory.Exists(ResourceCache.GetDirectory()))
                 return;
