@@ -73,6 +73,7 @@ internal partial class Player : ContainerComponent
     private DigitSprite comboDisplay;
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
+    private OptionsOverlay visualSettings;
 
     internal static PlayModes GetCurrentMode()
     {
@@ -116,6 +117,9 @@ internal partial class Player : ContainerComponent
         if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)
             keyCounter = new KeyCounterOverlay();
         Load();
+        // The visual settings open at the bottom of the screen while the play is not in progress.
+        if (BeatmapManager.GetCurrent() != null)
+            visualSettings = new OptionsOverlay(GameBase.Instance);
         base.Initialize();
     }
 
@@ -272,6 +276,7 @@ internal partial class Player : ContainerComponent
             else if (objectManager.IsFinished())
                 Finish(true);
         }
+        visualSettings?.Update();
         base.Update();
     }
 
@@ -375,6 +380,7 @@ internal partial class Player : ContainerComponent
         spriteManagerHealth?.Draw();
         spriteManagerScore?.Draw();
         keyCounter?.Draw();
+        visualSettings?.Draw();
     }
 
     protected override void Dispose(bool disposing)
@@ -386,6 +392,7 @@ internal partial class Player : ContainerComponent
         if (objectManager != null)
             objectManager.Dispose();
         keyCounter?.Dispose();
+        visualSettings?.Dispose();
         if (Current == this)
             Current = null;
         base.Dispose(disposing);

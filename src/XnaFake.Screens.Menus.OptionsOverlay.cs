@@ -45,6 +45,7 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
         // Builds the sprites before applying settings, since ApplySettings works on them.
         this.Initialize();
         ApplySettings();
+        UpdateVisibility(null, true);
     }
 
     protected override void Dispose(bool disposing)
@@ -202,6 +203,11 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
         base.Update();
     }
 
+    internal void Draw()
+    {
+        spriteManager.Draw();
+    }
+
     [Serializable]
     private sealed partial class BeatmapCache
     {
@@ -283,7 +289,7 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
     private void UpdateVisibility(bool? hidden, bool instant = false)
     {
         bool open = hidden == false;
-        if (open == IsOverlayOpen)
+        if (open == IsOverlayOpen && !instant)
             return;
         IsOverlayOpen = open;
         foreach (Drawable2 d in spriteManager.Items)
