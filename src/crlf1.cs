@@ -409,10 +409,24 @@ internal sealed class MultiplayerMatchPanel : FadeOverlay
         : base(StringTable.Lookup(1402530751), true)
     {
         this.match = match;
+        // The match's password; Enter joins with it.
+        textBox = new TextBox2(string.Empty, 14f, new Vector2(100f, bottomOffset), 440f, 0.95f, true);
+        textBox.Input.AddCommitHandler(OnCommit);
+        overlayContainer.Add(textBox.Children);
+        textBox.SetFocus(true);
+        bottomOffset += 40f;
+        AddButton(fenvivik_common.Helpers.LocalisationManager.GetString(fenvivik_common.Helpers.FenvivikString.Cancel), Microsoft.Xna.Framework.Graphics.Color.Gray, null);
+    }
+
+    private void OnCommit()
+    {
+        LobbyScreen.JoinMatch(match.matchId, textBox.Text);
+        Close();
     }
 
     protected override void Dispose(bool disposing)
     {
+        textBox.Dispose();
         base.Dispose(disposing);
     }
 }

@@ -35,7 +35,7 @@ namespace fenvivik.Online.Drawable
                 drawables = new List<Sprite>();
                 add(new Sprite(GameBase.WhitePixel, SpriteType.Solid, Anchor.TopLeft, Origin2.TopLeft, position, 0.8f, true, new Color(0, 0, 0, 120), null) { Size = new Vector2(400f, 46f), Scale = 1.6f }, Vector2.Zero);
                 drawables[0].IsClickable = true;
-                drawables[0].AddClickHandler((s, e) => LobbyScreen.JoinMatch(match.matchId, string.Empty));
+                drawables[0].AddClickHandler((s, e) => { if (string.IsNullOrEmpty(match.gamePassword)) LobbyScreen.JoinMatch(match.matchId, string.Empty); else new MultiplayerMatchPanel(match); });
                 add(nameText = new TextSprite(string.Empty, 14f, position, 0.81f, true, Color.White), new Vector2(4f, 2f));
                 add(beatmapText = new TextSprite(string.Empty, 11f, position, 0.81f, true, Color.LightGray), new Vector2(4f, 20f));
                 add(playersText = new TextSprite(string.Empty, 11f, position, 0.81f, true, Color.White), new Vector2(330f, 2f));
