@@ -486,6 +486,7 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
         optionNodes.Add(statusEntry = new MenuEntry(CommonUpdater.GetStatusString(true)));
         optionNodes.Add(firstDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.SelectedSkinName)), null, ConfigBindings.SelectedSkinName, OnOptionChanged));
         GetSkinData(firstDropdown.dropdown);
+        optionNodes.Add(new MessageButton(LocalisationManager.GetString((FenvivikString)341), Color.YellowGreen, delegate { Close(true); new OptionsScreen(); }));
         optionNodes.Add(secondDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.ReleaseChannel)), ValidReleaseStreams(), ConfigBindings.ReleaseChannel, OnOptionChanged));
         optionNodes.Add(thirdDropdown = new LabelledDropdown(GeneralHelper.FormatEnum(nameof(ConfigBindings.FrameSyncMode)), ValidFrameSync(), ConfigBindings.FrameSyncMode, OnOptionChanged));
         List<DisposableNode> toggles = new List<DisposableNode>();
