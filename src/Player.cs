@@ -73,6 +73,7 @@ internal partial class Player : ContainerComponent
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
     private ProgressBar2 progressBar;
+    private OptionsOverlay visualSettings;
 
     internal static PlayModes GetCurrentMode()
     {
@@ -121,6 +122,9 @@ internal partial class Player : ContainerComponent
         KeyboardHandler.AddFilter(OnKeyPressed);
         Load();
         playfield.AddHud(spriteManagerScore);
+        // The visual settings open at the bottom of the screen while the play is not in progress.
+        if (BeatmapManager.GetCurrent() != null)
+            visualSettings = new OptionsOverlay(GameBase.Instance);
         base.Initialize();
     }
 
@@ -276,6 +280,7 @@ internal partial class Player : ContainerComponent
             else if (objectManager.IsFinished())
                 Finish(!isFailed);
         }
+        visualSettings?.Update();
         base.Update();
     }
 
@@ -424,6 +429,7 @@ internal partial class Player : ContainerComponent
         spriteManagerScore?.Draw();
         keyCounter?.Draw();
         progressBar?.Draw();
+        visualSettings?.Draw();
     }
 
     protected override void Dispose(bool disposing)
@@ -436,6 +442,7 @@ internal partial class Player : ContainerComponent
             objectManager.Dispose();
         keyCounter?.Dispose();
         KeyboardHandler.RemoveFilter(OnKeyPressed);
+        visualSettings?.Dispose();
         if (Current == this)
             Current = null;
         base.Dispose(disposing);
