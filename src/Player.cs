@@ -115,13 +115,13 @@ internal partial class Player : ContainerComponent
         // Black borders around the playfield, behind the objects and the HUD, when the setting asks for them.
         if (ConfigBindings.EnableLetterboxing)
             BackgroundSpriteManager.Add<Sprite>(new LetterboxBorders(nameof(ConfigBindings.EnableLetterboxing), 0, new fenvivik.Graphics.Primitives.RectangleF(GameBase.Window.GetXOffset() + 64f, 56f, 512f, 384f)).Borders);
-        progressBar = progressStyle == ProgressBarTypes.Off ? null : progressStyle == ProgressBarTypes.Pie ? new PieProgressBar(spriteManagerScore, scoreDisplay.AccuracyPosition) : new ProgressBar2(spriteManagerScore, progressStyle);
         // The key counters follow the standard mode's buttons, when the setting shows them.
         if (ConfigBindings.EnableKeyOverlay && playMode == PlayModes.Fenvivik)
             keyCounter = new KeyCounterOverlay();
         KeyboardHandler.AddFilter(OnKeyPressed);
         Load();
         playfield.AddHud(spriteManagerScore);
+        progressBar = progressStyle == ProgressBarTypes.Off ? null : progressStyle == ProgressBarTypes.Pie ? new PieProgressBar(spriteManagerScore, playfield.Score.AccuracyPosition) : new ProgressBar2(spriteManagerScore, progressStyle);
         // The visual settings open at the bottom of the screen while the play is not in progress.
         if (BeatmapManager.GetCurrent() != null)
             visualSettings = new OptionsOverlay(GameBase.Instance);
