@@ -67,6 +67,21 @@ public class OnlineTests
     }
 
     [Fact]
+    public void LobbyRowAsksForTheMatchPasswordBeforeJoining()
+    {
+        fenvivik.Online.Drawable.LobbyMatch row = new fenvivik.Online.Drawable.LobbyMatch(NewMatch());
+        row.DrawAt(Microsoft.Xna.Framework.Vector2.Zero);
+        row.drawables[0].Click();
+        FadeOverlay panel = Assert.IsType<MultiplayerMatchPanel>(Assert.Single(FadeOverlay.Open));
+        panel.Dispose();
+        FadeOverlay.Open.Clear();
+        row = new fenvivik.Online.Drawable.LobbyMatch(new bMatch(MatchTypes.Standard, MatchScoringTypes.Score, MatchTeamTypes.TeamVs, PlayModes.Fenvivik, "game", string.Empty, 4, "map", "hash", 7, Mods.None, 1, MultiSpecialModes.None, 42));
+        row.DrawAt(Microsoft.Xna.Framework.Vector2.Zero);
+        row.drawables[0].Click();
+        Assert.Empty(FadeOverlay.Open);
+    }
+
+    [Fact]
     public void PresencePacketKeepsNullAndEmptyStringsApart()
     {
         UserPresencePacket packet = new UserPresencePacket { presence = new bUserPresence { userId = 9, username = "bob", location = null, statusText = string.Empty, status = bStatus.Multiplayer, score = 1L << 40 }, lastSeen = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc) };
