@@ -701,14 +701,15 @@ internal abstract partial class HitObjectManager
 	}
 
 	/// <summary>
-	/// Moved objects take their new place as their base position; a slider whose head moved carries its path along.
+	/// Moved objects take their new place as their base position; a slider whose head moved carries its path along,
+	/// and every slider's path and head follow its (possibly rotated or scaled) points.
 	/// </summary>
 	internal void UpdatePositions()
 	{
 		foreach (HitObject2 h in HitObjects)
 		{
 			SliderObject slider = h as SliderObject;
-			if (slider != null && slider.ControlPoints.Count > 0 && slider.ControlPoints[0] != h.Position)
+			if (slider != null && slider.ControlPoints.Count > 0)
 			{
 				Vector2 delta = h.Position - slider.ControlPoints[0];
 				for (int i = 0; i < slider.ControlPoints.Count; i++)

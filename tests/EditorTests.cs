@@ -129,6 +129,13 @@ public class EditorTests
         editor.ModeLayer.SelectedObjects.Add(editor.Tracker.HitObjects[0]);
         editor.ModeLayer.MoveSelection(new Vector2(50, 60), true);
         Assert.Equal(new Vector2(50, 60), ((HitCircle)editor.Tracker.HitObjects[0]).NumberSprite.Velocity);
+
+        // A slider turned about its head draws its path along the turned points.
+        editor = Open(Map + "100,300,2000,2,0,L|400:300,1,300\n");
+        SliderObject slider = (SliderObject)editor.Tracker.HitObjects[2];
+        editor.ModeLayer.SelectedObjects.Add(slider);
+        editor.ModeLayer.cip(90, true);
+        Assert.True(Vector2.Distance(slider.CurvePoints[slider.CurvePoints.Count - 1].End, new Vector2(100, 600)) < 1, slider.CurvePoints[slider.CurvePoints.Count - 1].End.ToString());
     }
 
     /// <summary>
