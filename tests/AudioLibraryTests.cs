@@ -176,7 +176,7 @@ public class AudioLibraryTests
         try
         {
             Assert.True(TimingHelper.Play(map, false, false, true));
-            Assert.Contains("soft-hitclap", TimingHelper.getSampleNames());
+            Assert.Contains("soft-hitclap.wav", TimingHelper.getSampleNames());
             int sample = TimingHelper.GetFileId("soft-hitclap.wav");
             Assert.NotEqual(0, sample);
             Assert.Equal(0, Bass.SamplePlayCount(sample));
