@@ -52,7 +52,7 @@ internal sealed partial class LobbyMode : ContainerComponent
     private static LobbyMode Instance;
     private SpriteManager2 pageMultiLobby = new SpriteManager2(true);
     private CheckBox2 checkFreeMod;
-    private SlidingPanel pTriangles = new SlidingPanel(new Rectangle(2, 85, (int) (285*GameBase.Window.GetRatio()), 200), Vector2.Zero, true, 0f, MatrixElement.Vertical);
+    private SlidingPanel pTriangles = new SlidingPanel(new Rectangle(2, 85, (int) (285*GameBase.Window.GetWidthRatio()), 200), Vector2.Zero, true, 0f, MatrixElement.Vertical);
     private TextSprite labelCurrentPlayers;
     private Dictionary<string, fenvivik_common.Mods> savedMods = new Dictionary<string, fenvivik_common.Mods>();
 
@@ -178,14 +178,14 @@ internal sealed partial class LobbyMode : ContainerComponent
         pageMultiLobby.AddControl(headerBackground);
 
         buttonStart = new ArrowSelector(LocalisationManager.GetString(FenvivikString.MpSetup_Ready),
-            new Vector2(GameBase.Window.GetWidth()/2 + 10*GameBase.Window.GetRatio(), 285),
-            new Vector2(300*GameBase.Window.GetRatio(), 30), 0.92f,
+            new Vector2(GameBase.Window.GetWidth()/2 + 10*GameBase.Window.GetWidthRatio(), 285),
+            new Vector2(300*GameBase.Window.GetWidthRatio(), 30), 0.92f,
             new Color(99, 139, 228), ButtonStart_Click, true, false, null, true);
         pageMultiLobby.AddControl(buttonStart.Sprites);
 
         buttonReady = new ArrowSelector(LocalisationManager.GetString(FenvivikString.MpSetup_ChangeBeatmap),
-            new Vector2(GameBase.Window.GetWidth()/2 - 310*GameBase.Window.GetRatio(), 285),
-            new Vector2(300*GameBase.Window.GetRatio(), 30), 0.92f,
+            new Vector2(GameBase.Window.GetWidth()/2 - 310*GameBase.Window.GetWidthRatio(), 285),
+            new Vector2(300*GameBase.Window.GetWidthRatio(), 30), 0.92f,
             new Color(235, 160, 62), ButtonReady_Click, true, false, null, true);
         pageMultiLobby.AddControl(buttonReady.Sprites);
 
@@ -237,7 +237,7 @@ internal sealed partial class LobbyMode : ContainerComponent
 
         labelCurrentPlayers =
             new TextSprite(LocalisationManager.GetString(FenvivikString.MpSetup_LabelCurrentPlayers), 18,
-                new Vector2(21*GameBase.Window.GetRatio(), 60), 0.9f, true, Color.White);
+                new Vector2(21*GameBase.Window.GetWidthRatio(), 60), 0.9f, true, Color.White);
         labelCurrentPlayers.SetShadow(true);
         pageMultiLobby.AddControl(labelCurrentPlayers);
 
@@ -245,17 +245,17 @@ internal sealed partial class LobbyMode : ContainerComponent
         // Variant stores the slot index so the shared click handlers know which slot was clicked.
         for (i = 0; i < bMatch.MAX_PLAYERS; i++)
         {
-            pTextPlayerNames[i] = new TextSprite(string.Empty, 18, new Vector2(42*GameBase.Window.GetRatio(), i*25),
+            pTextPlayerNames[i] = new TextSprite(string.Empty, 18, new Vector2(42*GameBase.Window.GetWidthRatio(), i*25),
                 1, true, Color.White);
             pTriangles.FrontBuffer.AddControl(pTextPlayerNames[i]);
 
-            pTextScores[i] = new TextSprite(string.Empty, 12, new Vector2(194*GameBase.Window.GetRatio(), 3 + i*25),
+            pTextScores[i] = new TextSprite(string.Empty, 12, new Vector2(194*GameBase.Window.GetWidthRatio(), 3 + i*25),
                 new Vector2(77, 0), 1, true, Color.White, false);
             pTextScores[i].Alignment = DrawLayer.Centre;
             pTriangles.FrontBuffer.AddControl(pTextScores[i]);
 
             pTrianglesTeamBg[i] = new Sprite(GameBase.WhitePixel, SpriteType.Solid, Anchor.TopLeft, Origin2.TopLeft,
-                new Vector2(33*GameBase.Window.GetRatio(), i*25), 0.974f, true, Color.White, null);
+                new Vector2(33*GameBase.Window.GetWidthRatio(), i*25), 0.974f, true, Color.White, null);
             pTrianglesTeamBg[i].IsClickable = true;
             pTrianglesTeamBg[i].AddClickHandler(SlotTeam_Click);
             pTrianglesTeamBg[i].IsHidden = true;
@@ -266,10 +266,10 @@ internal sealed partial class LobbyMode : ContainerComponent
             pTriangles.FrontBuffer.AddControl(pTrianglesTeamBg[i]);
 
             pTrianglesReadyBgs[i] = new Sprite(GameBase.WhitePixel, SpriteType.Solid, Anchor.TopLeft, Origin2.TopLeft,
-                new Vector2(41*GameBase.Window.GetRatio(), i*25), 0.974f, true,
+                new Vector2(41*GameBase.Window.GetWidthRatio(), i*25), 0.974f, true,
                 new Color(255, 255, 255, 50), null);
             pTrianglesReadyBgs[i].IsClickable = true;
-            pTrianglesReadyBgs[i].Size = new Vector2(230*GameBase.Window.GetRatio(), 20);
+            pTrianglesReadyBgs[i].Size = new Vector2(230*GameBase.Window.GetWidthRatio(), 20);
             pTrianglesReadyBgs[i].Scale = 1.6f;
             pTrianglesReadyBgs[i].HoverText = LocalisationManager.GetString(FenvivikString.MpSetup_MoveToSlot);
             pTrianglesReadyBgs[i].HoverEffect = new Transformation(TransformType.Fade, 0.2f, 0.4f, 0, 60, EasingType.Single);
@@ -279,7 +279,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             pTriangles.FrontBuffer.AddControl(pTrianglesReadyBgs[i]);
 
             pTrianglesKickBtn[i] = new Sprite(TextureLoader.Load(StringTable.Lookup(1402531032), SkinSource.Fenvivik, null), Anchor.Centre,
-                new Vector2(21*GameBase.Window.GetRatio(), 10 + i*25), 1, true, Color.LightGray);
+                new Vector2(21*GameBase.Window.GetWidthRatio(), 10 + i*25), 1, true, Color.LightGray);
             pTrianglesKickBtn[i].AddClickHandler(SlotLock_Click);
             pTrianglesKickBtn[i].HoverEffect = new Transformation(TransformType.Rotation, 0, 0.1f, 0, 100, EasingType.Single);
             pTrianglesKickBtn[i].ActiveTransform = new Transformation(TransformType.Scale, 2, 1, 0, 200, EasingType.Single);
@@ -474,6 +474,8 @@ internal sealed partial class LobbyMode : ContainerComponent
 
             chatbox.Frame.Text = CurrentRoom.gameName;
             teamMode = CurrentRoom.TeamMode;
+            // The mods button names the match's mods, so every player sees what the host chose.
+            buttonCancel.Label.Text = CurrentRoom.activeMods.ToString();
 
             // When the room's play mode differs from the local one, it is switched and modeChanged
             // is set, so UpdateModeDisplay runs after the slot loop.

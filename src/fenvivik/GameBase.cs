@@ -584,6 +584,10 @@ namespace fenvivik
             internal float Ratio() => GetRatio();
             internal float GetScale() => GetRatio();
             internal float GetPixelRatio() => GetRatio();
+            /// <summary>
+            /// The window's width over the 4:3 width, for layouts that stretch with the window (1 at 4:3).
+            /// </summary>
+            internal float GetWidthRatio() => GetWidth() / 640f;
             internal int GetWidth() => (int)Math.Round(Width / GetRatio());
             internal int ScaledWidth() => GetWidth();
             internal int GetScaledWidth() => GetWidth();

@@ -292,6 +292,7 @@ internal static class GameServer
                     match.Mods = mods;
                 else
                     return;
+                Log(user.Name + " set mods " + mods + " in match " + match.Id);
                 break;
             case MatchChangeTeam:
                 if (!match.TeamMode)
