@@ -1158,7 +1158,7 @@ internal sealed partial class EditorMode2
 			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new SettingsForm(false, EditMode == EditStage.Compose)), true);
 			return true;
 		case Keys.U:
-			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new ImportForm(this, BeatmapManager.GetCurrent().beatmapSetId <= 0, BeatmapManager.GetCurrent().beatmapSetId > 0)), true);
+			GameBase.Scheduler.Add(() => ShowDialog<Form>(ref openForm, new ImportForm(this, BeatmapManager.GetCurrent().beatmapId <= 0, BeatmapManager.GetCurrent().beatmapId > 0)), true);
 			return true;
 		}
 		return false;

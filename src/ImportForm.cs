@@ -164,7 +164,7 @@ internal sealed partial class ImportForm : pForm
         separatorPanel = make<Panel>(this, 0, 50, 420, 2);
         separatorPanel.BackColor = System.Drawing.SystemColors.ControlDark;
         contentPanel = make<Panel>(this, 0, 52, 420, 200);
-        progressPanel = make<Panel>(contentPanel, 0, 0, 420, 200);
+        progressPanel = make<Panel>(contentPanel, 0, 0, 420, 110);
         statusLabel = make<Label>(progressPanel, 10, 10, 400, 20);
         uploadProgress = make<ProgressBar>(progressPanel, 10, 35, 400, 20);
         progressLabel = make<Label>(progressPanel, 10, 60, 400, 20);
@@ -180,7 +180,7 @@ internal sealed partial class ImportForm : pForm
         infoLabel = make<Label>(optionsPanel, 10, 72, 200, 18);
         warningLabel = make<Label>(optionsPanel, 210, 72, 200, 18);
         warningLabel.ForeColor = System.Drawing.Color.DarkRed;
-        resultPanel = make<Panel>(contentPanel, 0, 0, 420, 200);
+        resultPanel = make<Panel>(contentPanel, 0, 110, 420, 90);
         viewButton = make<Button>(resultPanel, 10, 10, 120, 25);
         openFolderButton = make<Button>(resultPanel, 140, 10, 120, 25);
         resultPanel.Visible = false;
@@ -247,11 +247,12 @@ internal sealed partial class ImportForm : pForm
             package.AddMetadata(MapMetaType.Artist, first.GetDisplayArtist());
             package.AddMetadata(MapMetaType.Creator, first.creator);
             package.AddMetadata(MapMetaType.Source, first.source);
-            package.AddMetadata(MapMetaType.SetID, first.beatmapSetId.ToString());
+            package.AddMetadata(MapMetaType.SetID, first.beatmapId.ToString());
             package.Save();
             packageSize = new System.IO.FileInfo(packagePath).Length;
-            beatmapSetId = first.beatmapSetId;
-            beatmapIds = beatmaps.ConvertAll(b => b.beatmapId).ToArray();
+            // The parser keeps the set's id in beatmapId and the map's own in beatmapSetId.
+            beatmapSetId = first.beatmapId;
+            beatmapIds = beatmaps.ConvertAll(b => b.beatmapSetId).ToArray();
             return;
         }
         byte[] data = System.IO.File.ReadAllBytes(packagePath);
@@ -294,20 +295,20 @@ internal sealed partial class ImportForm : pForm
         errorPanel.Visible = hasErrors;
         if (hasErrors)
         {
+            errorPanel.BringToFront();
             errorLabel.Text = e.Error.Message;
             return;
         }
         sizeLabel.Text = (packageSize / 1024).ToString(@"N0");
         if (!firstRun)
         {
-            progressPanel.Visible = optionsPanel.Visible = false;
+            optionsPanel.Visible = false;
             resultPanel.Visible = true;
             statusLabel.Text = serverMessage;
-            infoLabel.Text = serverMessage;
             cancelButton.Enabled = false;
             closeButton.Enabled = true;
             foreach (Beatmap beatmap in beatmaps)
-                beatmap.beatmapSetId = beatmapSetId;
+                beatmap.beatmapId = beatmapSetId;
             return;
         }
         uploadProgress.Value = 0;
