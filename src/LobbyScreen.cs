@@ -288,7 +288,13 @@ internal sealed partial class LobbyScreen : ContainerComponent
         loaded = true;
     }
 
-    private void onPacket(RequestType type, SerializationReader reader)
+    private void onPacket(RequestType type, SerializationReader reader) => ReadMatchPacket(type, reader, removeMatch);
+
+    /// <summary>
+    /// Keeps the match list in step with the server's new, changed and disbanded matches (a
+    /// disbanded one goes to remove); true when the list changed.
+    /// </summary>
+    internal static bool ReadMatchPacket(RequestType type, SerializationReader reader, Action<LobbyMatch> remove)
     {
         switch (type)
         {
@@ -307,18 +313,19 @@ internal sealed partial class LobbyScreen : ContainerComponent
                     }
                 }
                 loaded = true;
-                break;
+                return true;
             case RequestType.Server_MatchDisband:
                 int matchId = reader.ReadInt32();
                 lock (matches)
                 {
                     LobbyMatch gone = matches.Find(m => m.match.matchId == matchId);
                     if (gone != null)
-                        removeMatch(gone);
+                        remove(gone);
                 }
                 loaded = true;
-                break;
+                return true;
         }
+        return false;
     }
 
     private void removeMatch(LobbyMatch match)

@@ -43,6 +43,9 @@ internal sealed partial class MatchInfoPanel
         this.listPanel = new SlidingPanel(new Microsoft.Xna.Framework.Rectangle(0, (int)vector.Y, 300, (int)(480f - vector.Y)), Microsoft.Xna.Framework.Vector2.Zero, true, 0f, (MatrixElement)2);
         // The content height starts at zero. It is expected to grow as LoadMatches adds entries.
         this.listPanel.SetContentSize(new Microsoft.Xna.Framework.Vector2(300f, 0f));
+        // The screen joins the lobby, whose news of the server's matches refills the list.
+        BanchoSession.PacketReceived += this.onPacket;
+        BanchoSession.Queue(new fenvivik_common.Bancho.Requests.Request(fenvivik_common.Bancho.Requests.RequestType.Client_LobbyJoin));
         // Matches are loaded before the layout pass, so UpdateLayout sees the entries.
         this.LoadMatches();
         this.UpdateLayout();
@@ -103,6 +106,14 @@ internal sealed partial class MatchInfoPanel
     internal void Draw()
     {
         this.listPanel.Draw();
+    }
+
+    private void onPacket(fenvivik_common.Bancho.Requests.RequestType type, fenvivik_common.Helpers.SerializationReader reader)
+    {
+        if (!LobbyScreen.ReadMatchPacket(type, reader, m => LobbyScreen.matches.Remove(m)))
+            return;
+        this.LoadMatches();
+        this.UpdateLayout();
     }
 
     private void onEntryClicked(object sender, EventArgs e)
