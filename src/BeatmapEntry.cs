@@ -151,7 +151,9 @@ internal sealed partial class BeatmapEntry
         ArtistText = new TextSprite(Artist, 10f, position + new Microsoft.Xna.Framework.Vector2(8f, 14f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray);
         CreatorText = new TextSprite(Creator, 10f, position + new Microsoft.Xna.Framework.Vector2(400f, 14f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray);
         Overlay = rowSprite(position, new Microsoft.Xna.Framework.Vector2(600f, 28f), 0.54f, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 120));
-        Sprites.AddRange(new Sprite[] { TitleText, ArtistText, CreatorText, Overlay });
+        // The set's image from the server, at the row's right end once fetched.
+        Thumbnail = new DownloadSprite(BuildInfo.GetApiEndpoint() + "web/thumb/" + BeatmapId, null, 0, position + new Microsoft.Xna.Framework.Vector2(562f, 0f), 0.535f) { ExactSize = true, Size = new Microsoft.Xna.Framework.Vector2(37f, 28f) };
+        Sprites.AddRange(new Sprite[] { TitleText, ArtistText, CreatorText, Overlay, Thumbnail });
         updateState();
         return true;
     }

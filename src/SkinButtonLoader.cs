@@ -45,7 +45,7 @@ internal sealed partial class SkinButtonLoader
         {
             // A missing texture just skips the sprite; that name then has no still image.
             pTexture texture = TextureLoader.Load(Path.Combine(StartupScreen.GetSkinFolder(), name), SkinSource.All, null);
-            if (texture != null)
+            if (texture != null && texture.Source != SkinSource.Fenvivik)
             {
                 Sprite sprite = new Sprite(texture, SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, Vector2.Zero, depth, true, Color.White, null) { Opacity = 0f };
                 sprite.SetVisibleState(false, true);
@@ -82,7 +82,8 @@ internal sealed partial class SkinButtonLoader
     }
 
     /// <summary>
-    /// Fades the named image (and its video) in and the one shown before out.
+    /// Fades the named image (and its video) in and the one shown before out; a name the skin has
+    /// no image or video for keeps the one shown.
     /// </summary>
     internal void SwitchTo(string name)
     {
@@ -90,7 +91,7 @@ internal sealed partial class SkinButtonLoader
         VideoSprite video;
         sprites.TryGetValue(name, out sprite);
         videos.TryGetValue(name, out video);
-        if (sprite == activeSprite && video == activeVideo)
+        if (sprite == null && video == null || sprite == activeSprite && video == activeVideo)
             return;
 
         previousSprite = activeSprite;
