@@ -34,6 +34,8 @@ public class OnlineWebTests
                 string dir = Path.Combine(Folder, name.Split('|')[0]);
                 Directory.CreateDirectory(dir);
                 File.WriteAllText(Path.Combine(dir, "map.osu"), string.Format(Map, name.Split('|')));
+                using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(8, 6))
+                    image.Save(Path.Combine(dir, "bg.png"), System.Drawing.Imaging.ImageFormat.Png);
                 Directory.CreateDirectory(sets);
                 new FastZip().CreateZip(Path.Combine(sets, name.Split('|')[0] + ".osz"), dir, true, null);
             }
@@ -118,6 +120,20 @@ public class OnlineWebTests
             WebStandIn.Pump(() => download.Parent == DownloadStatus.Completed);
             Assert.Equal(DownloadStatus.Completed, download.Parent);
             Assert.Contains("Title:Blue Sky", File.ReadAllText(Path.Combine(BeatmapManager.currentFolder, "1 Alpha - Blue Sky.osu")));
+        }
+    }
+
+    [Fact]
+    public void ListedRowShowsItsSetsImageFetchedFromTheServer()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            BeatmapEntry entry = Assert.Single(server.Search("night"));
+            entry.Layout(Microsoft.Xna.Framework.Vector2.Zero);
+            DownloadSprite thumbnail = Assert.Single(entry.Sprites.FindAll(s => s is DownloadSprite)) as DownloadSprite;
+            WebStandIn.Pump(() => { thumbnail.Update(); return thumbnail.IsDownloaded; });
+            Assert.True(server.WaitFor("GET /web/thumb/" + entry.BeatmapId, 1000));
+            Assert.Equal(8, thumbnail.Texture.Width);
         }
     }
 

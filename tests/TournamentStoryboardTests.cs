@@ -25,6 +25,7 @@ public class TournamentStoryboardTests
             try
             {
                 Assert.True(server.WaitFor("login host", 60000), "the game did not log in");
+                Assert.True(server.WaitFor("host is in the lobby", 30000), "the match list did not join the lobby");
                 Stopwatch watch = Stopwatch.StartNew();
                 while (watch.ElapsedMilliseconds < 30000 && !(File.Exists(log) && ReadShared(log).Contains(StringTable.Lookup(1402534734))))
                     Thread.Sleep(250);
