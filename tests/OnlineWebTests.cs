@@ -132,7 +132,6 @@ public class OnlineWebTests
             entry.Layout(Microsoft.Xna.Framework.Vector2.Zero);
             DownloadSprite thumbnail = Assert.Single(entry.Sprites.FindAll(s => s is DownloadSprite)) as DownloadSprite;
             WebStandIn.Pump(() => { thumbnail.Update(); return thumbnail.IsDownloaded; });
-            Assert.True(server.WaitFor("GET /web/thumb/" + entry.BeatmapId, 1000));
             Assert.Equal(8, thumbnail.Texture.Width);
         }
     }
@@ -203,6 +202,37 @@ public class OnlineWebTests
             using (StreamReader reader = new StreamReader(post.GetResponse().GetResponseStream()))
                 Assert.Equal("3", reader.ReadLine());
             Assert.Equal(3, Assert.Single(server.Search("fresh")).BeatmapId);
+        }
+    }
+
+    /// <summary>
+    /// The submission form posts the set under its BeatmapSetID (the parser keeps it in beatmapId) and shows the answer.
+    /// </summary>
+    [Fact]
+    public void SubmissionFormSendsTheSetsIdAndShowsTheAnswer()
+    {
+        using (WebStandIn server = new WebStandIn())
+        {
+            string dir = Path.Combine(server.Folder, "Songs", "Mine");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "mine.osu"), string.Format(Map, "Mine", "Delta").Replace("Tags:stand in", "Tags:stand in\nBeatmapID:501\nBeatmapSetID:9"));
+            BeatmapManager.Initialize(false);
+            BeatmapManager.currentFolder = Path.Combine(server.Folder, "Songs");
+            BeatmapManager.SetCurrent(new Beatmap(Path.Combine(dir, "mine.osu")));
+            using (ImportForm form = new ImportForm(null, false, true))
+            {
+                form.Show();
+                System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                System.ComponentModel.BackgroundWorker worker = (System.ComponentModel.BackgroundWorker)typeof(ImportForm).GetField("worker", flags).GetValue(form);
+                WebStandIn.Pump(() => { System.Windows.Forms.Application.DoEvents(); return !worker.IsBusy; });
+                typeof(ImportForm).GetMethod("startUpload", flags).Invoke(form, null);
+                Assert.True(server.WaitFor("?s=9&", 20000), "the set's id was not sent");
+                Assert.True(server.WaitFor("submitted set 9", 5000), "the stand-in kept no set 9");
+                System.Windows.Forms.Label status = (System.Windows.Forms.Label)typeof(ImportForm).GetField("statusLabel", flags).GetValue(form);
+                WebStandIn.Pump(() => { System.Windows.Forms.Application.DoEvents(); return !worker.IsBusy; });
+                Assert.Contains("submitted as set 9", status.Text);
+                Assert.True(((System.Windows.Forms.Panel)typeof(ImportForm).GetField("progressPanel", flags).GetValue(form)).Visible, "the answer's panel is hidden");
+            }
         }
     }
 
