@@ -99,6 +99,57 @@ public class StartTests
         restarted.Kill();
     }
 
+    [Fact]
+    public void CleanupMarkerFileRestartsOnceThenTheGameRuns()
+    {
+        string folder = GameProcess.NewGameFolder();
+        string marker = Path.Combine(folder, StringTable.Lookup(1402550266));
+        File.WriteAllBytes(marker, new byte[0]);
+        File.WriteAllBytes(Path.Combine(folder, StringTable.Lookup(1402567239)), new byte[0]);
+        File.WriteAllText(Path.Combine(folder, "fenvivik.cfg"), "ServerUrl = http://127.0.0.1:" + FreePort() + "/\n");
+        using (Process game = GameProcess.Start(folder, RelaunchSwitch))
+            Assert.True(game.WaitForExit(60000));
+        bool left = File.Exists(marker);
+        File.Delete(marker); // else a failed run would go on restarting itself
+        Assert.False(left);
+        Process relaunched = null;
+        for (int i = 0; i < 240 && relaunched == null; i++, Thread.Sleep(250))
+            relaunched = GameProcess.FindByArgument(folder, RelaunchSwitch);
+        Assert.NotNull(relaunched);
+        relaunched.Kill();
+    }
+
+    [Fact]
+    public void RestoreScoresMaintenanceReadsEachLocalScoreOnce()
+    {
+        Score score = new Score { BeatmapHash = Guid.NewGuid().ToString("N"), PlayerName = "player", Date = DateTime.Now };
+        ResourceCache.Add(score);
+        ResourceCache.filesByKey = null;
+        ResourceCache.isLoaded = false;
+        try
+        {
+            fenvivik.GameBase.RunMaintenance(true);
+            Assert.Single(ResourceCache.filesByKey[score.BeatmapHash]);
+        }
+        finally
+        {
+            Directory.Delete(ResourceCache.GetDirectory(), true);
+        }
+    }
+
+    [Fact]
+    public void ConfigSwitchOpensTheLauncherSettingsAndClosingEndsTheProcess()
+    {
+        string folder = GameProcess.NewGameFolder();
+        using (Process game = GameProcess.Start(folder, "-config"))
+        using (Process search = Process.Start(new ProcessStartInfo("timeout", "60 xdotool search --sync --onlyvisible --name \"Launcher Configuration\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+        {
+            Assert.True(search.WaitForExit(60000) && search.ExitCode == 0, "the Configuration form did not open");
+            GameProcess.CloseWindows(game);
+            Assert.True(game.WaitForExit(30000), "closing the form did not end the process");
+        }
+    }
+
     internal static int FreePort()
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
