@@ -205,9 +205,10 @@ namespace fenvivik
 
             // A requested cleanup, from either marker file or a switch, ends this launch by
             // starting a fresh process with no arguments. In portable mode RestartSelf only logs,
-            // so cleanup never relaunches there. The marker files are removed so the cleanup runs once.
+            // so cleanup never relaunches there.
             if (fullCleanup && !IsPortableMode())
             {
+                // The marker files are removed so that the cleanup runs once.
                 GeneralHelper.FileDelete(StringTable.Lookup(1402550266));
                 GeneralHelper.FileDelete(StringTable.Lookup(1402550244));
                 RestartSelf(string.Empty);
