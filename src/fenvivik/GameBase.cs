@@ -137,6 +137,7 @@ namespace fenvivik
         internal static readonly AudioClockSource AudioClock = new AudioClockSource();
         private static ComboBanner fpsDisplay;
         private static ComboTickPool frameGraph;
+        private static CursorTrail3 cursorTrail;
 
         /// <summary>
         /// Readies what is used before the window exists; the flags ask for a run without a window
@@ -307,6 +308,9 @@ namespace fenvivik
             OverlaySpriteManager.Draw();
             ogu.Draw();
             PlayfieldState.DrawScrollers();
+            // The lazer trail follows the cursor everywhere, the gameplay one only in play.
+            if (ConfigBindings.CursorTrailStyle.Value == fenvivik.GameModes.Options.CursorTrail.Lazer || ConfigBindings.CursorTrailStyle.Value == fenvivik.GameModes.Options.CursorTrail.Gameplay && Mode == FenvivikModes.Play)
+                (cursorTrail ?? (cursorTrail = new CursorTrail3())).Draw(new Microsoft.Xna.Framework.Vector2(InputState.mousePosition.X, InputState.mousePosition.Y));
             ThreadRunner runner = ErrorLog.Current();
             if (ConfigBindings.EnableFpsCounter && runner != null)
                 (fpsDisplay ?? (fpsDisplay = new ComboBanner(runner.Timings(), runner.Name))).Draw();
