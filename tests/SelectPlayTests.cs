@@ -129,6 +129,27 @@ public class SelectPlayTests
         System.IO.Directory.Delete(ResourceCache.GetDirectory(), true);
     }
 
+    // J14: the progress style and letterboxing settings put their displays in play.
+    [Fact]
+    public void PlayShowsTheProgressAndBordersTheSettingsAskFor()
+    {
+        ConfigBindings.ProgressBarStyle.Value = fenvivik.GameModes.Play.Components.ProgressBarTypes.Pie;
+        ConfigBindings.EnableLetterboxing.Value = true;
+        Player player = new Player();
+        try
+        {
+            player.Initialize();
+            Assert.IsType<PieProgressBar>(typeof(Player).GetField("progressBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(player));
+            Assert.Equal(4, player.BackgroundSpriteManager.Items.Count);
+        }
+        finally
+        {
+            ConfigBindings.ProgressBarStyle.Value = fenvivik.GameModes.Play.Components.ProgressBarTypes.Off;
+            ConfigBindings.EnableLetterboxing.Value = false;
+            player.Dispose();
+        }
+    }
+
     [Fact]
     public void BoundKeysStandInForTheMouseButtons()
     {

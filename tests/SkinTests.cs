@@ -64,6 +64,26 @@ public class SkinTests
         }
     }
 
+    // J10: the skin list shows the default skin as chosen while it is in use, before the skin folders.
+    [Fact]
+    public void SkinListShowsTheDefaultSkinWhileItIsInUse()
+    {
+        string folder = Path.Combine(SkinResources.SkinsRoot, "AListedSkinFolder");
+        Directory.CreateDirectory(folder);
+        try
+        {
+            ConfigBindings.SelectedSkinName.Value = string.Empty;
+            CollapsibleSection list = new CollapsibleSection(new SpriteManager2(true), string.Empty, Microsoft.Xna.Framework.Vector2.Zero);
+            SidebarOverlay.GetSkinData(list);
+            Assert.NotEqual("AListedSkinFolder", list.Label);
+            Assert.Equal(string.Empty, list.Tag);
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
     // J10/J14: the chosen skin's combo colours colour the combos in play; the default skin's come back with it.
     [Fact]
     public void SkinComboColoursColourTheCombos()
