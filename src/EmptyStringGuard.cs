@@ -472,7 +472,8 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 		HitObjects.Sort();
 		for (int i = 0; i < HitObjects.Count; i++)
 			HitObjects[i].Index = i;
-		if (Beatmap.GetPlayMode() == PlayModes.Fenvivik)
+		// Objects with sprites (a manager with a renderer) take their combo numbers and colours.
+		if (Renderer != null && Beatmap.GetPlayMode() == PlayModes.Fenvivik)
 			UpdateCombos(false);
 	}
 

@@ -412,11 +412,11 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
     }
 
     /// <summary>
-    /// Fills a dropdown with the skin folders, selecting the skin in use.
+    /// Fills a dropdown with the default skin (no name) and the skin folders, selecting the skin in use.
     /// </summary>
     internal static void GetSkinData(CollapsibleSection dropdown)
     {
-        dropdown.Add(GeneralHelper.FormatEnum(nameof(SkinResources.DefaultSkin)), string.Empty);
+        dropdown.Add(GeneralHelper.FormatEnum(nameof(SkinResources.DefaultSkin)), null);
         foreach (string name in SkinResources.GetSkinNames())
             dropdown.Add(name, name);
         dropdown.SetSelected(ConfigBindings.SelectedSkinName.Value, true);
