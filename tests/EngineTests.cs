@@ -190,6 +190,22 @@ public class EngineTests
         }
     }
 
+    // J7: the options sidebar has its info rows: the settings and skins dialogs, the folder label and the icon row.
+    [Fact]
+    public void OptionsSidebarShowsItsInfoRows()
+    {
+        lock (gameLock)
+        {
+            SidebarOverlay sidebar = new SidebarOverlay(Game());
+            sidebar.Initialize();
+            System.Collections.Generic.List<DisposableNode> rows = (System.Collections.Generic.List<DisposableNode>)typeof(SidebarOverlay).GetField("optionNodes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sidebar);
+            Assert.Contains(sidebar.SettingsDialog, rows);
+            Assert.Contains(sidebar.SkinDialog, rows);
+            Assert.Contains(rows, r => r is LabelSprite);
+            Assert.Contains(rows, r => r is IconRow);
+        }
+    }
+
     [Fact]
     public void NowPlayingBarFadesInWhenToggled()
     {
