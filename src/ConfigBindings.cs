@@ -285,6 +285,8 @@ internal static partial class ConfigBindings
         }
         // A percentage; the polygon dialog also scales its distance bar by this limit.
         BackgroundDim.MaxLimit = 100;
+        // Volumes are percentages too, shown as sliders.
+        MasterVolume.MinLimit = MusicVolume.MinLimit = EffectsVolume.MinLimit = 0;
         MasterVolume.MaxLimit = MusicVolume.MaxLimit = EffectsVolume.MaxLimit = 100;
 
         // Loading again (the game start reloads) reads the file afresh, so nothing is kept pending twice.
