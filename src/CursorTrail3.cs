@@ -78,7 +78,6 @@ internal sealed partial class CursorTrail3
                 this.vertexBuffer.Vertices[i * 4 + v].Colour = new Microsoft.Xna.Framework.Graphics.Color(255, 255, 255, (byte)(System.Math.Max(0f, alpha) * 150));
             this.vertexCount += 4;
         }
-        this.frameCount++;
         if (this.vertexCount == 0 || !fenvivik.GameBase.WhitePixel.TextureGl.Bind())
             return;
         this.vertexBuffer.Update();
@@ -100,7 +99,6 @@ internal sealed partial class CursorTrail3
         }
         this.fadeTimes[this.currentIndex] = time;
         this.activeSegments[this.currentIndex] = true;
-        this.lastIndex = this.currentIndex;
         this.currentIndex = (this.currentIndex + 1) % this.activeSegments.Length;
     }
 }
