@@ -310,7 +310,7 @@ namespace fenvivik
             OverlaySpriteManager.Draw();
             ogu.Draw();
             PlayfieldState.DrawScrollers();
-            // The lazer trail follows the cursor everywhere, the gameplay one only in play.
+            // The trail follows the cursor on every screen, or only in play as the setting picks.
             if (ConfigBindings.CursorTrailStyle.Value == fenvivik.GameModes.Options.CursorTrail.Lazer || ConfigBindings.CursorTrailStyle.Value == fenvivik.GameModes.Options.CursorTrail.Gameplay && Mode == FenvivikModes.Play)
                 (cursorTrail ?? (cursorTrail = new CursorTrail3())).Draw(new Microsoft.Xna.Framework.Vector2(InputState.mousePosition.X, InputState.mousePosition.Y));
             ThreadRunner runner = ErrorLog.Current();
