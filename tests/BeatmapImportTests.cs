@@ -60,4 +60,21 @@ public class BeatmapImportTests
         manager.UpdateVariables();
         Assert.Equal(140.0, HitObjectManager.SliderScoringPointDistance, 6);
     }
+
+    [Fact]
+    public void MalformedObjectLineIsLoggedOnceWithItsOwnLineNumber()
+    {
+        BeatmapManager.Initialize(false);
+        string folder = Path.Combine(BeatmapManager.currentFolder, Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "map.osu"), "fenvivik file format v14\n\n[General]\nAudioFilename: audio.mp3\n\n[TimingPoints]\n0,500,4,1,0,100,1,0\n\n[HitObjects]\n100,100,xx,1,0\n100,100,1000,1,0\n");
+        fenvivik_common.Helpers.Logger.LogDirectory = folder;
+        Beatmap beatmap = new Beatmap(Path.Combine(folder, "map.osu"));
+        HitObjectWrapper manager = new HitObjectWrapper(false);
+        manager.SetBeatmap(beatmap, fenvivik_common.Mods.None);
+        manager.LoadSection(BeatmapSection.HitObjects, false);
+        string warning = Assert.Single(File.ReadAllLines(Path.Combine(folder, "runtime.log")), l => l.Contains("threw warning"));
+        Assert.Contains("at line 10" + StringTable.Lookup(1402489414), warning);
+        Directory.Delete(folder, true);
+    }
 }

@@ -288,7 +288,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
                     char[] splitCharSeparator = new char[] { ',' };
 
-                    int lineIndex = 0;
+                    int lineIndex = 1;
 
                     try
                     {
@@ -571,7 +571,9 @@ namespace fenvivik.GameplayElements.Beatmaps
                     }
                     catch (Exception e)
                     {
-                        Logger.Log(@"Beatmap load threw warning (" + fileName + @") at line " + lineIndex + StringTable.Lookup(1402489414) + e, LoggingTarget.Runtime, LogLevel.Error);
+                        // An object line is reported by the objects' own load (HitObjectManager.LoadSection).
+                        if (currentSection != BeatmapSection.HitObjects)
+                            Logger.Log(@"Beatmap load threw warning (" + fileName + @") at line " + lineIndex + StringTable.Lookup(1402489414) + e, LoggingTarget.Runtime, LogLevel.Error);
                     }
 
                     if (beatmapId <= 0 && submissionStatus != SubmissionStatus.NotSubmitted && folderName != null)
