@@ -81,9 +81,32 @@ internal static class BeatmapManager
         ReadBeatmapDatabase();
         if (beatmapWatcher == null)
         {
-            beatmapWatcher = new FileSystemWatcher(currentFolder) { IncludeSubdirectories = true };
-            beatmapWatcher.Created += (s, e) => { lock (pendingBeatmaps) hasChanges = true; };
+            beatmapWatcher = new FileSystemWatcher(currentFolder, "*.osu") { IncludeSubdirectories = true };
+            beatmapWatcher.Created += OnSongsChanged;
+            beatmapWatcher.Changed += OnSongsChanged;
+            beatmapWatcher.EnableRaisingEvents = true;
         }
+    }
+
+    /// <summary>
+    /// A beatmap file added or changed under the Songs folder while the game runs: its folder is
+    /// queued and read on the game's thread, and the lists showing the beatmaps refresh.
+    /// </summary>
+    static void OnSongsChanged(object sender, FileSystemEventArgs e)
+    {
+        lock (pendingBeatmaps)
+        {
+            hasChanges = true;
+            if (!beatmapPaths.Contains(Path.GetDirectoryName(e.FullPath)))
+                beatmapPaths.Add(Path.GetDirectoryName(e.FullPath));
+        }
+        fenvivik.GameBase.Scheduler.Add(delegate
+        {
+            if (isLoading)
+                return;
+            ProcessQueue();
+            beatmapsChanged?.Invoke(null, EventArgs.Empty);
+        }, false);
     }
 
     static void ReadBeatmapDatabase()

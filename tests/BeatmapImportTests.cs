@@ -77,4 +77,17 @@ public class BeatmapImportTests
         Assert.Contains("at line 10" + StringTable.Lookup(1402489414), warning);
         Directory.Delete(folder, true);
     }
+
+    [Fact]
+    public void BeatmapAddedToTheSongsFolderWhileRunningIsPickedUp()
+    {
+        BeatmapManager.Initialize(true);
+        string folder = Path.Combine(BeatmapManager.currentFolder, Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "map.osu"), "fenvivik file format v14\n\n[Metadata]\nTitle:Watched\n\n[HitObjects]\n100,100,1000,1,0\n");
+        for (int i = 0; i < 100 && BeatmapManager.loadedBeatmaps.Find(b => b.Title == "Watched") == null; i++, System.Threading.Thread.Sleep(50))
+            fenvivik.GameBase.Scheduler.Update();
+        Assert.NotNull(BeatmapManager.loadedBeatmaps.Find(b => b.Title == "Watched"));
+        Directory.Delete(folder, true);
+    }
 }
