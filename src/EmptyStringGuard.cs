@@ -350,6 +350,14 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 	/// <summary>
 	/// Runs each object's frame step and reports those it judged (misses, ends of holds and spins).
 	/// </summary>
+	/// <summary>
+	/// Puts a parsed object among the ones played.
+	/// </summary>
+	internal virtual void AddHitObject(HitObject2 h)
+	{
+		HitObjects.Add(h);
+	}
+
 	internal void UpdateHitObjects(ObjectEventHandler judged)
 	{
 		foreach (HitObject2 h in HitObjects)
@@ -459,7 +467,7 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 				{
 					HitObject2 h = ParseHitObject(line.Split(','));
 					if (h != null)
-						HitObjects.Add(h);
+						AddHitObject(h);
 				}
 				catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is OverflowException)
 				{

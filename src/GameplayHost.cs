@@ -15,6 +15,19 @@ internal sealed class GameplayHost : HitObjectManager
 
 	internal void SetCircleSizeCalc(float radius) => CatcherRadius = radius;
 
+	/// <summary>
+	/// A juice stream is played as the fruit it drops along its path, a banana shower as its bananas.
+	/// </summary>
+	internal override void AddHitObject(HitObject2 h)
+	{
+		if (h is CompositeSlider stream)
+			HitObjects.AddRange(stream.NestedObjects);
+		else if (h is SliderTickHitObject shower)
+			shower.ticks.ForEach(banana => { banana.Target = shower; HitObjects.Add(banana); });
+		else
+			base.AddHitObject(h);
+	}
+
 	internal override HitObjectFactory CreatePlayfield()
 	{
 		return new ParticleEmitter(this);

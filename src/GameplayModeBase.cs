@@ -68,6 +68,13 @@ internal abstract partial class GameplayModeBase : IDisposable
     }
 
     /// <summary>
+    /// Runs with the play each frame it is not paused.
+    /// </summary>
+    internal virtual void Update()
+    {
+    }
+
+    /// <summary>
     /// The score display and combo counter of the mode, on the play's score layer.
     /// </summary>
     internal virtual void AddHud(SpriteManager2 hud)

@@ -122,12 +122,17 @@ internal partial class IndicatorObject : HitObjectBase2
     }
 
     /// <summary>
-    /// A falling object is caught when it reaches the line with the catcher (the cursor) under it; presses play no part.
+    /// A falling object is caught when it reaches the line with the catcher under it (the cursor where
+    /// no catch playfield runs); presses play no part. A banana of a shower is a bonus, and one that
+    /// falls past is no miss.
     /// </summary>
     internal override void Process()
     {
-        if (!IsJudged && TimingHelper.CurrentTime >= StartTime)
-            Judge(System.Math.Abs(InputState.gamefieldPosition.X - Position.X) <= Game.HitObjectRadius * 2 ? HitResult.Hit300 : HitResult.Miss);
+        if (IsJudged || TimingHelper.CurrentTime < StartTime)
+            return;
+        float catcher = GameplayModeBase.Instance is ReplayOverlay overlay ? overlay.CatcherPosition : InputState.gamefieldPosition.X;
+        bool caught = System.Math.Abs(catcher - Position.X) <= Game.HitObjectRadius * 2;
+        Judge(Target is SliderTickHitObject ? (caught ? HitResult.SpinnerBonus : HitResult.Ignore) : caught ? HitResult.Hit300 : HitResult.Miss);
     }
     internal override HitResult CheckHit(Vector2 position) => HitResult.None;
 

@@ -30,6 +30,13 @@ internal sealed class ParticleEmitter : HitObjectFactory
     {
         CompositeSlider slider = new CompositeSlider(Context, position, startTime, newCombo, soundType, curveType, repeatCount, length, points, soundTypes, sampleNames[count++ % sampleNames.Length]);
         slider.Recalculate(true);
+        // The stream drops a fruit at its head and at each scoring point along its path to the end.
+        int drops = System.Math.Max(1, (int)(slider.SpatialLength * slider.SegmentCount / HitObjectManager.SliderScoringPointDistance));
+        for (int i = 0; i <= drops; i++)
+        {
+            int time = startTime + (slider.EndTime - startTime) * i / drops;
+            slider.NestedObjects.Add(new AnimatedHitCircle(Context, slider.PositionAtTime(time), time, false, soundType, GetNextColour(), i));
+        }
         return ApplySamples(slider, sampleSet, additionSet, customSet, sampleFile);
     }
 

@@ -127,6 +127,8 @@ internal partial class Player : ContainerComponent
                 return new ReplayListScreen(this);
             case PlayModes.FenvivikMania:
                 return new ExtendedModeBase(this);
+            case PlayModes.CatchTheBeat:
+                return new ReplayOverlay(this);
             default:
                 return new ReplayPreview(this);
         }
@@ -254,6 +256,7 @@ internal partial class Player : ContainerComponent
         {
             int now = TimingHelper.CurrentTime;
             PollInput();
+            playfield.Update();
             keyCounter?.Update();
             objectManager.UpdateHitObjects(OnJudged);
             // A slow drain between objects keeps health meaningful on long maps.

@@ -412,6 +412,39 @@ internal sealed class ReplayOverlay : GameplayModeBase
 
     internal ReplayOverlay(Player c) : base(c)
     {
+        // The catcher starts in the middle of the field, just under the line the fruit fall to.
+        this.protectedPosition = 256f;
+        this.primaryTextures = new fenvivik.Graphics.pTexture[] { fenvivik.GameBase.WhitePixel };
+        this.animatedSprite = new AnimatedSprite2(this.primaryTextures, SpriteType.Gamefield, Anchor.TopCentre, Origin2.Game, new Microsoft.Xna.Framework.Vector2(256f, 350f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        this.animatedSprite.Size = new Microsoft.Xna.Framework.Vector2(80f, 12f);
+        this.UiLayer?.Add(this.animatedSprite);
+    }
+
+    /// <summary>
+    /// Where the catcher stands across the field (0 to 512); a fruit is caught under it.
+    /// </summary>
+    internal float CatcherPosition => this.protectedPosition;
+
+    /// <summary>
+    /// The catcher runs left (k1) and right (k2) with the arrow keys, a field unit a millisecond of
+    /// the play's clock, twice as fast while Shift dashes (m1).
+    /// </summary>
+    internal override void Update()
+    {
+        int now = TimingHelper.CurrentTime;
+        if (!this.hasStarted)
+        {
+            this.hasStarted = true;
+            this.lastTime = now;
+        }
+        this.k1Pressed = InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.Left);
+        this.k2Pressed = InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.Right);
+        this.m1Pressed = this.dashPressed = InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.LeftShift) || InputState.pressedKeys.Contains(Microsoft.Xna.Framework.Input.Keys.RightShift);
+        float step = Math.Max(0, now - this.lastTime) * this.speedMultiplier * (this.dashPressed ? 2f : 1f);
+        this.lastTime = now;
+        if (this.k1Pressed != this.k2Pressed)
+            this.protectedPosition = FactorialTable.Clamp(this.protectedPosition + (this.k1Pressed ? -step : step), 0f, 512f);
+        this.animatedSprite.Velocity = new Microsoft.Xna.Framework.Vector2(this.protectedPosition, 350f);
     }
 }
 

@@ -103,17 +103,24 @@ public class SelectPlayTests
     }
 
     [Fact]
-    public void FruitIsCaughtOnlyWithTheCatcherUnderIt()
+    public void FruitAndBananasAreCaughtOnlyWithTheCatcherUnderThem()
     {
-        HitObjectWrapper manager = Manager();
-        IndicatorObject caught = new IndicatorObject(manager, new Vector2(100, 0), 0, false, HitObjectSoundType.Normal, string.Empty);
+        GameplayHost manager = new GameplayHost(false);
+        manager.SetSourceBeatmap(new Beatmap { DifficultyOverall = 5, DifficultyApproachRate = 5, DifficultyCircleSize = 5 }, fenvivik_common.Mods.None);
+        manager.UpdateVariables();
+        ReplayOverlay catcher = new ReplayOverlay(new Player());
+        catcher.Update();
+        InputState.gamefieldPosition = new Vector2(400, 300);
+        IndicatorObject caught = new IndicatorObject(manager, new Vector2(250, 0), 0, false, HitObjectSoundType.Normal, string.Empty);
         IndicatorObject dropped = new IndicatorObject(manager, new Vector2(400, 0), 0, false, HitObjectSoundType.Normal, string.Empty);
-        InputState.gamefieldPosition = new Vector2(110, 300);
-        Assert.Equal(HitResult.None, caught.CheckHit(caught.Position));
         caught.Process();
         dropped.Process();
         Assert.Equal(HitResult.Hit300, caught.HitWindow);
         Assert.Equal(HitResult.Miss, dropped.HitWindow);
+        manager.AddHitObject(new SliderTickHitObject(manager, -1000, 0, HitObjectSoundType.Normal));
+        manager.UpdateHitObjects(null);
+        Assert.NotEmpty(manager.HitObjects);
+        Assert.All(manager.HitObjects, banana => Assert.Equal(System.Math.Abs(banana.Position.X - 256) <= manager.HitObjectRadius * 2 ? HitResult.SpinnerBonus : HitResult.Ignore, banana.HitWindow));
     }
 
     [Fact]
