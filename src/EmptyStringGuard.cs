@@ -348,9 +348,6 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 	}
 
 	/// <summary>
-	/// Runs each object's frame step and reports those it judged (misses, ends of holds and spins).
-	/// </summary>
-	/// <summary>
 	/// Puts a parsed object among the ones played.
 	/// </summary>
 	internal virtual void AddHitObject(HitObject2 h)
@@ -358,6 +355,9 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 		HitObjects.Add(h);
 	}
 
+	/// <summary>
+	/// Runs each object's frame step and reports those it judged (misses, ends of holds and spins).
+	/// </summary>
 	internal void UpdateHitObjects(ObjectEventHandler judged)
 	{
 		foreach (HitObject2 h in HitObjects)
