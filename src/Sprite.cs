@@ -420,6 +420,7 @@ internal partial class Sprite : Drawable2
 
     internal override void Draw(SpriteManager2 manager)
     {
+        managerOffset = manager.ToScreenOffset();
         pTexture texture = GetTexture();
         if (texture == null && OnLoad != null)
         {
@@ -447,6 +448,8 @@ internal partial class Sprite : Drawable2
         manager.DrawTexture(texture.TextureGl, position, OriginPosition, colour, scale, Rotation, rect, Additive);
     }
 
+    private Vector2 managerOffset;
+
     /// <summary>
     /// Whether a window point falls on this sprite as last drawn (HitboxSize overrides the size).
     /// </summary>
@@ -456,7 +459,7 @@ internal partial class Sprite : Drawable2
         if (HitboxSize != Vector2.Zero)
         {
             float ratio = GameBase.Window.GetRatio();
-            Vector2 topLeft = FieldToScreen(Velocity) - AnchorOffset(Origin, HitboxSize * ratio);
+            Vector2 topLeft = FieldToScreen(Velocity) + managerOffset - AnchorOffset(Origin, HitboxSize * ratio);
             r = new Rectangle((int)topLeft.X, (int)topLeft.Y, (int)(HitboxSize.X * ratio), (int)(HitboxSize.Y * ratio));
         }
         return point.X >= r.X && point.X < r.X + r.Width && point.Y >= r.Y && point.Y < r.Y + r.Height;

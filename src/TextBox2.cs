@@ -46,6 +46,8 @@ internal partial class TextBox2 : IDisposable
         Frame.SetTextColour(Color.White);
         Frame.Alignment = DrawLayer.Left;
         Frame.IsClickable = true;
+        // Clickable across its width at the cursor's height, also while empty (no text image to hit).
+        Frame.HitboxSize = new Vector2(width, textSize * 1.5f);
         // Hidden at first, so SetText at the end of the constructor decides what first appears.
         Frame.IsHidden = true;
         Frame.SetBorderColour(new Color(180, 180, 180));

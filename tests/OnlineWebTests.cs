@@ -85,6 +85,16 @@ public class OnlineWebTests
         }
     }
 
+    // J22: the online search box, empty as its screen opens, is hit by a click on it, so that it can take the keyboard.
+    [Fact]
+    public void EmptySearchBoxIsHitByAClickOnIt()
+    {
+        EmptyTextSprite box = new EmptyTextSprite(18, new Microsoft.Xna.Framework.Vector2(20f, 20f), 300f, false, 1.1f);
+        Assert.True(box.Frame.HitTest(box.Frame.FieldToScreen(new Microsoft.Xna.Framework.Vector2(200f, 30f))));
+        Assert.False(box.Frame.HitTest(box.Frame.FieldToScreen(new Microsoft.Xna.Framework.Vector2(200f, 60f))));
+        box.Dispose();
+    }
+
     [Fact]
     public void ListingLineIsReadByPosition()
     {
