@@ -1112,7 +1112,8 @@ internal sealed partial class EditorMode2
 		{
 			Form form = aiReports.CreateReportForm(SeekTo);
 			fkb();
-			form.FormClosed += (s, e) => qtw(true);
+			// As after a modal dialog: the keys held to open the list were let go over it.
+			form.FormClosed += (s, e) => { InputState.pressedKeys.Clear(); qtw(true); };
 			form.Show();
 		}
 		return reports;

@@ -297,6 +297,17 @@ public class EditorTests
         Assert.DoesNotContain(reports, r => r.Time == 1000);
     }
 
+    // J18: the AI Mod list is not modal; once it closes, the keys held to open it (Ctrl+Shift+A) are no longer held.
+    [Fact]
+    public void ClosingTheAiModListLetsGoOfTheKeysHeldToOpenIt()
+    {
+        EditorMode2 editor = Open();
+        InputState.pressedKeys.Add(Microsoft.Xna.Framework.Input.Keys.LeftShift);
+        editor.RunAiMod(true);
+        Application.OpenForms[Application.OpenForms.Count - 1].Close();
+        Assert.DoesNotContain(Microsoft.Xna.Framework.Input.Keys.LeftShift, InputState.pressedKeys);
+    }
+
     [Fact]
     public void VolumeDialogSetsTheVolumesAsTheSlidersMove()
     {
