@@ -296,11 +296,7 @@ public class EngineTests
         return false;
     }
 
-    static void Key(string key)
-    {
-        using (Process p = Process.Start(new ProcessStartInfo("xdotool", "key " + key) { UseShellExecute = false }))
-            p.WaitForExit();
-    }
+    static void Key(string key) => GameProcess.Xdotool("key " + key);
 
     // Pixels of the screen in the logo's pink, sampled every other pixel.
     static int LogoPixels()

@@ -119,6 +119,15 @@ static class GameProcess
         }
     }
 
+    /// <summary>
+    /// Runs xdotool with the given arguments (keys, mouse moves and clicks) on the display and waits for it.
+    /// </summary>
+    internal static void Xdotool(string arguments)
+    {
+        using (Process tool = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
+            tool.WaitForExit();
+    }
+
     internal static void CloseWindows()
     {
         IntPtr display = XOpenDisplay(null);

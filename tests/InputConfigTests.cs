@@ -154,6 +154,28 @@ public class InputConfigTests : IDisposable
         Assert.Single(lines, "KeySkip = F");
     }
 
+    // J7 in the built game: an item of the options' open Frame Sync Mode list, drawn over the rows under it, takes the
+    // click (the window is centred on the 1280x1024 screen; the list opens at its row's third place).
+    [Fact]
+    public void OpenDropdownListTakesTheClickOnItsItem()
+    {
+        string game = GameProcess.NewGameFolder();
+        using (Process process = GameProcess.Start(game, StringTable.Lookup(1402587321)))
+        {
+            Assert.True(GameProcess.WaitForWindow(60000), "no window opened");
+            System.Threading.Thread.Sleep(8000);
+            GameProcess.Xdotool("key o");
+            System.Threading.Thread.Sleep(2000);
+            GameProcess.Xdotool("mousemove 439 527 click 1");
+            System.Threading.Thread.Sleep(1000);
+            GameProcess.Xdotool("mousemove 423 577 click 1");
+            System.Threading.Thread.Sleep(1000);
+            GameProcess.CloseWindows(process);
+            Assert.True(process.WaitForExit(30000), "closing the window did not end the game");
+        }
+        Assert.Contains("FrameSyncMode = VSync", File.ReadAllLines(Path.Combine(game, "fenvivik.cfg")));
+    }
+
     [Fact]
     public void BlockingHandlerStopsLowerPrioritiesAndHigherRunsFirst()
     {
