@@ -1112,8 +1112,7 @@ internal sealed partial class EditorMode2
 		{
 			Form form = aiReports.CreateReportForm(SeekTo);
 			fkb();
-			// As after a modal dialog: the keys held to open the list were let go over it.
-			form.FormClosed += (s, e) => { InputState.pressedKeys.Clear(); qtw(true); };
+			form.FormClosed += (s, e) => ResumeEditing();
 			form.Show();
 		}
 		return reports;
@@ -1180,19 +1179,19 @@ internal sealed partial class EditorMode2
 		form?.Dispose();
 		form = created;
 		form.ShowDialog(GameBase.Form);
-		// The keys held to open it were let go over the dialog, and the focus goes back to the game.
-		InputState.pressedKeys.Clear();
-		GameBase.Form?.Activate();
-		GameBase.GlControl?.Focus();
 		ResumeEditing();
 		return form;
 	}
 
 	/// <summary>
-	/// A dialog has closed: input goes back to the editor.
+	/// A dialog has closed: input goes back to the editor. The keys held to open it were let go over the
+	/// dialog, and the focus goes back to the game.
 	/// </summary>
 	internal void ResumeEditing()
 	{
+		InputState.pressedKeys.Clear();
+		GameBase.Form?.Activate();
+		GameBase.GlControl?.Focus();
 		qtw(true);
 	}
 }
