@@ -877,6 +877,9 @@ internal static partial class Input2
 
     private static void mouseDown(object sender, MouseEventArgs e)
     {
+        // A modal dialog disables the window, which then still hears the clicks made on it: they are the dialog's.
+        if (!GameBase.Form.Enabled)
+            return;
         switch (e.Button)
         {
             case MouseButtons.Left:

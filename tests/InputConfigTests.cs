@@ -269,6 +269,29 @@ public class InputConfigTests : IDisposable
         }
     }
 
+    // J17: a click on the game window while a modal dialog has disabled it does not press the game's button, so that
+    // it does not place a circle in the editor once the dialog closes.
+    [Fact]
+    public void ClickOnTheWindowDisabledByADialogDoesNotPressTheButton()
+    {
+        System.Reflection.MethodInfo mouseDown = typeof(Input2).GetMethod("mouseDown", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        fenvivik.GameBase.Form = new fenvivik.Framework.GameWindow(new fenvivik.Framework.GLControl.GLControl(OpenTK.Graphics.GraphicsMode.Default, 2, 0, OpenTK.Graphics.GraphicsContextFlags.Default)) { Enabled = false };
+        try
+        {
+            mouseDown.Invoke(null, new object[] { fenvivik.GameBase.Form, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
+            Assert.Equal(Microsoft.Xna.Framework.Input.ButtonState.Released, Input2.GetLeftButtonState());
+            fenvivik.GameBase.Form.Enabled = true;
+            mouseDown.Invoke(null, new object[] { fenvivik.GameBase.Form, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
+            Assert.Equal(Microsoft.Xna.Framework.Input.ButtonState.Pressed, Input2.GetLeftButtonState());
+        }
+        finally
+        {
+            Input2.SetLeftButtonState(Microsoft.Xna.Framework.Input.ButtonState.Released);
+            fenvivik.GameBase.Form.Dispose();
+            fenvivik.GameBase.Form = null;
+        }
+    }
+
     [Fact]
     public void WindowModifierKeysMapToTheLeftKeys()
     {
