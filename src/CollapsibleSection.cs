@@ -141,6 +141,8 @@ internal sealed partial class CollapsibleSection
 
     internal void AddOpenedHandler(EventHandler handler) => onOpened += handler;
 
+    internal void AddClosedHandler(EventHandler handler) => onClosed += handler;
+
     /// <summary>
     /// Selects the option holding value; handlers hear of it unless silent. An unknown value is
     /// kept as the Tag with nothing shown.

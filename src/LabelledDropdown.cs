@@ -42,6 +42,7 @@ internal sealed partial class LabelledDropdown : DisposableNode
         dropdown = new CollapsibleSection(Sprite, string.Empty, new Vector2(GetSize().X, 0f), 244f - GetSize().X, 1f) { Index = 10 };
         dropdown.AddChangedHandler(new EventHandler(onDropdownChanged));
         dropdown.AddOpenedHandler(new EventHandler(onDropdownOpened));
+        dropdown.AddClosedHandler(new EventHandler(onDropdownClosed));
         dropdown.titleText.IsHidden = true;
 
         if (onChange != null)
@@ -80,17 +81,25 @@ internal sealed partial class LabelledDropdown : DisposableNode
     }
 
     /// <summary>
-    /// The chosen value goes to the setting; the row clips its content again once the list closes.
+    /// The chosen value goes to the setting.
     /// </summary>
     private void onDropdownChanged(object sender, EventArgs e)
     {
-        Sprite.ClampToBounds = true;
         if (binding != null)
             binding.ObjectValue = dropdown.Tag;
     }
 
+    /// <summary>
+    /// The row stops clipping its content while the list is open, and clips it again once the list closes, chosen
+    /// from or not.
+    /// </summary>
     private void onDropdownOpened(object sender, EventArgs e)
     {
         Sprite.ClampToBounds = false;
+    }
+
+    private void onDropdownClosed(object sender, EventArgs e)
+    {
+        Sprite.ClampToBounds = true;
     }
 }
