@@ -165,6 +165,28 @@ public class InputConfigTests : IDisposable
         Assert.Single(lines, "KeySkip = F");
     }
 
+    // J7 in the built game: an item of the options' open Frame Sync Mode list, drawn over the rows under it, takes the
+    // click (the window is centred on the 1280x1024 screen; the list opens at its row's third place).
+    [Fact]
+    public void OpenDropdownListTakesTheClickOnItsItem()
+    {
+        string game = GameProcess.NewGameFolder();
+        using (Process process = GameProcess.Start(game, StringTable.Lookup(1402587321)))
+        {
+            Assert.True(GameProcess.WaitForWindow(60000), "no window opened");
+            System.Threading.Thread.Sleep(8000);
+            GameProcess.Xdotool("key o");
+            System.Threading.Thread.Sleep(2000);
+            GameProcess.Xdotool("mousemove 439 527 click 1");
+            System.Threading.Thread.Sleep(1000);
+            GameProcess.Xdotool("mousemove 423 577 click 1");
+            System.Threading.Thread.Sleep(1000);
+            GameProcess.CloseWindows(process);
+            Assert.True(process.WaitForExit(30000), "closing the window did not end the game");
+        }
+        Assert.Contains("FrameSyncMode = VSync", File.ReadAllLines(Path.Combine(game, "fenvivik.cfg")));
+    }
+
     [Fact]
     public void BlockingHandlerStopsLowerPrioritiesAndHigherRunsFirst()
     {
@@ -255,6 +277,29 @@ public class InputConfigTests : IDisposable
             input.Dispose();
             fenvivik.GameBase.Form = null;
             window.Dispose();
+        }
+    }
+
+    // J17: a click on the game window while a modal dialog has disabled it does not press the game's button, so that
+    // it does not place a circle in the editor once the dialog closes.
+    [Fact]
+    public void ClickOnTheWindowDisabledByADialogDoesNotPressTheButton()
+    {
+        System.Reflection.MethodInfo mouseDown = typeof(Input2).GetMethod("mouseDown", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        fenvivik.GameBase.Form = new fenvivik.Framework.GameWindow(new fenvivik.Framework.GLControl.GLControl(OpenTK.Graphics.GraphicsMode.Default, 2, 0, OpenTK.Graphics.GraphicsContextFlags.Default)) { Enabled = false };
+        try
+        {
+            mouseDown.Invoke(null, new object[] { fenvivik.GameBase.Form, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
+            Assert.Equal(Microsoft.Xna.Framework.Input.ButtonState.Released, Input2.GetLeftButtonState());
+            fenvivik.GameBase.Form.Enabled = true;
+            mouseDown.Invoke(null, new object[] { fenvivik.GameBase.Form, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
+            Assert.Equal(Microsoft.Xna.Framework.Input.ButtonState.Pressed, Input2.GetLeftButtonState());
+        }
+        finally
+        {
+            Input2.SetLeftButtonState(Microsoft.Xna.Framework.Input.ButtonState.Released);
+            fenvivik.GameBase.Form.Dispose();
+            fenvivik.GameBase.Form = null;
         }
     }
 
