@@ -177,9 +177,12 @@ public class InputConfigTests : IDisposable
             System.Threading.Thread.Sleep(8000);
             GameProcess.Xdotool("key o");
             System.Threading.Thread.Sleep(2000);
-            GameProcess.Xdotool("mousemove 439 527 click 1");
+            // The search keeps the rows whose names hold "mode": Frame Sync Mode first, Resolution Mode under it.
+            GameProcess.Xdotool("type --delay 80 mode");
+            System.Threading.Thread.Sleep(2000);
+            GameProcess.Xdotool("mousemove 440 352 click 1");
             System.Threading.Thread.Sleep(1000);
-            GameProcess.Xdotool("mousemove 423 577 click 1");
+            GameProcess.Xdotool("mousemove 418 401 click 1");
             System.Threading.Thread.Sleep(1000);
             GameProcess.CloseWindows(process);
             Assert.True(process.WaitForExit(30000), "closing the window did not end the game");
