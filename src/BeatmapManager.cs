@@ -81,7 +81,7 @@ internal static class BeatmapManager
         ReadBeatmapDatabase();
         if (beatmapWatcher == null)
         {
-            beatmapWatcher = new FileSystemWatcher(currentFolder, "*.osu") { IncludeSubdirectories = true };
+            beatmapWatcher = new FileSystemWatcher(currentFolder) { IncludeSubdirectories = true };
             beatmapWatcher.Created += OnSongsChanged;
             beatmapWatcher.Changed += OnSongsChanged;
             beatmapWatcher.EnableRaisingEvents = true;
@@ -89,22 +89,26 @@ internal static class BeatmapManager
     }
 
     /// <summary>
-    /// A beatmap file added or changed under the Songs folder while the game runs: its folder is
-    /// queued and read on the game's thread, and the lists showing the beatmaps refresh.
+    /// A beatmap file or a folder added or changed under the Songs folder while the game runs: its
+    /// folder is queued and read on the game's thread, and the lists showing the beatmaps refresh. A new
+    /// folder is read whole, since its files may be written before the watcher watches it.
     /// </summary>
     static void OnSongsChanged(object sender, FileSystemEventArgs e)
     {
+        string dir = Directory.Exists(e.FullPath) ? e.FullPath : e.FullPath.EndsWith(".osu", StringComparison.OrdinalIgnoreCase) ? Path.GetDirectoryName(e.FullPath) : null;
+        if (dir == null)
+            return;
         lock (pendingBeatmaps)
         {
             hasChanges = true;
-            if (!beatmapPaths.Contains(Path.GetDirectoryName(e.FullPath)))
-                beatmapPaths.Add(Path.GetDirectoryName(e.FullPath));
+            if (!beatmapPaths.Contains(dir))
+                beatmapPaths.Add(dir);
         }
         fenvivik.GameBase.Scheduler.Add(delegate
         {
             if (isLoading)
                 return;
-            ProcessQueue();
+            ProcessFolder(dir);
             beatmapsChanged?.Invoke(null, EventArgs.Empty);
         }, false);
     }
