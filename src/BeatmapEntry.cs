@@ -147,8 +147,8 @@ internal sealed partial class BeatmapEntry
         Background.AddHoverLostHandler(new EventHandler((o, e) => Background.Tint = new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 160)));
         Highlight = rowSprite(position, new Microsoft.Xna.Framework.Vector2(0f, 28f), 0.51f, new Microsoft.Xna.Framework.Graphics.Color(60, 160, 60, 160));
         StatusIcon = rowSprite(position, new Microsoft.Xna.Framework.Vector2(4f, 28f), 0.52f, statusColour());
-        TitleText = new TextSprite(Title, 12f, position + new Microsoft.Xna.Framework.Vector2(8f, 0f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.White);
-        ArtistText = new TextSprite(Artist, 10f, position + new Microsoft.Xna.Framework.Vector2(8f, 14f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray);
+        TitleText = new TextSprite(Title, 12f, position + new Microsoft.Xna.Framework.Vector2(120f, 0f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+        ArtistText = new TextSprite(Artist, 10f, position + new Microsoft.Xna.Framework.Vector2(120f, 14f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray);
         CreatorText = new TextSprite(Creator, 10f, position + new Microsoft.Xna.Framework.Vector2(400f, 14f), 0.53f, true, Microsoft.Xna.Framework.Graphics.Color.LightGray);
         Overlay = rowSprite(position, new Microsoft.Xna.Framework.Vector2(600f, 28f), 0.54f, new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, 120));
         // The set's image from the server, at the row's right end once fetched.

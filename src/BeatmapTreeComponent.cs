@@ -196,7 +196,7 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 		localScores.Clear();
 		for (int i = 0; i < scores.Count && i < 10; i++)
 		{
-			TextSprite line = new TextSprite(scores[i].TotalScore.ToString("N0") + "  " + scores[i].MaxCombo + "x  " + scores[i].GetRank(), 12f, new Microsoft.Xna.Framework.Vector2(10f, 220f + i * 18f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
+			TextSprite line = new TextSprite(scores[i].TotalScore.ToString("N0") + "  " + scores[i].MaxCombo + "x  " + scores[i].GetRank() + "  " + scores[i].PlayerName, 12f, new Microsoft.Xna.Framework.Vector2(10f, 220f + i * 18f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.White);
 			Score score = scores[i];
 			line.IsClickable = true;
 			line.AddClickHandler((s, e) => new ToolbarMenu(score));

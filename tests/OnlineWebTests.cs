@@ -146,6 +146,16 @@ public class OnlineWebTests
         }
     }
 
+    // The first row stands at x 10 (BeatmapSelectScreen); the download panel covers the listing's left end up to x 122.
+    [Fact]
+    public void ListedRowShowsItsTitleAndArtistRightOfTheDownloadPanel()
+    {
+        BeatmapEntry entry = new BeatmapEntry("1|Blue Sky|Alpha|me|0|0|2020-01-02|1|0|0|0|0");
+        entry.Layout(new Microsoft.Xna.Framework.Vector2(10f, 0f));
+        foreach (string text in new[] { "Blue Sky", "Alpha" })
+            Assert.True(entry.Sprites.Find(s => (s as TextSprite)?.Text == text).Velocity.X > 122f);
+    }
+
     [Fact]
     public void DownloadFailsWhenTheLastListingHeldMoreThanOneSet()
     {
@@ -184,6 +194,7 @@ public class OnlineWebTests
             Assert.Equal("dave", score.PlayerName);
             Assert.Equal(1, score.Position);
             Assert.StartsWith(5000.ToString("N0"), Assert.Single(tree.localScores).Text);
+            Assert.EndsWith("dave", tree.localScores[0].Text);
             ConfigBindings.RankingView.Value = fenvivik.GameModes.Select.RankingType.Local;
             tree.Dispose();
         }
