@@ -46,7 +46,20 @@ internal static class BeatmapManager
 
     internal static Beatmap GetCurrent() => currentBeatmap;
 
-    internal static void SetCurrent(Beatmap beatmap) => currentBeatmap = beatmap;
+    /// <summary>
+    /// The beatmap's background image shows behind the screens, the skin's where its folder has no such
+    /// file; the database keeps no background name, so a beatmap known only from there is read first.
+    /// </summary>
+    internal static void SetCurrent(Beatmap beatmap)
+    {
+        currentBeatmap = beatmap;
+        if (beatmap != null && !beatmap.isParsed)
+            beatmap.LoadFromFile();
+        fenvivik.Graphics.pTexture background = TextureLoader.Load(beatmap?.backgroundFile, fenvivik.Graphics.Skinning.SkinSource.Beatmap);
+        if (background?.Source != fenvivik.Graphics.Skinning.SkinSource.Beatmap)
+            background = null;
+        fenvivik.GameBase.Background?.ChangeBackground(background != null ? BackgroundLayer.BackgroundMode.Beatmap : BackgroundLayer.BackgroundMode.Skin, background);
+    }
 
     internal static void Subscribe(EventHandler handler) => beatmapsChanged += handler;
 

@@ -20,7 +20,8 @@ internal static class TextureLoader
     {
         if (string.IsNullOrEmpty(name))
             return null;
-        string key = name + "|" + (int)source;
+        // A beatmap's own file is kept per folder, since one name (bg.png) is a different file in each.
+        string key = name + "|" + (int)source + (source == SkinSource.Beatmap ? "|" + BeatmapManager.GetCurrent()?.folderName : null);
         lock (cache)
         {
             pTexture texture;

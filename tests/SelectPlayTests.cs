@@ -214,4 +214,43 @@ public class SelectPlayTests
         PumpUntil(() => FadeOverlay.Open.Count == 0);
         Assert.Equal(FenvivikModes.SelectPlay, GameBase.QueuedMode);
     }
+
+    // The current beatmap's image from its own folder goes up behind the screens (a beatmap known from
+    // the database only is read for its name); a folder without that file leaves the skin's fill.
+    [Fact]
+    public void CurrentBeatmapShowsItsFoldersBackgroundOrTheSkins()
+    {
+        string before = BeatmapManager.currentFolder, songs = BeatmapManager.currentFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "fenvivik-bg-" + System.Guid.NewGuid().ToString("N"));
+        // The plain fill is the game's white pixel, which only a game object makes.
+        GameBase.WhitePixel = GameBase.WhitePixel ?? new fenvivik.Graphics.pTexture(new PixelTexture(1, 1));
+        GameBase.Background = new BackgroundLayer();
+        try
+        {
+            Beatmap[] maps = new Beatmap[3];
+            for (int i = 0; i < 3; i++)
+            {
+                string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(songs, "map" + i)).FullName;
+                System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "map.osu"), "fenvivik file format v14\n\n[Events]\n0,0,\"bg.png\",0,0\n");
+                if (i < 2)
+                    using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(40 + i, 30))
+                        image.Save(System.IO.Path.Combine(folder, "bg.png"), System.Drawing.Imaging.ImageFormat.Png);
+                maps[i] = new Beatmap { fileName = "map.osu" };
+                maps[i].SetFolderName(folder);
+            }
+            BeatmapManager.SetCurrent(maps[0]);
+            Assert.Equal(fenvivik.Graphics.Skinning.SkinSource.Beatmap, GameBase.Background.Background.Source);
+            Assert.Equal(40, GameBase.Background.Background.Width);
+            BeatmapManager.SetCurrent(maps[1]);
+            Assert.Equal(41, GameBase.Background.Background.Width);
+            BeatmapManager.SetCurrent(maps[2]);
+            Assert.Null(GameBase.Background.Background);
+        }
+        finally
+        {
+            GameBase.Background = null;
+            BeatmapManager.SetCurrent(null);
+            BeatmapManager.currentFolder = before;
+            System.IO.Directory.Delete(songs, true);
+        }
+    }
 }
