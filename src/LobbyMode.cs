@@ -887,7 +887,7 @@ internal sealed partial class LobbyMode : ContainerComponent
 
     private bool FilterKeyPress(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || chatbox.IsFocused)
+        if (key != Microsoft.Xna.Framework.Input.Keys.Escape)
             return false;
         LeaveMatch(true);
         return true;

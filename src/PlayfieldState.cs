@@ -491,7 +491,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
                     ChannelNames.Add(available.Name);
                 break;
             case RequestType.Server_ChannelRevoked:
-                closeChannel(Channels2.Find(c => c.Name == reader.ReadString()), false);
+                string revoked = reader.ReadString();
+                closeChannel(Channels2.Find(c => c.Name == revoked), false);
                 break;
             case RequestType.Server_SendMessage:
                 string sender = reader.ReadString();

@@ -207,6 +207,61 @@ public class OnlineTests
     }
 
     /// <summary>
+    /// J21: the chat's packet handler closes the match channel that the server revokes when the player leaves the
+    /// match, and keeps the main channel.
+    /// </summary>
+    [Fact]
+    public void LeavingAMatchClosesItsChannelAndKeepsTheMainOne()
+    {
+        System.Reflection.MethodInfo onPacket = typeof(PlayfieldState).GetMethod("onPacket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        List<ChatChannel> open = new List<ChatChannel>(PlayfieldState.Channels2);
+        PlayfieldState.Channels2.Clear();
+        try
+        {
+            using (Server server = new Server(StartTests.FreePort()))
+            {
+                Session alice = new Session(server.Url, "alice"), bob = new Session(server.Url, "bob");
+                string main = StringTable.Lookup(1402550670);
+                bMatch match = new bMatch(alice.Send(new Request(RequestType.Client_MatchCreate, NewMatch())).Read(RequestType.Server_MatchJoinSuccess));
+                onPacket.Invoke(null, new object[] { RequestType.Server_ChannelJoinSuccess, bob.Send(new Request(RequestType.Client_ChannelJoin, main)).Read(RequestType.Server_ChannelJoinSuccess) });
+                onPacket.Invoke(null, new object[] { RequestType.Server_ChannelJoinSuccess, bob.Send(new Request(RequestType.Client_MatchJoin, Request.Serialize(w => { w.Write(match.matchId); w.Write(string.Empty); }))).Read(RequestType.Server_ChannelJoinSuccess) });
+                Assert.Equal(2, PlayfieldState.Channels2.Count);
+                onPacket.Invoke(null, new object[] { RequestType.Server_ChannelRevoked, bob.Send(new Request(RequestType.Client_MatchPart)).Read(RequestType.Server_ChannelRevoked) });
+                Assert.Equal(main, Assert.Single(PlayfieldState.Channels2).Name);
+            }
+        }
+        finally
+        {
+            PlayfieldState.Channels2.Clear();
+            PlayfieldState.Channels2.AddRange(open);
+        }
+    }
+
+    /// <summary>
+    /// J20: Escape on the match screen leaves the match, also for its host, whose match-name box has the focus.
+    /// </summary>
+    [Fact]
+    public void HostLeavesTheMatchScreenWithEscape()
+    {
+        LobbyMode.CurrentRoom = new MultiplayerMatch(NewMatch());
+        LobbyMode.isLocalHost = true;
+        LobbyMode screen = new LobbyMode(null);
+        try
+        {
+            screen.Initialize();
+            screen.Update();
+            Assert.True(KeyboardHandler.dgd(Microsoft.Xna.Framework.Input.Keys.Escape));
+            KeyboardHandler.OnKeyUp(Microsoft.Xna.Framework.Input.Keys.Escape);
+            Assert.Null(LobbyMode.CurrentRoom);
+            Assert.Equal(fenvivik.FenvivikModes.Lobby, fenvivik.GameBase.QueuedMode);
+        }
+        finally
+        {
+            screen.Dispose();
+        }
+    }
+
+    /// <summary>
     /// The stand-in server run as its README command runs it, with its log read line by line.
     /// </summary>
     internal sealed class Server : IDisposable
