@@ -227,6 +227,25 @@ internal static class InputState
     internal static bool MouseButtonsAllowed() => mouseEnabled && !mouseButtonsSwapped;
 
     /// <summary>
+    /// Takes the replay's next frame that the song has reached as the play's input: the cursor and
+    /// buttons it recorded, and its time as the play's clock.
+    /// </summary>
+    internal static bool NextReplayFrame(int songTime)
+    {
+        if (replayReader == null || replayFrameIndex >= replayReader.Frames.Count || replayReader.Frames[replayFrameIndex].time > songTime)
+            return false;
+        currentFrame = replayReader.Frames[replayFrameIndex++];
+        ReplayFrameReady = true;
+        gamefieldPosition = new Microsoft.Xna.Framework.Vector2(currentFrame.mouseX, currentFrame.mouseY);
+        buttonState = currentFrame.buttonState;
+        leftButtonHeld = (buttonState & pButtonState.Left1) > 0;
+        keyboardLeftHeld = (buttonState & pButtonState.Left2) > 0;
+        rightButtonHeld = (buttonState & pButtonState.Right1) > 0;
+        keyboardRightHeld = (buttonState & pButtonState.Right2) > 0;
+        return true;
+    }
+
+    /// <summary>
     /// Reads and clears the pending volume-check flag; passing false only clears it.
     /// </summary>
     internal static bool CheckVolume(bool read = true)

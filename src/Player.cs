@@ -1,9 +1,12 @@
 using System;
+using System.IO;
 using Microsoft.Xna.Framework;
 using fenvivik;
 using fenvivik.GameModes.Play.Components;
 using fenvivik.GameplayElements.HitObjects;
 using fenvivik_common;
+using fenvivik_common.Bancho.Objects;
+using fenvivik_common.Helpers;
 
 /// <summary>
 /// The Play mode's screen: loads the current beatmap into the mode's manager, runs and judges its
@@ -108,6 +111,12 @@ internal partial class Player : ContainerComponent
         // A map made for one mode plays in it; a standard map plays in the mode chosen.
         if (BeatmapManager.GetCurrent() != null)
             playMode = BeatmapManager.GetCurrent().GetEffectivePlayMode();
+        // A replay plays in its score's mode and with its mods.
+        if (InputState.IsReplaying())
+        {
+            playMode = InputState.ReplayScore.Mode;
+            ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)InputState.ReplayScore.Mods;
+        }
         playfield = CreatePlayfield();
         healthBar = new ScoreCounterView(spriteManagerHealth);
         // The song's progress in the style the setting picks: a pie beside the accuracy, or a bar.
@@ -168,6 +177,12 @@ internal partial class Player : ContainerComponent
             }
         }
         CurrentScore = NewScore(beatmap);
+        // A replay is fed from its score's recorded frames; any other play records its own.
+        ReplayRecorder.Reset(true);
+        ReplayRecorder.IsCapturing = !InputState.IsReplaying();
+        InputState.ReplayFrameReady = false;
+        InputState.ReplayFrame = 0;
+        InputState.replayReader = InputState.IsReplaying() && InputState.ReplayScore.ReplayData != null ? new ReplayReader(new SerializationReader(new MemoryStream(InputState.ReplayScore.ReplayData))) : null;
         // The play runs on the beatmap's own track from its start.
         if (beatmap != null && TimingHelper.Play(beatmap, false, false, true))
             TimingHelper.Seek(0);
@@ -241,7 +256,7 @@ internal partial class Player : ContainerComponent
             held = new bool[count];
         for (int column = 0; column < count; column++)
         {
-            bool down = playMode == PlayModes.FenvivikMania ? InputState.pressedKeys.Contains(KeyBindings.PrimaryKeys[column]) : column == 0 ? InputState.LeftButton : InputState.RightButton;
+            bool down = playMode == PlayModes.FenvivikMania ? (InputState.IsReplaying() ? ((int)InputState.currentFrame.mouseX >> column & 1) == 1 : InputState.pressedKeys.Contains(KeyBindings.PrimaryKeys[column])) : column == 0 ? InputState.LeftButton : InputState.RightButton;
             if (down && !held[column])
                 Press(column, InputState.gamefieldPosition);
             else if (!down && held[column])
@@ -262,29 +277,59 @@ internal partial class Player : ContainerComponent
         return objectManager.ReleaseColumn(column, OnJudged);
     }
 
+    /// <summary>
+    /// The frame a step of play records for its replay: its time and input, with the catcher's place
+    /// in catch and the held mania columns (a bit each) standing for the cursor's X.
+    /// </summary>
+    private bReplayFrame RecordFrame(bReplayFrame frame)
+    {
+        int columns = 0;
+        for (int column = 0; column < held.Length; column++)
+            columns |= held[column] ? 1 << column : 0;
+        frame.mouseX = playMode == PlayModes.CatchTheBeat ? ((ReplayOverlay)playfield).CatcherPosition : playMode == PlayModes.FenvivikMania ? columns : frame.mouseX;
+        return frame;
+    }
+
     public override void Update()
     {
-        if (!IsPaused && IsPlaying && objectManager != null)
+        // A play takes a step a frame, at the song's time and with the live input, and records it.
+        if (!IsPaused && IsPlaying && objectManager != null && !InputState.IsReplaying())
         {
-            int now = TimingHelper.CurrentTime;
-            PollInput();
-            playfield.Update();
-            keyCounter?.Update();
-            objectManager.UpdateHitObjects(OnJudged);
-            // A slow drain between objects keeps health meaningful on long maps.
-            Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005 * HealthRate);
-            lastUpdateTime = now;
-            UpdateHud();
-            if (Health <= 0 && !isFailed && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)
-            {
-                isFailed = true;
-                OnFailed();
-            }
-            else if (objectManager.IsFinished())
-                Finish(!isFailed);
+            InputState.currentFrame = new bReplayFrame(TimingHelper.AudioTime, InputState.gamefieldPosition.X, InputState.gamefieldPosition.Y, InputState.buttonState);
+            InputState.ReplayFrameReady = true;
+            Step();
         }
+        // A replay takes a step for each frame it recorded up to the song's time, with that frame's input.
+        while (!IsPaused && IsPlaying && objectManager != null && InputState.IsReplaying() && InputState.NextReplayFrame(TimingHelper.AudioTime))
+            Step();
         visualSettings?.Update();
         base.Update();
+    }
+
+    /// <summary>
+    /// One step of play at the current frame's time: input, the playfield, judgements, health, and
+    /// the end of the play.
+    /// </summary>
+    private void Step()
+    {
+        int now = TimingHelper.CurrentTime;
+        PollInput();
+        playfield.Update();
+        keyCounter?.Update();
+        if (ReplayRecorder.IsCapturing)
+            ReplayRecorder.Frames.Add(RecordFrame(InputState.currentFrame));
+        objectManager.UpdateHitObjects(OnJudged);
+        // A slow drain between objects keeps health meaningful on long maps.
+        Health = Math.Max(0, Health - Math.Max(0, now - lastUpdateTime) * 0.005 * HealthRate);
+        lastUpdateTime = now;
+        UpdateHud();
+        if (Health <= 0 && !isFailed && (CurrentScore.Mods & (Mods.NoFail | Mods.Autoplay)) == 0)
+        {
+            isFailed = true;
+            OnFailed();
+        }
+        else if (objectManager.IsFinished())
+            Finish(!isFailed);
     }
 
     /// <summary>
@@ -295,13 +340,18 @@ internal partial class Player : ContainerComponent
     {
         IsPlaying = false;
         CurrentScore.Complete(passed);
-        if (passed)
+        // A replay's score is only shown: its play was kept and posted when it was played.
+        if (passed && !InputState.IsReplaying())
         {
+            MemoryStream replay = new MemoryStream();
+            new SerializationWriter(replay).Write(ReplayRecorder.Frames);
+            CurrentScore.ReplayData = replay.ToArray();
             ResourceCache.Add(CurrentScore);
             if (CurrentScore.IsValid() && ConfigBindings.LastBeatmapHash.Value.Length > 0)
                 CurrentScore.Submit();
-            GameBase.ChangeMode(FenvivikModes.Rank, false);
         }
+        if (passed)
+            GameBase.ChangeMode(FenvivikModes.Rank, false);
     }
 
     /// <summary>
@@ -439,6 +489,8 @@ internal partial class Player : ContainerComponent
     {
         IsPlaying = false;
         Initialized = false;
+        InputState.ReplayFrameReady = false;
+        InputState.SetReplaying(false);
         if (playfield != null)
             playfield.Dispose();
         if (objectManager != null)

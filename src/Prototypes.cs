@@ -455,6 +455,9 @@ internal sealed class ReplayOverlay : GameplayModeBase
         this.lastTime = now;
         if (this.k1Pressed != this.k2Pressed)
             this.protectedPosition = FactorialTable.Clamp(this.protectedPosition + (this.k1Pressed ? -step : step), 0f, 512f);
+        // A replay's catcher stands where its play recorded it.
+        if (InputState.IsReplaying())
+            this.protectedPosition = InputState.currentFrame.mouseX;
         this.animatedSprite.Velocity = new Microsoft.Xna.Framework.Vector2(this.protectedPosition, 350f);
     }
 }

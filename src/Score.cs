@@ -27,6 +27,10 @@ internal partial class Score
     internal List<Vector2> CursorPath = new List<Vector2>();
     internal List<bool> HitFlags = new List<bool>();
     internal List<int> HitOffsets = new List<int>();
+    /// <summary>
+    /// The play's input frames as written by SerializationWriter, which a replay of it reads back.
+    /// </summary>
+    internal byte[] ReplayData;
     internal event ObjectCallback Completed;
     internal event ObjectCallback SubmissionComplete;
     private int submissionState;

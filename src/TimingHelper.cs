@@ -119,7 +119,13 @@ internal static class TimingHelper
 
     internal static void ResetTiming() => selectedTimingPoints.Clear();
 
-    internal static int CurrentTime => AudioTrack == null ? 0 : (int)AudioTrack.GetPosition();
+    /// <summary>
+    /// The song's time; in a play, the time of its latest input frame, so a replay is judged at the
+    /// times its play was.
+    /// </summary>
+    internal static int CurrentTime => InputState.ReplayFrameReady ? InputState.currentFrame.time : AudioTime;
+
+    internal static int AudioTime => AudioTrack == null ? 0 : (int)AudioTrack.GetPosition();
 
     internal static int GetLength() => AudioTrack == null ? 0 : (int)AudioTrack.Offset;
 

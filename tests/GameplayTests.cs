@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.GameplayElements.HitObjects;
 using Microsoft.Xna.Framework;
@@ -164,5 +165,67 @@ public class GameplayTests
         manager.UpdateVariables();
         SpinnerObject spinner = manager.CreatePlayfield().CreateSpinner(1000, 3000, HitObjectSoundType.Normal, HitObjectItem.None, HitObjectItem.None, default, 100, string.Empty);
         Assert.Contains(spinner.Decorations, d => d.Transformations.Count > 0);
+    }
+
+    /// <summary>
+    /// Runs a play of the current beatmap from 0 to 2800 ms on its paused track, a frame every stepMs;
+    /// press gives where the bound left-click key is held at a time (null: not held).
+    /// </summary>
+    static Score RunPlay(int stepMs, System.Func<int, Vector2?> press)
+    {
+        // The chat overlay layer that the play's settings overlay asks about once the play ends.
+        PlayfieldState.OverlayGroup = PlayfieldState.OverlayGroup ?? new SpriteManager2(true);
+        Player player = Player.Current = new Player();
+        player.Initialize();
+        TimingHelper.Pause();
+        for (int time = 0; time <= 2800 && Player.IsPlaying; time += stepMs)
+        {
+            TimingHelper.Seek(time);
+            Vector2? cursor = press(time);
+            InputState.gamefieldPosition = cursor ?? new Vector2(500, 380);
+            InputState.pressedKeys.Remove(KeyBindings.nwt(InputAction.LeftClick));
+            if (cursor != null)
+                InputState.pressedKeys.Add(KeyBindings.nwt(InputAction.LeftClick));
+            InputState.Update();
+            player.Update();
+        }
+        Score score = Player.CurrentScore;
+        player.Dispose();
+        TimingHelper.Reset();
+        return score;
+    }
+
+    [Fact]
+    public void ReplayedPlayIsJudgedFromItsRecordedInputAndKeepsNoNewScore()
+    {
+        string songs = Path.Combine(Path.GetTempPath(), "fenvivik-replay-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(songs);
+        using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(songs, "audio.wav"))))
+        {
+            w.Write("RIFF".ToCharArray()); w.Write(36 + 44100 * 4 * 4); w.Write("WAVEfmt ".ToCharArray());
+            w.Write(16); w.Write((short)1); w.Write((short)2); w.Write(44100); w.Write(44100 * 4); w.Write((short)4); w.Write((short)16);
+            w.Write("data".ToCharArray()); w.Write(44100 * 4 * 4); w.Write(new byte[44100 * 4 * 4]);
+        }
+        File.WriteAllText(Path.Combine(songs, "map.osu"), "fenvivik file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: 0\n\n[Metadata]\nTitle:Replay\n\n[Difficulty]\nHPDrainRate:2\nCircleSize:4\nOverallDifficulty:5\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[TimingPoints]\n0,500,4,2,0,60,1,0\n\n[HitObjects]\n100,100,500,1,0\n300,200,1000,1,0\n400,300,1500,1,0\n");
+        BeatmapManager.currentFolder = songs;
+        BeatmapManager.SetCurrent(new Beatmap(Path.Combine(songs, "map.osu")));
+        Directory.CreateDirectory(ResourceCache.GetDirectory());
+        int files = Directory.GetFiles(ResourceCache.GetDirectory()).Length;
+        // On time on the first circle, 80 ms late on the second, the third left to pass.
+        Score played = RunPlay(10, time => time >= 500 && time < 540 ? new Vector2(100, 100) : time >= 1080 && time < 1120 ? new Vector2(300, 200) : (Vector2?)null);
+        Assert.Equal(new[] { 1, 1, 0, 1 }, new int[] { played.Count300, played.Count100, played.Count50, played.CountMiss });
+        string[] written = Directory.GetFiles(ResourceCache.GetDirectory());
+        Assert.Equal(files + 1, written.Length);
+
+        // The replay is read back from the score's file and stepped at other times with no input of its own.
+        string file = System.Array.Find(written, f => f.Contains(played.GetCode()));
+        InputState.ReplayScore = ResourceCache.LoadFromPath(file, false);
+        InputState.SetReplaying(true);
+        Score replayed = RunPlay(23, time => null);
+        Assert.Equal(new[] { 1, 1, 0, 1 }, new int[] { replayed.Count300, replayed.Count100, replayed.Count50, replayed.CountMiss });
+        Assert.True(replayed.Passed);
+        Assert.Equal(files + 1, Directory.GetFiles(ResourceCache.GetDirectory()).Length);
+        Assert.False(InputState.IsReplaying());
+        File.Delete(file);
     }
 }
