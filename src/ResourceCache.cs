@@ -40,7 +40,7 @@ internal sealed class ResourceCache
         if (f.Length < 14)
             return null;
         Score score = new Score { Mode = (fenvivik_common.PlayModes)int.Parse(f[0]), BeatmapHash = f[1], PlayerName = f[2], Count300 = ushort.Parse(f[3]), Count100 = ushort.Parse(f[4]), Count50 = ushort.Parse(f[5]), CountGeki = ushort.Parse(f[6]), CountKatu = ushort.Parse(f[7]), CountMiss = ushort.Parse(f[8]), TotalScore = int.Parse(f[9]), MaxCombo = int.Parse(f[10]), Passed = f[11] == "1", Mods = (fenvivik_common.Mods)int.Parse(f[12]), Date = new DateTime(long.Parse(f[13])) };
-        if (f.Length > 14)
+        if (f.Length > 14 && f[14].Length > 0)
             score.ReplayData = Convert.FromBase64String(f[14]);
         Add(score, save);
         return score;
@@ -58,7 +58,7 @@ internal sealed class ResourceCache
         if (!save)
             return;
         Directory.CreateDirectory(GetDirectory());
-        string line = string.Join("|", new object[] { (int)score.Mode, score.BeatmapHash, score.PlayerName, score.Count300, score.Count100, score.Count50, score.CountGeki, score.CountKatu, score.CountMiss, score.TotalScore, score.MaxCombo, score.Passed ? 1 : 0, (int)score.Mods, score.Date.Ticks, Convert.ToBase64String(score.ReplayData) });
+        string line = string.Join("|", new object[] { (int)score.Mode, score.BeatmapHash, score.PlayerName, score.Count300, score.Count100, score.Count50, score.CountGeki, score.CountKatu, score.CountMiss, score.TotalScore, score.MaxCombo, score.Passed ? 1 : 0, (int)score.Mods, score.Date.Ticks, Convert.ToBase64String(score.ReplayData ?? new byte[0]) });
         File.WriteAllText(Path.Combine(GetDirectory(), score.GetCode() + score.Date.Ticks + ".txt"), line);
     }
 
