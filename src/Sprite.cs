@@ -372,7 +372,6 @@ internal partial class Sprite : Drawable2
         {
             case SpriteType.Native:
             case SpriteType.NativeScreen:
-            case SpriteType.Window:
             case SpriteType.Video:
                 return position;
             case SpriteType.NativeRight:

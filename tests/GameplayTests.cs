@@ -165,4 +165,14 @@ public class GameplayTests
         SpinnerObject spinner = manager.CreatePlayfield().CreateSpinner(1000, 3000, HitObjectSoundType.Normal, HitObjectItem.None, HitObjectItem.None, default, 100, string.Empty);
         Assert.Contains(spinner.Decorations, d => d.Transformations.Count > 0);
     }
+
+    // J14: the Bottom progress bar stands at the bottom edge of the window: its Window-field position is in 480-high units.
+    [Fact]
+    public void BottomProgressBarRunsAlongTheWindowBottom()
+    {
+        SpriteManager2 sprites = new SpriteManager2(true);
+        new ProgressBar2(sprites, fenvivik.GameModes.Play.Components.ProgressBarTypes.Bottom);
+        Sprite bar = (Sprite)sprites.Items[0];
+        Assert.Equal(new Vector2(0, 477 * fenvivik.GameBase.Window.GetRatio()), bar.FieldToScreen(bar.Velocity));
+    }
 }
