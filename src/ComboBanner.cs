@@ -47,8 +47,8 @@ internal sealed partial class ComboBanner : ComponentHost
     // A title, the average frame time coloured by how long it is, and the update and draw rates.
     private void Initialise()
     {
-        background = new Sprite(texture, SpriteType.Native, Anchor.TopRight, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.98f, true, new Color(0, 0, 0, 160), null);
-        glow = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Native, Anchor.TopRight, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.981f, true, isSpecial ? yellow : green, null) { Size = new Microsoft.Xna.Framework.Vector2(3f, 30f) };
+        background = new Sprite(texture, SpriteType.TopLeft, Anchor.TopRight, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.98f, true, new Color(0, 0, 0, 160), null) { ExactSize = true };
+        glow = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.TopLeft, Anchor.TopRight, Origin2.Game, Microsoft.Xna.Framework.Vector2.Zero, 0.981f, true, isSpecial ? yellow : green, null) { Size = new Microsoft.Xna.Framework.Vector2(3f, 30f), ExactSize = true };
         titleText = new TextSprite(text, 9f, Microsoft.Xna.Framework.Vector2.Zero, 0.99f, true, Color.White) { Origin = Anchor.TopRight };
         valueText = new TextSprite(string.Empty, 12f, Microsoft.Xna.Framework.Vector2.Zero, 0.99f, true, green) { Origin = Anchor.TopRight };
         subText = new TextSprite(string.Empty, 8f, Microsoft.Xna.Framework.Vector2.Zero, 0.99f, true, Color.LightGray) { Origin = Anchor.TopRight };

@@ -175,4 +175,16 @@ public class GameplayTests
         Sprite bar = (Sprite)sprites.Items[0];
         Assert.Equal(new Vector2(0, 477 * fenvivik.GameBase.Window.GetRatio()), bar.FieldToScreen(bar.Velocity));
     }
+
+    // J14: the FPS counter's backing box and glow line stand in the top right corner, the box 80 by 30 units.
+    [Fact]
+    public void FpsCounterStandsInTheTopRightCorner()
+    {
+        ComboBanner counter = new ComboBanner(new FrameProfiler(1000), "fps");
+        Sprite[] sprites = System.Array.ConvertAll(new[] { "background", "glow" }, name => (Sprite)typeof(ComboBanner).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(counter));
+        foreach (Sprite sprite in sprites)
+            Assert.Equal(new Vector2(fenvivik.GameBase.Window.Width, 0), sprite.FieldToScreen(sprite.Velocity));
+        Assert.Equal(new Vector2(80, 30) * fenvivik.GameBase.Window.GetRatio(), sprites[0].GetDrawScale() * new Vector2(sprites[0].Width, sprites[0].Height));
+        counter.Dispose();
+    }
 }
