@@ -221,7 +221,7 @@ internal static class InputState
     internal static bool IsReplayMode() => replayMode;
     internal static void SetReplaying(bool value) => replayMode = value;
     internal static void SetRecording(bool value) => KeyboardHandler.isRecording = value;
-    internal static bool IsCapturing() => handleInput && !IgnoreInput;
+    internal static bool IsCapturing() => replayMode;
     internal static bool IsInputBlocked() => !AllowInput || suppressKeyboard || suppressMouse;
     internal static void SetOverride(bool value) => suppressKeyboard = suppressMouse = value;
     internal static bool MouseButtonsAllowed() => mouseEnabled && !mouseButtonsSwapped;

@@ -122,7 +122,7 @@ internal partial class Player : ContainerComponent
         Load();
         playfield.AddHud(spriteManagerScore);
         progressBar = progressStyle == ProgressBarTypes.Off ? null : progressStyle == ProgressBarTypes.Pie ? new PieProgressBar(spriteManagerScore, playfield.Score.AccuracyPosition) : new ProgressBar2(spriteManagerScore, progressStyle);
-        // The visual settings open at the bottom of the screen while the play is not in progress.
+        // The visual settings open when the pointer moves to the bottom of the screen; in a replay only while it is paused.
         if (BeatmapManager.GetCurrent() != null)
             visualSettings = new OptionsOverlay(GameBase.Instance);
         base.Initialize();

@@ -187,4 +187,31 @@ public class GameplayTests
         Assert.Equal(new Vector2(80, 30) * fenvivik.GameBase.Window.GetRatio(), sprites[0].GetDrawScale() * new Vector2(sprites[0].Width, sprites[0].Height));
         counter.Dispose();
     }
+
+    // J14: in a solo play the in-play options open when the pointer moves to the bottom, and their boxes apply.
+    [Fact]
+    public void InPlayOptionsOpenAtTheBottomAndTheirBoxesApply()
+    {
+        BeatmapManager.SetCurrent(new Beatmap());
+        Player.Current = new Player();
+        Input2.SetMousePosition(new Vector2(500, 300));
+        OptionsOverlay options = new OptionsOverlay(fenvivik.GameBase.Instance);
+        bool hitsounds = fenvivik.GameBase.DisableHitsounds;
+        try
+        {
+            fenvivik.GameBase.IsActive = true;
+            Input2.SetMousePosition(new Vector2(500, 700));
+            options.Update();
+            Assert.True(options.IsOverlayOpen);
+            ((CheckBox2)typeof(OptionsOverlay).GetField("hitsoundsOption", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(options)).Sprites[0].Click();
+            Assert.Equal(!hitsounds, fenvivik.GameBase.DisableHitsounds);
+        }
+        finally
+        {
+            fenvivik.GameBase.DisableHitsounds = hitsounds;
+            options.Dispose();
+            Player.Current = null;
+            BeatmapManager.SetCurrent(null);
+        }
+    }
 }
