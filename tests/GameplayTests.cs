@@ -228,4 +228,53 @@ public class GameplayTests
         Assert.False(InputState.IsReplaying());
         File.Delete(file);
     }
+
+    // J14: the Bottom progress bar stands at the bottom edge of the window: its Window-field position is in 480-high units.
+    [Fact]
+    public void BottomProgressBarRunsAlongTheWindowBottom()
+    {
+        SpriteManager2 sprites = new SpriteManager2(true);
+        new ProgressBar2(sprites, fenvivik.GameModes.Play.Components.ProgressBarTypes.Bottom);
+        Sprite bar = (Sprite)sprites.Items[0];
+        Assert.Equal(new Vector2(0, 477 * fenvivik.GameBase.Window.GetRatio()), bar.FieldToScreen(bar.Velocity));
+    }
+
+    // J14: the FPS counter's backing box and glow line stand in the top right corner, the box 80 by 30 units.
+    [Fact]
+    public void FpsCounterStandsInTheTopRightCorner()
+    {
+        ComboBanner counter = new ComboBanner(new FrameProfiler(1000), "fps");
+        Sprite[] sprites = System.Array.ConvertAll(new[] { "background", "glow" }, name => (Sprite)typeof(ComboBanner).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(counter));
+        foreach (Sprite sprite in sprites)
+            Assert.Equal(new Vector2(fenvivik.GameBase.Window.Width, 0), sprite.FieldToScreen(sprite.Velocity));
+        Assert.Equal(new Vector2(80, 30) * fenvivik.GameBase.Window.GetRatio(), sprites[0].GetDrawScale() * new Vector2(sprites[0].Width, sprites[0].Height));
+        counter.Dispose();
+    }
+
+    // J14: in a solo play the in-play options open when the pointer moves to the bottom, and their boxes apply.
+    [Fact]
+    public void InPlayOptionsOpenAtTheBottomAndTheirBoxesApply()
+    {
+        BeatmapManager.SetCurrent(new Beatmap());
+        Player.Current = new Player();
+        Input2.SetMousePosition(new Vector2(500, 300));
+        OptionsOverlay options = new OptionsOverlay(fenvivik.GameBase.Instance);
+        bool hitsounds = fenvivik.GameBase.DisableHitsounds;
+        try
+        {
+            fenvivik.GameBase.IsActive = true;
+            Input2.SetMousePosition(new Vector2(500, 700));
+            options.Update();
+            Assert.True(options.IsOverlayOpen);
+            ((CheckBox2)typeof(OptionsOverlay).GetField("hitsoundsOption", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(options)).Sprites[0].Click();
+            Assert.Equal(!hitsounds, fenvivik.GameBase.DisableHitsounds);
+        }
+        finally
+        {
+            fenvivik.GameBase.DisableHitsounds = hitsounds;
+            options.Dispose();
+            Player.Current = null;
+            BeatmapManager.SetCurrent(null);
+        }
+    }
 }
