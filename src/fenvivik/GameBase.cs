@@ -178,6 +178,8 @@ namespace fenvivik
             Form.Resize += (s, e) => OnResize();
             Form.KeyPreview = true;
             Form.Show();
+            // A window that is shown starts active, also where no window manager tells it so.
+            IsActive = true;
             Application.DoEvents();
             Input2.HookWindowEvents();
 
