@@ -76,6 +76,7 @@ internal partial class Player : ContainerComponent
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
     private ProgressBar2 progressBar;
+    private fenvivik.Helpers.Obfuscated<Mods> modsBeforeReplay;
     private OptionsOverlay visualSettings;
 
     internal static PlayModes GetCurrentMode()
@@ -111,10 +112,11 @@ internal partial class Player : ContainerComponent
         // A map made for one mode plays in it; a standard map plays in the mode chosen.
         if (BeatmapManager.GetCurrent() != null)
             playMode = BeatmapManager.GetCurrent().GetEffectivePlayMode();
-        // A replay plays in its score's mode and with its mods.
+        // A replay plays in its score's mode and with its mods; the mods chosen before come back when it ends.
         if (InputState.IsReplaying())
         {
             playMode = InputState.ReplayScore.Mode;
+            modsBeforeReplay = ModState.CurrentMods;
             ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)InputState.ReplayScore.Mods;
         }
         playfield = CreatePlayfield();
@@ -490,6 +492,8 @@ internal partial class Player : ContainerComponent
         IsPlaying = false;
         Initialized = false;
         InputState.ReplayFrameReady = false;
+        if (InputState.IsReplaying())
+            ModState.CurrentMods = modsBeforeReplay;
         InputState.SetReplaying(false);
         if (playfield != null)
             playfield.Dispose();

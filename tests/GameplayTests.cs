@@ -221,7 +221,10 @@ public class GameplayTests
         string file = System.Array.Find(written, f => f.Contains(played.GetCode()));
         InputState.ReplayScore = ResourceCache.LoadFromPath(file, false);
         InputState.SetReplaying(true);
+        ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<fenvivik_common.Mods>)fenvivik_common.Mods.Hidden;
         Score replayed = RunPlay(23, time => null);
+        Assert.Equal(fenvivik_common.Mods.Hidden, (fenvivik_common.Mods)ModState.CurrentMods);
+        ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<fenvivik_common.Mods>)fenvivik_common.Mods.None;
         Assert.Equal(new[] { 1, 1, 0, 1 }, new int[] { replayed.Count300, replayed.Count100, replayed.Count50, replayed.CountMiss });
         Assert.True(replayed.Passed);
         Assert.Equal(files + 1, Directory.GetFiles(ResourceCache.GetDirectory()).Length);
