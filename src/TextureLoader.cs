@@ -20,8 +20,8 @@ internal static class TextureLoader
     {
         if (string.IsNullOrEmpty(name))
             return null;
-        // A beatmap's own file is kept per folder, since one name (bg.png) is a different file in each.
-        string key = name + "|" + (int)source + (source == SkinSource.Beatmap ? "|" + BeatmapManager.GetCurrent()?.folderName : null);
+        // Where the beatmap's folder is searched, a texture is kept per folder, since one name (bg.png) is a different file in each.
+        string key = name + "|" + (int)source + ((source & SkinSource.Beatmap) != 0 ? "|" + BeatmapManager.GetCurrent()?.folderName : null);
         lock (cache)
         {
             pTexture texture;
