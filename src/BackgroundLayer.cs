@@ -65,6 +65,8 @@ internal sealed partial class BackgroundLayer : fenvivik.Framework.DrawableGameC
 
     public override void Update()
     {
+        // In play the background is dimmed by the kept dim (0 none, 100 black).
+        Scale = GameBase.Mode == fenvivik.FenvivikModes.Play ? 1f - (float)ConfigBindings.BackgroundDim.Value / 100f : 1f;
         // Eases parallax alpha toward 1 - Scale. With Scale 0.5 and alpha 0, a frame at ratio 1
         // adds 0.5 * 0.04 = 0.02, or 0.05 while auto-paused; the frame ratio is capped at 1 so
         // long frames cannot overshoot.

@@ -59,7 +59,8 @@ internal sealed class CheckBox2
     internal void SetChecked(bool isChecked, bool silent = false)
     {
         Checked = isChecked;
-        tick.Opacity = isChecked ? 1f : 0f;
+        // The tick is hidden, not faded: the fades of a box's sprites leave an unchecked one unseen.
+        tick.Visible = isChecked;
         if (!silent && OnCheckChanged != null)
             OnCheckChanged(this, isChecked);
     }

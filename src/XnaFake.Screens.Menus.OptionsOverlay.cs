@@ -139,7 +139,7 @@ internal sealed partial class OptionsOverlay : fenvivik.Framework.GameComponent
         y += 20;
         // The maximum is capped at 60 when restricted; the start value is the beatmap dim level,
         // or the configured value when it has none.
-        indicator = new ProgressIndicator(spriteManager, 0, enable ? 100 : 60, BeatmapManager.GetCurrent().DimLevel ?? ConfigBindings.WindowHeight.Value, new Vector2(startX + 20, y), 200);
+        indicator = new ProgressIndicator(spriteManager, 0, enable ? 100 : 60, BeatmapManager.GetCurrent().DimLevel ?? ConfigBindings.BackgroundDim.Value, new Vector2(startX + 20, y), 200);
         indicator.ChangedHandler += new ProgressIndicator.VisibilityHandler(OnIndicatorChanged);
         RegisterIndicator();
 

@@ -280,4 +280,41 @@ public class GameplayTests
             BeatmapManager.SetCurrent(null);
         }
     }
+
+    // J14: the in-play options' slider starts from the kept dim, and in play the background is dimmed by it (its
+    // sprites draw at 1 - their layer's Alpha); outside play it is not dimmed.
+    [Fact]
+    public void InPlayDimSliderDimsTheBackgroundInPlay()
+    {
+        fenvivik.FenvivikModes mode = fenvivik.GameBase.Mode;
+        double dim = ConfigBindings.BackgroundDim.Value;
+        BeatmapManager.SetCurrent(new Beatmap());
+        OptionsOverlay options = new OptionsOverlay(fenvivik.GameBase.Instance);
+        BackgroundLayer background = fenvivik.GameBase.Background = new BackgroundLayer();
+        SpriteManager2 layer = (SpriteManager2)typeof(BackgroundLayer).GetField("parallaxSprites", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(background);
+        try
+        {
+            ProgressIndicator slider = (ProgressIndicator)typeof(OptionsOverlay).GetField("indicator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(options);
+            Assert.Equal(dim, slider.Value);
+            fenvivik.GameBase.Mode = fenvivik.FenvivikModes.Play;
+            slider.Update(60, true, true);
+            Assert.Equal(60, ConfigBindings.BackgroundDim.Value);
+            for (int i = 0; i < 300; i++)
+                background.Update();
+            Assert.Equal(0.6f, layer.Alpha, 2);
+            fenvivik.GameBase.Mode = fenvivik.FenvivikModes.Menu;
+            for (int i = 0; i < 300; i++)
+                background.Update();
+            Assert.Equal(0f, layer.Alpha, 2);
+        }
+        finally
+        {
+            fenvivik.GameBase.Mode = mode;
+            ConfigBindings.BackgroundDim.Value = dim;
+            options.Dispose();
+            fenvivik.GameBase.Background = null;
+            background.Dispose();
+            BeatmapManager.SetCurrent(null);
+        }
+    }
 }
