@@ -77,6 +77,7 @@ internal partial class Player : ContainerComponent
     private KeyCounterOverlay keyCounter;
     private ProgressBar2 progressBar;
     private fenvivik.Helpers.Obfuscated<Mods> modsBeforeReplay;
+    private PlayModes modeBeforePlay;
     private OptionsOverlay visualSettings;
 
     internal static PlayModes GetCurrentMode()
@@ -109,7 +110,8 @@ internal partial class Player : ContainerComponent
         spriteManagerFlashlight = new SpriteManager2(true);
         spriteManagerWidescreen = new SpriteManager2(true);
         scoreManager = new ScoreLayers { HudSprites = spriteManagerScore, BackgroundSprites = BackgroundSpriteManager, ForegroundSprites = spriteManagerOverlay };
-        // A map made for one mode plays in it; a standard map plays in the mode chosen.
+        // A map made for one mode plays in it; a standard map plays in the mode chosen, which comes back when the play ends.
+        modeBeforePlay = playMode;
         if (BeatmapManager.GetCurrent() != null)
             playMode = BeatmapManager.GetCurrent().GetEffectivePlayMode();
         // A replay plays in its score's mode and with its mods; the mods chosen before come back when it ends.
@@ -494,6 +496,7 @@ internal partial class Player : ContainerComponent
         InputState.ReplayFrameReady = false;
         if (InputState.IsReplaying())
             ModState.CurrentMods = modsBeforeReplay;
+        playMode = modeBeforePlay;
         InputState.SetReplaying(false);
         if (playfield != null)
             playfield.Dispose();

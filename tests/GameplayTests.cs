@@ -232,6 +232,24 @@ public class GameplayTests
         File.Delete(file);
     }
 
+    // J14: a map made for catch plays as catch; a standard map played after it plays in the chosen mode, standard.
+    [Fact]
+    public void StandardMapAfterACatchMapPlaysAsStandard()
+    {
+        string songs = Path.Combine(Path.GetTempPath(), "fenvivik-modes-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(songs);
+        foreach (string mode in new[] { "2", "0" })
+            File.WriteAllText(Path.Combine(songs, mode + ".osu"), "fenvivik file format v14\n\n[General]\nAudioFilename: audio.wav\nMode: " + mode + "\n\n[Metadata]\nTitle:Mode" + mode + "\n\n[Difficulty]\nHPDrainRate:2\nCircleSize:4\nOverallDifficulty:5\nApproachRate:5\nSliderMultiplier:1.4\nSliderTickRate:1\n\n[TimingPoints]\n0,500,4,2,0,60,1,0\n\n[HitObjects]\n100,100,500,1,0\n");
+        BeatmapManager.currentFolder = songs;
+        Player.SetPlayMode(fenvivik_common.PlayModes.Fenvivik);
+        BeatmapManager.SetCurrent(new Beatmap(Path.Combine(songs, "2.osu")));
+        Assert.Equal(fenvivik_common.PlayModes.CatchTheBeat, RunPlay(100, time => null).Mode);
+        BeatmapManager.SetCurrent(new Beatmap(Path.Combine(songs, "0.osu")));
+        Assert.Equal(fenvivik_common.PlayModes.Fenvivik, RunPlay(100, time => null).Mode);
+        Assert.Equal(fenvivik_common.PlayModes.Fenvivik, Player.GetCurrentMode());
+        BeatmapManager.SetCurrent(null);
+    }
+
     // J14: the Bottom progress bar stands at the bottom edge of the window: its Window-field position is in 480-high units.
     [Fact]
     public void BottomProgressBarRunsAlongTheWindowBottom()
