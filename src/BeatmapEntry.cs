@@ -215,12 +215,12 @@ internal sealed partial class BeatmapEntry
     }
 
     /// <summary>
-    /// Download progress in percent, shown as the width of the row's bar.
+    /// Download progress as a fraction (0..1), shown as the width of the row's bar.
     /// </summary>
     private void CheckDownloader(double progress)
     {
         if (Highlight != null)
-            Highlight.Size = new Microsoft.Xna.Framework.Vector2(6f * (float)Math.Min(100, Math.Max(0, progress)), 28f);
+            Highlight.Size = new Microsoft.Xna.Framework.Vector2(600f * (float)Math.Min(1, Math.Max(0, progress)), 28f);
     }
 
     private void OnDownloadProgress()

@@ -297,6 +297,7 @@ internal sealed partial class LobbyMode : ContainerComponent
             new Vector2(GameBase.Window.GetWidth() - 330, 85), 320, 1, false);
         chatbox.IsFocused = true;
         chatbox.AddFocusChangedHandler(chatbox_FocusChanged);
+        chatbox.Input.AddCommitHandler(() => chatbox_FocusChanged(chatbox, false));
         chatbox.IsOpen = true;
         chatbox.Index = 50;
         pageMultiLobby.AddControl(chatbox.Children);
@@ -440,6 +441,9 @@ internal sealed partial class LobbyMode : ContainerComponent
             return;
         }
 
+        // A click off the match-name box ends its editing, which sends the new name.
+        if (InputState.leftButtonPressed && !chatbox.Frame.HitTest(new Vector2(InputState.mousePosition.X, InputState.mousePosition.Y)))
+            chatbox.SetFocus(false);
         pTriangles.Update();
         // A failed preview sets previewFailed for the life of this screen, so a bad track is not
         // retried on every frame.
@@ -873,7 +877,7 @@ internal sealed partial class LobbyMode : ContainerComponent
     }
 
     /// <summary>
-    /// The host renames the match by editing its name box.
+    /// The host renames the match by editing its name box; Enter or leaving the box sends the name.
     /// </summary>
     private void chatbox_FocusChanged(TextBox2 sender, bool focused)
     {
@@ -887,7 +891,8 @@ internal sealed partial class LobbyMode : ContainerComponent
 
     private bool FilterKeyPress(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (key != Microsoft.Xna.Framework.Input.Keys.Escape)
+        // With the chat open, Escape is the chat's and closes it.
+        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || PlayfieldState.qix() == ControlMode.Chat)
             return false;
         LeaveMatch(true);
         return true;

@@ -178,7 +178,8 @@ internal partial class TextBox2 : IDisposable
     /// </summary>
     internal void SetFocus(bool focused)
     {
-        if (IsFocused == focused || (focused && (!IsEnabled || isReadOnly)))
+        // A box marked focused by its screen (IsFocused set directly) has not taken the keyboard yet.
+        if ((IsFocused == focused && Input.IsFocused == focused) || (focused && (!IsEnabled || isReadOnly)))
             return;
         IsFocused = focused;
         if (focused)

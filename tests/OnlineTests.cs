@@ -262,6 +262,63 @@ public class OnlineTests
     }
 
     /// <summary>
+    /// J20: the host clicks the match-name box, which the screen marks focused as it opens, types a name and sends it
+    /// with Enter.
+    /// </summary>
+    [Fact]
+    public void HostRenamesTheMatchFromItsNameBox()
+    {
+        LobbyMode.CurrentRoom = new MultiplayerMatch(NewMatch());
+        LobbyMode.isLocalHost = true;
+        LobbyMode screen = new LobbyMode(null);
+        try
+        {
+            screen.Initialize();
+            screen.Update();
+            TextBox2 box = (TextBox2)typeof(LobbyMode).GetField("chatbox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
+            box.Frame.Click();
+            Assert.True(box.Input.IsFocused, "the click did not give the box the keyboard");
+            box.Input.InnerTextBox.Text = "renamed";
+            typeof(System.Windows.Forms.Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(box.Input.InnerTextBox, new object[] { new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Enter) });
+            Assert.Equal("renamed", LobbyMode.CurrentRoom.gameName);
+            var queue = (System.Collections.Concurrent.ConcurrentQueue<Request>)typeof(BanchoSession).GetField("requestQueue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Request sent = Array.FindLast(queue.ToArray(), r => r.Type == RequestType.Client_MatchChangeSettings);
+            Assert.NotNull(sent);
+            Assert.Equal("renamed", new bMatch(new SerializationReader(new MemoryStream(sent.Payload))).gameName);
+        }
+        finally
+        {
+            screen.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// J20: with the chat open over the match screen, Escape is left to the chat and the player stays in the match.
+    /// </summary>
+    [Fact]
+    public void EscapeWithTheChatOpenKeepsTheMatch()
+    {
+        System.Reflection.FieldInfo mode = typeof(PlayfieldState).GetField("currentMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        MultiplayerMatch room = LobbyMode.CurrentRoom = new MultiplayerMatch(NewMatch());
+        LobbyMode.isLocalHost = false;
+        LobbyMode screen = new LobbyMode(null);
+        try
+        {
+            screen.Initialize();
+            screen.Update();
+            mode.SetValue(null, ControlMode.Chat);
+            KeyboardHandler.dgd(Microsoft.Xna.Framework.Input.Keys.Escape);
+            KeyboardHandler.OnKeyUp(Microsoft.Xna.Framework.Input.Keys.Escape);
+            Assert.Same(room, LobbyMode.CurrentRoom);
+        }
+        finally
+        {
+            mode.SetValue(null, ControlMode.None);
+            screen.Dispose();
+        }
+    }
+
+    /// <summary>
     /// The stand-in server run as its README command runs it, with its log read line by line.
     /// </summary>
     internal sealed class Server : IDisposable
