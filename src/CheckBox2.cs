@@ -81,7 +81,6 @@ internal sealed class CheckBox2
     {
         foreach (Sprite s in Sprites)
             s.FadeIn(100, EasingType.None, 0);
-        tick.Opacity = Checked ? 1f : 0f;
     }
 
     internal void Hide()

@@ -12,6 +12,17 @@ using Xunit;
 
 public class OnlineTests
 {
+    /// <summary>The match screen of a new match, opened and updated once, as its host or as a guest.</summary>
+    static LobbyMode OpenMatchScreen(bool host)
+    {
+        LobbyMode.CurrentRoom = new MultiplayerMatch(NewMatch());
+        LobbyMode.isLocalHost = host;
+        LobbyMode screen = new LobbyMode(null);
+        screen.Initialize();
+        screen.Update();
+        return screen;
+    }
+
     static bMatch NewMatch() => new bMatch(MatchTypes.Standard, MatchScoringTypes.Score, MatchTeamTypes.TeamVs, PlayModes.Fenvivik, "game", "secret", 4, "map", "hash", 7, Mods.None, 1, MultiSpecialModes.None, 42);
 
     [Fact]
@@ -243,13 +254,9 @@ public class OnlineTests
     [Fact]
     public void HostLeavesTheMatchScreenWithEscape()
     {
-        LobbyMode.CurrentRoom = new MultiplayerMatch(NewMatch());
-        LobbyMode.isLocalHost = true;
-        LobbyMode screen = new LobbyMode(null);
+        LobbyMode screen = OpenMatchScreen(true);
         try
         {
-            screen.Initialize();
-            screen.Update();
             Assert.True(KeyboardHandler.dgd(Microsoft.Xna.Framework.Input.Keys.Escape));
             KeyboardHandler.OnKeyUp(Microsoft.Xna.Framework.Input.Keys.Escape);
             Assert.Null(LobbyMode.CurrentRoom);
@@ -268,13 +275,9 @@ public class OnlineTests
     [Fact]
     public void HostRenamesTheMatchFromItsNameBox()
     {
-        LobbyMode.CurrentRoom = new MultiplayerMatch(NewMatch());
-        LobbyMode.isLocalHost = true;
-        LobbyMode screen = new LobbyMode(null);
+        LobbyMode screen = OpenMatchScreen(true);
         try
         {
-            screen.Initialize();
-            screen.Update();
             TextBox2 box = (TextBox2)typeof(LobbyMode).GetField("chatbox", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
             box.Frame.Click();
             Assert.True(box.Input.IsFocused, "the click did not give the box the keyboard");
@@ -299,13 +302,10 @@ public class OnlineTests
     public void EscapeWithTheChatOpenKeepsTheMatch()
     {
         System.Reflection.FieldInfo mode = typeof(PlayfieldState).GetField("currentMode", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-        MultiplayerMatch room = LobbyMode.CurrentRoom = new MultiplayerMatch(NewMatch());
-        LobbyMode.isLocalHost = false;
-        LobbyMode screen = new LobbyMode(null);
+        LobbyMode screen = OpenMatchScreen(false);
+        MultiplayerMatch room = LobbyMode.CurrentRoom;
         try
         {
-            screen.Initialize();
-            screen.Update();
             mode.SetValue(null, ControlMode.Chat);
             KeyboardHandler.dgd(Microsoft.Xna.Framework.Input.Keys.Escape);
             KeyboardHandler.OnKeyUp(Microsoft.Xna.Framework.Input.Keys.Escape);
