@@ -104,12 +104,14 @@ internal static class BeatmapManager
     /// <summary>
     /// A beatmap file or a folder added or changed under the Songs folder while the game runs: its
     /// folder is queued and read on the game's thread, and the lists showing the beatmaps refresh. A new
-    /// folder is read whole, since its files may be written before the watcher watches it.
+    /// folder is read whole, since its files may be written before the watcher watches it. A file lying in
+    /// the Songs folder itself, as a download lands, is the importer's, which moves it into a folder and
+    /// reads it; while the importer runs, its scan reads the queued folders.
     /// </summary>
     static void OnSongsChanged(object sender, FileSystemEventArgs e)
     {
         string dir = Directory.Exists(e.FullPath) ? e.FullPath : e.FullPath.EndsWith(".osu", StringComparison.OrdinalIgnoreCase) ? Path.GetDirectoryName(e.FullPath) : null;
-        if (dir == null)
+        if (dir == null || dir == currentFolder)
             return;
         lock (pendingBeatmaps)
         {
@@ -119,7 +121,7 @@ internal static class BeatmapManager
         }
         fenvivik.GameBase.Scheduler.Add(delegate
         {
-            if (isLoading)
+            if (isLoading || fenvivik.GameModes.Select.BeatmapImportNew.IsTaskRunning())
                 return;
             ProcessFolder(dir);
             beatmapsChanged?.Invoke(null, EventArgs.Empty);

@@ -82,12 +82,25 @@ public class BeatmapImportTests
     public void BeatmapAddedToTheSongsFolderWhileRunningIsPickedUp()
     {
         BeatmapManager.Initialize(true);
+        // A file in the Songs folder itself, as a download lands, is the importer's; the watcher leaves it.
+        string loose = Path.Combine(BeatmapManager.currentFolder, Guid.NewGuid().ToString("N") + ".osu");
+        File.WriteAllText(loose, "fenvivik file format v14\n\n[Metadata]\nTitle:Loose\n\n[HitObjects]\n100,100,1000,1,0\n");
+        string first = AddWatchedFolder("Watched");
+        string second = AddWatchedFolder("Watched later");
+        Assert.Null(BeatmapManager.loadedBeatmaps.Find(b => b.Title == "Loose"));
+        File.Delete(loose);
+        Directory.Delete(first, true);
+        Directory.Delete(second, true);
+    }
+
+    static string AddWatchedFolder(string title)
+    {
         string folder = Path.Combine(BeatmapManager.currentFolder, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "map.osu"), "fenvivik file format v14\n\n[Metadata]\nTitle:Watched\n\n[HitObjects]\n100,100,1000,1,0\n");
-        for (int i = 0; i < 100 && BeatmapManager.loadedBeatmaps.Find(b => b.Title == "Watched") == null; i++, System.Threading.Thread.Sleep(50))
+        File.WriteAllText(Path.Combine(folder, "map.osu"), "fenvivik file format v14\n\n[Metadata]\nTitle:" + title + "\n\n[HitObjects]\n100,100,1000,1,0\n");
+        for (int i = 0; i < 100 && BeatmapManager.loadedBeatmaps.Find(b => b.Title == title) == null; i++, System.Threading.Thread.Sleep(50))
             fenvivik.GameBase.Scheduler.Update();
-        Assert.NotNull(BeatmapManager.loadedBeatmaps.Find(b => b.Title == "Watched"));
-        Directory.Delete(folder, true);
+        Assert.NotNull(BeatmapManager.loadedBeatmaps.Find(b => b.Title == title));
+        return folder;
     }
 }
