@@ -121,7 +121,7 @@ internal static class BeatmapManager
         }
         fenvivik.GameBase.Scheduler.Add(delegate
         {
-            if (isLoading || fenvivik.GameModes.Select.BeatmapImportNew.IsTaskRunning())
+            if (fenvivik.GameModes.Select.BeatmapImportNew.IsTaskRunning())
                 return;
             ProcessFolder(dir);
             beatmapsChanged?.Invoke(null, EventArgs.Empty);
@@ -236,7 +236,6 @@ internal static class BeatmapManager
     internal static void ScanBeatmapFiles(Action<string> status)
     {
         statusCallback = status;
-        isLoading = true;
         Dictionary<string, Beatmap> known = new Dictionary<string, Beatmap>(StringComparer.OrdinalIgnoreCase);
         foreach (Beatmap b in loadedBeatmaps.ToArray())
         {
@@ -253,7 +252,6 @@ internal static class BeatmapManager
         }
         ProcessQueue();
         Logger.Log("Beatmap library: " + loadedBeatmaps.Count + " beatmaps (" + loadedCount + " loaded, " + failedCount + " failed)", LoggingTarget.Runtime, LogLevel.Important);
-        isLoading = false;
         isSorted = false;
         beatmapsChanged?.Invoke(null, EventArgs.Empty);
         loadComplete?.Invoke();
