@@ -72,7 +72,9 @@ internal sealed partial class AnimatedSprite : TimelineItem
 
         MediaType = StoryboardLayerType.Animation;
 
-        FileName = GeneralHelper.PathSanitise(spriteTextureName).Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
+        FileName = GeneralHelper.PathSanitise(spriteTextureName);
+        if (BeatmapManager.GetCurrent() != null)
+            FileName = FileName.Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
 
         // One frame name per frame; a length of zero gives an empty array and preloads nothing,
         // and a negative length throws here.
