@@ -31,7 +31,7 @@ internal sealed partial class BackgroundLayer : fenvivik.Framework.DrawableGameC
         GameBase.AddResizeHandler(new VoidDelegate(OnResize));
         // Reapplies the skin background unless the current one came from a beatmap, which is left
         // in place.
-        if (Background != null && Background.Source != SkinSource.Beatmap)
+        if (Background == null || Background.Source != SkinSource.Beatmap)
             ChangeBackground(BackgroundMode.Skin, null);
     }
 
@@ -192,6 +192,8 @@ internal sealed partial class BackgroundLayer : fenvivik.Framework.DrawableGameC
         if (Logo == null)
             return;
         pTexture texture = Logo.GetTexture();
+        if (texture == null)
+            return;
         Logo.Scale = Math.Max(GameBase.Window.Width / (float)Math.Max(1, texture.DisplayWidth), GameBase.Window.Height / (float)Math.Max(1, texture.DisplayHeight));
     }
 }
