@@ -85,7 +85,8 @@ internal sealed partial class BeatmapBrowser : FadeOverlay
                         pTexture texture = TextureLoader.Load(frameName, SkinSource.Beatmap, null);
                         if (texture == null)
                             break;
-                        pendingFiles.Remove(frameName);
+                        if (frame > 1)
+                            pendingFiles.Remove(folderPath + Path.DirectorySeparatorChar + frameName);
                         textures.Add(texture);
                     }
 
