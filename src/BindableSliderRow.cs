@@ -44,6 +44,8 @@ internal sealed partial class BindableSliderRow : DisposableNode
 
     public override void Dispose()
     {
+        if (bindable != null)
+            bindable.ValueChanged -= UpdateText;
         // The base is disposed before the text box.
         base.Dispose();
         slider.Dispose();
