@@ -177,6 +177,8 @@ internal sealed partial class ChangeObjectLengthAction : HitObjectAction
         }
         double spatialLength = -1d;
         double timeOffset = -1d;
+        double restoreSpatialLength = storedSpatialLength;
+        double restoreTimeOffset = storedTimeOffset;
         bool sliderFound = false;
         bool lengthFound = false;
         foreach (HitObject2 hitObject in changedObjects)
@@ -190,8 +192,8 @@ internal sealed partial class ChangeObjectLengthAction : HitObjectAction
                     timeOffset = slider.TimeOffset;
                     sliderFound = true;
                 }
-                slider.SpatialLength = storedSpatialLength;
-                slider.TimeOffset = storedTimeOffset;
+                slider.SpatialLength = restoreSpatialLength;
+                slider.TimeOffset = restoreTimeOffset;
                 // Values seen on the first slider are swapped into storage, so the next apply
                 // restores them.
                 storedSpatialLength = spatialLength;
