@@ -401,7 +401,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		GameBase.Instance.ohg.kjm(this, 0);
 		GameBase.Instance.ohh.kjm(this, 0);
 		TimingHelper.ifc();
-		Beatmap currentBeatmap = Tracker.Beatmap;
+		Beatmap currentBeatmap = Tracker != null ? Tracker.Beatmap : null;
 		// Sibling beatmaps are marked unparsed before reloading from file and reset afterwards, so
 		// the manager re-reads them rather than keep edited in-memory state.
 		if (currentBeatmap != null)
