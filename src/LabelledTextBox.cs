@@ -40,6 +40,8 @@ internal sealed partial class LabelledTextBox : DisposableNode
 
 	public override void Dispose()
 	{
+		if (bindable != null)
+			bindable.ValueChanged -= eng;
 		base.Dispose();
 		// The base is disposed first and the text box after it.
 		TextBox.Dispose();
