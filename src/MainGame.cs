@@ -22,6 +22,7 @@ internal sealed partial class MainGame : ContainerComponent
 
     protected override void Dispose(bool disposing)
     {
+        GameBase.SettingChanged -= GameBase_SettingChanged;
         newBeatmapLocationSelector.Dispose();
         base.Dispose(disposing);
     }
