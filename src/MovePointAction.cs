@@ -112,7 +112,7 @@ internal sealed class MovePointAction : HitObjectAction
             // neighbour before is used when it matches, otherwise the one after.
             if (pointPair.IsReverseLinked())
             {
-                if (pointIndex >= 1 && points[pointIndex - 1] == pointPair.position)
+                if (pointIndex >= 1 && points[pointIndex - 1] == rapid_curveVector)
                     points[pointIndex - 1] = rapid_oldPointCurvePoint;
                 else
                     points[pointIndex + 1] = rapid_oldPointCurvePoint;
