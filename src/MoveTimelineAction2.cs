@@ -277,5 +277,14 @@ sealed class MoveTimelineAction2 : EventAction
                 }
             }
         }
+        else if (HasModifier(Modifier.MoveEnd))
+        {
+            TimelineItem first = (TimelineItem)changedObjects[0];
+            int delta = first.Index - endTime;
+            endTime = first.Index;
+
+            foreach (TimelineItem item in changedObjects)
+                item.Index -= delta;
+        }
     }
 }
