@@ -114,6 +114,11 @@ internal sealed partial class ResultsScreen : FadeOverlay
             }
             else
             {
+                _onlineRankText = new TextSprite(StringTable.Lookup(1402504653), 22f, new Vector2(width / 2, 180f), Vector2.Zero, 1f, true, Color.White, false);
+                _onlineRankText.Transformations.Add(new Transformation(TransformType.Fade, 0f, 1f, 0, 200, EasingType.Out));
+                _onlineRankText.Origin = Anchor.Centre;
+                overlayContainer.Add(_onlineRankText);
+
                 onScoreSubmitted(_score);
             }
         }
