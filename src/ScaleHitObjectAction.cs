@@ -17,16 +17,20 @@ internal partial class ScaleHitObjectAction : HitObjectAction
     {
         int index = 0;
         int index2 = 0;
+        int index3 = 0;
         foreach (HitObject2 objectTemp in changedObjects)
         {
             SliderObject sliderTemp = objectTemp as SliderObject;
             if (sliderTemp != null)
             {
-                // Compares against the whole stored control-point list, not just the slice that
-                // belongs to this slider.
-                if (!sliderTemp.ControlPoints.CompareTo(controlPoints))
+                // Compares against the slice of the stored control-point list that belongs to
+                // this slider.
+                for (int i = 0; i < sliderTemp.ControlPoints.Count; i++, index3++)
                 {
-                    return true;
+                    if (sliderTemp.ControlPoints[i] != controlPoints[index3])
+                    {
+                        return true;
+                    }
                 }
                 if (sliderTemp.SpatialLength != lengths[index2])
                 {
