@@ -22,8 +22,8 @@ internal sealed partial class ShaderObject : IDisposable
         // Decoded data is the only source part; blank parts are then removed.
         sourceParts.Add(Decode(data));
         sourceParts.RemoveAll(IsBlank);
-        // HasErrors is set only when non-blank source remains after decoding.
-        if (sourceParts.Count == 0)
+        // HasErrors is set only when no non-blank source remains after decoding.
+        if (sourceParts.Count != 0)
             return;
         HasErrors = true;
     }
