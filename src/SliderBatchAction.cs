@@ -85,9 +85,11 @@ sealed class SliderBatchAction : HitObjectAction
 
         int startT = s.StartTime, endT = s.EndTime;
 
-        // End time is set from the snapshot's start time without the second flag; the previous
-        // start and end are kept in startT and endT so the snapshot gets both back.
-        s.SetEndTime(slider.StartTime, false);
+        // Start time is taken from the snapshot and end time is set from the snapshot's end time
+        // without the second flag; the previous start and end are kept in startT and endT so the
+        // snapshot gets both back.
+        s.StartTime = slider.StartTime;
+        s.SetEndTime(slider.EndTime, false);
         slider.StartTime = startT;
         slider.EndTime = endT;
 
