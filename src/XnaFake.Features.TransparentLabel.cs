@@ -42,6 +42,8 @@ internal sealed partial class TransparentLabel : Label
 
             //draw the bitmap to the parent Graphics
             graphics.DrawImageUnscaled(bitmap, new Point(0, 0));
+            graphics2.Dispose();
+            bitmap.Dispose();
         }
         else
         {
