@@ -84,14 +84,21 @@ internal sealed class SpriteTweenAction : fenvivik.GameModes.Edit.Records.EventA
         return true;
     }
     /// <summary>
-    /// Both undo and redo write back the same snapshot; the state argument is not consulted.
+    /// Swaps the sprite values with the snapshot, so the same call serves undo and redo; the state
+    /// argument is not consulted.
     /// </summary>
     internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
     {
         TimelineItem item = (TimelineItem) changedObjects[0];
+        Microsoft.Xna.Framework.Vector2 currentVelocity = item.Sprite.Velocity;
+        float currentScale = item.Sprite.Scale;
+        Microsoft.Xna.Framework.Graphics.Color currentTint = item.Sprite.Tint;
         item.Sprite.Velocity = savedVelocity;
         item.Sprite.Scale = savedScale;
         item.Sprite.Tint = savedTint;
+        savedVelocity = currentVelocity;
+        savedScale = currentScale;
+        savedTint = currentTint;
         SelectStoryboardObject(item);
     }
 }
