@@ -15,7 +15,7 @@ internal static class NativeWindowMethods
 
     [DllImport("user32.dll", CharSet = CharSet.Auto),
      SuppressUnmanagedCodeSecurity]
-    internal static extern bool PostMessage(IntPtr hWnd, uint msg, long wParam, long lParam);
+    internal static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 
     /// <summary>
     /// The A entry point takes ANSI strings, which matches the ANSI marshalling used when no
