@@ -95,6 +95,8 @@ namespace fenvivik.GameModes.Edit.Forms
         public ScaleBy()
         {
             InitializeComponent();
+            barValue.Minimum = (int)(min * 1000);
+            barValue.Value = barValue.Minimum;
         }
 
         /// <summary>
