@@ -321,11 +321,15 @@ namespace fenvivik.GameModes.Edit.Records
                 this.SelectRecord(changeType);
             }
 
-            // changesNow is null here when the type is blocked, and this dereference then throws.
-            if (this.changesNow.IsRecording)
+            // changesNow is null here when the type is blocked, and nothing is recorded then.
+            if (this.changesNow != null && this.changesNow.IsRecording)
             {
-                changesNow.SetBufferEnabled(this._modifierButtonsPressed);
+                if (changesNow.HasAccessToSave() != this._modifierButtonsPressed)
+                {
+                    changesNow.SetBufferEnabled(this._modifierButtonsPressed);
+                }
                 changesNow.RecordAction(actionType, curModifier);
+                this._modifierButtonsPressed = changesNow.HasAccessToSave();
             }
         }
 
@@ -416,6 +420,10 @@ namespace fenvivik.GameModes.Edit.Records
                     if (!_currentState.HasRecords())
                     {
                         DiscardCurrentState();
+                    }
+                    else
+                    {
+                        _undoStates.Clear();
                     }
                 }
 
