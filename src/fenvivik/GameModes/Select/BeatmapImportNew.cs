@@ -145,12 +145,12 @@ namespace fenvivik.GameModes.Select
         }
 
         /// <summary>
-        /// Fades out only when already marked hidden unless forced; a visible bar is left shown by
-        /// a plain call.
+        /// Fades out only when currently shown unless forced; a hidden bar, or the finished bar
+        /// until OnImportFinished forces it off, is left as it is by a plain call.
         /// </summary>
         static void off(bool force)
         {
-            if (barHidden || force)
+            if ((!barHidden && !isFinishing) || force)
             {
                 barHidden = true;
                 bar_up();
