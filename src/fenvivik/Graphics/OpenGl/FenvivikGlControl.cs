@@ -278,16 +278,19 @@ public class FenvivikGlControl : GLControl
 
    /// <summary>
    /// Drops the cached state so that the next calls reach GL again, for example after the context
-   /// was replaced. Buffer bindings are not cleared.
+   /// was replaced. Buffer bindings are cleared as well.
    /// </summary>
    internal static void ResetGlState()
    {
       boundTexture = -1;
+      boundBuffers[0] = -1;
+      boundBuffers[1] = -1;
       lastSourceBlend = BlendingFactorSrc.Zero;
       lastDestinationBlend = BlendingFactorDest.Zero;
-      // An empty rectangle normally differs from the viewport, so the next SetScissor sees a
-      // change.
-      ScissorRect = new Rectangle(0, 0, 0, 0);
+      // The test is switched off and the cache set to the viewport, so the next SetScissor with a
+      // smaller rectangle enables it again.
+      GL.Disable(EnableCap.ScissorTest);
+      ScissorRect = ViewportRect;
    }
 
    internal static bool BindBufferIfChanged(BufferTarget target, int buffer)
