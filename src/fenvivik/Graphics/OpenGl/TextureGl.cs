@@ -108,9 +108,13 @@ namespace fenvivik.Graphics.OpenGl
             using MemoryStream memoryStream = new MemoryStream(Width * Height * 4);
             byte[] buffer = new byte[4096];
             int count;
-            while ((count = Marshal.ReadInt32(dataPointer)) > 0)
+            int offset = 0;
+            int total = Width * Height * 4;
+            while ((count = Math.Min(buffer.Length, total - offset)) > 0)
             {
+               Marshal.Copy(IntPtr.Add(dataPointer, offset), buffer, 0, count);
                memoryStream.Write(buffer, 0, count);
+               offset += count;
             }
 
             SetData(memoryStream.ToArray(), level, format);
