@@ -58,7 +58,7 @@ namespace fenvivik.Graphics.Skinning
             using (StreamReader sr = new StreamReader(File.OpenRead(path)))
             {
                 int line = 0;
-                SkinFenvivik s = null;
+                SkinFenvivik s = currentSectionName == "Mania" ? new SkinFenvivik() : null;
 
                 // Peek returns -1 only at end of stream, so a trailing empty line is still read
                 // and counted; line stays 1-based to match the numbers handed to ParseLine.
@@ -124,7 +124,10 @@ namespace fenvivik.Graphics.Skinning
                             ManiaSkins[ManiaSkins.Count - 1].ParseLine(currentSectionName, str, line);
                             break;
                         case "CatchTheBeat":
-                            GetFruitsSkin().ParseLine(currentSectionName, str, line);
+                            if (this is SkinFruits)
+                                ParseLine(currentSectionName, str, line);
+                            else
+                                GetFruitsSkin().ParseLine(currentSectionName, str, line);
                             break;
                         default:
                             ParseLine(currentSectionName, str, line);
