@@ -68,9 +68,9 @@ public sealed class DoubleBufferedCollection<T>
         updateLock.EnterReadLock();
         try
         {
-            // The span is used after the read lock is released; a later write can clear and refill
-            // this list, so it stays valid only until a second write flips back to it.
-            return CollectionsMarshal.AsSpan(buffers[activeBuffer]);
+            // The span is used after the read lock is released, so it covers a copy of the active
+            // list that later writes do not touch.
+            return buffers[activeBuffer].ToArray();
         }
         finally
         {
