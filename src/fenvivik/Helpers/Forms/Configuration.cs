@@ -438,6 +438,7 @@ namespace fenvivik.Helpers.Forms
             this.Text = "fenvivik! Launcher Configuration";
             this.TopMost = true;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Options_FormClosing);
+            this.FormClosed += (s, e) => { if (DialogResult == DialogResult.Abort) Options_FormClosed(s, e); };
 
 
             this.groupGraphics.ResumeLayout(false);
