@@ -10,6 +10,7 @@ namespace fenvivik.Helpers.Forms
         {
             BackColor = Color.FromArgb(85, 85, 85);
             InitializeComponent();
+            components.Add(animationTimer);
             animationTimer.Interval = 16;
             animationTimer.Tick += AnimationTimerTick;
             animationTimer.Start();
