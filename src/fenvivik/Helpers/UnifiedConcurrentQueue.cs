@@ -268,19 +268,29 @@ public sealed class UnifiedConcurrentQueue<T> : IDisposable, IAsyncDisposable
         // items.
         T[] buffer = pool.Rent(batchSize);
         int count = 0;
+        Task<bool>? read = null, tick = null;
 
         try
         {
             while (!_cts.IsCancellationRequested)
             {
                 // The inner loop stops when the batch is full, when the channel is completed and
-                // drained (WaitToReadAsync returns false), or when a timer tick has already
-                // completed; cancellation of _cts.Token ends it with OperationCanceledException.
-                while (count < batchSize && await _ctxChannel.Reader.WaitToReadAsync(_cts.Token).ConfigureAwait(false))
+                // drained (WaitToReadAsync returns false), or when a timer tick completes before
+                // more items arrive for a partial batch; cancellation of _cts.Token ends it with
+                // OperationCanceledException.
+                while (count < batchSize)
                 {
+                    read ??= _ctxChannel.Reader.WaitToReadAsync(_cts.Token).AsTask();
+                    if (timer != null && count > 0)
+                    {
+                        tick ??= timer.WaitForNextTickAsync(_cts.Token).AsTask();
+                        if (await Task.WhenAny(read, tick).ConfigureAwait(false) == tick) { tick = null; break; }
+                    }
+
+                    bool more = await read.ConfigureAwait(false);
+                    read = null;
+                    if (!more) break;
                     while (count < batchSize && _ctxChannel.Reader.TryRead(out T item)) buffer[count++] = item;
-                    if (count == batchSize) break;
-                    if (timer != null && timer.WaitForNextTickAsync(_cts.Token).IsCompletedSuccessfully) break;
                 }
 
                 // Nothing was read: either cancellation was requested or the channel finished
