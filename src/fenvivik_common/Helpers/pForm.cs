@@ -252,7 +252,7 @@ namespace fenvivik_common.Helpers
                     if (hitTest != null)
                     {
                         int lparam = (int)m.LParam;
-                        ClickEventArgs e = new ClickEventArgs((DialogAction)(int)m.Result, new Point(lparam & 0xFFFF, lparam >> 16));
+                        ClickEventArgs e = new ClickEventArgs((DialogAction)(int)m.Result, new Point((short)(lparam & 0xFFFF), lparam >> 16));
                         hitTest(this, e);
                         m.Result = (IntPtr)(int)e.HitResult;
                     }
