@@ -42,7 +42,9 @@ internal sealed partial class TextureSprite : TimelineItem
         MediaType = StoryboardLayerType.Sprite;
         depth = Overlay.GetDepth(Group);
 
-        FileName = GeneralHelper.PathSanitise(filename).Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
+        FileName = GeneralHelper.PathSanitise(filename);
+        if (BeatmapManager.GetCurrent() != null)
+            FileName = FileName.Replace(BeatmapManager.GetCurrent().GetFolderPath() + Path.DirectorySeparatorChar, string.Empty);
         // The texture is preloaded by its relative name before the sprite exists, and the sprite
         // is created without a texture and filled in through OnLoad.
         TextureLoader.Preload(FileName);
