@@ -32,6 +32,7 @@ internal sealed partial class SpectrumBackground : SpectrumVisualizer
 
     protected override void Dispose(bool disposing)
     {
+        ConfigBindings.EnableTabbedMenus.ValueChanged -= new EventHandler(OnEnabledChanged);
         sm.Dispose();
         base.Dispose(disposing);
     }
