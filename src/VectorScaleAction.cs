@@ -47,8 +47,11 @@ sealed partial class VectorScaleAction : SwapActionBase
     {
         base.ApplyState(state);
         TimelineItem item = (TimelineItem)changedObjects[0];
+        Vector2 offset = item.Sprite.Velocity, size = item.Sprite.Size;
         item.Sprite.Velocity = Offset;
         item.Sprite.Size = startScale;
+        Offset = offset;
+        startScale = size;
         SelectStoryboardObject(item);
     }
 

@@ -510,11 +510,14 @@ internal sealed partial class MoveGamefieldAction2 : SwapActionBase {
 
     internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
     {
-        // Base swap runs first, then the saved offset is reapplied and the item reselected.
+        // Base swap runs first, then the saved offset is swapped with the item's and the item
+        // reselected, so the same call serves undo and redo.
         base.ApplyState(state);
 
         TimelineItem item = (TimelineItem) changedObjects[0];
+        Vector2 offset = item.Sprite.Velocity;
         item.Sprite.Velocity = Offset;
+        Offset = offset;
         SelectStoryboardObject(item);
     }
 
