@@ -450,4 +450,27 @@ public class EditorTests
         Assert.NotEqual(0, Field<ScaleTracker>(metronome, "tickSample").Channel);
         TimingHelper.Pause();
     }
+
+    [Fact]
+    public void EmptyChangeAfterUndoAndNewEditBringsNoUndoneStepBack()
+    {
+        EditorMode2 editor = Open();
+        editor.AddBookmark(800);
+        editor.AddBookmark(900);
+        editor.Undo();
+        editor.AddBookmark(1000);
+        editor.ChangeHistory.BeginChange(ChangeType.HitObject, null);
+        editor.ChangeHistory.CommitChange(false, false);
+        editor.Redo();
+        Assert.Equal("800,1000", string.Join(",", editor.BookmarkList));
+    }
+
+    [Fact]
+    public void ScalingTwoSlidersByOneLeavesNoUndoStep()
+    {
+        EditorMode2 editor = Open(Map + "100,300,2000,2,0,L|400:300,1,300\n100,350,3000,2,0,L|400:350,1,300\n");
+        editor.ModeLayer.SelectedObjects.AddRange(editor.Tracker.HitObjects.FindAll(h => h is SliderObject));
+        RunDialog<ScaleBy>(editor, "realityEdit", form => Field<Button>(form, "ok").PerformClick());
+        Assert.False(editor.ChangeHistory.IsUndoAllowed());
+    }
 }
