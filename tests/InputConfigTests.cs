@@ -368,4 +368,16 @@ public class InputConfigTests : IDisposable
         Assert.Single(ConfigLines(), "SomethingLater = 3");
         ConfigBindings.Registry.Remove("SomethingLater");
     }
+
+    [Fact]
+    public void DisposedSettingRowsNoLongerListenToTheirSettings()
+    {
+        System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        BindableInt number = new BindableInt(5);
+        new BindableSliderRow("Number", number).Dispose();
+        Assert.Null(typeof(BindableDouble).GetField("ValueChanged", flags).GetValue(number));
+        Bindable<string> text = new Bindable<string>("a");
+        new LabelledTextBox("Text", text).Dispose();
+        Assert.Null(typeof(Bindable<string>).GetField("ValueChanged", flags).GetValue(text));
+    }
 }
