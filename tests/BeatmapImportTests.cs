@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using fenvivik.GameModes.Select;
 using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.GameplayElements.HitObjects;
 using Xunit;
@@ -102,5 +103,20 @@ public class BeatmapImportTests
             fenvivik.GameBase.Scheduler.Update();
         Assert.NotNull(BeatmapManager.loadedBeatmaps.Find(b => b.Title == title));
         return folder;
+    }
+
+    [Fact]
+    public void ShownImportBarIsHiddenByAPlainOffOnceTheFinishedBarHasWaited()
+    {
+        System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        Action<string, object[]> call = (name, args) => typeof(BeatmapImportNew).GetMethod(name, flags).Invoke(null, args);
+        new BeatmapImportNew();
+        call("bar_in", new object[0]);
+        BeatmapImportNew.isFinishing = true;
+        call("off", new object[] { false });
+        Assert.True(BeatmapImportNew.headerBackground.IsClickable);
+        BeatmapImportNew.isFinishing = false;
+        call("off", new object[] { false });
+        Assert.False(BeatmapImportNew.headerBackground.IsClickable);
     }
 }
