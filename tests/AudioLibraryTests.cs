@@ -10,7 +10,7 @@ using Un4seen.Bass;
 using Xunit;
 
 /// <summary>
-/// Audio through the BASS stand-in (J11) and the beatmap library (J12).
+/// Audio through the BASS stand-in and the beatmap library.
 /// </summary>
 public class AudioLibraryTests
 {

@@ -348,7 +348,7 @@ public class EditorTests
         Assert.DoesNotContain(reports, r => r.Time == 1000);
     }
 
-    // J18: the AI Mod list is not modal; once it closes, the keys held to open it (Ctrl+Shift+A) are no longer held.
+    // The AI Mod list is not modal; once it closes, the keys held to open it (Ctrl+Shift+A) are no longer held.
     [Fact]
     public void ClosingTheAiModListLetsGoOfTheKeysHeldToOpenIt()
     {

@@ -174,7 +174,7 @@ public class EngineTests
         }
     }
 
-    // J11: the offset wizard takes no more taps once it is left.
+    // The offset wizard takes no more taps once it is left.
     [Fact]
     public void OffsetWizardStopsTakingTapsOnceLeft()
     {
@@ -190,7 +190,7 @@ public class EngineTests
         }
     }
 
-    // J7: the options sidebar has its info rows: the settings and skins dialogs, the folder label and the icon row.
+    // The options sidebar has its info rows: the settings and skins dialogs, the folder label and the icon row.
     [Fact]
     public void OptionsSidebarShowsItsInfoRows()
     {

@@ -232,7 +232,7 @@ public class GameplayTests
         File.Delete(file);
     }
 
-    // J14: a map made for catch plays as catch; a standard map played after it plays in the chosen mode, standard.
+    // A map made for catch plays as catch; a standard map played after it plays in the chosen mode, standard.
     [Fact]
     public void StandardMapAfterACatchMapPlaysAsStandard()
     {
@@ -250,7 +250,7 @@ public class GameplayTests
         BeatmapManager.SetCurrent(null);
     }
 
-    // J14: the Bottom progress bar stands at the bottom edge of the window: its Window-field position is in 480-high units.
+    // The Bottom progress bar stands at the bottom edge of the window: its Window-field position is in 480-high units.
     [Fact]
     public void BottomProgressBarRunsAlongTheWindowBottom()
     {
@@ -260,7 +260,7 @@ public class GameplayTests
         Assert.Equal(new Vector2(0, 477 * fenvivik.GameBase.Window.GetRatio()), bar.FieldToScreen(bar.Velocity));
     }
 
-    // J14: the FPS counter's backing box and glow line stand in the top right corner, the box 80 by 30 units.
+    // The FPS counter's backing box and glow line stand in the top right corner, the box 80 by 30 units.
     [Fact]
     public void FpsCounterStandsInTheTopRightCorner()
     {
@@ -272,7 +272,7 @@ public class GameplayTests
         counter.Dispose();
     }
 
-    // J14: in a solo play the in-play options open when the pointer moves to the bottom, and their boxes apply.
+    // In a solo play the in-play options open when the pointer moves to the bottom, and their boxes apply.
     [Fact]
     public void InPlayOptionsOpenAtTheBottomAndTheirBoxesApply()
     {
@@ -299,7 +299,7 @@ public class GameplayTests
         }
     }
 
-    // J14: the in-play options' slider starts from the kept dim, and in play the background is dimmed by it (its
+    // The in-play options' slider starts from the kept dim, and in play the background is dimmed by it (its
     // sprites draw at 1 - their layer's Alpha); outside play it is not dimmed.
     [Fact]
     public void InPlayDimSliderDimsTheBackgroundInPlay()

@@ -34,7 +34,7 @@ public class InputConfigTests : IDisposable
 
     string[] ConfigLines() => File.ReadAllLines(Path.Combine(folder, "fenvivik.cfg"));
 
-    // J9: a key from the window goes to the key filters (newest first) and then to the handlers registered for key presses.
+    // A key from the window goes to the key filters (newest first) and then to the handlers registered for key presses.
     [Fact]
     public void KeyPressReachesFiltersAndRegisteredHandlers()
     {
@@ -63,7 +63,7 @@ public class InputConfigTests : IDisposable
         }
     }
 
-    // J9: a changed key binding is saved at once and read back from the config file by a later load.
+    // A changed key binding is saved at once and read back from the config file by a later load.
     [Fact]
     public void ChangedKeyBindingIsSavedAndReadBack()
     {
@@ -77,7 +77,7 @@ public class InputConfigTests : IDisposable
         Assert.Equal(Keys.F11, fresh.Value);
     }
 
-    // J5: a choice made in the Configuration form is stored in the config file.
+    // A choice made in the Configuration form is stored in the config file.
     [Fact]
     public void ConfigurationFormSavesItsChoices()
     {
@@ -91,7 +91,7 @@ public class InputConfigTests : IDisposable
         }
     }
 
-    // J7: an options row found by its words changes its setting, which is saved.
+    // An options row found by its words changes its setting, which is saved.
     [Fact]
     public void OptionRowFoundBySearchChangesAndSavesItsSetting()
     {
@@ -104,7 +104,7 @@ public class InputConfigTests : IDisposable
         Assert.Contains("EnableFpsCounter = " + (ConfigBindings.EnableFpsCounter.Value ? "1" : "0"), ConfigLines());
     }
 
-    // J8: the volume control's values are the saved settings, applied to the audio and read back by the next load.
+    // The volume control's values are the saved settings, applied to the audio and read back by the next load.
     [Fact]
     public void VolumeIsOneSavedSettingAppliedToTheAudio()
     {
@@ -115,7 +115,7 @@ public class InputConfigTests : IDisposable
         Assert.Equal(0.85f, Un4seen.Bass.Bass.BASS_GetVolume(), 3);
     }
 
-    // J10: an image in the chosen skin's folder is loaded in place of the placeholder.
+    // An image in the chosen skin's folder is loaded in place of the placeholder.
     [Fact]
     public void ChosenSkinImageReplacesThePlaceholder()
     {
@@ -143,7 +143,7 @@ public class InputConfigTests : IDisposable
         }
     }
 
-    // J7/J9 in the built game: an option and a key binding in the config file are kept through a start and a close.
+    // In the built game: an option and a key binding in the config file are kept through a start and a close.
     [Fact]
     public void SettingsSurviveAGameStartAndClose()
     {
@@ -165,7 +165,7 @@ public class InputConfigTests : IDisposable
         Assert.Single(lines, "KeySkip = F");
     }
 
-    // J7 in the built game: an item of the options' open Frame Sync Mode list, drawn over the rows under it, takes the
+    // In the built game: an item of the options' open Frame Sync Mode list, drawn over the rows under it, takes the
     // click (the window is centred on the 1280x1024 screen; the list opens at its row's third place).
     [Fact]
     public void OpenDropdownListTakesTheClickOnItsItem()
@@ -238,7 +238,7 @@ public class InputConfigTests : IDisposable
         }
     }
 
-    // J9: Backspace that empties the hidden typing box returns (a box too narrow for Mono's caret scrolling loops for ever).
+    // Backspace that empties the hidden typing box returns (a box too narrow for Mono's caret scrolling loops for ever).
     [Fact]
     public void BackspaceThatEmptiesTheTypingBoxReturns()
     {
@@ -259,7 +259,7 @@ public class InputConfigTests : IDisposable
         }
     }
 
-    // J9: a click on the game, which gives its control the window's keyboard, leaves the typing with the focused text box.
+    // A click on the game, which gives its control the window's keyboard, leaves the typing with the focused text box.
     [Fact]
     public void ClickOnTheGameLeavesTheKeyboardWithTheFocusedTextBox()
     {
@@ -283,7 +283,7 @@ public class InputConfigTests : IDisposable
         }
     }
 
-    // J17: a click on the game window while a modal dialog has disabled it does not press the game's button, so that
+    // A click on the game window while a modal dialog has disabled it does not press the game's button, so that
     // it does not place a circle in the editor once the dialog closes.
     [Fact]
     public void ClickOnTheWindowDisabledByADialogDoesNotPressTheButton()

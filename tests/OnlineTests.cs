@@ -107,7 +107,7 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// J19: the game logs in to the stand-in with its configured name, and logs in again after the server
+    /// The game logs in to the stand-in with its configured name, and logs in again after the server
     /// was stopped and started.
     /// </summary>
     [Fact]
@@ -135,7 +135,7 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// J20: a match made by one player is listed in the other's lobby, joined, readied, started, played with the
+    /// A match made by one player is listed in the other's lobby, joined, readied, started, played with the
     /// scores relayed and completed; locking a taken slot kicks its player.
     /// </summary>
     [Fact]
@@ -194,7 +194,7 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// J21: a message to a channel reaches its other member and comes back to its sender.
+    /// A message to a channel reaches its other member and comes back to its sender.
     /// </summary>
     [Fact]
     public void ChannelMessageReachesTheOtherMemberAndTheSender()
@@ -218,7 +218,7 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// J21: the chat's packet handler closes the match channel that the server revokes when the player leaves the
+    /// The chat's packet handler closes the match channel that the server revokes when the player leaves the
     /// match, and keeps the main channel.
     /// </summary>
     [Fact]
@@ -249,7 +249,7 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// J20: Escape on the match screen leaves the match, also for its host, whose match-name box has the focus.
+    /// Escape on the match screen leaves the match, also for its host, whose match-name box has the focus.
     /// </summary>
     [Fact]
     public void HostLeavesTheMatchScreenWithEscape()
@@ -269,7 +269,7 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// J20: the host clicks the match-name box, which the screen marks focused as it opens, types a name and sends it
+    /// The host clicks the match-name box, which the screen marks focused as it opens, types a name and sends it
     /// with Enter.
     /// </summary>
     [Fact]
@@ -296,7 +296,7 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// J20: with the chat open over the match screen, Escape is left to the chat and the player stays in the match.
+    /// With the chat open over the match screen, Escape is left to the chat and the player stays in the match.
     /// </summary>
     [Fact]
     public void EscapeWithTheChatOpenKeepsTheMatch()

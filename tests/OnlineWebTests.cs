@@ -87,7 +87,7 @@ public class OnlineWebTests
         }
     }
 
-    // J22: the online search box, empty as its screen opens, is hit by a click on it, so that it can take the keyboard.
+    // The online search box, empty as its screen opens, is hit by a click on it, so that it can take the keyboard.
     [Fact]
     public void EmptySearchBoxIsHitByAClickOnIt()
     {

@@ -136,7 +136,7 @@ public class SelectPlayTests
         System.IO.Directory.Delete(ResourceCache.GetDirectory(), true);
     }
 
-    // J14: the progress style and letterboxing settings put their displays in play.
+    // The progress style and letterboxing settings put their displays in play.
     [Fact]
     public void PlayShowsTheProgressAndBordersTheSettingsAskFor()
     {

@@ -64,7 +64,7 @@ public class SkinTests
         }
     }
 
-    // J10: the skin list shows the default skin as chosen while it is in use, before the skin folders.
+    // The skin list shows the default skin as chosen while it is in use, before the skin folders.
     [Fact]
     public void SkinListShowsTheDefaultSkinWhileItIsInUse()
     {
@@ -84,7 +84,7 @@ public class SkinTests
         }
     }
 
-    // J10/J14: the chosen skin's combo colours colour the combos in play; the default skin's come back with it.
+    // The chosen skin's combo colours colour the combos in play; the default skin's come back with it.
     [Fact]
     public void SkinComboColoursColourTheCombos()
     {

@@ -9,7 +9,7 @@ using Xunit;
 public class TournamentStoryboardTests
 {
     /// <summary>
-    /// J23: the tourney flag file opens the tournament screen, which waits for the game-server session first.
+    /// The tourney flag file opens the tournament screen, which waits for the game-server session first.
     /// </summary>
     [Fact]
     public void TourneyFlagFileOpensTheTournamentScreenAfterTheSession()
