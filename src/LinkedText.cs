@@ -39,7 +39,7 @@ internal sealed partial class LinkedText
         senderText.Parent = message.Author;
         senderText.AddClickHandler(new System.EventHandler(feg));
         senderText.AddHoverLostHandler(new System.EventHandler(feh));
-        senderText.AddHoverHandler(new System.EventHandler(PlayfieldState.qjr));
+        senderText.AddHoverHandler(new System.EventHandler(PlayfieldState.OnSenderHover));
         senderText.IsHidden = true;
 
         // Content starts at least 50 px in, or after the sender name if that is wider, and its

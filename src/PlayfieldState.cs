@@ -135,7 +135,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // The message area starts at (10, 60) and is 15 units narrower than the screen.
         messageScroller = new SlidingPanel(new Rectangle(10, 60, GameBase.Window.GetWidth() - 15, 259), new Vector2(630, 600), true, 0, MatrixElement.Vertical);
-        messageScroller.emf(qjc);
+        messageScroller.emf(onMessageScrollStopped);
         messageScroller.FrontBuffer.IsLazy = false;
         messageScroller.FrontBuffer.IsTransparent = true;
         messageScroller.qqo();
@@ -152,7 +152,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabTag), 2, false);
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabMultiplayer), 4, false);
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabStaff), 3, false);
-        tabGroup.OnSelectionChanged += bmw;
+        tabGroup.OnSelectionChanged += onSortTabChanged;
 
 
         TextSprite FastNotice;
@@ -173,10 +173,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Applies the filter stored in the config so the panel opens on the last choice.
         filterSection.SetSelected(ConfigBindings.UserFilter.Value, true);
-        filterSection.AddChangedHandler(bmr);
+        filterSection.AddChangedHandler(onFilterChanged);
 
         channelSettingsToggle = new CheckBox2(LocalisationManager.GetString(FenvivikString.ButtonSettingsChannel), 0.8f, new Vector2(330, 5), 0.98f, false, 0);
-        channelSettingsToggle.AddCheckedHandler(bmo);
+        channelSettingsToggle.AddCheckedHandler(onChannelSettingsToggled);
 
         OverlayGroup.Add(channelSettingsToggle.Sprites);
 
@@ -205,29 +205,29 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         firstStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530159), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(340, 32)) { IsStatic = true };
         firstStatusIcon.Opacity = 0;
         firstStatusIcon.IsClickable = true;
-        firstStatusIcon.AddClickHandler(bmo);
-        firstStatusIcon.AddHoverHandler(bms);
+        firstStatusIcon.AddClickHandler(onButtonClicked);
+        firstStatusIcon.AddHoverHandler(onStatusIconHover);
         firstStatusIcon.Parent = StringTable.Lookup(1402550315);
         firstStatusIcon.Variant = 0;
         secondStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530141), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(370, 32)) { IsStatic = true };
         secondStatusIcon.Opacity = 0;
         secondStatusIcon.IsClickable = true;
-        secondStatusIcon.AddClickHandler(bmo);
-        secondStatusIcon.AddHoverHandler(bms);
+        secondStatusIcon.AddClickHandler(onButtonClicked);
+        secondStatusIcon.AddHoverHandler(onStatusIconHover);
         secondStatusIcon.Parent = StringTable.Lookup(1402550315);
         secondStatusIcon.Variant = 1;
         thirdStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530229), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(400, 32)) { IsStatic = true };
         thirdStatusIcon.Opacity = 0;
-        thirdStatusIcon.AddClickHandler(bmo);
+        thirdStatusIcon.AddClickHandler(onButtonClicked);
         thirdStatusIcon.IsClickable = true;
-        thirdStatusIcon.AddHoverHandler(bms);
+        thirdStatusIcon.AddHoverHandler(onStatusIconHover);
         thirdStatusIcon.Parent = StringTable.Lookup(1402550315);
         thirdStatusIcon.Variant = 2;
         fourthStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530118), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(430, 32)) { IsStatic = true };
         fourthStatusIcon.Opacity = 0;
-        fourthStatusIcon.AddClickHandler(bmo);
+        fourthStatusIcon.AddClickHandler(onButtonClicked);
         fourthStatusIcon.IsClickable = true;
-        fourthStatusIcon.AddHoverHandler(bms);
+        fourthStatusIcon.AddHoverHandler(onStatusIconHover);
         fourthStatusIcon.Parent = StringTable.Lookup(1402550315);
         fourthStatusIcon.Variant = 3;
 
@@ -253,8 +253,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += bmv; ChannelTabs.nxm(bmt); ChannelTabs.nxk(bmu);
-        CurrentChannel = bmo(StringTable.Lookup(1402550670), true, false);
+        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += onChannelTabChanged; ChannelTabs.nxm(onCloseBoxClicked); ChannelTabs.nxk(onTabLabelSelected);
+        CurrentChannel = joinChannel(StringTable.Lookup(1402550670), true, false);
         ChannelTabs.ekl(CurrentChannel);
 
         // There are 6 rows by default, or 11 when GameBase.ohp is false.
@@ -321,8 +321,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         discussionToggle.Variant = 14;
         discussionToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonBeatmapDiscusser);
         discussionToggle.IsClickable = true;
-        discussionToggle.AddClickHandler(bmo);
-        discussionToggle.AddHoverHandler(qjp);
+        discussionToggle.AddClickHandler(onButtonClicked);
+        discussionToggle.AddHoverHandler(onDiscussionToggleHover);
         OverlayGroup.Add(discussionToggle);
 
         // The warnings toggle is drawn white only when the control mode is Playing; otherwise it
@@ -333,8 +333,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         warningsToggle.Variant = 12;
         warningsToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonToggleWarnings);
         warningsToggle.IsClickable = true;
-        warningsToggle.AddClickHandler(bmo);
-        warningsToggle.AddHoverHandler(bmx);
+        warningsToggle.AddClickHandler(onButtonClicked);
+        warningsToggle.AddHoverHandler(onWarningsToggleHover);
         OverlayGroup.Add(warningsToggle);
 
         // The hover colours follow the compact setting. When it is on, the icon stays white on
@@ -347,8 +347,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         compactToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonPM);
         compactToggle.Variant = 12;
         compactToggle.IsClickable = true;
-        compactToggle.AddClickHandler(bmo);
-        compactToggle.AddHoverHandler(qjo);
+        compactToggle.AddClickHandler(onButtonClicked);
+        compactToggle.AddHoverHandler(onCompactToggleHover);
         OverlayGroup.Add(compactToggle);
 
         // Same pattern as the compact toggle, but driven by EnableBackgroundDim, which also picks
@@ -361,8 +361,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         dimToggle.Variant = 12;
         dimToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonLocalSE);
         dimToggle.IsClickable = true;
-        dimToggle.AddClickHandler(bmo);
-        dimToggle.AddHoverHandler(qjn);
+        dimToggle.AddClickHandler(onButtonClicked);
+        dimToggle.AddHoverHandler(onDimToggleHover);
         OverlayGroup.Add(dimToggle);
 
         // Each sprite in slidingSprites gets a Velocity of its current Offset moved 80 units down.
@@ -399,10 +399,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         {
             IsInteractive = false
         };
-        // bnj runs once now to set the starting state, then is registered with GameBase.olq so it
+        // onWindowResized runs once now to set the starting state, then is registered with GameBase.olq so it
         // runs again later.
-        bnj();
-        GameBase.AddResizeHandler(bnj);
+        onWindowResized();
+        GameBase.AddResizeHandler(onWindowResized);
 
         // Set last, so IsLoaded is only true once every sprite, scroller and the text input exist.
         IsLoaded = true;
@@ -412,7 +412,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     {
         if (!qjk(qix()))
         {
-            bmu();
+            hideChat();
         }
 
         qka();
@@ -481,7 +481,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         switch (type)
         {
             case RequestType.Server_ChannelJoinSuccess:
-                ChatChannel joined = bmo(reader.ReadString(), false, false);
+                ChatChannel joined = joinChannel(reader.ReadString(), false, false);
                 if (GameBase.OnlineStatus == OnlineState.InMatch && Channels2.IndexOf(joined) > 0 && !matchChannels.Contains(joined))
                     matchChannels.Add(joined);
                 break;
@@ -503,7 +503,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
                     return;
                 // A message to the user opens a private channel named after its sender.
                 bool isPrivate = target == GameBase.User.GetUsername();
-                ChatChannel channel = Channels2.Find(c => c.Name == (isPrivate ? sender : target)) ?? bmo(isPrivate ? sender : target, false, isPrivate);
+                ChatChannel channel = Channels2.Find(c => c.Name == (isPrivate ? sender : target)) ?? joinChannel(isPrivate ? sender : target, false, isPrivate);
                 addMessage(channel, new ChatMessage(senderId > 0 ? BanchoSession.GetUserStats(senderId, true) : null, sender, content, senderId == GameBase.User.UserId ? Color.YellowGreen : Color.LightBlue));
                 break;
         }
@@ -524,7 +524,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// Joins (or returns) the channel of the name; select makes it the channel shown.
     /// </summary>
-    private static ChatChannel bmo(string name, bool select, bool isPrivate)
+    private static ChatChannel joinChannel(string name, bool select, bool isPrivate)
     {
         ChatChannel channel = Channels2.Find(c => c.Name == name);
         if (channel == null)
@@ -559,7 +559,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
                 OverlayGroup.Remove(sprite);
         }
         if (CurrentChannel == channel)
-            bmo(Channels2[0].Name, true, false);
+            joinChannel(Channels2[0].Name, true, false);
     }
 
     /// <summary>
@@ -572,7 +572,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         matchChannels.Clear();
     }
 
-    internal static void OpenPrivate(string name) => bmo(name, true, true);
+    internal static void OpenPrivate(string name) => joinChannel(name, true, true);
 
     internal static void Toggle() => setMode(currentMode == ControlMode.Chat ? ControlMode.None : ControlMode.Chat);
 
@@ -681,26 +681,26 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// A scroll that stops at the end keeps following new messages.
     /// </summary>
-    private void qjc() => scrolledToBottom = messageScroller.ScrollOffset.Y >= messageScroller.ScrollLimit - 1;
+    private void onMessageScrollStopped() => scrolledToBottom = messageScroller.ScrollOffset.Y >= messageScroller.ScrollLimit - 1;
 
-    private void bmw(object sender, EventArgs e)
+    private void onSortTabChanged(object sender, EventArgs e)
     {
         ConfigBindings.UserSortOrder.Value = (UserSortMode)(int)((TruncatedLabel)sender).Target;
         needsRefresh = true;
     }
 
-    private void bmr(object sender, EventArgs e)
+    private void onFilterChanged(object sender, EventArgs e)
     {
         ConfigBindings.UserFilter.Value = (UserFilterType)filterSection.Tag;
         needsRefresh = true;
     }
 
-    private void bmo(object sender, bool value) => worldMapShown = value;
+    private void onChannelSettingsToggled(object sender, bool value) => worldMapShown = value;
 
     /// <summary>
     /// The chat's buttons: the status icons pick the status, the toggles switch their setting.
     /// </summary>
-    private void bmo(object sender, EventArgs e)
+    private void onButtonClicked(object sender, EventArgs e)
     {
         if (sender == compactToggle)
             ConfigBindings.EnableCompactMode.Value = !ConfigBindings.EnableCompactMode.Value;
@@ -722,20 +722,20 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             StatusLabel.SetText(sprite.HoverText);
     }
 
-    private void bms(object sender, EventArgs e) => showHint(sender);
+    private void onStatusIconHover(object sender, EventArgs e) => showHint(sender);
 
-    private void qjp(object sender, EventArgs e) => showHint(sender);
+    private void onDiscussionToggleHover(object sender, EventArgs e) => showHint(sender);
 
-    private void bmx(object sender, EventArgs e) => showHint(sender);
+    private void onWarningsToggleHover(object sender, EventArgs e) => showHint(sender);
 
-    private void qjo(object sender, EventArgs e) => showHint(sender);
+    private void onCompactToggleHover(object sender, EventArgs e) => showHint(sender);
 
-    private void qjn(object sender, EventArgs e) => showHint(sender);
+    private void onDimToggleHover(object sender, EventArgs e) => showHint(sender);
 
     /// <summary>
     /// Hovering a sender's name shows who it is.
     /// </summary>
-    internal static void qjr(object sender, EventArgs e)
+    internal static void OnSenderHover(object sender, EventArgs e)
     {
         if (sender is Sprite sprite && sprite.Parent is LobbyMatchData user)
             sprite.HoverText = string.Format(LocalisationManager.GetString(FenvivikString.MpSetup_PlayerStats), user.Rank, user.Accuracy, user.PlayCount);
@@ -753,7 +753,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         sprite.Parent = StringTable.Lookup(1402550315);
     }
 
-    private void bmv(object sender, EventArgs e)
+    private void onChannelTabChanged(object sender, EventArgs e)
     {
         if (sender is TruncatedLabel label && label.Target is ChatChannel channel)
         {
@@ -765,11 +765,11 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The row's close box closes the channel shown.
     /// </summary>
-    private void bmt(object sender, EventArgs e) => closeChannel(CurrentChannel, true);
+    private void onCloseBoxClicked(object sender, EventArgs e) => closeChannel(CurrentChannel, true);
 
-    private void bmu(object sender, EventArgs e) => setMode(ControlMode.Chat);
+    private void onTabLabelSelected(object sender, EventArgs e) => setMode(ControlMode.Chat);
 
-    private void bmu() => setMode(ControlMode.None);
+    private void hideChat() => setMode(ControlMode.None);
 
     /// <summary>
     /// Whether the chat may show in the current screen: not during unpaused play.
@@ -782,7 +782,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
     private void onUserScrollerRefresh() => needsRefresh = true;
 
-    private void bnj()
+    private void onWindowResized()
     {
         chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), qja()) * 1.6f;
         headerBar.Size = new Vector2(GameBase.Window.Width, 22);
