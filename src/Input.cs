@@ -612,13 +612,13 @@ internal static partial class Input2
         }
         else
         {
-            CursorAllowed = InputState.lbr && GameBase.Mode != FenvivikModes.Edit && (InputState.IsReplaying() || PlayfieldState.qix() != ControlMode.Chat);
+            CursorAllowed = InputState.lbr && GameBase.Mode != FenvivikModes.Edit && (InputState.IsReplaying() || PlayfieldState.GetControlMode() != ControlMode.Chat);
             CursorAllowed &= GameBase.Mode != FenvivikModes.Play || Player.Current == null || !Player.Current.__n6c2252695667ca0b57f7f270();
             // On the menu, with the window active, the cursor is allowed only while IdleTime is
             // under 5000.
             CursorAllowed &= !GameBase.IsActive || GameBase.Mode != FenvivikModes.Menu || GameBase.IdleTime < 5000;
             CursorAllowed &= GameBase.Mode != FenvivikModes.Exit;
-            ForceCursor = PlayfieldState.qix() == ControlMode.Chat || GameBase.Mode == FenvivikModes.Edit || GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying() && InputState.lbq || GameBase.QueuedMode == FenvivikModes.Exit || GameBase.rna();
+            ForceCursor = PlayfieldState.GetControlMode() == ControlMode.Chat || GameBase.Mode == FenvivikModes.Edit || GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying() && InputState.lbq || GameBase.QueuedMode == FenvivikModes.Exit || GameBase.rna();
             // Outside forced cases, the system cursor shows only when the cursor lies outside the
             // game area by both the stored client point and a live query.
             ShowCursor = ForceCursor || !IsMouseInBounds() && !IsPointInsideBounds(GetClientMousePosition(), 0);

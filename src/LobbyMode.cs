@@ -892,7 +892,7 @@ internal sealed partial class LobbyMode : ContainerComponent
     private bool FilterKeyPress(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
         // With the chat open, Escape is the chat's and closes it.
-        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || PlayfieldState.qix() == ControlMode.Chat)
+        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || PlayfieldState.GetControlMode() == ControlMode.Chat)
             return false;
         LeaveMatch(true);
         return true;

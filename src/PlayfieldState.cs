@@ -253,7 +253,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += onChannelTabChanged; ChannelTabs.nxm(onCloseBoxClicked); ChannelTabs.nxk(onTabLabelSelected);
+        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - chatHeight() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += onChannelTabChanged; ChannelTabs.nxm(onCloseBoxClicked); ChannelTabs.nxk(onTabLabelSelected);
         CurrentChannel = joinChannel(StringTable.Lookup(1402550670), true, false);
         ChannelTabs.ekl(CurrentChannel);
 
@@ -281,32 +281,32 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         StatusLabel.SetText(string.Empty);
 
-        headerBar = new Sprite(GameBase.WhitePixel, new Vector2(0, 480 - qja()), 0.961f, true, new Color(200, 200, 200, 50)); slidingSprites.Add(headerBar); headerBar.Size = new Vector2(GameBase.Window.Width, 22); OverlayGroup.Add(headerBar);
+        headerBar = new Sprite(GameBase.WhitePixel, new Vector2(0, 480 - chatHeight()), 0.961f, true, new Color(200, 200, 200, 50)); slidingSprites.Add(headerBar); headerBar.Size = new Vector2(GameBase.Window.Width, 22); OverlayGroup.Add(headerBar);
         headerBar.Opacity = 0;
 
-        qjb();
+        setUpChat();
 
         Divider = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(11 + xOffset, 466), 0.974f, true, Color.White, null); slidingSprites.Add(Divider); Divider.Size = new Vector2(2, 18); Divider.Opacity = 0; OverlayGroup.Add(Divider);
         loginBar = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 320), 0.974f, true, new Color(255, 255, 255, 210), null); slidingSprites.Add(loginBar); loginBar.Size = new Vector2(0, 32); OverlayGroup.Add(loginBar);
-        // The size is the screen width by qja(), scaled by 1.6.
-        chatBackground = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 480 - qja()), 0.96f, true, new Color(26, 29, 36, 245), null); slidingSprites.Add(chatBackground); chatBackground.Opacity = 0; chatBackground.IsClickable = true; chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), qja()) * 1.6f;
+        // The size is the screen width by chatHeight(), scaled by 1.6.
+        chatBackground = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 480 - chatHeight()), 0.96f, true, new Color(26, 29, 36, 245), null); slidingSprites.Add(chatBackground); chatBackground.Opacity = 0; chatBackground.IsClickable = true; chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), chatHeight()) * 1.6f;
         OverlayGroup.Add(chatBackground);
 
-        userScroller = new SlidingPanel(qiz(), Vector2.Zero, true, 0, MatrixElement.Vertical);
+        userScroller = new SlidingPanel(userListBounds(), Vector2.Zero, true, 0, MatrixElement.Vertical);
         userScroller.emh(onUserScrollerRefresh);
         userScroller.FrontBuffer.IsTransparent = true;
         userScroller.elx = 0.36f;
         userScroller.emb.Y = 1;
         userScroller.qqo();
 
-        channelScroller = new SlidingPanel(qjf(), Vector2.Zero, true, 0, MatrixElement.Horizontal);
+        channelScroller = new SlidingPanel(channelListBounds(), Vector2.Zero, true, 0, MatrixElement.Horizontal);
         channelScroller.FrontBuffer.IsTransparent = true;
         channelScroller.elx = 0.36f;
         channelScroller.emb.Y = 1;
         channelScroller.qqo();
 
-        // This thin bar sits at 80% of the screen width. Its height is qja() * 1.5 - 30.
-        Sprite sa = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.Window.GetWidth() * 0.8f + 5, 480 - qja() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, qja() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.Add(sa);
+        // This thin bar sits at 80% of the screen width. Its height is chatHeight() * 1.5 - 30.
+        Sprite sa = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.Window.GetWidth() * 0.8f + 5, 480 - chatHeight() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, chatHeight() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.Add(sa);
         slidingSprites.Add(sa);
 
         // The dim overlay covers the top 320 units, scaled by 1.6. It is clickable, so it catches
@@ -327,7 +327,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // The warnings toggle is drawn white only when the control mode is Playing; otherwise it
         // is gray.
-        warningsToggle = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550620), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(90, 474), 0.98f, true, qix() == ControlMode.Playing ? Color.White : Color.Gray, null);
+        warningsToggle = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550620), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(90, 474), 0.98f, true, GetControlMode() == ControlMode.Playing ? Color.White : Color.Gray, null);
         warningsToggle.Opacity = 0;
         warningsToggle.HoverEffect = hover;
         warningsToggle.Variant = 12;
@@ -410,13 +410,13 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
     public override void Update()
     {
-        if (!qjk(qix()))
+        if (!isChatAllowed(GetControlMode()))
         {
             hideChat();
         }
 
-        qka();
-        bmz();
+        runPendingActions();
+        updateMessages();
 
         // In world map sort mode the feedback overlay is updated instead of the message scroller;
         // only one of them updates each frame.
@@ -425,20 +425,20 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         else
             feedbackOverlay.Update();
 
-        qkb();
-        bmy();
+        updateUserList();
+        updateFooter();
 
         channelScroller.Update();
         // The bounds and opacity are taken again after Update, so the scroller follows the chat
         // background's current size and fade.
-        channelScroller.emf(qjf());
+        channelScroller.emf(channelListBounds());
         channelScroller.SetAlpha(chatBackground.Opacity);
 
         userScroller.Update();
-        userScroller.emf(qiz());
+        userScroller.emf(userListBounds());
         userScroller.SetAlpha(chatBackground.Opacity);
 
-        qjz();
+        keepChatFocus();
 
         if (IsDialogOpen())
         {
@@ -446,14 +446,14 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             // lastTabRefreshTime. This keeps the rebuild from running every frame.
             if (GameBase.Time - lastTabRefreshTime > 400)
             {
-                qjj();
+                updateChannelTabs();
                 ChannelTabs.rle();
             }
 
-            qjm();
+            syncSelectedTab();
         }
 
-        qkc();
+        updateDimOverlay();
 
         base.Update();
     }
@@ -615,7 +615,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             yield return sprite;
     }
 
-    internal static ControlMode qix() => currentMode;
+    internal static ControlMode GetControlMode() => currentMode;
 
     /// <summary>
     /// True while the chat is open over the screen.
@@ -625,12 +625,12 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The chat's height at the bottom of the screen, from its number of rows.
     /// </summary>
-    private static float qja() => visibleRows * 14f + 56f;
+    private static float chatHeight() => visibleRows * 14f + 56f;
 
     /// <summary>
     /// Puts the message area in the chat's part of the screen.
     /// </summary>
-    private void qjb()
+    private void setUpChat()
     {
         layoutMessages();
         chatInput = new TextBox2(string.Empty, 12, new Vector2(16, 466), GameBase.Window.GetWidth() * 0.8f - 20, 0.98f, false);
@@ -774,25 +774,25 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// Whether the chat may show in the current screen: not during unpaused play.
     /// </summary>
-    private bool qjk(ControlMode mode) => mode == ControlMode.None || GameBase.Mode != FenvivikModes.Play || Player.IsPaused || !Player.IsPlaying;
+    private bool isChatAllowed(ControlMode mode) => mode == ControlMode.None || GameBase.Mode != FenvivikModes.Play || Player.IsPaused || !Player.IsPlaying;
 
-    private fenvivik.Graphics.Primitives.RectangleF qiz() => new fenvivik.Graphics.Primitives.RectangleF(GameBase.Window.GetWidth() * 0.8f + 12, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.2f - 14, qja() - 24);
+    private fenvivik.Graphics.Primitives.RectangleF userListBounds() => new fenvivik.Graphics.Primitives.RectangleF(GameBase.Window.GetWidth() * 0.8f + 12, 480 - chatHeight() + 22, GameBase.Window.GetWidth() * 0.2f - 14, chatHeight() - 24);
 
-    private fenvivik.Graphics.Primitives.RectangleF qjf() => new fenvivik.Graphics.Primitives.RectangleF(46, 480 - qja() - 14, GameBase.Window.GetWidth() - 50, 14);
+    private fenvivik.Graphics.Primitives.RectangleF channelListBounds() => new fenvivik.Graphics.Primitives.RectangleF(46, 480 - chatHeight() - 14, GameBase.Window.GetWidth() - 50, 14);
 
     private void onUserScrollerRefresh() => needsRefresh = true;
 
     private void onWindowResized()
     {
-        chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), qja()) * 1.6f;
+        chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), chatHeight()) * 1.6f;
         headerBar.Size = new Vector2(GameBase.Window.Width, 22);
         dimOverlay.Size = new Vector2(GameBase.Window.GetWidth(), 320) * 1.6f;
         layoutMessages();
     }
 
-    private void layoutMessages() => messageScroller.emf(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.8f - 10, qja() - 40));
+    private void layoutMessages() => messageScroller.emf(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - chatHeight() + 22, GameBase.Window.GetWidth() * 0.8f - 10, chatHeight() - 40));
 
-    private void qka()
+    private void runPendingActions()
     {
         while (pendingActions.Count > 0)
             pendingActions.Dequeue()();
@@ -801,7 +801,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// New messages of the shown channel become lines of the message area.
     /// </summary>
-    private void bmz()
+    private void updateMessages()
     {
         if (CurrentChannel == null)
             return;
@@ -830,7 +830,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The user list: who is online, filtered by the chosen filter and the listeners.
     /// </summary>
-    private void qkb()
+    private void updateUserList()
     {
         // The open list also follows users coming and going, every two seconds.
         if (!needsRefresh && (currentMode == ControlMode.None || GameBase.Time - refreshCounter < 2000))
@@ -864,7 +864,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The footer names the channel shown and how many users are online.
     /// </summary>
-    private void bmy()
+    private void updateFooter()
     {
         if (CurrentChannel == null || CurrentChannel.Name == lastChannelName && matches.Count == lastChannelCount)
             return;
@@ -876,7 +876,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The chat keeps the keyboard while open.
     /// </summary>
-    private void qjz()
+    private void keepChatFocus()
     {
         if (currentMode == ControlMode.Chat && !chatInput.IsFocused && InputState.textInputControls.TrueForAll(c => c.Owner == null || !c.Owner.IsFocused))
             chatInput.SetFocus(true);
@@ -885,7 +885,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The tabs follow the open channels.
     /// </summary>
-    private void qjj()
+    private void updateChannelTabs()
     {
         lastTabRefreshTime = GameBase.Time;
         foreach (ChatChannel channel in Channels2)
@@ -893,13 +893,13 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
                 ChannelTabs.AddOption(channel.Name, channel, false);
     }
 
-    private void qjm()
+    private void syncSelectedTab()
     {
         if (CurrentChannel != null && ChannelTabs.Labels.Find(l => l.isSelected)?.Target != CurrentChannel)
             ChannelTabs.ekl(CurrentChannel);
     }
 
-    private void qkc()
+    private void updateDimOverlay()
     {
         dimOverlay.Opacity = currentMode == ControlMode.Chat && (bool)ConfigBindings.EnableBackgroundDim ? Math.Min(1f, dimOverlay.Opacity + fadeStep * 5) : Math.Max(0f, dimOverlay.Opacity - fadeStep * 5);
     }
