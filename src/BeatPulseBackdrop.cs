@@ -332,7 +332,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
         if (fenvivik.GameBase.ohp)
         {
-            Player.ery = null;
+            Player.CurrentHitObjectManager = null;
         }
 
         ConfigBindings.EnableSliderTicks.ValueChanged += new System.EventHandler(this.OnSliderTicksChanged);

@@ -253,7 +253,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModState.nrf();
 		// Double time is stripped so playback in the editor runs at the chart's own rate.
 		ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)((Mods)ModState.CurrentMods & ~Mods.DoubleTime);
-		Player.ery = null;
+		Player.CurrentHitObjectManager = null;
 		GameBase.ogc.jab(this);
 		InitializePanels();
 		try

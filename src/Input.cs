@@ -613,7 +613,7 @@ internal static partial class Input2
         else
         {
             CursorAllowed = InputState.lbr && GameBase.Mode != FenvivikModes.Edit && (InputState.IsReplaying() || PlayfieldState.GetControlMode() != ControlMode.Chat);
-            CursorAllowed &= GameBase.Mode != FenvivikModes.Play || Player.Current == null || !Player.Current.__n6c2252695667ca0b57f7f270();
+            CursorAllowed &= GameBase.Mode != FenvivikModes.Play || Player.Current == null || !Player.Current.HidesCursor();
             // On the menu, with the window active, the cursor is allowed only while IdleTime is
             // under 5000.
             CursorAllowed &= !GameBase.IsActive || GameBase.Mode != FenvivikModes.Menu || GameBase.IdleTime < 5000;
@@ -684,7 +684,7 @@ internal static partial class Input2
                 // The offsets are measured against the current mouse position. This must happen
                 // before ApplyInputSnapshot, which can move that position.
                 if (fallback != null && fallback2 != null)
-                    Player.eug(fallback.GetPosition() - GetMousePosition(), fallback2.GetPosition() - GetMousePosition());
+                    Player.SetPointerOffsets(fallback.GetPosition() - GetMousePosition(), fallback2.GetPosition() - GetMousePosition());
             }
             // If no handler is complete, nothing is applied and null is returned.
             ApplyInputSnapshot(clicked);
@@ -749,7 +749,7 @@ internal static partial class Input2
             // in every case.
             if (GameBase.Mode != FenvivikModes.Play || !ModState.IsActive(Mods.Cinema))
             {
-                if (Player.Current == null || !Player.Current.__n6c2252695667ca0b57f7f270())
+                if (Player.Current == null || !Player.Current.HidesCursor())
                 {
                     pTexture texture = TextureLoader.Load(StringTable.Lookup(1402539876), SkinSource.All, null);
                     // If the first lookup across all skin sources finds nothing, a second texture

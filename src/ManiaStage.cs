@@ -123,7 +123,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
 
             if (HasAutoPlayMod())
             {
-                hidden = ModState.HasMod((fenvivik_common.Mods)Player.ery.ActiveMods, fenvivik_common.Mods.Hidden);
+                hidden = ModState.HasMod((fenvivik_common.Mods)Player.CurrentHitObjectManager.ActiveMods, fenvivik_common.Mods.Hidden);
                 fenvivik.Graphics.pTexture fadeTexture = TextureLoader.Load(StringTable.Lookup(1402506743), SkinSource.Fenvivik, null);
                 // With no fade texture the game returns to the menu instead of building the cover
                 // sprites.
@@ -210,7 +210,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
             }
             if (HasAutoPlayMod())
             {
-                bool hiddenMod = ModState.HasMod((fenvivik_common.Mods)Player.ery.ActiveMods, fenvivik_common.Mods.Hidden);
+                bool hiddenMod = ModState.HasMod((fenvivik_common.Mods)Player.CurrentHitObjectManager.ActiveMods, fenvivik_common.Mods.Hidden);
                 hiddenCover.Size = new Vector2(stageWidth * 1.6f, 160f);
                 hiddenCover.Opacity = 0f;
                 hiddenFade.Size = new Vector2(stageWidth * 1.6f, 0.72f);
@@ -357,7 +357,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
 
     private bool HasAutoPlayMod()
     {
-        fenvivik_common.Mods mods = (fenvivik_common.Mods)Player.ery.ActiveMods;
+        fenvivik_common.Mods mods = (fenvivik_common.Mods)Player.CurrentHitObjectManager.ActiveMods;
         return ModState.HasMod(mods, fenvivik_common.Mods.Hidden) || ModState.HasMod(mods, fenvivik_common.Mods.FadeIn);
     }
 

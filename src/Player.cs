@@ -26,7 +26,7 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// The manager of the play in progress; the editor and backdrop clear it.
     /// </summary>
-    internal static HitObjectManager ery;
+    internal static HitObjectManager CurrentHitObjectManager;
     internal static bool eoj;
     /// <summary>
     /// How the play is driven; the intro colours only show in a normal or control play.
@@ -93,7 +93,7 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// Keeps the offsets of the two pointer sources from the mouse.
     /// </summary>
-    internal static void eug(Vector2 primary, Vector2 secondary)
+    internal static void SetPointerOffsets(Vector2 primary, Vector2 secondary)
     {
         PrimaryOffset = primary;
         SecondaryOffset = secondary;
@@ -167,7 +167,7 @@ internal partial class Player : ContainerComponent
         fenvivik.GameplayElements.Beatmaps.Beatmap beatmap = BeatmapManager.GetCurrent();
         objectManager = BeatmapSourceRequested != null ? BeatmapSourceRequested() : playfield.ClockTracker;
         playfield.ClockTracker = objectManager;
-        ery = objectManager;
+        CurrentHitObjectManager = objectManager;
         if (beatmap != null)
         {
             objectManager.SetBeatmap(beatmap, (Mods)ModState.CurrentMods);
@@ -416,7 +416,7 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// Taiko and mania need no cursor, so it stays hidden there unless shown on purpose.
     /// </summary>
-    internal bool __n6c2252695667ca0b57f7f270()
+    internal bool HidesCursor()
     {
         return (playMode == PlayModes.Taiko || playMode == PlayModes.FenvivikMania) && !IsCursorShown;
     }
