@@ -14,9 +14,9 @@ internal abstract class DisposableComponent : System.IDisposable
     /// </summary>
     public virtual void Dispose()
     {
-        if (Player.epg != null)
+        if (Player.MatchScoreBoard != null)
         {
-            wasEnabled = Player.epg.azb;
+            wasEnabled = Player.MatchScoreBoard.IsVisible;
         }
     }
 

@@ -71,7 +71,7 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// The play's scoreboard layer, which the match screens show and keep over plays.
     /// </summary>
-    internal static ScoreBoard epg = new ScoreBoard();
+    internal static ScoreBoard MatchScoreBoard = new ScoreBoard();
     private bool[] held = new bool[2];
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
@@ -512,21 +512,21 @@ internal partial class Player : ContainerComponent
 
     internal sealed class ScoreBoard : IDisposable
     {
-        internal SpriteManager2 azf = new SpriteManager2(true);
+        internal SpriteManager2 Sprites = new SpriteManager2(true);
         /// <summary>
         /// Whether the scoreboard shows.
         /// </summary>
-        internal bool azb = true;
+        internal bool IsVisible = true;
 
-        internal void qim()
+        internal void Draw()
         {
-            if (azb)
-                azf.Draw();
+            if (IsVisible)
+                Sprites.Draw();
         }
 
         public void Dispose()
         {
-            azf.Dispose();
+            Sprites.Dispose();
         }
     }
 

@@ -24,8 +24,8 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	public override void Initialize()
 	{
 		base.Initialize();
-		Player.epg.azf.IsHitTestable = true;
-		Player.epg.azf.Scale = 1f;
+		Player.MatchScoreBoard.Sprites.IsHitTestable = true;
+		Player.MatchScoreBoard.Sprites.Scale = 1f;
 		lock (ReplayRecorder.SyncRoot)
 		{
 			InputState.SetReplaying(false);
@@ -115,7 +115,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	public override void Draw()
 	{
 		base.Draw();
-		Player.epg.qim();
+		Player.MatchScoreBoard.Draw();
 	}
 
 	public override void Update()
@@ -125,9 +125,9 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 
 	protected override void Dispose(bool disposing)
 	{
-		if (Player.epg != null)
+		if (Player.MatchScoreBoard != null)
 		{
-			Player.epg.Dispose();
+			Player.MatchScoreBoard.Dispose();
 		}
 		MultiplayerMode.Reset();
 		base.Dispose(disposing);
