@@ -19,7 +19,7 @@ internal partial class ColourFadeComponent : fenvivik.Framework.GameComponent
 	{
 		// Fades out once the game is paused or past the start time, or when the play mode is
 		// neither Normal nor Control.
-		if (Player.eoj || TimingHelper.CurrentTime > FadeStartTime || Player.Current.erp != ann.Normal && Player.Current.erp != ann.Control)
+		if (Player.PlayfieldPaused || TimingHelper.CurrentTime > FadeStartTime || Player.Current.DriveMode != PlayDriveMode.Normal && Player.Current.DriveMode != PlayDriveMode.Control)
 		{
 			if (FadeSprite.Scale > 0f)
 			{

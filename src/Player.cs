@@ -27,11 +27,11 @@ internal partial class Player : ContainerComponent
     /// The manager of the play in progress; the editor and backdrop clear it.
     /// </summary>
     internal static HitObjectManager CurrentHitObjectManager;
-    internal static bool eoj;
+    internal static bool PlayfieldPaused;
     /// <summary>
     /// How the play is driven; the intro colours only show in a normal or control play.
     /// </summary>
-    internal ann erp = ann.Normal;
+    internal PlayDriveMode DriveMode = PlayDriveMode.Normal;
     internal static bool eom;
     internal static bool eon;
     internal static Vector2 PrimaryOffset;
@@ -424,7 +424,7 @@ internal partial class Player : ContainerComponent
     internal void TogglePause()
     {
         IsPaused = !IsPaused;
-        eoj = playfield.IsPaused = IsPaused;
+        PlayfieldPaused = playfield.IsPaused = IsPaused;
         TimingHelper.TogglePause();
     }
 

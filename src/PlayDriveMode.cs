@@ -1,7 +1,7 @@
 /// <summary>
 /// How a play is driven.
 /// </summary>
-internal enum ann
+internal enum PlayDriveMode
 {
     Normal,
     Control
