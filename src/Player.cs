@@ -26,12 +26,12 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// The manager of the play in progress; the editor and backdrop clear it.
     /// </summary>
-    internal static HitObjectManager ery;
-    internal static bool eoj;
+    internal static HitObjectManager CurrentHitObjectManager;
+    internal static bool PlayfieldPaused;
     /// <summary>
     /// How the play is driven; the intro colours only show in a normal or control play.
     /// </summary>
-    internal ann erp = ann.Normal;
+    internal PlayDriveMode DriveMode = PlayDriveMode.Normal;
     internal static bool eom;
     internal static bool eon;
     internal static Vector2 PrimaryOffset;
@@ -71,7 +71,7 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// The play's scoreboard layer, which the match screens show and keep over plays.
     /// </summary>
-    internal static ScoreBoard epg = new ScoreBoard();
+    internal static ScoreBoard MatchScoreBoard = new ScoreBoard();
     private bool[] held = new bool[2];
     private ScoreCounterView healthBar;
     private KeyCounterOverlay keyCounter;
@@ -93,7 +93,7 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// Keeps the offsets of the two pointer sources from the mouse.
     /// </summary>
-    internal static void eug(Vector2 primary, Vector2 secondary)
+    internal static void SetPointerOffsets(Vector2 primary, Vector2 secondary)
     {
         PrimaryOffset = primary;
         SecondaryOffset = secondary;
@@ -167,7 +167,7 @@ internal partial class Player : ContainerComponent
         fenvivik.GameplayElements.Beatmaps.Beatmap beatmap = BeatmapManager.GetCurrent();
         objectManager = BeatmapSourceRequested != null ? BeatmapSourceRequested() : playfield.ClockTracker;
         playfield.ClockTracker = objectManager;
-        ery = objectManager;
+        CurrentHitObjectManager = objectManager;
         if (beatmap != null)
         {
             objectManager.SetBeatmap(beatmap, (Mods)ModState.CurrentMods);
@@ -416,7 +416,7 @@ internal partial class Player : ContainerComponent
     /// <summary>
     /// Taiko and mania need no cursor, so it stays hidden there unless shown on purpose.
     /// </summary>
-    internal bool __n6c2252695667ca0b57f7f270()
+    internal bool HidesCursor()
     {
         return (playMode == PlayModes.Taiko || playMode == PlayModes.FenvivikMania) && !IsCursorShown;
     }
@@ -424,7 +424,7 @@ internal partial class Player : ContainerComponent
     internal void TogglePause()
     {
         IsPaused = !IsPaused;
-        eoj = playfield.IsPaused = IsPaused;
+        PlayfieldPaused = playfield.IsPaused = IsPaused;
         TimingHelper.TogglePause();
     }
 
@@ -512,21 +512,21 @@ internal partial class Player : ContainerComponent
 
     internal sealed class ScoreBoard : IDisposable
     {
-        internal SpriteManager2 azf = new SpriteManager2(true);
+        internal SpriteManager2 Sprites = new SpriteManager2(true);
         /// <summary>
         /// Whether the scoreboard shows.
         /// </summary>
-        internal bool azb = true;
+        internal bool IsVisible = true;
 
-        internal void qim()
+        internal void Draw()
         {
-            if (azb)
-                azf.Draw();
+            if (IsVisible)
+                Sprites.Draw();
         }
 
         public void Dispose()
         {
-            azf.Dispose();
+            Sprites.Dispose();
         }
     }
 

@@ -135,7 +135,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // The message area starts at (10, 60) and is 15 units narrower than the screen.
         messageScroller = new SlidingPanel(new Rectangle(10, 60, GameBase.Window.GetWidth() - 15, 259), new Vector2(630, 600), true, 0, MatrixElement.Vertical);
-        messageScroller.emf(qjc);
+        messageScroller.emf(onMessageScrollStopped);
         messageScroller.FrontBuffer.IsLazy = false;
         messageScroller.FrontBuffer.IsTransparent = true;
         messageScroller.qqo();
@@ -152,7 +152,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabTag), 2, false);
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabMultiplayer), 4, false);
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabStaff), 3, false);
-        tabGroup.OnSelectionChanged += bmw;
+        tabGroup.OnSelectionChanged += onSortTabChanged;
 
 
         TextSprite FastNotice;
@@ -173,10 +173,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Applies the filter stored in the config so the panel opens on the last choice.
         filterSection.SetSelected(ConfigBindings.UserFilter.Value, true);
-        filterSection.AddChangedHandler(bmr);
+        filterSection.AddChangedHandler(onFilterChanged);
 
         channelSettingsToggle = new CheckBox2(LocalisationManager.GetString(FenvivikString.ButtonSettingsChannel), 0.8f, new Vector2(330, 5), 0.98f, false, 0);
-        channelSettingsToggle.AddCheckedHandler(bmo);
+        channelSettingsToggle.AddCheckedHandler(onChannelSettingsToggled);
 
         OverlayGroup.Add(channelSettingsToggle.Sprites);
 
@@ -205,29 +205,29 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         firstStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530159), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(340, 32)) { IsStatic = true };
         firstStatusIcon.Opacity = 0;
         firstStatusIcon.IsClickable = true;
-        firstStatusIcon.AddClickHandler(bmo);
-        firstStatusIcon.AddHoverHandler(bms);
+        firstStatusIcon.AddClickHandler(onButtonClicked);
+        firstStatusIcon.AddHoverHandler(onStatusIconHover);
         firstStatusIcon.Parent = StringTable.Lookup(1402550315);
         firstStatusIcon.Variant = 0;
         secondStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530141), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(370, 32)) { IsStatic = true };
         secondStatusIcon.Opacity = 0;
         secondStatusIcon.IsClickable = true;
-        secondStatusIcon.AddClickHandler(bmo);
-        secondStatusIcon.AddHoverHandler(bms);
+        secondStatusIcon.AddClickHandler(onButtonClicked);
+        secondStatusIcon.AddHoverHandler(onStatusIconHover);
         secondStatusIcon.Parent = StringTable.Lookup(1402550315);
         secondStatusIcon.Variant = 1;
         thirdStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530229), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(400, 32)) { IsStatic = true };
         thirdStatusIcon.Opacity = 0;
-        thirdStatusIcon.AddClickHandler(bmo);
+        thirdStatusIcon.AddClickHandler(onButtonClicked);
         thirdStatusIcon.IsClickable = true;
-        thirdStatusIcon.AddHoverHandler(bms);
+        thirdStatusIcon.AddHoverHandler(onStatusIconHover);
         thirdStatusIcon.Parent = StringTable.Lookup(1402550315);
         thirdStatusIcon.Variant = 2;
         fourthStatusIcon = new Sprite(TextureLoader.Load(StringTable.Lookup(1402530118), SkinSource.Fenvivik, null), SpriteType.Overlay, Anchor.Centre, Origin2.Default, new Vector2(430, 32)) { IsStatic = true };
         fourthStatusIcon.Opacity = 0;
-        fourthStatusIcon.AddClickHandler(bmo);
+        fourthStatusIcon.AddClickHandler(onButtonClicked);
         fourthStatusIcon.IsClickable = true;
-        fourthStatusIcon.AddHoverHandler(bms);
+        fourthStatusIcon.AddHoverHandler(onStatusIconHover);
         fourthStatusIcon.Parent = StringTable.Lookup(1402550315);
         fourthStatusIcon.Variant = 3;
 
@@ -253,8 +253,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += bmv; ChannelTabs.nxm(bmt); ChannelTabs.nxk(bmu);
-        CurrentChannel = bmo(StringTable.Lookup(1402550670), true, false);
+        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - chatHeight() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += onChannelTabChanged; ChannelTabs.nxm(onCloseBoxClicked); ChannelTabs.nxk(onTabLabelSelected);
+        CurrentChannel = joinChannel(StringTable.Lookup(1402550670), true, false);
         ChannelTabs.ekl(CurrentChannel);
 
         // There are 6 rows by default, or 11 when GameBase.ohp is false.
@@ -281,32 +281,32 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         StatusLabel.SetText(string.Empty);
 
-        headerBar = new Sprite(GameBase.WhitePixel, new Vector2(0, 480 - qja()), 0.961f, true, new Color(200, 200, 200, 50)); slidingSprites.Add(headerBar); headerBar.Size = new Vector2(GameBase.Window.Width, 22); OverlayGroup.Add(headerBar);
+        headerBar = new Sprite(GameBase.WhitePixel, new Vector2(0, 480 - chatHeight()), 0.961f, true, new Color(200, 200, 200, 50)); slidingSprites.Add(headerBar); headerBar.Size = new Vector2(GameBase.Window.Width, 22); OverlayGroup.Add(headerBar);
         headerBar.Opacity = 0;
 
-        qjb();
+        setUpChat();
 
         Divider = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(11 + xOffset, 466), 0.974f, true, Color.White, null); slidingSprites.Add(Divider); Divider.Size = new Vector2(2, 18); Divider.Opacity = 0; OverlayGroup.Add(Divider);
         loginBar = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 320), 0.974f, true, new Color(255, 255, 255, 210), null); slidingSprites.Add(loginBar); loginBar.Size = new Vector2(0, 32); OverlayGroup.Add(loginBar);
-        // The size is the screen width by qja(), scaled by 1.6.
-        chatBackground = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 480 - qja()), 0.96f, true, new Color(26, 29, 36, 245), null); slidingSprites.Add(chatBackground); chatBackground.Opacity = 0; chatBackground.IsClickable = true; chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), qja()) * 1.6f;
+        // The size is the screen width by chatHeight(), scaled by 1.6.
+        chatBackground = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(0, 480 - chatHeight()), 0.96f, true, new Color(26, 29, 36, 245), null); slidingSprites.Add(chatBackground); chatBackground.Opacity = 0; chatBackground.IsClickable = true; chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), chatHeight()) * 1.6f;
         OverlayGroup.Add(chatBackground);
 
-        userScroller = new SlidingPanel(qiz(), Vector2.Zero, true, 0, MatrixElement.Vertical);
+        userScroller = new SlidingPanel(userListBounds(), Vector2.Zero, true, 0, MatrixElement.Vertical);
         userScroller.emh(onUserScrollerRefresh);
         userScroller.FrontBuffer.IsTransparent = true;
         userScroller.elx = 0.36f;
         userScroller.emb.Y = 1;
         userScroller.qqo();
 
-        channelScroller = new SlidingPanel(qjf(), Vector2.Zero, true, 0, MatrixElement.Horizontal);
+        channelScroller = new SlidingPanel(channelListBounds(), Vector2.Zero, true, 0, MatrixElement.Horizontal);
         channelScroller.FrontBuffer.IsTransparent = true;
         channelScroller.elx = 0.36f;
         channelScroller.emb.Y = 1;
         channelScroller.qqo();
 
-        // This thin bar sits at 80% of the screen width. Its height is qja() * 1.5 - 30.
-        Sprite sa = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.Window.GetWidth() * 0.8f + 5, 480 - qja() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, qja() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.Add(sa);
+        // This thin bar sits at 80% of the screen width. Its height is chatHeight() * 1.5 - 30.
+        Sprite sa = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.Window.GetWidth() * 0.8f + 5, 480 - chatHeight() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, chatHeight() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.Add(sa);
         slidingSprites.Add(sa);
 
         // The dim overlay covers the top 320 units, scaled by 1.6. It is clickable, so it catches
@@ -321,20 +321,20 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         discussionToggle.Variant = 14;
         discussionToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonBeatmapDiscusser);
         discussionToggle.IsClickable = true;
-        discussionToggle.AddClickHandler(bmo);
-        discussionToggle.AddHoverHandler(qjp);
+        discussionToggle.AddClickHandler(onButtonClicked);
+        discussionToggle.AddHoverHandler(onDiscussionToggleHover);
         OverlayGroup.Add(discussionToggle);
 
         // The warnings toggle is drawn white only when the control mode is Playing; otherwise it
         // is gray.
-        warningsToggle = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550620), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(90, 474), 0.98f, true, qix() == ControlMode.Playing ? Color.White : Color.Gray, null);
+        warningsToggle = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550620), SkinSource.Fenvivik, null), SpriteType.Toolbar, Anchor.Centre, Origin2.Default, new Vector2(90, 474), 0.98f, true, GetControlMode() == ControlMode.Playing ? Color.White : Color.Gray, null);
         warningsToggle.Opacity = 0;
         warningsToggle.HoverEffect = hover;
         warningsToggle.Variant = 12;
         warningsToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonToggleWarnings);
         warningsToggle.IsClickable = true;
-        warningsToggle.AddClickHandler(bmo);
-        warningsToggle.AddHoverHandler(bmx);
+        warningsToggle.AddClickHandler(onButtonClicked);
+        warningsToggle.AddHoverHandler(onWarningsToggleHover);
         OverlayGroup.Add(warningsToggle);
 
         // The hover colours follow the compact setting. When it is on, the icon stays white on
@@ -347,8 +347,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         compactToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonPM);
         compactToggle.Variant = 12;
         compactToggle.IsClickable = true;
-        compactToggle.AddClickHandler(bmo);
-        compactToggle.AddHoverHandler(qjo);
+        compactToggle.AddClickHandler(onButtonClicked);
+        compactToggle.AddHoverHandler(onCompactToggleHover);
         OverlayGroup.Add(compactToggle);
 
         // Same pattern as the compact toggle, but driven by EnableBackgroundDim, which also picks
@@ -361,8 +361,8 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         dimToggle.Variant = 12;
         dimToggle.HoverText = LocalisationManager.GetString(FenvivikString.ButtonLocalSE);
         dimToggle.IsClickable = true;
-        dimToggle.AddClickHandler(bmo);
-        dimToggle.AddHoverHandler(qjn);
+        dimToggle.AddClickHandler(onButtonClicked);
+        dimToggle.AddHoverHandler(onDimToggleHover);
         OverlayGroup.Add(dimToggle);
 
         // Each sprite in slidingSprites gets a Velocity of its current Offset moved 80 units down.
@@ -399,10 +399,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         {
             IsInteractive = false
         };
-        // bnj runs once now to set the starting state, then is registered with GameBase.olq so it
+        // onWindowResized runs once now to set the starting state, then is registered with GameBase.olq so it
         // runs again later.
-        bnj();
-        GameBase.AddResizeHandler(bnj);
+        onWindowResized();
+        GameBase.AddResizeHandler(onWindowResized);
 
         // Set last, so IsLoaded is only true once every sprite, scroller and the text input exist.
         IsLoaded = true;
@@ -410,13 +410,13 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
     public override void Update()
     {
-        if (!qjk(qix()))
+        if (!isChatAllowed(GetControlMode()))
         {
-            bmu();
+            hideChat();
         }
 
-        qka();
-        bmz();
+        runPendingActions();
+        updateMessages();
 
         // In world map sort mode the feedback overlay is updated instead of the message scroller;
         // only one of them updates each frame.
@@ -425,20 +425,20 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         else
             feedbackOverlay.Update();
 
-        qkb();
-        bmy();
+        updateUserList();
+        updateFooter();
 
         channelScroller.Update();
         // The bounds and opacity are taken again after Update, so the scroller follows the chat
         // background's current size and fade.
-        channelScroller.emf(qjf());
+        channelScroller.emf(channelListBounds());
         channelScroller.SetAlpha(chatBackground.Opacity);
 
         userScroller.Update();
-        userScroller.emf(qiz());
+        userScroller.emf(userListBounds());
         userScroller.SetAlpha(chatBackground.Opacity);
 
-        qjz();
+        keepChatFocus();
 
         if (IsDialogOpen())
         {
@@ -446,14 +446,14 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             // lastTabRefreshTime. This keeps the rebuild from running every frame.
             if (GameBase.Time - lastTabRefreshTime > 400)
             {
-                qjj();
+                updateChannelTabs();
                 ChannelTabs.rle();
             }
 
-            qjm();
+            syncSelectedTab();
         }
 
-        qkc();
+        updateDimOverlay();
 
         base.Update();
     }
@@ -481,7 +481,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         switch (type)
         {
             case RequestType.Server_ChannelJoinSuccess:
-                ChatChannel joined = bmo(reader.ReadString(), false, false);
+                ChatChannel joined = joinChannel(reader.ReadString(), false, false);
                 if (GameBase.OnlineStatus == OnlineState.InMatch && Channels2.IndexOf(joined) > 0 && !matchChannels.Contains(joined))
                     matchChannels.Add(joined);
                 break;
@@ -503,7 +503,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
                     return;
                 // A message to the user opens a private channel named after its sender.
                 bool isPrivate = target == GameBase.User.GetUsername();
-                ChatChannel channel = Channels2.Find(c => c.Name == (isPrivate ? sender : target)) ?? bmo(isPrivate ? sender : target, false, isPrivate);
+                ChatChannel channel = Channels2.Find(c => c.Name == (isPrivate ? sender : target)) ?? joinChannel(isPrivate ? sender : target, false, isPrivate);
                 addMessage(channel, new ChatMessage(senderId > 0 ? BanchoSession.GetUserStats(senderId, true) : null, sender, content, senderId == GameBase.User.UserId ? Color.YellowGreen : Color.LightBlue));
                 break;
         }
@@ -524,7 +524,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// Joins (or returns) the channel of the name; select makes it the channel shown.
     /// </summary>
-    private static ChatChannel bmo(string name, bool select, bool isPrivate)
+    private static ChatChannel joinChannel(string name, bool select, bool isPrivate)
     {
         ChatChannel channel = Channels2.Find(c => c.Name == name);
         if (channel == null)
@@ -559,7 +559,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
                 OverlayGroup.Remove(sprite);
         }
         if (CurrentChannel == channel)
-            bmo(Channels2[0].Name, true, false);
+            joinChannel(Channels2[0].Name, true, false);
     }
 
     /// <summary>
@@ -572,7 +572,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         matchChannels.Clear();
     }
 
-    internal static void OpenPrivate(string name) => bmo(name, true, true);
+    internal static void OpenPrivate(string name) => joinChannel(name, true, true);
 
     internal static void Toggle() => setMode(currentMode == ControlMode.Chat ? ControlMode.None : ControlMode.Chat);
 
@@ -615,7 +615,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             yield return sprite;
     }
 
-    internal static ControlMode qix() => currentMode;
+    internal static ControlMode GetControlMode() => currentMode;
 
     /// <summary>
     /// True while the chat is open over the screen.
@@ -625,12 +625,12 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The chat's height at the bottom of the screen, from its number of rows.
     /// </summary>
-    private static float qja() => visibleRows * 14f + 56f;
+    private static float chatHeight() => visibleRows * 14f + 56f;
 
     /// <summary>
     /// Puts the message area in the chat's part of the screen.
     /// </summary>
-    private void qjb()
+    private void setUpChat()
     {
         layoutMessages();
         chatInput = new TextBox2(string.Empty, 12, new Vector2(16, 466), GameBase.Window.GetWidth() * 0.8f - 20, 0.98f, false);
@@ -681,26 +681,26 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// A scroll that stops at the end keeps following new messages.
     /// </summary>
-    private void qjc() => scrolledToBottom = messageScroller.ScrollOffset.Y >= messageScroller.ScrollLimit - 1;
+    private void onMessageScrollStopped() => scrolledToBottom = messageScroller.ScrollOffset.Y >= messageScroller.ScrollLimit - 1;
 
-    private void bmw(object sender, EventArgs e)
+    private void onSortTabChanged(object sender, EventArgs e)
     {
         ConfigBindings.UserSortOrder.Value = (UserSortMode)(int)((TruncatedLabel)sender).Target;
         needsRefresh = true;
     }
 
-    private void bmr(object sender, EventArgs e)
+    private void onFilterChanged(object sender, EventArgs e)
     {
         ConfigBindings.UserFilter.Value = (UserFilterType)filterSection.Tag;
         needsRefresh = true;
     }
 
-    private void bmo(object sender, bool value) => worldMapShown = value;
+    private void onChannelSettingsToggled(object sender, bool value) => worldMapShown = value;
 
     /// <summary>
     /// The chat's buttons: the status icons pick the status, the toggles switch their setting.
     /// </summary>
-    private void bmo(object sender, EventArgs e)
+    private void onButtonClicked(object sender, EventArgs e)
     {
         if (sender == compactToggle)
             ConfigBindings.EnableCompactMode.Value = !ConfigBindings.EnableCompactMode.Value;
@@ -722,20 +722,20 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             StatusLabel.SetText(sprite.HoverText);
     }
 
-    private void bms(object sender, EventArgs e) => showHint(sender);
+    private void onStatusIconHover(object sender, EventArgs e) => showHint(sender);
 
-    private void qjp(object sender, EventArgs e) => showHint(sender);
+    private void onDiscussionToggleHover(object sender, EventArgs e) => showHint(sender);
 
-    private void bmx(object sender, EventArgs e) => showHint(sender);
+    private void onWarningsToggleHover(object sender, EventArgs e) => showHint(sender);
 
-    private void qjo(object sender, EventArgs e) => showHint(sender);
+    private void onCompactToggleHover(object sender, EventArgs e) => showHint(sender);
 
-    private void qjn(object sender, EventArgs e) => showHint(sender);
+    private void onDimToggleHover(object sender, EventArgs e) => showHint(sender);
 
     /// <summary>
     /// Hovering a sender's name shows who it is.
     /// </summary>
-    internal static void qjr(object sender, EventArgs e)
+    internal static void OnSenderHover(object sender, EventArgs e)
     {
         if (sender is Sprite sprite && sprite.Parent is LobbyMatchData user)
             sprite.HoverText = string.Format(LocalisationManager.GetString(FenvivikString.MpSetup_PlayerStats), user.Rank, user.Accuracy, user.PlayCount);
@@ -753,7 +753,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         sprite.Parent = StringTable.Lookup(1402550315);
     }
 
-    private void bmv(object sender, EventArgs e)
+    private void onChannelTabChanged(object sender, EventArgs e)
     {
         if (sender is TruncatedLabel label && label.Target is ChatChannel channel)
         {
@@ -765,34 +765,34 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The row's close box closes the channel shown.
     /// </summary>
-    private void bmt(object sender, EventArgs e) => closeChannel(CurrentChannel, true);
+    private void onCloseBoxClicked(object sender, EventArgs e) => closeChannel(CurrentChannel, true);
 
-    private void bmu(object sender, EventArgs e) => setMode(ControlMode.Chat);
+    private void onTabLabelSelected(object sender, EventArgs e) => setMode(ControlMode.Chat);
 
-    private void bmu() => setMode(ControlMode.None);
+    private void hideChat() => setMode(ControlMode.None);
 
     /// <summary>
     /// Whether the chat may show in the current screen: not during unpaused play.
     /// </summary>
-    private bool qjk(ControlMode mode) => mode == ControlMode.None || GameBase.Mode != FenvivikModes.Play || Player.IsPaused || !Player.IsPlaying;
+    private bool isChatAllowed(ControlMode mode) => mode == ControlMode.None || GameBase.Mode != FenvivikModes.Play || Player.IsPaused || !Player.IsPlaying;
 
-    private fenvivik.Graphics.Primitives.RectangleF qiz() => new fenvivik.Graphics.Primitives.RectangleF(GameBase.Window.GetWidth() * 0.8f + 12, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.2f - 14, qja() - 24);
+    private fenvivik.Graphics.Primitives.RectangleF userListBounds() => new fenvivik.Graphics.Primitives.RectangleF(GameBase.Window.GetWidth() * 0.8f + 12, 480 - chatHeight() + 22, GameBase.Window.GetWidth() * 0.2f - 14, chatHeight() - 24);
 
-    private fenvivik.Graphics.Primitives.RectangleF qjf() => new fenvivik.Graphics.Primitives.RectangleF(46, 480 - qja() - 14, GameBase.Window.GetWidth() - 50, 14);
+    private fenvivik.Graphics.Primitives.RectangleF channelListBounds() => new fenvivik.Graphics.Primitives.RectangleF(46, 480 - chatHeight() - 14, GameBase.Window.GetWidth() - 50, 14);
 
     private void onUserScrollerRefresh() => needsRefresh = true;
 
-    private void bnj()
+    private void onWindowResized()
     {
-        chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), qja()) * 1.6f;
+        chatBackground.Size = new Vector2(GameBase.Window.GetWidth(), chatHeight()) * 1.6f;
         headerBar.Size = new Vector2(GameBase.Window.Width, 22);
         dimOverlay.Size = new Vector2(GameBase.Window.GetWidth(), 320) * 1.6f;
         layoutMessages();
     }
 
-    private void layoutMessages() => messageScroller.emf(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.8f - 10, qja() - 40));
+    private void layoutMessages() => messageScroller.emf(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - chatHeight() + 22, GameBase.Window.GetWidth() * 0.8f - 10, chatHeight() - 40));
 
-    private void qka()
+    private void runPendingActions()
     {
         while (pendingActions.Count > 0)
             pendingActions.Dequeue()();
@@ -801,7 +801,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// New messages of the shown channel become lines of the message area.
     /// </summary>
-    private void bmz()
+    private void updateMessages()
     {
         if (CurrentChannel == null)
             return;
@@ -830,7 +830,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The user list: who is online, filtered by the chosen filter and the listeners.
     /// </summary>
-    private void qkb()
+    private void updateUserList()
     {
         // The open list also follows users coming and going, every two seconds.
         if (!needsRefresh && (currentMode == ControlMode.None || GameBase.Time - refreshCounter < 2000))
@@ -864,7 +864,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The footer names the channel shown and how many users are online.
     /// </summary>
-    private void bmy()
+    private void updateFooter()
     {
         if (CurrentChannel == null || CurrentChannel.Name == lastChannelName && matches.Count == lastChannelCount)
             return;
@@ -876,7 +876,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The chat keeps the keyboard while open.
     /// </summary>
-    private void qjz()
+    private void keepChatFocus()
     {
         if (currentMode == ControlMode.Chat && !chatInput.IsFocused && InputState.textInputControls.TrueForAll(c => c.Owner == null || !c.Owner.IsFocused))
             chatInput.SetFocus(true);
@@ -885,7 +885,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     /// <summary>
     /// The tabs follow the open channels.
     /// </summary>
-    private void qjj()
+    private void updateChannelTabs()
     {
         lastTabRefreshTime = GameBase.Time;
         foreach (ChatChannel channel in Channels2)
@@ -893,13 +893,13 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
                 ChannelTabs.AddOption(channel.Name, channel, false);
     }
 
-    private void qjm()
+    private void syncSelectedTab()
     {
         if (CurrentChannel != null && ChannelTabs.Labels.Find(l => l.isSelected)?.Target != CurrentChannel)
             ChannelTabs.ekl(CurrentChannel);
     }
 
-    private void qkc()
+    private void updateDimOverlay()
     {
         dimOverlay.Opacity = currentMode == ControlMode.Chat && (bool)ConfigBindings.EnableBackgroundDim ? Math.Min(1f, dimOverlay.Opacity + fadeStep * 5) : Math.Max(0f, dimOverlay.Opacity - fadeStep * 5);
     }
