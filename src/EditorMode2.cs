@@ -811,7 +811,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// <summary>
 	/// The inverse of the spacing conversion above.
 	/// </summary>
-	internal static double fjn(double distance, double sliderVelocity, double beatLength)
+	internal static double DistanceToSpacing(double distance, double sliderVelocity, double beatLength)
 	{
 		return sliderVelocity * beatLength == 0 ? 0 : distance * 1000.0 / (sliderVelocity * beatLength);
 	}
@@ -875,7 +875,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// <summary>
 	/// A dialog is about to edit the selection: playback stops and the input goes to the form.
 	/// </summary>
-	internal void fkb()
+	internal void PauseForDialog()
 	{
 		stopPlaying();
 		formOpen = true;
@@ -883,10 +883,10 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	internal void Lock()
 	{
-		fkb();
+		PauseForDialog();
 	}
 
-	internal void qtw(bool release)
+	internal void SetDialogLock(bool release)
 	{
 		formOpen = !release;
 		IsSnapping = !release && IsSnapping;
@@ -895,7 +895,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// <summary>
 	/// The beat length at the current time, in milliseconds.
 	/// </summary>
-	internal int qto()
+	internal int CurrentBeatLength()
 	{
 		return (int)TimingHelper.BeatLength();
 	}
@@ -1078,7 +1078,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	private bool HandleMouseWheel(object sender, EventArgs e)
 	{
 		// The wheel steps through the song a beat at a time.
-		SeekTo(TimingHelper.CurrentTime + (InputState.mouseWheelValue > 0 ? -1 : 1) * Math.Max(1, qto()));
+		SeekTo(TimingHelper.CurrentTime + (InputState.mouseWheelValue > 0 ? -1 : 1) * Math.Max(1, CurrentBeatLength()));
 		return true;
 	}
 
@@ -1111,7 +1111,7 @@ internal sealed partial class EditorMode2
 		if (show)
 		{
 			Form form = aiReports.CreateReportForm(SeekTo);
-			fkb();
+			PauseForDialog();
 			form.FormClosed += (s, e) => ResumeEditing();
 			form.Show();
 		}
@@ -1195,6 +1195,6 @@ internal sealed partial class EditorMode2
 		InputState.pressedKeys.Clear();
 		GameBase.Form?.Activate();
 		GameBase.GlControl?.Focus();
-		qtw(true);
+		SetDialogLock(true);
 	}
 }

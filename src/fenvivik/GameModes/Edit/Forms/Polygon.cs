@@ -43,7 +43,7 @@ namespace fenvivik.GameModes.Edit.Forms
 
             var angle = FactorialTable.cti((float)angleTrackBar.Value);
             var mpTick =
-                TimingHelper.BeatLengthAt(editor.qto(), false) /
+                TimingHelper.BeatLengthAt(editor.CurrentBeatLength(), false) /
                 editor.SavedVolume;
             var sliderVelocity =
                 editor.ModeLayer.Timeline.SliderVelocityAt(TimingHelper.CurrentTime);
@@ -73,7 +73,7 @@ namespace fenvivik.GameModes.Edit.Forms
                     FactorialTable.ctj(distance, vertices);
             }
 
-            return EditorMode2.fjn(
+            return EditorMode2.DistanceToSpacing(
                 requiredVelocity,
                 sliderVelocity,
                 mpTick
@@ -87,7 +87,7 @@ namespace fenvivik.GameModes.Edit.Forms
             var angle = FactorialTable.cti((float)angleTrackBar.Value);
 
             var mpTick =
-                TimingHelper.BeatLengthAt(editor.qto(), false) /
+                TimingHelper.BeatLengthAt(editor.CurrentBeatLength(), false) /
                 editor.SavedVolume;
 
             var sliderVelocity =
@@ -114,7 +114,7 @@ namespace fenvivik.GameModes.Edit.Forms
         protected override void OnShown(EventArgs e)
         {
             editor = EditorMode2.Instance;
-            editor.fkb();
+            editor.PauseForDialog();
 
             editor.ChangeHistory.BeginChange(ChangeType.HitObject, null);
             editor.ChangeHistory.commitAllowed = false;
@@ -128,7 +128,7 @@ namespace fenvivik.GameModes.Edit.Forms
             editor.ModeLayer.__nacdc16ff339cded11d530c64();
             editor.ModeLayer.cip(SliderEditor.EditorCurveMode.None);
 
-            editor.qtw(false);
+            editor.SetDialogLock(false);
 
             editor.ChangeHistory.commitAllowed = true;
 
@@ -264,7 +264,7 @@ namespace fenvivik.GameModes.Edit.Forms
             if (editor.IsSnapping)
             {
                 editor.IsPlaying = true;
-                editor.qtw(true);
+                editor.SetDialogLock(true);
 
                 return;
             }

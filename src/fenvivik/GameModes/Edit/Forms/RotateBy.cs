@@ -32,7 +32,7 @@ namespace fenvivik.GameModes.Edit.Forms
         protected override void OnShown(EventArgs e)
         {
             editor = EditorMode2.Instance;
-            editor.fkb();
+            editor.PauseForDialog();
 
             editor.ChangeHistory.RecordActionWithState(ChangeType.HitObject, ActionType.Rotate, Modifier.Arbitrary, null);
 
