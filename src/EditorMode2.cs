@@ -137,7 +137,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	internal SpriteManager2 FooterLayer;
 
-	internal yb Cursor;
+	internal EditorCursor Cursor;
 
 	private static bool firstLoad;
 
@@ -147,7 +147,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	internal int SavedVolume;
 
-	internal co ActiveTool;
+	internal EditorPointerTool ActiveTool;
 
 	internal int SelectionStart;
 
@@ -163,7 +163,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	internal bool IsOverProgress;
 
-	internal aci SkinManager;
+	internal EditorSkinState SkinManager;
 
 	internal bool IsOverToolbar;
 
@@ -489,12 +489,12 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		IsOverToolbar = progressBounds.Contains(InputState.mousePosition);
 		if (!HasFocus)
 		{
-			ActiveTool = co.None;
+			ActiveTool = EditorPointerTool.None;
 		}
 		// Scrubbing seeks about once every 125 ms, or whenever the value is zero, rather than
 		// every frame. Example: mouse at 300 px in a 600 px bar of a 120000 ms track gives a seek
 		// to 60000.
-		if (ActiveTool == co.Scrub && !PlayfieldState.IsDialogOpen() && (GameBase.Time % 125 < 16 || TimingHelper.CurrentTime == 0))
+		if (ActiveTool == EditorPointerTool.Scrub && !PlayfieldState.IsDialogOpen() && (GameBase.Time % 125 < 16 || TimingHelper.CurrentTime == 0))
 		{
 			TimingHelper.Seek((int)(TimingHelper.GetLength() * ((float)(InputState.mousePosition.X - progressBounds.Left) / (float)progressBounds.Width)), false, false);
 		}
@@ -630,7 +630,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		if (Cursor != null)
 		{
-			Cursor.hxh();
+			Cursor.Draw();
 		}
 		HudLayer.Draw();
 		DrawOverlays();
@@ -726,7 +726,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		if (IsOverToolbar)
 		{
-			ActiveTool = co.Scrub;
+			ActiveTool = EditorPointerTool.Scrub;
 			return true;
 		}
 		IsDragging = true;
@@ -1062,7 +1062,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		HasFocus = true;
 		if (IsOverToolbar)
 		{
-			ActiveTool = co.Scrub;
+			ActiveTool = EditorPointerTool.Scrub;
 			return true;
 		}
 		return activeEditor != null && activeEditor.MouseDown();
@@ -1070,7 +1070,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	private bool HandleMouseUp(object sender, EventArgs e)
 	{
-		ActiveTool = co.None;
+		ActiveTool = EditorPointerTool.None;
 		IsDragging = false;
 		return activeEditor != null && activeEditor.MouseUp();
 	}

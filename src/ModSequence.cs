@@ -3,11 +3,11 @@ using System.Collections.Generic;
 internal sealed class ModSequence
 {
     internal int pathIndex;
-    internal aaw parentTrack;
+    internal ModSequenceTrack parentTrack;
     private List<KeyBinding> bindings = new List<KeyBinding>();
     private int currentIndex = -1;
 
-    internal ModSequence(int index, aaw track)
+    internal ModSequence(int index, ModSequenceTrack track)
     {
         pathIndex = index;
         parentTrack = track;

@@ -1,6 +1,6 @@
 /// <summary>
 /// Skin state that the editor keeps while it is open.
 /// </summary>
-internal sealed class aci
+internal sealed class EditorSkinState
 {
 }

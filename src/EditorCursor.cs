@@ -1,11 +1,11 @@
 /// <summary>
 /// The editor's cursor layer, drawn above the playfield.
 /// </summary>
-internal sealed class yb
+internal sealed class EditorCursor
 {
     internal SpriteManager2 Layer = new SpriteManager2(true);
 
-    internal void hxh()
+    internal void Draw()
     {
         Layer.Draw();
     }

@@ -1,7 +1,7 @@
 /// <summary>
 /// The editor's pointer tool outside the playfield: nothing, or scrubbing the progress bar.
 /// </summary>
-internal enum co
+internal enum EditorPointerTool
 {
     None,
     Scrub

@@ -1,3 +1,0 @@
-internal sealed class aaw
-{
-}
