@@ -481,7 +481,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			HasFocus = false;
 		}
-		ModeLayer.cjk();
+		ModeLayer.RemoveHiddenFromSelection();
 		activeEditor.__n87bf33e93fee642e3bbfe620();
 		UpdateToolbars();
 		IsKeyHeld = (GameBase.Window.gcf(InputState.mouseDelta) && GameBase.oju == null);
@@ -575,7 +575,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		else if (toolbarBackground.IsLoopable)
 		{
-			ModeLayer.cjk();
+			ModeLayer.RemoveHiddenFromSelection();
 			toolbarActive = true;
 		}
 		else

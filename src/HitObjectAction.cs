@@ -34,7 +34,7 @@ internal abstract class HitObjectAction : Action
 	{
 		SliderEditor layer = ActiveManager.Editor.ModeLayer;
 		List<HitObject2> selection = new List<HitObject2>(layer.SelectedObjects);
-		layer.cip(changedObjects);
+		layer.SelectObjects(changedObjects);
 		tool();
 		layer.SelectedObjects.Clear();
 		layer.SelectedObjects.AddRange(selection);
@@ -59,7 +59,7 @@ internal abstract class HitObjectAction : Action
 	internal void fkx(VoidDelegate operation)
 	{
 		SliderEditor layer = ActiveManager.Editor.ModeLayer;
-		layer.cip(changedObjects);
+		layer.SelectObjects(changedObjects);
 		operation();
 	}
 

@@ -282,15 +282,15 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
             }
         }
 
-        ActiveManager.Editor.ModeLayer.cip(this.changedObjects);
+        ActiveManager.Editor.ModeLayer.SelectObjects(this.changedObjects);
         // Stored indices reselect the slider's sample points and apply only to the first changed
         // object.
         if (this.StoredIndices != null && this.StoredIndices.Count > 0)
         {
-            ActiveManager.Editor.ModeLayer.cip((SliderObject)this.changedObjects[0], this.StoredIndices, 0);
+            ActiveManager.Editor.ModeLayer.SelectPoints((SliderObject)this.changedObjects[0], this.StoredIndices, 0);
         }
 
-        ActiveManager.Editor.ModeLayer.cjs();
+        ActiveManager.Editor.ModeLayer.MarkDirty();
     }
 
     private void StoreAllSamples(HitObject2 hitObject)

@@ -205,7 +205,7 @@ internal partial class SliderEditor : EditorToolBase
 
 	protected override void OnUpdate()
 	{
-		cjk();
+		RemoveHiddenFromSelection();
 	}
 
 	internal override bool __n6836d47ea7252bca03aebd9c() => IsDragging;
@@ -334,7 +334,7 @@ internal partial class SliderEditor : EditorToolBase
 	/// <summary>
 	/// Centre of the selection, or of the playfield when nothing is selected or the centre is asked for.
 	/// </summary>
-	internal Vector2 ciw(bool playfieldCentre)
+	internal Vector2 GetSelectionCentre(bool playfieldCentre)
 	{
 		if (playfieldCentre || SelectedObjects.Count == 0)
 			return new Vector2(256, 192);
@@ -360,40 +360,40 @@ internal partial class SliderEditor : EditorToolBase
 	/// <summary>
 	/// Rotates the selection by degrees around its centre or the playfield's.
 	/// </summary>
-	internal void cip(int degrees, bool selectionCentre)
+	internal void RotateSelection(int degrees, bool selectionCentre)
 	{
-		Vector2 centre = ciw(!selectionCentre);
+		Vector2 centre = GetSelectionCentre(!selectionCentre);
 		double a = degrees * System.Math.PI / 180.0;
 		float cos = (float)System.Math.Cos(a), sin = (float)System.Math.Sin(a);
 		Transform(p => centre + new Vector2((p.X - centre.X) * cos - (p.Y - centre.Y) * sin, (p.X - centre.X) * sin + (p.Y - centre.Y) * cos));
 	}
 
-	internal void RotateClockwise() => cip(90, true);
+	internal void RotateClockwise() => RotateSelection(90, true);
 
-	internal void RotateAntiClockwise() => cip(-90, true);
+	internal void RotateAntiClockwise() => RotateSelection(-90, true);
 
 	internal void ScaleSelection(Vector2 scale, bool selectionCentre)
 	{
-		Vector2 centre = selectionCentre ? ciw(false) : Vector2.Zero;
+		Vector2 centre = selectionCentre ? GetSelectionCentre(false) : Vector2.Zero;
 		Transform(p => centre + (p - centre) * scale);
 	}
 
 	internal void __naf34a3b67f87cc12c4f42211()
 	{
-		Vector2 centre = ciw(false);
+		Vector2 centre = GetSelectionCentre(false);
 		Transform(p => new Vector2(2 * centre.X - p.X, p.Y));
 	}
 
 	internal void __n2fef207fcae6e72461a70260()
 	{
-		Vector2 centre = ciw(false);
+		Vector2 centre = GetSelectionCentre(false);
 		Transform(p => new Vector2(p.X, 2 * centre.Y - p.Y));
 	}
 
 	/// <summary>
 	/// Reverses the selection in time: the first object takes the last one's time and so on.
 	/// </summary>
-	internal void cje()
+	internal void ReverseSelection()
 	{
 		List<HitObject2> sorted = new List<HitObject2>(SelectedObjects);
 		sorted.Sort((a, b) => a.StartTime.CompareTo(b.StartTime));
@@ -406,7 +406,7 @@ internal partial class SliderEditor : EditorToolBase
 		Timeline.UpdateCombos(false);
 	}
 
-	internal void cip(List<object> objects)
+	internal void SelectObjects(List<object> objects)
 	{
 		SelectedObjects.Clear();
 		foreach (object o in objects)
@@ -414,14 +414,14 @@ internal partial class SliderEditor : EditorToolBase
 				SelectedObjects.Add(h);
 	}
 
-	internal void cip(SliderObject slider, List<int> points, int offset)
+	internal void SelectPoints(SliderObject slider, List<int> points, int offset)
 	{
 		SelectedPoints.Clear();
 		foreach (int i in points)
 			SelectedPoints.Add(i + offset);
 	}
 
-	internal void cip(EditorCurveMode mode)
+	internal void SetCurveMode(EditorCurveMode mode)
 	{
 		CurveMode = mode;
 	}
@@ -429,12 +429,12 @@ internal partial class SliderEditor : EditorToolBase
 	/// <summary>
 	/// Places the polygon of circles around the playfield centre, replacing the previous one.
 	/// </summary>
-	internal void cip(int vertices, int repeats, float angle, double distance)
+	internal void PlacePolygon(int vertices, int repeats, float angle, double distance)
 	{
 		foreach (HitObject2 h in polygonObjects)
 			Editor.RemoveHitObject(h, true);
 		polygonObjects.Clear();
-		Vector2 centre = ciw(true);
+		Vector2 centre = GetSelectionCentre(true);
 		int time = TimingHelper.CurrentTime;
 		int step = System.Math.Max(1, (int)(TimingHelper.BeatLength() / 2));
 		double radius = distance * HitObjectManager.CircleSize / 2;
@@ -453,12 +453,12 @@ internal partial class SliderEditor : EditorToolBase
 		polygonObjects.Clear();
 	}
 
-	internal void cjk()
+	internal void RemoveHiddenFromSelection()
 	{
 		SelectedObjects.RemoveAll(h => h.IsHidden);
 	}
 
-	internal void cjs()
+	internal void MarkDirty()
 	{
 		Editor.IsDirty = true;
 	}

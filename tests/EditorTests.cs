@@ -134,7 +134,7 @@ public class EditorTests
         editor = Open(Map + "100,300,2000,2,0,L|400:300,1,300\n");
         SliderObject slider = (SliderObject)editor.Tracker.HitObjects[2];
         editor.ModeLayer.SelectedObjects.Add(slider);
-        editor.ModeLayer.cip(90, true);
+        editor.ModeLayer.RotateSelection(90, true);
         Assert.True(Vector2.Distance(slider.CurvePoints[slider.CurvePoints.Count - 1].End, new Vector2(100, 600)) < 1, slider.CurvePoints[slider.CurvePoints.Count - 1].End.ToString());
     }
 

@@ -54,7 +54,7 @@ namespace fenvivik.GameModes.Edit.Forms
             distance =
                 FactorialTable.cti(requiredVelocity, vertices);
 
-            var point = editor.ModeLayer.ciw(true);
+            var point = editor.ModeLayer.GetSelectionCentre(true);
 
             for (i = 0; i < vertices; i++)
             {
@@ -98,7 +98,7 @@ namespace fenvivik.GameModes.Edit.Forms
                     EditorMode2.LoadBeatmap(scaleValue, sliderVelocity, mpTick), 
                     vertices);
 
-            var point = editor.ModeLayer.ciw(true);
+            var point = editor.ModeLayer.GetSelectionCentre(true);
 
             for (int i = 0; i < vertices; i++)
             {
@@ -126,7 +126,7 @@ namespace fenvivik.GameModes.Edit.Forms
             pendingDistance = -1;
 
             editor.ModeLayer.__nacdc16ff339cded11d530c64();
-            editor.ModeLayer.cip(SliderEditor.EditorCurveMode.None);
+            editor.ModeLayer.SetCurveMode(SliderEditor.EditorCurveMode.None);
 
             editor.SetDialogLock(false);
 
@@ -186,7 +186,7 @@ namespace fenvivik.GameModes.Edit.Forms
         {
             lastVertexCount = verticesUpDown.Value;
 
-            editor.ModeLayer.cip(
+            editor.ModeLayer.PlacePolygon(
                 (int)verticesUpDown.Value,
                 (int)repeatCountUpDown.Value,
                 FactorialTable.cti((float)angleTrackBar.Value),

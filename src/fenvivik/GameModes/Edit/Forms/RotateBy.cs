@@ -50,12 +50,12 @@ namespace fenvivik.GameModes.Edit.Forms
             if (!int.TryParse(angleTextBox.Text, out d))
                 return;
 
-            editor.ModeLayer.cip(-appliedAngle, useSelectionCentre);
+            editor.ModeLayer.RotateSelection(-appliedAngle, useSelectionCentre);
 
             appliedAngle = (anticlockwiseRadio.Checked ? -1 : 1) * d;
             useSelectionCentre = selectionCentreRadio.Checked;
 
-            editor.ModeLayer.cip(appliedAngle, useSelectionCentre);
+            editor.ModeLayer.RotateSelection(appliedAngle, useSelectionCentre);
         }
 
         private void clockwiseRadio_CheckedChanged(object sender, EventArgs e)
