@@ -270,8 +270,8 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 	/// </summary>
 	internal EditMenuControl()
 	{
-		this.jaf();
-		this.jag();
+		this.InitializeComponent();
+		this.BindCommands();
 	}
 
 	/// <summary>
@@ -298,7 +298,7 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 	/// Builds the menu strip: every item exists, the first six head the top-level menus and the
 	/// others fall under them in order.
 	/// </summary>
-	private void jaf()
+	private void InitializeComponent()
 	{
 		this.components = new System.ComponentModel.Container();
 		this.menuStrip = new System.Windows.Forms.MenuStrip();
@@ -329,7 +329,7 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 	/// Joins the edit commands: the first items of the first menu save and exit, those of the
 	/// second undo and redo, and the third's pick the stage.
 	/// </summary>
-	private void jag()
+	private void BindCommands()
 	{
 		MenuItem7.Click += (s, e) => editor?.Save();
 		MenuItem8.Click += (s, e) => editor?.ExitEditor(success: true);
@@ -346,7 +346,7 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 		MenuItem25.Enabled = false;
 	}
 
-	internal void jab(EditorMode2 editor)
+	internal void SetEditor(EditorMode2 editor)
 	{
 		this.editor = editor;
 	}
@@ -354,12 +354,12 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 	/// <summary>
 	/// The playback rate shown in the menu, in percent.
 	/// </summary>
-	internal void jab(double percent)
+	internal void SetPlaybackRate(double percent)
 	{
 		MenuItem6.Text = ((int)percent).ToString();
 	}
 
-	internal void jab(EditStage stage)
+	internal void SetStage(EditStage stage)
 	{
 		MenuItem41.Checked = stage == EditStage.Compose;
 		MenuItem42.Checked = stage == EditStage.Design;
@@ -369,12 +369,12 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 	/// <summary>
 	/// Grid snapping, shown checked in the menu.
 	/// </summary>
-	internal void jac(bool gridSnap)
+	internal void SetGridSnap(bool gridSnap)
 	{
 		MenuItem57.Checked = gridSnap;
 	}
 
-	internal void jab(TimeSignature meter)
+	internal void SetTimeSignature(TimeSignature meter)
 	{
 		MenuItem58.Text = ((int)meter).ToString();
 	}

@@ -254,7 +254,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		// Double time is stripped so playback in the editor runs at the chart's own rate.
 		ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)((Mods)ModState.CurrentMods & ~Mods.DoubleTime);
 		Player.CurrentHitObjectManager = null;
-		GameBase.ogc.jab(this);
+		GameBase.ogc.SetEditor(this);
 		InitializePanels();
 		try
 		{
@@ -359,8 +359,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModeLayer.__nbe213b7e29608fa653d05393();
 		ToolbarLayerInstance.__nbe213b7e29608fa653d05393();
 		Composer.__nbe213b7e29608fa653d05393();
-		GameBase.ogc.jab(100.0);
-		GameBase.ogc.jac(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
+		GameBase.ogc.SetPlaybackRate(100.0);
+		GameBase.ogc.SetGridSnap(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
 		base.Initialize();
 		TimingHelper.Seek(100, toggle: false);
 		// A chart with no timing points opens on the Timing stage, since notes cannot be placed
@@ -373,7 +373,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			this.LoadBeatmap((lastEditMode == EditStage.None) ? EditStage.Compose : lastEditMode);
 		}
-		GameBase.ogc.jab(EditMode);
+		GameBase.ogc.SetStage(EditMode);
 		// A pending seek request has priority and is consumed here, then a stored index, and
 		// otherwise playback starts at zero.
 		if (GameBase.ojm || GameBase.ojn > 0)
@@ -391,7 +391,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			TimingHelper.Seek(0, honorOffset: false, toggle: false);
 		}
 		SeekTo(TimingHelper.CurrentTime);
-		GameBase.ogc.jab(TimingHelper.GetTimeSignature());
+		GameBase.ogc.SetTimeSignature(TimingHelper.GetTimeSignature());
 		NotificationHub.Refresh();
 		GameBase.ohx.fzi = false;
 	}
@@ -670,7 +670,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			break;
 		}
 		activeEditor.Activate();
-		GameBase.ogc?.jab(stage);
+		GameBase.ogc?.SetStage(stage);
 	}
 
 	/// <summary>
