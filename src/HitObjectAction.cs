@@ -43,7 +43,7 @@ internal abstract class HitObjectAction : Action
 	/// <summary>
 	/// Keeps the editor's selected slider points, so applying the action can select them again.
 	/// </summary>
-	internal void fkx(bool keepExisting)
+	internal void StoreSelectedPoints(bool keepExisting)
 	{
 		if (keepExisting && StoredIndices != null)
 		{
@@ -56,7 +56,7 @@ internal abstract class HitObjectAction : Action
 	/// <summary>
 	/// Selects the recorded objects in the editor and runs the tool operation on that selection.
 	/// </summary>
-	internal void fkx(VoidDelegate operation)
+	internal void RunOnRecorded(VoidDelegate operation)
 	{
 		SliderEditor layer = ActiveManager.Editor.ModeLayer;
 		layer.SelectObjects(changedObjects);

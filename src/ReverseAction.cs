@@ -20,6 +20,6 @@ internal sealed class ReverseAction : HitObjectAction
 
     internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
     {
-        this.fkx(new fenvivik_common.Helpers.VoidDelegate(ActiveManager.Editor.ModeLayer.ReverseSelection));
+        this.RunOnRecorded(new fenvivik_common.Helpers.VoidDelegate(ActiveManager.Editor.ModeLayer.ReverseSelection));
     }
 }

@@ -18,7 +18,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
             throw new fenvivik.GameModes.Edit.Records.Action.NotEnoughObjectsException(StringTable.Lookup(1402524154));
         }
 
-        this.fkx(false);
+        this.StoreSelectedPoints(false);
         // The modifier decides which batches exist. ChangeAll uses all four, SampleSet uses the
         // head and segment batches, and SampleSetAddition uses the tail and repeat batches;
         // ReleaseStorage and ApplyState must match this choice.
