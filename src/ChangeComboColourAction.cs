@@ -19,7 +19,7 @@ internal sealed partial class ChangeComboColourAction : HitObjectAction
 		{
 			this.storedStackIndices = new System.Collections.Generic.List<int>();
 		}
-		this.Mutate(new HitObjectAction.HitObjectHandler(this.jea));
+		this.Mutate(new HitObjectAction.HitObjectHandler(this.BackupStackIndex));
 		return true;
 	}
 
@@ -63,7 +63,7 @@ internal sealed partial class ChangeComboColourAction : HitObjectAction
 		ActiveManager.ComposeStore.UpdateCombos(false);
 	}
 
-	private void jea(HitObject2 hitObject)
+	private void BackupStackIndex(HitObject2 hitObject)
 	{
 		this.storedStackIndices.Add(hitObject.StackIndex);
 	}

@@ -18,7 +18,7 @@ internal sealed partial class ChangeCustomAction : fenvivik.GameModes.Edit.Recor
 		{
 			this.storedSampleSets = new System.Collections.Generic.List<CustomSet>();
 		}
-		this.Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.jec));
+		this.Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.BackupSampleSet));
 		return true;
 	}
 
@@ -58,7 +58,7 @@ internal sealed partial class ChangeCustomAction : fenvivik.GameModes.Edit.Recor
 		}
 	}
 
-	private void jec(TimingPoint point)
+	private void BackupSampleSet(TimingPoint point)
 	{
 		this.storedSampleSets.Add(point.CustomSampleSet);
 	}

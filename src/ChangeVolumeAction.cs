@@ -18,7 +18,7 @@ internal sealed partial class ChangeVolumeAction : fenvivik.GameModes.Edit.Recor
 		{
 			this.storedVolumes = new System.Collections.Generic.List<int>();
 		}
-		this.Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.jee));
+		this.Mutate(new fenvivik.GameModes.Edit.Records.TimingAction.ChangedObjectHandler(this.BackupVolume));
 		return true;
 	}
 
@@ -58,7 +58,7 @@ internal sealed partial class ChangeVolumeAction : fenvivik.GameModes.Edit.Recor
 		}
 	}
 
-	private void jee(TimingPoint point)
+	private void BackupVolume(TimingPoint point)
 	{
 		this.storedVolumes.Add(point.Volume);
 	}

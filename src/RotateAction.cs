@@ -15,7 +15,7 @@ internal sealed partial class RotateAction : ValueSwapAction
 
         if (this.initializeStorage)
         {
-            this.ngs();
+            this.ResetStoredValues();
         }
 
         // Only the first changed object is recorded, so a rotation undoes one item.
@@ -25,7 +25,7 @@ internal sealed partial class RotateAction : ValueSwapAction
         // can restore them.
         this.previousRotation = item.Sprite.Rotation;
         this.AddedObjects = item.Sprite.Transformations.FindAll(RotateAction.SelectionFilterCache.RotateFilter ?? (RotateAction.SelectionFilterCache.RotateFilter = new System.Predicate<Transformation>(RotateAction.SelectionFilterCache.Instance.IsRotation)));
-        this.AddedObjects.ForEach(new System.Action<Transformation>(this.ngs));
+        this.AddedObjects.ForEach(new System.Action<Transformation>(this.BackupTransformation));
 
         return true;
     }
@@ -60,14 +60,14 @@ internal sealed partial class RotateAction : ValueSwapAction
         }
     }
 
-    private void ngs()
+    private void ResetStoredValues()
     {
         this.oldStartValues = new System.Collections.Generic.List<float>();
         this.oldEndValues = new System.Collections.Generic.List<float>();
         this.Initialize();
     }
 
-    private void ngs(Transformation t)
+    private void BackupTransformation(Transformation t)
     {
         this.oldStartValues.Add(t.Value);
         this.oldEndValues.Add(t.EndValue);

@@ -67,7 +67,7 @@ internal partial class ScaleHitObjectAction : HitObjectAction
             controlPoints = new List<Vector2>();
             lengths = new List<double>();
         }
-        Mutate(new HitObjectHandler(lia));
+        Mutate(new HitObjectHandler(BackupPositions));
         return true;
     }
     /// <summary>
@@ -122,7 +122,7 @@ internal partial class ScaleHitObjectAction : HitObjectAction
         base.ReleaseStorage();
     }
 
-    private void lia(HitObject2 objectTemp)
+    private void BackupPositions(HitObject2 objectTemp)
     {
         // Every object keeps its position; sliders also keep their points and length.
         positions.Add(objectTemp.BasePosition);

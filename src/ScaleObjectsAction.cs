@@ -21,7 +21,7 @@ internal sealed partial class ScaleObjectsAction : ValueSwapAction
         }
         if (initializeStorage)
         {
-            ngs();
+            ResetStoredValues();
         }
         // Only the first changed object is read, so this action keeps one item's scale and no
         // more.
@@ -29,9 +29,9 @@ internal sealed partial class ScaleObjectsAction : ValueSwapAction
         originalScale = item.Sprite.Scale;
         // The predicate is built once and cached in a static field, so later calls reuse the same
         // delegate.
-        AddedObjects = item.Sprite.Transformations.FindAll(FilterCache.Filter ?? (FilterCache.Filter = new Predicate<Transformation>(FilterCache.Instance.lhs)));
-        // Each matching transformation is handed to ngs, one by one.
-        AddedObjects.ForEach(ngs);
+        AddedObjects = item.Sprite.Transformations.FindAll(FilterCache.Filter ?? (FilterCache.Filter = new Predicate<Transformation>(FilterCache.Instance.IsScale)));
+        // Each matching transformation is handed to BackupTransformation, one by one.
+        AddedObjects.ForEach(BackupTransformation);
         return true;
     }
     private float originalScale;
@@ -59,14 +59,14 @@ internal sealed partial class ScaleObjectsAction : ValueSwapAction
         public static readonly FilterCache Instance = new FilterCache();
     }
 
-    private void ngs()
+    private void ResetStoredValues()
     {
         oldStartValues = new System.Collections.Generic.List<float>();
         oldEndValues = new System.Collections.Generic.List<float>();
         Initialize();
     }
 
-    private void ngs(Transformation t)
+    private void BackupTransformation(Transformation t)
     {
         oldStartValues.Add(t.Value);
         oldEndValues.Add(t.EndValue);
@@ -76,7 +76,7 @@ internal sealed partial class ScaleObjectsAction : ValueSwapAction
 
     private sealed partial class FilterCache
     {
-        internal bool lhs(Transformation t)
+        internal bool IsScale(Transformation t)
         {
             return t.Type == TransformType.Scale;
         }
