@@ -111,7 +111,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
             {
                 fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch current = this.addedObjects2[num];
                 fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch current2 = this.removedObjects2[num];
-                if (hitObject.HeadSprite != current.pci(0) || hitObject.TailSprite != current2.pci(0))
+                if (hitObject.HeadSprite != current.ItemAt(0) || hitObject.TailSprite != current2.ItemAt(0))
                 {
                     return true;
                 }
@@ -148,7 +148,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                 foreach (HitObject2 hitObject2 in this.changedObjects)
                 {
                     fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch current3 = this.addedObjects2[num];
-                    if (hitObject2.HeadSprite != current3.pci(0))
+                    if (hitObject2.HeadSprite != current3.ItemAt(0))
                     {
                         return true;
                     }
@@ -182,7 +182,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                     foreach (HitObject2 hitObject3 in this.changedObjects)
                     {
                         fenvivik.GameModes.Edit.Records.HitObjectRecord.ObjectBatch current4 = this.removedObjects2[num];
-                        if (hitObject3.TailSprite != current4.pci(0))
+                        if (hitObject3.TailSprite != current4.ItemAt(0))
                         {
                             return true;
                         }
@@ -323,7 +323,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
     {
         for (int i = 0; i < samples.Count; i++)
         {
-            if (samples[i] != batch.pci(i))
+            if (samples[i] != batch.ItemAt(i))
             {
                 return true;
             }

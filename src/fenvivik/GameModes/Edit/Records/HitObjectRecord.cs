@@ -83,7 +83,7 @@ namespace fenvivik.GameModes.Edit.Records
                 objects.AddRange(hitObjects);
             }
 
-            internal HitObjectItem pci(int index)
+            internal HitObjectItem ItemAt(int index)
             {
                 return index < objects.Count ? objects[index] : HitObjectItem.None;
             }
