@@ -749,7 +749,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         // centre.
         this.circleVisualizer.Origin = -this.backgroundManager.Velocity + this.mainPulse.Velocity + new Microsoft.Xna.Framework.Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), (float)(fenvivik.GameBase.Window.GetHeight() / 2));
         // 159 relates the visualizer radius to the logo scale.
-        this.circleVisualizer.buu(this.mainPulse.Scale * 159f);
+        this.circleVisualizer.SetRadius(this.mainPulse.Scale * 159f);
         this.circleVisualizer.Amplitude = flag2 ? 1f : 0.7f;
         this.circleVisualizer.Pulse = f;
         this.circleVisualizer.Update();

@@ -196,13 +196,13 @@ internal sealed partial class ChangeKiaiAction : fenvivik.GameModes.Edit.Records
     {
         // True as soon as any point's current kiai differs from its saved flag; kiaiStates must be
         // at least as long as changedObjects.
-        int ctr = 0;
+        int index = 0;
         foreach (TimingPoint point in changedObjects)
         {
-            if (point.IsKiai() != kiaiStates[ctr])
+            if (point.IsKiai() != kiaiStates[index])
                 return true;
 
-            ctr++;
+            index++;
         }
 
         return false;
@@ -213,13 +213,13 @@ internal sealed partial class ChangeKiaiAction : fenvivik.GameModes.Edit.Records
     /// </summary>
     internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
     {
-        int ctr = 0;
+        int index = 0;
         foreach (TimingPoint point in changedObjects)
         {
             bool d = point.IsKiai();
-            point.SetKiai(kiaiStates[ctr]);
-            kiaiStates[ctr] = d;
-            ctr++;
+            point.SetKiai(kiaiStates[index]);
+            kiaiStates[index] = d;
+            index++;
         }
     }
 }
@@ -308,7 +308,7 @@ internal sealed class CircleVisualizer : SpectrumVisualizer
     /// <summary>
     /// Places each bar on the circle of the given radius around Origin, pointing outwards.
     /// </summary>
-    internal void buu(float radius)
+    internal void SetRadius(float radius)
     {
         Spacing = radius;
         for (int i = 0; i < bars.Count; i++)
@@ -587,13 +587,13 @@ internal sealed partial class ChangeNewComboAction : HitObjectAction {
     [System.Runtime.CompilerServices.SpecialName]
     internal override bool HasBackupData()
     {
-        int ctr = 0;
+        int index = 0;
         foreach (HitObject2 point in changedObjects)
         {
-            if (point.NewCombo != newComboStates[ctr])
+            if (point.NewCombo != newComboStates[index])
                 return true;
 
-            ctr++;
+            index++;
         }
 
         return false;
@@ -603,13 +603,13 @@ internal sealed partial class ChangeNewComboAction : HitObjectAction {
     /// </summary>
     internal override void ApplyState(fenvivik.GameModes.Edit.Records.State state)
     {
-        int ctr = 0;
+        int index = 0;
         foreach (HitObject2 point in changedObjects)
         {
             bool d = point.NewCombo;
-            point.NewCombo = newComboStates[ctr];
-            newComboStates[ctr] = d;
-            ctr++;
+            point.NewCombo = newComboStates[index];
+            newComboStates[index] = d;
+            index++;
         }
 
         // Combo numbering depends on every new-combo flag, so it is recomputed after the swap and
@@ -660,12 +660,12 @@ internal sealed partial class MoveHitObjectAction : HitObjectAction {
         // Rotation spinners are skipped and take no slot in positions, so the counter only
         // advances for other objects.
         if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.VariableChanges)) {
-            int ctr = 0;
+            int index = 0;
             foreach (HitObject2 point in changedObjects) {
                 if (!(point is RotationSpinner)) {
-                    if (point.BasePosition != positions[ctr])
+                    if (point.BasePosition != positions[index])
                         return true;
-                    ctr++;
+                    index++;
                 }
             }
         }
@@ -683,19 +683,19 @@ internal sealed partial class MoveHitObjectAction : HitObjectAction {
     {
         if (HasModifier(fenvivik.GameModes.Edit.Records.Modifier.VariableChanges))
         {
-            int ctr = 0;
+            int index = 0;
             foreach (HitObject2 point in changedObjects)
             {
                 if (!(point is RotationSpinner))
                 {
                     Vector2 d = point.BasePosition;
-                     point.SetPosition(positions[ctr], false);
-                    positions[ctr] = d;
-                    ctr++;
+                     point.SetPosition(positions[index], false);
+                    positions[index] = d;
+                    index++;
                 }
             }
 
-            if (ctr > 0)
+            if (index > 0)
                 ActiveManager.ComposeStore.UpdatePositions();
         }
         else
