@@ -85,7 +85,7 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 
 	public override void Update()
 	{
-		if (GameBase.ogp)
+		if (GameBase.IsWindowShown)
 		{
 			if (particleLayer.Items.Count > 0)
 			{

@@ -369,7 +369,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         this.InitializeFlashes();
         this.InitializeOverlays();
         this.InitializeEvents();
-        fenvivik.GameBase.ohx.fzn = 1f;
+        fenvivik.GameBase.NextScreenFlags.fzn = 1f;
     }
 
     /// <summary>
@@ -380,7 +380,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     {
         if (this.exitCallback != null)
         {
-            fenvivik.GameBase.ole -= this.exitCallback;
+            fenvivik.GameBase.Exiting -= this.exitCallback;
         }
 
         KeyboardHandler.RemoveFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
@@ -486,7 +486,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         {
             if (this.introProgress >= 0f)
             {
-                if (fenvivik.GameBase.ogp && fenvivik.GameBase.Time > 1000)
+                if (fenvivik.GameBase.IsWindowShown && fenvivik.GameBase.Time > 1000)
                 {
                     this.introProgress += 5f;
                 }
@@ -640,7 +640,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             this.OnPeriodicRefresh();
         }
 
-        if (fenvivik.GameBase.ogp)
+        if (fenvivik.GameBase.IsWindowShown)
         {
             // Loudness maps onto 0.6 to 1.0 across the combined levels 30000 to 65536, and is
             // pinned at 1 while highlighted.

@@ -275,7 +275,7 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 	}
 
 	/// <summary>
-	/// Clears the static reference held in fenvivik.GameBase.ogc and the editor reference before
+	/// Clears the static reference held in fenvivik.GameBase.EditMenu and the editor reference before
 	/// releasing components, so the disposed control and its editor are not kept alive through that
 	/// static field.
 	/// </summary>
@@ -283,7 +283,7 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 	{
 		// This static is cleared on every dispose, whether or not it currently points at this
 		// control.
-		fenvivik.GameBase.ogc = null;
+		fenvivik.GameBase.EditMenu = null;
 		this.editor = null;
 		// Components are released only on explicit disposal; a finalizer pass skips them because
 		// managed objects may already be gone.

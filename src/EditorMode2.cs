@@ -206,9 +206,9 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	{
 		// The menu control is shared across editor instances, so it is only created on first entry
 		// and reused afterwards.
-		if (GameBase.ogc == null)
+		if (GameBase.EditMenu == null)
 		{
-			GameBase.ogc = new EditMenuControl();
+			GameBase.EditMenu = new EditMenuControl();
 		}
 		// Action records and tools reach the editor through this static, and Dispose clears it
 		// again.
@@ -254,7 +254,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		// Double time is stripped so playback in the editor runs at the chart's own rate.
 		ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)((Mods)ModState.CurrentMods & ~Mods.DoubleTime);
 		Player.ery = null;
-		GameBase.ogc.jab(this);
+		GameBase.EditMenu.jab(this);
 		InitializePanels();
 		try
 		{
@@ -359,8 +359,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModeLayer.__nbe213b7e29608fa653d05393();
 		ToolbarLayerInstance.__nbe213b7e29608fa653d05393();
 		Composer.__nbe213b7e29608fa653d05393();
-		GameBase.ogc.jab(100.0);
-		GameBase.ogc.jac(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
+		GameBase.EditMenu.jab(100.0);
+		GameBase.EditMenu.jac(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
 		base.Initialize();
 		TimingHelper.Seek(100, toggle: false);
 		// A chart with no timing points opens on the Timing stage, since notes cannot be placed
@@ -373,14 +373,14 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			this.LoadBeatmap((lastEditMode == EditStage.None) ? EditStage.Compose : lastEditMode);
 		}
-		GameBase.ogc.jab(EditMode);
+		GameBase.EditMenu.jab(EditMode);
 		// A pending seek request has priority and is consumed here, then a stored index, and
 		// otherwise playback starts at zero.
-		if (GameBase.ojm || GameBase.ojn > 0)
+		if (GameBase.EditorSeekPending || GameBase.EditorSeekTime > 0)
 		{
-			TimingHelper.Seek(GameBase.ojn, honorOffset: false, toggle: false);
-			GameBase.ojn = 0;
-			GameBase.ojm = false;
+			TimingHelper.Seek(GameBase.EditorSeekTime, honorOffset: false, toggle: false);
+			GameBase.EditorSeekTime = 0;
+			GameBase.EditorSeekPending = false;
 		}
 		else if (beatmap.collectionIndex > 0)
 		{
@@ -391,9 +391,9 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			TimingHelper.Seek(0, honorOffset: false, toggle: false);
 		}
 		SeekTo(TimingHelper.CurrentTime);
-		GameBase.ogc.jab(TimingHelper.GetTimeSignature());
+		GameBase.EditMenu.jab(TimingHelper.GetTimeSignature());
 		NotificationHub.Refresh();
-		GameBase.ohx.fzi = false;
+		GameBase.NextScreenFlags.fzi = false;
 	}
 
 	protected override void Dispose(bool c)
@@ -484,8 +484,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModeLayer.cjk();
 		activeEditor.__n87bf33e93fee642e3bbfe620();
 		UpdateToolbars();
-		IsKeyHeld = (GameBase.Window.gcf(InputState.mouseDelta) && GameBase.oju == null);
-		IsOverProgress = (TimelineBounds.Contains(InputState.mousePosition) && GameBase.oju == null);
+		IsKeyHeld = (GameBase.Window.gcf(InputState.mouseDelta) && GameBase.TopDialog == null);
+		IsOverProgress = (TimelineBounds.Contains(InputState.mousePosition) && GameBase.TopDialog == null);
 		IsOverToolbar = progressBounds.Contains(InputState.mousePosition);
 		if (!HasFocus)
 		{
@@ -516,7 +516,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 				activeEditor.Clock.IsInteractive = false;
 			}
 		}
-		if (GameBase.ogp)
+		if (GameBase.IsWindowShown)
 		{
 			bool flag = TimingHelper.IsPlaying();
 			// Slide animations run only when the play state changes, so they are not restarted
@@ -582,7 +582,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			toolbarActive = false;
 		}
-		if (GameBase.ogp)
+		if (GameBase.IsWindowShown)
 		{
 			if (TimingHelper.CurrentTime >= 0)
 			{
@@ -670,7 +670,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			break;
 		}
 		activeEditor.Activate();
-		GameBase.ogc?.jab(stage);
+		GameBase.EditMenu?.jab(stage);
 	}
 
 	/// <summary>
@@ -955,12 +955,12 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	private void HandleUndoAllowChanged(bool allowed)
 	{
-		GameBase.ogc?.SetUndoEnabled(allowed);
+		GameBase.EditMenu?.SetUndoEnabled(allowed);
 	}
 
 	private void HandleRedoAllowChanged(bool allowed)
 	{
-		GameBase.ogc?.SetRedoEnabled(allowed);
+		GameBase.EditMenu?.SetRedoEnabled(allowed);
 	}
 
 	internal void ExitEditor(bool success)

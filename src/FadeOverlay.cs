@@ -110,7 +110,7 @@ internal partial class FadeOverlay : fenvivik.Framework.GameComponent
     // Escape closes the topmost overlay.
     private bool onKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || isClosing || GameBase.oju != this)
+        if (key != Microsoft.Xna.Framework.Input.Keys.Escape || isClosing || GameBase.TopDialog != this)
             return false;
         Close();
         return true;

@@ -329,7 +329,7 @@ internal static partial class Input2
 
     internal static bool IsMouseInBounds()
     {
-        return GameBase.ojc.Contains(GetMouseClientPoint());
+        return GameBase.GameArea.Contains(GetMouseClientPoint());
     }
 
     internal static ButtonState GetLeftButtonState()
@@ -626,9 +626,9 @@ internal static partial class Input2
 
         // Cursor.Show and Cursor.Hide are reference-counted in Windows Forms. Calling them only
         // when the shown state flips keeps the count balanced.
-        if (ShowCursor != GameBase.oin)
+        if (ShowCursor != GameBase.CursorShown)
         {
-            GameBase.oin = ShowCursor;
+            GameBase.CursorShown = ShowCursor;
             if (ShowCursor)
                 Cursor.Show();
             else
@@ -764,7 +764,7 @@ internal static partial class Input2
                     // The scale rises from 0.05 to 0.5 over the same 700 as the fade-out, starting
                     // at the current game time.
                     sprite.Transformations.Add(new Transformation(TransformType.Scale, 0.05f, 0.5f, GameBase.Time, GameBase.Time + 700, EasingType.Out));
-                    GameBase.ogu.Add(sprite);
+                    GameBase.TopSpriteManager.Add(sprite);
                 }
             }
         }

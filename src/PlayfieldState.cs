@@ -130,7 +130,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        OverlayGroup = GameBase.ogu;
+        OverlayGroup = GameBase.TopSpriteManager;
         OverlayGroup.Add(InputState.activeTextInput.Placeholder);
 
         // The message area starts at (10, 60) and is 15 units narrower than the screen.
@@ -144,7 +144,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         userSprites.IsTransparent = true;
 
         // ChatTabs
-        tabGroup = new SelectableGroup(GameBase.ogu, 7, new Vector2(50, 60), 0.98f, false, Color.Crimson, 0, false);
+        tabGroup = new SelectableGroup(GameBase.TopSpriteManager, 7, new Vector2(50, 60), 0.98f, false, Color.Crimson, 0, false);
         // The ids are not in row order. Staff has id 3 but is added after Multiplayer, which has
         // id 4. Code that selects a tab by id uses these numbers, not the position in the row.
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabCalling), 0, false);

@@ -123,7 +123,7 @@ public class EngineTests
             TestGame g = Game();
             bool confirmed = false;
             ConfirmDialog dialog = new ConfirmDialog("title", delegate { confirmed = true; }, null);
-            Assert.Same(dialog, GameBase.oju);
+            Assert.Same(dialog, GameBase.TopDialog);
             ArrowSelectorClick(dialog, 0);
             Assert.True(confirmed);
             Finish(g);

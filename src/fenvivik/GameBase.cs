@@ -47,7 +47,7 @@ namespace fenvivik
         private static readonly List<VoidDelegate> stateChangedHandlers = new List<VoidDelegate>();
         private static readonly List<EventHandler> windowHandlers = new List<EventHandler>();
         internal static event EventHandler SettingChanged;
-        internal static event VoidDelegate ole;
+        internal static event VoidDelegate Exiting;
 
         // Modes: a change is queued and made at the start of the next update on the game thread.
         internal static FenvivikModes Mode = FenvivikModes.Unknown;
@@ -111,25 +111,25 @@ namespace fenvivik
         internal static SpriteManager2 SpriteManager;
         internal static SpriteManager2 OverlaySpriteManager;
         internal static SpriteManager2 SpriteManagerOverlay => OverlaySpriteManager;
-        internal static SpriteManager2 ogu;
+        internal static SpriteManager2 TopSpriteManager;
         internal static BackgroundLayer Background;
-        internal static EditMenuControl ogc;
+        internal static EditMenuControl EditMenu;
         internal static hq oje;
         internal static double ojd;
-        internal static int ojn;
-        internal static bool ojm;
+        internal static int EditorSeekTime;
+        internal static bool EditorSeekPending;
         internal static bool ohp;
-        internal static bool ogp;
-        internal static bool oin;
-        internal static Rectangle ojc => new Rectangle(0, ViewportOffsetY, Window.Width, Window.Height);
+        internal static bool IsWindowShown;
+        internal static bool CursorShown;
+        internal static Rectangle GameArea => new Rectangle(0, ViewportOffsetY, Window.Width, Window.Height);
         internal static PrimitiveBatch PrimitiveBatch = new PrimitiveBatch();
         internal static LineManager LineManager = new LineManager();
         internal static ModeButtonsOverlay ModeButtons;
         internal static BeatmapImportNew BeatmapImporter;
         internal static ProgressBarComponent ProgressBar;
         internal static OnlineLobbyOverlay DownloadOverlay;
-        internal static readonly ScreenFlags ohx = new ScreenFlags();
-        internal static FadeOverlay oju => FadeOverlay.Open.Count > 0 ? FadeOverlay.Open[FadeOverlay.Open.Count - 1] : null;
+        internal static readonly ScreenFlags NextScreenFlags = new ScreenFlags();
+        internal static FadeOverlay TopDialog => FadeOverlay.Open.Count > 0 ? FadeOverlay.Open[FadeOverlay.Open.Count - 1] : null;
         internal readonly HeldValues ohg = new HeldValues();
         internal readonly HeldValues ohh = new HeldValues();
         internal static readonly RankingDisplay OnlineRanking = new RankingDisplay();
@@ -189,7 +189,7 @@ namespace fenvivik
 
             SpriteManager = new SpriteManager2(true);
             OverlaySpriteManager = new SpriteManager2(true);
-            ogu = new SpriteManager2(true);
+            TopSpriteManager = new SpriteManager2(true);
             Background = new BackgroundLayer();
             Components.Add(ModeButtons = new ModeButtonsOverlay());
             Components.Add(ProgressBar = new ProgressBarComponent(this));
@@ -215,7 +215,7 @@ namespace fenvivik
             }
 
             Mode = FenvivikModes.Exit;
-            ole?.Invoke();
+            Exiting?.Invoke();
             BeatmapManager.SaveBeatmapDatabase(false, false);
             InactiveMode?.Dispose();
             InactiveMode = null;
@@ -235,7 +235,7 @@ namespace fenvivik
             Time = (int)now;
             IdleTime += (int)ElapsedMilliseconds;
             // The frame's visual-only steps (level-driven visualizers, the editor's readouts) run while the window shows it.
-            ogp = !IsMinimized;
+            IsWindowShown = !IsMinimized;
 
             // The loop's runner times its stages; the frame readouts show them.
             FrameProfiler timings = ErrorLog.Current()?.Timings();
@@ -310,7 +310,7 @@ namespace fenvivik
             FadeOverlay.DrawAll();
             NotificationHub.Draw();
             OverlaySpriteManager.Draw();
-            ogu.Draw();
+            TopSpriteManager.Draw();
             PlayfieldState.DrawScrollers();
             // The trail follows the cursor on every screen, or only in play as the setting picks.
             if (ConfigBindings.CursorTrailStyle.Value == fenvivik.GameModes.Options.CursorTrail.Lazer || ConfigBindings.CursorTrailStyle.Value == fenvivik.GameModes.Options.CursorTrail.Gameplay && Mode == FenvivikModes.Play)
