@@ -339,7 +339,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         InputState.SetReplaying(false);
         KeyboardHandler.AddFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
         JoystickInputHandler.AddCallback(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
-        fenvivik.GameBase.olm(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
+        fenvivik.GameBase.AddGameStateChangedHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
 
         // The background manager clamps its drawing to bounds because Update moves it each frame
         // by a velocity taken from the mouse position.
@@ -385,8 +385,8 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
         KeyboardHandler.RemoveFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
         JoystickInputHandler.RemoveCallback(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
-        fenvivik.GameBase.oli(new System.EventHandler(this.OnWindowEvent));
-        fenvivik.GameBase.oln(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
+        fenvivik.GameBase.RemoveWindowHandler(new System.EventHandler(this.OnWindowEvent));
+        fenvivik.GameBase.RemoveStateChangedHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
         BanchoSession.gqk(new fenvivik_common.Helpers.VoidDelegate(this.OnSessionChanged));
 
         if (this.backgroundManager != null)

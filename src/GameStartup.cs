@@ -15,8 +15,8 @@ internal sealed partial class GameStartup : ContainerComponent
 {
     public GameStartup(fenvivik.Framework.Game game) : base(game)
     {
-        // Registers liz with GameBase before the rest of the startup values are set.
-        GameBase.olh(liz);
+        // Registers EndFirstRun with GameBase before the rest of the startup values are set.
+        GameBase.AddStateChangedHandler(EndFirstRun);
         GameBase.ojd = 0.0;
         GameBase.oje = hq.Editor;
         // The progress label is drawn each frame until Dispose clears it.
@@ -87,9 +87,9 @@ internal sealed partial class GameStartup : ContainerComponent
     /// <summary>
     /// The first screen to become active after startup ends the first run.
     /// </summary>
-    private void liz()
+    private void EndFirstRun()
     {
-        GameBase.oln(liz);
+        GameBase.RemoveStateChangedHandler(EndFirstRun);
         firstRun = false;
         Initialized = true;
     }

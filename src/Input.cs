@@ -472,9 +472,9 @@ internal static partial class Input2
         lock (MouseSyncLock)
         {
             SetRawMousePosition(state);
-            // Scaled position = (raw + (0, rmq)) / qoj. For raw (100, 50), rmq 10 and qoj 2, this
+            // Scaled position = (raw + (0, GetViewportOffsetY)) / qoj. For raw (100, 50), GetViewportOffsetY 10 and qoj 2, this
             // gives (50, 30).
-            SetScaledMousePosition((GetRawMousePosition() + new Vector2(0f, GameBase.rmq())) / GameBase.Window.GetRatio());
+            SetScaledMousePosition((GetRawMousePosition() + new Vector2(0f, GameBase.GetViewportOffsetY())) / GameBase.Window.GetRatio());
 
             // Math.Round uses banker's rounding by default, so 2.5 becomes 2 and 3.5 becomes 4.
             SetMouseClientPoint(new Point((int)Math.Round(state.X), (int)Math.Round(state.Y)));
@@ -516,7 +516,7 @@ internal static partial class Input2
                 return;
             }
 
-            Point gameWindowLocation = GameBase.ols();
+            Point gameWindowLocation = GameBase.GetGameAreaLocation();
             // The game-area offset is added before converting to screen coordinates.
             // GetClientMousePosition undoes this.
             Cursor.Position = GameBase.Form.PointToScreen(new System.Drawing.Point(act.TargetPoint.X + gameWindowLocation.X, act.TargetPoint.Y + gameWindowLocation.Y));
@@ -529,7 +529,7 @@ internal static partial class Input2
     internal static Point GetClientMousePosition()
     {
         System.Drawing.Point client = GameBase.Form.PointToClient(Cursor.Position);
-        Point gWL = GameBase.ols();
+        Point gWL = GameBase.GetGameAreaLocation();
 
         // The result is relative to the game area, not the window client area, so it can be
         // negative or past the area's size.
@@ -618,7 +618,7 @@ internal static partial class Input2
             // under 5000.
             CursorAllowed &= !GameBase.IsActive || GameBase.Mode != FenvivikModes.Menu || GameBase.IdleTime < 5000;
             CursorAllowed &= GameBase.Mode != FenvivikModes.Exit;
-            ForceCursor = PlayfieldState.qix() == ControlMode.Chat || GameBase.Mode == FenvivikModes.Edit || GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying() && InputState.lbq || GameBase.QueuedMode == FenvivikModes.Exit || GameBase.rna();
+            ForceCursor = PlayfieldState.qix() == ControlMode.Chat || GameBase.Mode == FenvivikModes.Edit || GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying() && InputState.lbq || GameBase.QueuedMode == FenvivikModes.Exit || GameBase.IsWindowUnfocused();
             // Outside forced cases, the system cursor shows only when the cursor lies outside the
             // game area by both the stored client point and a live query.
             ShowCursor = ForceCursor || !IsMouseInBounds() && !IsPointInsideBounds(GetClientMousePosition(), 0);

@@ -439,13 +439,13 @@ namespace fenvivik
 
         internal static void AddUpdateHandler(VoidDelegate handler) => updateHandlers.Add(handler);
 
-        internal static void olh(VoidDelegate handler) => stateChangedHandlers.Add(handler);
+        internal static void AddStateChangedHandler(VoidDelegate handler) => stateChangedHandlers.Add(handler);
 
-        internal static void olm(VoidDelegate handler) => stateChangedHandlers.Add(handler);
+        internal static void AddGameStateChangedHandler(VoidDelegate handler) => stateChangedHandlers.Add(handler);
 
-        internal static void oln(VoidDelegate handler) => stateChangedHandlers.Remove(handler);
+        internal static void RemoveStateChangedHandler(VoidDelegate handler) => stateChangedHandlers.Remove(handler);
 
-        internal static void oli(EventHandler handler) => windowHandlers.Remove(handler);
+        internal static void RemoveWindowHandler(EventHandler handler) => windowHandlers.Remove(handler);
 
         internal static void OnSkinChanged()
         {
@@ -462,15 +462,15 @@ namespace fenvivik
         /// <summary>
         /// Where the game area starts inside the window's client area.
         /// </summary>
-        internal static Point ols()
+        internal static Point GetGameAreaLocation()
         {
             System.Drawing.Point location = Form.PointToClient(GlControl.PointToScreen(System.Drawing.Point.Empty));
             return new Point(location.X, location.Y);
         }
 
-        internal static float rmq() => ViewportOffsetY;
+        internal static float GetViewportOffsetY() => ViewportOffsetY;
 
-        internal static bool rna() => Form != null && !Form.ContainsFocus;
+        internal static bool IsWindowUnfocused() => Form != null && !Form.ContainsFocus;
 
         internal static void SetInputBlocked(bool blocked) => HasPendingDialog = blocked;
 
