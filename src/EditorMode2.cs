@@ -231,8 +231,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	public override void Initialize()
 	{
-		GameBase.Instance.ohg.kjm(this, 20);
-		GameBase.Instance.ohh.kjm(this, 20);
+		GameBase.Instance.ohg.Set(this, 20);
+		GameBase.Instance.ohh.Set(this, 20);
 		ReplayRecorder.Reset(HUD: false);
 		Beatmap beatmap = BeatmapManager.GetCurrent();
 		// With no current beatmap there is nothing to edit, so the editor exits before any layer
@@ -398,8 +398,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	protected override void Dispose(bool c)
 	{
-		GameBase.Instance.ohg.kjm(this, 0);
-		GameBase.Instance.ohh.kjm(this, 0);
+		GameBase.Instance.ohg.Set(this, 0);
+		GameBase.Instance.ohh.Set(this, 0);
 		TimingHelper.ifc();
 		Beatmap currentBeatmap = Tracker != null ? Tracker.Beatmap : null;
 		// Sibling beatmaps are marked unparsed before reloading from file and reset afterwards, so
@@ -445,7 +445,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			Tracker.Dispose();
 		}
-		GameBase.Window.gbx(1f);
+		GameBase.Window.SetFieldScale(1f);
 		Input2.SetDefaultCursor();
 		if (ToolbarLayerInstance != null)
 		{
@@ -484,7 +484,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModeLayer.cjk();
 		activeEditor.__n87bf33e93fee642e3bbfe620();
 		UpdateToolbars();
-		IsKeyHeld = (GameBase.Window.gcf(InputState.mouseDelta) && GameBase.TopDialog == null);
+		IsKeyHeld = (GameBase.Window.IsOverPlayfield(InputState.mouseDelta) && GameBase.TopDialog == null);
 		IsOverProgress = (TimelineBounds.Contains(InputState.mousePosition) && GameBase.TopDialog == null);
 		IsOverToolbar = progressBounds.Contains(InputState.mousePosition);
 		if (!HasFocus)

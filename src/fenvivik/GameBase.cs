@@ -518,7 +518,7 @@ namespace fenvivik
         {
             private readonly Dictionary<object, int> held = new Dictionary<object, int>();
 
-            internal void kjm(object holder, int value)
+            internal void Set(object holder, int value)
             {
                 if (value == 0)
                     held.Remove(holder);
@@ -620,20 +620,20 @@ namespace fenvivik
             internal float GetXOffset() => (GetWidth() - 640) / 2f;
             internal float FieldScale = 1f;
 
-            internal void gbx(float scale) => FieldScale = scale;
+            internal void SetFieldScale(float scale) => FieldScale = scale;
 
             /// <summary>
             /// Whether a point of the 512x384 playfield lies on it.
             /// </summary>
-            internal bool gci(Vector2 position) => position.X >= 0f && position.X <= 512f && position.Y >= 0f && position.Y <= 384f;
+            internal bool IsOnPlayfield(Vector2 position) => position.X >= 0f && position.X <= 512f && position.Y >= 0f && position.Y <= 384f;
 
             /// <summary>
             /// Whether a window position lies over the playfield, as scaled by FieldScale about its centre.
             /// </summary>
-            internal bool gcf(Vector2 position)
+            internal bool IsOverPlayfield(Vector2 position)
             {
                 Vector2 field = position * (1f / GetRatio()) - new Vector2(GetXOffset() + 64f, 56f);
-                return gci((field - new Vector2(256f, 192f)) * (1f / FieldScale) + new Vector2(256f, 192f));
+                return IsOnPlayfield((field - new Vector2(256f, 192f)) * (1f / FieldScale) + new Vector2(256f, 192f));
             }
 
             internal pTexture GetBackground() => Background?.Background;

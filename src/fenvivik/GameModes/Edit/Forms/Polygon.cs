@@ -61,7 +61,7 @@ namespace fenvivik.GameModes.Edit.Forms
                 var current =
                     FactorialTable.cud(distance, vertices, point, angle, i);
 
-                if (GameBase.Window.gci(current)) continue;
+                if (GameBase.Window.IsOnPlayfield(current)) continue;
 
                 var required =
                     Vector2.Distance(ClampToPlayfield(current, point), point);
@@ -105,7 +105,7 @@ namespace fenvivik.GameModes.Edit.Forms
                 var current = 
                     FactorialTable.cud(required, vertices, point, angle, i);
 
-                if (!GameBase.Window.gci(current))
+                if (!GameBase.Window.IsOnPlayfield(current))
                     return false;
             }
 
