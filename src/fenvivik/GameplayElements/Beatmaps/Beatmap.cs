@@ -212,7 +212,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
         internal bool LoadFromFile()
         {
-            List<TimingPoint> cpa = new List<TimingPoint>();
+            List<TimingPoint> parsedTimingPoints = new List<TimingPoint>();
             bool reloadStatus = TimingHelper.GetActiveBeatmap() == this;
 
             if (reloadStatus)
@@ -263,7 +263,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                     hasStream = false;
                     beatmapId = -1;
                     beatmapSetId = 0;
-                    timingPoints = cpa;
+                    timingPoints = parsedTimingPoints;
                     return false;
                 }
 
@@ -344,7 +344,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                                 case BeatmapSection.TimingPoints:
                                     TimingPoint tp;
                                     if ((tp = HitObjectManager.ParseTimingPoint(str, editorTimeOffset, defaultVolume, sampleSet)) != null)
-                                        cpa.Add(tp);
+                                        parsedTimingPoints.Add(tp);
                                     break;
                                 case BeatmapSection.General:
                                     if (var == null)
@@ -597,7 +597,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                     SetStoryboardEnabled(FileExists2(audioPath));
 
                     lastObjectTime = lastEndTime;
-                    timingPoints = cpa;
+                    timingPoints = parsedTimingPoints;
                     ResetFenvivikStarCache();
 
                     isParsed = true;
@@ -1565,9 +1565,9 @@ namespace fenvivik.GameplayElements.Beatmaps
             cb.Mode = GetEffectivePlayMode();
             lastScoresMode = cb.Mode;
 
-            string ohc = string.Empty;
+            string checksum = string.Empty;
             if (GetMapPackage() != null)
-                ohc = (BitConverter.ToString(GetMapPackage().hash_body) + BitConverter.ToString(GetMapPackage().hash_meta)).Replace(@"-", string.Empty);
+                checksum = (BitConverter.ToString(GetMapPackage().hash_body) + BitConverter.ToString(GetMapPackage().hash_meta)).Replace(@"-", string.Empty);
 
             int timeout = 400;
 
@@ -1587,7 +1587,7 @@ namespace fenvivik.GameplayElements.Beatmaps
                                 "&file=" + GeneralHelper.UrlEncodeParam(Path.GetFileName(fileName)) +
                                 "&mode=" + (int)cb.Mode + "&b=" + beatmapId +
                                 "&m=" + (int)(Mods)ModState.CurrentMods +
-                                "&checksum=" + ohc
+                                "&checksum=" + checksum
                                 + "&supporter=" + (GameBase.IsSupporter ? "1" : "0") +
                                 "&display_info=1" + "&username=" + (string)ConfigBindings.LastBeatmapHash + "&password=" + (string)ConfigBindings.ProxyHost;
 

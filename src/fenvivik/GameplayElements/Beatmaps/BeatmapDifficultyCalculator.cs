@@ -169,13 +169,13 @@ namespace fenvivik.GameplayElements.Beatmaps
             PreprocessHitObjects();
         }
 
-        internal double GetDifficulty(Mods Mods, Dictionary<string, string> CategoryDifficulty, HitObjectManager drr)
+        internal double GetDifficulty(Mods Mods, Dictionary<string, string> CategoryDifficulty, HitObjectManager hitObjectManager)
         {
             try
             {
-                if (drr != null)
+                if (hitObjectManager != null)
                 {
-                    LoadMod(drr);
+                    LoadMod(hitObjectManager);
                     if (CalculatedHitObjects == null) return -1;
                 }
                 else

@@ -62,11 +62,11 @@ namespace fenvivik.GameplayElements.Beatmaps
             return false;
         }
 
-        List<DifficultyTracker> dho;
+        List<DifficultyTracker> trackers;
 
         protected override double ComputeDifficulty(Dictionary<string, string> CategoryDifficulty)
         {
-            dho = new List<DifficultyTracker>(CalculatedHitObjects.Count);
+            trackers = new List<DifficultyTracker>(CalculatedHitObjects.Count);
 
             foreach (var h in CalculatedHitObjects)
             {
@@ -75,11 +75,11 @@ namespace fenvivik.GameplayElements.Beatmaps
                 if (h is SliderHitObject)
                     ((SliderHitObject)h).NodeObjects.ForEach(AddObject);
                 else if (h is LaneMarker)
-                    dho.Add(new DifficultyTracker((LaneMarker)h));
+                    trackers.Add(new DifficultyTracker((LaneMarker)h));
             }
             // Slider nodes are added out of time order, and strain needs chronological order. Sort
             // is not stable, so notes with equal start times may end up in any order.
-            dho.Sort((left, right) => left.Owner.StartTime.CompareTo(right.Owner.StartTime));
+            trackers.Sort((left, right) => left.Owner.StartTime.CompareTo(right.Owner.StartTime));
 
             // A chart with no notes rates 0 stars.
             if (!CalculateStrainValues())
@@ -103,7 +103,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
         protected bool CalculateStrainValues()
         {
-            using (List<DifficultyTracker>.Enumerator ho = dho.GetEnumerator())
+            using (List<DifficultyTracker>.Enumerator ho = trackers.GetEnumerator())
             {
                 // Each tracker's strain builds on the tracker before it. The first tracker has no
                 // predecessor, so it is left as it is.
@@ -132,7 +132,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
             DifficultyTracker previousHitObject = null;
 
-            foreach (DifficultyTracker hitObject in dho)
+            foreach (DifficultyTracker hitObject in trackers)
             {
                 // Intervals with no notes still record the last note's strain, decayed up to the
                 // end of the interval.
@@ -176,7 +176,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
         void AddObject(LaneMarker t)
         {
-            dho.Add(new DifficultyTracker(t));
+            trackers.Add(new DifficultyTracker(t));
         }
 
     }
