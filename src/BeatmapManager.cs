@@ -70,10 +70,10 @@ internal static class BeatmapManager
     internal static void Unsubscribe(BeatmapListChangedHandler handler) => listChanged -= handler;
 
     /// <summary>Called when loading completes.</summary>
-    internal static void quv(VoidDelegate callback) => loadComplete = callback;
+    internal static void SetLoadCompleteHandler(VoidDelegate callback) => loadComplete = callback;
 
     /// <summary>Re-reads the given beatmaps' metadata after they were changed on disk.</summary>
-    internal static void fqv(List<Beatmap> beatmaps)
+    internal static void RefreshChangedBeatmaps(List<Beatmap> beatmaps)
     {
         foreach (Beatmap b in beatmaps)
             AssignBeatmapCache(b);

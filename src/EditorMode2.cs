@@ -250,7 +250,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ChangeHistory = new ChangeManager(this);
 		ChangeHistory.OnUndoAllowChanged += HandleUndoAllowChanged;
 		ChangeHistory.OnRedoAllowChanged += HandleRedoAllowChanged;
-		ModState.nrf();
+		ModState.KeepOnlySpeedMods();
 		// Double time is stripped so playback in the editor runs at the chart's own rate.
 		ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)((Mods)ModState.CurrentMods & ~Mods.DoubleTime);
 		Player.ery = null;
@@ -416,7 +416,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			{
 				item2.submissionStatus = SubmissionStatus.None;
 			}
-			BeatmapManager.fqv(list);
+			BeatmapManager.RefreshChangedBeatmaps(list);
 		}
 		if (activeEditor != null)
 		{

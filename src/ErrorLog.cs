@@ -6,7 +6,7 @@ internal static class ErrorLog
     private static ThreadRunner updateRunner;
     private static readonly List<ThreadRunner> runners = new List<ThreadRunner>();
 
-    internal static List<ThreadRunner> gfq() => runners;
+    internal static List<ThreadRunner> GetRunners() => runners;
 
     /// <summary>
     /// Makes the runner the main one and runs it on the calling thread until its action returns.

@@ -21,7 +21,7 @@ internal sealed partial class GameStartup : ContainerComponent
         GameBase.oje = hq.Editor;
         // The progress label is drawn each frame until Dispose clears it.
         progressLabel = new ProgressLabel(LocalisationManager.GetString((FenvivikString)604));
-        BeatmapManager.quv(progressLabel.Draw);
+        BeatmapManager.SetLoadCompleteHandler(progressLabel.Draw);
     }
     protected override void Dispose(bool disposing)
     {

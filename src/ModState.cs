@@ -34,7 +34,7 @@ internal static class ModState
     /// <summary>
     /// Keeps only the speed mods (the rest have no meaning outside play) and tells the listeners.
     /// </summary>
-    internal static void nrf()
+    internal static void KeepOnlySpeedMods()
     {
         CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)((Mods)CurrentMods & (Mods.DoubleTime | Mods.HalfTime | Mods.Nightcore));
         modChanged?.Invoke(null, (Mods)CurrentMods);

@@ -28,7 +28,7 @@ internal sealed class ThreadRunner
         name = threadName;
         action = threadAction;
         profiler = new FrameProfiler(this);
-        ErrorLog.gfq().Add(this);
+        ErrorLog.GetRunners().Add(this);
     }
 
     internal System.Threading.Thread Thread => thread;
