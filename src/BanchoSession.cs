@@ -506,13 +506,13 @@ internal static partial class BanchoSession
     /// <summary>
     /// Leaving gameplay puts the user back to idle.
     /// </summary>
-    internal static void gqs() => UpdateStatus(bStatus.Idle, false);
+    internal static void SetIdleStatus() => UpdateStatus(bStatus.Idle, false);
 
     internal static void AddStatusHandler(EventHandler handler) => statusHandler += handler;
 
     internal static void RemoveStatusHandler(EventHandler handler) => statusHandler -= handler;
 
-    internal static void gqk(VoidDelegate handler)
+    internal static void AddConnectionHandler(VoidDelegate handler)
     {
         onConnected += handler;
         onDisconnected += handler;

@@ -778,7 +778,7 @@ internal static partial class Input2
         if (IsCursorLocked)
         {
             SpriteManager2.SharedSprite = null;
-            BanchoSession.gqs();
+            BanchoSession.SetIdleStatus();
         }
         SpriteManager2.qvy(false);
         InputState.ldm(GameState.Leaving);

@@ -640,7 +640,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         OverlayGroup.Add(chatInput.Children);
         KeyboardHandler.AddFilter(onKey);
         BanchoSession.PacketReceived += onPacket;
-        BanchoSession.gqk(onConnectionChanged);
+        BanchoSession.AddConnectionHandler(onConnectionChanged);
     }
 
     /// <summary>
