@@ -7,13 +7,13 @@ internal sealed partial class RulesetLoader : System.IDisposable
 	private System.Collections.Generic.Dictionary<fenvivik.GameModes.Edit.AiMod.AiModRulesetAttribute, (PluginLoadContext, System.Reflection.Assembly)> loadContexts = new System.Collections.Generic.Dictionary<fenvivik.GameModes.Edit.AiMod.AiModRulesetAttribute, (PluginLoadContext, System.Reflection.Assembly)>();
 	public RulesetLoader()
 	{
-		enb();
+		LoadRulesets();
 	}
 
 	public void Dispose()
 	{
-		// Dispose delegates all teardown to enc; the constructor filled state through enb.
-		enc();
+		// Dispose delegates all teardown to UnloadRulesets; the constructor filled state through LoadRulesets.
+		UnloadRulesets();
 	}
 }
 internal sealed partial class RulesetLoader
@@ -27,7 +27,7 @@ internal sealed partial class RulesetLoader
 	/// Loads every assembly of the plug-in folder that carries an AiModRulesetAttribute and
 	/// creates each concrete ruleset it holds.
 	/// </summary>
-	private void enb()
+	private void LoadRulesets()
 	{
 		if (!System.IO.Directory.Exists(PluginFolder))
 			return;
@@ -58,7 +58,7 @@ internal sealed partial class RulesetLoader
 		}
 	}
 
-	private void enc()
+	private void UnloadRulesets()
 	{
 		foreach ((PluginLoadContext context, System.Reflection.Assembly assembly) in loadContexts.Values)
 			context.Dispose();
