@@ -156,7 +156,7 @@ internal sealed partial class VideoSprite : Sprite
     {
         Video = new VideoTexture(filename, source, fieldType);
 
-        // The game clock ogz is added to the delay only for StandardSnapTopLeft. Other field types
+        // The game clock GameBase.Time is added to the delay only for StandardSnapTopLeft. Other field types
         // use the delay alone.
         nxf((fieldType == Origin2.StandardSnapTopLeft ? GameBase.Time : 0) + delay);
 

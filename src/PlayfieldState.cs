@@ -442,7 +442,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         if (IsDialogOpen())
         {
-            // Tabs are rebuilt only when more than 400 units of GameBase.ogz have passed since
+            // Tabs are rebuilt only when more than 400 units of GameBase.Time have passed since
             // lastTabRefreshTime. This keeps the rebuild from running every frame.
             if (GameBase.Time - lastTabRefreshTime > 400)
             {
