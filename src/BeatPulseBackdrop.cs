@@ -339,7 +339,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         InputState.SetReplaying(false);
         KeyboardHandler.AddFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
         JoystickInputHandler.AddCallback(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
-        fenvivik.GameBase.olm(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
+        fenvivik.GameBase.AddGameStateChangedHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
 
         // The background manager clamps its drawing to bounds because Update moves it each frame
         // by a velocity taken from the mouse position.
@@ -369,7 +369,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         this.InitializeFlashes();
         this.InitializeOverlays();
         this.InitializeEvents();
-        fenvivik.GameBase.ohx.fzn = 1f;
+        fenvivik.GameBase.NextScreenFlags.fzn = 1f;
     }
 
     /// <summary>
@@ -380,14 +380,14 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
     {
         if (this.exitCallback != null)
         {
-            fenvivik.GameBase.ole -= this.exitCallback;
+            fenvivik.GameBase.Exiting -= this.exitCallback;
         }
 
         KeyboardHandler.RemoveFilter(new KeyboardHandler.KeyPressFilter(this.OnKeyPressed));
         JoystickInputHandler.RemoveCallback(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
-        fenvivik.GameBase.oli(new System.EventHandler(this.OnWindowEvent));
-        fenvivik.GameBase.oln(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
-        BanchoSession.gqk(new fenvivik_common.Helpers.VoidDelegate(this.OnSessionChanged));
+        fenvivik.GameBase.RemoveWindowHandler(new System.EventHandler(this.OnWindowEvent));
+        fenvivik.GameBase.RemoveStateChangedHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
+        BanchoSession.AddConnectionHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnSessionChanged));
 
         if (this.backgroundManager != null)
         {
@@ -486,7 +486,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         {
             if (this.introProgress >= 0f)
             {
-                if (fenvivik.GameBase.ogp && fenvivik.GameBase.Time > 1000)
+                if (fenvivik.GameBase.IsWindowShown && fenvivik.GameBase.Time > 1000)
                 {
                     this.introProgress += 5f;
                 }
@@ -640,7 +640,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             this.OnPeriodicRefresh();
         }
 
-        if (fenvivik.GameBase.ogp)
+        if (fenvivik.GameBase.IsWindowShown)
         {
             // Loudness maps onto 0.6 to 1.0 across the combined levels 30000 to 65536, and is
             // pinned at 1 while highlighted.

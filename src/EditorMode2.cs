@@ -206,9 +206,9 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	{
 		// The menu control is shared across editor instances, so it is only created on first entry
 		// and reused afterwards.
-		if (GameBase.ogc == null)
+		if (GameBase.EditMenu == null)
 		{
-			GameBase.ogc = new EditMenuControl();
+			GameBase.EditMenu = new EditMenuControl();
 		}
 		// Action records and tools reach the editor through this static, and Dispose clears it
 		// again.
@@ -231,8 +231,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	public override void Initialize()
 	{
-		GameBase.Instance.ohg.kjm(this, 20);
-		GameBase.Instance.ohh.kjm(this, 20);
+		GameBase.Instance.ohg.Set(this, 20);
+		GameBase.Instance.ohh.Set(this, 20);
 		ReplayRecorder.Reset(HUD: false);
 		Beatmap beatmap = BeatmapManager.GetCurrent();
 		// With no current beatmap there is nothing to edit, so the editor exits before any layer
@@ -250,11 +250,11 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ChangeHistory = new ChangeManager(this);
 		ChangeHistory.OnUndoAllowChanged += HandleUndoAllowChanged;
 		ChangeHistory.OnRedoAllowChanged += HandleRedoAllowChanged;
-		ModState.nrf();
+		ModState.KeepOnlySpeedMods();
 		// Double time is stripped so playback in the editor runs at the chart's own rate.
 		ModState.CurrentMods = (fenvivik.Helpers.Obfuscated<Mods>)((Mods)ModState.CurrentMods & ~Mods.DoubleTime);
 		Player.CurrentHitObjectManager = null;
-		GameBase.ogc.SetEditor(this);
+		GameBase.EditMenu.SetEditor(this);
 		InitializePanels();
 		try
 		{
@@ -359,8 +359,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModeLayer.__nbe213b7e29608fa653d05393();
 		ToolbarLayerInstance.__nbe213b7e29608fa653d05393();
 		Composer.__nbe213b7e29608fa653d05393();
-		GameBase.ogc.SetPlaybackRate(100.0);
-		GameBase.ogc.SetGridSnap(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
+		GameBase.EditMenu.SetPlaybackRate(100.0);
+		GameBase.EditMenu.SetGridSnap(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
 		base.Initialize();
 		TimingHelper.Seek(100, toggle: false);
 		// A chart with no timing points opens on the Timing stage, since notes cannot be placed
@@ -373,14 +373,14 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			this.LoadBeatmap((lastEditMode == EditStage.None) ? EditStage.Compose : lastEditMode);
 		}
-		GameBase.ogc.SetStage(EditMode);
+		GameBase.EditMenu.SetStage(EditMode);
 		// A pending seek request has priority and is consumed here, then a stored index, and
 		// otherwise playback starts at zero.
-		if (GameBase.ojm || GameBase.ojn > 0)
+		if (GameBase.EditorSeekPending || GameBase.EditorSeekTime > 0)
 		{
-			TimingHelper.Seek(GameBase.ojn, honorOffset: false, toggle: false);
-			GameBase.ojn = 0;
-			GameBase.ojm = false;
+			TimingHelper.Seek(GameBase.EditorSeekTime, honorOffset: false, toggle: false);
+			GameBase.EditorSeekTime = 0;
+			GameBase.EditorSeekPending = false;
 		}
 		else if (beatmap.collectionIndex > 0)
 		{
@@ -391,15 +391,15 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			TimingHelper.Seek(0, honorOffset: false, toggle: false);
 		}
 		SeekTo(TimingHelper.CurrentTime);
-		GameBase.ogc.SetTimeSignature(TimingHelper.GetTimeSignature());
+		GameBase.EditMenu.SetTimeSignature(TimingHelper.GetTimeSignature());
 		NotificationHub.Refresh();
-		GameBase.ohx.fzi = false;
+		GameBase.NextScreenFlags.fzi = false;
 	}
 
 	protected override void Dispose(bool c)
 	{
-		GameBase.Instance.ohg.kjm(this, 0);
-		GameBase.Instance.ohh.kjm(this, 0);
+		GameBase.Instance.ohg.Set(this, 0);
+		GameBase.Instance.ohh.Set(this, 0);
 		TimingHelper.ifc();
 		Beatmap currentBeatmap = Tracker != null ? Tracker.Beatmap : null;
 		// Sibling beatmaps are marked unparsed before reloading from file and reset afterwards, so
@@ -416,7 +416,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			{
 				item2.submissionStatus = SubmissionStatus.None;
 			}
-			BeatmapManager.fqv(list);
+			BeatmapManager.RefreshChangedBeatmaps(list);
 		}
 		if (activeEditor != null)
 		{
@@ -445,7 +445,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			Tracker.Dispose();
 		}
-		GameBase.Window.gbx(1f);
+		GameBase.Window.SetFieldScale(1f);
 		Input2.SetDefaultCursor();
 		if (ToolbarLayerInstance != null)
 		{
@@ -484,8 +484,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ModeLayer.RemoveHiddenFromSelection();
 		activeEditor.__n87bf33e93fee642e3bbfe620();
 		UpdateToolbars();
-		IsKeyHeld = (GameBase.Window.gcf(InputState.mouseDelta) && GameBase.oju == null);
-		IsOverProgress = (TimelineBounds.Contains(InputState.mousePosition) && GameBase.oju == null);
+		IsKeyHeld = (GameBase.Window.IsOverPlayfield(InputState.mouseDelta) && GameBase.TopDialog == null);
+		IsOverProgress = (TimelineBounds.Contains(InputState.mousePosition) && GameBase.TopDialog == null);
 		IsOverToolbar = progressBounds.Contains(InputState.mousePosition);
 		if (!HasFocus)
 		{
@@ -516,7 +516,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 				activeEditor.Clock.IsInteractive = false;
 			}
 		}
-		if (GameBase.ogp)
+		if (GameBase.IsWindowShown)
 		{
 			bool flag = TimingHelper.IsPlaying();
 			// Slide animations run only when the play state changes, so they are not restarted
@@ -582,7 +582,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		{
 			toolbarActive = false;
 		}
-		if (GameBase.ogp)
+		if (GameBase.IsWindowShown)
 		{
 			if (TimingHelper.CurrentTime >= 0)
 			{
@@ -670,7 +670,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			break;
 		}
 		activeEditor.Activate();
-		GameBase.ogc?.SetStage(stage);
+		GameBase.EditMenu?.SetStage(stage);
 	}
 
 	/// <summary>
@@ -955,12 +955,12 @@ internal sealed partial class EditorMode2 : ContainerComponent
 
 	private void HandleUndoAllowChanged(bool allowed)
 	{
-		GameBase.ogc?.SetUndoEnabled(allowed);
+		GameBase.EditMenu?.SetUndoEnabled(allowed);
 	}
 
 	private void HandleRedoAllowChanged(bool allowed)
 	{
-		GameBase.ogc?.SetRedoEnabled(allowed);
+		GameBase.EditMenu?.SetRedoEnabled(allowed);
 	}
 
 	internal void ExitEditor(bool success)

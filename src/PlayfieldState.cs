@@ -130,7 +130,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        OverlayGroup = GameBase.ogu;
+        OverlayGroup = GameBase.TopSpriteManager;
         OverlayGroup.Add(InputState.activeTextInput.Placeholder);
 
         // The message area starts at (10, 60) and is 15 units narrower than the screen.
@@ -144,7 +144,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         userSprites.IsTransparent = true;
 
         // ChatTabs
-        tabGroup = new SelectableGroup(GameBase.ogu, 7, new Vector2(50, 60), 0.98f, false, Color.Crimson, 0, false);
+        tabGroup = new SelectableGroup(GameBase.TopSpriteManager, 7, new Vector2(50, 60), 0.98f, false, Color.Crimson, 0, false);
         // The ids are not in row order. Staff has id 3 but is added after Multiplayer, which has
         // id 4. Code that selects a tab by id uses these numbers, not the position in the row.
         tabGroup.AddOption(LocalisationManager.GetString(FenvivikString.ButtonChatTabCalling), 0, false);
@@ -442,7 +442,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         if (IsDialogOpen())
         {
-            // Tabs are rebuilt only when more than 400 units of GameBase.ogz have passed since
+            // Tabs are rebuilt only when more than 400 units of GameBase.Time have passed since
             // lastTabRefreshTime. This keeps the rebuild from running every frame.
             if (GameBase.Time - lastTabRefreshTime > 400)
             {
@@ -640,7 +640,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         OverlayGroup.Add(chatInput.Children);
         KeyboardHandler.AddFilter(onKey);
         BanchoSession.PacketReceived += onPacket;
-        BanchoSession.gqk(onConnectionChanged);
+        BanchoSession.AddConnectionHandler(onConnectionChanged);
     }
 
     /// <summary>
