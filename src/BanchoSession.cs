@@ -518,6 +518,12 @@ internal static partial class BanchoSession
         onDisconnected += handler;
     }
 
+    internal static void RemoveConnectionHandler(VoidDelegate handler)
+    {
+        onConnected -= handler;
+        onDisconnected -= handler;
+    }
+
     /// <summary>
     /// Holds hooks for connect, disconnect, ping and timeout events.
     /// </summary>

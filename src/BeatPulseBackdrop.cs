@@ -387,7 +387,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         JoystickInputHandler.RemoveCallback(new JoystickInputHandler.KeyInputCallback(this.OnJoystickKey));
         fenvivik.GameBase.RemoveWindowHandler(new System.EventHandler(this.OnWindowEvent));
         fenvivik.GameBase.RemoveStateChangedHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
-        BanchoSession.AddConnectionHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnSessionChanged));
+        BanchoSession.RemoveConnectionHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnSessionChanged));
 
         if (this.backgroundManager != null)
         {
