@@ -740,9 +740,9 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         num9 = 1;
 
         this.smoothedPulse = value;
-        this.mainPulse.Scale = FactorialTable.cti(value, this.baseScale + 0.1f * f + this.scaleBoost, this.baseScale + this.scaleBoost, (float)num9);
-        this.pulseGlow.Opacity = FactorialTable.cti(value, flag2 ? 0.1f : 0.4f, 0f, (float)num9) * this.glowIntensity;
-        this.pulseGlow.Scale = FactorialTable.cti(value, this.mainPulse.Scale, this.mainPulse.Scale + 0.15f * f, (float)num9);
+        this.mainPulse.Scale = FactorialTable.Interpolate(value, this.baseScale + 0.1f * f + this.scaleBoost, this.baseScale + this.scaleBoost, (float)num9);
+        this.pulseGlow.Opacity = FactorialTable.Interpolate(value, flag2 ? 0.1f : 0.4f, 0f, (float)num9) * this.glowIntensity;
+        this.pulseGlow.Scale = FactorialTable.Interpolate(value, this.mainPulse.Scale, this.mainPulse.Scale + 0.15f * f, (float)num9);
         this.pulseGlow.Additive = flag2;
 
         // The visualizer follows the logo's drift, minus the parallax offset, around the screen

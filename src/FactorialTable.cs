@@ -24,7 +24,7 @@ internal static class FactorialTable
     /// <summary>
     /// Linear interpolation from start to end as time goes from 0 to duration.
     /// </summary>
-    internal static float cti(float time, float start, float end, float duration)
+    internal static float Interpolate(float time, float start, float end, float duration)
     {
         return start + (end - start) * (time / duration);
     }
@@ -32,12 +32,12 @@ internal static class FactorialTable
     /// <summary>
     /// Degrees to radians.
     /// </summary>
-    internal static float cti(float degrees)
+    internal static float ToRadians(float degrees)
     {
         return degrees * (float)Math.PI / 180f;
     }
 
-    internal static double cti(double value, int min, int max)
+    internal static double ClampToRange(double value, int min, int max)
     {
         return Clamp(value, min, max);
     }
@@ -45,7 +45,7 @@ internal static class FactorialTable
     /// <summary>
     /// Circumradius of a regular polygon with the given side length.
     /// </summary>
-    internal static double cti(double side, int vertices)
+    internal static double CircumradiusFromSide(double side, int vertices)
     {
         return side / (2 * Math.Sin(Math.PI / vertices));
     }
@@ -53,7 +53,7 @@ internal static class FactorialTable
     /// <summary>
     /// Side length of a regular polygon with the given circumradius.
     /// </summary>
-    internal static double ctj(double radius, int vertices)
+    internal static double SideFromCircumradius(double radius, int vertices)
     {
         return 2 * radius * Math.Sin(Math.PI / vertices);
     }
@@ -61,7 +61,7 @@ internal static class FactorialTable
     /// <summary>
     /// Vertex index of a regular polygon around centre, starting at angle.
     /// </summary>
-    internal static Vector2 cud(double radius, int vertices, Vector2 centre, float angle, int index)
+    internal static Vector2 PolygonVertex(double radius, int vertices, Vector2 centre, float angle, int index)
     {
         double a = angle + 2 * Math.PI * index / vertices;
         return centre + new Vector2((float)(radius * Math.Cos(a)), (float)(radius * Math.Sin(a)));
@@ -70,7 +70,7 @@ internal static class FactorialTable
     /// <summary>
     /// Intersection of the lines through two segments (the first segment's start if parallel).
     /// </summary>
-    internal static Vector2 cue(PathSegment a, PathSegment b)
+    internal static Vector2 LineIntersection(PathSegment a, PathSegment b)
     {
         Vector2 r = a.End - a.Start, s = b.End - b.Start;
         float cross = r.X * s.Y - r.Y * s.X;

@@ -41,7 +41,7 @@ namespace fenvivik.GameModes.Edit.Forms
             int i;
             double requiredVelocity;
 
-            var angle = FactorialTable.cti((float)angleTrackBar.Value);
+            var angle = FactorialTable.ToRadians((float)angleTrackBar.Value);
             var mpTick =
                 TimingHelper.BeatLengthAt(editor.qto(), false) /
                 editor.SavedVolume;
@@ -52,14 +52,14 @@ namespace fenvivik.GameModes.Edit.Forms
                 EditorMode2.LoadBeatmap(scaleValue, sliderVelocity, mpTick);
 
             distance =
-                FactorialTable.cti(requiredVelocity, vertices);
+                FactorialTable.CircumradiusFromSide(requiredVelocity, vertices);
 
             var point = editor.ModeLayer.ciw(true);
 
             for (i = 0; i < vertices; i++)
             {
                 var current =
-                    FactorialTable.cud(distance, vertices, point, angle, i);
+                    FactorialTable.PolygonVertex(distance, vertices, point, angle, i);
 
                 if (GameBase.Window.gci(current)) continue;
 
@@ -70,7 +70,7 @@ namespace fenvivik.GameModes.Edit.Forms
 
                 distance     = required;
                 requiredVelocity =
-                    FactorialTable.ctj(distance, vertices);
+                    FactorialTable.SideFromCircumradius(distance, vertices);
             }
 
             return EditorMode2.fjn(
@@ -84,7 +84,7 @@ namespace fenvivik.GameModes.Edit.Forms
             var scaleValue = distanceTrackBar.Value / 10.0;
             var vertices = (int)verticesUpDown.Value;
 
-            var angle = FactorialTable.cti((float)angleTrackBar.Value);
+            var angle = FactorialTable.ToRadians((float)angleTrackBar.Value);
 
             var mpTick =
                 TimingHelper.BeatLengthAt(editor.qto(), false) /
@@ -94,7 +94,7 @@ namespace fenvivik.GameModes.Edit.Forms
                 editor.ModeLayer.Timeline.SliderVelocityAt(TimingHelper.CurrentTime);
 
             var required =
-                FactorialTable.cti(
+                FactorialTable.CircumradiusFromSide(
                     EditorMode2.LoadBeatmap(scaleValue, sliderVelocity, mpTick), 
                     vertices);
 
@@ -103,7 +103,7 @@ namespace fenvivik.GameModes.Edit.Forms
             for (int i = 0; i < vertices; i++)
             {
                 var current = 
-                    FactorialTable.cud(required, vertices, point, angle, i);
+                    FactorialTable.PolygonVertex(required, vertices, point, angle, i);
 
                 if (!GameBase.Window.gci(current))
                     return false;
@@ -143,7 +143,7 @@ namespace fenvivik.GameModes.Edit.Forms
         }
         private double ClampToTrackBar(TrackBar trackBar, double value)
         {
-            return FactorialTable.cti(value, trackBar.Minimum, trackBar.Maximum);
+            return FactorialTable.ClampToRange(value, trackBar.Minimum, trackBar.Maximum);
         }
         private Vector2 ClampToPlayfield(Vector2 position, Vector2 centre)
         {
@@ -180,7 +180,7 @@ namespace fenvivik.GameModes.Edit.Forms
                 return position;
             }
 
-            return FactorialTable.cue(path, edge);
+            return FactorialTable.LineIntersection(path, edge);
         }
         private void UpdatePolygon()
         {
@@ -189,7 +189,7 @@ namespace fenvivik.GameModes.Edit.Forms
             editor.ModeLayer.cip(
                 (int)verticesUpDown.Value,
                 (int)repeatCountUpDown.Value,
-                FactorialTable.cti((float)angleTrackBar.Value),
+                FactorialTable.ToRadians((float)angleTrackBar.Value),
                 distanceTrackBar.Value / 10.0
             );
         }
