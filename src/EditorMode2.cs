@@ -476,7 +476,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			return;
 		}
 		base.Update();
-		Canvas.ebc();
+		Canvas.Update();
 		if (!GameBase.IsActive)
 		{
 			HasFocus = false;
@@ -621,8 +621,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			return;
 		}
 		base.Draw();
-		Canvas.qpp();
-		Canvas.ebb();
+		Canvas.DrawBackground();
+		Canvas.DrawForeground();
 		// The tracker is not drawn on the Timing stage or in mania.
 		if (EditMode != EditStage.Timing && PlayMode != PlayModes.FenvivikMania)
 		{

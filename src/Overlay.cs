@@ -230,17 +230,17 @@ internal sealed partial class Overlay : IDisposable
     /// <summary>
     /// Per-frame update of the storyboard layers.
     /// </summary>
-    internal void ebc()
+    internal void Update()
     {
         IsActive = Markers.Count > 0 || Entries.Count > 0;
     }
 
-    internal void qpp()
+    internal void DrawBackground()
     {
         PrimaryLayer.Draw();
     }
 
-    internal void ebb()
+    internal void DrawForeground()
     {
         SecondaryLayer.Draw();
         TertiaryLayer.Draw();

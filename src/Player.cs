@@ -470,10 +470,10 @@ internal partial class Player : ContainerComponent
         base.Draw();
         if (BackgroundSpriteManager != null)
             BackgroundSpriteManager.Draw();
-        objectManager?.Storyboard?.qpp();
+        objectManager?.Storyboard?.DrawBackground();
         if (objectManager != null && objectManager.Renderer != null)
             objectManager.Renderer.Draw();
-        objectManager?.Storyboard?.ebb();
+        objectManager?.Storyboard?.DrawForeground();
         if (objectManager != null && objectManager.Scoring != null && objectManager.Scoring.backgroundSprites != null)
         {
             objectManager.Scoring.backgroundSprites.Draw();
