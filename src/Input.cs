@@ -479,7 +479,7 @@ internal static partial class Input2
             // Math.Round uses banker's rounding by default, so 2.5 becomes 2 and 3.5 becomes 4.
             SetMouseClientPoint(new Point((int)Math.Round(state.X), (int)Math.Round(state.Y)));
 
-            InputState.ldq(state);
+            InputState.UpdateMousePosition(state);
 
             // While this condition holds, every position update forces left, right and middle back
             // to Released. X1 and X2 are left as they are.
@@ -603,7 +603,7 @@ internal static partial class Input2
     internal static void UpdateCursorState()
     {
         // In this mode the system cursor is always forced on. The in-game cursor is allowed only
-        // in Play when ldm() holds.
+        // in Play when IsReplaying() holds.
         if (GameBase.ohp)
         {
             CursorAllowed = GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying();
@@ -612,13 +612,13 @@ internal static partial class Input2
         }
         else
         {
-            CursorAllowed = InputState.lbr && GameBase.Mode != FenvivikModes.Edit && (InputState.IsReplaying() || PlayfieldState.qix() != ControlMode.Chat);
+            CursorAllowed = InputState.allowGameCursor && GameBase.Mode != FenvivikModes.Edit && (InputState.IsReplaying() || PlayfieldState.qix() != ControlMode.Chat);
             CursorAllowed &= GameBase.Mode != FenvivikModes.Play || Player.Current == null || !Player.Current.__n6c2252695667ca0b57f7f270();
             // On the menu, with the window active, the cursor is allowed only while IdleTime is
             // under 5000.
             CursorAllowed &= !GameBase.IsActive || GameBase.Mode != FenvivikModes.Menu || GameBase.IdleTime < 5000;
             CursorAllowed &= GameBase.Mode != FenvivikModes.Exit;
-            ForceCursor = PlayfieldState.qix() == ControlMode.Chat || GameBase.Mode == FenvivikModes.Edit || GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying() && InputState.lbq || GameBase.QueuedMode == FenvivikModes.Exit || GameBase.rna();
+            ForceCursor = PlayfieldState.qix() == ControlMode.Chat || GameBase.Mode == FenvivikModes.Edit || GameBase.Mode == FenvivikModes.Play && InputState.IsReplaying() && InputState.forceCursorInReplay || GameBase.QueuedMode == FenvivikModes.Exit || GameBase.rna();
             // Outside forced cases, the system cursor shows only when the cursor lies outside the
             // game area by both the stored client point and a live query.
             ShowCursor = ForceCursor || !IsMouseInBounds() && !IsPointInsideBounds(GetClientMousePosition(), 0);
@@ -724,21 +724,21 @@ internal static partial class Input2
 
     internal static void EnterPlayState()
     {
-        InputState.ldd = GameBase.Time;
-        InputState.ldm(GameState.Playing);
+        InputState.lastPlayPauseTime = GameBase.Time;
+        InputState.TriggerEvent(GameState.Playing);
     }
 
     internal static void EnterPauseState()
     {
-        InputState.ldd = GameBase.Time;
-        InputState.ldm(GameState.Paused);
+        InputState.lastPlayPauseTime = GameBase.Time;
+        InputState.TriggerEvent(GameState.Paused);
     }
 
     internal static void EnterResultsState()
     {
-        InputState.ldm(GameState.Results);
-        // Results sets lau, which ExitSpecialState clears again.
-        InputState.lau = true;
+        InputState.TriggerEvent(GameState.Results);
+        // Results sets inResultsState, which ExitSpecialState clears again.
+        InputState.inResultsState = true;
     }
 
     internal static void ShowOverlayAndEnterState()
@@ -768,7 +768,7 @@ internal static partial class Input2
                 }
             }
         }
-        InputState.ldm(GameState.Overlay);
+        InputState.TriggerEvent(GameState.Overlay);
     }
 
     internal static void LeaveGameplayState()
@@ -781,7 +781,7 @@ internal static partial class Input2
             BanchoSession.gqs();
         }
         SpriteManager2.qvy(false);
-        InputState.ldm(GameState.Leaving);
+        InputState.TriggerEvent(GameState.Leaving);
     }
 
     internal static void LockScene()
@@ -791,21 +791,21 @@ internal static partial class Input2
 
     internal static void ResumeScene()
     {
-        InputState.ldm(GameState.Resumed);
+        InputState.TriggerEvent(GameState.Resumed);
         SpriteManager2.qwa();
     }
 
     internal static void ResetScoreState()
     {
-        InputState.ldm(GameState.ScoreReset);
+        InputState.TriggerEvent(GameState.ScoreReset);
         // The wheel value is zeroed along with the score-reset state.
         InputState.mouseWheelValue = 0;
     }
 
     internal static void ExitSpecialState()
     {
-        InputState.ldm(GameState.Normal);
-        InputState.lau = false;
+        InputState.TriggerEvent(GameState.Normal);
+        InputState.inResultsState = false;
     }
 
     /// <summary>

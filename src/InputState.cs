@@ -199,10 +199,10 @@ internal static class InputState
 
     private static System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate> pendingActions = new System.Collections.Generic.Queue<fenvivik_common.Helpers.VoidDelegate>();
 
-    internal static bool lau;
-    internal static bool lbq;
-    internal static bool lbr = true;
-    internal static int ldd;
+    internal static bool inResultsState;
+    internal static bool forceCursorInReplay;
+    internal static bool allowGameCursor = true;
+    internal static int lastPlayPauseTime;
     internal static bool AllowInput = true;
     internal static bool IsRecording;
     internal static bool IsKeyPressed => pressedKeys.Count > 0;
@@ -258,7 +258,7 @@ internal static class InputState
     /// <summary>
     /// Takes the new cursor position in window coordinates.
     /// </summary>
-    internal static void ldq(Microsoft.Xna.Framework.Vector2 position)
+    internal static void UpdateMousePosition(Microsoft.Xna.Framework.Vector2 position)
     {
         lastGamefieldPosition = mouseDelta;
         mouseDelta = position;
@@ -302,7 +302,7 @@ internal static class InputState
     /// <summary>
     /// Raises an event to the registered handlers; returns true once one took it.
     /// </summary>
-    internal static bool ldm(GameState kind)
+    internal static bool TriggerEvent(GameState kind)
     {
         if (!AllowInput)
             return false;
@@ -377,13 +377,13 @@ internal static class InputState
         if (leftButtonPressed || rightButtonPressed)
         {
             dragStartTime = fenvivik.GameBase.Time;
-            ldm(GameState.MouseDown);
+            TriggerEvent(GameState.MouseDown);
         }
         leftButtonClicked = leftButtonReleased;
         if (leftButtonReleased || rightButtonReleased)
         {
-            ldm(GameState.MouseUp);
-            ldm(GameState.Click);
+            TriggerEvent(GameState.MouseUp);
+            TriggerEvent(GameState.Click);
         }
         mouseWheelValue = Input2.PendingWheelDelta;
         // Any movement, button, key or wheel counts as activity.

@@ -1575,7 +1575,7 @@ internal sealed class KeyboardHandler : IStateProvider
         if (!InputState.pressedKeys.Contains(key))
             InputState.pressedKeys.Add(key);
         bool handled = Raise(keyStateFilter, f => f(null, key, true)) || Raise(keyDownFilter, f => f(null, key));
-        handled |= InputState.ldm(GameState.KeyPress);
+        handled |= InputState.TriggerEvent(GameState.KeyPress);
         return handled;
     }
 
@@ -1584,7 +1584,7 @@ internal sealed class KeyboardHandler : IStateProvider
         InputState.pressedKeys.Remove(key);
         Raise(keyStateFilter, f => f(null, key, false));
         Raise(keyUpFilter, f => f(null, key));
-        InputState.ldm(GameState.KeyRelease);
+        InputState.TriggerEvent(GameState.KeyRelease);
     }
 
     static bool Raise<T>(T chain, System.Func<T, bool> call) where T : System.Delegate

@@ -164,7 +164,7 @@ public class EditorTests
         {
             EditorMode2 editor = Open();
             TimingHelper.Seek(2000);
-            InputState.ldq(fenvivik.GameBase.Window.FieldToScreen(new Vector2(300, 100)));
+            InputState.UpdateMousePosition(fenvivik.GameBase.Window.FieldToScreen(new Vector2(300, 100)));
             Assert.True(editor.ModeLayer.MouseDown());
             Assert.True(Vector2.Distance(new Vector2(300, 100), editor.Tracker.HitObjects[2].BasePosition) < 0.01f);
             editor.Tracker.Renderer.PreProcess();

@@ -184,8 +184,8 @@ public class EngineTests
             wizard.Initialize();
             wizard.Dispose();
             typeof(ResultsScreen2).GetField("beatLength", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(wizard, 250d);
-            InputState.ldm(GameState.Click);
-            InputState.ldm(GameState.KeyPress);
+            InputState.TriggerEvent(GameState.Click);
+            InputState.TriggerEvent(GameState.KeyPress);
             Assert.False((bool)typeof(ResultsScreen2).GetField("waitingForRelease", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(wizard));
         }
     }

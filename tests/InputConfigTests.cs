@@ -201,11 +201,11 @@ public class InputConfigTests : IDisposable
         InputState.RegisterHandler(GameState.Confirm, high, MatrixElement.High, InputMode.Default);
         try
         {
-            Assert.False(InputState.ldm(GameState.Confirm));
+            Assert.False(InputState.TriggerEvent(GameState.Confirm));
             Assert.Equal("highlow", order);
             InputState.RegisterHandler(GameState.Confirm, taker, MatrixElement.Medium, InputMode.Take);
             order = string.Empty;
-            Assert.True(InputState.ldm(GameState.Confirm));
+            Assert.True(InputState.TriggerEvent(GameState.Confirm));
             Assert.Equal("hightake", order);
         }
         finally

@@ -174,7 +174,7 @@ public class SelectPlayTests
     {
         Vector2 field = new Vector2(100, 50);
         Sprite circle = new Sprite(null, SpriteType.Gamefield, Anchor.Centre, Origin2.Audio, field);
-        InputState.ldq(circle.FieldToScreen(field));
+        InputState.UpdateMousePosition(circle.FieldToScreen(field));
         Assert.True(Vector2.Distance(field, InputState.gamefieldPosition) < 0.01f);
     }
 
