@@ -118,7 +118,7 @@ internal static class KeyBindings
     /// <summary>
     /// The key bound to an action; the binding is kept in the config file under the action's name.
     /// </summary>
-    internal static Keys nwt(InputAction action)
+    internal static Keys GetKey(InputAction action)
     {
         lock (binding_lookup)
         {
@@ -136,7 +136,7 @@ internal static class KeyBindings
 
     internal static void Set(InputAction action, Keys key)
     {
-        nwt(action);
+        GetKey(action);
         ((Bindable<Keys>)ConfigBindings.Registry[@"Key" + action]).Value = key;
     }
 }
@@ -158,10 +158,10 @@ internal sealed partial class VideoSprite : Sprite
 
         // The game clock ogz is added to the delay only for StandardSnapTopLeft. Other field types
         // use the delay alone.
-        nxf((fieldType == Origin2.StandardSnapTopLeft ? GameBase.Time : 0) + delay);
+        SetDelay((fieldType == Origin2.StandardSnapTopLeft ? GameBase.Time : 0) + delay);
 
         // This reads the offset set just above, so the two lines must keep this order.
-        StartOffset = nxf() + Video.pmx;
+        StartOffset = GetDelay() + Video.pmx;
 
         TextureWidth = DisplayWidth = Video.rrq();
         TextureHeight = DisplayHeight = Video.rrs();
@@ -183,9 +183,9 @@ internal sealed partial class VideoSprite : Sprite
     /// <summary>
     /// The delay before the video starts, in milliseconds.
     /// </summary>
-    internal int nxf() => _delay;
+    internal int GetDelay() => _delay;
 
-    internal void nxf(int delay) => _delay = delay;
+    internal void SetDelay(int delay) => _delay = delay;
 }
 
 internal sealed class ObjectTimeComparer : IComparer<Drawable2>
@@ -214,7 +214,7 @@ internal sealed partial class ButtonRow : InputSprite
         // y = pos.Y + 6 - 28.
         Vector2 checkboxPos = new Vector2(pos.X + Labels.Count % UserId * 74 + Labels.Count / UserId * 10, pos.Y + 6f - 14 * (1 + Labels.Count / UserId));
         checkbox = new ButtonGroup(checkboxPos, 1f, false, false);
-        checkbox.mmb(new EventHandler(nxl));
+        checkbox.mmb(new EventHandler(OnCheckboxClicked));
         Sprites.AddRange(checkbox.children);
         tex.Add(checkbox.children);
         // The position above was computed from the count before this insert, so this insert must
@@ -224,14 +224,14 @@ internal sealed partial class ButtonRow : InputSprite
     }
 
     /// <summary>
-    /// The checkbox's click is forwarded to the handlers registered with nxm.
+    /// The checkbox's click is forwarded to the handlers registered with AddCheckboxHandler.
     /// </summary>
-    private void nxl(object sender, EventArgs e)
+    private void OnCheckboxClicked(object sender, EventArgs e)
     {
         selectionChangedForwarder?.Invoke(this, e);
     }
 
-    internal void nxm(EventHandler handler)
+    internal void AddCheckboxHandler(EventHandler handler)
     {
         selectionChangedForwarder += handler;
     }
@@ -239,7 +239,7 @@ internal sealed partial class ButtonRow : InputSprite
     /// <summary>
     /// Handlers run when one of the row's item labels is selected.
     /// </summary>
-    internal void nxk(EventHandler handler)
+    internal void AddLabelSelectedHandler(EventHandler handler)
     {
         itemLabelSelected += handler;
     }
@@ -247,7 +247,7 @@ internal sealed partial class ButtonRow : InputSprite
     /// <summary>
     /// Shows the selected tab as selected again after tabs were added or removed.
     /// </summary>
-    internal void rle()
+    internal void RefreshSelection()
     {
         TruncatedLabel selected = Labels.Find(l => l.isSelected && l != checkbox);
         if (selected != null)
@@ -502,8 +502,8 @@ internal static partial class Input2
 
     internal static void SetCursorScreenPosition(Point position, bool now)
     {
-        PointCapture act = new PointCapture();
-        act.TargetPoint = position;
+        PointCapture capture = new PointCapture();
+        capture.TargetPoint = position;
 
         // Nothing moves unless now is set or the game is active.
         if (now || GameBase.IsActive)
@@ -512,14 +512,14 @@ internal static partial class Input2
             // at once.
             if (GameBase.Form.InvokeRequired)
             {
-                GameBase.Form.BeginInvoke((MethodInvoker)act.oar);
+                GameBase.Form.BeginInvoke((MethodInvoker)capture.MoveCursor);
                 return;
             }
 
             Point gameWindowLocation = GameBase.ols();
             // The game-area offset is added before converting to screen coordinates.
             // GetClientMousePosition undoes this.
-            Cursor.Position = GameBase.Form.PointToScreen(new System.Drawing.Point(act.TargetPoint.X + gameWindowLocation.X, act.TargetPoint.Y + gameWindowLocation.Y));
+            Cursor.Position = GameBase.Form.PointToScreen(new System.Drawing.Point(capture.TargetPoint.X + gameWindowLocation.X, capture.TargetPoint.Y + gameWindowLocation.Y));
         }
     }
 
@@ -643,7 +643,7 @@ internal static partial class Input2
             return;
         // A transformation matching the cached predicate is still running, so a new fade is not
         // stacked on top of it.
-        if (InputState.cursorSprite.Transformations.Find(PredicateCache.Predicate ?? (PredicateCache.Predicate = new Predicate<Transformation>(PredicateCache.Instance.oap))) != null)
+        if (InputState.cursorSprite.Transformations.Find(PredicateCache.Predicate ?? (PredicateCache.Predicate = new Predicate<Transformation>(PredicateCache.Instance.IsFade))) != null)
             return;
 
         if (CursorAllowed)
@@ -716,7 +716,7 @@ internal static partial class Input2
             // X2 sends whatever key is bound to Skip rather than a fixed key.
             if (GetX2ButtonState() == ButtonState.Pressed && PreviousSkipState != GetX2ButtonState())
             {
-                KeyboardHandler.dgd(KeyBindings.nwt(InputAction.Skip));
+                KeyboardHandler.dgd(KeyBindings.GetKey(InputAction.Skip));
             }
             PreviousSkipState = GetX2ButtonState();
         }
@@ -954,13 +954,13 @@ internal static partial class Input2
         public static Predicate<Transformation> Predicate;
         public static readonly PredicateCache Instance = new PredicateCache();
 
-        internal bool oap(Transformation t) => t.Type == TransformType.Fade;
+        internal bool IsFade(Transformation t) => t.Type == TransformType.Fade;
     }
 
     private sealed partial class PointCapture
     {
         public Point TargetPoint;
 
-        internal void oar() => SetCursorScreenPosition(TargetPoint, true);
+        internal void MoveCursor() => SetCursorScreenPosition(TargetPoint, true);
     }
 }

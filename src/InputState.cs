@@ -367,8 +367,8 @@ internal static class InputState
         middleButtonPressed = middle == XButtonState.Pressed && lastMiddleButton == XButtonState.Released;
         leftButtonHeld = leftButton == XButtonState.Pressed;
         rightButtonHeld = rightButton == XButtonState.Pressed;
-        keyboardLeftHeld = pressedKeys.Contains(KeyBindings.nwt(InputAction.LeftClick));
-        keyboardRightHeld = pressedKeys.Contains(KeyBindings.nwt(InputAction.RightClick));
+        keyboardLeftHeld = pressedKeys.Contains(KeyBindings.GetKey(InputAction.LeftClick));
+        keyboardRightHeld = pressedKeys.Contains(KeyBindings.GetKey(InputAction.RightClick));
         buttonState = Input2.BuildButtonFlags(leftButtonHeld, keyboardLeftHeld, rightButtonHeld, keyboardRightHeld, false);
         lastLeftButton = leftButton;
         lastRightButton = rightButton;

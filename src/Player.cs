@@ -373,7 +373,7 @@ internal partial class Player : ContainerComponent
     /// </summary>
     internal bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (key != KeyBindings.nwt(InputAction.Pause) || !IsInProgress())
+        if (key != KeyBindings.GetKey(InputAction.Pause) || !IsInProgress())
             return false;
         TogglePause();
         ShowMenu();

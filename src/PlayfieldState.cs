@@ -253,7 +253,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += bmv; ChannelTabs.nxm(bmt); ChannelTabs.nxk(bmu);
+        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += bmv; ChannelTabs.AddCheckboxHandler(bmt); ChannelTabs.AddLabelSelectedHandler(bmu);
         CurrentChannel = bmo(StringTable.Lookup(1402550670), true, false);
         ChannelTabs.ekl(CurrentChannel);
 
@@ -447,7 +447,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             if (GameBase.Time - lastTabRefreshTime > 400)
             {
                 qjj();
-                ChannelTabs.rle();
+                ChannelTabs.RefreshSelection();
             }
 
             qjm();

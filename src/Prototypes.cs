@@ -561,9 +561,9 @@ internal sealed partial class ModeButtonsOverlay : fenvivik.Framework.DrawableGa
     // The volume keys work wherever no screen takes them first.
     private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (key != KeyBindings.nwt(InputAction.VolumeUp) && key != KeyBindings.nwt(InputAction.VolumeDown))
+        if (key != KeyBindings.GetKey(InputAction.VolumeUp) && key != KeyBindings.GetKey(InputAction.VolumeDown))
             return false;
-        this.ChangeVolume(key == KeyBindings.nwt(InputAction.VolumeUp) ? 5 : -5);
+        this.ChangeVolume(key == KeyBindings.GetKey(InputAction.VolumeUp) ? 5 : -5);
         return true;
     }
 

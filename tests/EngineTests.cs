@@ -164,7 +164,7 @@ public class EngineTests
         {
             Game();
             int before = TimingHelper.MasterVolume.Value;
-            Keys down = KeyBindings.nwt(InputAction.VolumeDown);
+            Keys down = KeyBindings.GetKey(InputAction.VolumeDown);
             Assert.True(KeyboardHandler.dgd(down));
             KeyboardHandler.OnKeyUp(down);
             Assert.Equal(Math.Max(0, before - 5), TimingHelper.MasterVolume.Value);

@@ -183,9 +183,9 @@ public class GameplayTests
             TimingHelper.Seek(time);
             Vector2? cursor = press(time);
             InputState.gamefieldPosition = cursor ?? new Vector2(500, 380);
-            InputState.pressedKeys.Remove(KeyBindings.nwt(InputAction.LeftClick));
+            InputState.pressedKeys.Remove(KeyBindings.GetKey(InputAction.LeftClick));
             if (cursor != null)
-                InputState.pressedKeys.Add(KeyBindings.nwt(InputAction.LeftClick));
+                InputState.pressedKeys.Add(KeyBindings.GetKey(InputAction.LeftClick));
             InputState.Update();
             player.Update();
         }
