@@ -131,7 +131,7 @@ internal sealed partial class AudioVisualizerOverlay : SpectrumVisualizer
 				// While playing the spawn chance is fixed at 0.5; otherwise it scales with
 				// loudness from 0.04 to 0.2. Example: left+right of 47768 gives 0.5 times 0.4 =
 				// 0.2.
-				float chance = (TimingHelper.qzy() ? 0.5f : (Math.Min(0.5f, Math.Max(0.1f, (left + right - 30000) / 35536f)) * 0.4f));
+				float chance = (TimingHelper.IsKiaiActive() ? 0.5f : (Math.Min(0.5f, Math.Max(0.1f, (left + right - 30000) / 35536f)) * 0.4f));
 				if (RandomSource.NextFloat() > 1f - chance)
 				{
 					Sprite particle = particleTemplate.Clone();

@@ -493,22 +493,22 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
             }
         }
 
-        if (!fenvivik.GameBase.IsActive && TimingHelper.ieb > 40)
+        if (!fenvivik.GameBase.IsActive && TimingHelper.CurrentVolume > 40)
         {
             // The volume eases down by 5 per frame while the window is inactive, and stops once it
             // reaches 40. This only happens while the same beatmap is still playing.
             if ((object)this.lastBeatmap == (object)TimingHelper.AudioTrack?.Beatmap)
             {
-                TimingHelper.ier(TimingHelper.ieb - 5, true);
+                TimingHelper.SetVolume(TimingHelper.CurrentVolume - 5, true);
             }
         }
 
         this.flashSprite.Velocity = this.mainPulse.Velocity;
         this.flashSprite.Scale = this.mainPulse.Scale;
 
-        if (this.wasHighlighted != TimingHelper.qzy())
+        if (this.wasHighlighted != TimingHelper.IsKiaiActive())
         {
-            this.wasHighlighted = TimingHelper.qzy();
+            this.wasHighlighted = TimingHelper.IsKiaiActive();
 
             if (this.wasHighlighted)
             {
@@ -585,7 +585,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         }
         else if (TimingHelper.IsPlaying())
         {
-            if (TimingHelper.qzy() || (TimingHelper.iej % (int)TimingHelper.GetTimeSignature() == 0 && TimingHelper.iej > 0))
+            if (TimingHelper.IsKiaiActive() || (TimingHelper.BeatCount % (int)TimingHelper.GetTimeSignature() == 0 && TimingHelper.BeatCount > 0))
             {
                 if (fenvivik.GameBase.oje == hq.Full)
                 {
@@ -596,11 +596,11 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
                     {
                         // Setting flag records that this beat already played the hover sound, so
                         // the beat handler further down does not play a second one.
-                        TimingHelper.PlaySample(StringTable.Lookup(1402529953), TimingHelper.ieb, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
+                        TimingHelper.PlaySample(StringTable.Lookup(1402529953), TimingHelper.CurrentVolume, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
                         flag = true;
                     }
 
-                    if (TimingHelper.qzy())
+                    if (TimingHelper.IsKiaiActive())
                     {
                         this.flashSprite.Transformations.RemoveAll(BeatPulseBackdrop.DelegateCache.FadeOutFilter ?? (BeatPulseBackdrop.DelegateCache.FadeOutFilter = new System.Predicate<Transformation>(BeatPulseBackdrop.DelegateCache.Instance.MatchesFlash)));
                         this.flashSprite.Transformations.Add(new Transformation(TransformType.Fade, this.flashSprite.Opacity, 0.5f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 5, EasingType.None));
@@ -609,14 +609,14 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
 
                     // While highlighted, the left flash fires only on even beats and the right
                     // flash only on odd beats, so the two alternate; otherwise both fire together.
-                    if (!TimingHelper.qzy() || TimingHelper.iej % 2 == 0)
+                    if (!TimingHelper.IsKiaiActive() || TimingHelper.BeatCount % 2 == 0)
                     {
                         this.leftFlash.Transformations.RemoveAll(BeatPulseBackdrop.DelegateCache.FadeInFilter ?? (BeatPulseBackdrop.DelegateCache.FadeInFilter = new System.Predicate<Transformation>(BeatPulseBackdrop.DelegateCache.Instance.MatchesLeftFlash)));
                         this.leftFlash.Transformations.Add(new Transformation(TransformType.Fade, this.leftFlash.Opacity, left, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 64, EasingType.None));
                         this.leftFlash.Transformations.Add(new Transformation(TransformType.Fade, left, 0f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + num5, EasingType.In));
                     }
 
-                    if (!TimingHelper.qzy() || TimingHelper.iej % 2 == 1)
+                    if (!TimingHelper.IsKiaiActive() || TimingHelper.BeatCount % 2 == 1)
                     {
                         this.rightFlash.Transformations.RemoveAll(BeatPulseBackdrop.DelegateCache.HideFilter ?? (BeatPulseBackdrop.DelegateCache.HideFilter = new System.Predicate<Transformation>(BeatPulseBackdrop.DelegateCache.Instance.MatchesRightFlash)));
                         this.rightFlash.Transformations.Add(new Transformation(TransformType.Fade, this.rightFlash.Opacity, right, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 64, EasingType.None));
@@ -644,10 +644,10 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         {
             // Loudness maps onto 0.6 to 1.0 across the combined levels 30000 to 65536, and is
             // pinned at 1 while highlighted.
-            float num6 = TimingHelper.qzy() ? 1f : (0.6f + System.Math.Min(1f, System.Math.Max(0f, (num - 30000) / 35536f)) * 0.4f);
+            float num6 = TimingHelper.IsKiaiActive() ? 1f : (0.6f + System.Math.Min(1f, System.Math.Max(0f, (num - 30000) / 35536f)) * 0.4f);
             // The current level is the combined peak scaled by the volume percentage. It is
             // smoothed with a 0.1 weight, and loudness is smoothed with a 0.2 weight.
-            this.currentLevel = num / 65536f * TimingHelper.ieb / 100f;
+            this.currentLevel = num / 65536f * TimingHelper.CurrentVolume / 100f;
             this.averageLevel = this.averageLevel * 0.9f + 0.1f * this.currentLevel;
             this.smoothedLoudness = this.smoothedLoudness * 0.8f + 0.2f * num6;
             if (num6 > this.peakLevel)
@@ -709,11 +709,11 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
                 // The beat sound is skipped during the first 16 beats unless the other condition
                 // is positive; flag prevents it from doubling with the sound played earlier in
                 // this frame.
-                if (TimingHelper.iem > 0 || this.beatIndex >= 16)
+                if (TimingHelper.ActiveTimingPointIndex > 0 || this.beatIndex >= 16)
                 {
                     if (!flag)
                     {
-                        TimingHelper.PlaySample(StringTable.Lookup(1402529874), TimingHelper.ieb, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
+                        TimingHelper.PlaySample(StringTable.Lookup(1402529874), TimingHelper.CurrentVolume, fenvivik.Graphics.Skinning.SkinSource.ExceptBeatmap);
                     }
                 }
             }
@@ -722,7 +722,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         }
 
         float f = this.baseScale / 1.05f;
-        bool flag2 = TimingHelper.qzy() && !TimingHelper.IsPaused();
+        bool flag2 = TimingHelper.IsKiaiActive() && !TimingHelper.IsPaused();
         if (TimingHelper.IsPlaying())
         {
             this.glowIntensity = this.smoothedLoudness;

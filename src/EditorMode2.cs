@@ -289,10 +289,10 @@ internal sealed partial class EditorMode2 : ContainerComponent
 				TimingHelper.Play(beatmap, honorOffset: true, toggle: false, setFirstPlayedTime: true, original: false);
 				// Title and Artist keep an ASCII-only form while the Unicode fields keep the tag
 				// text unchanged.
-				beatmap.Title = fenvivik_common.Helpers.GeneralHelper.AsciiOnly(TimingHelper.idf);
-				beatmap.TitleUnicode = TimingHelper.idf;
-				beatmap.Artist = fenvivik_common.Helpers.GeneralHelper.AsciiOnly(TimingHelper.idg);
-				beatmap.ArtistUnicode = TimingHelper.idg;
+				beatmap.Title = fenvivik_common.Helpers.GeneralHelper.AsciiOnly(TimingHelper.TagTitle);
+				beatmap.TitleUnicode = TimingHelper.TagTitle;
+				beatmap.Artist = fenvivik_common.Helpers.GeneralHelper.AsciiOnly(TimingHelper.TagArtist);
+				beatmap.ArtistUnicode = TimingHelper.TagArtist;
 			}
 			else
 			{
@@ -355,7 +355,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		InputState.RegisterHandler(GameState.KeyRelease, HandleDragEnd, MatrixElement.Block, InputMode.Take);
 		// This subscription is undone in Dispose; leaving it in place would keep calling into a
 		// disposed editor.
-		TimingHelper.iet(new TimingHelper.aap(this.LoadBeatmap));
+		TimingHelper.AddRateChangedHandler(new TimingHelper.RateChangedHandler(this.LoadBeatmap));
 		ModeLayer.__nbe213b7e29608fa653d05393();
 		ToolbarLayerInstance.__nbe213b7e29608fa653d05393();
 		Composer.__nbe213b7e29608fa653d05393();
@@ -400,7 +400,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	{
 		GameBase.Instance.ohg.kjm(this, 0);
 		GameBase.Instance.ohh.kjm(this, 0);
-		TimingHelper.ifc();
+		TimingHelper.ResetRate();
 		Beatmap currentBeatmap = Tracker != null ? Tracker.Beatmap : null;
 		// Sibling beatmaps are marked unparsed before reloading from file and reset afterwards, so
 		// the manager re-reads them rather than keep edited in-memory state.
@@ -462,7 +462,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		SampleImport.ResetSamples();
 		ConfigBindings.ScreenOffsetX.Value = SavedVolume;
 		ReleaseResources();
-		TimingHelper.ieu(new TimingHelper.aap(this.LoadBeatmap));
+		TimingHelper.RemoveRateChangedHandler(new TimingHelper.RateChangedHandler(this.LoadBeatmap));
 		KeyboardHandler.RemoveFilter(LoadBeatmap);
 		base.Dispose(c);
 	}
@@ -547,7 +547,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			// so a higher value makes it dimmer.
 			if (flag && playingGlow.Transformations.Count == 0)
 			{
-				playingGlow.Opacity = 0.4f - (float)TimingHelper.iek * 0.6f;
+				playingGlow.Opacity = 0.4f - (float)TimingHelper.BeatProgress * 0.6f;
 			}
 		}
 		if (IsOverToolbar && !IsBlockingInput() && !activeEditor.__n6836d47ea7252bca03aebd9c())
@@ -864,7 +864,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		if (pause)
 			TimingHelper.Pause();
 		else
-			TimingHelper.ifd();
+			TimingHelper.StartPlayback();
 	}
 
 	internal void stopPlaying()

@@ -43,7 +43,7 @@ internal sealed class MetronomeComponent : fenvivik.Framework.GameComponent
             // only the downbeat is heard.
             try
             {
-                playBar = (beat > 0 || (TimingHelper.GetTimingPoints()[TimingHelper.iem].Effects & ModFlags.OmitFirstBarLine) == 0);
+                playBar = (beat > 0 || (TimingHelper.GetTimingPoints()[TimingHelper.ActiveTimingPointIndex].Effects & ModFlags.OmitFirstBarLine) == 0);
             }
             catch
             {

@@ -78,8 +78,8 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         if (TimingHelper.AudioTrack?.IsPlaying() == false)
         {
             TimingHelper.Play(BeatmapManager.GetCurrent(), false, false, true, false);
-            TimingHelper.ifc();
-            TimingHelper.ifd();
+            TimingHelper.ResetRate();
+            TimingHelper.StartPlayback();
         }
 
         base.Initialize();

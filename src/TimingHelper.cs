@@ -11,14 +11,14 @@ using Un4seen.Bass;
 /// </summary>
 internal static class TimingHelper
 {
-    internal delegate void aap(float rate);
+    internal delegate void RateChangedHandler(float rate);
 
     internal static BassAudioStream AudioTrack;
     static Beatmap activeBeatmap;
     static readonly List<BassAudioStream> streams = new List<BassAudioStream>();
     static readonly List<TimingPoint> selectedTimingPoints = new List<TimingPoint>();
     static readonly Dictionary<string, int> samples = new Dictionary<string, int>();
-    static aap rateChanged;
+    static RateChangedHandler rateChanged;
     static CustomSet customSet;
     static float rate = 1f;
 
@@ -32,8 +32,8 @@ internal static class TimingHelper
     internal static int ActiveBeatmapIndex;
     internal static int BeatmapOpenedIndex;
     internal static EditStage CurrentState;
-    internal static string idf = string.Empty;
-    internal static string idg = string.Empty;
+    internal static string TagTitle = string.Empty;
+    internal static string TagArtist = string.Empty;
 
     static TimingHelper()
     {
@@ -153,10 +153,10 @@ internal static class TimingHelper
     }
 
     /// <summary>Starts playback.</summary>
-    internal static void ifd() => AudioTrack?.Play(false);
+    internal static void StartPlayback() => AudioTrack?.Play(false);
 
     /// <summary>Back to normal speed.</summary>
-    internal static void ifc() => UpdateRate(1f);
+    internal static void ResetRate() => UpdateRate(1f);
 
     internal static void Seek(int time, bool honorOffset = false, bool toggle = false)
     {
@@ -169,9 +169,9 @@ internal static class TimingHelper
     }
 
     /// <summary>Music volume in percent; temporary changes skip the setting.</summary>
-    internal static int ieb => Volume.Value;
+    internal static int CurrentVolume => Volume.Value;
 
-    internal static void ier(int volume, bool temporary)
+    internal static void SetVolume(int volume, bool temporary)
     {
         if (temporary)
             AudioTrack?.SetVolume(Math.Max(0, volume) / 100f * MusicVolume.Value / 100f);
@@ -190,9 +190,9 @@ internal static class TimingHelper
     /// <summary>Whether a track is loaded and playing.</summary>
     internal static bool UpdateRate() => AudioTrack != null && AudioTrack.IsPlaying();
 
-    internal static void iet(aap handler) => rateChanged += handler;
+    internal static void AddRateChangedHandler(RateChangedHandler handler) => rateChanged += handler;
 
-    internal static void ieu(aap handler) => rateChanged -= handler;
+    internal static void RemoveRateChangedHandler(RateChangedHandler handler) => rateChanged -= handler;
     #endregion
 
     #region Timing points
@@ -212,9 +212,9 @@ internal static class TimingHelper
     internal static bool HasTiming() => GetTimingPoints().Exists(t => t.IsTimingChange());
 
     /// <summary>Index of the uninherited point in force now.</summary>
-    internal static int iem => activeBeatmap == null ? 0 : Math.Max(0, activeBeatmap.GetTimingPointIndexAt(CurrentTime, false));
+    internal static int ActiveTimingPointIndex => activeBeatmap == null ? 0 : Math.Max(0, activeBeatmap.GetTimingPointIndexAt(CurrentTime, false));
 
-    internal static TimingPoint GetActiveTimingPoint() => HasTiming() ? GetTimingPoints()[iem] : null;
+    internal static TimingPoint GetActiveTimingPoint() => HasTiming() ? GetTimingPoints()[ActiveTimingPointIndex] : null;
 
     internal static int ClosestIndex(int time, bool anyPoint) => activeBeatmap == null ? -1 : activeBeatmap.GetTimingPointIndexAt(time, anyPoint);
 
@@ -229,12 +229,12 @@ internal static class TimingHelper
     internal static double BeatTime() => CurrentTime - FirstBeatOffset();
 
     /// <summary>Beats since the current timing section began.</summary>
-    internal static int iej => (int)(BeatTime() / BeatLength());
+    internal static int BeatCount => (int)(BeatTime() / BeatLength());
 
     /// <summary>Position within the current beat, 0 to 1.</summary>
-    internal static double iek => ((BeatTime() % BeatLength()) + BeatLength()) % BeatLength() / BeatLength();
+    internal static double BeatProgress => ((BeatTime() % BeatLength()) + BeatLength()) % BeatLength() / BeatLength();
 
-    internal static bool qzy() => GetActiveKiai();
+    internal static bool IsKiaiActive() => GetActiveKiai();
 
     static bool GetActiveKiai() => activeBeatmap?.GetTimingPointAt(CurrentTime)?.IsKiai() ?? false;
 

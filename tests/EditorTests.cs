@@ -170,7 +170,7 @@ public class EditorTests
             editor.Tracker.Renderer.PreProcess();
             TimingHelper.Seek(500);
             Assert.Contains(((HitCircle)editor.Tracker.HitObjects[0]).NumberSprite, editor.Tracker.Renderer.Items);
-            TimingHelper.ifd();
+            TimingHelper.StartPlayback();
             editor.Undo();
             Assert.False(TimingHelper.IsPlaying());
         }
@@ -442,7 +442,7 @@ public class EditorTests
         metronome.Update();
         Assert.Equal(-1, Field<int>(metronome, "lastBeat"));
         TimingHelper.Seek(1260);
-        TimingHelper.ifd();
+        TimingHelper.StartPlayback();
         metronome.Update();
         // 500 ms beats: 1260 ms is in the fifth half-beat.
         Assert.Equal(5, Field<int>(metronome, "lastBeat"));
