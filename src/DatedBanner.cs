@@ -45,7 +45,7 @@ internal sealed partial class DatedBanner : DrawableGameComponent
 			headerHeight = 0;
 		}
 		panel = new SlidingPanel(new Rectangle(0, GameBase.Window.GetHeight() - height, width, height), Vector2.Zero, true, 0f, MatrixElement.Debounce);
-		panel.emf(headerHeight);
+		panel.SetDepth(headerHeight);
 		string text = ConfigBindings.CacheFolder.Value;
 		// A non-numeric setting is replaced by a fixed value. Either way the text is sliced as
 		// four digits of year, two of month, then the day, so a shorter numeric value throws here.

@@ -135,10 +135,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // The message area starts at (10, 60) and is 15 units narrower than the screen.
         messageScroller = new SlidingPanel(new Rectangle(10, 60, GameBase.Window.GetWidth() - 15, 259), new Vector2(630, 600), true, 0, MatrixElement.Vertical);
-        messageScroller.emf(qjc);
+        messageScroller.SetOnStopped(qjc);
         messageScroller.FrontBuffer.IsLazy = false;
         messageScroller.FrontBuffer.IsTransparent = true;
-        messageScroller.qqo();
+        messageScroller.ScrollToBottom();
 
         userSprites = new SpriteManager2(true);
         userSprites.IsTransparent = true;
@@ -293,17 +293,17 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         OverlayGroup.Add(chatBackground);
 
         userScroller = new SlidingPanel(qiz(), Vector2.Zero, true, 0, MatrixElement.Vertical);
-        userScroller.emh(onUserScrollerRefresh);
+        userScroller.SetOnScrolled(onUserScrollerRefresh);
         userScroller.FrontBuffer.IsTransparent = true;
-        userScroller.elx = 0.36f;
-        userScroller.emb.Y = 1;
-        userScroller.qqo();
+        userScroller.WheelSpeed = 0.36f;
+        userScroller.BottomMargin.Y = 1;
+        userScroller.ScrollToBottom();
 
         channelScroller = new SlidingPanel(qjf(), Vector2.Zero, true, 0, MatrixElement.Horizontal);
         channelScroller.FrontBuffer.IsTransparent = true;
-        channelScroller.elx = 0.36f;
-        channelScroller.emb.Y = 1;
-        channelScroller.qqo();
+        channelScroller.WheelSpeed = 0.36f;
+        channelScroller.BottomMargin.Y = 1;
+        channelScroller.ScrollToBottom();
 
         // This thin bar sits at 80% of the screen width. Its height is qja() * 1.5 - 30.
         Sprite sa = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.Window.GetWidth() * 0.8f + 5, 480 - qja() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, qja() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.Add(sa);
@@ -431,11 +431,11 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         channelScroller.Update();
         // The bounds and opacity are taken again after Update, so the scroller follows the chat
         // background's current size and fade.
-        channelScroller.emf(qjf());
+        channelScroller.SetArea(qjf());
         channelScroller.SetAlpha(chatBackground.Opacity);
 
         userScroller.Update();
-        userScroller.emf(qiz());
+        userScroller.SetArea(qiz());
         userScroller.SetAlpha(chatBackground.Opacity);
 
         qjz();
@@ -790,7 +790,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         layoutMessages();
     }
 
-    private void layoutMessages() => messageScroller.emf(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.8f - 10, qja() - 40));
+    private void layoutMessages() => messageScroller.SetArea(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - qja() + 22, GameBase.Window.GetWidth() * 0.8f - 10, qja() - 40));
 
     private void qka()
     {
@@ -824,7 +824,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         }
         messageScroller.SetContentSize(new Vector2(GameBase.Window.GetWidth() * 0.8f, messageHeight));
         if (scrolledToBottom || lastMessage != null && lastMessage.Author == GameBase.User)
-            messageScroller.qqo();
+            messageScroller.ScrollToBottom();
     }
 
     /// <summary>

@@ -699,7 +699,7 @@ internal sealed partial class BottomBar
         this.panel.FrontBuffer.Add(line);
         this.chatHeight += line.MeasureText(true).Y;
         this.panel.SetContentSize(new Microsoft.Xna.Framework.Vector2(340f, this.chatHeight));
-        this.panel.qqo();
+        this.panel.ScrollToBottom();
         if (!this.visible)
         {
             this.visible = true;

@@ -657,8 +657,8 @@ internal sealed partial class SidebarOverlay : fenvivik.Framework.DrawableGameCo
     private void OnDisplaySettingsChanged()
     {
         int height = GameBase.Window.GetHeight();
-        mainPanel.emf(new RectangleF(40, 0, GameBase.Window.GetWidth(), height));
-        sidePanel.emf(new RectangleF(0, 0, 40, height));
+        mainPanel.SetArea(new RectangleF(40, 0, GameBase.Window.GetWidth(), height));
+        sidePanel.SetArea(new RectangleF(0, 0, 40, height));
         if (backgroundSprite != null)
             backgroundSprite.Size = new Vector2(314, height);
         if (sideBackgroundSprite != null)

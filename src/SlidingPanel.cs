@@ -45,7 +45,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 	internal SlidingPanel(fenvivik.Graphics.Primitives.RectangleF rectangleF, Microsoft.Xna.Framework.Vector2 offset, bool lossless, float depth = 0, MatrixElement dt = MatrixElement.SlidingWindow) : base(fenvivik.GameBase.Instance)
 	{
 		mode = dt;
-		qqj();
+		BindWheel();
 		FrontBuffer = new SpriteManager2(lossless);
 		BackBuffer = new SpriteManager2(lossless);
 		// A transparent clickable sprite placed in the front buffer, so it takes clicks without
@@ -54,14 +54,14 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		FrontBuffer.Add(hitArea);
 		// Depth, offset and area are applied after the buffers exist, since they may reach into
 		// them.
-		emf(depth);
+		SetDepth(depth);
 		SetContentSize(offset);
-		emf(rectangleF);
+		SetArea(rectangleF);
 	}
 
 	protected override void Dispose(bool disposing)
 	{
-		qql();
+		UnbindWheel();
 		FrontBuffer.Dispose();
 		BackBuffer.Dispose();
 		// Child managers are disposed here, so none may be shared with another owner.
@@ -75,34 +75,34 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 
 	public override void Update()
 	{
-		if (qqi())
+		if (UpdateDragAndHover())
 		{
 			// Scrolling is allowed only while scrollEnabled is set and one of the two checks
 			// passes.
-			emh(scrollEnabled && (emk() || __n0df7ef46aebb3fb55ce64f9d()));
-			if (!emf())
-				emg(true);
+			SetScrollable(scrollEnabled && (HasOverflow() || IsDragging()));
+			if (!GetIsOpen())
+				SetIsOpen(true);
 		}
 		else
 		{
 			// When the check fails, both flags are forced off so no state is left over.
-			emh(false);
-			emg(false);
+			SetScrollable(false);
+			SetIsOpen(false);
 		}
 
 		// Stops early once velocity is within 0.01 of zero and the position has reached the
 		// target, so an idle panel does no work.
-		if (System.Math.Abs(Velocity) <= 0.01f && qqq() == TargetPosition)
+		if (System.Math.Abs(Velocity) <= 0.01f && GetScrollOffset() == TargetPosition)
 			return;
 
 		LastUpdateTime = fenvivik.GameBase.Time;
-		float step = qqn();
+		float step = NextScrollStep();
 		// The step is scaled by the frame time factor, so movement follows elapsed time rather
 		// than frame count.
 		ScrollTo(new Microsoft.Xna.Framework.Vector2(TargetPosition.X, TargetPosition.Y + step * (float)fenvivik.GameBase.FrameRatio), 0f);
 
 		// onStopped fires only after a settled, non-dragging frame and only when a handler is set.
-		if (System.Math.Abs(step) <= 0.01f && !__n0df7ef46aebb3fb55ce64f9d() && qqq() == TargetPosition && onStopped != null)
+		if (System.Math.Abs(step) <= 0.01f && !IsDragging() && GetScrollOffset() == TargetPosition && onStopped != null)
 			onStopped();
 	}
 
@@ -110,20 +110,20 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 	/// <summary>
 	/// Wheel speed factor, and space kept below the content.
 	/// </summary>
-	internal float elx = 1f;
-	internal Microsoft.Xna.Framework.Vector2 emb;
+	internal float WheelSpeed = 1f;
+	internal Microsoft.Xna.Framework.Vector2 BottomMargin;
 	private float alpha = 1f;
 	private bool masked;
 	private fenvivik.Graphics.Primitives.RectangleF? mask;
 	private float easeDuration;
 
-	private void qqj()
+	private void BindWheel()
 	{
 		scrollEnabled = true;
 		InputState.RegisterHandler(GameState.MouseWheel, onWheel, mode, inputMode);
 	}
 
-	private void qql()
+	private void UnbindWheel()
 	{
 		InputState.UnregisterHandler(onWheel);
 	}
@@ -132,7 +132,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 	{
 		if (!scrollable || !AllowScroll || Locked || InputState.mouseWheelValue == 0)
 			return false;
-		Velocity += (InputState.mouseWheelValue > 0 ? -0.8f : 0.8f) * (float)SpeedFactor * elx;
+		Velocity += (InputState.mouseWheelValue > 0 ? -0.8f : 0.8f) * (float)SpeedFactor * WheelSpeed;
 		return true;
 	}
 
@@ -145,7 +145,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 	/// <summary>
 	/// Follows a drag that started inside the panel and tells whether the mouse is over it.
 	/// </summary>
-	private bool qqi()
+	private bool UpdateDragAndHover()
 	{
 		if (!Visible || alpha <= 0f)
 		{
@@ -176,37 +176,37 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		return over || dragging;
 	}
 
-	private bool __n0df7ef46aebb3fb55ce64f9d()
+	private bool IsDragging()
 	{
 		return dragging;
 	}
 
-	private bool emk()
+	private bool HasOverflow()
 	{
 		return ScrollLimit > 0f;
 	}
 
-	private void emh(bool enabled)
+	private void SetScrollable(bool enabled)
 	{
 		scrollable = enabled;
 	}
 
-	internal void emh(fenvivik_common.Helpers.VoidDelegate handler)
+	internal void SetOnScrolled(fenvivik_common.Helpers.VoidDelegate handler)
 	{
 		onScrolled = handler;
 	}
 
-	internal void emf(fenvivik_common.Helpers.VoidDelegate handler)
+	internal void SetOnStopped(fenvivik_common.Helpers.VoidDelegate handler)
 	{
 		onStopped = handler;
 	}
 
-	private bool emf()
+	private bool GetIsOpen()
 	{
 		return IsOpen;
 	}
 
-	private void emg(bool open)
+	private void SetIsOpen(bool open)
 	{
 		IsOpen = open;
 	}
@@ -214,7 +214,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 	/// <summary>
 	/// This frame's scroll step: the drag or the wheel's momentum, which slows by the friction.
 	/// </summary>
-	private float qqn()
+	private float NextScrollStep()
 	{
 		if (easeDuration > 0f && ScrollOffset != TargetPosition)
 		{
@@ -230,7 +230,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		return step;
 	}
 
-	private Microsoft.Xna.Framework.Vector2 qqq()
+	private Microsoft.Xna.Framework.Vector2 GetScrollOffset()
 	{
 		return ScrollOffset;
 	}
@@ -250,7 +250,7 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 		applyOffset();
 	}
 
-	internal void qqo()
+	internal void ScrollToBottom()
 	{
 		ScrollTo(new Microsoft.Xna.Framework.Vector2(0f, ScrollLimit), 0f);
 	}
@@ -284,12 +284,12 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 			child.SetClipRectangle(clip);
 	}
 
-	internal void emf(float top)
+	internal void SetDepth(float top)
 	{
 		Depth = top;
 	}
 
-	internal void emf(fenvivik.Graphics.Primitives.RectangleF area)
+	internal void SetArea(fenvivik.Graphics.Primitives.RectangleF area)
 	{
 		Area = area;
 		hitArea.Size = new Microsoft.Xna.Framework.Vector2(area.Width, area.Height);
@@ -299,13 +299,13 @@ internal sealed partial class SlidingPanel : fenvivik.Framework.GameComponent
 
 	/// <summary>
 	/// The content's size; the panel scrolls over what exceeds its area, plus the space kept
-	/// above (Depth) and below (emb) it.
+	/// above (Depth) and below (BottomMargin) it.
 	/// </summary>
 	internal void SetContentSize(Microsoft.Xna.Framework.Vector2 size)
 	{
 		Offset = size;
 		contentHeight = size.Y;
-		ScrollLimit = System.Math.Max(0f, contentHeight + Depth + emb.Y - Area.Height);
+		ScrollLimit = System.Math.Max(0f, contentHeight + Depth + BottomMargin.Y - Area.Height);
 		ScrollTo(TargetPosition, 0f);
 	}
 
