@@ -373,7 +373,7 @@ internal partial class Player : ContainerComponent
     /// </summary>
     internal bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (key != KeyBindings.nwt(InputAction.Pause) || !IsInProgress())
+        if (key != KeyBindings.GetKey(InputAction.Pause) || !IsInProgress())
             return false;
         TogglePause();
         ShowMenu();
@@ -470,10 +470,10 @@ internal partial class Player : ContainerComponent
         base.Draw();
         if (BackgroundSpriteManager != null)
             BackgroundSpriteManager.Draw();
-        objectManager?.Storyboard?.qpp();
+        objectManager?.Storyboard?.DrawBackground();
         if (objectManager != null && objectManager.Renderer != null)
             objectManager.Renderer.Draw();
-        objectManager?.Storyboard?.ebb();
+        objectManager?.Storyboard?.DrawForeground();
         if (objectManager != null && objectManager.Scoring != null && objectManager.Scoring.backgroundSprites != null)
         {
             objectManager.Scoring.backgroundSprites.Draw();

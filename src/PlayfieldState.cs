@@ -135,10 +135,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // The message area starts at (10, 60) and is 15 units narrower than the screen.
         messageScroller = new SlidingPanel(new Rectangle(10, 60, GameBase.Window.GetWidth() - 15, 259), new Vector2(630, 600), true, 0, MatrixElement.Vertical);
-        messageScroller.emf(onMessageScrollStopped);
+        messageScroller.SetOnStopped(onMessageScrollStopped);
         messageScroller.FrontBuffer.IsLazy = false;
         messageScroller.FrontBuffer.IsTransparent = true;
-        messageScroller.qqo();
+        messageScroller.ScrollToBottom();
 
         userSprites = new SpriteManager2(true);
         userSprites.IsTransparent = true;
@@ -253,7 +253,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // Chat
 
-        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - chatHeight() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += onChannelTabChanged; ChannelTabs.nxm(onCloseBoxClicked); ChannelTabs.nxk(onTabLabelSelected);
+        ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - chatHeight() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += onChannelTabChanged; ChannelTabs.AddCheckboxHandler(onCloseBoxClicked); ChannelTabs.AddLabelSelectedHandler(onTabLabelSelected);
         CurrentChannel = joinChannel(StringTable.Lookup(1402550670), true, false);
         ChannelTabs.ekl(CurrentChannel);
 
@@ -293,17 +293,17 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         OverlayGroup.Add(chatBackground);
 
         userScroller = new SlidingPanel(userListBounds(), Vector2.Zero, true, 0, MatrixElement.Vertical);
-        userScroller.emh(onUserScrollerRefresh);
+        userScroller.SetOnScrolled(onUserScrollerRefresh);
         userScroller.FrontBuffer.IsTransparent = true;
-        userScroller.elx = 0.36f;
-        userScroller.emb.Y = 1;
-        userScroller.qqo();
+        userScroller.WheelSpeed = 0.36f;
+        userScroller.BottomMargin.Y = 1;
+        userScroller.ScrollToBottom();
 
         channelScroller = new SlidingPanel(channelListBounds(), Vector2.Zero, true, 0, MatrixElement.Horizontal);
         channelScroller.FrontBuffer.IsTransparent = true;
-        channelScroller.elx = 0.36f;
-        channelScroller.emb.Y = 1;
-        channelScroller.qqo();
+        channelScroller.WheelSpeed = 0.36f;
+        channelScroller.BottomMargin.Y = 1;
+        channelScroller.ScrollToBottom();
 
         // This thin bar sits at 80% of the screen width. Its height is chatHeight() * 1.5 - 30.
         Sprite sa = new Sprite(GameBase.WhitePixel, SpriteType.Overlay, Anchor.TopLeft, Origin2.Default, new Vector2(GameBase.Window.GetWidth() * 0.8f + 5, 480 - chatHeight() + 13.5f), 0.974f, true, new Color(130, 130, 130, 100), null); sa.Size = new Vector2(5, chatHeight() * 1.5f - 30); sa.Opacity = 0; OverlayGroup.Add(sa);
@@ -431,11 +431,11 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         channelScroller.Update();
         // The bounds and opacity are taken again after Update, so the scroller follows the chat
         // background's current size and fade.
-        channelScroller.emf(channelListBounds());
+        channelScroller.SetArea(channelListBounds());
         channelScroller.SetAlpha(chatBackground.Opacity);
 
         userScroller.Update();
-        userScroller.emf(userListBounds());
+        userScroller.SetArea(userListBounds());
         userScroller.SetAlpha(chatBackground.Opacity);
 
         keepChatFocus();
@@ -447,7 +447,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
             if (GameBase.Time - lastTabRefreshTime > 400)
             {
                 updateChannelTabs();
-                ChannelTabs.rle();
+                ChannelTabs.RefreshSelection();
             }
 
             syncSelectedTab();
@@ -790,7 +790,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         layoutMessages();
     }
 
-    private void layoutMessages() => messageScroller.emf(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - chatHeight() + 22, GameBase.Window.GetWidth() * 0.8f - 10, chatHeight() - 40));
+    private void layoutMessages() => messageScroller.SetArea(new fenvivik.Graphics.Primitives.RectangleF(10, 480 - chatHeight() + 22, GameBase.Window.GetWidth() * 0.8f - 10, chatHeight() - 40));
 
     private void runPendingActions()
     {
@@ -824,7 +824,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         }
         messageScroller.SetContentSize(new Vector2(GameBase.Window.GetWidth() * 0.8f, messageHeight));
         if (scrolledToBottom || lastMessage != null && lastMessage.Author == GameBase.User)
-            messageScroller.qqo();
+            messageScroller.ScrollToBottom();
     }
 
     /// <summary>

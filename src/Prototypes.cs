@@ -561,9 +561,9 @@ internal sealed partial class ModeButtonsOverlay : fenvivik.Framework.DrawableGa
     // The volume keys work wherever no screen takes them first.
     private bool OnKeyPressed(object sender, Microsoft.Xna.Framework.Input.Keys key)
     {
-        if (key != KeyBindings.nwt(InputAction.VolumeUp) && key != KeyBindings.nwt(InputAction.VolumeDown))
+        if (key != KeyBindings.GetKey(InputAction.VolumeUp) && key != KeyBindings.GetKey(InputAction.VolumeDown))
             return false;
-        this.ChangeVolume(key == KeyBindings.nwt(InputAction.VolumeUp) ? 5 : -5);
+        this.ChangeVolume(key == KeyBindings.GetKey(InputAction.VolumeUp) ? 5 : -5);
         return true;
     }
 
@@ -699,7 +699,7 @@ internal sealed partial class BottomBar
         this.panel.FrontBuffer.Add(line);
         this.chatHeight += line.MeasureText(true).Y;
         this.panel.SetContentSize(new Microsoft.Xna.Framework.Vector2(340f, this.chatHeight));
-        this.panel.qqo();
+        this.panel.ScrollToBottom();
         if (!this.visible)
         {
             this.visible = true;
@@ -1575,7 +1575,7 @@ internal sealed class KeyboardHandler : IStateProvider
         if (!InputState.pressedKeys.Contains(key))
             InputState.pressedKeys.Add(key);
         bool handled = Raise(keyStateFilter, f => f(null, key, true)) || Raise(keyDownFilter, f => f(null, key));
-        handled |= InputState.ldm(GameState.KeyPress);
+        handled |= InputState.TriggerEvent(GameState.KeyPress);
         return handled;
     }
 
@@ -1584,7 +1584,7 @@ internal sealed class KeyboardHandler : IStateProvider
         InputState.pressedKeys.Remove(key);
         Raise(keyStateFilter, f => f(null, key, false));
         Raise(keyUpFilter, f => f(null, key));
-        InputState.ldm(GameState.KeyRelease);
+        InputState.TriggerEvent(GameState.KeyRelease);
     }
 
     static bool Raise<T>(T chain, System.Func<T, bool> call) where T : System.Delegate

@@ -164,13 +164,13 @@ public class EditorTests
         {
             EditorMode2 editor = Open();
             TimingHelper.Seek(2000);
-            InputState.ldq(fenvivik.GameBase.Window.FieldToScreen(new Vector2(300, 100)));
+            InputState.UpdateMousePosition(fenvivik.GameBase.Window.FieldToScreen(new Vector2(300, 100)));
             Assert.True(editor.ModeLayer.MouseDown());
             Assert.True(Vector2.Distance(new Vector2(300, 100), editor.Tracker.HitObjects[2].BasePosition) < 0.01f);
             editor.Tracker.Renderer.PreProcess();
             TimingHelper.Seek(500);
             Assert.Contains(((HitCircle)editor.Tracker.HitObjects[0]).NumberSprite, editor.Tracker.Renderer.Items);
-            TimingHelper.ifd();
+            TimingHelper.StartPlayback();
             editor.Undo();
             Assert.False(TimingHelper.IsPlaying());
         }
@@ -442,7 +442,7 @@ public class EditorTests
         metronome.Update();
         Assert.Equal(-1, Field<int>(metronome, "lastBeat"));
         TimingHelper.Seek(1260);
-        TimingHelper.ifd();
+        TimingHelper.StartPlayback();
         metronome.Update();
         // 500 ms beats: 1260 ms is in the fifth half-beat.
         Assert.Equal(5, Field<int>(metronome, "lastBeat"));
