@@ -35,12 +35,12 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     /// </summary>
     public override void Initialize()
     {
-        KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(fav));
-        InputState.RegisterHandler(GameState.KeyPress, new fenvivik.Input.InputHandlerDelegate(fav), MatrixElement.High, InputMode.Default);
-        InputState.RegisterHandler(GameState.Click, new fenvivik.Input.InputHandlerDelegate(faw), MatrixElement.High, InputMode.Default);
+        KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(OnArrowKey));
+        InputState.RegisterHandler(GameState.KeyPress, new fenvivik.Input.InputHandlerDelegate(OnKeyPress), MatrixElement.High, InputMode.Default);
+        InputState.RegisterHandler(GameState.Click, new fenvivik.Input.InputHandlerDelegate(OnTap), MatrixElement.High, InputMode.Default);
 
         spriteManager = new SpriteManager2(true);
-        backOverlay = new BackOverlay(HandlerCache.cachedHandler ?? (HandlerCache.cachedHandler = new System.EventHandler(HandlerCache.Shared.fbb)), true, false);
+        backOverlay = new BackOverlay(HandlerCache.cachedHandler ?? (HandlerCache.cachedHandler = new System.EventHandler(HandlerCache.Shared.OnBack)), true, false);
         spriteManager.Add<Sprite>(backOverlay.Elements);
 
         TextSprite description = new TextSprite(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)420), 16f, new Vector2(fenvivik.GameBase.Window.GetWidth() / 2, 400f), new Vector2(500f, 0f), 0.8f, true, Color.White, false);
@@ -62,15 +62,15 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
 
         soundCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)422), new Vector2(50f, 80f), 0.8f, false);
         spriteManager.Add<Sprite>(soundCheckbox.Sprites);
-        soundCheckbox.AddCheckedHandler(new ObjectFlagCallback(faw));
+        soundCheckbox.AddCheckedHandler(new ObjectFlagCallback(OnSoundChecked));
 
         leftCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)423), new Vector2(50f, 60f), 0.8f, false);
         spriteManager.Add<Sprite>(leftCheckbox.Sprites);
-        leftCheckbox.AddCheckedHandler(new ObjectFlagCallback(fav));
+        leftCheckbox.AddCheckedHandler(new ObjectFlagCallback(OnHalfBeatsChecked));
 
         rightCheckbox = new CheckBox2(fenvivik_common.Helpers.LocalisationManager.GetString((fenvivik_common.Helpers.FenvivikString)424), new Vector2(150f, 60f), 0.8f, false);
         spriteManager.Add<Sprite>(rightCheckbox.Sprites);
-        rightCheckbox.AddCheckedHandler(new ObjectFlagCallback(fax));
+        rightCheckbox.AddCheckedHandler(new ObjectFlagCallback(OnHideMarkersChecked));
 
         soundCheckbox.Show();
         markers = new List<Sprite>();
@@ -84,21 +84,21 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
 
         base.Initialize();
         // Called once here so the display state is set before the first frame.
-        fav(false);
+        RefreshOffset(false);
     }
 
     protected override void Dispose(bool disposing)
     {
-        KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(fav));
-        InputState.UnregisterHandler(new fenvivik.Input.InputHandlerDelegate(fav));
-        InputState.UnregisterHandler(new fenvivik.Input.InputHandlerDelegate(faw));
+        KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(OnArrowKey));
+        InputState.UnregisterHandler(new fenvivik.Input.InputHandlerDelegate(OnKeyPress));
+        InputState.UnregisterHandler(new fenvivik.Input.InputHandlerDelegate(OnTap));
         spriteManager.Dispose();
         base.Dispose(disposing);
     }
 
     public override void Update()
     {
-        fav(false);
+        RefreshOffset(false);
 
         // Each timing value is worked out lazily on the first Update that sees it at zero; a zero
         // result is computed again next frame.
@@ -121,24 +121,24 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         if (spawnBeat > lastSpawnedBeat)
         {
             lastSpawnedBeat = spawnBeat;
-            if (qsl(lastSpawnedBeat))
+            if (IsCountedBeat(lastSpawnedBeat))
             {
-                fav();
+                SpawnMarker();
             }
         }
 
         int currentBeat = (int)(time / beatLength);
-        // Time going backwards, e.g. the track looping, resets state through fav(true).
+        // Time going backwards, e.g. the track looping, resets state through RefreshOffset(true).
         if (currentBeat < lastBeat)
         {
-            fav(true);
+            RefreshOffset(true);
         }
         else if (currentBeat > lastBeat)
         {
             lastBeat = currentBeat;
             if (listening && !waitingForRelease)
             {
-                if (qsl(lastBeat))
+                if (IsCountedBeat(lastBeat))
                 {
                     TimingHelper.PlaySample(StringTable.Lookup(1402490214), 100, SkinSource.ExceptBeatmap);
                     metronome.Transformations.Add(new Transformation(Color.White, Color.Black, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 80));
@@ -163,7 +163,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
 
         if (clearMarkers)
         {
-            markers.ForEach(HandlerCache.cachedAction ?? (HandlerCache.cachedAction = new System.Action<Sprite>(HandlerCache.Shared.fbb)));
+            markers.ForEach(HandlerCache.cachedAction ?? (HandlerCache.cachedAction = new System.Action<Sprite>(HandlerCache.Shared.FadeOutMarker)));
             clearMarkers = false;
         }
 
@@ -186,12 +186,12 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         /// <summary>
         /// The back button leaves the wizard for the main menu.
         /// </summary>
-        internal void fbb(object sender, System.EventArgs e)
+        internal void OnBack(object sender, System.EventArgs e)
         {
             fenvivik.GameBase.ChangeMode(fenvivik.FenvivikModes.Menu);
         }
 
-        internal void fbb(Sprite marker)
+        internal void FadeOutMarker(Sprite marker)
         {
             marker.FadeOut(100);
         }
@@ -200,7 +200,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     /// <summary>
     /// Shows the current offset; with reset, drops the markers and restarts the beat count from now.
     /// </summary>
-    private void fav(bool reset)
+    private void RefreshOffset(bool reset)
     {
         offsetText.Text = ConfigBindings.PreviewDelayMs.Value.ToString();
         if (!reset || beatLength == 0d)
@@ -214,7 +214,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     /// A marker for the beat just spawned: it starts 560 to the right, passes the metronome on its beat
     /// (leadIn later) and leaves after travelDistance. The right box hides the markers.
     /// </summary>
-    private void fav()
+    private void SpawnMarker()
     {
         if (rightCheckbox.Checked)
             return;
@@ -229,7 +229,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     /// <summary>
     /// Whole beats only, or every half beat with the left box.
     /// </summary>
-    private bool qsl(int halfBeat)
+    private bool IsCountedBeat(int halfBeat)
     {
         return halfBeat % 2 == 0 || leftCheckbox.Checked;
     }
@@ -237,7 +237,7 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     /// <summary>
     /// A tap moves the offset halfway towards the tap's distance from the nearest counted beat.
     /// </summary>
-    private bool faw(object sender, System.EventArgs e)
+    private bool OnTap(object sender, System.EventArgs e)
     {
         if (beatLength == 0d)
             return false;
@@ -247,26 +247,26 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
         ConfigBindings.PreviewDelayMs.Value += (int)System.Math.Round(error / 2);
         lastHitTime = (int)time;
         waitingForRelease = true;
-        fav(false);
+        RefreshOffset(false);
         return true;
     }
 
-    private bool fav(object sender, System.EventArgs e)
+    private bool OnKeyPress(object sender, System.EventArgs e)
     {
-        return faw(sender, e);
+        return OnTap(sender, e);
     }
 
     /// <summary>
     /// Left and right step the offset by one millisecond.
     /// </summary>
-    private bool fav(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
+    private bool OnArrowKey(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
     {
         if (key != Microsoft.Xna.Framework.Input.Keys.Left && key != Microsoft.Xna.Framework.Input.Keys.Right)
             return false;
         if (pressed)
         {
             ConfigBindings.PreviewDelayMs.Value += key == Microsoft.Xna.Framework.Input.Keys.Left ? -1 : 1;
-            fav(false);
+            RefreshOffset(false);
         }
         return true;
     }
@@ -274,17 +274,17 @@ internal sealed partial class ResultsScreen2 : ContainerComponent
     /// <summary>
     /// The sound box turns the metronome clicks on.
     /// </summary>
-    private void faw(object sender, bool flag)
+    private void OnSoundChecked(object sender, bool flag)
     {
         listening = flag;
     }
 
-    private void fav(object sender, bool flag)
+    private void OnHalfBeatsChecked(object sender, bool flag)
     {
-        fav(true);
+        RefreshOffset(true);
     }
 
-    private void fax(object sender, bool flag)
+    private void OnHideMarkersChecked(object sender, bool flag)
     {
         clearMarkers = flag;
     }
