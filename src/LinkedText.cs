@@ -37,8 +37,8 @@ internal sealed partial class LinkedText
         senderText.Tint = senderColour;
         senderText.IsClickable = !isAction && message.Author != null;
         senderText.Parent = message.Author;
-        senderText.AddClickHandler(new System.EventHandler(feg));
-        senderText.AddHoverLostHandler(new System.EventHandler(feh));
+        senderText.AddClickHandler(new System.EventHandler(OnSenderClick));
+        senderText.AddHoverLostHandler(new System.EventHandler(OnSenderHoverLost));
         senderText.AddHoverHandler(new System.EventHandler(PlayfieldState.qjr));
         senderText.IsHidden = true;
 
@@ -63,7 +63,7 @@ internal sealed partial class LinkedText
             if (target.GetText().Length > 0 && message.Links != null && message.Links.Links.Count > 0)
             {
                 characterRects = target.rhp();
-                lineStarts = target.mrm(characterRects);
+                lineStarts = target.GetLineStarts(characterRects);
                 List<Sprite> segments;
                 int segmentStart;
                 float emojiX;
@@ -78,7 +78,7 @@ internal sealed partial class LinkedText
                     if (link.Url.IndexOf('\uD83D') == 0 && link.Url.Length == 2)
                     {
                         // Nudged 4 px left at the start of the text, otherwise 1 px.
-                        emojiX = (int)(x + target.mrs(0, link.Index).X - (link.Index == 0 ? 4 : 1));
+                        emojiX = (int)(x + target.MeasurePart(0, link.Index).X - (link.Index == 0 ? 4 : 1));
                         int code = link.Url[1];
                         codeText = code.ToString();
                         emoji = new Sprite(TextureLoader.Load(StringTable.Lookup(1402550683) + codeText, SkinSource.All, null), SpriteType.Stage, Anchor.TopLeft, Origin2.Default, senderText.Velocity + new Vector2(emojiX, 0f), 0.975f, true, Color.White, null);
@@ -110,7 +110,7 @@ internal sealed partial class LinkedText
                             x = characterRects[segmentStart].X - 1f;
                             System.Drawing.RectangleF lastRect = characterRects[lastChar];
                             segmentWidth = lastRect.X + lastRect.Width - x + 1f;
-                            segments.Add(fei(link, segments, new Vector2(x, size * lineIndex + 1f), new Vector2(segmentWidth, size)));
+                            segments.Add(AddLinkSegment(link, segments, new Vector2(x, size * lineIndex + 1f), new Vector2(segmentWidth, size)));
                             lineIndex++;
                         }
                     }
@@ -125,18 +125,18 @@ internal sealed partial class LinkedText
     /// <summary>
     /// A click on the sender's name opens a private chat with them.
     /// </summary>
-    private void feg(object sender, System.EventArgs e)
+    private void OnSenderClick(object sender, System.EventArgs e)
     {
         if (senderText.Parent is LobbyMatchData user && user.UserId != fenvivik.GameBase.User.UserId)
             PlayfieldState.OpenPrivate(user.GetDisplayName());
     }
 
-    private void feh(object sender, System.EventArgs e) => senderText.Tint = senderColour;
+    private void OnSenderHoverLost(object sender, System.EventArgs e) => senderText.Tint = senderColour;
 
     /// <summary>
     /// A clickable box over one line's part of a link; hovering lights up every part of it.
     /// </summary>
-    private Sprite fei(fenvivik_common.Helpers.Link link, List<Sprite> segments, Vector2 position, Vector2 size)
+    private Sprite AddLinkSegment(fenvivik_common.Helpers.Link link, List<Sprite> segments, Vector2 position, Vector2 size)
     {
         TextSprite target = contentText;
         Sprite segment = new Sprite(fenvivik.GameBase.WhitePixel, SpriteType.Stage, Anchor.TopLeft, Origin2.Default, target.Velocity + position, 0.974f, true, linkColour, null);

@@ -226,7 +226,7 @@ internal partial class TextSprite : CallbackSprite
     /// <summary>
     /// Index of the first character of each drawn line, from the character boxes of rhp.
     /// </summary>
-    internal System.Collections.Generic.List<int> mrm(System.Drawing.RectangleF[] rects)
+    internal System.Collections.Generic.List<int> GetLineStarts(System.Drawing.RectangleF[] rects)
     {
         System.Collections.Generic.List<int> starts = new System.Collections.Generic.List<int> { 0 };
         float lineTop = rects.Length > 0 ? rects[0].Y : 0f;
@@ -243,7 +243,7 @@ internal partial class TextSprite : CallbackSprite
     /// <summary>
     /// Size in field units of the part of the text from start, length characters long.
     /// </summary>
-    internal Vector2 mrs(int start, int length)
+    internal Vector2 MeasurePart(int start, int length)
     {
         string part = (text ?? string.Empty).Substring(start, length);
         if (part.Length == 0)
