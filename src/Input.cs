@@ -268,8 +268,8 @@ internal class EmptyTextSprite : TextBox2
             // With the click handler, the frame and both colours are made transparent, so the box
             // is invisible but still takes input.
             Frame.Opacity = 0;
-            gid(Color.TransparentWhite);
-            gic(Color.TransparentWhite);
+            SetFocusedBackground(Color.TransparentWhite);
+            SetIdleBackground(Color.TransparentWhite);
             Frame.SetBold(true);
         }
     }

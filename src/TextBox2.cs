@@ -131,7 +131,7 @@ internal partial class TextBox2 : IDisposable
     /// <summary>
     /// Handlers given the (unmasked) text after every change.
     /// </summary>
-    internal void ghz(StringDelegate handler) => onText += handler;
+    internal void AddTextHandler(StringDelegate handler) => onText += handler;
 
     internal string GetText() => Text;
 
@@ -146,13 +146,13 @@ internal partial class TextBox2 : IDisposable
             SetFocus(false);
     }
 
-    internal void gid(Color colour)
+    internal void SetFocusedBackground(Color colour)
     {
         focusedBackground = colour;
         if (IsFocused) Frame.SetBackgroundColour(colour);
     }
 
-    internal void gic(Color colour)
+    internal void SetIdleBackground(Color colour)
     {
         idleBackground = colour;
         if (!IsFocused) Frame.SetBackgroundColour(colour);
