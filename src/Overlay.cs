@@ -91,12 +91,12 @@ internal sealed partial class Overlay : IDisposable
         // transparent.
         this.topBar = new Sprite(GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, new Vector2(0f, 0f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack, null)
         {
-            hat = false,
+            ScaleWithWindow = false,
             Size = new Vector2((float)GameBase.Window.Width, GameBase.Window.Height * 0.125f)
         };
         this.bottomBar = new Sprite(GameBase.WhitePixel, SpriteType.Native, Anchor.TopLeft, Origin2.Game, new Vector2(0f, 420f), 0.9f, true, Microsoft.Xna.Framework.Graphics.Color.TransparentBlack, null)
         {
-            hat = false,
+            ScaleWithWindow = false,
             Size = new Vector2((float)GameBase.Window.Width, GameBase.Window.Height * 0.125f)
         };
         this.ContentLayer.Add(new Sprite(TextureLoader.Load(StringTable.Lookup(1402519373), SkinSource.ExceptBeatmap, null), SpriteType.NativeScaled, Anchor.TopRight, Origin2.Game, new Vector2(-319.5f, 0f))

@@ -34,7 +34,7 @@ internal partial class Sprite : Drawable2
     /// <summary>
     /// False keeps the sprite's size in window pixels instead of scaling it with the window.
     /// </summary>
-    internal bool hat = true;
+    internal bool ScaleWithWindow = true;
     internal bool hah;
     internal bool gzt;
     private bool hovered;
@@ -404,7 +404,7 @@ internal partial class Sprite : Drawable2
     /// </summary>
     internal Vector2 GetDrawScale()
     {
-        float ratio = hat ? GameBase.Window.GetRatio() / 1.6f : 1f;
+        float ratio = ScaleWithWindow ? GameBase.Window.GetRatio() / 1.6f : 1f;
         Vector2 scale = Size * Scale * ratio;
         pTexture texture = GetTexture();
         if (texture != null && texture.Width > 0 && texture.Height > 0 && DisplayWidth > 0 && DisplayHeight > 0)
