@@ -214,7 +214,7 @@ internal sealed partial class ButtonRow : InputSprite
         // y = pos.Y + 6 - 28.
         Vector2 checkboxPos = new Vector2(pos.X + Labels.Count % UserId * 74 + Labels.Count / UserId * 10, pos.Y + 6f - 14 * (1 + Labels.Count / UserId));
         checkbox = new ButtonGroup(checkboxPos, 1f, false, false);
-        checkbox.mmb(new EventHandler(nxl));
+        checkbox.AddClickHandler(new EventHandler(nxl));
         Sprites.AddRange(checkbox.children);
         tex.Add(checkbox.children);
         // The position above was computed from the count before this insert, so this insert must

@@ -238,7 +238,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // If the saved sort order has no matching tab, tab 1 is selected instead, so one tab is
         // always selected.
-        if (tabGroup.ekl(((int)ConfigBindings.UserSortOrder.Value)) == null) tabGroup.ekl(1);
+        if (tabGroup.SelectSilently(((int)ConfigBindings.UserSortOrder.Value)) == null) tabGroup.SelectSilently(1);
 
         foreach (Sprite s in tabGroup.Sprites)
         {
@@ -255,7 +255,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - qja() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += bmv; ChannelTabs.nxm(bmt); ChannelTabs.nxk(bmu);
         CurrentChannel = bmo(StringTable.Lookup(1402550670), true, false);
-        ChannelTabs.ekl(CurrentChannel);
+        ChannelTabs.SelectSilently(CurrentChannel);
 
         // There are 6 rows by default, or 11 when GameBase.ohp is false.
         visibleRows = 6;
@@ -896,7 +896,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     private void qjm()
     {
         if (CurrentChannel != null && ChannelTabs.Labels.Find(l => l.isSelected)?.Target != CurrentChannel)
-            ChannelTabs.ekl(CurrentChannel);
+            ChannelTabs.SelectSilently(CurrentChannel);
     }
 
     private void qkc()

@@ -54,7 +54,7 @@ internal class SelectableGroup
 		int perRow = System.Math.Max(1, UserId);
 		Microsoft.Xna.Framework.Vector2 position = Position + new Microsoft.Xna.Framework.Vector2(Labels.Count % perRow * 74 + Labels.Count / perRow * 10, -14 * (Labels.Count / perRow));
 		TruncatedLabel label = new TruncatedLabel(text, value, position, width, false, true, NormalGradient);
-		label.mmb((sender, e) => SetSelected(label.Target, true, true));
+		label.AddClickHandler((sender, e) => SetSelected(label.Target, true, true));
 		Labels.Add(label);
 		Sprites.AddRange(label.children);
 		Owner?.Add(label.children);
@@ -85,5 +85,5 @@ internal class SelectableGroup
 		return found;
 	}
 
-	internal TruncatedLabel ekl(object value) => SetSelected(value, false, false);
+	internal TruncatedLabel SelectSilently(object value) => SetSelected(value, false, false);
 }

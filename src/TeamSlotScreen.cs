@@ -71,10 +71,10 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		// Both groups get the same header entry at index 0; player entries start at index 1.
 		this.blueNumbers.AddOption(StringTable.Lookup(1402510863), 0, false);
 		this.redNumbers.AddOption(StringTable.Lookup(1402510863), 0, false);
-		this.blueNumbers.ekl(0);
-		this.redNumbers.ekl(0);
-		this.blueNumbers.OnSelectionChanged += new EventHandler(this.jnu);
-		this.redNumbers.OnSelectionChanged += new EventHandler(this.jnv);
+		this.blueNumbers.SelectSilently(0);
+		this.redNumbers.SelectSilently(0);
+		this.blueNumbers.OnSelectionChanged += new EventHandler(this.OnBlueSelected);
+		this.redNumbers.OnSelectionChanged += new EventHandler(this.OnRedSelected);
 		int count = MultiplayerMode.lastPlayerList.Count;
 		for (i = 0; i < count; i++)
 		{
@@ -102,13 +102,13 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		};
 		HudSprites.Add(leftBanner);
 		HudSprites.Add(rightBanner);
-		this.jnu();
+		this.ShowTeamLists();
 		// The score counters are created only after the banners are added, then set to zero
-		// through jnv.
-		this.textCountBlue = this.jnu(SlotTeams.Blue);
-		this.textCountRed = this.jnu(SlotTeams.Red);
-		this.jnv(SlotTeams.Blue, 0, true);
-		this.jnv(SlotTeams.Red, 0, true);
+		// through SelectEntry.
+		this.textCountBlue = this.GetTeamTotal(SlotTeams.Blue);
+		this.textCountRed = this.GetTeamTotal(SlotTeams.Red);
+		this.SelectEntry(SlotTeams.Blue, 0, true);
+		this.SelectEntry(SlotTeams.Red, 0, true);
 		this.lastGameMode = Player.GetCurrentMode();
 	}
 
@@ -158,7 +158,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	/// <summary>
 	/// Shows both teams' name lists, blue then red.
 	/// </summary>
-	private void jnu()
+	private void ShowTeamLists()
 	{
 		bgs1.AddRange(blueNumbers.Sprites);
 		bgs2.AddRange(redNumbers.Sprites);
@@ -171,7 +171,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	/// <summary>
 	/// The team's combined score from its players' final scores.
 	/// </summary>
-	private Score jnu(SlotTeams team)
+	private Score GetTeamTotal(SlotTeams team)
 	{
 		Score total = new Score { PlayerName = team.ToString(), BeatmapHash = Session?.BeatmapHash ?? string.Empty };
 		foreach (PlayerSlotDisplay slot in MultiplayerMode.lastPlayerList)
@@ -195,17 +195,17 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	/// Picks the team's entry: 0 is the team total, n the player of slot n-1; unless instant the
 	/// score is shown.
 	/// </summary>
-	private void jnv(SlotTeams team, int index, bool instant)
+	private void SelectEntry(SlotTeams team, int index, bool instant)
 	{
-		(team == SlotTeams.Blue ? blueNumbers : redNumbers).ekl(index);
+		(team == SlotTeams.Blue ? blueNumbers : redNumbers).SelectSilently(index);
 		Score score = index == 0 ? (team == SlotTeams.Blue ? textCountBlue : textCountRed) : MultiplayerMode.lastPlayerList[index - 1]?.Player;
 		if (!instant && score != null)
 			LoadScore(score);
 	}
 
-	private void jnu(object sender, EventArgs e) => jnv(SlotTeams.Blue, (int)((TruncatedLabel)sender).Target, false);
+	private void OnBlueSelected(object sender, EventArgs e) => SelectEntry(SlotTeams.Blue, (int)((TruncatedLabel)sender).Target, false);
 
-	private void jnv(object sender, EventArgs e) => jnv(SlotTeams.Red, (int)((TruncatedLabel)sender).Target, false);
+	private void OnRedSelected(object sender, EventArgs e) => SelectEntry(SlotTeams.Red, (int)((TruncatedLabel)sender).Target, false);
 }
 
 internal sealed class BeatmapItemComparer : IComparer<HitObjectDrawable>

@@ -57,7 +57,7 @@ internal partial class TruncatedLabel
         children.Add(TextLabel);
     }
 
-    internal void mmb(EventHandler handler)
+    internal void AddClickHandler(EventHandler handler)
     {
         clicked += handler;
     }
