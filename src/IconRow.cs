@@ -12,7 +12,7 @@ internal sealed class IconRow : DisposableNode
     {
         // Rows are 244 wide to match MessageButton, and 30 high.
         SetSize(new Vector2(244f, 30f));
-        icon = ProgressLabel.AddLabel(SkinResources.rgv());
+        icon = ProgressLabel.AddLabel(SkinResources.GetAccentColour());
         icon.Field = SpriteType.Back;
         icon.Size = new Vector2(0.5f, 0.5f);
         // Centres the icon within the row, using half of the row's size.

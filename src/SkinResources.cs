@@ -129,12 +129,12 @@ internal static class SkinResources
 
     internal static bool UseNewLayout() => DefaultSkin.Version >= 2;
 
-    internal static bool rgu() => DefaultSkin.Version >= 2;
+    internal static bool SkinVersionAtLeast2() => DefaultSkin.Version >= 2;
 
     /// <summary>
     /// The skin's accent colour, when it sets one.
     /// </summary>
-    internal static Color rgv()
+    internal static Color GetAccentColour()
     {
         Color c;
         return DefaultSkin.Colours.TryGetValue("Accent", out c) ? c : PrimaryAccentColor;
@@ -143,7 +143,7 @@ internal static class SkinResources
     /// <summary>
     /// A colour of the skin by name, white when the skin leaves it out or it is not wanted.
     /// </summary>
-    internal static Color mde(string name, bool fromSkin)
+    internal static Color GetSkinColour(string name, bool fromSkin)
     {
         Color c;
         return fromSkin && DefaultSkin.Colours.TryGetValue(name, out c) ? c : Color.White;

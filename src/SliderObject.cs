@@ -122,7 +122,7 @@ internal partial class SliderObject : TimedHitObject
             // The follow circle takes its skin colour and extra sprites only when the texture
             // comes from the Fenvivik skin.
             bool isFenvivikSkin = temp[0].Source == SkinSource.Fenvivik;
-            HeadSprite2 = new AnimatedSprite2(temp, SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 0.99f, false, isFenvivikSkin ? SkinResources.mde("SliderFollowCircle", true) : Color.White, this);
+            HeadSprite2 = new AnimatedSprite2(temp, SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 0.99f, false, isFenvivikSkin ? SkinResources.GetSkinColour("SliderFollowCircle", true) : Color.White, this);
             HeadSprite2.hag = true;
             if (isFenvivikSkin)
             {

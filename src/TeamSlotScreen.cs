@@ -86,16 +86,16 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 				((slot.cyq() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).AddOption(slot.Name, i + 1, false);
 			}
 		}
-		// The banner's Y offset depends on SkinResources.rgu(): 107 when it returns true,
+		// The banner's Y offset depends on SkinResources.SkinVersionAtLeast2(): 107 when it returns true,
 		// otherwise 97.
-		Sprite leftBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(1f, (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		Sprite leftBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(1f, (float)(SkinResources.SkinVersionAtLeast2() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
 		{
 			Opacity = 1f,
 			Size = new Vector2(0.715f, 0.77f)
 		};
 		// The right banner is placed 279 units in from the right edge of the width returned by
 		// dfs().
-		Sprite rightBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 279), (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		Sprite rightBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 279), (float)(SkinResources.SkinVersionAtLeast2() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
 		{
 			Opacity = 1f,
 			Size = new Vector2(0.715f, 0.77f)
