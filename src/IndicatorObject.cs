@@ -53,14 +53,14 @@ internal partial class IndicatorObject : HitObjectBase2
             approach.Transform.EndPosition.Y += (approach.Transform.EndPosition.Y - approach.Transform.StartPosition.Y) * 0.2f;
             approach.Transform.EndTime += (int)(approach.Transform.Duration() * 0.2f);
             approach.Scale = RandomSource.NextFloat(-0.2f, 0.2f);
-            Decorations.ForEach(approach.lnw);
+            Decorations.ForEach(approach.ApplyFall);
             // With Hidden active, the sprites fade out between 60% and 44% of the preempt before
             // the start.
             if (ModState.HasMod(Game.ActiveMods, Mods.Hidden))
             {
                 FadeStep fade = new FadeStep();
                 fade.Fade = new Transformation(TransformType.Fade, 1f, 0f, startTime - (int)(Game.PreEmpt * 0.6), startTime - (int)(Game.PreEmpt * 0.44), EasingType.None);
-                Decorations.ForEach(fade.lny);
+                Decorations.ForEach(fade.ApplyFade);
             }
         }
     }
@@ -141,7 +141,7 @@ internal partial class IndicatorObject : HitObjectBase2
         /// <summary>
         /// Gives a sprite the fall and its small random tilt.
         /// </summary>
-        public void lnw(Sprite sprite)
+        public void ApplyFall(Sprite sprite)
         {
             sprite.Transformations.Add(Transform.Clone());
             sprite.Rotation = Scale;
@@ -150,7 +150,7 @@ internal partial class IndicatorObject : HitObjectBase2
 
     private sealed partial class FadeStep
     {
-        public void lny(Sprite sprite)
+        public void ApplyFade(Sprite sprite)
         {
             sprite.Transformations.Add(Fade.Clone());
         }

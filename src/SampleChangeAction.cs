@@ -236,7 +236,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                     fenvivik.Helpers.ListHelper.Swap<HitObjectItem>(this.oldStates[num2].objects, slider.SegmentSamples);
                     fenvivik.Helpers.ListHelper.Swap<HitObjectItem>(this.newStates[num2].objects, slider.RepeatSamples);
                     // Slider samples changed, so the slider is refreshed.
-                    slider.lmj();
+                    slider.FillEdgeSamples();
                     num2++;
                 }
 

@@ -143,14 +143,14 @@ internal partial class SliderObject : TimedHitObject
     }
 
     /// <summary>
-    /// The static buffer pool is set up and rfv runs once. It is also registered with GameBase so
+    /// The static buffer pool is set up and ClearBufferPool runs once. It is also registered with GameBase so
     /// that it runs again later.
     /// </summary>
     static SliderObject()
     {
         bufferPool = new Stack<RenderTargetBuffer>();
-        rfv();
-        GameBase.AddResizeHandler(rfv);
+        ClearBufferPool();
+        GameBase.AddResizeHandler(ClearBufferPool);
     }
 
     public override Vector2 EndPosition
@@ -220,7 +220,7 @@ internal partial class SliderObject : TimedHitObject
         }
         // Progress is turned into a distance along the path before the position lookup.
         float arg = (float)(SpatialLength * num3);
-        return lmf(arg);
+        return PositionAtDistance(arg);
     }
 
     internal List<int> TickIndexes = new List<int>();
@@ -334,7 +334,7 @@ internal partial class SliderObject : TimedHitObject
     /// <summary>
     /// Render targets are sized to the window, so the pool is emptied whenever it changes size.
     /// </summary>
-    private static void rfv()
+    private static void ClearBufferPool()
     {
         while (bufferPool.Count > 0)
             bufferPool.Pop().Dispose();
@@ -555,7 +555,7 @@ internal partial class SliderObject : TimedHitObject
     /// <summary>
     /// The point at a distance along the path.
     /// </summary>
-    private Vector2 lmf(float distance)
+    private Vector2 PositionAtDistance(float distance)
     {
         if (SegmentLengths == null)
             Recalculate(false);
@@ -573,7 +573,7 @@ internal partial class SliderObject : TimedHitObject
     /// <summary>
     /// After a sample change each edge (start, repeats, end) has a sample set and an addition set again.
     /// </summary>
-    internal void lmj()
+    internal void FillEdgeSamples()
     {
         while (SegmentSamples.Count < SegmentCount + 1)
             SegmentSamples.Add(HitObjectItem.None);
