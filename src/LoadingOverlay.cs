@@ -34,7 +34,7 @@ internal sealed class LoadingOverlay : ComponentHost
 
         // A shared cached delegate is run on every item, so there is only one delegate allocation
         // per process.
-        host.Items.ForEach(LoadingOverlayCache.cachedAction ?? (LoadingOverlayCache.cachedAction = new System.Action<Drawable2>(LoadingOverlayCache.Shared.fca)));
+        host.Items.ForEach(LoadingOverlayCache.cachedAction ?? (LoadingOverlayCache.cachedAction = new System.Action<Drawable2>(LoadingOverlayCache.Shared.MakeUnclickable)));
         host.Scale = 0f;
     }
 
@@ -45,7 +45,7 @@ internal sealed class LoadingOverlay : ComponentHost
         public static readonly LoadingOverlayCache Shared = new LoadingOverlayCache();
 
         // The overlay only shows progress; clicks pass through to the screen below.
-        internal void fca(Drawable2 d)
+        internal void MakeUnclickable(Drawable2 d)
         {
             d.IsClickable = false;
         }

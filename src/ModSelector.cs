@@ -19,8 +19,8 @@ internal sealed partial class ModSelector
             // sprite's Variant keeps its mod value.
             Sprite mSprite = new Sprite(TextureLoader.Load("selection-" + mTemp.ToString().ToLower(), SkinSource.All, null), SpriteType.Back, Anchor.Centre, 0, position, 0.94f, true, Color.TransparentWhite, null);
             mSprite.Variant = (int)mTemp;
-            mSprite.AddClickHandler(ModCache.ClickHandler ?? (ModCache.ClickHandler = new EventHandler(ModCache.Instance.lsf)));
-            mSprite.AddHoverHandler(lsa);
+            mSprite.AddClickHandler(ModCache.ClickHandler ?? (ModCache.ClickHandler = new EventHandler(ModCache.Instance.OnModClick)));
+            mSprite.AddHoverHandler(OnModHover);
             mSprite.IsClickable = true;
             // Outside Fenvivik mode, the mode-specific text is tried first. When that key is missing,
             // the parse throws, the text stays null, and the generic key is tried instead.
@@ -61,7 +61,7 @@ internal sealed partial class ModSelector
         public static EventHandler ClickHandler;
         public static Action<Sprite> ApplyModSprite;
 
-        internal void lsf(object sender, EventArgs e)
+        internal void OnModClick(object sender, EventArgs e)
         {
             ModSelector selector = ((Sprite)sender).Parent as ModSelector;
             if (selector != null)
@@ -107,7 +107,7 @@ internal sealed partial class ModSelector
         starSprite.FadeTo(ActiveMods == Mods.None ? 0f : 0.6f, 100, EasingType.None);
     }
 
-    private void lsa(object sender, EventArgs e)
+    private void OnModHover(object sender, EventArgs e)
     {
         Sprite sprite = (Sprite)sender;
         sprite.Transformations.Add(new Transformation(TransformType.Scale, 1.1f, 1f, fenvivik.GameBase.Time, fenvivik.GameBase.Time + 200, EasingType.Out));
