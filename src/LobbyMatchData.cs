@@ -45,7 +45,7 @@ internal class LobbyMatchData : ICloneable
     /// <summary>
     /// Takes the sprite that shows this user's avatar at the given size.
     /// </summary>
-    internal void mzz(DownloadSprite avatar, int size)
+    internal void SetAvatar(DownloadSprite avatar, int size)
     {
         Avatar = avatar;
         AvatarSize = size;

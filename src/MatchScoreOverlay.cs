@@ -88,13 +88,13 @@ internal sealed class MatchScoreOverlay : IDisposable
             if (slot == null)
                 continue;
             double acc = slot.Player != null ? slot.Player.GetAccuracy() : 0;
-            if (slot.cyq() == SlotTeams.Red)
+            if (slot.GetTeam() == SlotTeams.Red)
             {
                 red += slot.Score;
                 redAcc += acc;
                 redCount++;
             }
-            else if (slot.cyq() == SlotTeams.Blue)
+            else if (slot.GetTeam() == SlotTeams.Blue)
             {
                 blue += slot.Score;
                 blueAcc += acc;

@@ -179,7 +179,7 @@ internal sealed partial class MultiplayerMode : Player
     /// <summary>
     /// The local player's slot display, kept for the results screens.
     /// </summary>
-    internal static MatchSlot iow;
+    internal static MatchSlot LocalPlayerSlot;
     private static bool matchCompleted;
     private static readonly Queue<bScoreFrame> pendingFrames = new Queue<bScoreFrame>();
     private bool hasLoaded;
@@ -227,7 +227,7 @@ internal sealed partial class MultiplayerMode : Player
     {
         lobbyData = null;
         lastPlayerList = null;
-        iow = null;
+        LocalPlayerSlot = null;
         ScoreOverlay = null;
         allPlayersLoaded = skipRequested = scoreUpdatePending = matchCompleted = false;
         lock (pendingFrames)
@@ -239,17 +239,17 @@ internal sealed partial class MultiplayerMode : Player
     /// <summary>
     /// True when the team's total (by the match's win condition) beats the other team's.
     /// </summary>
-    internal static bool ipe(SlotTeams team)
+    internal static bool TeamWins(SlotTeams team)
     {
         if (lastPlayerList == null)
             return false;
         double mine = 0, theirs = 0;
         foreach (PlayerSlotDisplay slot in lastPlayerList)
         {
-            if (slot == null || slot.cyq() == SlotTeams.Neutral)
+            if (slot == null || slot.GetTeam() == SlotTeams.Neutral)
                 continue;
             double value = slot.ScoringType == MatchScoringTypes.Accuracy && slot.Player != null ? slot.Player.GetAccuracy() : slot.ScoringType == MatchScoringTypes.Combo && slot.Player != null ? slot.Player.MaxCombo : slot.Score;
-            if (slot.cyq() == team)
+            if (slot.GetTeam() == team)
                 mine += value;
             else
                 theirs += value;
@@ -306,7 +306,7 @@ internal sealed partial class MultiplayerMode : Player
             if (user.UserId == GameBase.User.UserId)
             {
                 localSlot = i;
-                iow = slot;
+                LocalPlayerSlot = slot;
             }
         }
         lastPlayerList = playerList;

@@ -7,13 +7,13 @@ internal partial class PlayerSlotDisplay : MatchSlot
 	internal PlayerSlotDisplay(int team, LobbyMatchData parent, fenvivik_common.MatchScoringTypes scoring, fenvivik_common.PlayModes mode, fenvivik_common.SlotTeams teamType, fenvivik_common.Mods mod = fenvivik_common.Mods.None) : base(team, parent.GetDisplayName(), mode)
 	{
 		Position = new Microsoft.Xna.Framework.Vector2(32.4f, 0);
-		cyr(teamType);
+		SetTeam(teamType);
 		ScoringType = scoring;
 		Mods = mod;
 		// Starts hidden with zero opacity and is shown once loaded.
 		Avatar2 = new DownloadSprite(null, null, 0, new Microsoft.Xna.Framework.Vector2(-15.6f, 12.51f), 0.920001f) { Opacity = 0 };
 		// Added to the parent at layer 51.
-		parent.mzz(Avatar2, 51);
+		parent.SetAvatar(Avatar2, 51);
 		// The depth sits a hair above the background alpha so the label draws just over it.
 		NameLabel = new Sprite(TextureLoader.Load(StringTable.Lookup(1402532536), fenvivik.Graphics.Skinning.SkinSource.All), SpriteType.Default, Anchor.BottomRight, Origin2.Default, new Microsoft.Xna.Framework.Vector2(86f, 30f), Background.Alpha + 0.000001f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Opacity = 0 };
 		NameLabel.FadeOut(true);

@@ -313,9 +313,9 @@ internal partial class MatchSlot : IComparable<MatchSlot>
     /// </summary>
     internal bool IsOccupied() => this.Name != StringTable.Lookup(1402489724);
 
-    internal fenvivik_common.SlotTeams cyq() => this.team;
+    internal fenvivik_common.SlotTeams GetTeam() => this.team;
 
-    internal void cyr(fenvivik_common.SlotTeams team)
+    internal void SetTeam(fenvivik_common.SlotTeams team)
     {
         this.team = team;
         this.Refresh();

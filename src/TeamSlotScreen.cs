@@ -34,14 +34,14 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		}
 		TextSprite teamText = null;
 		int i;
-		SlotTeams slotTeams = MultiplayerMode.iow.cyq();
-		if (MultiplayerMode.ipe(SlotTeams.Blue))
+		SlotTeams slotTeams = MultiplayerMode.LocalPlayerSlot.GetTeam();
+		if (MultiplayerMode.TeamWins(SlotTeams.Blue))
 		{
-			// Player-side team lookups (MultiplayerMode.ipe) take priority; the slot team from
-			// MultiplayerMode.iow is used only when neither Blue nor Red matches.
+			// Player-side team lookups (MultiplayerMode.TeamWins) take priority; the slot team from
+			// MultiplayerMode.LocalPlayerSlot is used only when neither Blue nor Red matches.
 			teamText = new TextSprite(StringTable.Lookup(1402511017), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
 		}
-		else if (MultiplayerMode.ipe(SlotTeams.Red))
+		else if (MultiplayerMode.TeamWins(SlotTeams.Red))
 		{
 			teamText = new TextSprite(StringTable.Lookup(1402510929), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
 		}
@@ -83,7 +83,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 			// index is always their slot position plus one.
 			if (slot != null)
 			{
-				((slot.cyq() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).AddOption(slot.Name, i + 1, false);
+				((slot.GetTeam() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).AddOption(slot.Name, i + 1, false);
 			}
 		}
 		// The banner's Y offset depends on SkinResources.SkinVersionAtLeast2(): 107 when it returns true,
@@ -176,7 +176,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		Score total = new Score { PlayerName = team.ToString(), BeatmapHash = Session?.BeatmapHash ?? string.Empty };
 		foreach (PlayerSlotDisplay slot in MultiplayerMode.lastPlayerList)
 		{
-			if (slot == null || slot.cyq() != team || slot.Player == null)
+			if (slot == null || slot.GetTeam() != team || slot.Player == null)
 				continue;
 			Score s = slot.Player;
 			total.Count300 += s.Count300;
