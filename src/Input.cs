@@ -161,12 +161,12 @@ internal sealed partial class VideoSprite : Sprite
         nxf((fieldType == Origin2.StandardSnapTopLeft ? GameBase.Time : 0) + delay);
 
         // This reads the offset set just above, so the two lines must keep this order.
-        StartOffset = nxf() + Video.pmx;
+        StartOffset = nxf() + Video.FirstFrameTime;
 
-        TextureWidth = DisplayWidth = Video.rrq();
-        TextureHeight = DisplayHeight = Video.rrs();
+        TextureWidth = DisplayWidth = Video.GetWidth();
+        TextureHeight = DisplayHeight = Video.GetHeight();
         // The origin is half the video's size on each axis.
-        OriginPosition = new Vector2(Video.rrq() / 2, Video.rrs() / 2);
+        OriginPosition = new Vector2(Video.GetWidth() / 2, Video.GetHeight() / 2);
     }
 
     internal VideoSprite(string filename, int delay) : this(filename, SkinSource.Beatmap, Origin2.Standard, delay)
@@ -780,19 +780,19 @@ internal static partial class Input2
             SpriteManager2.SharedSprite = null;
             BanchoSession.gqs();
         }
-        SpriteManager2.qvy(false);
+        SpriteManager2.SetInputLocked(false);
         InputState.ldm(GameState.Leaving);
     }
 
     internal static void LockScene()
     {
-        SpriteManager2.qvy(true);
+        SpriteManager2.SetInputLocked(true);
     }
 
     internal static void ResumeScene()
     {
         InputState.ldm(GameState.Resumed);
-        SpriteManager2.qwa();
+        SpriteManager2.UnlockInput();
     }
 
     internal static void ResetScoreState()

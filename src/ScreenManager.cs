@@ -21,11 +21,11 @@ using System.Runtime.CompilerServices;
 internal sealed partial class ScreenManager
 {
     /// <summary>
-    /// Setup runs through rgh when the object is built.
+    /// Setup runs through CreateSprites when the object is built.
     /// </summary>
     internal ScreenManager()
     {
-        rgh();
+        CreateSprites();
     }
 
     /// <summary>
@@ -136,7 +136,7 @@ internal sealed partial class ScreenManager
         internal string Name;
     }
 
-    private void rgh()
+    private void CreateSprites()
     {
         titleText = new TextSprite(string.Empty, 20f, new Vector2(10f, 10f), 0.9f, true, Color.White);
         SecondaryButton = new TextSprite(string.Empty, 14f, new Vector2(10f, 36f), 0.9f, true, Color.White);

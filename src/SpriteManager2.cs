@@ -230,12 +230,12 @@ internal sealed partial class SpriteManager2 : IDisposable
         return GetDepth(time) + 0.01f;
     }
 
-    internal static void qvy(bool locked)
+    internal static void SetInputLocked(bool locked)
     {
         inputLocked = locked;
     }
 
-    internal static void qwa()
+    internal static void UnlockInput()
     {
         inputLocked = false;
     }

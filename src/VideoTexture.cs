@@ -12,7 +12,7 @@ internal sealed class VideoTexture : IDisposable
     /// <summary>
     /// Where the first frame starts, in milliseconds.
     /// </summary>
-    internal int pmx;
+    internal int FirstFrameTime;
 
     internal bool IsPaused;
 
@@ -24,9 +24,9 @@ internal sealed class VideoTexture : IDisposable
 
     internal int FrameCount => 0;
 
-    internal int rrq() => 0;
+    internal int GetWidth() => 0;
 
-    internal int rrs() => 0;
+    internal int GetHeight() => 0;
 
     internal void Pause() => IsPaused = true;
 
