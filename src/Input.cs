@@ -402,7 +402,7 @@ internal static partial class Input2
         GameBase.Form.MouseDown += mouseDown;
         GameBase.Form.MouseUp += mouseUp;
         GameBase.Form.MouseWheel += mouseWheel;
-        GameBase.Form.KeyDown += (s, e) => KeyboardHandler.dgd(KeyboardHandler.FromWindowKey(e.KeyCode));
+        GameBase.Form.KeyDown += (s, e) => KeyboardHandler.OnKeyDown(KeyboardHandler.FromWindowKey(e.KeyCode));
         GameBase.Form.KeyUp += (s, e) => KeyboardHandler.OnKeyUp(KeyboardHandler.FromWindowKey(e.KeyCode));
         // Pen, raw mouse and touch take the cursor in this order; without them the cursor is polled.
         InputState.AddProvider(new PointerInput());
@@ -709,14 +709,14 @@ internal static partial class Input2
             // time spent in Edit, Menu or while the window is inactive.
             if (GetX1ButtonState() == ButtonState.Pressed && PreviousEscapeState != GetX1ButtonState())
             {
-                KeyboardHandler.dgd(Keys.Escape);
+                KeyboardHandler.OnKeyDown(Keys.Escape);
             }
             PreviousEscapeState = GetX1ButtonState();
 
             // X2 sends whatever key is bound to Skip rather than a fixed key.
             if (GetX2ButtonState() == ButtonState.Pressed && PreviousSkipState != GetX2ButtonState())
             {
-                KeyboardHandler.dgd(KeyBindings.nwt(InputAction.Skip));
+                KeyboardHandler.OnKeyDown(KeyBindings.nwt(InputAction.Skip));
             }
             PreviousSkipState = GetX2ButtonState();
         }

@@ -98,7 +98,7 @@ internal sealed class JoystickInputHandler : IStateProvider
         {
             onKeyPressed?.Invoke(this, PressedKeys);
             foreach (Microsoft.Xna.Framework.Input.Keys k in PressedKeys)
-                KeyboardHandler.dgd(k);
+                KeyboardHandler.OnKeyDown(k);
         }
         if (ReleasedKeys.Count > 0)
         {

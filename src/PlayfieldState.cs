@@ -248,7 +248,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         if (ConfigBindings.EnableFpsCounter)
         {
-            UpdateState.qoi();
+            UpdateState.CheckForUpdates();
         }
 
         // Chat

@@ -1507,7 +1507,7 @@ internal static class UpdateState
     /// <summary>
     /// Starts an update check unless one is running; a failed check is tried again up to three times.
     /// </summary>
-    internal static void qoi()
+    internal static void CheckForUpdates()
     {
         if (isChecking)
             return;
@@ -1517,7 +1517,7 @@ internal static class UpdateState
             isChecking = false;
             if (error != null && ++retryCount <= 3)
             {
-                qoi();
+                CheckForUpdates();
                 return;
             }
             files = System.Array.ConvertAll(updated, f => f.filename);
@@ -1568,7 +1568,7 @@ internal sealed class KeyboardHandler : IStateProvider
     /// A key went down (from the window, or sent by the game itself): the newest filter sees it
     /// first and one that returns true stops the rest.
     /// </summary>
-    internal static bool dgd(Microsoft.Xna.Framework.Input.Keys key)
+    internal static bool OnKeyDown(Microsoft.Xna.Framework.Input.Keys key)
     {
         if (isSuspended || key == Microsoft.Xna.Framework.Input.Keys.None)
             return false;

@@ -35,7 +35,7 @@ internal sealed class RawKeyboardHandler : SingleInstanceBase
             {
                 RawInput e = reports.Dequeue();
                 if (e.Pressed)
-                    KeyboardHandler.dgd(e.Key);
+                    KeyboardHandler.OnKeyDown(e.Key);
                 else
                     KeyboardHandler.OnKeyUp(e.Key);
             }

@@ -80,13 +80,13 @@ public class EngineTests
             Assert.Equal(FenvivikModes.Menu, GameBase.Mode);
             Assert.IsType<BeatPulseBackdrop>(GameBase.InactiveMode);
 
-            KeyboardHandler.dgd(Keys.E);
+            KeyboardHandler.OnKeyDown(Keys.E);
             g.Step();
             Assert.Equal(FenvivikModes.SelectEdit, GameBase.Mode);
             Assert.Equal(FenvivikModes.Menu, GameBase.LastMode);
             KeyboardHandler.OnKeyUp(Keys.E);
 
-            KeyboardHandler.dgd(Keys.Escape);
+            KeyboardHandler.OnKeyDown(Keys.Escape);
             KeyboardHandler.OnKeyUp(Keys.Escape);
             g.Step();
             Assert.Equal(FenvivikModes.Menu, GameBase.Mode);
@@ -130,7 +130,7 @@ public class EngineTests
             Assert.Empty(FadeOverlay.Open);
 
             ConfirmDialog second = new ConfirmDialog("title", delegate { confirmed = false; }, null);
-            Assert.True(KeyboardHandler.dgd(Keys.Escape));
+            Assert.True(KeyboardHandler.OnKeyDown(Keys.Escape));
             KeyboardHandler.OnKeyUp(Keys.Escape);
             Finish(g);
             Assert.Empty(FadeOverlay.Open);
@@ -165,7 +165,7 @@ public class EngineTests
             Game();
             int before = TimingHelper.MasterVolume.Value;
             Keys down = KeyBindings.nwt(InputAction.VolumeDown);
-            Assert.True(KeyboardHandler.dgd(down));
+            Assert.True(KeyboardHandler.OnKeyDown(down));
             KeyboardHandler.OnKeyUp(down);
             Assert.Equal(Math.Max(0, before - 5), TimingHelper.MasterVolume.Value);
             VolumeSlider master = (VolumeSlider)typeof(ModeButtonsOverlay).GetField("masterSlider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameBase.ModeButtons);

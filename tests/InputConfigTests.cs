@@ -48,7 +48,7 @@ public class InputConfigTests : IDisposable
         InputState.RegisterHandler(GameState.KeyPress, handler, MatrixElement.High, InputMode.Keyboard);
         try
         {
-            KeyboardHandler.dgd(KeyboardHandler.FromWindowKey(System.Windows.Forms.Keys.O));
+            KeyboardHandler.OnKeyDown(KeyboardHandler.FromWindowKey(System.Windows.Forms.Keys.O));
             Assert.Equal("newerOolderO", seen);
             Assert.Equal(1, handled);
             Assert.Contains(Keys.O, InputState.pressedKeys);
@@ -226,9 +226,9 @@ public class InputConfigTests : IDisposable
         KeyboardHandler.AddFilter(taker);
         try
         {
-            Assert.True(KeyboardHandler.dgd(Keys.F9));
+            Assert.True(KeyboardHandler.OnKeyDown(Keys.F9));
             Assert.False(olderSaw);
-            Assert.False(KeyboardHandler.dgd(Keys.None));
+            Assert.False(KeyboardHandler.OnKeyDown(Keys.None));
         }
         finally
         {

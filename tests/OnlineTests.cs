@@ -257,7 +257,7 @@ public class OnlineTests
         LobbyMode screen = OpenMatchScreen(true);
         try
         {
-            Assert.True(KeyboardHandler.dgd(Microsoft.Xna.Framework.Input.Keys.Escape));
+            Assert.True(KeyboardHandler.OnKeyDown(Microsoft.Xna.Framework.Input.Keys.Escape));
             KeyboardHandler.OnKeyUp(Microsoft.Xna.Framework.Input.Keys.Escape);
             Assert.Null(LobbyMode.CurrentRoom);
             Assert.Equal(fenvivik.FenvivikModes.Lobby, fenvivik.GameBase.QueuedMode);
@@ -307,7 +307,7 @@ public class OnlineTests
         try
         {
             mode.SetValue(null, ControlMode.Chat);
-            KeyboardHandler.dgd(Microsoft.Xna.Framework.Input.Keys.Escape);
+            KeyboardHandler.OnKeyDown(Microsoft.Xna.Framework.Input.Keys.Escape);
             KeyboardHandler.OnKeyUp(Microsoft.Xna.Framework.Input.Keys.Escape);
             Assert.Same(room, LobbyMode.CurrentRoom);
         }

@@ -34,9 +34,9 @@ public class SelectPlayTests
             tree.SortMode.Value = TreeSortMode.Title;
             tree.Update();
             Assert.Equal(new[] { alpha, zed }, tree.Items.ConvertAll(i => i.SourceBeatmap));
-            KeyboardHandler.dgd(Keys.Down);
+            KeyboardHandler.OnKeyDown(Keys.Down);
             KeyboardHandler.OnKeyUp(Keys.Down);
-            KeyboardHandler.dgd(Keys.Enter);
+            KeyboardHandler.OnKeyDown(Keys.Enter);
             KeyboardHandler.OnKeyUp(Keys.Enter);
             Assert.Same(zed, BeatmapManager.GetCurrent());
             Assert.Equal(FenvivikModes.Play, GameBase.QueuedMode);
@@ -193,7 +193,7 @@ public class SelectPlayTests
         Assert.True(player.OnKeyPressed(null, Keys.Escape));
         Assert.True(Player.IsPaused);
         Assert.False(player.OnKeyPressed(null, Keys.Escape));
-        Assert.True(KeyboardHandler.dgd(Keys.Escape));
+        Assert.True(KeyboardHandler.OnKeyDown(Keys.Escape));
         KeyboardHandler.OnKeyUp(Keys.Escape);
         PumpUntil(() => !Player.IsPaused);
         Assert.False(Player.IsPaused);
@@ -209,7 +209,7 @@ public class SelectPlayTests
         player.OnFailed();
         Assert.False(score.Passed);
         Assert.False(Player.IsPlaying);
-        Assert.True(KeyboardHandler.dgd(Keys.Escape));
+        Assert.True(KeyboardHandler.OnKeyDown(Keys.Escape));
         KeyboardHandler.OnKeyUp(Keys.Escape);
         PumpUntil(() => FadeOverlay.Open.Count == 0);
         Assert.Equal(FenvivikModes.SelectPlay, GameBase.QueuedMode);
