@@ -626,7 +626,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		// The tracker is not drawn on the Timing stage or in mania.
 		if (EditMode != EditStage.Timing && PlayMode != PlayModes.FenvivikMania)
 		{
-			Tracker.jps();
+			Tracker.DrawObjects();
 		}
 		if (Cursor != null)
 		{

@@ -101,7 +101,7 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 				HitObjectManager.Instances.Remove(this);
 			}
 		}
-		this.rcn();
+		this.DisposeObjects();
 		this.Storyboard?.Dispose();
 		this.hitSoundImageName2sample?.Clear();
 		// Nulling HitObjects means GetHitObjects throws after disposal.
@@ -190,7 +190,7 @@ internal abstract partial class HitObjectManager : fenvivik.GameplayElements.Hit
 	{
 		if (createRenderer)
 		{
-			this.Renderer = new SpriteManager2(__n9c6249a0aaa8a47c1f28407d())
+			this.Renderer = new SpriteManager2(IsManiaBeatmap())
 			{
 				IsInteractive = false
 			};
@@ -603,12 +603,12 @@ internal abstract partial class HitObjectManager
 		}
 	}
 
-	private static bool __n9c6249a0aaa8a47c1f28407d() => BeatmapManager.GetCurrent()?.GetPlayMode() == PlayModes.FenvivikMania;
+	private static bool IsManiaBeatmap() => BeatmapManager.GetCurrent()?.GetPlayMode() == PlayModes.FenvivikMania;
 
 	/// <summary>
 	/// Draws the objects and sounds those the playhead passed.
 	/// </summary>
-	internal void jps()
+	internal void DrawObjects()
 	{
 		InteractiveSoundHandler.Update();
 		Renderer?.Draw();
@@ -617,7 +617,7 @@ internal abstract partial class HitObjectManager
 	/// <summary>
 	/// Frees the objects' sprites and the lists of live objects.
 	/// </summary>
-	internal void rcn()
+	internal void DisposeObjects()
 	{
 		foreach (HitObject2 h in HitObjects)
 			h.Dispose();
