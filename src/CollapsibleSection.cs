@@ -116,7 +116,7 @@ internal sealed partial class CollapsibleSection
     /// An option with its own id (the order of the ids may differ from the order shown), drawn on
     /// the given background; a disabled option is greyed.
     /// </summary>
-    internal void moq(string text, object value, int id, Color background, bool enabled)
+    internal void AddOption(string text, object value, int id, Color background, bool enabled)
     {
         Add(text, value);
         TextSprite option = textLabels[textLabels.Count - 1];

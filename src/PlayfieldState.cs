@@ -166,10 +166,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         filterSection = new CollapsibleSection(userSprites, string.Empty, new Vector2(220, 5), 98, 0.995f);
         // Filter ids are also out of order: Near is 3 and Country is 2. The saved UserFilter value
         // is matched against these ids.
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterAll), fenvivik.Online.Social.UserFilterType.All, 0, Color.Black, true);
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterFriends), fenvivik.Online.Social.UserFilterType.Friends, 1, Color.Black, true);
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterNear), fenvivik.Online.Social.UserFilterType.Near, 3, Color.Black, true);
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterCountry), fenvivik.Online.Social.UserFilterType.Country, 2, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterAll), fenvivik.Online.Social.UserFilterType.All, 0, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterFriends), fenvivik.Online.Social.UserFilterType.Friends, 1, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterNear), fenvivik.Online.Social.UserFilterType.Near, 3, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterCountry), fenvivik.Online.Social.UserFilterType.Country, 2, Color.Black, true);
 
         // Applies the filter stored in the config so the panel opens on the last choice.
         filterSection.SetSelected(ConfigBindings.UserFilter.Value, true);

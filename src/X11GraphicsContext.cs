@@ -12,7 +12,7 @@ using System.Windows.Forms;
 internal sealed class X11GraphicsContext : GraphicsContextBase
 {
     private GraphicsMode WindowBound;
-    private IWindowInfo wic;
+    private IWindowInfo windowInfo;
     private IntPtr display, screen;
 
     [DllImport("libX11")]
@@ -43,7 +43,7 @@ internal sealed class X11GraphicsContext : GraphicsContextBase
         screen = (IntPtr)GetField(type, "RootWindow");
         int address = (int)GetField(type, "ScreenNo");
 
-        wic = Utilities.CreateX11WindowInfo(display, address, control.Handle, screen, IntPtr.Zero);
+        windowInfo = Utilities.CreateX11WindowInfo(display, address, control.Handle, screen, IntPtr.Zero);
     }
 
     private static IntPtr GetVisualInfo(IntPtr display, int mask, ref XVisualInfo template, out int nitems)
@@ -76,7 +76,7 @@ internal sealed class X11GraphicsContext : GraphicsContextBase
 
     public IWindowInfo Info
     {
-        get { return wic; }
+        get { return windowInfo; }
     }
 
     private static object GetField(Type type, String name)

@@ -83,7 +83,7 @@ namespace fenvivik_common.Helpers
         /// Waits up to 50 × 100 ms, about 5 s, for the window handle, then marshals the call to the
         /// UI thread. Any exception from the call is swallowed, and a disposed form skips the call.
         /// </summary>
-        public void Invoke(MethodInvoker moo)
+        public void Invoke(MethodInvoker method)
         {
             int retries = 50;
 
@@ -93,7 +93,7 @@ namespace fenvivik_common.Helpers
 
             try
             {
-                base.Invoke(moo);
+                base.Invoke(method);
             }
             catch
             {
