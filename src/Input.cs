@@ -161,12 +161,12 @@ internal sealed partial class VideoSprite : Sprite
         SetDelay((fieldType == Origin2.StandardSnapTopLeft ? GameBase.Time : 0) + delay);
 
         // This reads the offset set just above, so the two lines must keep this order.
-        StartOffset = GetDelay() + Video.pmx;
+        StartOffset = GetDelay() + Video.FirstFrameTime;
 
-        TextureWidth = DisplayWidth = Video.rrq();
-        TextureHeight = DisplayHeight = Video.rrs();
+        TextureWidth = DisplayWidth = Video.GetWidth();
+        TextureHeight = DisplayHeight = Video.GetHeight();
         // The origin is half the video's size on each axis.
-        OriginPosition = new Vector2(Video.rrq() / 2, Video.rrs() / 2);
+        OriginPosition = new Vector2(Video.GetWidth() / 2, Video.GetHeight() / 2);
     }
 
     internal VideoSprite(string filename, int delay) : this(filename, SkinSource.Beatmap, Origin2.Standard, delay)
@@ -214,7 +214,7 @@ internal sealed partial class ButtonRow : InputSprite
         // y = pos.Y + 6 - 28.
         Vector2 checkboxPos = new Vector2(pos.X + Labels.Count % UserId * 74 + Labels.Count / UserId * 10, pos.Y + 6f - 14 * (1 + Labels.Count / UserId));
         checkbox = new ButtonGroup(checkboxPos, 1f, false, false);
-        checkbox.mmb(new EventHandler(OnCheckboxClicked));
+        checkbox.AddClickHandler(new EventHandler(OnCheckboxClicked));
         Sprites.AddRange(checkbox.children);
         tex.Add(checkbox.children);
         // The position above was computed from the count before this insert, so this insert must
@@ -268,8 +268,8 @@ internal class EmptyTextSprite : TextBox2
             // With the click handler, the frame and both colours are made transparent, so the box
             // is invisible but still takes input.
             Frame.Opacity = 0;
-            gid(Color.TransparentWhite);
-            gic(Color.TransparentWhite);
+            SetFocusedBackground(Color.TransparentWhite);
+            SetIdleBackground(Color.TransparentWhite);
             Frame.SetBold(true);
         }
     }
@@ -402,7 +402,7 @@ internal static partial class Input2
         GameBase.Form.MouseDown += mouseDown;
         GameBase.Form.MouseUp += mouseUp;
         GameBase.Form.MouseWheel += mouseWheel;
-        GameBase.Form.KeyDown += (s, e) => KeyboardHandler.dgd(KeyboardHandler.FromWindowKey(e.KeyCode));
+        GameBase.Form.KeyDown += (s, e) => KeyboardHandler.OnKeyDown(KeyboardHandler.FromWindowKey(e.KeyCode));
         GameBase.Form.KeyUp += (s, e) => KeyboardHandler.OnKeyUp(KeyboardHandler.FromWindowKey(e.KeyCode));
         // Pen, raw mouse and touch take the cursor in this order; without them the cursor is polled.
         InputState.AddProvider(new PointerInput());
@@ -709,14 +709,14 @@ internal static partial class Input2
             // time spent in Edit, Menu or while the window is inactive.
             if (GetX1ButtonState() == ButtonState.Pressed && PreviousEscapeState != GetX1ButtonState())
             {
-                KeyboardHandler.dgd(Keys.Escape);
+                KeyboardHandler.OnKeyDown(Keys.Escape);
             }
             PreviousEscapeState = GetX1ButtonState();
 
             // X2 sends whatever key is bound to Skip rather than a fixed key.
             if (GetX2ButtonState() == ButtonState.Pressed && PreviousSkipState != GetX2ButtonState())
             {
-                KeyboardHandler.dgd(KeyBindings.GetKey(InputAction.Skip));
+                KeyboardHandler.OnKeyDown(KeyBindings.GetKey(InputAction.Skip));
             }
             PreviousSkipState = GetX2ButtonState();
         }
@@ -780,19 +780,19 @@ internal static partial class Input2
             SpriteManager2.SharedSprite = null;
             BanchoSession.SetIdleStatus();
         }
-        SpriteManager2.qvy(false);
+        SpriteManager2.SetInputLocked(false);
         InputState.TriggerEvent(GameState.Leaving);
     }
 
     internal static void LockScene()
     {
-        SpriteManager2.qvy(true);
+        SpriteManager2.SetInputLocked(true);
     }
 
     internal static void ResumeScene()
     {
         InputState.TriggerEvent(GameState.Resumed);
-        SpriteManager2.qwa();
+        SpriteManager2.UnlockInput();
     }
 
     internal static void ResetScoreState()

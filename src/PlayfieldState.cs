@@ -166,10 +166,10 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
         filterSection = new CollapsibleSection(userSprites, string.Empty, new Vector2(220, 5), 98, 0.995f);
         // Filter ids are also out of order: Near is 3 and Country is 2. The saved UserFilter value
         // is matched against these ids.
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterAll), fenvivik.Online.Social.UserFilterType.All, 0, Color.Black, true);
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterFriends), fenvivik.Online.Social.UserFilterType.Friends, 1, Color.Black, true);
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterNear), fenvivik.Online.Social.UserFilterType.Near, 3, Color.Black, true);
-        filterSection.moq(LocalisationManager.GetString(FenvivikString.BanchoFilterCountry), fenvivik.Online.Social.UserFilterType.Country, 2, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterAll), fenvivik.Online.Social.UserFilterType.All, 0, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterFriends), fenvivik.Online.Social.UserFilterType.Friends, 1, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterNear), fenvivik.Online.Social.UserFilterType.Near, 3, Color.Black, true);
+        filterSection.AddOption(LocalisationManager.GetString(FenvivikString.BanchoFilterCountry), fenvivik.Online.Social.UserFilterType.Country, 2, Color.Black, true);
 
         // Applies the filter stored in the config so the panel opens on the last choice.
         filterSection.SetSelected(ConfigBindings.UserFilter.Value, true);
@@ -238,7 +238,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         // If the saved sort order has no matching tab, tab 1 is selected instead, so one tab is
         // always selected.
-        if (tabGroup.ekl(((int)ConfigBindings.UserSortOrder.Value)) == null) tabGroup.ekl(1);
+        if (tabGroup.SelectSilently(((int)ConfigBindings.UserSortOrder.Value)) == null) tabGroup.SelectSilently(1);
 
         foreach (Sprite s in tabGroup.Sprites)
         {
@@ -248,14 +248,14 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
 
         if (ConfigBindings.EnableFpsCounter)
         {
-            UpdateState.qoi();
+            UpdateState.CheckForUpdates();
         }
 
         // Chat
 
         ChannelTabs = new ButtonRow(OverlayGroup, 8, new Vector2(46, 482 - chatHeight() + 12), 0.97f, false, new Color(51, 71, 157)); ChannelTabs.OnSelectionChanged += onChannelTabChanged; ChannelTabs.AddCheckboxHandler(onCloseBoxClicked); ChannelTabs.AddLabelSelectedHandler(onTabLabelSelected);
         CurrentChannel = joinChannel(StringTable.Lookup(1402550670), true, false);
-        ChannelTabs.ekl(CurrentChannel);
+        ChannelTabs.SelectSilently(CurrentChannel);
 
         // There are 6 rows by default, or 11 when GameBase.ohp is false.
         visibleRows = 6;
@@ -896,7 +896,7 @@ internal sealed partial class PlayfieldState : fenvivik.Framework.GameComponent
     private void syncSelectedTab()
     {
         if (CurrentChannel != null && ChannelTabs.Labels.Find(l => l.isSelected)?.Target != CurrentChannel)
-            ChannelTabs.ekl(CurrentChannel);
+            ChannelTabs.SelectSilently(CurrentChannel);
     }
 
     private void updateDimOverlay()

@@ -34,14 +34,14 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		}
 		TextSprite teamText = null;
 		int i;
-		SlotTeams slotTeams = MultiplayerMode.iow.cyq();
-		if (MultiplayerMode.ipe(SlotTeams.Blue))
+		SlotTeams slotTeams = MultiplayerMode.LocalPlayerSlot.GetTeam();
+		if (MultiplayerMode.TeamWins(SlotTeams.Blue))
 		{
-			// Player-side team lookups (MultiplayerMode.ipe) take priority; the slot team from
-			// MultiplayerMode.iow is used only when neither Blue nor Red matches.
+			// Player-side team lookups (MultiplayerMode.TeamWins) take priority; the slot team from
+			// MultiplayerMode.LocalPlayerSlot is used only when neither Blue nor Red matches.
 			teamText = new TextSprite(StringTable.Lookup(1402511017), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Blue, false);
 		}
-		else if (MultiplayerMode.ipe(SlotTeams.Red))
+		else if (MultiplayerMode.TeamWins(SlotTeams.Red))
 		{
 			teamText = new TextSprite(StringTable.Lookup(1402510929), 20f, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() / 2), 85f), Vector2.Zero, 1f, true, Color.Red, false);
 		}
@@ -71,10 +71,10 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 		// Both groups get the same header entry at index 0; player entries start at index 1.
 		this.blueNumbers.AddOption(StringTable.Lookup(1402510863), 0, false);
 		this.redNumbers.AddOption(StringTable.Lookup(1402510863), 0, false);
-		this.blueNumbers.ekl(0);
-		this.redNumbers.ekl(0);
-		this.blueNumbers.OnSelectionChanged += new EventHandler(this.jnu);
-		this.redNumbers.OnSelectionChanged += new EventHandler(this.jnv);
+		this.blueNumbers.SelectSilently(0);
+		this.redNumbers.SelectSilently(0);
+		this.blueNumbers.OnSelectionChanged += new EventHandler(this.OnBlueSelected);
+		this.redNumbers.OnSelectionChanged += new EventHandler(this.OnRedSelected);
 		int count = MultiplayerMode.lastPlayerList.Count;
 		for (i = 0; i < count; i++)
 		{
@@ -83,32 +83,32 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 			// index is always their slot position plus one.
 			if (slot != null)
 			{
-				((slot.cyq() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).AddOption(slot.Name, i + 1, false);
+				((slot.GetTeam() == SlotTeams.Blue) ? this.blueNumbers : this.redNumbers).AddOption(slot.Name, i + 1, false);
 			}
 		}
-		// The banner's Y offset depends on SkinResources.rgu(): 107 when it returns true,
+		// The banner's Y offset depends on SkinResources.SkinVersionAtLeast2(): 107 when it returns true,
 		// otherwise 97.
-		Sprite leftBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(1f, (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		Sprite leftBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2(1f, (float)(SkinResources.SkinVersionAtLeast2() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
 		{
 			Opacity = 1f,
 			Size = new Vector2(0.715f, 0.77f)
 		};
 		// The right banner is placed 279 units in from the right edge of the width returned by
 		// dfs().
-		Sprite rightBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 279), (float)(SkinResources.rgu() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
+		Sprite rightBanner = new Sprite(TextureLoader.Load(StringTable.Lookup(1402503811), SkinSource.All, (TextureAtlas)null), SpriteType.TopLeft, Anchor.TopLeft, Origin2.Game, new Vector2((float)(fenvivik.GameBase.Window.GetWidth() - 279), (float)(SkinResources.SkinVersionAtLeast2() ? 107 : 97)), 0.79f, true, Color.White, (object)null)
 		{
 			Opacity = 1f,
 			Size = new Vector2(0.715f, 0.77f)
 		};
 		HudSprites.Add(leftBanner);
 		HudSprites.Add(rightBanner);
-		this.jnu();
+		this.ShowTeamLists();
 		// The score counters are created only after the banners are added, then set to zero
-		// through jnv.
-		this.textCountBlue = this.jnu(SlotTeams.Blue);
-		this.textCountRed = this.jnu(SlotTeams.Red);
-		this.jnv(SlotTeams.Blue, 0, true);
-		this.jnv(SlotTeams.Red, 0, true);
+		// through SelectEntry.
+		this.textCountBlue = this.GetTeamTotal(SlotTeams.Blue);
+		this.textCountRed = this.GetTeamTotal(SlotTeams.Red);
+		this.SelectEntry(SlotTeams.Blue, 0, true);
+		this.SelectEntry(SlotTeams.Red, 0, true);
 		this.lastGameMode = Player.GetCurrentMode();
 	}
 
@@ -158,7 +158,7 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	/// <summary>
 	/// Shows both teams' name lists, blue then red.
 	/// </summary>
-	private void jnu()
+	private void ShowTeamLists()
 	{
 		bgs1.AddRange(blueNumbers.Sprites);
 		bgs2.AddRange(redNumbers.Sprites);
@@ -171,12 +171,12 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	/// <summary>
 	/// The team's combined score from its players' final scores.
 	/// </summary>
-	private Score jnu(SlotTeams team)
+	private Score GetTeamTotal(SlotTeams team)
 	{
 		Score total = new Score { PlayerName = team.ToString(), BeatmapHash = Session?.BeatmapHash ?? string.Empty };
 		foreach (PlayerSlotDisplay slot in MultiplayerMode.lastPlayerList)
 		{
-			if (slot == null || slot.cyq() != team || slot.Player == null)
+			if (slot == null || slot.GetTeam() != team || slot.Player == null)
 				continue;
 			Score s = slot.Player;
 			total.Count300 += s.Count300;
@@ -195,17 +195,17 @@ internal sealed partial class TeamSlotScreen : ResultsScreen4
 	/// Picks the team's entry: 0 is the team total, n the player of slot n-1; unless instant the
 	/// score is shown.
 	/// </summary>
-	private void jnv(SlotTeams team, int index, bool instant)
+	private void SelectEntry(SlotTeams team, int index, bool instant)
 	{
-		(team == SlotTeams.Blue ? blueNumbers : redNumbers).ekl(index);
+		(team == SlotTeams.Blue ? blueNumbers : redNumbers).SelectSilently(index);
 		Score score = index == 0 ? (team == SlotTeams.Blue ? textCountBlue : textCountRed) : MultiplayerMode.lastPlayerList[index - 1]?.Player;
 		if (!instant && score != null)
 			LoadScore(score);
 	}
 
-	private void jnu(object sender, EventArgs e) => jnv(SlotTeams.Blue, (int)((TruncatedLabel)sender).Target, false);
+	private void OnBlueSelected(object sender, EventArgs e) => SelectEntry(SlotTeams.Blue, (int)((TruncatedLabel)sender).Target, false);
 
-	private void jnv(object sender, EventArgs e) => jnv(SlotTeams.Red, (int)((TruncatedLabel)sender).Target, false);
+	private void OnRedSelected(object sender, EventArgs e) => SelectEntry(SlotTeams.Red, (int)((TruncatedLabel)sender).Target, false);
 }
 
 internal sealed class BeatmapItemComparer : IComparer<HitObjectDrawable>
