@@ -12,7 +12,7 @@ internal partial class ColourFadeComponent : fenvivik.Framework.GameComponent
 		FadeSprite = new SpriteManager2(true);
 		// Starts at zero scale, so nothing shows until the scale is raised.
 		FadeSprite.Scale = 0f;
-		__n93f0f41fc4de6a9f0fe91cf7();
+		SetFadeStartTime();
 	}
 
 	public override void Update()
@@ -34,7 +34,7 @@ internal partial class ColourFadeComponent : fenvivik.Framework.GameComponent
 	}
 
 	// The fade starts once the first object is due.
-	private void __n93f0f41fc4de6a9f0fe91cf7()
+	private void SetFadeStartTime()
 	{
 		FadeStartTime = Host != null && Host.HitObjects != null && Host.HitObjects.Count > 0 ? Host.HitObjects[0].StartTime : 0;
 	}

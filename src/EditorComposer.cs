@@ -87,7 +87,7 @@ internal sealed class EditorComposer : EditorToolBase
         objectListNeedsRefresh = true;
     }
 
-    internal override void __n87bf33e93fee642e3bbfe620()
+    internal override void Update()
     {
         if (IsRunning)
             OnUpdate();

@@ -356,9 +356,9 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		// This subscription is undone in Dispose; leaving it in place would keep calling into a
 		// disposed editor.
 		TimingHelper.AddRateChangedHandler(new TimingHelper.RateChangedHandler(this.LoadBeatmap));
-		ModeLayer.__nbe213b7e29608fa653d05393();
-		ToolbarLayerInstance.__nbe213b7e29608fa653d05393();
-		Composer.__nbe213b7e29608fa653d05393();
+		ModeLayer.Initialize();
+		ToolbarLayerInstance.Initialize();
+		Composer.Initialize();
 		GameBase.EditMenu.SetPlaybackRate(100.0);
 		GameBase.EditMenu.SetGridSnap(SliderEditor.VisibilityMap[HitSounds.GridSnap]);
 		base.Initialize();
@@ -420,7 +420,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		if (activeEditor != null)
 		{
-			activeEditor.__n18adeb4386a5d44ecdb89b6a();
+			activeEditor.Leave();
 		}
 		// The instance is cleared before the layers are disposed, so static lookups stop finding a
 		// half-torn-down editor.
@@ -449,15 +449,15 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		Input2.SetDefaultCursor();
 		if (ToolbarLayerInstance != null)
 		{
-			ToolbarLayerInstance.__n3765e58740f1ddc45888c452();
+			ToolbarLayerInstance.Close();
 		}
 		if (ModeLayer != null)
 		{
-			ModeLayer.__n3765e58740f1ddc45888c452();
+			ModeLayer.Close();
 		}
 		if (Composer != null)
 		{
-			Composer.__n3765e58740f1ddc45888c452();
+			Composer.Close();
 		}
 		SampleImport.ResetSamples();
 		ConfigBindings.ScreenOffsetX.Value = SavedVolume;
@@ -482,7 +482,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			HasFocus = false;
 		}
 		ModeLayer.RemoveHiddenFromSelection();
-		activeEditor.__n87bf33e93fee642e3bbfe620();
+		activeEditor.Update();
 		UpdateToolbars();
 		IsKeyHeld = (GameBase.Window.IsOverPlayfield(InputState.mouseDelta) && GameBase.TopDialog == null);
 		IsOverProgress = (TimelineBounds.Contains(InputState.mousePosition) && GameBase.TopDialog == null);
@@ -500,7 +500,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		}
 		// The overlay and clock accept input only while the toolbar is active or the editor
 		// reports false from this check.
-		if (toolbarActive || !activeEditor.__n6836d47ea7252bca03aebd9c())
+		if (toolbarActive || !activeEditor.HoldsMouse())
 		{
 			Overlay.IsInteractive = true;
 			if (activeEditor.Clock != null)
@@ -550,7 +550,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 				playingGlow.Opacity = 0.4f - (float)TimingHelper.BeatProgress * 0.6f;
 			}
 		}
-		if (IsOverToolbar && !IsBlockingInput() && !activeEditor.__n6836d47ea7252bca03aebd9c())
+		if (IsOverToolbar && !IsBlockingInput() && !activeEditor.HoldsMouse())
 		{
 			// A fade-in is started only when none is running, so hovering does not keep restarting
 			// it.
@@ -636,7 +636,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		DrawOverlays();
 		DrawMarkers();
 		FooterLayer.Draw();
-		activeEditor.__nf942738f800a3fef22254bb1();
+		activeEditor.Draw();
 		Overlay.Draw();
 	}
 

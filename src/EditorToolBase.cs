@@ -13,7 +13,7 @@ internal abstract class EditorToolBase
         Changes = managerRef.ChangeHistory;
         Selection = null;
     }
-    internal abstract void __n87bf33e93fee642e3bbfe620();
+    internal abstract void Update();
     internal abstract void Deactivate();
     protected abstract void OnUpdate();
     internal EditorMode2 Editor;
@@ -27,7 +27,7 @@ internal abstract class EditorToolBase
     /// <summary>
     /// Called once after the editor has made its tools.
     /// </summary>
-    internal virtual void __nbe213b7e29608fa653d05393()
+    internal virtual void Initialize()
     {
         IsRunning = false;
     }
@@ -35,13 +35,13 @@ internal abstract class EditorToolBase
     /// <summary>
     /// Called when the editor closes.
     /// </summary>
-    internal virtual void __n3765e58740f1ddc45888c452()
+    internal virtual void Close()
     {
         IsRunning = false;
         Clock.Dispose();
     }
 
-    internal void __n18adeb4386a5d44ecdb89b6a()
+    internal void Leave()
     {
         Deactivate();
     }
@@ -49,12 +49,12 @@ internal abstract class EditorToolBase
     /// <summary>
     /// True while the tool holds the mouse, so the editor's own layers take no input.
     /// </summary>
-    internal virtual bool __n6836d47ea7252bca03aebd9c()
+    internal virtual bool HoldsMouse()
     {
         return false;
     }
 
-    internal virtual void __nf942738f800a3fef22254bb1()
+    internal virtual void Draw()
     {
         if (IsRunning)
             Clock.Draw();

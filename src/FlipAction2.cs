@@ -22,10 +22,10 @@ internal sealed class FlipAction2 : HitObjectAction
         EditorMode2 editor = ActiveManager.Editor;
         if (HasModifier(Modifier.Horizontal))
         {
-            RunOnRecorded(editor.ModeLayer.__naf34a3b67f87cc12c4f42211);
+            RunOnRecorded(editor.ModeLayer.FlipHorizontal);
             return;
         }
-        RunOnRecorded(editor.ModeLayer.__n2fef207fcae6e72461a70260);
+        RunOnRecorded(editor.ModeLayer.FlipVertical);
     }
     /// <summary>
     /// An action with neither a horizontal nor a vertical modifier is refused with an exception.

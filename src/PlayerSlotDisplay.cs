@@ -20,13 +20,13 @@ internal partial class PlayerSlotDisplay : MatchSlot
 		Sprites.Add(NameLabel);
 		// Both sprites go into Sprites so they are handled with the slot.
 		Sprites.Add((Sprite)Avatar2);
-		__n36426544c756859804be4b7b();
+		FadeInAvatarOnLoad();
 	}
 
 	/// <summary>
 	/// The avatar fades in once its image has loaded.
 	/// </summary>
-	private void __n36426544c756859804be4b7b()
+	private void FadeInAvatarOnLoad()
 	{
 		Avatar2.SetLoadedCallback(() => Avatar2.FadeIn(300));
 	}

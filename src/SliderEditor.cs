@@ -190,7 +190,7 @@ internal partial class SliderEditor : EditorToolBase
 
 	internal bool IsSelectingMultiple() => isBoxSelecting;
 
-	internal override void __n87bf33e93fee642e3bbfe620()
+	internal override void Update()
 	{
 		if (IsRunning)
 			OnUpdate();
@@ -208,7 +208,7 @@ internal partial class SliderEditor : EditorToolBase
 		RemoveHiddenFromSelection();
 	}
 
-	internal override bool __n6836d47ea7252bca03aebd9c() => IsDragging;
+	internal override bool HoldsMouse() => IsDragging;
 
 	internal HitObject2 ObjectAt(Vector2 position)
 	{
@@ -378,13 +378,13 @@ internal partial class SliderEditor : EditorToolBase
 		Transform(p => centre + (p - centre) * scale);
 	}
 
-	internal void __naf34a3b67f87cc12c4f42211()
+	internal void FlipHorizontal()
 	{
 		Vector2 centre = GetSelectionCentre(false);
 		Transform(p => new Vector2(2 * centre.X - p.X, p.Y));
 	}
 
-	internal void __n2fef207fcae6e72461a70260()
+	internal void FlipVertical()
 	{
 		Vector2 centre = GetSelectionCentre(false);
 		Transform(p => new Vector2(p.X, 2 * centre.Y - p.Y));
@@ -447,7 +447,7 @@ internal partial class SliderEditor : EditorToolBase
 			}
 	}
 
-	internal void __nacdc16ff339cded11d530c64()
+	internal void ClearSelection()
 	{
 		SelectedObjects.Clear();
 		polygonObjects.Clear();

@@ -115,7 +115,7 @@ internal partial class SliderObject : TimedHitObject
         // sprites.
         if (Timer != null)
         {
-            __naad534e1cfd7d1063063539f();
+            CreateHeadCircle();
             BodySprite = new AnimatedSprite2(TextureLoader.LoadAnimation("sliderb0", SkinSource.All, true), SpriteType.Centre, Anchor.Centre, Origin2.Repeat, Position, 0.99f, false, Color.TransparentWhite, this);
             BodySprite.ResetAnimation();
             pTexture[] temp = TextureLoader.LoadAnimation("sliderfollowcircle", SkinSource.All, false);
@@ -325,7 +325,7 @@ internal partial class SliderObject : TimedHitObject
     /// <summary>
     /// The head circle carries the combo number and the head's sprites.
     /// </summary>
-    private void __naad534e1cfd7d1063063539f()
+    private void CreateHeadCircle()
     {
         ComboInfo = new HitCircle(Game, Position, StartTime, NewCombo, SoundType, StackIndex);
         Decorations.AddRange(ComboInfo.Decorations);

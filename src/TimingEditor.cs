@@ -38,7 +38,7 @@ internal sealed class TimingEditor : EditorToolBase
         TimingPoints = new List<TimingPoint>();
     }
 
-    internal override void __n87bf33e93fee642e3bbfe620()
+    internal override void Update()
     {
         if (IsRunning)
             OnUpdate();
@@ -83,9 +83,9 @@ internal sealed class TimingEditor : EditorToolBase
     /// <summary>
     /// The guides are made once, with the tools: the velocity bar with its tapping buttons, and the metronome.
     /// </summary>
-    internal override void __nbe213b7e29608fa653d05393()
+    internal override void Initialize()
     {
-        base.__nbe213b7e29608fa653d05393();
+        base.Initialize();
         if (initialised)
             return;
         Sample = new SliderTickOverlay(fenvivik.GameBase.Instance, Editor);
@@ -94,15 +94,15 @@ internal sealed class TimingEditor : EditorToolBase
         initialised = true;
     }
 
-    internal override void __n3765e58740f1ddc45888c452()
+    internal override void Close()
     {
-        base.__n3765e58740f1ddc45888c452();
+        base.Close();
         colourBar?.spriteManager.Dispose();
     }
 
-    internal override void __nf942738f800a3fef22254bb1()
+    internal override void Draw()
     {
-        base.__nf942738f800a3fef22254bb1();
+        base.Draw();
         if (IsRunning && Sample != null)
             Sample.Draw();
     }

@@ -125,7 +125,7 @@ namespace fenvivik.GameModes.Edit.Forms
             ApplyDistance();
             pendingDistance = -1;
 
-            editor.ModeLayer.__nacdc16ff339cded11d530c64();
+            editor.ModeLayer.ClearSelection();
             editor.ModeLayer.SetCurveMode(SliderEditor.EditorCurveMode.None);
 
             editor.SetDialogLock(false);
