@@ -66,7 +66,7 @@ internal abstract class HitObjectAction : Action
 	/// <summary>
 	/// Pads or trims a slider's per-point sample list to one entry per repeat end.
 	/// </summary>
-	internal void fna<T>(SliderObject slider, List<T> samples)
+	internal void FitSamplesToRepeats<T>(SliderObject slider, List<T> samples)
 	{
 		int count = slider.Repeats + 1;
 		T fill = samples.Count > 0 ? samples[samples.Count - 1] : default(T);

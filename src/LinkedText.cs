@@ -62,7 +62,7 @@ internal sealed partial class LinkedText
         {
             if (target.GetText().Length > 0 && message.Links != null && message.Links.Links.Count > 0)
             {
-                characterRects = target.rhp();
+                characterRects = target.GetCharacterBoxes();
                 lineStarts = target.GetLineStarts(characterRects);
                 List<Sprite> segments;
                 int segmentStart;

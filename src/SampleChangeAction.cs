@@ -254,7 +254,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                     if (slider2 != null)
                     {
                         fenvivik.Helpers.ListHelper.Swap<HitObjectItem>(this.oldStates[num2].objects, slider2.SegmentSamples);
-                        this.fna<HitObjectItem>(slider2, slider2.SegmentSamples);
+                        this.FitSamplesToRepeats<HitObjectItem>(slider2, slider2.SegmentSamples);
                         num2++;
                     }
 
@@ -272,7 +272,7 @@ internal sealed partial class SampleChangeAction : HitObjectAction2
                         if (slider3 != null)
                         {
                             fenvivik.Helpers.ListHelper.Swap<HitObjectItem>(this.newStates[num2].objects, slider3.RepeatSamples);
-                            this.fna<HitObjectItem>(slider3, slider3.RepeatSamples);
+                            this.FitSamplesToRepeats<HitObjectItem>(slider3, slider3.RepeatSamples);
                             num2++;
                         }
 

@@ -196,7 +196,7 @@ internal partial class TextSprite : CallbackSprite
     /// Box of each character of the text as drawn, in field units; characters without a glyph box
     /// (spaces, line breaks) are empty.
     /// </summary>
-    internal System.Drawing.RectangleF[] rhp()
+    internal System.Drawing.RectangleF[] GetCharacterBoxes()
     {
         string value = text ?? string.Empty;
         System.Drawing.RectangleF[] rects = new System.Drawing.RectangleF[value.Length];
@@ -224,7 +224,7 @@ internal partial class TextSprite : CallbackSprite
     }
 
     /// <summary>
-    /// Index of the first character of each drawn line, from the character boxes of rhp.
+    /// Index of the first character of each drawn line, from the character boxes of GetCharacterBoxes.
     /// </summary>
     internal System.Collections.Generic.List<int> GetLineStarts(System.Drawing.RectangleF[] rects)
     {
