@@ -89,7 +89,7 @@ internal sealed partial class BackOverlay
         });
         this.Elements.Add(this.icon = new GlyphSprite(IconType.chevron_circle_left, 18f, new Vector2(0f, 21f))
         {
-            Alpha = 0.92f,
+            Depth = 0.92f,
             Field = SpriteType.NativeRight
         });
         this.icon.AddHoverHandler(new VoidDelegate(this.Expand));

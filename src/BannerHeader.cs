@@ -14,7 +14,7 @@ internal sealed partial class BannerHeader : ComponentHost
     {
         // The clickable background is 120 wide, at depth 0.91, tinted with the accent colour.
         host.Add(background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402529302), SkinSource.Fenvivik, null), SpriteType.Native, Anchor.CentreLeft, Origin2.Game, Vector2.Zero, 0.91f, true, accentColour, null) { DrawWidth = 120 });
-        host.Add(icon = new GlyphSprite(IconType.gear, 18f, new Vector2(10f, 0f)) { Alpha = 0.92f, Field = SpriteType.Native, Origin = Anchor.Centre });
+        host.Add(icon = new GlyphSprite(IconType.gear, 18f, new Vector2(10f, 0f)) { Depth = 0.92f, Field = SpriteType.Native, Origin = Anchor.Centre });
 
         background.IsClickable = true;
         background.OnClick += delegate { onBackgroundClick(overlay); };

@@ -76,7 +76,7 @@ internal sealed partial class CollapsibleSection
 
         // The chevron sits 8 units inside the right edge and 8 below the top, and it draws just
         // above the title.
-        chevron = new GlyphSprite(IconType.chevron_down, 14f, new Vector2(position.X + width - 8f, position.Y + 8f)) { Alpha = depth + 0.002f };
+        chevron = new GlyphSprite(IconType.chevron_down, 14f, new Vector2(position.X + width - 8f, position.Y + 8f)) { Depth = depth + 0.002f };
         children.Add(chevron);
 
         // A null container is allowed; the sprites stay in children until they are added

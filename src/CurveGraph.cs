@@ -32,7 +32,7 @@ sealed class CurveGraph : Drawable2
     internal CurveGraph(int avg, int stdDev, Score dataFragment, RectangleF bounds)
         : base(true)
     {
-        Alpha = 0.85f;
+        Depth = 0.85f;
 
         this.score = dataFragment;
         average = avg;

@@ -8,7 +8,7 @@ using fenvivik.Graphics.Renderers;
 internal partial class Drawable2 : IDisposable, System.IComparable<Drawable2>
 {
     internal Origin2 Layer;
-    internal float Alpha;
+    internal float Depth;
     internal List<ModifierEffect> Modifiers;
     internal bool IsStatic;
     internal Color Tint;

@@ -47,7 +47,7 @@ internal sealed partial class FadingLabel
     // The text fades in with the icon.
     private void addText(string text, Vector2 position)
     {
-        TextSprite label = new TextSprite(text, isLarge ? 16f : 12f, position, mainSprite.Alpha + 0.001f, true, Color.White);
+        TextSprite label = new TextSprite(text, isLarge ? 16f : 12f, position, mainSprite.Depth + 0.001f, true, Color.White);
         label.Field = SpriteType.Gamefield;
         label.Opacity = 0f;
         foreach (Transformation t in mainSprite.Transformations)

@@ -194,7 +194,7 @@ internal sealed class ObjectTimeComparer : IComparer<Drawable2>
 
     public int Compare(Drawable2 x, Drawable2 y)
     {
-        return x.Alpha.CompareTo(y.Alpha);
+        return x.Depth.CompareTo(y.Depth);
     }
 
     #endregion

@@ -15,7 +15,7 @@ internal partial class PlayerSlotDisplay : MatchSlot
 		// Added to the parent at layer 51.
 		parent.SetAvatar(Avatar2, 51);
 		// The depth sits a hair above the background alpha so the label draws just over it.
-		NameLabel = new Sprite(TextureLoader.Load(StringTable.Lookup(1402532536), fenvivik.Graphics.Skinning.SkinSource.All), SpriteType.Default, Anchor.BottomRight, Origin2.Default, new Microsoft.Xna.Framework.Vector2(86f, 30f), Background.Alpha + 0.000001f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Opacity = 0 };
+		NameLabel = new Sprite(TextureLoader.Load(StringTable.Lookup(1402532536), fenvivik.Graphics.Skinning.SkinSource.All), SpriteType.Default, Anchor.BottomRight, Origin2.Default, new Microsoft.Xna.Framework.Vector2(86f, 30f), Background.Depth + 0.000001f, true, Microsoft.Xna.Framework.Graphics.Color.White) { Opacity = 0 };
 		NameLabel.FadeOut(true);
 		Sprites.Add(NameLabel);
 		// Both sprites go into Sprites so they are handled with the slot.

@@ -1238,7 +1238,7 @@ internal sealed partial class KeyCounterOverlay : fenvivik.Framework.DrawableGam
             this.background = new Sprite(TextureLoader.Load(StringTable.Lookup(1402539540), fenvivik.Graphics.Skinning.SkinSource.All, null), (SpriteType)6, Anchor.Centre, (Origin2)0, e)
             {
                 IsStatic = true,
-                Alpha = 0.98f
+                Depth = 0.98f
             };
             this.sprites.Add(this.background);
             // In minimal mode only the background is created; nameText and keyLabel stay null.
@@ -1293,7 +1293,7 @@ internal sealed partial class KeyCounterOverlay : fenvivik.Framework.DrawableGam
             Rotation = 1.5707964f,
             Size = new Microsoft.Xna.Framework.Vector2(1.05f, 1f),
             IsStatic = true,
-            Alpha = 0.9f
+            Depth = 0.9f
         };
         this.spriteManager.Add(background);
         float num2 = 0f;

@@ -60,7 +60,7 @@ internal sealed partial class SkinButtonLoader
                 video.Field = SpriteType.TopLeft;
                 video.Origin = Anchor.TopLeft;
                 // Video sits just above its still image at the same step.
-                video.Alpha = depth + 0.0001f;
+                video.Depth = depth + 0.0001f;
                 video.Opacity = 0f;
                 video.IsLooping = true;
                 video.SetVisibleState(false, true);

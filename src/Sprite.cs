@@ -59,7 +59,7 @@ internal partial class Sprite : Drawable2
         Origin = origin;
         Layer = clock;
         Velocity = Offset = position;
-        Alpha = depth;
+        Depth = depth;
         Tint = colour;
         Tag = tag;
         Scale = 1f;

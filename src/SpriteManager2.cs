@@ -153,7 +153,7 @@ internal sealed partial class SpriteManager2 : IDisposable
     }
 
     /// <summary>
-    /// Inserts by depth (Alpha); equal depths keep the order they were added in.
+    /// Inserts by Depth; equal depths keep the order they were added in.
     /// </summary>
     internal void Add(Drawable2 drawable)
     {
@@ -162,7 +162,7 @@ internal sealed partial class SpriteManager2 : IDisposable
         lock (SyncRoot)
         {
             int i = Items.Count;
-            while (i > 0 && Items[i - 1].Alpha > drawable.Alpha)
+            while (i > 0 && Items[i - 1].Depth > drawable.Depth)
                 i--;
             Items.Insert(i, drawable);
         }

@@ -85,12 +85,12 @@ internal sealed partial class TeamSelectOverlay
         // star stacked on it with opacity 0.
         for (int i = 0; i < 7; i++)
         {
-            GlyphSprite emptyStar = new GlyphSprite(IconType.star_o, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Alpha = 1.01f };
+            GlyphSprite emptyStar = new GlyphSprite(IconType.star_o, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Depth = 1.01f };
             emptyStar.Origin = starOrigin;
             emptyStar.Opacity = 1f;
             emptyStar.SetWrap(false);
 
-            GlyphSprite filledStar = new GlyphSprite(IconType.star, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Alpha = 1.01f };
+            GlyphSprite filledStar = new GlyphSprite(IconType.star, 60f / ScreenLayout.ScaleFactor / 1.6f, startLocation) { Depth = 1.01f };
             filledStar.Origin = starOrigin;
             filledStar.Opacity = 0f;
             filledStar.SetWrap(false);

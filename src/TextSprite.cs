@@ -53,9 +53,9 @@ internal partial class TextSprite : CallbackSprite
     protected TextSprite(string text, SpriteType type, Anchor anchor, Origin2 clock, Vector2 position, float depth, bool alwaysDraw, Color colour)
         : base(null, type, anchor, clock, position)
     {
-        // In this constructor, depth is stored in Alpha and opacity is derived from the colour's
-        // alpha, so a colour alpha of 128 gives about 0.5.
-        Alpha = depth;
+        // In this constructor, opacity is derived from the colour's alpha, so a colour alpha of 128
+        // gives about 0.5.
+        Depth = depth;
         IsStatic = alwaysDraw;
         Tint = colour;
         Opacity = Tint.A / 255f;

@@ -59,7 +59,7 @@ internal sealed partial class VolumeSlider : DrawableGameComponent
         ring = new ProgressRing(true);
         ring.Radius = 50f;
         ring.Thickness = 8f;
-        ring.Alpha = 0.971f;
+        ring.Depth = 0.971f;
         ring.SetBackgroundColour(Color.TransparentBlack);
         ring.SetColour(colour);
         ring.SetBorderColour(new Color(16, 16, 16));
