@@ -336,9 +336,9 @@ internal sealed partial class EditMenuControl : System.Windows.Forms.UserControl
 		MenuItem24.Click += (s, e) => editor?.Undo();
 		MenuItem25.Click += (s, e) => editor?.Redo();
 		MenuItem26.Click += (s, e) => editor?.ModeLayer.DeleteSelection();
-		MenuItem41.Click += (s, e) => editor?.LoadBeatmap(EditStage.Compose);
-		MenuItem42.Click += (s, e) => editor?.LoadBeatmap(EditStage.Design);
-		MenuItem43.Click += (s, e) => editor?.LoadBeatmap(EditStage.Timing);
+		MenuItem41.Click += (s, e) => editor?.ChangeStage(EditStage.Compose);
+		MenuItem42.Click += (s, e) => editor?.ChangeStage(EditStage.Design);
+		MenuItem43.Click += (s, e) => editor?.ChangeStage(EditStage.Timing);
 		MenuItem44.Click += (s, e) => editor?.AddBookmark(TimingHelper.CurrentTime);
 		MenuItem45.Click += (s, e) => editor?.ToolbarLayerInstance.AddTimingPoint(false);
 		MenuItem91.Click += (s, e) => editor?.RunAiMod(true);

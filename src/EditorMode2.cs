@@ -311,7 +311,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			return;
 		}
 		// Playback rate is clamped to the range 0.1 to 8 before being applied.
-		this.LoadBeatmap(FactorialTable.Clamp(beatmap.playbackRate, 0.1f, 8f));
+		this.OnRateChanged(FactorialTable.Clamp(beatmap.playbackRate, 0.1f, 8f));
 		SetupLayers();
 		// The mode-specific layer is chosen from the play mode, and every mode not listed falls
 		// back to the standard slider editor.
@@ -342,10 +342,10 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		ToolbarLayerInstance = new TimingEditor(this);
 		Composer = new EditorComposer(this);
 		InputState.RegisterHandler(GameState.KeyDown, HandleKeyDown, MatrixElement.Debounce, InputMode.Take);
-		InputState.RegisterHandler(GameState.Drag, LoadBeatmap, MatrixElement.Debounce, InputMode.Take);
+		InputState.RegisterHandler(GameState.Drag, OnDrag, MatrixElement.Debounce, InputMode.Take);
 		InputState.RegisterHandler(GameState.MouseUp, HandleMouseUp, MatrixElement.Debounce, InputMode.Take);
 		InputState.RegisterHandler(GameState.MouseDown, HandleMouseDown, MatrixElement.Debounce, InputMode.Take);
-		KeyboardHandler.AddFilter(LoadBeatmap);
+		KeyboardHandler.AddFilter(OnKeyPressed);
 		InputState.RegisterHandler(GameState.MouseWheel, HandleMouseWheel, MatrixElement.Debounce, InputMode.Take);
 		InputState.RegisterHandler(GameState.KeyPress, HandleKeyPress, MatrixElement.Debounce, InputMode.Take);
 		InputState.RegisterHandler(GameState.KeyRelease, HandleKeyRelease, MatrixElement.Debounce, InputMode.Take);
@@ -355,7 +355,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		InputState.RegisterHandler(GameState.KeyRelease, HandleDragEnd, MatrixElement.Block, InputMode.Take);
 		// This subscription is undone in Dispose; leaving it in place would keep calling into a
 		// disposed editor.
-		TimingHelper.AddRateChangedHandler(new TimingHelper.RateChangedHandler(this.LoadBeatmap));
+		TimingHelper.AddRateChangedHandler(new TimingHelper.RateChangedHandler(this.OnRateChanged));
 		ModeLayer.Initialize();
 		ToolbarLayerInstance.Initialize();
 		Composer.Initialize();
@@ -367,11 +367,11 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		// without timing; otherwise the last stage is reused, defaulting to HitObject.
 		if (TimingHelper.GetTimingPoints().Count == 0)
 		{
-			this.LoadBeatmap(EditStage.Timing);
+			this.ChangeStage(EditStage.Timing);
 		}
 		else
 		{
-			this.LoadBeatmap((lastEditMode == EditStage.None) ? EditStage.Compose : lastEditMode);
+			this.ChangeStage((lastEditMode == EditStage.None) ? EditStage.Compose : lastEditMode);
 		}
 		GameBase.EditMenu.SetStage(EditMode);
 		// A pending seek request has priority and is consumed here, then a stored index, and
@@ -462,8 +462,8 @@ internal sealed partial class EditorMode2 : ContainerComponent
 		SampleImport.ResetSamples();
 		ConfigBindings.ScreenOffsetX.Value = SavedVolume;
 		ReleaseResources();
-		TimingHelper.RemoveRateChangedHandler(new TimingHelper.RateChangedHandler(this.LoadBeatmap));
-		KeyboardHandler.RemoveFilter(LoadBeatmap);
+		TimingHelper.RemoveRateChangedHandler(new TimingHelper.RateChangedHandler(this.OnRateChanged));
+		KeyboardHandler.RemoveFilter(OnKeyPressed);
 		base.Dispose(c);
 	}
 
@@ -648,7 +648,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// The mode change from the stage buttons, keys and menu: the tool of the stage becomes the
 	/// active one.
 	/// </summary>
-	internal void LoadBeatmap(EditStage stage)
+	internal void ChangeStage(EditStage stage)
 	{
 		if (activeEditor != null)
 		{
@@ -710,7 +710,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// <summary>
 	/// The playback rate, kept as the audio's rate changes.
 	/// </summary>
-	internal void LoadBeatmap(float rate)
+	internal void OnRateChanged(float rate)
 	{
 		zoomFactor = rate;
 	}
@@ -718,7 +718,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// <summary>
 	/// Dragging on the progress bar scrubs through the song.
 	/// </summary>
-	internal bool LoadBeatmap(object sender, EventArgs e)
+	internal bool OnDrag(object sender, EventArgs e)
 	{
 		if (activeEditor == null)
 		{
@@ -736,7 +736,7 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	/// <summary>
 	/// Editor keys: undo and redo, save, stages, play and pause; the others go to the active tool.
 	/// </summary>
-	internal bool LoadBeatmap(object sender, Keys key)
+	internal bool OnKeyPressed(object sender, Keys key)
 	{
 		if (activeEditor == null || formOpen || !HasFocus && GameBase.Mode != FenvivikModes.Edit)
 		{
@@ -773,13 +773,13 @@ internal sealed partial class EditorMode2 : ContainerComponent
 			ModeLayer.DeleteSelection();
 			return true;
 		case Keys.F1:
-			LoadBeatmap(EditStage.Compose);
+			ChangeStage(EditStage.Compose);
 			return true;
 		case Keys.F2:
-			LoadBeatmap(EditStage.Design);
+			ChangeStage(EditStage.Design);
 			return true;
 		case Keys.F3:
-			LoadBeatmap(EditStage.Timing);
+			ChangeStage(EditStage.Timing);
 			return true;
 		case Keys.Space:
 			SetMusic(TimingHelper.IsPlaying());
@@ -792,18 +792,18 @@ internal sealed partial class EditorMode2 : ContainerComponent
 	}
 
 	/// <summary>
-	/// Slider velocity from a distance spacing: the spacing times the velocity per beat.
-	/// </summary>
-	/// <summary>
 	/// Writes the open beatmap to its file first when asked, so what is read next is current.
 	/// </summary>
-	internal static void LoadBeatmap(bool save)
+	internal static void SaveOpenBeatmap(bool save)
 	{
 		if (save && Instance != null)
 			Instance.Save();
 	}
 
-	internal static double LoadBeatmap(double spacing, double sliderVelocity, double beatLength)
+	/// <summary>
+	/// Slider velocity from a distance spacing: the spacing times the velocity per beat.
+	/// </summary>
+	internal static double SpacingToDistance(double spacing, double sliderVelocity, double beatLength)
 	{
 		return spacing * sliderVelocity * beatLength / 1000.0;
 	}

@@ -76,7 +76,7 @@ internal sealed partial class ImportForm : pForm
         InitializeComponent();
 
         // Loads the beatmap before the included maps are gathered on the next lines.
-        EditorMode2.LoadBeatmap(true);
+        EditorMode2.SaveOpenBeatmap(true);
 
         announceCheckBox.Checked = (bool)ConfigBindings.EnableAnnouncements;
         notifyCheckBox.Checked = (bool)ConfigBindings.EnableScoreNotifications;

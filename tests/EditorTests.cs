@@ -34,7 +34,7 @@ public class EditorTests
         editor.ModeLayer = new SliderEditor(editor);
         editor.ToolbarLayerInstance = new TimingEditor(editor);
         editor.Composer = new EditorComposer(editor);
-        editor.LoadBeatmap(EditStage.Compose);
+        editor.ChangeStage(EditStage.Compose);
         return editor;
     }
 

@@ -49,7 +49,7 @@ namespace fenvivik.GameModes.Edit.Forms
                 editor.ModeLayer.Timeline.SliderVelocityAt(TimingHelper.CurrentTime);
 
             requiredVelocity =
-                EditorMode2.LoadBeatmap(scaleValue, sliderVelocity, mpTick);
+                EditorMode2.SpacingToDistance(scaleValue, sliderVelocity, mpTick);
 
             distance =
                 FactorialTable.CircumradiusFromSide(requiredVelocity, vertices);
@@ -95,7 +95,7 @@ namespace fenvivik.GameModes.Edit.Forms
 
             var required =
                 FactorialTable.CircumradiusFromSide(
-                    EditorMode2.LoadBeatmap(scaleValue, sliderVelocity, mpTick), 
+                    EditorMode2.SpacingToDistance(scaleValue, sliderVelocity, mpTick), 
                     vertices);
 
             var point = editor.ModeLayer.GetSelectionCentre(true);
