@@ -25,7 +25,7 @@ internal sealed partial class BassAudioStream : BeatmapBoundComponent
         playbackRate = 100d;
         // The callback delegates are kept in a field so the garbage collector does not collect
         // them while the native side still calls them.
-        fileProcs = new BASS_FILEPROCS(new FILECLOSEPROC(OnFileAccess), new FILELENPROC(OnFileLength), new FILEREADPROC(OnFileAccess), new FILESEEKPROC(OnFileAccess));
+        fileProcs = new BASS_FILEPROCS(new FILECLOSEPROC(OnFileClose), new FILELENPROC(OnFileLength), new FILEREADPROC(OnFileRead), new FILESEEKPROC(OnFileSeek));
         SetSimpleMode(simpleMode);
         isReversed = loop;
         // Outside simple mode the source is decode-only and prescanned, because it is fed through
@@ -64,13 +64,13 @@ internal sealed partial class BassAudioStream : BeatmapBoundComponent
         TimingHelper.Register(this);
     }
 
-    private void OnFileAccess(IntPtr user)
+    private void OnFileClose(IntPtr user)
     {
     }
 
     private long OnFileLength(IntPtr user) => streamWrapper.Length;
 
-    private int OnFileAccess(IntPtr buffer, int length, IntPtr user)
+    private int OnFileRead(IntPtr buffer, int length, IntPtr user)
     {
         if (readBuffer.Length < length)
             readBuffer = new byte[length];
@@ -80,7 +80,7 @@ internal sealed partial class BassAudioStream : BeatmapBoundComponent
         return n;
     }
 
-    private bool OnFileAccess(long offset, IntPtr user)
+    private bool OnFileSeek(long offset, IntPtr user)
     {
         streamWrapper.Position = offset;
         return true;

@@ -50,7 +50,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
         spriteManager.Add(statusText);
 
         searchBox = new EmptyTextSprite(18, new Vector2(20f, 20f), 300f, false, 1.1f);
-        searchBox.AddFocusChangedHandler(new TextBox2.FocusChangedHandler(refreshSearch));
+        searchBox.AddFocusChangedHandler(new TextBox2.FocusChangedHandler(onSearchFocusChanged));
         overlaySpriteManager.Add<Sprite>(searchBox.Children);
 
         loadingSprite = new Sprite(TextureLoader.Load(StringTable.Lookup(1402508091), SkinSource.Fenvivik, null), new Vector2(320f, 240f), 1f, true, Color.TransparentWhite);
@@ -77,7 +77,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
 
         checkbox = new CheckBox2(StringTable.Lookup(1402508520), 0.88f, new Vector2(320f, 54f), 1f, false, 0f);
         spriteManager.Add<Sprite>(checkbox.Sprites);
-        checkbox.AddCheckedHandler(new ObjectFlagCallback(refreshSearch));
+        checkbox.AddCheckedHandler(new ObjectFlagCallback(onCheckboxChecked));
 
         modeDropdown = new CollapsibleSection(overlaySpriteManager, string.Empty, new Vector2(50f, 54f));
         modeDropdown.Add(StringTable.Lookup(1402502034), 4);
@@ -89,7 +89,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
         modeDropdown.Add(StringTable.Lookup(1402508403), 5);
         // The default selection is applied here and changed again in Initialize.
         modeDropdown.SetSelected(4, true);
-        modeDropdown.AddChangedHandler(new EventHandler(refreshSearch));
+        modeDropdown.AddChangedHandler(new EventHandler(onModeChanged));
 
         label = new TextSprite(StringTable.Lookup(1402508387), 11f, new Vector2(180f, 55f), 1f, true, Color.White);
         label.SetBold(true);
@@ -106,7 +106,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
 
         // Dispose removes the key handler with an equal delegate, which matches the same target
         // and method.
-        KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(refreshSearch));
+        KeyboardHandler.AddStateFilter(new KeyboardHandler.KeyStateFilter(onKey));
     }
 
     public override void Initialize()
@@ -118,7 +118,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
     protected override void Dispose(bool disposing)
     {
         beatmapItems.ForEach(onDisposeItem);
-        KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(refreshSearch));
+        KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(onKey));
         spriteManager.Dispose();
         overlaySpriteManager.Dispose();
         scrollPanel.Dispose();
@@ -216,19 +216,19 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
     private fenvivik_common.Helpers.pWebRequest searchRequest;
     private int resultTotal;
 
-    private void refreshSearch(TextBox2 sender, bool focused)
+    private void onSearchFocusChanged(TextBox2 sender, bool focused)
     {
         // Leaving the box searches for what it holds now.
         if (!focused)
             searchTime = GameBase.Time;
     }
 
-    private void refreshSearch(object sender, bool flag)
+    private void onCheckboxChecked(object sender, bool flag)
     {
         refreshSearch(true);
     }
 
-    private void refreshSearch(object sender, EventArgs e)
+    private void onModeChanged(object sender, EventArgs e)
     {
         refreshSearch(true);
     }
@@ -236,7 +236,7 @@ internal sealed partial class BeatmapSelectScreen : ContainerComponent
     /// <summary>
     /// Typing in the box polls it 300 ms after the last key; Escape clears it or leaves.
     /// </summary>
-    private bool refreshSearch(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
+    private bool onKey(object sender, Microsoft.Xna.Framework.Input.Keys key, bool pressed)
     {
         if (!pressed || FadeOverlay.Open.Count > 0)
             return false;

@@ -56,7 +56,7 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
         overlayContainer.Add(previewInformation);
         seSampleManager.Add(sb2);
 
-        skinListBox.AddChangeHandler(new TextBox2.FocusChangedHandler(CheckPlayerSkin));
+        skinListBox.AddChangeHandler(new TextBox2.FocusChangedHandler(OnSearchChanged));
 
         AddSortChangedHandler(SortChanged);
 
@@ -71,18 +71,18 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
             tbSkin.Add(key, key);
         }
 
-        tbSkin.AddChangedHandler(new EventHandler(CheckPlayerSkin));
+        tbSkin.AddChangedHandler(new EventHandler(OnCollectionChanged));
 
-        // The current beatmap is assigned before the initial CheckPlayerSkin call below.
+        // The current beatmap is assigned before the initial RefreshList call below.
         selectedBeatmap = BeatmapManager.GetCurrent();
 
-        CheckPlayerSkin();
+        RefreshList();
     }
 
     public override void Update()
     {
         // The check runs every frame with both flags false, in addition to the event-driven calls.
-        CheckPlayerSkin(false, false);
+        ScheduleRefresh(false, false);
 
         base.Update();
 
@@ -99,7 +99,7 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
         if (StateChangeDelay > 0 && StateChangeDelay < GameBase.PreviousFrameTime)
         {
             StateChangeDelay = -1;
-            CheckPlayerSkin();
+            RefreshList();
         }
     }
 
@@ -117,20 +117,20 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
 
     private void SortChanged(object sender, EventArgs e) => needsRefresh = true;
 
-    private void CheckPlayerSkin(object sender, EventArgs e) => needsRefresh = true;
+    private void OnCollectionChanged(object sender, EventArgs e) => needsRefresh = true;
 
-    private void CheckPlayerSkin(TextBox2 sender, bool committed) => needsRefresh = true;
+    private void OnSearchChanged(TextBox2 sender, bool committed) => needsRefresh = true;
 
     /// <summary>
     /// Each frame: a change waits 200 ms before the list is rebuilt, so typing does not rebuild per key.
     /// </summary>
-    private void CheckPlayerSkin(bool force, bool immediate)
+    private void ScheduleRefresh(bool force, bool immediate)
     {
         if (!needsRefresh && !force)
             return;
         needsRefresh = false;
         if (immediate)
-            CheckPlayerSkin();
+            RefreshList();
         else
             StateChangeDelay = (int)GameBase.PreviousFrameTime + 200;
     }
@@ -138,7 +138,7 @@ internal sealed partial class BeatmapSelectionScreen : FadeOverlay
     /// <summary>
     /// Lists the beatmaps of the chosen collection (all for the first choice) that match the search text.
     /// </summary>
-    private void CheckPlayerSkin()
+    private void RefreshList()
     {
         string collection = tbSkin.Tag as string;
         List<string> hashes = null;
