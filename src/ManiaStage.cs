@@ -40,11 +40,11 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
     /// </summary>
     internal ManiaStage(SkinMania skin, bool headless = false, float offset = 0f, float height = 480f, float left = float.NaN, float widthScale = 1f, int stageIndex = 0, int firstColumn = 0)
     {
-        this.SetOriginX(headless);
-        this.SetAlignment(height);
+        this.SetHeadless(headless);
+        this.SetHeight(height);
         this.skin = skin;
         stageNumber = stageIndex;
-        this.SetAlignment(firstColumn);
+        this.SetStartColumn(firstColumn);
 
         Sprite border;
         bool hidden;
@@ -150,7 +150,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
 
         // A NaN left means "use the skin's column start"; chained stages pass an explicit left
         // instead.
-        this.SetWidth(float.IsNaN(left) ? skin.ColumnStart : left);
+        this.SetLeft(float.IsNaN(left) ? skin.ColumnStart : left);
         this.SetOriginX(offset);
 
         // Width scaling is worked out only once, on the first stage, and handed down to later
@@ -159,7 +159,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
         {
             float leftSpace = System.Math.Min(GetLeft(), fenvivik.GameBase.Window.GetWidth() - skin.ColumnRight);
             float rightSpace = System.Math.Min(skin.ColumnRight, fenvivik.GameBase.Window.GetWidth() - GetLeft());
-            this.SetWidth(leftSpace);
+            this.SetLeft(leftSpace);
             totalWidth = 0f;
             for (column = 0; column < skin.Columns; column++)
             {
@@ -233,7 +233,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
         if (GetStageIndex() != -1)
         {
             left = GetLeft() + stageWidth + skin.StageSeparation * widthScale;
-            this.SetAlignment(new ManiaStage(skin, headless, offset, height, left, widthScale, stageIndex + 1, firstColumn + GetColumnCount()));
+            this.SetNextStage(new ManiaStage(skin, headless, offset, height, left, widthScale, stageIndex + 1, firstColumn + GetColumnCount()));
             columns.AddRange(GetNextStage().columns);
             hitLighting = GetNextStage().hitLighting;
         }
@@ -246,7 +246,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
     /// layout only.
     /// </summary>
     internal ManiaStage(HitObjectManager hitObjectManager)
-        : this(new SkinMania(SetWidth(hitObjectManager.Beatmap, (fenvivik_common.Mods)hitObjectManager.ActiveMods)), true, 0f, 480f, float.NaN, 1f, 0, 0)
+        : this(new SkinMania(GetKeyCount(hitObjectManager.Beatmap, (fenvivik_common.Mods)hitObjectManager.ActiveMods)), true, 0f, 480f, float.NaN, 1f, 0, 0)
     {
     }
 
@@ -284,16 +284,16 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
     private float left;
     private float originX;
 
-    private void SetOriginX(bool headless) => this.headless = headless;
+    private void SetHeadless(bool headless) => this.headless = headless;
     private void SetOriginX(float offset) => originX = offset;
-    private void SetAlignment(float height)
+    private void SetHeight(float height)
     {
         this.height = height;
         heightScale = height / 480f;
     }
-    private void SetAlignment(int firstColumn) => startColumn = firstColumn;
-    private void SetAlignment(ManiaStage next) => nextStage = next;
-    private void SetWidth(float left) => this.left = left;
+    private void SetStartColumn(int firstColumn) => startColumn = firstColumn;
+    private void SetNextStage(ManiaStage next) => nextStage = next;
+    private void SetLeft(float left) => this.left = left;
 
     internal float GetLeft() => left;
     internal float GetX() => originX;
@@ -370,7 +370,7 @@ internal sealed partial class ManiaStage : IEnumerable<ManiaStage>, System.IDisp
     /// <summary>
     /// The key count a beatmap plays with: a key mod wins, then a mania map's circle size, else 4 to 7 keys from a converted map's circle size.
     /// </summary>
-    internal static int SetWidth(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap, fenvivik_common.Mods mods = fenvivik_common.Mods.None)
+    internal static int GetKeyCount(fenvivik.GameplayElements.Beatmaps.Beatmap beatmap, fenvivik_common.Mods mods = fenvivik_common.Mods.None)
     {
         for (int keys = 1; keys < modsCache.Length; keys++)
         {

@@ -35,7 +35,7 @@ internal sealed partial class PatternGenerator : HitObjectFactory
         history = new List<int>(7);
         ResetPattern(Vector2.Zero, 0);
         // The column array is sized from the stage width for this beatmap and its mods.
-        columns = new bool[ManiaStage.SetWidth(Context.Beatmap, Context.ActiveMods)];
+        columns = new bool[ManiaStage.GetKeyCount(Context.Beatmap, Context.ActiveMods)];
     }
 
     /// <summary>

@@ -73,7 +73,7 @@ internal sealed class PlayfieldState2 : HitObjectManager
     {
         if (Scoring == null)
         {
-            Scoring = new ManiaStage(new fenvivik.Graphics.Skinning.SkinMania(ManiaStage.SetWidth(Beatmap, (fenvivik_common.Mods)ActiveMods)), Renderer == null);
+            Scoring = new ManiaStage(new fenvivik.Graphics.Skinning.SkinMania(ManiaStage.GetKeyCount(Beatmap, (fenvivik_common.Mods)ActiveMods)), Renderer == null);
             ColumnCount = Scoring.Columns.Count;
         }
         return ColumnCount > 0 ? System.Math.Min(column, ColumnCount - 1) : column;

@@ -954,7 +954,7 @@ namespace fenvivik.GameplayElements.Beatmaps
             if (stars >= 0)
                 diff += StringTable.Lookup(1402512833);
 
-            string toReturn = String.Format(diff, mode == PlayModes.FenvivikMania ? (object)ManiaStage.SetWidth(this) : Math.Round(cs, 2), Math.Round(ar, 2), Math.Round(od, 2), Math.Round(hp, 2), Math.Round(stars, 2));
+            string toReturn = String.Format(diff, mode == PlayModes.FenvivikMania ? (object)ManiaStage.GetKeyCount(this) : Math.Round(cs, 2), Math.Round(ar, 2), Math.Round(od, 2), Math.Round(hp, 2), Math.Round(stars, 2));
 
             if (rankChange != 0 || onlineRank != 0)
             {
