@@ -388,6 +388,7 @@ internal sealed partial class BeatPulseBackdrop : ContainerComponent
         fenvivik.GameBase.RemoveWindowHandler(new System.EventHandler(this.OnWindowEvent));
         fenvivik.GameBase.RemoveStateChangedHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnGameStateChanged));
         BanchoSession.RemoveConnectionHandler(new fenvivik_common.Helpers.VoidDelegate(this.OnSessionChanged));
+        ConfigBindings.EnableSliderTicks.ValueChanged -= new System.EventHandler(this.OnSliderTicksChanged);
 
         if (this.backgroundManager != null)
         {

@@ -98,6 +98,10 @@ internal sealed partial class BeatmapTreeComponent : DrawableGameComponent
 		// Unsubscribing with new delegate instances only works if the managers compare delegates
 		// by target and method, as standard delegate equality does.
 		BeatmapManager.Unsubscribe(new EventHandler(OnBeatmapsChanged));
+		InputState.UnregisterHandler(new InputHandlerDelegate(OnNextPressed));
+		InputState.UnregisterHandler(new InputHandlerDelegate(OnPreviousPressed));
+		InputState.UnregisterHandler(new InputHandlerDelegate(OnConfirmPressed));
+		InputState.UnregisterHandler(new InputHandlerDelegate(OnRandomPressed));
 		KeyboardHandler.RemoveStateFilter(new KeyboardHandler.KeyStateFilter(OnKeyState));
 		JoystickInputHandler.RemoveCallback(new JoystickInputHandler.KeyInputCallback(OnJoystickInput));
 		BeatmapManager.Unsubscribe(new BeatmapManager.BeatmapListChangedHandler(OnBeatmapListChanged));

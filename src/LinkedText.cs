@@ -70,6 +70,7 @@ internal sealed partial class LinkedText
                 string codeText;
                 Sprite emoji;
                 float segmentWidth;
+                float segmentX;
 
                 foreach (fenvivik_common.Helpers.Link link in message.Links.Links)
                 {
@@ -107,10 +108,10 @@ internal sealed partial class LinkedText
                             {
                                 lastChar--;
                             }
-                            x = characterRects[segmentStart].X - 1f;
+                            segmentX = characterRects[segmentStart].X - 1f;
                             System.Drawing.RectangleF lastRect = characterRects[lastChar];
-                            segmentWidth = lastRect.X + lastRect.Width - x + 1f;
-                            segments.Add(AddLinkSegment(link, segments, new Vector2(x, size * lineIndex + 1f), new Vector2(segmentWidth, size)));
+                            segmentWidth = lastRect.X + lastRect.Width - segmentX + 1f;
+                            segments.Add(AddLinkSegment(link, segments, new Vector2(segmentX, size * lineIndex + 1f), new Vector2(segmentWidth, size)));
                             lineIndex++;
                         }
                     }

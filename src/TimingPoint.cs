@@ -19,7 +19,7 @@ internal sealed partial class TimingPoint : IComparable<TimingPoint>, ICloneable
     /// beatmap loaded.
     /// </summary>
     internal TimingPoint(double time, double beatLength)
-        : this(time, beatLength, TimeSignature.SimpleQuadruple, TimingHelper.CurrentSampleSet != 0 ? TimingHelper.CurrentSampleSet : BeatmapManager.GetCurrent().sampleSet, TimingHelper.CurrentCustomSet(), BeatmapManager.GetCurrent() != null ? BeatmapManager.GetCurrent().defaultVolume : 100, true, ModFlags.None)
+        : this(time, beatLength, TimeSignature.SimpleQuadruple, TimingHelper.CurrentSampleSet != 0 ? TimingHelper.CurrentSampleSet : BeatmapManager.GetCurrent() != null ? BeatmapManager.GetCurrent().sampleSet : 0, TimingHelper.CurrentCustomSet(), BeatmapManager.GetCurrent() != null ? BeatmapManager.GetCurrent().defaultVolume : 100, true, ModFlags.None)
     {
     }
 

@@ -15,6 +15,7 @@ internal sealed partial class WebBrowserSprite : Sprite
         : base((pTexture)null, SpriteType.Standard, Anchor.TopLeft, Origin2.Default, position, depth, true, colour, null)
     {
         Additive = false;
+        IsSelected = true;
         browser = new System.Windows.Forms.WebBrowser();
         browser.ScriptErrorsSuppressed = true;
         browser.ScrollBarsEnabled = false;

@@ -191,6 +191,15 @@ public class EditorTests
     }
 
     [Fact]
+    public void TimingPointAddedWithNoCurrentBeatmapTakesTheDefaultVolume()
+    {
+        EditorMode2 editor = Open(Map.Replace("0,500,4,1,0,100,1,0\n", string.Empty));
+        BeatmapManager.SetCurrent(null);
+        TimingHelper.CurrentSampleSet = 0;
+        Assert.Equal(100, editor.ToolbarLayerInstance.AddTimingPoint(false).Volume);
+    }
+
+    [Fact]
     public void BookmarkUndoesAndRedoes()
     {
         EditorMode2 editor = Open();

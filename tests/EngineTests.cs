@@ -79,11 +79,15 @@ public class EngineTests
             g.Step();
             Assert.Equal(FenvivikModes.Menu, GameBase.Mode);
             Assert.IsType<BeatPulseBackdrop>(GameBase.InactiveMode);
+            object menu = GameBase.InactiveMode;
 
             KeyboardHandler.OnKeyDown(Keys.E);
             g.Step();
             Assert.Equal(FenvivikModes.SelectEdit, GameBase.Mode);
             Assert.Equal(FenvivikModes.Menu, GameBase.LastMode);
+            // The menu that was left listens to its setting no more.
+            EventHandler sliderTicks = (EventHandler)typeof(fenvivik.Helpers.BindableBool).GetField("ValueChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ConfigBindings.EnableSliderTicks);
+            Assert.DoesNotContain(menu, (sliderTicks?.GetInvocationList() ?? new Delegate[0]).Select(d => d.Target));
             KeyboardHandler.OnKeyUp(Keys.E);
 
             KeyboardHandler.OnKeyDown(Keys.Escape);

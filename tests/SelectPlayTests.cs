@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using fenvivik;
 using fenvivik.GameplayElements.Beatmaps;
 using fenvivik.GameplayElements.HitObjects;
@@ -46,6 +47,9 @@ public class SelectPlayTests
             tree.SortMode.Value = TreeSortMode.Artist;
             tree.Dispose();
         }
+        // Its key handlers go with it.
+        List<InputHandlerRegistry> registries = (List<InputHandlerRegistry>)typeof(InputState).GetField("registries", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        Assert.DoesNotContain(registries.SelectMany(r => r.Handlers).SelectMany(h => h.Callbacks), c => c.Target == tree);
     }
 
     [Fact]

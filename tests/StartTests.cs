@@ -70,17 +70,21 @@ public class StartTests
     }
 
     [Fact]
-    public void PortableModeLogsTheRequestedRestartInsteadOfRestarting()
+    public void PortableModeWithoutArgumentRunsTheGameInItsOwnProcess()
     {
         string folder = GameProcess.NewGameFolder();
         File.WriteAllBytes(Path.Combine(folder, StringTable.Lookup(1402587429)), new byte[0]);
         File.WriteAllBytes(Path.Combine(folder, StringTable.Lookup(1402567239)), new byte[0]);
+        File.WriteAllText(Path.Combine(folder, "fenvivik.cfg"), "ServerUrl = http://127.0.0.1:" + FreePort() + "/\n");
         using (Process game = GameProcess.Start(folder))
-            Assert.True(game.WaitForExit(90000));
-        string log = File.ReadAllText(Path.Combine(folder, StringTable.Lookup(1402587851)));
-        Assert.Contains(StringTable.Lookup(1402587731), log);
-        Assert.Contains(StringTable.Lookup(1402587765) + RelaunchSwitch, log);
-        Assert.Null(GameProcess.FindByArgument(folder, RelaunchSwitch));
+        {
+            Assert.False(game.WaitForExit(30000), "the game did not run");
+            Assert.True(GameProcess.WaitForWindow(60000), "no window opened");
+            Assert.Null(GameProcess.FindByArgument(folder, RelaunchSwitch));
+            GameProcess.CloseWindows(game);
+            Assert.True(game.WaitForExit(30000), "closing the window did not end the process");
+            Assert.Equal(0, game.ExitCode);
+        }
     }
 
     [Fact]

@@ -274,8 +274,11 @@ namespace fenvivik
 
             // A launch with no arguments always passes through the update dialog and then restarts
             // itself with the relaunch switch, so the game itself only runs when an argument is
-            // present.
-            if (commandLineArgs.Length < 2)
+            // present. Portable mode, which neither updates nor starts a new process, goes on in
+            // this one as the relaunched game would.
+            if (commandLineArgs.Length < 2 && IsPortableMode())
+                commandLineArgs = new[] { commandLineArgs[0], StringTable.Lookup(1402587321) };
+            else if (commandLineArgs.Length < 2)
             {
                 new Maintenance(MaintenanceType.Update).ShowDialog();
                 RelaunchAndExit();
@@ -363,7 +366,12 @@ namespace fenvivik
                     {
                         HandleMissingLibrary(e);
                     }
-                    catch { }
+                    catch (Exception e)
+                    {
+                        WriteCrashLog(StringTable.Lookup(1402549555), e);
+                        if (!IsPortableMode())
+                            new ErrorDialog(e, true).ShowDialog();
+                    }
                 }
                 finally
                 {

@@ -251,7 +251,7 @@ namespace fenvivik.GameplayElements.Beatmaps
 
                 Title = GetMapPackage().GetMetadata(MapMetaType.Title);
 
-                SetLocalFolder(Path.Combine(FenvivikMain.GetExecutableDirectory(), StringTable.Lookup(1402496359), StringTable.Lookup(1402512092), beatmapId + @" - " + Title));
+                SetLocalFolder(Path.Combine(FenvivikMain.GetExecutableDirectory(), StringTable.Lookup(1402496359), StringTable.Lookup(1402512092), GeneralHelper.WindowsFilenameStrip(beatmapId + @" - " + Title)));
             }
 
             Stream Reader = OpenMainStream();
@@ -1791,8 +1791,8 @@ namespace fenvivik.GameplayElements.Beatmaps
             {
                 string fileLocation = Path.Combine(GetFolderPath(), fileName);
 
-                File.Delete(fileLocation);
-                File.Move(fileLocation + @".lock", fileLocation);
+                File.Copy(fileLocation + @".lock", fileLocation, true);
+                File.Delete(fileLocation + @".lock");
 
                 string previousHash = fileHash;
 
@@ -2107,7 +2107,7 @@ namespace fenvivik.GameplayElements.Beatmaps
             string folder = GetLocalFolder();
 
             if (folder == null)
-                folder = Path.Combine(FenvivikMain.GetExecutableDirectory(), StringTable.Lookup(1402496359), StringTable.Lookup(1402512092), beatmapId + @" - " + Title);
+                folder = Path.Combine(FenvivikMain.GetExecutableDirectory(), StringTable.Lookup(1402496359), StringTable.Lookup(1402512092), GeneralHelper.WindowsFilenameStrip(beatmapId + @" - " + Title));
 
             if (!Directory.Exists(folder))
                 Directory.CreateDirectory(folder);
