@@ -272,7 +272,7 @@ namespace fenvivik
                 }
             }
 
-            // A launch with no arguments always passes through the update dialog and then restarts
+            // A launch with no arguments passes through the update dialog and then restarts
             // itself with the relaunch switch, so the game itself only runs when an argument is
             // present. Portable mode, which neither updates nor starts a new process, goes on in
             // this one as the relaunched game would.
